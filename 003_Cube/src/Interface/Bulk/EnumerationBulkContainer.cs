@@ -1,0 +1,5 @@
+namespace Cube.Interface.Bulk {
+  public class EnumerationBulkContainer {
+    public EnumerationBulkRecord[] Keys;
+  }
+}

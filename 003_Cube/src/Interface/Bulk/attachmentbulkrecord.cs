@@ -1,0 +1,10 @@
+using Cube.Database;
+using System;
+
+namespace Cube.Interface.Bulk {
+  public class AttachmentBulkRecord : AttachmentRecord {
+    public string ACL;
+    public DateTime DeleteTime;
+    public RetentionBulkContainer Retentions;
+  }
+}

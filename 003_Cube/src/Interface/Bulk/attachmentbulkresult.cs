@@ -1,0 +1,8 @@
+using System;
+
+namespace Cube.Interface.Bulk {
+  public class AttachmentBulkResult {
+    public int Count;
+    public DateTime LastAttachment;
+  }
+}

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Database { public interface IDataStorageBindingRepository { Cube.Interface.Consensus.IDataStorageBinding[] GetStorageBindings(Cube.Interface.Network.Address node, byte[] key, Cube.Interface.Consensus.StorageBindingFilter addressfilter = null); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Database { public interface ISQLInstance { void AddSubscriber(object owner, byte[] d, NotificationHandler handler); void RemoveSubscriber(object owner, byte[] d, NotificationHandler handler); } }

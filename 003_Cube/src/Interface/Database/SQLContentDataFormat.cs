@@ -1,0 +1,1 @@
+namespace Cube.Interface.Database { public enum SQLContentDataFormat : int { unspecified = 0 } }

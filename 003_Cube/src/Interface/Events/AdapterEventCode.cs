@@ -1,0 +1,1 @@
+namespace Cube.Interface.Events { public enum AdapterEventCode : int { Undefined = 0, ChannelAdded = 1, ChannelConnected = 2, ChannelDisconnected = 3, ChannelRemoved = 4, ValidateAddress = 5, ValidatePromote = 6 } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Events { public delegate void AdapterPromotionEventHandler(object sender, AdapterPromotionEventArgs e); }

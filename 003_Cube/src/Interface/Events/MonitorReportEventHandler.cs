@@ -1,0 +1,1 @@
+namespace Cube.Interface.Events { public delegate void MonitorReportEventHandler(object source, MonitorReportEventArgs args); }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Events { public delegate void NodeImportEventHandler(object sender, NodeImportEventArgs e); }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Events { public delegate void NodeIncidentEventHandler(object sender, NodeIncidentEventArgs args); }

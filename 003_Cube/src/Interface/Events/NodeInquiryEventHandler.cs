@@ -1,0 +1,1 @@
+namespace Cube.Interface.Events { public delegate void NodeInquiryEventHandler(object sender, NodeInquiryEventArgs e); }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Events { public enum StorageBindingAction : int { Write = 0 } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Events { public delegate void StorageBindingEventHandler(object sender, StorageBindingEventArgs args); }

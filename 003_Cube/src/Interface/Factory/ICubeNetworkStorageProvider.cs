@@ -1,0 +1,1 @@
+namespace Cube.Interface.Factory { [Common.ObjectFactoryAttribute] public interface ICubeNetworkStorageProvider : IProvider, System.IDisposable, System.IServiceProvider { void ExecuteBegin(Cube.Interface.Network.IOperation op, global::Security.ISecurityPrincipal caller, System.Action<Cube.Interface.Network.IOperation> completion); void WaitConnected(); } }

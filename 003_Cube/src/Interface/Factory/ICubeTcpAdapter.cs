@@ -1,0 +1,1 @@
+namespace Cube.Interface.Factory { [Common.ObjectFactoryAttribute] public interface ICubeTcpAdapter : ICubePhysicalAdapter, Cube.Interface.Network.IAdapter, Cube.Interface.Network.INetwork, System.IDisposable, Cube.Interface.Network.IAdapterEvents, Cube.Interface.Network.IAdapterMonitoring { bool DisableUDP { get; set; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Mark { public delegate void MarkReportEventHandler(object sender, MarkReportEventArgs e); }

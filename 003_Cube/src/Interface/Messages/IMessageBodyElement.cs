@@ -1,0 +1,1 @@
+namespace Cube.Interface.Messages { public interface IMessageBodyElement { object PhysicalStream { get; } bool IsComplete { get; } void Load(System.Action completion); object LookupDeferredElement(object container, object member); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Messages { [Common.PersistedEnumValuesAttribute] public enum SubscribeDisposition : int { Unspecified = 0, Added = 1, Updated = 2, Removed = 3, NoEffect = 4, Failed = 900, NotSupported = 901 } }

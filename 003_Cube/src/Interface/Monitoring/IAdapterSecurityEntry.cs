@@ -1,0 +1,1 @@
+namespace Cube.Interface.Monitoring { public interface IAdapterSecurityEntry { Cube.Interface.Network.Address Address { get; } bool IsAccepted { get; } bool IsPending { get; } bool IsRoutingAllowed { get; } bool IsStorageMember { get; } global::Security.ISecurityPrincipal Owner { get; } double RoutingPriority { get; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Monitoring { public interface ILogicalEndPointMonitor : IMonitorSupport { Cube.Interface.Network.Address Address { get; } double Availability { get; } bool IsConnected { get; } Cube.Interface.Network.LinkRouteKind Kind { get; } int Metric { get; } string URI { get; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Monitoring { public interface IMonitorSupport { string Path { get; } } }

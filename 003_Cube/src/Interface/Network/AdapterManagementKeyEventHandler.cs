@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public delegate void AdapterManagementKeyEventHandler(object sender, AdapterManagementKeyEventArgs e); }

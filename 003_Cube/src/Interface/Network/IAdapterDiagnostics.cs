@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IAdapterDiagnostics : IAdapter, INetwork, System.IDisposable, IAdapterMonitoring { bool ShowIO { get; set; } bool IsMessageSendEnabled { get; set; } bool IsMessageReceiveEnabled { get; set; } } }

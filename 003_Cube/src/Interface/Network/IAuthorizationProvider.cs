@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IAuthorizationProvider { bool InvalidateRecipient(Address recipient); void SetAuthorization(IMessageWithAuthorization message); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IChannelMonitorStatus : IChannel, IChannelElementSink { System.DateTime LastRemoteLifeSign { get; } void OnMonitorDeadReport(); } }

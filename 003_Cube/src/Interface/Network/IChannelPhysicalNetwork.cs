@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IChannelPhysicalNetwork : IChannel, IChannelElementSink { System.Net.IPEndPoint LocalNetworkAddress { get; } System.Net.IPEndPoint RemoteNetworkAddress { get; } ChannelPerformanceStatus GetPerformanceStatus(); } }

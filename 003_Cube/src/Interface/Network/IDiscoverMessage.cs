@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IDiscoverMessage : IMessage, IAnnotationContainer, IMessageForBroadcast { string Contingent { get; } long OriginalSequence { get; } long ConfigurationVersion { get; } System.DateTime CertificatesAfter { get; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IKeyMarkRequest : IKeyMarkMessage, IMessage, IAnnotationContainer, IMessagePreferTCP, IMessageWithBulkContainer, IMessageWithConsensusKey { Cube.Interface.Mark.MarkCode Code { get; } System.DateTime LastAttachment { get; } System.DateTime NextAttachment { get; } } }

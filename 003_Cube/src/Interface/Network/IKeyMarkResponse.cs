@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IKeyMarkResponse : IKeyMarkMessage, IMessage, IAnnotationContainer, IMessagePreferTCP { Cube.Interface.Mark.KeyMarkDisposition Disposition { get; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface ILogicalRoute : IRoute { Address Via { get; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IMessage : IAnnotationContainer { Address Sender { get; } long Sequence { get; } int Hop { get; } int Metric { get; } Address Recipient { get; } void IncrementMetric(); void UpdateSequence(); IMessage WithAnnotation(IMessageAnnotation annotation); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IMessageWithBulkContainer : IMessageWithConsensusKey, IMessage, IAnnotationContainer { Cube.Interface.Bulk.AttachmentBulkContainer Container { get; } } }

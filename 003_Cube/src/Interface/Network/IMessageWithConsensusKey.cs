@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IMessageWithConsensusKey : IMessage, IAnnotationContainer { byte[] Key { get; } } }

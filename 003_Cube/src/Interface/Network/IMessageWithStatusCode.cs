@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IMessageWithStatusCode : IMessage, IAnnotationContainer { TransmissionStatusCode Code { get; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IMessageWithStorageBindings : IMessageRequest, IMessage, IAnnotationContainer { Cube.Interface.Consensus.IDataStorageBinding StorageBindings { get; set; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface INode : Cube.Interface.Consensus.IObjectWithAddress { bool IsReady { get; } void Initialize(); void AddToNetwork(INetwork network); void Receive(INetwork network, IMessage message); } }

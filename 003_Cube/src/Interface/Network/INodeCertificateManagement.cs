@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface INodeCertificateManagement : INode, Cube.Interface.Consensus.IObjectWithAddress { bool IsConsensusActive { get; } void RegisterCertificate(Address address, Cube.Interface.Certificates.INodeServiceCertificate certificate); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface INodeQualifyNode { bool QualifyNodeServiceLevel(Address address, Cube.Interface.Certificates.NodeServiceLevel levelrequired); Cube.Interface.Certificates.INodeServiceCertificate GetNodeCertificate(Address address); } }

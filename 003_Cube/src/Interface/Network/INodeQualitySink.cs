@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface INodeQualitySink : ITransmissionContext, Cube.Interface.Consensus.IObjectWithAddress { Cube.Interface.Monitoring.INodeQualityMonitor QualityMonitor { get; } void ReportQualityChange(INodeQuality quality); } }

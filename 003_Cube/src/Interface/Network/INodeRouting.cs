@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface INodeRouting { Cube.Interface.Consensus.IRoutingTable RoutingTable { get; } int NumberOfConsensusNodes { get; } int NumberOfActiveConsensusNodes { get; } } }

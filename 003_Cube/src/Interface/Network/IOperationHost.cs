@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IOperationHost { IContingentSettings Settings { get; } IOperation Start(IOperation op); void Send(IOperation op, IMessageRequest request); void Cleanup(IOperation op); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IOperationHostAuthentication { bool ReportAuthenticationFailed(IMessageAuthenticationError message, IOperation operation); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IOperationHostSelectNode { System.Collections.Generic.IEnumerable<Address> SelectAddressList(System.Collections.Generic.IEnumerable<Address> addresslist); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IRouteToLocalNode : IRouteToNode, IRoute { INode Node { get; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface ITransmissionContext : Cube.Interface.Consensus.IObjectWithAddress { bool ReportSender(Address sender, bool success, TransmissionStatusCode code, object origin); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface ITransmissionWindowParameters { int MaximumSegmentCount { get; } long WindowSize { get; } double ChannelSetupTimeout { get; } double StatusInterval { get; } double AckTimeout { get; } double AckDeferDelay { get; } double TransmissionLifeTime { get; } int RetryCountMaximum { get; } } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IWorkItem { WorkItemPriority Priority { get; } void Process(); } }

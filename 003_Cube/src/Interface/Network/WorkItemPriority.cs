@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public enum WorkItemPriority : int { Maximal = 0, Adapter = 1, MessageInternal = 2, Internal = 3, Client = 4, MessageClient = 5, Provider = 6, Authentication = 7, ConnectTransvalidate = 8, Minimal = 9, Limit = 10 } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Retention { public enum RetentionContentCategory : int { stream = 0, attachment = 1 } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Retention { [Common.PersistedEnumValuesAttribute] public enum SURRetentionRecordIdentifier : int { ReportHeader = 17, Certificate = 18, RetentionStart = 19, RetentionEnd = 20, ReportFooter = 21, ReceiptHeader = 22, PolicyValuation = 23, ReceiptFooter = 24, ReportTrailer = 25, ReceiptTrailer = 26, ReceiptItemValuation = 27 } }

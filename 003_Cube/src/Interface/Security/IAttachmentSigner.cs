@@ -1,0 +1,1 @@
+namespace Cube.Interface.Security { public interface IAttachmentSigner { string KeyID { get; } AttachmentSignature CalculateSignature(SignatureType type, AttachmentRadical r, byte[] d); bool ValidateSignature(AttachmentRadical r, byte[] d, AttachmentSignature s, object signer); } }

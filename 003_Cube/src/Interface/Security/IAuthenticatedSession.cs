@@ -1,0 +1,1 @@
+namespace Cube.Interface.Security { public interface IAuthenticatedSession { string UPN { get; } } }

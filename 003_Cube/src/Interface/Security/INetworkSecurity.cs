@@ -1,0 +1,1 @@
+namespace Cube.Interface.Security { public interface INetworkSecurity { INodeSecurity OpenNodeSecurity(string qname); } }

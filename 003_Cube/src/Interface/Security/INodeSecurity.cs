@@ -1,0 +1,1 @@
+namespace Cube.Interface.Security { public interface INodeSecurity { string Contingent { get; } string DeviceName { get; } Cube.Interface.Network.Address LogicalAddress { get; } object ManagementKey { get; } global::Security.Interfaces.ISecurityProtocolTerminal CreateClient(); global::Security.Interfaces.ISecurityProtocolTerminal CreateServer(); } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Support { public enum FeatureIdentifier : int { GetRange = 1, DoNotHEADBeforePUT = 2 } }

@@ -1,0 +1,1 @@
+namespace Cube.Interface.Support { public interface IProviderSupport { bool IsSupported(FeatureIdentifier feature); } }

@@ -1,0 +1,6 @@
+using Common;
+using Cube.Converters;
+using Cube.Transport.NcEndpoint;
+
+namespace Cube.Interface.Transport.Messages {
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace Communication.Server.RSH4581
+{
+    public interface IShellService
+    {
+        Task<RemoteShellResult> ExecuteCommand(
+            string command);
+
+    } // end interface
+}

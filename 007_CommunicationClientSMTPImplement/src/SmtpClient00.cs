@@ -1,0 +1,3 @@
+namespace Communication.Client.SMTP.Implementation
+{
+}

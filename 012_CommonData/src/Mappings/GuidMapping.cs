@@ -1,0 +1,14 @@
+using System;
+using System.Data;
+
+namespace Common.Data.Mappings
+{
+  public class GuidMapping : Mapping
+  {
+    public override object ReadValue(IDataReader reader)
+    {
+      // NULL maps to null, which leaves the member unchanged.
+      return reader.IsDBNull(Index) ? null : (object)reader.GetGuid(Index);
+    }
+  }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Security.OAuth
+{
+    public class TokenRequest
+    {
+        public String URI;
+        public String UserName;
+
+    }
+}

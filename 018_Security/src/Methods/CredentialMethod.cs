@@ -1,0 +1,12 @@
+namespace Security.Methods
+{
+    /// <summary>
+    /// Base for credential methods such as passwords and Cryptoki.
+    /// </summary>
+    public abstract class CredentialMethod: SecurityMethod
+    {
+        protected CredentialMethod()
+        {
+        }
+    }
+}

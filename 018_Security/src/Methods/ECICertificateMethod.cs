@@ -1,0 +1,12 @@
+namespace Security.Methods
+{
+    /// <summary>
+    /// Abstract base for the ECI certificate methods.
+    /// </summary>
+    public abstract class ECICertificateMethod: CertificateMethod
+    {
+        protected ECICertificateMethod()
+        {
+        }
+    }
+}

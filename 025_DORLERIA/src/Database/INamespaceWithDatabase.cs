@@ -1,0 +1,11 @@
+using System.Data;
+using DORLERIA.Namespaces;
+
+namespace DORLERIA.Database {
+	/// <summary>
+	/// A namespace that can hand out its own database connection.
+	/// </summary>
+	public interface INamespaceWithDatabase: INamespace {
+		IDbConnection GetConnection();
+	}
+}

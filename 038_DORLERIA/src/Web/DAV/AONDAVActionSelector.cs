@@ -1,0 +1,10 @@
+using Communication.Server.DAV.Factory;
+
+namespace DORLERIA.Web.DAV
+{
+    class AONDAVActionSelector : DAVActionSelector
+    {
+        public AONDAVActionSelector() { }
+
+    }
+}

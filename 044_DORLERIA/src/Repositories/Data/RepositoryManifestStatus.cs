@@ -1,0 +1,22 @@
+namespace DORLERIA.Repositories.Data {
+	using DORLERIA.Contracts;
+
+	using DORLERIA.Streams.Data;
+	using DORLERIA.Catalogs;
+	using System.Diagnostics.CodeAnalysis;
+	using DORLERIA.Streams.IO;
+    using Segmentation.Data;
+
+    /// <summary>
+    /// Unknown is zero, so a default value reads as Unknown.
+    /// </summary>
+    public enum RepositoryManifestStatus {
+        Unknown = 0,
+        Available = 1, 
+        Unavailable = 2,
+        /// <summary>
+        /// Error is 9, not 3; stored numbers must be matched exactly.
+        /// </summary>
+        Error = 9
+    }
+}

@@ -1,0 +1,11 @@
+namespace DORLERIA.Repositories {
+    using Security;
+    using Security.Context;
+
+    /// <summary>
+    /// Carries only the security context used for repository access.
+    /// </summary>
+    public interface IRepositoryAccessContext {
+        ISecurityContext Security { get; }
+    }
+}

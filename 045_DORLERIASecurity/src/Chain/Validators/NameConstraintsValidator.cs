@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.Security.Cryptography.X509Certificates;
+
+namespace DORLERIA.Security.Chain.Validators
+{
+    internal  class NameConstraintsValidator
+    {
+        internal static void Validate(List<X509Certificate2> chain, List<X509ChainStatusFlags> status)
+        {
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Common;
+using QT = Common.QuoteFormat;
+using QUASADEX.Data.Streams;
+using QUASADEX.Commands.Catalog;
+using QUASADEX.Commands.Content;
+using QUASADEX.Commands.Content.Specifiers;
+using QUASADEX.Commands.Republica.Import;
+using QUASADEX.Converter;
+using QUASADEX.Data.Names;
+using QUASADEX.Interfaces;
+
+namespace QUASADEX.Catalog.Import.Implementation
+{
+	//=============================================================================
+	internal abstract class CatalogImportAgent0Z0 : CatalogImportAgent090AccessControl
+	{
+		//=====================================================================
+		protected CatalogImportAgent0Z0()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Catalog
+{
+	/// <summary>
+	/// Abstract base for anchor commands.
+	/// </summary>
+	public abstract class AnchorCommand : QUASADEX.ICommandBase
+	{
+	}
+}

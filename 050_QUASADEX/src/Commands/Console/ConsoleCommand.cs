@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Console
+{
+	/// <summary>
+	/// Abstract base for console commands.
+	/// </summary>
+	public abstract class ConsoleCommand : QUASADEX.ICommandBase
+	{
+	}
+}

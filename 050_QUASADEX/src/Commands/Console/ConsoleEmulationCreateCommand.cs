@@ -1,0 +1,12 @@
+namespace QUASADEX.Commands.Console
+{
+	/// <summary>
+	/// Creates an emulation with an adapter and format.
+	/// </summary>
+	public class ConsoleEmulationCreateCommand : QUASADEX.Commands.Console.ConsoleCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	{
+		public object Adapter;
+
+		public object Format;
+	}
+}

@@ -1,0 +1,15 @@
+namespace QUASADEX.Commands.Content
+{
+	/// <summary>
+	/// Optional, repeatable FORMAT clause; the last one given wins.
+	/// </summary>
+	[Common.SyntaxSpecificationAttribute(@"
+        {
+            FORMAT LabelSyntax . Format = $ .
+        }
+    ")]
+	public class ContentTypeListCommand : QUASADEX.Commands.Content.ContentTypeCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	{
+		public object Format;
+	}
+}

@@ -1,0 +1,10 @@
+namespace QUASADEX.Commands.Content
+{
+	/// <summary>
+	/// Argument holds the value to turn into a content specifier.
+	/// </summary>
+	public class ConvertToContentSpecifierCommand : QUASADEX.Commands.Content.ContentCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	{
+		public object Argument;
+	}
+}

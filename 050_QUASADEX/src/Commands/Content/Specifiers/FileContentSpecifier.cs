@@ -1,0 +1,10 @@
+namespace QUASADEX.Commands.Content.Specifiers
+{
+	/// <summary>
+	/// Content referred to through a handle.
+	/// </summary>
+	public class FileContentSpecifier : QUASADEX.Commands.Content.Specifiers.ContentSpecifier
+	{
+		public object Handle;
+	}
+}

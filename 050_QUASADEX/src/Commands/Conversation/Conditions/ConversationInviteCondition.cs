@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Conversation.Conditions
+{
+	/// <summary>
+	/// Condition kind for invitations, with no members beyond its base.
+	/// </summary>
+	public class ConversationInviteCondition : QUASADEX.Commands.Conversation.Conditions.ConversationKindCondition
+	{
+	}
+}

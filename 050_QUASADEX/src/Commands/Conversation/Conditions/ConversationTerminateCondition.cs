@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Conversation.Conditions
+{
+	/// <summary>
+	/// Condition kind for termination, with no members beyond its base.
+	/// </summary>
+	public class ConversationTerminateCondition : QUASADEX.Commands.Conversation.Conditions.ConversationKindCondition
+	{
+	}
+}

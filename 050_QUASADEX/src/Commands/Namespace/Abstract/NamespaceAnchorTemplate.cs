@@ -1,0 +1,11 @@
+using QUASADEX;
+using QUASADEX.Commands;
+using QUASADEX.Namespaces;
+using QUASADEX.RuntimeTypes;
+
+namespace QUASADEX.Commands.Namespace.Abstract
+{
+	/*********************************************************************************************/
+	public abstract class NamespaceAnchorTemplate
+	{}
+}

@@ -1,0 +1,8 @@
+namespace QUASADEX.Commands.Namespace.Conditions
+{
+	/*****************************************************************************************/
+	/*****************************************************************************************/
+	public class NamespaceOverviewVisibleCondition : Abstract.NamespaceCondition
+	{
+	}
+}

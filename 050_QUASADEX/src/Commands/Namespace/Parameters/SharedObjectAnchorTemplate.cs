@@ -1,0 +1,13 @@
+using QUASADEX;
+using QUASADEX.Commands;
+using QUASADEX.Namespaces;
+using QUASADEX.RuntimeTypes;
+using QUASADEX.Commands.Namespace.Abstract;
+
+namespace QUASADEX.Commands.Namespace.Parameters
+{
+	/*********************************************************************************************/
+	public class SharedObjectAnchorTemplate : NamespaceAnchorTemplate
+	{
+	}
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+using Common;
+using QUASADEX;
+using QUASADEX.Namespaces;
+using QUASADEX.RuntimeTypes;
+using QUASADEX.Virtualization;
+
+namespace QUASADEX.Commands.Namespace.Results
+{
+	/*********************************************************************************************/
+	public class VirtualObjectInfoCollection : RecordSource< VirtualObjectInfoResult>
+	{
+		/*****************************************************************************************/
+		public VirtualObjectInfoResult[] Items;
+
+		/*****************************************************************************************/
+		public override IEnumerable<object> GetRecords() { return Items; }
+	}
+}

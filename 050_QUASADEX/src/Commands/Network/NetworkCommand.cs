@@ -1,0 +1,8 @@
+using Common;
+
+namespace QUASADEX.Commands.Network
+{
+    public abstract class NetworkCommand : ICommandBase
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using QUASADEX.Suite;
+using QUASADEX.Attributes;
+
+namespace QUASADEX.Commands.Network
+{
+    [HtmlConverter("NetworkStatusToHtmlConverter")]
+    public abstract class NetworkStatus
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using QUASADEX.Suite;
+
+namespace QUASADEX.Commands.Network.Results
+{
+    public class NetworkHostMapResult
+    {
+        public string HostName;
+        public string Address;
+    }
+}

@@ -1,0 +1,32 @@
+using QUASADEX.Commands.Publication.Elements;
+using QUASADEX.Language.Syntax;
+using QUASADEX.Namespace;
+using QUASADEX.Serialization.Syntax;
+using QUASADEX.Stores;
+using Common;
+using QUASADEX.Commands.Namespace.Catalogs;
+using QUASADEX.Commands.Server.Results;
+using QUASADEX.Commands.Session;
+using QUASADEX.Interfaces;
+using QUASADEX.Commands.Interfaces;
+
+namespace QUASADEX.Commands.Publication.Elements
+	{
+	/// <summary>
+	/// Represents the base class of all artifact publication elements.
+	/// </summary>
+	[SyntaxSpecification]
+	public class InterchangeElement : PublicationElement
+		{
+		#region Public Constructors
+
+		/// <summary>
+		/// Carries no fields.
+		/// </summary>
+		public InterchangeElement()
+			{
+			}
+
+		#endregion Public Constructors
+		}
+	}

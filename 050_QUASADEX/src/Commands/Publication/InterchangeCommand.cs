@@ -1,0 +1,15 @@
+namespace QUASADEX.Commands.Publication
+	{
+	/// <summary>
+	/// Base for interchange commands; it adds nothing beyond ICommandBase.
+	/// </summary>
+	public abstract class InterchangeCommand : QUASADEX.Interfaces.ICommandBase
+		{
+		/// <summary>
+		/// Initializes a new instance.
+		/// </summary>
+		protected InterchangeCommand()
+			{
+			}
+		}
+	}

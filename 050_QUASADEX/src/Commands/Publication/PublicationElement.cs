@@ -1,0 +1,30 @@
+using System.Security.Cryptography;
+using QUASADEX.Attributes;
+using QUASADEX.Commands.Content.Specifiers;
+using QUASADEX.Commands.Interfaces;
+using QUASADEX.Credentials.Registry;
+using QUASADEX.Language.Syntax;
+using QUASADEX.Parser;
+using QUASADEX.Serialization;
+using QUASADEX.Serialization.Syntax;
+using Common;
+
+namespace QUASADEX.Commands.Publication
+	{
+    /// <summary>
+    /// Common base of all publication elements.
+    /// </summary>
+    public abstract class PublicationElement : QUASADEX.Interfaces.IPublicationElement
+		{
+		#region Protected Constructors
+
+		/// <summary>
+		/// Initializes a new instance.
+		/// </summary>
+		protected PublicationElement()
+			{
+			}
+
+		#endregion Protected Constructors
+		}
+	}

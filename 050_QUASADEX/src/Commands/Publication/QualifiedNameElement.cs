@@ -1,0 +1,30 @@
+using QUASADEX.Attributes;
+using QUASADEX.Commands.Interfaces;
+using QUASADEX.Parser;
+using QUASADEX.Serialization;
+using QUASADEX.Serialization.Syntax;
+using Common;
+
+namespace QUASADEX.Commands.Publication
+	{
+	/// <summary>
+	/// Represents the qualified name of the publication.
+	/// </summary>
+	[SyntaxSpecification(@"
+        general-string . Name = MakeString($) .
+    ")]
+	[HtmlConverter( "PublicationRecordToHtmlConverter" ) ]
+	[SerializationSyntax(SyntaxIdentifier.QualifiedNameElement)]
+	public class QualifiedNameElement : PublicationElement
+		{
+		#region Public Fields
+
+		/// <summary>
+		/// The name is stored as parsed by MakeString.
+		/// </summary>
+		[SerializationSyntax(1)]
+		public string Name;
+
+		#endregion Public Fields
+		}
+	}

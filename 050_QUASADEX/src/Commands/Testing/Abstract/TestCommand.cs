@@ -1,0 +1,26 @@
+using Cf = QUASADEX;
+using QUASADEX.StereoTypes.Testing;
+using QUASADEX.Commands.Testing.Results;
+using QUASADEX.Changesets;
+using QUASADEX.Commands.Storage;
+using QUASADEX.Commands.Task;
+using QUASADEX.Commands.Event.Indications;
+using QUASADEX.Commands.Event;
+using QUASADEX.Commands.Task.Instructions;
+using QUASADEX.Commands.Task.Parameters;
+using QUASADEX.Commands.Testing.Parameters;
+using QUASADEX.Commands.Licensing.SystemProduct;
+using QUASADEX.Interfaces;
+using Common;
+using Dorleria;
+using local = QUASADEX.Commands.Testing;
+
+namespace QUASADEX.Commands.Testing.Abstract
+	{
+	/// <summary>
+	/// Common base for the testing commands; it declares no members of its own.
+	/// </summary>
+	public abstract class TestCommand
+		{
+		}
+	}

@@ -1,0 +1,16 @@
+using QUASADEX.ComponentModel;
+using QUASADEX.Commands.Testing.Misc;
+using Common;
+using Cf = QUASADEX;
+
+namespace QUASADEX.Commands.Testing.Filters
+	{
+	/// <summary>
+	/// Takes no arguments; the keyword alone selects it.
+	/// </summary>
+	[ SyntaxSpecification ]
+
+	public class TestApplicableFilter : Abstract.TestFilter
+		{
+		}
+	}

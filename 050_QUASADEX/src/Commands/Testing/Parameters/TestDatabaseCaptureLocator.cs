@@ -1,0 +1,21 @@
+using Cf = QUASADEX;
+using Common;
+using QUASADEX.StereoTypes.Storage;
+using QUASADEX.Commands.Testing.Parameters;
+using StorageCommon = QUASADEX.Commands.Storage.Parameters;
+
+namespace QUASADEX.Commands.Testing.Parameters
+	{
+	/// <summary>
+	/// A single database specifier is required.
+	/// </summary>
+	[ SyntaxSpecification (
+		"\r\n" +
+		"        DatabaseSpecifier . Argument = $ .\r\n" +
+		"    ") ]
+
+	public class TestDatabaseCaptureLocator : TestCaptureLocator
+		{
+		public object Argument;
+		}
+	}

@@ -1,0 +1,15 @@
+using Common;
+using QUASADEX.Commands.Event;
+using QUASADEX.Commands.Event.Indications;
+
+namespace QUASADEX.Commands.Testing.Results
+	{
+
+	/// <summary>
+	/// Carries nothing beyond Indication; the type alone marks an indication about test
+	/// preparation.
+	/// </summary>
+	public class TestPrepareIndication : Indication
+		{
+		}
+	}

@@ -1,0 +1,5 @@
+using QUASADEX.Attributes;
+using QUASADEX.Common;
+using QUASADEX.Data.Keys;
+
+namespace QUASADEX.Commands.Trust;

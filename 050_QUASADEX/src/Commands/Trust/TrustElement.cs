@@ -1,0 +1,9 @@
+using QUASADEX.Attributes;
+using QUASADEX.Common;
+using QUASADEX.Data.Keys;
+
+namespace QUASADEX.Commands.Trust;
+
+public abstract class TrustElement
+{
+}

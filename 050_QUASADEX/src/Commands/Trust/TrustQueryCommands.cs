@@ -1,0 +1,3 @@
+using QUASADEX.Attributes;
+
+namespace QUASADEX.Commands.Trust;

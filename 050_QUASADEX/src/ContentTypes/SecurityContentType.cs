@@ -1,0 +1,16 @@
+using Common;
+using QUASADEX.Attributes;
+using QUASADEX;
+using QUASADEX.Interfaces;
+using QUASADEX.Commands;
+using QUASADEX.ContentTypes;
+
+namespace QUASADEX.ContentTypes
+{
+    /// <summary>
+    /// Represents a security-related content type.
+    /// </summary>
+    public abstract class SecurityContentType : ContentType
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using QUASADEX.RuntimeTypes;
+using System;
+using Common;
+
+namespace QUASADEX.Converter.Rules
+{
+    public class ObjectReferenceDereferencingRule : ConversionRule
+    {
+		#region methods
+		protected override object OnApply(QUASADEX.Interfaces.IExecutionContext ec, object argument)
+		{
+			// Dereferencing is left to the shared object reference converter.
+			return CommonConverters.ObjectReferenceConverter.FromObjectReference(ec, argument);			
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,8 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Does not derive from CatalogSearchTraceFlag.
+	/// </summary>
+	public class CatalogSearchObjectTraceFlag
+	{ }
+}

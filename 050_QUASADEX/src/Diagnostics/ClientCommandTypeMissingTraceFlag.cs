@@ -1,0 +1,8 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Does not derive from ClientTraceFlag.
+	/// </summary>
+	public class ClientCommandTypeMissingTraceFlag
+	{ }
+}

@@ -1,0 +1,8 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Has no relation by inheritance to CommonHandlerTraceFlag.
+	/// </summary>
+	public class CommonIISHandlerTraceFlag
+	{ }
+}

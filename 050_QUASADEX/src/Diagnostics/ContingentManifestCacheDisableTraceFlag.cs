@@ -1,0 +1,8 @@
+namespace QUASADEX.Diagnostics
+{
+    /// <summary>
+    /// Disables contingent manifest caching for the environment
+    /// </summary>
+    public class ContingentManifestCacheDisableTraceFlag
+    { }
+}

@@ -1,0 +1,8 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// An empty marker with no base.
+	/// </summary>
+	public class ConverterVerboseErrorTraceFlag
+	{ }
+}

@@ -1,0 +1,12 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Standalone mail manager verbose flag.
+	/// </summary>
+	public class MailManagerVerboseTraceFlag
+	{
+		public MailManagerVerboseTraceFlag()
+		{
+		}
+	}
+}

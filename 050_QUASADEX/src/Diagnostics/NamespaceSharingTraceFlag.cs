@@ -1,0 +1,12 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Standalone namespace sharing flag.
+	/// </summary>
+	public class NamespaceSharingTraceFlag
+	{
+		public NamespaceSharingTraceFlag()
+		{
+		}
+	}
+}

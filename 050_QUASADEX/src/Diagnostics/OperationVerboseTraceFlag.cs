@@ -1,0 +1,12 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Operation verbose tracing, under OperationTraceFlag.
+	/// </summary>
+	public class OperationVerboseTraceFlag : OperationTraceFlag
+	{
+		public OperationVerboseTraceFlag()
+		{
+		}
+	}
+}

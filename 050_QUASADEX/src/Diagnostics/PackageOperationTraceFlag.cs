@@ -1,0 +1,12 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Not derived from PackageTraceFlag.
+	/// </summary>
+	public class PackageOperationTraceFlag
+	{
+		public PackageOperationTraceFlag()
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Standalone platform installer flag.
+	/// </summary>
+	public class PlatformInstallerTraceFlag
+	{
+		public PlatformInstallerTraceFlag()
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Standalone service installer verbose flag.
+	/// </summary>
+	public class ServiceInstallerVerboseTraceFlag
+	{
+		public ServiceInstallerVerboseTraceFlag()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Diagnostics
+{
+	public class SessionConnectorIOTraceFlag
+	{
+		public SessionConnectorIOTraceFlag()
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace QUASADEX.Diagnostics
+{
+	/// <summary>
+	/// Standalone section manager verbose flag.
+	/// </summary>
+	public class StorageStreamSectionManagerVerboseTraceFlag
+	{
+		public StorageStreamSectionManagerVerboseTraceFlag()
+		{
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+using QUASADEX.Interfaces;
+
+namespace QUASADEX.Exceptions
+{
+    /// <summary>
+    /// The inner exception is optional.
+    /// </summary>
+    public class MailRouteUnavailableException : Exception, IGeneralException
+    {
+        /// <exclude/>
+        public MailRouteUnavailableException( string message, Exception inner = null )
+            : base( message, inner )
+        {
+        }
+    }
+}

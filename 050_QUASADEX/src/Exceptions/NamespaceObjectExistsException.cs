@@ -1,0 +1,15 @@
+using System;
+using QUASADEX.Interfaces;
+
+namespace QUASADEX.Exceptions
+{
+    /// <exclude/>
+    public class NamespaceObjectExistsException : Exception, IGeneralException
+    {
+        /// <exclude/>
+        public NamespaceObjectExistsException( string message, Exception inner = null ) : 
+            base( message, inner )
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using QUASADEX.Interfaces;
+
+namespace QUASADEX.Exceptions
+{
+    /// <exclude />
+    public class ServerConfigurationException : Exception, IGeneralException
+    {
+        /// <exclude />
+        public ServerConfigurationException( string message, Exception inner ) :
+            base( message, inner )
+        {
+        }
+    }
+}

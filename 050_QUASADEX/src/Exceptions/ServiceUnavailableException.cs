@@ -1,0 +1,12 @@
+using System;
+
+namespace QUASADEX.Exceptions
+{
+    /// <summary>
+    /// Not marked as a general error. The inner exception is optional and may be left null.
+    /// </summary>
+    public class ServiceUnavailableException : Exception
+    {
+        public ServiceUnavailableException(string message, Exception inner = null) : base(message, inner) { }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+using QUASADEX.Interfaces;
+
+namespace QUASADEX.Exceptions
+{
+    /// <summary>
+    /// Marked as a general error. Both the message and the inner exception are required.
+    /// </summary>
+    public class SessionProcessException : Exception, IGeneralException
+    {
+        public SessionProcessException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}

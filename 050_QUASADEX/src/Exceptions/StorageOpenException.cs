@@ -1,0 +1,12 @@
+using System;
+
+namespace QUASADEX.Exceptions
+{
+    /// <summary>
+    /// Derives from StorageException, so it is caught by storage handlers.
+    /// </summary>
+    public class StorageOpenException : StorageException
+    {
+        public StorageOpenException(string message, Exception inner = null) : base(message, inner) { }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+using QUASADEX.Interfaces;
+
+namespace QUASADEX.Exceptions
+{
+    /// <summary>
+    /// Marked as a general error. The inner exception is optional and may be left null.
+    /// </summary>
+    public class WebSessionRequiredException : Exception, IGeneralException
+    {
+        public WebSessionRequiredException(string message, Exception inner = null) : base(message, inner) { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace QUASADEX.Interfaces.Conversation
+{
+  public class ConversationItemReportParameters
+  {
+    public bool NoWait;
+  }
+}

@@ -1,0 +1,32 @@
+using QUASADEX.Commands;
+using QUASADEX.Commands.Identity;
+using QUASADEX.Commands.Qualification;
+using QUASADEX.Commands.Trust;
+using QUASADEX.Diagnostics;
+using QUASADEX.Identity.Observers;
+using QUASADEX.Exceptions;
+using QUASADEX.Extensions;
+using QUASADEX.Handles;
+using QUASADEX.Interfaces;
+using QUASADEX.Observe;
+using QUASADEX.Security;
+using QUASADEX.StereoTypes;
+using QUASADEX.StereoTypes.Qualifiers;
+using QUASADEX.Trust;
+using Common;
+using Communication.Interfaces;
+using Security;
+using Security.Principals.Statements;
+
+namespace QUASADEX.Identity.Implementation.Manager
+{
+    /// <summary>
+    /// Concrete managers derive from this last layer so that they get every layer.
+    /// </summary>
+    abstract class IdentityManager0Z : IdentityManager07Groups
+    {
+        public IdentityManager0Z(IExecutionTarget et) : base(et)
+        {
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Common;
+using QUASADEX.Commands;
+using QUASADEX.Commands.Digital;
+using QUASADEX.Commands.Identity;
+using QUASADEX.Commands.Publication;
+using QUASADEX.Commands.Publication.Elements;
+using QUASADEX.Converter.CommonConverters;
+using QUASADEX.Extensions;
+using QUASADEX.Identity.Abstract;
+using QUASADEX.Identity.Information;
+using QUASADEX.Interfaces;
+using QUASADEX.Converter.Identity;
+using QUASADEX.Kernel;
+using QUASADEX.Operations.Search;
+using QUASADEX.Security.Credentials.Storage;
+using QUASADEX.StereoTypes;
+using QUASADEX.StereoTypes.Information;
+using QUASADEX.Trust;
+using QUASADEX.Trust.Statements;
+using Security.Principal;
+
+namespace QUASADEX.Identity.Information
+{
+    /// <summary>
+    /// Single creation point for information entries.
+    /// </summary>
+    internal class InformationEntryFactory
+    {
+        public static InformationEntry Create(InformationKey key)
+        {
+            return new InformationEntry(key);
+        }
+    }
+}

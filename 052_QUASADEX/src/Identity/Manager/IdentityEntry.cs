@@ -1,0 +1,35 @@
+using System.Diagnostics.Contracts;
+
+using QUASADEX.Commands;
+using QUASADEX.Commands.Security;
+using QUASADEX.Common;
+using QUASADEX.Diagnostics;
+using QUASADEX.Extensions;
+using QUASADEX.Identity.Abstract;
+using QUASADEX.Identity.Implementation.IdentityEntry;
+using QUASADEX.Interfaces;
+using QUASADEX.Serialization.Common;
+using QUASADEX.Serialization.DataTypes;
+using QUASADEX.Serialization.Representations.HTML;
+using QUASADEX.Serialization.Representations.XML;
+using QUASADEX.Security.Certificates;
+using QUASADEX.Trust;
+
+using Security;
+using Common;
+
+namespace QUASADEX.Identity.Manager
+{
+    /// <summary>
+    /// Parent is fixed at construction and cannot change for the entry's lifetime.
+    /// </summary>
+    internal abstract class IdentityEntry : IdentityEntry0Z
+    {
+        protected override IIdentityManagerToEntry Parent { get; }
+
+        protected IdentityEntry(IIdentityManagerToEntry parent)
+        {
+            Parent = parent;
+        }
+    }
+}

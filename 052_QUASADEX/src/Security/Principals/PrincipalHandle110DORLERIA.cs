@@ -1,0 +1,35 @@
+using DORLERIA.Framework;
+using DORLERIA.Interfaces;
+using DORLERIA.Types;
+using DORLERIA.Services.Domains;
+using DORLERIA.Services.Native;
+using DORLERIA.Services.Manifests;
+using DORLERIA.Enumerations;
+using DORLERIA.Integration;
+using DORLERIA.Types.Core;
+using DORLERIA.Types.Packages;
+using Common.Extensions;
+using Common.Logging;
+using QUASADEX.History;
+using QUASADEX.Interfaces;
+using QUASADEX.Packaging.Archive;
+using QUASADEX.Utilities;
+using Zentity.Library;
+using Zentity.Platform;
+using Common;
+using System.Security.AccessControl;
+using System.Security.Principal;
+
+namespace QUASADEX.Security.Principals
+{
+    /// <summary>
+    /// Empty layer that only adds IChangeSetAuthor to the principal hierarchy.
+    /// </summary>
+    public abstract class PrincipalHandle110DORLERIA : PrincipalHandle0Z0, IChangeSetAuthor
+    {
+        public PrincipalHandle110DORLERIA(IExecutionTarget target) : base(target)
+        {
+            return;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using QUASADEX.Interfaces;
+
+namespace QUASADEX.Trust
+{
+	internal partial class TrustCollectionQualificationContext : ITrustQualificationContext
+	{
+		private readonly ITrustCollection		_collection;
+		public string DomainName { get; }
+		/// <summary>
+		/// Always zero, so every qualification with this context counts as top level for logging.
+		/// </summary>
+		public int NestingDepth { get { return 0; } }
+		public TrustCollectionQualificationContext(TrustCollection collection)
+		{
+			_collection					= collection;
+		}
+	}
+}

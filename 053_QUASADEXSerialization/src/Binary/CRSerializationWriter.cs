@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using QUASADEX.RuntimeTypes;
+using Enumerator;
+
+namespace QUASADEX.Serialization.Binary
+{
+    /// <summary>
+    /// Writes each non-default element as its tag followed by the value, in tag order, then the end
+    /// tag 0.
+    /// </summary>
+    static class CRSerializationWriter
+    {
+        public static void Write(object o, SerializationDescriptor desc, ISerializationWriter writer)
+        {
+            foreach (var e in desc.Elements)
+            {
+                var v = e.GetValue(o);
+                // Null and default values are omitted; on reading they keep whatever the
+                // constructor set, which may differ from the default.
+                if (IsNullOrDefaultValue(v)) continue;
+                var type = v.GetType();
+                if (type != e.ElementType)
+                {
+                    if (! e.ElementType.IsAssignableFrom(type))
+                    {
+                        // Only logged; the value is still written with its own type.
+                        Common.Log.Warning("R3566-05: CR serializer element value-type mismatch [" + desc.ContainerType + "].");
+                    }
+                }
+                writer.WriteNumber(e.Index);
+                writer.WriteObject(v);
+            }
+
+            writer.WriteNumber(0);
+        }
+
+        static private bool IsNullOrDefaultValue(object o)
+        {
+            if (o == null) return true;
+            if (o.GetType().IsValueType)
+            {
+                // Compared with a fresh boxed default, e.g. 0 for int or Guid.Empty, so such
+                // values are never written.
+                var dv = Activator.CreateInstance(o.GetType());
+                return o.Equals(dv);
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.ParserFramework.Actions {
+	/// <summary>
+	/// Base type for reduced nodes that stand as whole statements rather than values.
+	/// </summary>
+	internal abstract class Statement : RuleActionSyntax {
+	}
+}

@@ -1,0 +1,12 @@
+namespace Common.ParserFramework.Parsing
+{
+    /// <summary>
+    /// Common base for reduction rules used while parsing class syntax.
+    /// </summary>
+    internal abstract class ParsingReductionRule : ReductionRule
+    {
+        protected ParsingReductionRule()
+        {
+        }
+    }
+}

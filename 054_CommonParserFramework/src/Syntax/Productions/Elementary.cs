@@ -1,0 +1,9 @@
+namespace Common.ParserFramework.Syntax.Productions
+{
+	/// <summary>
+	/// Provides the infrastructure for elementary productions.
+	/// </summary>
+	abstract class Elementary : Production
+	{
+	}
+}

@@ -1,0 +1,19 @@
+namespace BRIVOTEC.Components.SocketProxy.Events
+{
+    #region using
+
+    using BRIVOTEC.Components.SocketProxy.Abstract;
+    using System;
+    using Abstract;
+
+    #endregion
+
+    internal class SocketWriteCompleteEvent:
+        SocketProxyTransferEvent
+    {
+        public SocketWriteCompleteEvent(SocketProxyContext context, IAsyncResult ar)
+            : base(context, ar)
+        {
+        }
+    }
+}

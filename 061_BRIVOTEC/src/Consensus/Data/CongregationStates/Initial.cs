@@ -1,0 +1,20 @@
+using BRIVOTEC.Consensus.Abstract;
+using BRIVOTEC.Consensus.Diagnostics;
+using BRIVOTEC.Consensus.Exceptions;
+using BRIVOTEC.Consensus.Factory;
+using BRIVOTEC.Consensus.Messages;
+using BRIVOTEC.Consensus.Model;
+using BRIVOTEC.Consensus.Tasks;
+
+namespace BRIVOTEC.Consensus.Data.CongregationStates
+{
+    /// <summary>
+    /// Starting congregation state; it has no data.
+    /// </summary>
+    internal class Initial : CongregationState
+    {
+        public Initial()
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using BRIVOTEC.Sanitation;
+using BRIVOTEC.Serialization;
+
+namespace BRIVOTEC.Consensus.Data
+{
+    /// <summary>
+    /// Replication reply; RID and ConsensusKey match it to a request.
+    /// </summary>
+    public class ConsensusReplicationResult
+    {
+        public int Status;
+        public byte[] ConsensusKey;
+        public int NumberOfRecords;
+        public int RID;
+
+        public ConsensusReplicationResult()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+
+namespace BRIVOTEC.Consensus.Exceptions
+{
+    internal class DatabaseAccessorException : Exception
+    {
+        public DatabaseAccessorException(String message, Exception inner)
+            : base(message, inner) { }
+    }
+}

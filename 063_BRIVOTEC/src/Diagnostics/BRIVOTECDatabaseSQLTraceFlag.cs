@@ -1,0 +1,6 @@
+namespace BRIVOTEC.Diagnostics
+{
+    public class BRIVOTECDatabaseSQLTraceFlag
+    {
+    }
+}

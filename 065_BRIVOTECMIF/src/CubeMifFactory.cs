@@ -1,0 +1,9 @@
+namespace BRIVOTEC.MIF
+{
+    /// <summary>
+    /// Static class with no members.
+    /// </summary>
+    public static class CubeMifFactory
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace BRIVOTEC.Diagnostics
+{
+    /// <summary>
+    /// Tracing switch for the state of consensus nodes; adds no members of its own.
+    /// </summary>
+    public class ConsensusNodeStateTraceFlag : ConsensusNodeTraceFlag
+    {
+        public ConsensusNodeStateTraceFlag()
+        {
+        }
+    }
+}

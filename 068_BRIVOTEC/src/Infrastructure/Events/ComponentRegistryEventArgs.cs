@@ -1,0 +1,18 @@
+using System;
+
+namespace BRIVOTEC.Infrastructure.Events
+{
+    /// <summary>
+    /// Tells registry listeners whether a component was added to or removed from the
+    /// ComponentRegistry.
+    /// </summary>
+    public enum ComponentRegistryEventCode
+    {
+        Added,
+        Removed,
+    }
+    /// <summary>
+    /// Handler for events related only to the ComponentRegistry.
+    /// </summary>
+    public delegate void ComponentRegistryEventHandler(Object sender, ComponentRegistryEventArgs args);
+}

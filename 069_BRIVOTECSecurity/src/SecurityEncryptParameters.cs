@@ -1,0 +1,9 @@
+namespace BRIVOTEC.Security
+{
+    /// <summary>
+    /// Provides arguments for providing a handshake.
+    /// </summary>
+    public class SecurityEncryptParameters
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DRATAVEL.Replication.Data
+{
+    /// <summary>
+    /// Carries no fields of its own.
+    /// </summary>
+    public class CertificateReplicationRecord : ReplicationRecord
+    {
+    }
+}

@@ -1,0 +1,56 @@
+using BRIVOTEC.Network;
+using BRIVOTEC.Consensus.Client.Operations;
+using BRIVOTEC.Consensus.Operations;
+using BRIVOTEC.Network.Abstract;
+using BRIVOTEC.Network.TCP;
+using System.Threading.Tasks;
+using DRATAVEL.Data;
+using System.Linq;
+using QUASADEX.Data.Converter;
+using QUASADEX.Data;
+using System;
+
+namespace CUBE4744.Monitoring
+{
+    internal class NodeStatusEntry
+    {
+        Lazy<Task<StatusResponse>> _status;
+
+
+
+        public NetworkAddress Address { get; }
+
+        public NodeStatusCollection Parent { get; }
+
+        public Task<StatusResponse> Status => _status.Value;
+
+
+
+        public NodeStatusEntry(NodeStatusCollection parent, NetworkAddress address) : base()
+        {
+            this.Parent = parent;
+            this.Address = address;
+            InvalidateStatus();
+        }
+
+
+
+        private void InvalidateStatus()
+        {
+            _status = new Lazy<Task<StatusResponse>>(ValidateStatus);
+        }
+
+        private async Task<StatusResponse> ValidateStatus()
+        {
+            StatusOperation status = new StatusOperation();
+
+            status.Destination = Address;
+
+            await Parent.Viewer.Execute(status);
+
+            var result = status.Responses.FirstOrDefault();
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Security.ECIC
+{
+public abstract class CertificateState {   }
+}

@@ -1,0 +1,18 @@
+using System;
+using Serialization;
+using Security;
+using Security.Identifiers;
+
+namespace Security.Exceptions
+{
+    public class CertificateTrustException: Exception
+    {
+        public CertificateTrustException() : base() { }
+        public CertificateTrustException(String message): base(message) { }
+    }
+    
+    public class CertificateFormatException : Exception
+    {
+        public CertificateFormatException(String message): base(message) { }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Security.Interfaces.Certificates
+{
+    public enum CertificateDisposition
+    {
+        initial,
+        invalid,
+        accept,
+        ready,
+        unspecified
+    }
+}

@@ -1,0 +1,10 @@
+using Security;
+
+namespace Security.Interfaces.Certificates
+{
+    public interface ICertificateChain
+    {
+        int ChainLength { get; }
+        Key[] GetChainKeys();
+    }
+}

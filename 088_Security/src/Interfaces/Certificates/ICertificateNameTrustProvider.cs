@@ -1,0 +1,9 @@
+using Security;
+
+namespace Security.Interfaces.Certificates
+{
+    public interface ICertificateNameTrustProvider
+    {
+        bool IsTrustedName(ICertificate certificate, Key[] keychain);
+    }
+}

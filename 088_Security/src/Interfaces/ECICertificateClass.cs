@@ -1,0 +1,9 @@
+namespace Security.Interfaces
+{
+	public enum ECICertificateClass
+	{
+		unspecified,
+		device,
+		primary
+	}
+}

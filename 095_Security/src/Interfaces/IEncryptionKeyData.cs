@@ -1,0 +1,10 @@
+namespace Security.Interfaces
+{
+    public interface IEncryptionKeyData
+    {
+        /// <summary>
+        /// Returns the raw symmetric key bytes.
+        /// </summary>
+        byte[] GetSymmetricKey();
+    }
+}

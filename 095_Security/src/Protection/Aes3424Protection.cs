@@ -1,0 +1,254 @@
+using Common;
+using Security.Exceptions;
+using Security.Interfaces;
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace Security.Protection
+{
+    public class Aes3424Protection :
+        ProtectionBase,
+        IProtocolProtection
+    {
+        private byte[] _iv;
+        private byte[] _key;
+        private Lazy<Aes> _ecb;
+        private Lazy<Aes> _cbc;
+
+        #region Property interface...
+
+        /// <summary>
+        /// Returns the ratio of the protection method block size and one octet (byte).
+        /// </summary>
+        public override int BlockSize => 0x10;
+
+        /// <summary>
+        /// Returns the ratio of the protection method key size and one octet (byte).
+        /// </summary>
+        public override int KeyLength => 0x10;
+
+        protected Aes ECB => _ecb.Value;
+
+        protected Aes CBC => _cbc.Value;
+
+        #endregion Property interface...
+
+        #region Virtual Constructors & Destructors...
+
+        /// <summary>
+        /// Initializes a new instance of the Aes3424Protection class.
+        /// </summary>
+        public Aes3424Protection()
+        {
+            this.Reset();
+        }
+
+        #endregion Virtual Constructors & Destructors...
+
+        #region Methods - overrides
+
+        /// <summary>
+        /// Supports debugging at runtime providing descriptive information about protocol.
+        /// </summary>
+        /// <returns>
+        /// The string that identifies the protection type and its key.
+        /// </returns>
+        public override string ToString()
+        {
+            return $"{GetType().Name}({DigestFormatter.To7String(_key)})";
+        }
+
+        #endregion Methods - overrides
+
+        #region Methods
+
+        private void Trace(string message)
+        {
+            Log.Debug("[{0,-30}] {1}", this, message);
+        }
+
+        private void Reset()
+        {
+            _ecb = new Lazy<Aes>(CreateECB);
+            _cbc = new Lazy<Aes>(CreateCBC);
+        }
+
+        private void EnsureKey()
+        {
+            if (_key == null)
+            {
+                throw new ProtectionException($"E3056-02: protection [{this}] key required.");
+            }
+        }
+
+        public void SetIV(byte[] iv)
+        {
+            _iv = iv;
+        }
+
+        public void SetKey(object key)
+        {
+            var bytes = this.GetKeyFromArgument(key);
+
+            // derive 16 bytes key for AES-128
+            //
+            if (16 < bytes.Length)
+            {
+                bytes = bytes.Extract(0, 16);
+            }
+
+            if (_cbc.IsValueCreated || _ecb.IsValueCreated)
+            {
+                throw new InvalidOperationException($"E3224-16: key-material already assigned.");
+            }
+
+            _key = bytes;
+
+            this.Reset();
+        }
+
+        private Aes CreateCBC()
+        {
+            this.EnsureKey();
+
+            Aes aes = Aes.Create();
+
+            aes.Mode = CipherMode.CBC;
+            aes.Padding = PaddingMode.PKCS7;
+
+            return aes;
+        }
+
+        private Aes CreateECB()
+        {
+            this.EnsureKey();
+
+            Aes aes = Aes.Create();
+
+            aes.Mode = CipherMode.ECB;
+            aes.Padding = PaddingMode.None;
+            aes.Key = _key;
+
+            return aes;
+        }
+
+        public byte[] EncryptBlock(byte[] counter)
+        {
+            using (var enc = this.ECB.CreateEncryptor())
+            {
+                return enc.TransformFinalBlock(counter, 0, counter.Length);
+            }
+        }
+
+        public byte[] DecryptBlock(byte[] counter)
+        {
+            using (var enc = this.ECB.CreateDecryptor())
+            {
+                return enc.TransformFinalBlock(counter, 0, counter.Length);
+            }
+        }
+
+        public byte[] Protect(byte[] plain)
+        {
+            byte[] result;
+            var nonce = _iv ?? this.GenerateRandomIV();
+
+            var sec = this.DeriveAuthenticationSecret(nonce);
+            var mac = this.ComputeAuthenticationTag(sec, plain);
+
+            using (var stor = new MemoryStream() as Stream)
+            {
+                using (var enc = this.CBC.CreateEncryptor(_key, nonce))
+                using (var crs = new CryptoStream(stor as Stream, enc, CryptoStreamMode.Write))
+                {
+                    // produce header fields:
+                    // E(KEY,Nonce)
+                    stor.Write(nonce);
+
+                    // produce encrypted payload
+                    crs.Write(plain, 0, plain.Length);
+
+                    // produce encrypted hash
+                    crs.Write(mac);
+                }
+
+                result = (stor as MemoryStream).ToArray();
+            }
+            _iv = null;
+
+            return result;
+        }
+
+        private byte[] ComputeAuthenticationTag(byte[] authsecret, byte[] plain)
+        {
+            byte[] result;
+
+            using (var stor = new MemoryStream() as Stream)
+            using (var dec = CBC.CreateEncryptor(_key, authsecret))
+            using (var crs = new CryptoStream(stor, dec, CryptoStreamMode.Write))
+            {
+                // produce encrypted payload
+                crs.Write(plain, 0, plain.Length);
+                crs.FlushFinalBlock();
+
+                // read mac
+                result = new byte[BlockSize];
+
+                (stor as MemoryStream).Position = stor.Length - BlockSize;
+                (stor as MemoryStream).Read(result, 0, result.Length);
+            }
+            return result;
+        }
+
+        public byte[] UnProtect(byte[] enciphered)
+        {
+            byte[] result;
+
+            var nonce = enciphered.Extract(0, 0x10);
+            var secret = this.DeriveAuthenticationSecret(nonce);
+
+            // decrypt payload
+            using (var stor = new MemoryStream() as Stream)
+            using (var dec = CBC.CreateDecryptor(_key, nonce))
+            using (var crs = new CryptoStream(stor, dec, CryptoStreamMode.Write))
+            {
+                //
+                // produce decrypted payload
+                //
+                crs.Write(enciphered, 16, enciphered.Length - 16);
+                crs.FlushFinalBlock();
+
+                // read auth-tag from last 16 octets
+                var expected = new byte[0x10];
+                (stor as MemoryStream).Position = stor.Length - 16;
+                (stor as MemoryStream).Read(expected, 0, BlockSize);
+
+                //
+                // remove auth-tag from stream
+                //
+                (stor as MemoryStream).SetLength(stor.Length - 16);
+
+                //
+                // validate auth-tag...
+                //
+                var computed = ComputeAuthenticationTag(secret, (stor as MemoryStream).ToArray());
+
+                if (0 != ByteArrayComparer.CompareS(expected, computed))
+                {
+                    throw new ProtectionException("E3056-01: protection authentication-tag mismatch.");
+                }
+
+                result = (stor as MemoryStream).ToArray();
+            }
+            return result;
+        }
+
+        private byte[] DeriveAuthenticationSecret(byte[] iv)
+        {
+            return EncryptBlock(iv);
+        }
+
+        #endregion Methods
+    }
+}

@@ -1,0 +1,42 @@
+using Common;
+
+namespace Security.X509.Extensions
+{
+    /// <summary>
+    /// Keeps the raw bytes of an extension this library cannot decode, so it can be written back
+    /// unchanged.
+    /// </summary>
+    class UnknownExtension : ExtensionBase
+    {
+        Serialization.BER.ObjectIdentifier _oid;
+        byte[] _rawdata;
+
+        public override Serialization.BER.ObjectIdentifier ID
+        {
+            get
+            {
+                return _oid;
+            }
+        }
+
+        public UnknownExtension(Serialization.BER.ObjectIdentifier oid, byte[] rawdata)
+        {
+            _oid = oid;
+            _rawdata = rawdata;
+        }
+        
+        public override byte[] RawData
+        {
+            get
+            {
+                return _rawdata;
+            }
+            
+            // Readonly - since we cannot create new values for such a class.
+            set
+            {
+
+            }
+        }
+    }
+}

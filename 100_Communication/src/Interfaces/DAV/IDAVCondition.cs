@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using Communication.Server.DAV;
+using Communication.Server.DAV.Data;
+
+using operation = System.String;
+
+namespace Communication.Interfaces.DAV
+{
+	/// <summary>
+	/// Yields the lock tokens a request condition names, for QueryLock to match.
+	/// </summary>
+	public interface IDAVCondition
+	{
+		IEnumerable<string> GetLockTokens();
+	}
+}

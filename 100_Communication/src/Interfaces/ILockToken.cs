@@ -1,0 +1,10 @@
+namespace Communication.Interfaces
+{
+    /// <summary>
+    /// Key is the value an UNLOCK request must send back in its Lock-Token header.
+    /// </summary>
+    public interface ILockToken
+    {
+        string Key { get;  }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Communication.Server.DIGID
+{
+    internal class AcceptorLocatorParser
+    {
+    }
+}

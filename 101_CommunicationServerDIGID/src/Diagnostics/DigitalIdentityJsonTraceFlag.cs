@@ -1,0 +1,9 @@
+namespace Communication.Server.DIGID.Diagnostics
+{
+    /// <summary>
+    /// Trace category for DIGID JSON content.
+    /// </summary>
+    public class DigitalIdentityJsonTraceFlag
+    {
+    }
+}

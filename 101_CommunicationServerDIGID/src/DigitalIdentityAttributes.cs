@@ -1,0 +1,35 @@
+using Common;
+using QUASADEX;
+using Communication.Server.DIGID.Commands;
+using Communication.Server.DIGID.Messages;
+using Security.OAuth;
+using Security.Principal;
+using File = System.IO.File;
+using Security.Passwords;
+using System.IO;
+using Communication.Interfaces;
+using QUASADEX.Handles;
+using QUASADEX.Principal;
+using Communication.Client.DIGID;
+using Newtonsoft.Json;
+using QUASADEX.Context;
+using QUASADEX.Commands;
+using System.Security.Cryptography.X509Certificates;
+using Security.Keystore;
+using Security.Keyhandle;
+using Security.Interfaces.Passwords;
+using Security.Challenges;
+using Syntax.Ber;
+
+namespace Communication.Server.DIGID
+{
+	/// <summary>
+	/// Attribute names used as string keys. Changing a value breaks lookups of data already stored
+	/// under the old name.
+	/// </summary>
+	static class DigitalIdentityAttributes
+	{
+		public const string AcceptCommonProviderDelegation = "quasadex:openid:AcceptCommonProviderDelegation";
+		public const string InviterDisplayPanel = "quasadex:digid:InviterDisplayPanel";
+	}
+}

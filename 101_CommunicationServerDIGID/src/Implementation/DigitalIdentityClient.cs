@@ -1,0 +1,3 @@
+namespace Communication.Server.DIGID.Implementation
+{
+}

@@ -1,0 +1,47 @@
+using Common;
+using Communication.Server.FrontendProxy.Abstract;
+using Communication.Server.FrontendProxy.TCP;
+using System;
+
+namespace Communication.Server.FrontendProxy.Implementation
+{
+    public abstract class FrontendProxy04Protocols : FrontendProxy03Sessions
+    {
+        protected override IProxyProtocol ParseProtocol(object argument)
+        {
+            // Loops so a string becomes a protocol object and is then checked again as
+            // IProxyProtocol.
+            while (true)
+            {
+                if (argument is IProxyProtocol p)
+                {
+                    return p;
+                }
+                else if (argument is string s)
+                {
+                    argument = ParseProtocolString(s);
+                }
+                else
+                    throw new ArgumentException($"E2491-18: FP protocol argument [{argument}] was not accepted.");
+            }
+        }
+
+        protected override IProxyProtocol ParseProtocolString(string argument)
+        {
+            // A null argument throws NullReferenceException here, not the NotSupportedException
+            // below.
+            switch (argument.ToLower())
+            {
+                case "tcp":
+                    return new FpTcpFactory();
+
+                // The "udp" value also gives the TCP factory.
+                case "udp":
+                    return new FpTcpFactory();
+
+                default:
+                    throw new NotSupportedException($"E2491-18: FP proxy [{this}] protocol argument {argument.Quote()} was not accepted.");
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Web;
+
+namespace Communication.Interfaces.HTTP
+{
+	public interface IHttpContextSecurity
+	{
+		object SecurityContext { get; }
+	}
+}

@@ -1,0 +1,12 @@
+namespace Communication.Interfaces
+{
+	public interface IWebHandlerWithSessionSupport
+	{
+		void SetSessionManager(ISessionManager manager);
+	}
+
+	public interface IWebHandlerClone
+	{
+		object Clone();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Communication.Interfaces
+{
+	public interface IWebHandler
+	{
+		string			Prefix			{ get; set; }
+	}
+}

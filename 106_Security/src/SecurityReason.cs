@@ -1,0 +1,12 @@
+namespace Security
+{
+    /// <summary>
+    /// Abstract base with no members.
+    /// </summary>
+    public abstract class SecurityReason
+    {
+        protected SecurityReason()
+        {
+        }
+    }
+}

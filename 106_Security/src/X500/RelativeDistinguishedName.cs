@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Security.X500
+{
+	public class RelativeDistinguishedName : List<AttributeTypeAndValue>
+	{
+	}
+}
