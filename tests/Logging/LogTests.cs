@@ -1,0 +1,67 @@
+using Common;
+using Common.Logging;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.Logging;
+
+public class LogTests
+{
+    private class CollectingFollower : ILogFollower
+    {
+        public readonly List<ILogMessage> Messages = new();
+        public void Submit(ILogMessage message, LogMessageSubmitOptions options) => Messages.Add(message);
+    }
+
+    [Fact]
+    public void SubmittedMessageReachesEveryFollowerAboveTheMinimumSeverity()
+    {
+        var first = new CollectingFollower();
+        var second = new CollectingFollower();
+        LogContext.Default.AddFollower(first);
+        LogContext.Default.AddFollower(second);
+        LogContext.Default.AddFollower(first);
+
+        Log.CreateWarning().WithHeader("W0001-01: item {0} failed:", 7).WithData("detail", null).WithExceptionData(new InvalidOperationException("broken")).Submit();
+        Log.Trace("below the minimum severity");
+
+        var message = Assert.Single(first.Messages, m => m.Header.StartsWith("W0001-01"));
+        Assert.Contains(message, second.Messages);
+        Assert.Equal("W0001-01: item 7 failed:", message.Header);
+        Assert.Equal(LogSeverity.Warning, message.Severity);
+        Assert.Equal("detail", message.Body[0].Content);
+        Assert.Contains("broken", (string)message.Body[1].Content);
+        Assert.False(string.IsNullOrEmpty(message.Application));
+        Assert.DoesNotContain(first.Messages, m => m.Header == "below the minimum severity");
+    }
+
+    [Fact]
+    public void FollowersPrintInTheDefaultFormat()
+    {
+        var file = Path.GetTempFileName();
+        var console = new StringWriter();
+        var stdout = Console.Out;
+        Console.SetOut(console);
+        try
+        {
+            LogContext.Default.AddFollower(new LocalFileLogWriter(file));
+            LogContext.Default.AddFollower(new ConsoleLogFollower());
+            Log.CreateInformation().WithHeader("M0001-02: first {{braces}} {0}", "line").WithData("two\nlines").Submit();
+            Log.DefaultFormat = LogPrinterFormat.Parsable;
+            Log.CreateError().WithHeader("E0001-03: tab\there").WithData("two\nlines").Submit();
+        }
+        finally
+        {
+            Log.DefaultFormat = LogPrinterFormat.Compact;
+            Console.SetOut(stdout);
+        }
+
+        var lines = File.ReadAllLines(file);
+        Assert.Equal(4, lines.Length);
+        Assert.EndsWith("Information M0001-02: first {braces} line", lines[0]);
+        Assert.Equal(new[] { "    two", "    lines" }, lines.Skip(1).Take(2));
+        Assert.StartsWith(DateTime.Now.ToString("yyyy-MM-dd"), lines[3]);
+        Assert.EndsWith("\tE0001-03: tab\\there\ttwo\\nlines", lines[3]);
+        Assert.Contains("M0001-02: first {braces} line", console.ToString());
+        File.Delete(file);
+    }
+}
