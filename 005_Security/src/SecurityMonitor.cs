@@ -27,7 +27,7 @@ namespace Security
 			if (Verbose)
 			{
 				// Denials log at Screeching so they stand out from grants.
-				Log.Create(granted ? LogSeverity.Information : LogSeverity.Screeching)
+				Log.Create(granted ? LogSeverity.Information : LogSeverity.Warning)
 					.WithHeader("M4914-08: {0,-10} {1,-30} {2} {3}", component, username, privilege, granted ? "granted" : "denied")
 					.WithStackTrace()
 					.Submit();

@@ -278,7 +278,7 @@ namespace DORLERIA.Security
                     var chain = builder.CertificateChain;
                     // This reads _assertions without taking _syncroot, so it can run alongside
                     // SetAccept on another thread.
-                    Parent.Trace(Parent.Verbose, LogSeverity.Info,
+                    Parent.Trace(Parent.Verbose, LogSeverity.Information,
                         $"M5030-06: certificate {chain[0].Subject.Quote()} ({CertHash.ToHex()}) " +
                         $"accepted:",  chain.ToDebugString(),
                         _assertions.Select(a=>a.Key.ToString()+" ("+a.Value.Origin.ToString()+")").ToSeparatorList("\n"));
@@ -524,7 +524,7 @@ namespace DORLERIA.Security
                 accept);
             if (result)
             {
-                Trace(Verbose, LogSeverity.Passed, $"M5258-24: certificate {certhash.ToHex()} set accept.");
+                Trace(Verbose, LogSeverity.Success, $"M5258-24: certificate {certhash.ToHex()} set accept.");
             }
         }
 

@@ -253,7 +253,7 @@ namespace DORLERIA.Security
                     else
                     {
                         // With a constant false condition this trace never emits.
-                        Trace(false, LogSeverity.Detail,
+                        Trace(false, LogSeverity.Verbose,
                             $"W5003-11: issuer {TruncateNameForTrace(issuername.Name).Quote()} not found in key-store " +
                             $"({namevalue.ToString()}, {location.ToString()}).");
                     }

@@ -352,7 +352,7 @@ namespace DORLERIA.Security
                 if (iex != null)
                 {
                     if (this.ShowWarnings)
-                        Log.Create(LogSeverity.CriticalIssue).WithHeader("[" + this.ToString().PadRight(30) + "] E5073-16: PFX credential open failed: " + iex.Message).WithData(certchain).WithExceptionData(iex).Submit();
+                        Log.Create(LogSeverity.Error).WithHeader("[" + this.ToString().PadRight(30) + "] E5073-16: PFX credential open failed: " + iex.Message).WithData(certchain).WithExceptionData(iex).Submit();
                 }
                 else if (this.ShowVerbose)
                     Log.Create(LogSeverity.Debug).WithHeader("[" + this.ToString().PadRight(30) + "] Q5073-10: PFX credential " + name + " open [" + cred + "]:").WithData(certchain).WithData(cred?.ToDebugString()).WithStackTrace().Submit();

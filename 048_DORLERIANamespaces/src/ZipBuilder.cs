@@ -53,7 +53,7 @@ namespace DORLERIA.Namespaces
                         if (c.Change.IsFile())
                         {
                             var path = c.Path.ToPath();
-                            Trace(Verbose, LogSeverity.debug, $"M4833-17: ZIP builder including {path.Quote()} ...");
+                            Trace(Verbose, LogSeverity.Debug, $"M4833-17: ZIP builder including {path.Quote()} ...");
                             var archiveEntry = archive.CreateEntry(path);
                             using (var source = DORLERIAStreamFactory.OpenFile(c.Change))
                             using (var destinationStream = archiveEntry.Open())

@@ -371,7 +371,7 @@ namespace BRIVOTEC.MIF
             bool result;
             var analyzer = new MIQueryAnalyzer(e.Query);
 
-            Trace(Verbose, LogSeverity.debug, "R5177-03: CUBE/MI client query " + analyzer.Path.Quote() + " dispatch ...");
+            Trace(Verbose, LogSeverity.Debug, "R5177-03: CUBE/MI client query " + analyzer.Path.Quote() + " dispatch ...");
             // An empty path returns the client itself and its one collection, "Sources".
             if (0 == analyzer.NumberOfSegments)
             {

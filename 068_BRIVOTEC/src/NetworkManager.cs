@@ -26,7 +26,7 @@ namespace BRIVOTEC
             var sdif = new LocalNetworkAdapter();
             sdif.Bind(hostep, BindAction.Connect);
             sdif.RoutingChange += (sender, args) => {
-                Trace(true, Common.LogSeverity.ALERT, "M4867-08: routing change !!");
+                Trace(true, Common.LogSeverity.Highlight, "M4867-08: routing change !!");
                 signal.SetResult(sdif);
             };
             sdif.Start();

@@ -84,7 +84,7 @@ namespace BRIVOTEC.Utilities
         [Conditional("VERBOSE")]
         protected void Trace(string message)
         {
-            Common.Log.Create(Common.LogSeverity.Info)
+            Common.Log.Create(Common.LogSeverity.Information)
                 .WithHeader("[{0,-30}] {1}", "EchoStress", message)
                 .Submit();
         }

@@ -579,7 +579,7 @@ namespace DRATAVEL
 
                 this.Trace(
                     this.ShowValidation,
-                    LogSeverity.IntroductionSensitive,
+                    LogSeverity.Information,
                     $"M4830-05: using repository certificate {security.UserName.Quote()} ({security.KeyIdentifier.To20String()}):",
                     security.CertificateIdentifier,
                     security.ToDebugString());
@@ -1070,7 +1070,7 @@ namespace DRATAVEL
             {
                 this.Trace(
                     this.ShowValidation,
-                    LogSeverity.IntroductionSensitive,
+                    LogSeverity.Information,
                     $"M4630-08: using server certificate {certificate.Subject.Quote()} digest {certificate.GetCertHashString()}.");
             }
             else
@@ -1624,7 +1624,7 @@ namespace DRATAVEL
             {
                 using (var reader = new StreamReader(stream))
                 {
-                    Log.Create(LogSeverity.Acknowledgment)
+                    Log.Create(LogSeverity.Information)
                         .WithHeader(reader.ReadToEnd())
                         .Submit();
                 }

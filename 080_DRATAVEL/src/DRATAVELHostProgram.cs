@@ -1599,7 +1599,7 @@ namespace DRATAVEL {
 			using (var resource = GetType().Assembly.GetResourceStream("cuho-help.txt"))
 			using (var reader = new StreamReader(resource))
 			{
-				Log.Create(LogSeverity.Text).WithHeader(reader.ReadToEnd()).Submit();
+				Log.Create(LogSeverity.Information).WithHeader(reader.ReadToEnd()).Submit();
 			}
 		}
 

@@ -158,7 +158,7 @@ namespace Security.P5191
 			base.OnEnterState(snew);
 			if (snew is Completed)
 			{
-				Trace(false, LogSeverity.audit,
+				Trace(false, LogSeverity.Information,
 					$"M5191-16: authentication protocol successfully established shared secret {DigestFormatter.To20String(S.ID)}.");
 			}
 		}

@@ -105,7 +105,7 @@ namespace Security.P5191
 					o.EncodedCredential = cx509.RawData;
 					break;
 				case AsymmetricAlgorithm ask:
-					Log.Create(LogSeverity.warning)
+					Log.Create(LogSeverity.Warning)
 						.WithHeader($"Q5249-17: DEPRECATED: using non X.509 credential [{ask}]")
 						.WithStackTrace()
 						.Submit();

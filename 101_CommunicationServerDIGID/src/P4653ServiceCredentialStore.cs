@@ -20,7 +20,7 @@ namespace Communication.Server.DIGID
         {
             if (ShowSQL)
             {
-                Log.Create(LogSeverity.Debug2)
+                Log.Create(LogSeverity.Debug)
                     .WithHeader($"M4680-12: SQL procedure [{db.Command.CommandText}]{(null == suffix ? null : " " + suffix)}:")
                     .WithData(db.ToDebugString())
                 .Submit();

@@ -35,7 +35,7 @@ namespace Security
             {
                 // A denial is logged at Error severity and a grant at Info. Both carry a stack
                 // trace so the caller of the check can be seen.
-                Log.Create(granted ? LogSeverity.Info : LogSeverity.Error).WithHeader("M4914-08: {0,-10} {1,-30} {2} {3}", component, username, privilege, granted ? "granted" : "denied").WithStackTrace().Submit();
+                Log.Create(granted ? LogSeverity.Information : LogSeverity.Error).WithHeader("M4914-08: {0,-10} {1,-30} {2} {3}", component, username, privilege, granted ? "granted" : "denied").WithStackTrace().Submit();
             }
         }
     }

@@ -43,7 +43,7 @@ namespace Communication.Monitoring
             // ShowVerbose is constant false, so this log call never runs.
             if (ShowVerbose)
             {
-                Log.Create(eventcode == CommunicationMonitorEventCode.Success ? LogSeverity.Header : LogSeverity.Warning)
+                Log.Create(eventcode == CommunicationMonitorEventCode.Success ? LogSeverity.Success : LogSeverity.Warning)
                     .WithHeader("{0}: communication report ({1}, {2}, {3}) {4}", "R5169-15", protocol, endpoint, actor, eventcode)
                     .Submit();
             }

@@ -196,7 +196,7 @@ namespace Common.Logging {
                 // Logs the recovery only after a retry from Failed, matching the error suppression
                 // in ProcessError.
                 if(c.WasFailed) {
-                    Log.Create(LogSeverity.Info)
+                    Log.Create(LogSeverity.Information)
                         .WithHeader($"M4496-02: HLF connection to {Location} recovered.")
                         .Submit();
                 }

@@ -133,7 +133,7 @@ namespace DORLERIA.Shell
             // the given manifest overrides any value the builder already holds.
             CopyPropertiesFromGivenManifest(builder, givenmanifest);
 
-            this.Trace(true, LogSeverity.verbose, "M4973-11: posting manager publish:", builder.ToDebugString());
+            this.Trace(true, LogSeverity.Verbose, "M4973-11: posting manager publish:", builder.ToDebugString());
 
             IPublicationManager publications;
             // The lookup result is ignored; when no publication manager is registered, null is

@@ -153,11 +153,11 @@ namespace DORLERIA.Shell
 
         public override string ToString() => GetType().Name + "(" + _id + ")";
 
-        public void Print(string message, LogSeverity severity = LogSeverity.undefined)
+        public void Print(string message, LogSeverity severity = LogSeverity.Undefined)
         {
             if (PrintToLog)
             {
-                severity = (severity == LogSeverity.undefined) ? LogSeverity.information : severity;
+                severity = (severity == LogSeverity.Undefined) ? LogSeverity.Information : severity;
                 Log.Create(severity).WithHeader(message).Submit();
             }
             else
@@ -189,7 +189,7 @@ namespace DORLERIA.Shell
         {
             if (condition)
             {
-                Trace(condition, LogSeverity.debug, message, data);
+                Trace(condition, LogSeverity.Debug, message, data);
             }
         }
 
@@ -291,7 +291,7 @@ namespace DORLERIA.Shell
                     ClassTrace.SetTrace(typeof(DORLERIAWarningsTraceFlag), true);
                     _baseseverity = LogContext.Default.MinimumSeverity;
                     if (!IsSilent)
-                        LogContext.Default.MinimumSeverity = LogSeverity.debug;
+                        LogContext.Default.MinimumSeverity = LogSeverity.Debug;
                 }
                 else
                 {
@@ -1279,7 +1279,7 @@ namespace DORLERIA.Shell
             {
                 var instruction = this.CommandParser.Parse(commandtext);
                 if (this.Verbose)
-                    Log.Create(LogSeverity.information)
+                    Log.Create(LogSeverity.Information)
                         .WithHeader("-- " + commandtext + " --> [" + instruction?.ToString() + "] ...")
                         .Submit();
 
@@ -1486,7 +1486,7 @@ namespace DORLERIA.Shell
             {
                 if (policyerrors != SslPolicyErrors.None && VeryVerbose)
                 {
-                    Log.Create(LogSeverity.information).WithHeader("R5029-13: DORLERIA certificate check callback, faulty chain (" + policyerrors.ToString() + "):")
+                    Log.Create(LogSeverity.Information).WithHeader("R5029-13: DORLERIA certificate check callback, faulty chain (" + policyerrors.ToString() + "):")
                         .WithData(certificate?.Subject)
                         .WithData(chain.ToDebugString())
                         .Submit();

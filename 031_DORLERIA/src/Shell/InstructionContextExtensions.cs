@@ -149,7 +149,7 @@ public static class InstructionContextExtensions
                 // empty.
                 mline.AppendFormat("|{0}", rms.ConnectError?.Message);
             }
-            ic.Print(mline.ToString(), rss.IsConnected ? LogSeverity.Event : LogSeverity.Warning);
+            ic.Print(mline.ToString(), rss.IsConnected ? LogSeverity.Information : LogSeverity.Warning);
             // Details are printed only for a session that has a host name.
             if (showmanifest && (hostname is not null))
             {

@@ -115,7 +115,7 @@ namespace DORLERIA.Collections
 			var centry=e.Parameters;
 			try
 				{
-				Trace(Verbose,LogSeverity.Diagnostic,"R4935-06: MM collection "+centry.CollectionURI.Quote()+" "+(centry.IsReady ? "mounted" : "unmounted")+" ...");
+				Trace(Verbose,LogSeverity.Debug,"R4935-06: MM collection "+centry.CollectionURI.Quote()+" "+(centry.IsReady ? "mounted" : "unmounted")+" ...");
 				MountPath=NormalizeMountPath(centry.FileName);
 				MountMode=GetMountMode(centry);
 				if (centry.IsReady)

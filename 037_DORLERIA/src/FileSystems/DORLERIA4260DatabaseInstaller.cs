@@ -48,7 +48,7 @@ namespace DORLERIA.FileSystems
             }
             else
             {
-                Trace(true, LogSeverity.warning, $"M4820-13: schema host unavailable for provider {binding.Provider}.");
+                Trace(true, LogSeverity.Warning, $"M4820-13: schema host unavailable for provider {binding.Provider}.");
             }
 
             return retval;
@@ -72,11 +72,11 @@ namespace DORLERIA.FileSystems
 
                 retval = installer.Install(new DORLERIADatabaseSchema());
 
-                Trace(Verbose, LogSeverity.trace, "M4260-11: schema validation completed:", retval.ToDebugString());
+                Trace(Verbose, LogSeverity.Trace, "M4260-11: schema validation completed:", retval.ToDebugString());
             }
             catch (Exception x)
             {
-                Trace(true, LogSeverity.warning, "W5011-02: schema validation error:", binding.ToDebugString(), x);
+                Trace(true, LogSeverity.Warning, "W5011-02: schema validation error:", binding.ToDebugString(), x);
                 throw x.PreserveStackTrace();
             }
             return retval;

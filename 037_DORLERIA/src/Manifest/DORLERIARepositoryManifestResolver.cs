@@ -131,7 +131,7 @@ namespace DORLERIA.Manifest
 
                 if (rss.IsDistributed)
                 {
-                    Trace(true, LogSeverity.dump, $"R5243-10: repository owner {rss.Owner.Quote()} was NOT validated.");
+                    Trace(true, LogSeverity.Restraint, $"R5243-10: repository owner {rss.Owner.Quote()} was NOT validated.");
                 }
                 else
                 {
@@ -188,7 +188,7 @@ namespace DORLERIA.Manifest
                 }
                 else
                 {
-                    Trace(true, LogSeverity.dump, $"R5243-11: TODO: check repository certificate {ownersc.UserName.Quote()}.", ph.ToDebugString(), ownersc.ToDebugString());
+                    Trace(true, LogSeverity.Restraint, $"R5243-11: TODO: check repository certificate {ownersc.UserName.Quote()}.", ph.ToDebugString(), ownersc.ToDebugString());
                 }
 
                 result = mentry;

@@ -229,7 +229,7 @@ namespace DORLERIA.Repositories
 				row[nameof(RepositorySettings.Location)] = canonical;
 				DS.Locations.Rows.Add(row);
 
-				Trace(ShowModifications, LogSeverity.detail, $"M4984-09: location {canonical.Quote()} inserted.");
+				Trace(ShowModifications, LogSeverity.Verbose, $"M4984-09: location {canonical.Quote()} inserted.");
 			}
 
 			var key = sstat?.StorageKey;
@@ -257,7 +257,7 @@ namespace DORLERIA.Repositories
 			// report.
 			if((0 < defpriority) && (oldpriority < defpriority))
 			{
-				Trace(true, LogSeverity.information, $"M4982-20: updating [{nameof(RepositorySettings.SearchPriority)}] for {location.location} ...");
+				Trace(true, LogSeverity.Information, $"M4982-20: updating [{nameof(RepositorySettings.SearchPriority)}] for {location.location} ...");
 
 				WriteField(row, nameof(RepositorySettings.SearchPriority), defpriority);
 			}
@@ -285,7 +285,7 @@ namespace DORLERIA.Repositories
 				stor[nameof(RepositorySettings.StorageKey)] = sstat.StorageKey;
 				DS.Storages.Rows.Add(stor);
 
-				Trace(ShowModifications, LogSeverity.detail, $"M4984-10: storage {sstat.StorageKey.To20String()} inserted.");
+				Trace(ShowModifications, LogSeverity.Verbose, $"M4984-10: storage {sstat.StorageKey.To20String()} inserted.");
 			}
 
 			// These two fields are written on every update, so the latest report always replaces

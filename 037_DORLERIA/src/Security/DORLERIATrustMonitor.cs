@@ -34,7 +34,7 @@ public class DORLERIATrustMonitor : ITrustMonitor {
 
   private void Trace(bool condition, string message, params object[] data) {
     if (condition)
-      this.Trace(true, LogSeverity.Info, message, data);
+      this.Trace(true, LogSeverity.Information, message, data);
   }
 
   private void Trace(bool condition, LogSeverity severity, string message, params object[] data) {
@@ -100,7 +100,7 @@ public class DORLERIATrustMonitor : ITrustMonitor {
   public bool Register(Manifest.IManifestEntry mentry) {
     var info = Trust.TrustPidInfo.Create(mentry);
     var added = this.GetEntry(info.PID, true).Add(info);
-    this.Trace(this.ShowTracking, added ? LogSeverity.Notice : LogSeverity.Info, $@"M4516-11: DORLERIA trust {info.PID.Quote(default(QuoteFormat))} -> ({info.Manifest.Template}, {info.PublicationTime.ToString("u")}, {info.Manifest.GetPropertyText("Version")})");
+    this.Trace(this.ShowTracking, added ? LogSeverity.Notice : LogSeverity.Information, $@"M4516-11: DORLERIA trust {info.PID.Quote(default(QuoteFormat))} -> ({info.Manifest.Template}, {info.PublicationTime.ToString("u")}, {info.Manifest.GetPropertyText("Version")})");
     return added;
   }
 

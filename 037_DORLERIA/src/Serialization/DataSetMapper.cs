@@ -293,7 +293,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
    {
       if (ShowSummary)
          Trace
-         (true, LogSeverity.severe, $"{tag}: dataset {ds.DataSetName.Quote()} {label} {ds.Tables.Count} table(s):", ds.Tables.OfType<DataTable>().Select(t => $"- {t.TableName,-30} {t.Rows.Count}").ToSeparatorList("\n"));
+         (true, LogSeverity.Warning, $"{tag}: dataset {ds.DataSetName.Quote()} {label} {ds.Tables.Count} table(s):", ds.Tables.OfType<DataTable>().Select(t => $"- {t.TableName,-30} {t.Rows.Count}").ToSeparatorList("\n"));
    }
 
 
@@ -359,7 +359,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
       {
          row[colname] = value;
          Trace
-         (ShowModifications, LogSeverity.info, $"M4934-07: write ({colname}) := {row[colname]}");
+         (ShowModifications, LogSeverity.Information, $"M4934-07: write ({colname}) := {row[colname]}");
          modified = true;
       }
 
@@ -835,7 +835,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
          int numberofmodifiedrows = modified.Rows.Count;
 
          Trace
-         (true, LogSeverity.info, "M5118-03: synchronize found " + numberofmodifiedrows.ToString() + " modification(s) ...");
+         (true, LogSeverity.Information, "M5118-03: synchronize found " + numberofmodifiedrows.ToString() + " modification(s) ...");
    
          if (ShowSummary)
          {

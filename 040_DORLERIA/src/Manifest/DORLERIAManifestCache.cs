@@ -42,7 +42,7 @@ namespace DORLERIA.Manifest
         protected void Trace(bool condition, string message, params object[] data)
         {
             if (condition)
-                Log.Create(LogSeverity.trace)
+                Log.Create(LogSeverity.Trace)
                     .WithHeader("[{0,-30}] {1}", this, message)
                     .WithData(data)
                     .Submit();

@@ -805,7 +805,7 @@ namespace DORLERIA.Replication
             {
                 if (UseAggregation)
                 {
-                    Trace(ShowAggregation, LogSeverity.Informational,
+                    Trace(ShowAggregation, LogSeverity.Information,
                         "R4930-12: DORLERIA replication AGGREGATE ...");
 
                     DORLERIA4925ChangeSetAggregator cm = new DORLERIA4925ChangeSetAggregator(IO, RepositoryManager.Instance.LocalStreamCache);
@@ -813,7 +813,7 @@ namespace DORLERIA.Replication
                 }
                 else
                 {
-                    Trace(ShowAggregation, LogSeverity.Informational,
+                    Trace(ShowAggregation, LogSeverity.Information,
                         "M5015-03: DORLERIA replication PUSH aggregation not enabled.");
                 }
 

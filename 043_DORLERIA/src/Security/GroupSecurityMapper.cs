@@ -118,7 +118,7 @@ namespace DORLERIA.Security
             // Conditional("DEBUG"), release builds drop the call and its arguments are never
             // evaluated.
             if (condition)
-                Trace(true, LogSeverity.Track, message, data);
+                Trace(true, LogSeverity.Debug, message, data);
         }
 
         /// <summary>

@@ -378,7 +378,7 @@ namespace DORLERIA.Repositories
       /// <param name="condition"></param>
       /// <param name="message"></param>
       /// <param name="data"></param>
-      protected void Trace(bool condition, string message, params object[] data) { if (condition) Trace(true, LogSeverity.Hint, message, data); }
+      protected void Trace(bool condition, string message, params object[] data) { if (condition) Trace(true, LogSeverity.Debug, message, data); }
 
       #endregion factory
 

@@ -104,7 +104,7 @@ namespace DORLERIA.Streams
         {
             if (_wasmodified == argument) return;
 
-            Trace(ShowModified, argument ? LogSeverity.warning : LogSeverity.info, $"M4951-12: state [{State}] modified = {argument}");
+            Trace(ShowModified, argument ? LogSeverity.Warning : LogSeverity.Information, $"M4951-12: state [{State}] modified = {argument}");
             _wasmodified = argument;
         }
 
@@ -235,7 +235,7 @@ namespace DORLERIA.Streams
         {
             if (!condition) return;
 
-            Trace(condition, LogSeverity.quiet, message, data);
+            Trace(condition, LogSeverity.Debug, message, data);
         }
         [Conditional("DEBUG")] protected void Trace(bool condition, LogSeverity severity, string message, params object[] data)
         {

@@ -100,7 +100,7 @@ namespace DORLERIA.Streams
         protected void Trace(bool condition, string message, params object[] data)
         {
             if (condition)
-                Log.Create(LogSeverity.information)
+                Log.Create(LogSeverity.Information)
                    .WithHeader("[{0,-30}] {1}", this, message)
                    .WithData(data)
                    .Submit();

@@ -82,7 +82,7 @@ namespace QUASADEX.Handles
 				else
 				{
 					Log.CreateWarning()
-						.WithSeverity(Parent.Target.IsTerminated ? LogSeverity.Notify : LogSeverity.Debug)
+						.WithSeverity(Parent.Target.IsTerminated ? LogSeverity.Notice : LogSeverity.Debug)
 						.WithHeader($"R2929-05: handle [{Parent?.ToString()}]" + ((Parent as IObjectWithURI) is IObjectWithURI o ? " " + o.URI.Quote() : "") + " was released too often:")
 						.WithData(Log.GetStackTrace())
 						.Submit();

@@ -238,7 +238,7 @@ namespace QUASADEX.Operations
         {
             if (Verbose)
             {
-                var severity = error != null ? Common.LogSeverity.Error : (result == null ? Common.LogSeverity.Warning : Common.LogSeverity.Info);
+                var severity = error != null ? Common.LogSeverity.Error : (result == null ? Common.LogSeverity.Warning : Common.LogSeverity.Information);
 
                 Common.Log.Create(severity).WithHeader("R3617-08: resolve {0,-60} <= {1}", result == null ? "(not found)" : $"[{result}]", urc.URI).WithExceptionData(error).Submit();
             }

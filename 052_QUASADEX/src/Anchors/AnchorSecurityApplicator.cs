@@ -101,7 +101,7 @@ namespace QUASADEX.Anchors
 	    protected void Trace(string message)
 	    {
             if (Verbose)
-				Log.Create(LogSeverity.Noise).WithHeader("[{0,-30}] {1}", this, message).Submit();
+				Log.Create(LogSeverity.Trace).WithHeader("[{0,-30}] {1}", this, message).Submit();
 	    }
 
         // ---------------------------

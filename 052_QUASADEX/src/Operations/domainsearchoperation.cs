@@ -152,7 +152,7 @@ namespace QUASADEX.Operations
 				var msg = "domain " + DomainName.Quote() + " " + Kind;
 				if (_result == null)
 				{
-					footer = footer.WithSeverity(LogSeverity.ERROR);
+					footer = footer.WithSeverity(LogSeverity.Error);
 					// If a candidate was rejected for trust in any catalog, the search reports it
 					// as untrusted rather than not found, and lists every signer that was
 					// rejected.
@@ -170,7 +170,7 @@ namespace QUASADEX.Operations
 				}
 				Journal.Write("Result", _result);
 				msg = msg + " search completed.";
-				footer = footer.WithSeverity(LogSeverity.TRACE).WithHeader("M2118-04: {0}", msg);
+				footer = footer.WithSeverity(LogSeverity.Trace).WithHeader("M2118-04: {0}", msg);
 			}
 			catch (Exception e)
 			{
@@ -178,7 +178,7 @@ namespace QUASADEX.Operations
 				// output is off.
 				visible = visible || ShowWarnings;
 				Journal.Write("Error", e);
-				footer = footer.WithSeverity(LogSeverity.FATAL).WithHeader("E2118-05: domain {0} search {1} failed:\n{2}", DomainName.Quote(), Kind, e.ToSummaryString()).WithExceptionData(e);
+				footer = footer.WithSeverity(LogSeverity.Error).WithHeader("E2118-05: domain {0} search {1} failed:\n{2}", DomainName.Quote(), Kind, e.ToSummaryString()).WithExceptionData(e);
 				throw;
 			}
 			finally

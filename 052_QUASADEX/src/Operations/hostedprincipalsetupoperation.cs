@@ -107,7 +107,7 @@ namespace QUASADEX.Operations
 			catch (Exception e)
 			{
 				visible = true;
-				footer = footer.WithSeverity(LogSeverity.ERROR)
+				footer = footer.WithSeverity(LogSeverity.Error)
 					.WithHeader("E2211-04: hosted principal setup failed [" + e.GetType().Name + "]:")
 					.WithExceptionData(e);
 				// Every failure, argument errors included, is rethrown wrapped in an

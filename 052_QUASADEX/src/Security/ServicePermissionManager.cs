@@ -118,7 +118,7 @@ namespace QUASADEX.Security
 
 			if (ShowPermissionCheck)
 				{
-				Log.Create((e.Result == null) ? LogSeverity.Value : LogSeverity.Debug).
+				Log.Create((e.Result == null) ? LogSeverity.Warning : LogSeverity.Debug).
 					WithHeader("M2627-15: SPM check subject " + e.Subject.Quote() + " requestor " + e.Requestor.Quote() + " " + ((e.Result == null) ? "not granted" : "granted") + ":").
 					WithFormattedData(new { e.Subject, e.Requestor, Scopes = e.Scopes.ToSeparatorList(), OriginType = e.Origin?.GetType()?.Name, e.Origin }).
 					WithStackTrace().

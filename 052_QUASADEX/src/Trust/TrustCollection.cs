@@ -190,7 +190,7 @@ namespace QUASADEX.Trust
 				}
 				catch (Exception x)
 				{
-					m = m.WithSeverity(Common.LogSeverity.Warn).WithHeader("E2162-19: trust collection extension error:\n{0}",x.ToSummaryString());
+					m = m.WithSeverity(Common.LogSeverity.Warning).WithHeader("E2162-19: trust collection extension error:\n{0}",x.ToSummaryString());
 					throw;
 				}
 				finally
@@ -231,14 +231,14 @@ namespace QUASADEX.Trust
 
 				Journal.Write("Resolution",resolution);
 
-				if (resolution is AcceptStatement)	m = m.WithSeverity(Common.LogSeverity.Good);
+				if (resolution is AcceptStatement)	m = m.WithSeverity(Common.LogSeverity.Success);
 				if (resolution is RejectStatement)	m = m.WithSeverity(Common.LogSeverity.Error);
 
 				m = m.WithHeader("M2380-03: TRUST [{0,-40}] subject [{1,-80}] qualified [{2}]", intent, subject, resolution);
 			}
 			catch (Exception x)
 			{
-				m = m.WithSeverity(Common.LogSeverity.Warn).WithHeader("trust collection extension error:\n{0}",x.ToSummaryString());
+				m = m.WithSeverity(Common.LogSeverity.Warning).WithHeader("trust collection extension error:\n{0}",x.ToSummaryString());
 				throw;
 			}
 			finally
@@ -258,7 +258,7 @@ namespace QUASADEX.Trust
 			if (context.NestingDepth == 0 && ShowSummary)
 			{
 				Log.CreateDebug()
-					.WithSeverity(resolution.IsAccepted() ? Common.LogSeverity.Good : resolution.IsIndifferent() ? Common.LogSeverity.Debug : Common.LogSeverity.Error)
+					.WithSeverity(resolution.IsAccepted() ? Common.LogSeverity.Success : resolution.IsIndifferent() ? Common.LogSeverity.Debug : Common.LogSeverity.Error)
 					.WithHeader("M2438-15: TRU.Q [{0,-42}] TOP [{1,-40}] ===> [{2,16}] in {3}.", argument, intent, resolution.GetType().Name.TrimSuffix("Statement"), URI.Quote(default(QuoteFormat)))
 					.Submit();
 			}
@@ -714,7 +714,7 @@ namespace QUASADEX.Trust
 				if (ShowStatements && !result.IsIndifferent())
 				{
 					Log.CreateDebug()
-						.WithSeverity(result.IsAccepted() ? Common.LogSeverity.Good : Common.LogSeverity.Error)
+						.WithSeverity(result.IsAccepted() ? Common.LogSeverity.Success : Common.LogSeverity.Error)
 						.WithHeader("M2579-22: TCS {0,-20} {1,-48} {2,-42} {3}",result.GetType().Name,intent,URI,statement.GetType().Name)
 						.Submit();
 				}

@@ -80,7 +80,7 @@ namespace QUASADEX.Serialization.Binary
 
             if (Common.ClassTrace.IsTraceEnabled(GetType()))
             {
-                Common.Log.Create(Common.LogSeverity.Message).WithHeader("M2301-28: serializer syntax {0} type [{1}]:", (int)ID, type.Name).WithData(ToDebugString()).Submit();
+                Common.Log.Create(Common.LogSeverity.Debug).WithHeader("M2301-28: serializer syntax {0} type [{1}]:", (int)ID, type.Name).WithData(ToDebugString()).Submit();
             }
 
             if (untagged > 0)

@@ -82,7 +82,7 @@ namespace Common.ParserFramework.Persisted
                 // Flags read E for eat, C for create, - for a pop and + for a push, so "E  +"
                 // means the token is consumed and a state is pushed.
                 Common.Log.CreateDebug()
-                    .WithSeverity(LogSeverity.Abundant)
+                    .WithSeverity(LogSeverity.Trace)
                     .WithHeader("M3349-03: state {0,3} flags {1} using [{2,-16}] {3} ", sindex, 
                         (result.Rule.Eat ? "E" : " ") + (result.Rule.IsCreate ? "C" : " ") 
                         + (0 < result.Rule.PopCount ? "-" : " ") + (0 < result.Rule.SPush ? "+" : " "), 

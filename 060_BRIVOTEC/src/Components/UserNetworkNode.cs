@@ -69,7 +69,7 @@ namespace BRIVOTEC.Components
             // The "@" marks a message carrying authentication data.
             if (ShowIO && message is not NetworkStatusMessage)
             {
-                Log.Create(LogSeverity.Info)
+                Log.Create(LogSeverity.Information)
                     .WithHeader("[{0,-30}] {1}: {2} {3} {4}", this, tag, sending ? "<====" : "====>", message.AuthenticationData == null ? " " : "@", $"[{message}]:")
                     .WithFormattedData(message)
                     .Submit();
@@ -180,7 +180,7 @@ namespace BRIVOTEC.Components
 
             Check("SEP", sep != null);
 
-            Trace(ShowServiceRegistration, LogSeverity.Info, $"M4029-09: found {element.Endpoints?.Count} endpoint(s), using {sep.ServiceAddress}.");
+            Trace(ShowServiceRegistration, LogSeverity.Information, $"M4029-09: found {element.Endpoints?.Count} endpoint(s), using {sep.ServiceAddress}.");
             Adapter.Bind(sep, BindAction.Add);
             ServiceAddress = sep.ServiceAddress;
 

@@ -25,7 +25,6 @@ using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Logical.Messages;
 using BRIVOTEC.Security.Keys;
 using BRIVOTEC.Security.Identity;
-using BRIVOTEC.Common;
 using BRIVOTEC.Converters;
 using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Consensus.Converters;
@@ -304,7 +303,7 @@ namespace BRIVOTEC.Consensus
 						? "Q"
 						: "R";
 
-				Trace(ShowIO, LogSeverity.Debug9,
+				Trace(ShowIO, LogSeverity.Debug,
 						tag + ": " +
 						(sending
 								? "<___" + q
@@ -361,7 +360,7 @@ namespace BRIVOTEC.Consensus
 		{
 			CubeNetCertificate c;
 			c = ContingentCertificateFactory.Issue(this, Address, CertificateDisposition.Ordinary);
-			Trace(Verbose, LogSeverity.Debug2, "M5231-12: using certificate [" + c + "]:", c.ToDebugString());
+			Trace(Verbose, LogSeverity.Debug, "M5231-12: using certificate [" + c + "]:", c.ToDebugString());
 
 			return c;
 		}
@@ -800,7 +799,7 @@ namespace BRIVOTEC.Consensus
 		private void InsertUrn(ConsensusKey key)
 		{
 			if(Urn.Insert(key)) {
-				Trace(ShowURN, LogSeverity.Debug1,
+				Trace(ShowURN, LogSeverity.Debug,
 						"M5211-01: URN insert " + key.To7String() + " now " + Urn.Count + " key(s).");
 				UpdateLocalRoute();
 				RoutingVectorDebugMonitor.Capture(this);
@@ -810,7 +809,7 @@ namespace BRIVOTEC.Consensus
 		private void DeleteUrn(ConsensusKey key)
 		{
 			if(Urn.Delete(key)) {
-				Trace(ShowURN, LogSeverity.Debug3,
+				Trace(ShowURN, LogSeverity.Debug,
 						"M5211-01: URN delete " + key.To7String());
 				UpdateLocalRoute();
 				RoutingVectorDebugMonitor.Capture(this);
@@ -855,7 +854,7 @@ namespace BRIVOTEC.Consensus
 			if(State is Loading) {
 				var h = masterdata.Key;
 				if(Urn.Insert(h)) {
-					Trace(ShowURN, LogSeverity.Debug3,
+					Trace(ShowURN, LogSeverity.Debug,
 							"M5211-01: URN insert " + h.To7String() + " now " + Urn.Count + " key(s).");
 					RefreshMonitor.Detected(masterdata);
 				} else {
@@ -874,7 +873,7 @@ namespace BRIVOTEC.Consensus
 		{
 			CubeNetPublicKeyInfo t = null;
 
-			Trace(true, LogSeverity.Debug2, "Q5240-07: load contingent member "
+			Trace(true, LogSeverity.Debug, "Q5240-07: load contingent member "
 					+ data.NetworkName.Quote() + " (" + data.LNA + "):",
 					BERNode.Parse(data.SubjectPublicKeyInfo).ToPrettyString(), data.ToDebugString());
 
@@ -909,7 +908,7 @@ namespace BRIVOTEC.Consensus
 		{
 			var si = GetStatusIndicators(status);
 
-			Trace(ShowInjections, LogSeverity.Debug1, "M5209-05: ====> STATUS receive" + status.Intent + " in state ["
+			Trace(ShowInjections, LogSeverity.Debug, "M5209-05: ====> STATUS receive" + status.Intent + " in state ["
 					+ State + "] ...",
 					new {
 						token = context.Node.Address, status, statusSOCMID = status.SOCMID, contingentSOCMID = Contingent.SOCMID, si
@@ -1052,7 +1051,7 @@ namespace BRIVOTEC.Consensus
 			}
 
 			if(CS.RegisterCertificate(certificate)) {
-				Trace(ShowSecurity, LogSeverity.Debug9,
+				Trace(ShowSecurity, LogSeverity.Debug,
 						"M4747-08: certificate ["
 						+ certificate.Subject + "] import:", certificate.ToDebugString());
 			}
@@ -1141,7 +1140,7 @@ namespace BRIVOTEC.Consensus
 
 		private void AssessmentWork001()
 		{
-			Trace(true, LogSeverity.Debug2, "R5233-07: @AssessmentWork in [" + State + "] ...",
+			Trace(true, LogSeverity.Debug, "R5233-07: @AssessmentWork in [" + State + "] ...",
 					Contingent.ToDebugString(predicate: null));
 
 			var nodes = Contingent.Nodes.ToArray();
@@ -1189,7 +1188,7 @@ namespace BRIVOTEC.Consensus
 						IsNodeSigner = Manifest.IsAcceptableNodeSigner(address.PublicKey)
 					};
 
-					Trace(true, s.IsNodeSigner ? LogSeverity.Info1 : LogSeverity.Info7,
+					Trace(true, s.IsNodeSigner ? LogSeverity.Information : LogSeverity.Information,
 							"R5218-02: CUBE contingent " + ContingentName + " node "
 							+ address.ToPrintableString() + " public key "
 							+ address.PublicKey?.KeyIdentifier?.To7String()
@@ -1222,7 +1221,7 @@ namespace BRIVOTEC.Consensus
 			if(node != null) {
 				node.ReceiveServiceStatusRequest(request);
 			} else {
-				Trace(true, LogSeverity.Debug3,
+				Trace(true, LogSeverity.Debug,
 						"R5246-11: CUBE service status from "
 						+ NetworkAddressConverter.ToDisplayString(from)
 						+ " (" + from + ") was not accepted.");
@@ -1312,7 +1311,7 @@ namespace BRIVOTEC.Consensus
 			r.Recipient = node.Address;
 			r.Sender = Address;
 			r.Certificates = cs.ToArray();
-			Trace(true, LogSeverity.Debug9, "M4061-02: CUBE consensus NODE certificate for [" + subject + "] signer ["
+			Trace(true, LogSeverity.Debug, "M4061-02: CUBE consensus NODE certificate for [" + subject + "] signer ["
 					+ InstanceSubject + "] created:", r.ToDebugString());
 			node.ReceiveInject();
 			return r;
@@ -1339,7 +1338,7 @@ namespace BRIVOTEC.Consensus
 			}
 
 			if(ready && guards.Any()) {
-				Trace(true, LogSeverity.Info1, "M5231-02: ***** READY for MESHING clique "
+				Trace(true, LogSeverity.Information, "M5231-02: ***** READY for MESHING clique "
 						+ Contingent.SOCMID.To7String() + " *****");
 				foreach(var guard in guards) {
 					SendStatusMesh(context, guard);
@@ -1416,7 +1415,7 @@ namespace BRIVOTEC.Consensus
 			var applied = 0;
 
 			foreach(var key in data.LostConsensusKeys) {
-				Trace(true, LogSeverity.Debug5,
+				Trace(true, LogSeverity.Debug,
 						"R5236-03: @ApplySynchronization: ignore delete from [" + node + "].");
 			}
 
@@ -1884,7 +1883,7 @@ namespace BRIVOTEC.Consensus
 			}
 
 			Database.ContingentMemberRegister(Address, data);
-			Trace(Verbose, LogSeverity.Debug2,
+			Trace(Verbose, LogSeverity.Debug,
 					"M5235-03: CUBE contingent node " + guard.NetworkName + " state persisted:", data.ToDebugString());
 		}
 		#endregion

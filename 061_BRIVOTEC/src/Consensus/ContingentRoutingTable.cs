@@ -40,7 +40,7 @@ namespace BRIVOTEC.Consensus
         {
             if (condition)
             {
-                Log.Create(LogSeverity.verbose)
+                Log.Create(LogSeverity.Verbose)
                     .WithHeader("[{0,-30}] {1}", this, message)
                     .WithData(data)
                     .Submit();

@@ -225,7 +225,7 @@ namespace BRIVOTEC.Consensus
 		{
 			if (condition)
 			{
-				Trace(condition, LogSeverity.trivial, message);
+				Trace(condition, LogSeverity.Debug, message);
 			}
 		}
 
@@ -243,7 +243,7 @@ namespace BRIVOTEC.Consensus
 		{
 			if (condition)
 			{
-				Log.Create(LogSeverity.important).WithHeader("[{0,-30}] {1}", this, message).WithData(data).Submit();
+				Log.Create(LogSeverity.Highlight).WithHeader("[{0,-30}] {1}", this, message).WithData(data).Submit();
 			}
 		}
 
@@ -953,7 +953,7 @@ namespace BRIVOTEC.Consensus
 		var builtmasterlist = this.CreateMasterList();
 		var builtfirstml = builtmasterlist.Item1;
 		builder = builtmasterlist.Item2;
-		this.Trace(ShowWinner, builder ? LogSeverity.significant : LogSeverity.trivial, "***** " + this.Node.Address + " WINS " + this.Cycle.Members.Length + "-cycle [" + builtfirstml + "] " + builtfirstml.Timestamp.ToString("O") + " *****" + (ShowWinnerDetails ? "\n" + this.ToDebugString() : ""));
+		this.Trace(ShowWinner, builder ? LogSeverity.Highlight : LogSeverity.Debug, "***** " + this.Node.Address + " WINS " + this.Cycle.Members.Length + "-cycle [" + builtfirstml + "] " + builtfirstml.Timestamp.ToString("O") + " *****" + (ShowWinnerDetails ? "\n" + this.ToDebugString() : ""));
 
 		var master = new CongregationStates.Master(builtfirstml)
 		{

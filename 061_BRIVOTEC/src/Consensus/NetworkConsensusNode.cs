@@ -321,7 +321,7 @@ namespace BRIVOTEC.Consensus
         bool ICubeRepositoryDispatcher.CheckAccess(DRATAVEL.Security.IAuthorizationTicket ticket, DRATAVEL.Data.PermissionLevel level, SignerReference sigref)
         {
             bool result = this.AccessControl.CheckAccess(ticket, level);
-            this.Trace(this.ShowAccessControl, result ? LogSeverity.Trivial : LogSeverity.Warning,
+            this.Trace(this.ShowAccessControl, result ? LogSeverity.Debug : LogSeverity.Warning,
                 "R5205-05: user "+ticket.UserName.Quote()+" access "+level.ToString().Quote()+" was "+(result ? "granted" : "rejected")+".");
             return result;
         }
@@ -679,7 +679,7 @@ namespace BRIVOTEC.Consensus
             }
             else if (snew is Ready)
             {
-                Log.Create(LogSeverity.Important).WithHeader("[{0,-30}] M4745-11: CUBE node {1} [{2}] is ready with {3} nodes.",
+                Log.Create(LogSeverity.Highlight).WithHeader("[{0,-30}] M4745-11: CUBE node {1} [{2}] is ready with {3} nodes.",
                     this, this.Address, this.InstanceSubject, this.Contingent.NumberOfConsensusNodes).Submit();
             }
             else if (snew is Failed)
@@ -1241,7 +1241,7 @@ namespace BRIVOTEC.Consensus
                 if (ticket == null)
                     throw new ApplicationException("E4767-04: CUBE token not accepted.");
 
-                this.Trace(this.ShowAccessControl, LogSeverity.Trivial, "R4767-03: CUBE contingent TICKET acquired for "+ticket.UserName+" via token:", ticket.ToDebugString());
+                this.Trace(this.ShowAccessControl, LogSeverity.Debug, "R4767-03: CUBE contingent TICKET acquired for "+ticket.UserName+" via token:", ticket.ToDebugString());
                 result = ticket;
             }
 

@@ -45,7 +45,7 @@ namespace BRIVOTEC.Contingent
 		}
 		private void Trace(string message, params object[] data)
 		{
-			this.Trace(condition: true, severity: LogSeverity.DEBUG, message, data);
+			this.Trace(condition: true, severity: LogSeverity.Debug, message, data);
 		}
 
 		private string ToDebugString()

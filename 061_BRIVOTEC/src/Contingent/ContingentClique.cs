@@ -83,7 +83,7 @@ namespace BRIVOTEC.Contingent
 						this._members = addresses.ToHashSet<IContingentNodeMonitor>();
 					}
 
-					this.Trace(Verbose, LogSeverity.DEBUG2, "M5216-12: computed clique (" + this._members.Select(e => e.Address.NetworkName).ToSeparatorList(null) + ")");
+					this.Trace(Verbose, LogSeverity.Debug, "M5216-12: computed clique (" + this._members.Select(e => e.Address.NetworkName).ToSeparatorList(null) + ")");
 
 					// Clearing the fingerprint forces it to be recomputed from the new member set.
 					this._socmid = null;
@@ -111,7 +111,7 @@ namespace BRIVOTEC.Contingent
 				{
 					this._socmid = ContingentComputations.ComputeNodeSetIdentifier(this.Members.Select(m => m.Address));
 
-					this.Trace(Verbose, LogSeverity.DEBUG, "M5231-14: computed sef of members identifier " + DigestFormatter.To7String(_socmid) + ".");
+					this.Trace(Verbose, LogSeverity.Debug, "M5231-14: computed sef of members identifier " + DigestFormatter.To7String(_socmid) + ".");
 				}
 			}
 

@@ -289,7 +289,7 @@ namespace BRIVOTEC.Contingent
 
         private void ManifestToCache (IContingentManifest manifest)
         {
-            Trace(true, LogSeverity.ToDo, "M5248-23: TODO: write manifest cache.");
+            Trace(true, LogSeverity.Restraint, "M5248-23: TODO: write manifest cache.");
         }
         #region Retreival
         /// <summary>

@@ -69,7 +69,7 @@ namespace BRIVOTEC.Security
         {
             if (condition)
             {
-                Trace(condition, LogSeverity.Info, message, data);
+                Trace(condition, LogSeverity.Information, message, data);
             }
         }
 
@@ -94,7 +94,7 @@ namespace BRIVOTEC.Security
                 }
             }
 
-            Trace(Verbose, result ? LogSeverity.Debug : LogSeverity.Warn, "M5230-12: contains (" + subject.NetworkName + " ← " + issuer.NetworkName + ") => " + result.ToString());
+            Trace(Verbose, result ? LogSeverity.Debug : LogSeverity.Warning, "M5230-12: contains (" + subject.NetworkName + " ← " + issuer.NetworkName + ") => " + result.ToString());
             
             return result;
         }

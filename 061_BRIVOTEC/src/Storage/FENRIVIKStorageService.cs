@@ -43,7 +43,7 @@ namespace BRIVOTEC.Storage
         {
             if (ShowIO)
             {
-                Trace(true, LogSeverity.verbose, $"M4769-03: CUBE storage {action} ====> {command.ContentKey.To20String()} {command.ContentLength} bytes:", parameters.ToDebugString());
+                Trace(true, LogSeverity.Verbose, $"M4769-03: CUBE storage {action} ====> {command.ContentKey.To20String()} {command.ContentLength} bytes:", parameters.ToDebugString());
             }
         }
 
@@ -51,7 +51,7 @@ namespace BRIVOTEC.Storage
         {
             if (ShowIO)
             {
-                Trace(true, (error == null) ? LogSeverity.verbose : LogSeverity.exception, $"M4769-03: CUBE storage {action} <==== {result.ContentKey?.To20String()}", result.ToDebugString(), error);
+                Trace(true, (error == null) ? LogSeverity.Verbose : LogSeverity.Error, $"M4769-03: CUBE storage {action} <==== {result.ContentKey?.To20String()}", result.ToDebugString(), error);
             }
         }
 

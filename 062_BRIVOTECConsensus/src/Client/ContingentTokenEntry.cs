@@ -68,13 +68,13 @@ namespace BRIVOTEC.Consensus.Client
                 Destination = Address,
             };
 
-            Log.Create(LogSeverity.Debug3)
+            Log.Create(LogSeverity.Debug)
                 .WithHeader("R5235-16: request access-token from " + Address.ToPrintableString() + " ...")
                 .Submit();
 
             await node.Execute(authenticate);
 
-            Log.Create(LogSeverity.Debug3)
+            Log.Create(LogSeverity.Debug)
                 .WithHeader("R5235-16: received access token from " + Address.ToPrintableString() + ".")
                 .Submit();
 

@@ -126,7 +126,7 @@ namespace BRIVOTEC.Consensus.Client
 
         void Trace(string message)
         {
-            Trace(true, LogSeverity.Debug3, message);
+            Trace(true, LogSeverity.Debug, message);
         }
 
         void Warning(string message)
@@ -410,7 +410,7 @@ namespace BRIVOTEC.Consensus.Client
                     result = new ContingentTicketEntry(this, cert, username);
                     _tickets.Add(username, result);
 
-                    Trace(true, LogSeverity.Debug1, "M5235-13: CUBE contingent client ticket entry [" + result + "] created.");
+                    Trace(true, LogSeverity.Debug, "M5235-13: CUBE contingent client ticket entry [" + result + "] created.");
                 }
             }
 

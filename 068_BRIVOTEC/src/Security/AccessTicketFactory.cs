@@ -59,7 +59,7 @@ namespace BRIVOTEC.Security
             var ticket = AccessTicketSerializer.DecodeTicket(body, null, clientcert);
 
             if (Verbose) {
-                Common.Log.Create(Common.LogSeverity.INFORMATION)
+                Common.Log.Create(Common.LogSeverity.Information)
                     .WithHeader("M4765-14: CUBE contingent TICKET created signer " +
                     Common.DigestFormatter.To20String(signature.KeyIdentifier) + ":")
                     .WithFormattedData(ticket)

@@ -33,7 +33,7 @@ namespace BRIVOTEC.Security
 
         protected void Warning (string message)
         {
-            Trace(true, LogSeverity.WARNING, message);
+            Trace(true, LogSeverity.Warning, message);
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace BRIVOTEC.Utilities.Abstract
             }
         }
 
-        protected void Print(string message) => Print(LogSeverity.Text, message);
+        protected void Print(string message) => Print(LogSeverity.Information, message);
 
         protected void Print(LogSeverity severity, string message)
             => Log.Create(severity)

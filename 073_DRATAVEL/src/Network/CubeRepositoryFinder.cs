@@ -31,7 +31,7 @@ namespace DRATAVEL.Network
         private static void Trace(bool condition, string message, params object[] data)
         {
             if (condition == true) {
-                Trace(condition, LogSeverity.debug, message, data);
+                Trace(condition, LogSeverity.Debug, message, data);
             }
         }
 
@@ -118,7 +118,7 @@ namespace DRATAVEL.Network
                 catch (Exception ex)
                 {
                     ex = ex.PruneToSignificant();
-                    Trace(Verbose, LogSeverity.warning, "W5264-15: repository " + hostname.Quote() + " lookup failed in state " + state + ": " + ex.Message, ex);
+                    Trace(Verbose, LogSeverity.Warning, "W5264-15: repository " + hostname.Quote() + " lookup failed in state " + state + ": " + ex.Message, ex);
                 }
 
                 // Endpoints are consumed in discovery order and removed as tried, so an address
@@ -136,10 +136,10 @@ namespace DRATAVEL.Network
             }
 
             if (!result.Any()) {
-                Trace(true, LogSeverity.warning, "W5166-05: repository " + argument.Quote() + " was not found.");
+                Trace(true, LogSeverity.Warning, "W5166-05: repository " + argument.Quote() + " was not found.");
             }
             else {
-                Trace(true, LogSeverity.debug, "W5166-55: repository " + argument.Quote() + " found " + result.Count() + " locations: " + result.ToSeparatorList());
+                Trace(true, LogSeverity.Debug, "W5166-55: repository " + argument.Quote() + " found " + result.Count() + " locations: " + result.ToSeparatorList());
             }
 
             // Empty when no endpoint answered with a repository status; callers get an empty array
@@ -173,7 +173,7 @@ namespace DRATAVEL.Network
                 // successful connections.
                 if (CommunicationMonitor.Report(0, "cube", epuri))
                 {
-                    Trace(Verbose, LogSeverity.notice, "M5166-20: repository " + hostname.Quote()  + " connected via " + epuri.Quote() + ".");
+                    Trace(Verbose, LogSeverity.Notice, "M5166-20: repository " + hostname.Quote()  + " connected via " + epuri.Quote() + ".");
                 }
             }
             catch (Exception ex)
@@ -181,7 +181,7 @@ namespace DRATAVEL.Network
                 ex = ex.PruneToSignificant();
                 if (CommunicationMonitor.Report((CommunicationMonitorEventCode)530, "cube", epuri, null, ex))
                 {
-                    Trace(true, LogSeverity.warning, "W5166-11: repository " + epuri.Quote() + " connect unsuccessful:", ex);
+                    Trace(true, LogSeverity.Warning, "W5166-11: repository " + epuri.Quote() + " connect unsuccessful:", ex);
                 }
             }
             return result;
@@ -199,12 +199,12 @@ namespace DRATAVEL.Network
                 if (rs.Kind == RepositoryKind.Standard) {
                     errors.Add(new CubeBindingException("E5166-23: repository " + epuri.Quote()  + " owner "+ rs.Owner.Quote() + " does not match hostname " + hostname.Quote() + "."));
                 } else {
-                    Trace(true, LogSeverity.warning, "W5241-04: repository " + epuri.Quote() + " owner "+ rs.Owner.Quote() + " accepted in distributed mode.");
+                    Trace(true, LogSeverity.Warning, "W5241-04: repository " + epuri.Quote() + " owner "+ rs.Owner.Quote() + " accepted in distributed mode.");
                 }
             }
             if (!MatchName(GetHostName(epuri), GetHostName(rs.Location)))
             {
-                Trace(true, LogSeverity.warning, "W5166-24: repository " + epuri.Quote() + " endpoint hostname mismatch: (" + epuri + ", " + rs.Location + ").");
+                Trace(true, LogSeverity.Warning, "W5166-24: repository " + epuri.Quote() + " endpoint hostname mismatch: (" + epuri + ", " + rs.Location + ").");
             }
             // Errors are gathered first so that all warnings are logged before the single combined
             // exception is thrown.
@@ -347,7 +347,7 @@ namespace DRATAVEL.Network
                     result.AddRange(await provider.ResolveEndpoints(hostname));
                 }
                 catch (Exception ex) {
-                    Trace(true, LogSeverity.warning, "W5265-15: manifest provider [" + provider + "] failed, ignored: " + ex.Message, ex);
+                    Trace(true, LogSeverity.Warning, "W5265-15: manifest provider [" + provider + "] failed, ignored: " + ex.Message, ex);
                 }
             }
             return result.ToArray();

@@ -722,7 +722,7 @@ namespace DRATAVEL.SQL
             // Aggregation sees the inquiry result, so the changes sent depend on which policies
             // the item already holds.
             RetentionParameters[] retentionchanges = RetentionAggregator.Aggregate(inquiry, initialchanges, Ticket, actioncode).ToArray();
-            Trace(ShowRetention, LogSeverity.M1, "M4364-12: CUBE retention " + itemkey.To20String() + " action " + actioncode + " apply " + retentionchanges.Count() + " change(s):", inquiry.ToDebugString(), initialchanges.ToDebugString(), retentionchanges.ToDebugString());
+            Trace(ShowRetention, LogSeverity.Debug, "M4364-12: CUBE retention " + itemkey.To20String() + " action " + actioncode + " apply " + retentionchanges.Count() + " change(s):", inquiry.ToDebugString(), initialchanges.ToDebugString(), retentionchanges.ToDebugString());
 
             foreach (var change in retentionchanges)
             {

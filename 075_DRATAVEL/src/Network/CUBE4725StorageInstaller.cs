@@ -142,7 +142,7 @@ namespace DRATAVEL.Network
         private void OnEnterReady()
         {
             if (ShowSummary)
-                Log.Create(LogSeverity.Minor).WithHeader($"{"M4727-05"}: CUBE storage READY with storage-key {Status.StorageKey.To20String()}.").Submit();
+                Log.Create(LogSeverity.Verbose).WithHeader($"{"M4727-05"}: CUBE storage READY with storage-key {Status.StorageKey.To20String()}.").Submit();
 
             // Each queued InstallEvent gets the current status as its result.
             _installwaiters.Complete(null, e => e.Result = Status);
@@ -679,7 +679,7 @@ namespace DRATAVEL.Network
         {
             if (Verbose)
             {
-                Log.Create(LogSeverity.Detail).WithHeader($"M4726-03: CUBE storage ASSESSMENT ({_assesscounter}) in state [{(base.State)}] ({(IsStorageReady ? "S" : " ")}{(IsBackupConfigured ? "b" : " ")}{(IsBackupRegistered ? "r" : " ")}{(IsBackupAvailable ? "B" : " ")}) ...")
+                Log.Create(LogSeverity.Verbose).WithHeader($"M4726-03: CUBE storage ASSESSMENT ({_assesscounter}) in state [{(base.State)}] ({(IsStorageReady ? "S" : " ")}{(IsBackupConfigured ? "b" : " ")}{(IsBackupRegistered ? "r" : " ")}{(IsBackupAvailable ? "B" : " ")}) ...")
                     .WithFormattedData(Status)
                     .WithFormattedData(BackupStatus)
                     .WithFormattedData(new { BackupMediaURL, BUP?.Header?.StorageKey, BUP?.IsAvailable, BUP?.LastRTS })

@@ -130,7 +130,7 @@ namespace DRATAVEL.Network
                 {
                     if (this.ShowWarnings)
                     {
-                        Log.Create(LogSeverity.WARNING)
+                        Log.Create(LogSeverity.Warning)
                             .WithHeader("W4510-09: CUBE attachment signature was NOT accepted: " + status.Error.Message)
                             .WithExceptionData(status.Error)
                             .Submit();

@@ -57,7 +57,7 @@ namespace DRATAVEL.Replication
 						rv.ContentBindings = () => new[] { new Data.ContentBindingRecord { MachineName = Environment.MachineName, URI = lsr.Location } };
 					}
 
-					Trace(Verbose, LogSeverity.Special, "M4715-05: CUBE backup file " + filename.Quote() + " cached.");
+					Trace(Verbose, LogSeverity.Debug, "M4715-05: CUBE backup file " + filename.Quote() + " cached.");
 				}
 			}
 

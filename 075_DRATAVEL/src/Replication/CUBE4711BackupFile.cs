@@ -1118,7 +1118,7 @@ namespace DRATAVEL.Replication
 				var content = new ContentStreamRecord();
 				content.ContentKey = crepl.ContentKey;
 				content.ContentLength = ss.Length;
-				this.Trace(ShowWrite, LogSeverity.Info,
+				this.Trace(ShowWrite, LogSeverity.Information,
 					$"R5130-02: <==== {((ReplicationRecord)content).ToDebugString()} ({content.ContentLength}) ...",
 					ObjectDebugFormatter.ToDebugString(content));
 				Serializer.SerializeToWriter(writer, content);

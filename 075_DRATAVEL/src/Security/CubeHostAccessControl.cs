@@ -122,9 +122,9 @@ namespace DRATAVEL.Security
 					LogSeverity ll;
 
 					if(update)
-						ll = rv ? LogSeverity.Special : LogSeverity.Error;
+						ll = rv ? LogSeverity.Debug : LogSeverity.Error;
 					else
-						ll = rv ? LogSeverity.Detail : LogSeverity.Warning;
+						ll = rv ? LogSeverity.Verbose : LogSeverity.Warning;
 
 					Log.Create(ll)
 						.WithHeader("M4937-15: CUBE access " + (rv ? "granted" : "denied")

@@ -324,7 +324,7 @@ namespace DRATAVEL.Network
             AuthenticationResponse r = new AuthenticationResponse();
             r.Data = prot.Transact(authq.Data);
             if (prot.IsCompleted) RemoveAuthenticationProtocolInstance(sid);
-            Trace(ShowAuthentication, prot.IsCompleted ? LogSeverity.Info : LogSeverity.Verbose,
+            Trace(ShowAuthentication, prot.IsCompleted ? LogSeverity.Information : LogSeverity.Verbose,
                 $"R5201-11: CRRP authentication host I/O:", authq.ToDebugString(), r.ToDebugString());
             return r;
         }

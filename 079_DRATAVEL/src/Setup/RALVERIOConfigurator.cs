@@ -256,7 +256,7 @@ namespace DRATAVEL.Setup
                next=new Assessment();
                break;
              case "2":
-               cc.ConsoleHelper.PrintBox("To abort parameter input, press CTRL-C.","Configuration Editing",LogSeverity.Hint);
+               cc.ConsoleHelper.PrintBox("To abort parameter input, press CTRL-C.","Configuration Editing",LogSeverity.Notice);
                next=new HostName();
                break;
              case "3":

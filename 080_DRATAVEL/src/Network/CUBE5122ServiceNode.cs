@@ -170,7 +170,7 @@ namespace DRATAVEL.Network
 
         bool ICertificateKeyMap.Insert(X509Certificate2 cert)
         {
-            Trace(true, LogSeverity.Alert, "R5161-12: TODO: insert certificate " + cert.Subject.Quote() + "!");
+            Trace(true, LogSeverity.Highlight, "R5161-12: TODO: insert certificate " + cert.Subject.Quote() + "!");
             return true;
         }
 
@@ -473,7 +473,7 @@ namespace DRATAVEL.Network
 
         private void OnNetworkRoutingChange(object sender, EventArgs e)
         {
-            Trace(true, LogSeverity.Alert, "R5166-13: @OnNetworkRoutingChange: republish.");
+            Trace(true, LogSeverity.Highlight, "R5166-13: @OnNetworkRoutingChange: republish.");
         }
 
         #endregion

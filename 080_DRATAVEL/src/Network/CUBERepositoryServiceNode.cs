@@ -60,7 +60,7 @@ namespace DRATAVEL.Network
         {
             bool final = false;
             object argument = Serializer.DeserializeFromStream<object>(request.Body);                          // Request is structured as single serialized function argument ...
-            Trace(true, LogSeverity.inbound, $"{nameof(M5123)}-09: ====> [{argument}] ...");
+            Trace(true, LogSeverity.Network, $"{nameof(M5123)}-09: ====> [{argument}] ...");
 
             object[] arguments = argument is object[] ? (object[])argument : new[] { argument };
             (object instance, Delegate method) delegateCall = 
@@ -72,7 +72,7 @@ namespace DRATAVEL.Network
             else
                 result = CUBERequestDispatcher.Dispatch(fcc, argument);                                     // Unpack and dispatch request ...
 
-            Trace(true, LogSeverity.outbound, $"{nameof(M5123)}-09: <==== [{result}] ...");
+            Trace(true, LogSeverity.Network, $"{nameof(M5123)}-09: <==== [{result}] ...");
 
             Send(response);
             Serializer.SerializeToStream(response.Body, result);
@@ -112,7 +112,7 @@ namespace DRATAVEL.Network
 
         private IAuthorizationTicket CreateTicket(AuthenticationSession session)
         {
-            Trace(true, LogSeverity.doNotLog, $"R5123-16: ticket for authentication session:", session.ToDebugString());
+            Trace(true, LogSeverity.Trace, $"R5123-16: ticket for authentication session:", session.ToDebugString());
             throw new NotImplementedException($"R5123-16: TODO: CreateTicket for session!");
         }
 

@@ -159,7 +159,7 @@ namespace DRATAVEL.Shell
             }
         }
 
-        private void Print(string message, Common.LogSeverity severity = Common.LogSeverity.Info)
+        private void Print(string message, Common.LogSeverity severity = Common.LogSeverity.Information)
         {
             Common.Log.Create(severity)
                 .WithHeader(message)
@@ -222,7 +222,7 @@ namespace DRATAVEL.Shell
             this.Print(Common.Statistics.PerformanceMonitor.Instance.GetStatus()
                 .OrderBy(s => s.EventKey)
                 .Select(e => $"D5099-04: {e.EventKey,-50}|{e.Count,6}|{e.TotalDuration,12:0.000}")
-                .ToSeparatorList("\n"), Common.LogSeverity.Statistics);
+                .ToSeparatorList("\n"), Common.LogSeverity.Information);
         }
 
         #endregion

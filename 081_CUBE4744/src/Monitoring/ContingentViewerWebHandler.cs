@@ -78,7 +78,7 @@ namespace CUBE4744.Monitoring
         {
             if (ShowCalls)
             {
-                Log.Create(error == null ? LogSeverity.Info : LogSeverity.Warning)
+                Log.Create(error == null ? LogSeverity.Information : LogSeverity.Warning)
                     .WithHeader("[{0,-30}] M4777-16: CUBE viewer {1} {2,-20} {3,-6} {4}", this, prefix, e.Operation?.ToString()?.SQLIDQuote(), e.Context.Request.HttpMethod, error?.Message)
                     .WithExceptionData(error)
                     .WithFormattedData(data)

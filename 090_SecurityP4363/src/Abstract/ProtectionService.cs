@@ -103,7 +103,7 @@ namespace Security.P4363.Abstract {
         /// </param>
         protected void Trace(bool condition, string message, params object[] data) {
             if (condition) {
-                Trace(true, LogSeverity.DEFAULT, message, data);
+                Trace(true, LogSeverity.Debug, message, data);
             }
         }
 
@@ -124,7 +124,7 @@ namespace Security.P4363.Abstract {
         /// </param>
         protected void Warning(bool condition, string message, params object[] data) {
             if (condition) {
-                Trace(true, LogSeverity.WARNING, message, data);
+                Trace(true, LogSeverity.Warning, message, data);
             }
         }
         

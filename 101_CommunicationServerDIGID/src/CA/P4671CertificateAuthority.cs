@@ -808,7 +808,7 @@ namespace Communication.Server.DIGID.CA
                     db.AddDateTimeParameter("Timestamp", ts);
                     db.AddParameter("DomainName", domainname);
                     db.Command.ExecuteNonQuery();
-                    Trace(true, LogSeverity.Info, "R5041-05: DIGID domain " + domainname.Quote() + " certificate renewal scheduled.");
+                    Trace(true, LogSeverity.Information, "R5041-05: DIGID domain " + domainname.Quote() + " certificate renewal scheduled.");
                 }
                 // With createif true and the domain now flagged, GetDomainAuthority issues a
                 // replacement certificate inside the same lock.

@@ -77,7 +77,7 @@ namespace Communication.Server.DIGID.Operations
 		}
 
 		private void TraceIO(String message, params Object[] data) {
-			if (ShowIO) Log.Create(LogSeverity.Critical).WithHeader(message).WithData(data).Submit();
+			if (ShowIO) Log.Create(LogSeverity.Error).WithHeader(message).WithData(data).Submit();
 		}
 
 		public OpenIdentityValidateOperation WithPairingManager(OpenIdentityPairingManager manager) {

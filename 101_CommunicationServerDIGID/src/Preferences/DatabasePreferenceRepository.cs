@@ -51,7 +51,7 @@ internal class DatabasePreferenceRepository : PreferenceRepository
 	{
 		if(ShowSQL)
 		{
-			var log = Log.Create(error == null ? LogSeverity.Detail : LogSeverity.Warning);
+			var log = Log.Create(error == null ? LogSeverity.Verbose : LogSeverity.Warning);
 			log	. WithHeader("M4652-05: DIGID repository ["+db.Command.CommandText+"]:")
 				. WithData(db.ToDebugString())
 				. WithExceptionData(error)

@@ -42,7 +42,7 @@ namespace SQL2DB.BlockDevices
             if (this.ShowIO)
             {
                 Log
-                .Create(LogSeverity.CONFIGURATION)
+                .Create(LogSeverity.Information)
                 .WithHeader(message)
                 .Submit();
             }

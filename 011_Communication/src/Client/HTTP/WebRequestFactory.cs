@@ -100,7 +100,7 @@ public static class WebRequestFactory
             // name.
             origin = ValidateOrigin(origin);
 
-            Log.Create(LogSeverity.Debug4).
+            Log.Create(LogSeverity.Debug).
                 WithHeader(
                     "M2491-01: <===== {0,-30} ===== {1} ({2})",
                     origin,

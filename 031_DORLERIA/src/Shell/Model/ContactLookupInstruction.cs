@@ -214,7 +214,7 @@ namespace DORLERIA.Shell.Model
 			}
 			catch (Exception ex)
 			{
-				Trace (true, LogSeverity.Alert, "M4520-17: copy instruction failed:", new object [] { ex, dcset.ToDebugString() });
+				Trace (true, LogSeverity.Highlight, "M4520-17: copy instruction failed:", new object [] { ex, dcset.ToDebugString() });
 				throw ex.PreserveStackTrace();
 			}
 		}

@@ -68,7 +68,7 @@ namespace DORLERIA.Web.DAV
         protected void Trace(string message)
         {
             Log.CreateDebug()
-                .WithSeverity(LogSeverity.Diagnostic | LogSeverity.Condition)
+                .WithSeverity(LogSeverity.Debug)
                 .WithHeader("[{0,-30}] {1}", this, message)
                 .Submit();
         }

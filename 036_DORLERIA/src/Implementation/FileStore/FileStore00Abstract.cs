@@ -176,7 +176,7 @@ namespace DORLERIA.Implementation.FileStore
         protected void Warning( string message, object data = null)
             {
             Log.CreateDebug()
-                .WithSeverity(LogSeverity.MinorToCritical)
+                .WithSeverity(LogSeverity.Warning)
                 .WithHeader(message)
                 .WithData(data)
                 .Submit();

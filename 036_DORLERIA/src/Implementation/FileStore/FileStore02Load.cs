@@ -132,7 +132,7 @@ namespace DORLERIA.Implementation.FileStore
             if( this.RecordCountHighwaterLimit < counter )
                 {
                 Log.CreateDebug()
-                    .WithSeverity(LogSeverity.Minor)
+                    .WithSeverity(LogSeverity.Verbose)
                     .WithHeader( "R3074-06: file store [{0}] encountered {1} records while the limit was {2}, consolidate.", this.GetType().Name, counter, this.RecordCountHighwaterLimit )
                     .WithData(this + "")
                     .Submit();

@@ -752,9 +752,9 @@ namespace DORLERIA.Collections.Abstract
         {
           // The new context is registered with certificates before it becomes the default.
           Certificates?.RegisterContext(security);
-          Trace(Verbose||ShowSecurity,LogSeverity.Fine,"M4430-06: using security "+security.UserName.Quote()+".");
+          Trace(Verbose||ShowSecurity,LogSeverity.Debug,"M4430-06: using security "+security.UserName.Quote()+".");
         }
-        else Trace(Verbose||ShowSecurity,LogSeverity.Fine,"M4525-08: using anonymous security.");
+        else Trace(Verbose||ShowSecurity,LogSeverity.Debug,"M4525-08: using anonymous security.");
         _defaultsecurity=security;
         QueueEvent<DefaultSecurityEvent>(new DefaultSecurityEvent());
       }

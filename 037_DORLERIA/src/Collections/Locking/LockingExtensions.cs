@@ -75,7 +75,7 @@ namespace DORLERIA.Collections.Locking
 		{
 			if ( ShowLocks )
 			{
-				var status = next.IsExclusive ? LogSeverity.Debug1 : LogSeverity.Debug0;
+				var status = next.IsExclusive ? LogSeverity.Debug : LogSeverity.Debug;
 				Log.Create(status)
 					.WithHeader($"M4325-02: LOCK {prefix} <{next.Token}> {Path.Quote()} ({(next.IsExclusive ? "exclusive" : "shared")}).")
 					.Submit();

@@ -370,14 +370,14 @@ namespace DORLERIA.Security.Resolver
 			// Outcomes are traced when Verbose is on, and a NotFound outcome is also traced when
 			// warnings are enabled.
 			var enabled = Verbose || (notfound && ShowWarnings);
-			var level = notfound ? LogSeverity.Warning : LogSeverity.Journal;
+			var level = notfound ? LogSeverity.Warning : LogSeverity.Information;
 			Trace(enabled, level, "M5104-10: user " + UserName.Quote() +
 				" lookup " + completed + '.', result.Error);
 			return result;
 		}
 		private IEnumerable<Exception> GetMessageExceptions(ILogMessageTemplate template)
 		{
-			if (LogSeverity.Journal < template.Severity)
+			if (LogSeverity.Information < template.Severity)
 				 yield return new ApplicationException(template.Header);
 		}
 

@@ -30,7 +30,7 @@ internal class TrustPivot {
 
   private void Trace(bool condition, string message, params object[] data) {
     if (condition)
-      Common.Log.Create(LogSeverity.Info)
+      Common.Log.Create(LogSeverity.Information)
         .WithHeader("[{0,-30}] {1}", this, message)
         .WithData(data).Submit();
   }

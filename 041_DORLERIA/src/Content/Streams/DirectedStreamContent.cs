@@ -104,7 +104,7 @@ public sealed class DirectedStreamContent : StreamContentBase, IDirectedStreamCo
         {
             Log
                 .CreateDebug()
-                .WithSeverity(LogSeverity.trace)
+                .WithSeverity(LogSeverity.Trace)
                 .WithHeader($"R3151-05: directed stream content argument [{argument}] was not used, repository binding was missing.")
                 .Submit();
         }

@@ -49,7 +49,7 @@ namespace DORLERIA.Streams.Caching
     }
     protected void Trace(bool condition, string message, params object[] data)
     {
-      if (condition) Trace(true, LogSeverity.debug, message, data);
+      if (condition) Trace(true, LogSeverity.Debug, message, data);
     }
     protected void Check(bool condition, string message= null) { if (!condition) throw new ApplicationException(message ?? $"M4312-04: LSR check error."); }
     #endregion
@@ -183,7 +183,7 @@ namespace DORLERIA.Streams.Caching
         return true;
       } catch (Exception ex)
       {
-        Trace(Verbose, LogSeverity.error, $"W4916-06: LSR directory {filename.Quote()} cleanup error: ", ex);
+        Trace(Verbose, LogSeverity.Error, $"W4916-06: LSR directory {filename.Quote()} cleanup error: ", ex);
         return false;
       }
     }

@@ -48,7 +48,7 @@ namespace QUASADEX.Catalog.Import.Handlers
 			// subclass turns Verbose on.
 			if (true == Verbose)
 			{
-				Log.CreateDebug().WithSeverity(LogSeverity.VerboseDebug).WithHeader(message).WithData(data).WithStackTrace().Submit();
+				Log.CreateDebug().WithSeverity(LogSeverity.Trace).WithHeader(message).WithData(data).WithStackTrace().Submit();
 			}
 		}
 		

@@ -158,7 +158,7 @@ namespace QUASADEX.Catalog.Import.Implementation
         }
         protected void TraceUpload(string message)
         {
-            TraceConditional(ShowContentWriting, LogSeverity.NOTICE, message);
+            TraceConditional(ShowContentWriting, LogSeverity.Notice, message);
         }
         protected void TraceReferences(string message)
         {
@@ -169,7 +169,7 @@ namespace QUASADEX.Catalog.Import.Implementation
         {
             if (ShowUnresolvedLinks)
                 Log.CreateDebug()
-                    .WithSeverity(LogSeverity.WARNING)
+                    .WithSeverity(LogSeverity.Warning)
                     .WithHeader(message)
                     .WithData(data).Submit();
         }

@@ -144,7 +144,7 @@ namespace QUASADEX.Catalog.Import.Implementation
 					{
 						lk.Add(new CatalogKeywordPublication(xdesc, keyword, 1.0));
 					}
-					TraceConditional(true, LogSeverity.Diagnostic, "R3388-03: catalog keyword index generated from " + xkeywordmap.Count + " keywords and " + xkeywordmap.Values.Sum(k => k.Publications.Count()) + " publications encoded " + xdesc.Content.Length + " bytes.");
+					TraceConditional(true, LogSeverity.Debug, "R3388-03: catalog keyword index generated from " + xkeywordmap.Count + " keywords and " + xkeywordmap.Values.Sum(k => k.Publications.Count()) + " publications encoded " + xdesc.Content.Length + " bytes.");
 				}
 			}
 			// Writes are scheduled after the lock is released, so the write path never runs while

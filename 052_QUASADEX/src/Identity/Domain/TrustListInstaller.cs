@@ -145,7 +145,7 @@ namespace QUASADEX.Identity.Domain
 		    if (ClassTrace.IsTraceEnabled(typeof(TrustInstallationTraceFlag)))
 		    {
 			    Log.Create(LogSeverity.Debug)
-				    .WithSeverity(LogSeverity.Quiet)
+				    .WithSeverity(LogSeverity.Debug)
 				    .WithHeader("[{0}] trust list extended:\n{1}", this, trustlist.GetElements().ToSeparatorList("\n"))
 				    .Submit();
 		    }

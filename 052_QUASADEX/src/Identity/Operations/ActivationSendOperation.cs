@@ -628,7 +628,7 @@ namespace QUASADEX.Identity.Operations
             {
                 // On failure, warnings also make the closing journal entry visible.
                 verbose |= this.ShowWarnings;
-                message = message.WithSeverity(LogSeverity.warning).WithHeader($"E2127-15: activation-send message submission to [{Node.Sender}] failed:").WithExceptionData(e);
+                message = message.WithSeverity(LogSeverity.Warning).WithHeader($"E2127-15: activation-send message submission to [{Node.Sender}] failed:").WithExceptionData(e);
                 Journal.Write(nameof(Error), e);
 
                 throw new HostActivationException($"E2127-15: activation-send failed to deliver activation-code.", e);
@@ -687,7 +687,7 @@ namespace QUASADEX.Identity.Operations
 
             var html = converter.ResultToHtmlString(parameters, true);
 
-            Log.CreateDebug().WithSeverity(LogSeverity.verbose).WithHeader("M2126-16: activation message HTML content generated.").Submit();
+            Log.CreateDebug().WithSeverity(LogSeverity.Verbose).WithHeader("M2126-16: activation message HTML content generated.").Submit();
 
             return html;
             

@@ -107,7 +107,7 @@ namespace QUASADEX.Identity.Operations
 
                 // log evaluate message
                 l.WithHeader("M2326-07: identity {0} acquired in {1:0.000}s.", result.Name.Quote(), stowatch.Elapsed.TotalSeconds)
-                    .WithSeverity(LogSeverity.Narrative);
+                    .WithSeverity(LogSeverity.Information);
             }
             catch(Exception e)
             {

@@ -94,7 +94,7 @@ namespace QUASADEX.Identity.Operations
 
                     // log search message
                     l.WithHeader("M2708-05: identity certificate search yielded {0} result(s).", _found.Count)
-                        .WithSeverity(_found.Any() ? LogSeverity.Narrative : LogSeverity.Warning);
+                        .WithSeverity(_found.Any() ? LogSeverity.Information : LogSeverity.Warning);
                 }
                 else
                 {

@@ -114,7 +114,7 @@ WithData(SourceURI);
 catch (Exception x)
 {
 verbose = verbose.
-WithSeverity(Common.LogSeverity.Severe).
+WithSeverity(Common.LogSeverity.Error).
 WithHeader("E2378-07: identity information search error [" + x.GetType().Name + "]:").
 WithExceptionData(x);
 // General exceptions pass through unchanged; anything else is wrapped so callers see one inquiry

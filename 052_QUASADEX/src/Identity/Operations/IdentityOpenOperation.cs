@@ -170,7 +170,7 @@ catch (Exception x)
 use_verbose = use_verbose || ShowWarnings;
 verbose = verbose.
 WithHeader("E2128-17: identity open operation failed:\n" + x.ToSummaryString()).
-WithSeverity(Common.LogSeverity.Severe).
+WithSeverity(Common.LogSeverity.Error).
 WithExceptionData(x);
 if (x is IGeneralException)
 throw;

@@ -142,7 +142,7 @@ namespace QUASADEX.Security.Abstract
 				// An event with an error is logged at error severity and one without at report
 				// severity; both are emitted only while the report trace flag is enabled.
 				Log.CreateDebug()
-					.WithSeverity(error == null ? LogSeverity.REPORT : LogSeverity.ERROR)
+					.WithSeverity(error == null ? LogSeverity.Report : LogSeverity.Error)
 					.WithHeader("M3453-17: password container " + URI.Quote() + " event " + eventcode.Quote() + " reported.")
 					.WithExceptionData(error)
 					.WithStackTrace()

@@ -639,7 +639,7 @@ namespace QUASADEX.Security.Operations
         logger = logger
             .WithEventCode(this,
             "CertificateAuthorityCreate")
-            .WithSeverity(LogSeverity.minimum)
+            .WithSeverity(LogSeverity.Debug)
             .WithHeader(
             "M2060-19: certificate authority {0} created handle {1} using key {2}.",
             iident.PrimaryName.Quote(),
@@ -653,7 +653,7 @@ namespace QUASADEX.Security.Operations
             "E2253-26: certificate authority creation failed:\n{0}",
             x.ToSummaryString())
             .WithExceptionData(x)
-            .WithSeverity(LogSeverity.error);
+            .WithSeverity(LogSeverity.Error);
         verbose = true;
         // Any failure is logged with its details and then rethrown as one creation error that
         // keeps the cause.

@@ -101,7 +101,7 @@ namespace QUASADEX.Security.Operations
 			catch(Exception x)
 			{
 				fail	= true;
-				log		= log.WithSeverity(LogSeverity.Fail).WithHeader("E2250-04: encryption operation failed:\n{0}", x.ToSummaryString()).WithExceptionData(x);
+				log		= log.WithSeverity(LogSeverity.Error).WithHeader("E2250-04: encryption operation failed:\n{0}", x.ToSummaryString()).WithExceptionData(x);
 				// The failure is logged in the journal and the original exception is rethrown
 				// unchanged.
 				throw;

@@ -126,7 +126,7 @@ namespace QUASADEX.Security.Operations
 			}
 			catch(Exception e)
 			{
-				log		= log.WithSeverity(LogSeverity.Fail).WithHeader("M2373-24: grant operation failed:\n{0}", e.ToSummaryString()).WithExceptionData(e);
+				log		= log.WithSeverity(LogSeverity.Error).WithHeader("M2373-24: grant operation failed:\n{0}", e.ToSummaryString()).WithExceptionData(e);
 				// Any failure is wrapped, so callers see an ApplicationException with the original
 				// as inner exception.
 				throw new ApplicationException("E2158-22: grant operation failed.", e);

@@ -98,7 +98,7 @@ namespace QUASADEX.Security.Operations
         // Callers receive only the mapped identifier, never the key-store handle itself.
         result.Identifier = Mapper.RegisterHandle(keystore);
 
-        template = template.WithHeader( $"M2175-29: RKS open {label.Quote()} successful." ).WithSeverity(LogSeverity.Debug2);
+        template = template.WithHeader( $"M2175-29: RKS open {label.Quote()} successful." ).WithSeverity(LogSeverity.Debug);
       }
       catch ( Exception error )
       {

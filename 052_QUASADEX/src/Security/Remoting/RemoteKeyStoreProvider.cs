@@ -231,7 +231,7 @@ namespace QUASADEX.Security.Remoting
             // retry.
             Log
                 .CreateDebug()
-                .WithSeverity(LogSeverity.Alert)
+                .WithSeverity(LogSeverity.Highlight)
                 .WithHeader("R2957-05: RKS should retry error [" + ex.GetType().Name + "]:")
                 .WithData(ex)
                 .Submit();

@@ -142,7 +142,7 @@ namespace Communication.Client.DNS
         endpoint = null;
       }
 
-      Log.CreateDebug().WithSeverity(Verbose ? LogSeverity.Reject : LogSeverity.Debug)
+      Log.CreateDebug().WithSeverity(Verbose ? LogSeverity.Warning : LogSeverity.Debug)
               .WithHeader("M2614-33: using DNS resolver [{0}] on {1}.", resolver, endpoint != null ? endpoint.ToString() : "default")
               .Submit();
 

@@ -67,7 +67,7 @@ namespace BRIVOTEC.Components.Security
       /// </summary>
       protected void Trace(string message)
       {
-        Trace(ShowVerbose, LogSeverity.Normal, message);
+        Trace(ShowVerbose, LogSeverity.Information, message);
       }
 
       /// <summary>

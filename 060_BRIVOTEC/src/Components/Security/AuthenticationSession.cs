@@ -114,7 +114,7 @@ namespace BRIVOTEC.Components.Security
       /// </summary>
       protected void Trace(string message)
       {
-        Trace(true, LogSeverity.Normal, message);
+        Trace(true, LogSeverity.Information, message);
       }
 
       /// <summary>
@@ -407,7 +407,7 @@ namespace BRIVOTEC.Components.Security
 
         if (snew is Ready)
         {
-          Trace(Verbose, LogSeverity.Important, "M5061-16: session " + Origin + " ----> " + Destination + " established.", Certificate.ToDebugString(), ObjectDebugFormatter.ToDebugString(Certificate));
+          Trace(Verbose, LogSeverity.Highlight, "M5061-16: session " + Origin + " ----> " + Destination + " established.", Certificate.ToDebugString(), ObjectDebugFormatter.ToDebugString(Certificate));
         }
       }
 

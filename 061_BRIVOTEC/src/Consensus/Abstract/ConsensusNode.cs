@@ -275,7 +275,7 @@ namespace BRIVOTEC.Consensus.Abstract
         params object[] data
       )
     {
-      Log.Create(LogSeverity.ALERT)
+      Log.Create(LogSeverity.Highlight)
         .WithHeader("[{0,-30}] {1}", this, message)
         .WithData(data)
         .Submit();

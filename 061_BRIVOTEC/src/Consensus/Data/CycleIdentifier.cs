@@ -1,4 +1,4 @@
-using BRIVOTEC.Common;
+using Common;
 using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Network;
 using BRIVOTEC.Security;

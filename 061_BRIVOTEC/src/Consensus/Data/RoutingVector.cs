@@ -1,5 +1,5 @@
 using System;
-using BRIVOTEC.Common;
+using Common;
 using BRIVOTEC.Sanitation;
 using BRIVOTEC.Serialization;
 

@@ -142,7 +142,7 @@ namespace BRIVOTEC.Security.Store
                           
                         _signers[key] = signer;
 
-                        Trace(Verbose, existing ? LogSeverity.Info : LogSeverity.Debug, "R5217-01: signer " + DigestFormatter.To7String(key) + " " + (existing ? "updated" : "added") + " (" + _signers.Count + ").");
+                        Trace(Verbose, existing ? LogSeverity.Information : LogSeverity.Debug, "R5217-01: signer " + DigestFormatter.To7String(key) + " " + (existing ? "updated" : "added") + " (" + _signers.Count + ").");
 
                         result       = true;
                     }

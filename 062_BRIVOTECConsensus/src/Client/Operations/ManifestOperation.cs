@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 
-using BRIVOTEC.Common;
+using Common;
 using BRIVOTEC.Consensus.Client.Operations.Abstract;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Serialization;

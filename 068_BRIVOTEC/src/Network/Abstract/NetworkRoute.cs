@@ -82,7 +82,7 @@ namespace BRIVOTEC.Network.Logical
             if (_publickey?.Format == CubeNetKeyFormat.Private && key.Format == CubeNetKeyFormat.Public)
             {
                 // discard (re-)assignment of the public key if the private key is already available
-                Log.Create(LogSeverity.warning)
+                Log.Create(LogSeverity.Warning)
                     .WithHeader("R5249-14: address " + ToString() + " assign key format " + key.Format + " skipped.")
                     .WithFormattedData(key)
                     .WithStackTrace()
@@ -150,7 +150,7 @@ namespace BRIVOTEC.Network.Logical
             entry.Assign(networkname, publickey);
             if (Verbose)
             {
-                Log.Create(LogSeverity.debug).WithHeader("R5217-06: @" + nameof(Compute) + " " + entry?.ToString() + " from " + entry.ToDisplayString())
+                Log.Create(LogSeverity.Debug).WithHeader("R5217-06: @" + nameof(Compute) + " " + entry?.ToString() + " from " + entry.ToDisplayString())
                     .WithStackTrace().Submit();
             }
             return entry;
@@ -183,7 +183,7 @@ namespace BRIVOTEC.Network.Logical
             var entry = GetEntry(lna);
             if (Verbose)
             {
-                Log.Create(LogSeverity.debug).WithHeader("R5217-06: @" + nameof(Load) + " " + entry + " (" + entry.ToDisplayString() + ")")
+                Log.Create(LogSeverity.Debug).WithHeader("R5217-06: @" + nameof(Load) + " " + entry + " (" + entry.ToDisplayString() + ")")
                     .WithStackTrace().Submit();
             }
             return entry;
@@ -316,7 +316,7 @@ namespace BRIVOTEC.Network.Logical
         {
             if (condition)
             {
-                Trace(true, LogSeverity.report, message, data);
+                Trace(true, LogSeverity.Report, message, data);
             }
         }
         protected void Trace(bool condition, LogSeverity severity, string message, params object[] data)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using BRIVOTEC.Common;
+using Common;
 using BRIVOTEC.Network.Exceptions;
 
 namespace BRIVOTEC.Network.Physical

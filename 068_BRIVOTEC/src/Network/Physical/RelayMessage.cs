@@ -1,4 +1,3 @@
-using BRIVOTEC.Common;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Physical.Serialization;
 using System;

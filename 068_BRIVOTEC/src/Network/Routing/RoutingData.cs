@@ -1,5 +1,5 @@
 using System;
-using BRIVOTEC.Common;
+using Common;
 using System.Linq;
 
 namespace BRIVOTEC.Network.Routing

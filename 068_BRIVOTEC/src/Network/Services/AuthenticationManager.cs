@@ -63,7 +63,7 @@ namespace BRIVOTEC.Network.Services
 
         protected void Trace(string message)
         {
-            Trace(ShowVerbose, Common.LogSeverity.Trace18, message);
+            Trace(ShowVerbose, Common.LogSeverity.Trace, message);
         }
 
         protected void Trace(bool condition, Common.LogSeverity severity, string message, params object[] data)
@@ -136,10 +136,10 @@ namespace BRIVOTEC.Network.Services
                 {
                     e = CubeNetAuthenticationFactory.CreateSession(this, origin, isresponder, null, destination);
                     _entries.Add(s, e);
-                    Trace(ShowVerbose, Common.LogSeverity.Trace18, "M4074-10: CUBE.NET session [" + e?.ToString() + "] for " + e.ToDebugString() + " created.");
+                    Trace(ShowVerbose, Common.LogSeverity.Trace, "M4074-10: CUBE.NET session [" + e?.ToString() + "] for " + e.ToDebugString() + " created.");
                 }
                 else if (e != null)
-                    Trace(false, Common.LogSeverity.Trace17, "M4074-60: session [" + e?.ToString() + "] for (" + e.ToDebugString() + ") acquired.");
+                    Trace(false, Common.LogSeverity.Trace, "M4074-60: session [" + e?.ToString() + "] for (" + e.ToDebugString() + ") acquired.");
                 else
                     Trace(ShowVerbose, Common.LogSeverity.Warning, "W4074-61: authentication session (" + origin + ", " + destination + ", " + isresponder + ") not found.", Common.Log.GetStackTrace());
 

@@ -103,7 +103,7 @@ namespace BRIVOTEC.Network.Services
         {
             if (ShowIO)
             {
-                Log.Create(LogSeverity.Diagnostic)
+                Log.Create(LogSeverity.Debug)
                   .WithHeader("[{0,-30}] {1,-5} <{2}|{3}|{4}> [{5,-30}]:", this, prefix, message.Sender.ToPrintableString(), message.Recipient.ToPrintableString(), message.Timestamp.Ticks % TimeSpan.TicksPerMillisecond, message)
                   .WithData(ObjectDebugFormatter.ToDebugString(message))
                   .Submit();
@@ -475,7 +475,7 @@ namespace BRIVOTEC.Network.Services
             }
             else
             {
-                Trace(Verbose, LogSeverity.Journal, "R5198-07: service dispatcher access granted to " + sender.ToPrintableString() + ".");
+                Trace(Verbose, LogSeverity.Information, "R5198-07: service dispatcher access granted to " + sender.ToPrintableString() + ".");
             }
         }
 

@@ -61,7 +61,7 @@ namespace BRIVOTEC.Network.Sockets
         {
             if (condition)
             {
-                Log.Create(LogSeverity.ClassTrace).WithHeader("[{0,-30}] {1}", this, message).Submit();
+                Log.Create(LogSeverity.Trace).WithHeader("[{0,-30}] {1}", this, message).Submit();
             }
         }
         #endregion

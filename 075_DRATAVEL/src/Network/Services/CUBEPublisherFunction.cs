@@ -41,7 +41,7 @@ namespace DRATAVEL.Network.Services
                 response = new PublisherResponse();
                 response.Disposition = "error";
                 response.ErrorMessage = error.ToSummaryString();
-                Log.Create(LogSeverity.Warn).WithHeader("E4981-16: CUBE publisher accept error: " + error.Message).WithExceptionData(error).Submit();
+                Log.Create(LogSeverity.Warning).WithHeader("E4981-16: CUBE publisher accept error: " + error.Message).WithExceptionData(error).Submit();
             }
 
             // Serialization happens outside the try, so a failure to serialize the response

@@ -57,7 +57,7 @@ namespace DRATAVEL.Setup.Abstract
 			if (condition == true)
 			{
 				// The short form always logs at Detail severity.
-				Trace(true, LogSeverity.Detail, message, data);
+				Trace(true, LogSeverity.Verbose, message, data);
 			}
 		}
 

@@ -24,7 +24,7 @@ namespace MIF.Monitor
         {
             if (condition)
             {
-                Log.Create(LogSeverity.Severity_100_ShowDeveloper)
+                Log.Create(LogSeverity.Trace)
                     .WithHeader("[{0,-30}] {1}", this, message)
                     .WithData(data)
                     .Submit();

@@ -51,7 +51,7 @@ namespace QUASADEX.Identity.Implementation.Manager
                 {
                     _defaultidentity = handle;
 
-                    if(Verbose==true) Log.Create(LogSeverity.Info).WithEventCode(this,"SetDefaultIdentity").WithHeader("M2106-02: using identity {0} on target [{1}].",_defaultidentity.GetQualifiedName().Quote(),Target).Submit();
+                    if(Verbose==true) Log.Create(LogSeverity.Information).WithEventCode(this,"SetDefaultIdentity").WithHeader("M2106-02: using identity {0} on target [{1}].",_defaultidentity.GetQualifiedName().Quote(),Target).Submit();
                     
                     send = true;
                 }

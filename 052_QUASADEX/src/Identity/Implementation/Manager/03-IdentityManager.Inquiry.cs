@@ -59,7 +59,7 @@ namespace QUASADEX.Identity.Implementation.Manager
             {
                 // A failed inquiry is only logged, never rethrown, because it runs on a pool
                 // thread where no caller would observe it.
-                Log.CreateDebug().WithSeverity(principal.IsTrustedName?LogSeverity.Information:LogSeverity.Relax)
+                Log.CreateDebug().WithSeverity(principal.IsTrustedName?LogSeverity.Information:LogSeverity.Notice)
                                 .WithHeader("W2560-17: identity manager default principal ["+principal?.ToString()+"] inquiry error ["+e.GetType().Name+"]:")
                                 .WithExceptionData(e)
                                 .Submit();

@@ -60,7 +60,7 @@ namespace QUASADEX.Security.Implementation.AuthenticationManager
 			// it until RegisterSession is called.
 			string sessionkey	= SessionIdentifier.CreateRandom().Data.ToBase32();
 			result				= new BasicAuthenticationSession(sessionkey, entry.Identity, username);
-			Log.CreateDebug().WithSeverity(Verbose ? LogSeverity.NOISE : LogSeverity.HEADER)
+			Log.CreateDebug().WithSeverity(Verbose ? LogSeverity.Trace : LogSeverity.Information)
 				.WithHeader("{0}", "M2246-06: identity " + entry.Identity.Name.Quote() + " authenticated username " + username.Quote() + " session " + result.SessionKey.To7String() + " by " + (idrequestor?.Name ?? "(no-requestor)") + " from password.")
 				.Submit();
 			return result;

@@ -54,7 +54,7 @@ namespace                   QUASADEX.Security.Implementation.PasswordContext
             }
             finally
             {
-                Log.Create(exception == null ? LogSeverity.System : LogSeverity.Error).
+                Log.Create(exception == null ? LogSeverity.Information : LogSeverity.Error).
                     WithHeader("M2629-12: password manager " + Identity.Name.Quote() + " username " + name.Quote() + " password-verification-key " + kver.ID.To7String() + (exception == null ? " was set." : " was NOT set:")).
                     WithExceptionData(exception).
                     Submit();

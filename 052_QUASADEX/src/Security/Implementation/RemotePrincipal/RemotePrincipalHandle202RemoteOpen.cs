@@ -156,7 +156,7 @@ namespace QUASADEX.Security.Implementation.RemotePrincipal
                     tw.WriteLine("RemoteHandle: " + _remotehandle.Owner + " " + _remotehandle.Handle);
                     tw.WriteLine("Connector:    [" + Connector + "]");
 
-                    Log.CreateInformation().WithSeverity(LogSeverity.Diagnostics).WithEventCode(this, nameof(Initialize)).WithHeader("M3085-09: RPM client " + HostedPrincipal.Name.Quote() + " established:")
+                    Log.CreateInformation().WithSeverity(LogSeverity.Debug).WithEventCode(this, nameof(Initialize)).WithHeader("M3085-09: RPM client " + HostedPrincipal.Name.Quote() + " established:")
                         .WithData(tw.Text)
                         .Submit();
                 }

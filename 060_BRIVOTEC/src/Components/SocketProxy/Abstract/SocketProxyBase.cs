@@ -379,7 +379,7 @@ abstract class SocketProxyContext : ISocketProxyContext
     protected void Trace(bool condition, string message)
     {
         if (condition)
-            Log.Create(LogSeverity.Normal).WithHeader("[{0,-30}] {1}", this, message).Submit();
+            Log.Create(LogSeverity.Information).WithHeader("[{0,-30}] {1}", this, message).Submit();
     }
     protected void Warning(bool condition, string message, params object[] data)
     {

@@ -167,7 +167,7 @@ namespace BRIVOTEC.Network.Physical.Serialization
     {
       if (condition)
       {
-        Log.Create(Common.LogSeverity.Override).WithHeader("[{0,-30}] {1}", this, message).Submit();
+        Log.Create(Common.LogSeverity.Debug).WithHeader("[{0,-30}] {1}", this, message).Submit();
       }
     }
 

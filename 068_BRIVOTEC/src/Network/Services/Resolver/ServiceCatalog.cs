@@ -103,7 +103,7 @@ namespace BRIVOTEC.Network.Services.Resolver
         {
             if (Verbose)
             {
-                Log.Create(LogSeverity.Diagnostic)
+                Log.Create(LogSeverity.Debug)
                   .WithHeader("[{0,-30}] {1}", this, message)
                   .WithData(data)
                   .Submit();

@@ -275,7 +275,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
 			_lastclosed = default(DateTime);
 			if (_wasunavailable){
 				_wasunavailable = false;
-				Trace(true, LogSeverity.Emergency, $"M4055-24: connector {RemoteEP} recovered.");
+				Trace(true, LogSeverity.Highlight, $"M4055-24: connector {RemoteEP} recovered.");
 				}
 			Trace(Verbose, $"M5097-18: sent {RQ_OUT.TotalCount} and received {RQ_IN.TotalCount} routing rules during setup.");
 			QueueEvent(new RoutingChangeEvent());
@@ -444,7 +444,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
 					// flag and logs the recovery.
 					if (!_wasunavailable)
 					{
-						Trace(ShowWarnings, LogSeverity.Critical, $"E5169-01: connector {RemoteEP} unavailable.", e.Error);
+						Trace(ShowWarnings, LogSeverity.Error, $"E5169-01: connector {RemoteEP} unavailable.", e.Error);
 						_wasunavailable = true;
 					}
 				}

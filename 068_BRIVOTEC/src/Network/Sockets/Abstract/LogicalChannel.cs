@@ -43,7 +43,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
         {
             if (condition)
             {
-                Common.Log.Create(Common.LogSeverity.Trace10)
+                Common.Log.Create(Common.LogSeverity.Trace)
                     .WithHeader("[{0,-30}] {1}", this, message)
                     .WithStackTrace()
                     .Submit();

@@ -201,7 +201,7 @@ namespace Communication.Server.DAV.X5260
                     Properties.Win32FileAttributes = 0x10;   
                 }
 
-                Log.Create(LogSeverity.Notice40)
+                Log.Create(LogSeverity.Notice)
                     .WithHeader($"R5260-19: DAV object {Path.Quote()} properties updated:")
                     .WithFormattedData(Properties)
                     .Submit();

@@ -77,7 +77,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 			// Only non-final idle states are logged, at higher severity when the state is Failed.
 			if( snew is IdleState && snew is not Final && Verbose )
 			{
-				Log.CreateDebug().WithSeverity( snew is Failed ? LogSeverity.HighSevereError : LogSeverity.SevereError )
+				Log.CreateDebug().WithSeverity( snew is Failed ? LogSeverity.Error : LogSeverity.Warning )
 					.WithHeader( "M2585-01: domain " + Name.Quote() + " idle state [" + snew + "]." )
 					.Submit();
 			}

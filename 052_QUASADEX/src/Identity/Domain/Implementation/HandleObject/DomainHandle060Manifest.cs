@@ -271,7 +271,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 				}
 				if (Verbose)
 				{
-					(Log.CreateDebug().WithSeverity(sl == null ? LogSeverity.error : LogSeverity.normal)).WithHeader("M2489-10: domain " + Name + " get service [" + service + "] in state [" + State + "] stage " + stage + " ...").WithStackTrace().Submit();
+					(Log.CreateDebug().WithSeverity(sl == null ? LogSeverity.Error : LogSeverity.Information)).WithHeader("M2489-10: domain " + Name + " get service [" + service + "] in state [" + State + "] stage " + stage + " ...").WithStackTrace().Submit();
 				}
 				e.Result = sl;
 			}

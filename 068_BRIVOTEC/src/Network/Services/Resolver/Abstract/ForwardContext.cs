@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using BRIVOTEC.Common;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Logical.Messages;
 using Common;
@@ -86,7 +85,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Abstract
 			{
 				if (Verbose || (error != null))
 				{
-					Log.Create(error == null ? LogSeverity.Info : LogSeverity.Warning).
+					Log.Create(error == null ? LogSeverity.Information : LogSeverity.Warning).
 						WithHeader("[" + ToString().PadRight(30) + "] R4034-11: service-resolver forwarding response " + (error == null ? "successful" : "failed") + ":").
 						WithFormattedData(response).
 						Submit();

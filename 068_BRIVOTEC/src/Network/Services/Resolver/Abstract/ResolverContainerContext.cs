@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BRIVOTEC.Common;
 using Common;
 
 namespace BRIVOTEC.Network.Services.Resolver.Abstract

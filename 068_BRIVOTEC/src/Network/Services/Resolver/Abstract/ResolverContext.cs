@@ -1,5 +1,4 @@
 using System;
-using BRIVOTEC.Common;
 using Common;
 
 namespace BRIVOTEC.Network.Services.Resolver.Abstract

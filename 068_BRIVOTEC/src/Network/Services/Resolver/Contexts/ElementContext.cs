@@ -5,7 +5,6 @@ using BRIVOTEC.Network.Exceptions;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Services.Resolver.Abstract;
 using BRIVOTEC.Network.Logical.Messages;
-using BRIVOTEC.Common;
 using Common;
 
 namespace BRIVOTEC.Network.Services.Resolver.Contexts

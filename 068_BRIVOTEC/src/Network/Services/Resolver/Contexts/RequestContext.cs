@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BRIVOTEC.Common;
+using Common;
 using BRIVOTEC.Network.Services.Resolver.Abstract;
 using BRIVOTEC.Network.Logical.Messages;
 using BRIVOTEC.Security;

@@ -56,7 +56,7 @@ namespace Communication.Server.HTTP.Implementation.Server
 		{ if (condition) { Log.CreateDebug().WithHeader("[{0,-30}] {1}", this, message).WithData(data).Submit(); } }
 
 		protected void Status(string message)
-		{ if (Verbose) { Log.Create(Common.LogSeverity.Info).WithHeader("{0}", message).Submit(); } }
+		{ if (Verbose) { Log.Create(Common.LogSeverity.Information).WithHeader("{0}", message).Submit(); } }
 
 		protected void Warning(string message, params object[] data) => Warning(ShowWarnings, message, data);
 
