@@ -64,4 +64,50 @@ public class LogTests
         Assert.Contains("M0001-02: first {braces} line", console.ToString());
         File.Delete(file);
     }
+
+    private class ParentTraceFlag { }
+    private class ChildTraceFlag : ParentTraceFlag { }
+
+    [Fact]
+    public void TraceFlagIncludesItsSubclasses()
+    {
+        Assert.False(ClassTrace.IsTraceEnabled(typeof(ChildTraceFlag)));
+        Assert.True(ClassTrace.SetTrace(typeof(ParentTraceFlag), true));
+        Assert.False(ClassTrace.SetTrace(typeof(ParentTraceFlag), true));
+        Assert.True(typeof(ChildTraceFlag).IsTraceEnabled());
+        Assert.True(Log.AutoTrace);
+        Assert.True(ClassTrace.SetTrace(typeof(ParentTraceFlag), false));
+        Assert.False(ClassTrace.IsTraceEnabled(typeof(ChildTraceFlag)));
+    }
+
+    [ObjectDebugCompact]
+    private class Address
+    {
+        public string Host = "example";
+        public override string ToString() => "addr:" + Host;
+    }
+
+    private class Request
+    {
+        public string Name { get; set; } = "get";
+        public Address Target { get; } = new();
+        public int[] Ports { get; } = { 80, 443 };
+        public Request Self => this;
+        public object Broken => throw new InvalidOperationException("no value");
+    }
+
+    [Fact]
+    public void DebugStringExpandsMembersAndKeepsCompactOnesShort()
+    {
+        var text = new Request().ToDebugString();
+
+        Assert.Equal(string.Join("\n",
+            "Name: \"get\"",
+            "Target: addr:example",
+            "Ports: [Int32[]]",
+            "    - 80",
+            "    - 443",
+            "Self: " + typeof(Request).FullName,
+            "Broken: \"<no value>\""), text);
+    }
 }
