@@ -5,6 +5,7 @@ using QUASADEX.Diagnostics;
 using Common;
 using QUASADEX.Commands.Keywords;
 using Cube;
+using Cube.Log;
 using QUASADEX.Transport;
 using System;
 using System.IO;

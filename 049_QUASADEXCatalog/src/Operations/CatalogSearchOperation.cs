@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 
 using Common;
+using Cube.Log;
 using Cube.Schema;
 
 using QUASADEX.Commands.Catalog;
