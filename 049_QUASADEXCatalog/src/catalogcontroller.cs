@@ -233,7 +233,7 @@ namespace QUASADEX.Catalog
 		{
 			// The stream is converted inside a forced disposal context that ends as soon as this
 			// method returns.
-			using (new DisposalContext(forced: true))
+			using (new DisposalContext(true))
 			{
 				return (this.StreamConverter.ConvertToStream(ec, node.Locator, false));
 			}

@@ -1,6 +1,5 @@
 using Common;
 using Common.Stateful;
-using Common.Stateful.Tasks;
 using System;
 using System.Threading.Tasks;
 using MIF.Data;

@@ -149,11 +149,15 @@ namespace Common.Stateful
                 SubmitLog(Log.Create(severity).WithHeader("[{0,-30}] {1}", this, f).WithData(data));
         }
 
+        protected void Trace(string message, params object[] data) => Trace(Verbose, message, data);
+
         protected void Warning(bool displaystate, string message, params object[] data)
         {
             if (displaystate)
                 SubmitLog(Log.CreateWarning().WithHeader("[{0,-30}] {1}", this, message).WithData(data));
         }
+
+        protected void Warning(string message, params object[] data) => Warning(true, message, data);
 
         /// <summary>
         /// Every trace and warning of this object goes out here.

@@ -199,7 +199,7 @@ namespace BRIVOTEC.Network.Sockets
         /// </summary>
         protected override bool OnEnterStopping()
         {
-            DisposalContext cleaner = new DisposalContext(stoprequester:true);
+            DisposalContext cleaner = new DisposalContext(true);
 
             try
             {
