@@ -1,4 +1,3 @@
-using Common.ParserFramework.States;
 using Common.ParserFramework.Syntax.Productions;
 using Common.Tokens;
 using System.Runtime.CompilerServices;

@@ -67,6 +67,12 @@ namespace Common.ParserFramework.Syntax
             _tag = _predicate.Name;
         }
         
+        protected Prefix(string tag, Type predicate)
+        {
+            _tag = tag;
+            _predicate = predicate;
+        }
+
         protected Prefix(string tag, Type predicate, Production origin)
             : this(origin)
         {

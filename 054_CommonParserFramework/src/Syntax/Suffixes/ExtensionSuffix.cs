@@ -15,7 +15,7 @@ namespace Common.ParserFramework.Syntax.Suffixes
 			}
 		}
 
-		public ExtensionSuffix(Sequence sequence) : base(sequence.Left)
+		public ExtensionSuffix(Sequence sequence) : base((DefinitionReference)sequence.Left)
 		{
 			// Reuses the sequence's own left and right parts; nothing is copied.
 			_right = sequence.Right;

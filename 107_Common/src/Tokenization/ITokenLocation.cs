@@ -1,0 +1,12 @@
+namespace Common.Tokenization
+{
+    /// <summary>
+    /// Where a token was read: the text's base URI, and the line and column of its first character.
+    /// </summary>
+    public interface ITokenLocation
+    {
+        string BaseURI { get; }
+        int Line { get; }
+        int Column { get; }
+    }
+}

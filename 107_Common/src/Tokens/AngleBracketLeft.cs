@@ -1,0 +1,13 @@
+namespace Common.Tokens
+{
+    /// <summary>
+    /// The character '&lt;'.
+    /// </summary>
+    public class AngleBracketLeft : BracketOpen
+    {
+        public AngleBracketLeft()
+            : base("<")
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Common.Tokens
+{
+    /// <summary>
+    /// The character '&gt;'.
+    /// </summary>
+    public class AngleBracketRight : BracketClose
+    {
+        public AngleBracketRight()
+            : base(">")
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Common.Tokens
+{
+    /// <summary>
+    /// The character '{'.
+    /// </summary>
+    public class CurlyBracketLeft : BracketOpen
+    {
+        public CurlyBracketLeft()
+            : base("{")
+        {
+        }
+    }
+}

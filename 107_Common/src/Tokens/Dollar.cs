@@ -1,0 +1,13 @@
+namespace Common.Tokens
+{
+    /// <summary>
+    /// The character '$'.
+    /// </summary>
+    public class Dollar : Token
+    {
+        public Dollar()
+            : base("$")
+        {
+        }
+    }
+}

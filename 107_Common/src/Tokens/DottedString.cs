@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Common.Tokens
+{
+    /// <summary>
+    /// Words joined by dots with no space between, for example "www.example.com".
+    /// </summary>
+    public class DottedString : Composite
+    {
+        public DottedString(IEnumerable<Token> elements)
+            : base(string.Concat(elements.Select(e => e.Value)), elements)
+        {
+        }
+    }
+}

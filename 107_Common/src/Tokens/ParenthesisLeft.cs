@@ -1,0 +1,13 @@
+namespace Common.Tokens
+{
+    /// <summary>
+    /// The character '('.
+    /// </summary>
+    public class ParenthesisLeft : BracketOpen
+    {
+        public ParenthesisLeft()
+            : base("(")
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Common.Tokens
+{
+    /// <summary>
+    /// Marks the start of the text.
+    /// </summary>
+    public class StartOfFile : FileDelimiter
+    {
+        public StartOfFile()
+            : base("")
+        {
+        }
+    }
+}

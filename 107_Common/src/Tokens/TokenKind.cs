@@ -1,0 +1,56 @@
+namespace Common.Tokens
+{
+    /// <summary>
+    /// One value per token class of this namespace, named as the class, so a kind can be stored as
+    /// a number (see TokenKindFactory).
+    /// </summary>
+    public enum TokenKind
+    {
+        AngleBracketLeft,
+        AngleBracketRight,
+        Asterisk,
+        AtSign,
+        Bracket,
+        BracketClose,
+        BracketOpen,
+        Character,
+        CommaSeparator,
+        Comment,
+        Composite,
+        CurlyBracketLeft,
+        CurlyBracketRight,
+        DashSeparator,
+        DashedString,
+        DecimalInteger,
+        Dollar,
+        DotSeparator,
+        DottedString,
+        DoubleQuote,
+        DoubleQuotedString,
+        EndOfFile,
+        EqualSign,
+        FileDelimiter,
+        GeneralString,
+        Identifier,
+        IdentifierWithSuffix,
+        Interpunction,
+        Number,
+        ParenthesisLeft,
+        ParenthesisRight,
+        PathSeparator,
+        PlusSign,
+        QuotedString,
+        Semicolon,
+        Separator,
+        SimpleColonSeparator,
+        SingleQuote,
+        SingleQuotedString,
+        SquareBracketLeft,
+        SquareBracketRight,
+        StartOfFile,
+        Tilde,
+        TokenClass,
+        VerticalBar,
+        Whitespace,
+    }
+}
