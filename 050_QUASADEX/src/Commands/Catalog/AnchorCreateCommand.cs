@@ -24,7 +24,7 @@ namespace QUASADEX.Commands.Catalog
             AS IdentitySpecifier . Actor = $ .
         }
     ")]
-	public class AnchorCreateCommand : QUASADEX.Commands.Catalog.AnchorCommand, QUASADEX.Interfaces.ICommandWithAnchorResult, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	public class AnchorCreateCommand : QUASADEX.Commands.Catalog.AnchorCommand, QUASADEX.Interfaces.ICommandWithAnchorResult, QUASADEX.Commands.ICommandWithResult, QUASADEX.Commands.ICommandBase
 	{
 		public object Storage;
 

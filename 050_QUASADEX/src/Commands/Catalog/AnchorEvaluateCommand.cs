@@ -11,7 +11,7 @@ namespace QUASADEX.Commands.Catalog
             ON CatalogSpecifier . Catalog = $ .
         }
     ")]
-	public class AnchorEvaluateCommand : QUASADEX.Commands.Catalog.AnchorCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	public class AnchorEvaluateCommand : QUASADEX.Commands.Catalog.AnchorCommand, QUASADEX.Commands.ICommandWithResult, QUASADEX.Commands.ICommandBase
 	{
 		public object Anchor;
 

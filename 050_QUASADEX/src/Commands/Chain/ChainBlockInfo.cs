@@ -9,16 +9,16 @@ namespace QUASADEX.Commands.Chain
 
 		public QUASADEX.ContentType ContentType;
 
-		public QUASADEX.BinaryIdentifier ContentKey;
+		public QUASADEX.Commands.BinaryIdentifier ContentKey;
 
 		public long Sequence;
 
-		public QUASADEX.Commands.Content.Specifiers.ContentSpecifier Content;
+		public QUASADEX.Commands.ContentSpecifier Content;
 
 		public System.DateTime InsertTime;
 
-		public QUASADEX.BinaryIdentifier PreviousBlockKey;
+		public QUASADEX.Commands.BinaryIdentifier PreviousBlockKey;
 
-		public QUASADEX.BinaryIdentifier BlockKey;
+		public QUASADEX.Commands.BinaryIdentifier BlockKey;
 	}
 }

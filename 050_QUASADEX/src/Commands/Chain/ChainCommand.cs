@@ -4,7 +4,7 @@ namespace QUASADEX.Commands.Chain
 	/// Listed under the General help group.
 	/// </summary>
 	[QUASADEX.Attributes.HelpGroupAttribute("General")]
-	public abstract class ChainCommand : QUASADEX.ICommandBase
+	public abstract class ChainCommand : QUASADEX.Commands.ICommandBase
 	{
 	}
 }

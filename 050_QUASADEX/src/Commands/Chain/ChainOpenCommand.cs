@@ -17,7 +17,7 @@ namespace QUASADEX.Commands.Chain
             LABEL LabelSyntax . Label = $ .
         }
     ")]
-	public class ChainOpenCommand : QUASADEX.Commands.Chain.ChainCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	public class ChainOpenCommand : QUASADEX.Commands.Chain.ChainCommand, QUASADEX.Commands.ICommandWithResult, QUASADEX.Commands.ICommandBase
 	{
 		public object Actor;
 

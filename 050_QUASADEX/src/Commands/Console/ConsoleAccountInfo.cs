@@ -9,7 +9,7 @@ namespace QUASADEX.Commands.Console
 
 		public string Label;
 
-		public QUASADEX.BinaryIdentifier AccountIdentifier;
+		public QUASADEX.Commands.BinaryIdentifier AccountIdentifier;
 
 		public bool IsDefault;
 	}

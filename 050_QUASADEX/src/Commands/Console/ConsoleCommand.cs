@@ -3,7 +3,7 @@ namespace QUASADEX.Commands.Console
 	/// <summary>
 	/// Abstract base for console commands.
 	/// </summary>
-	public abstract class ConsoleCommand : QUASADEX.ICommandBase
+	public abstract class ConsoleCommand : QUASADEX.Commands.ICommandBase
 	{
 	}
 }

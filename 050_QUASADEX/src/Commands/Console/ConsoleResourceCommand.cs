@@ -5,7 +5,7 @@ namespace QUASADEX.Commands.Console
 	/// <summary>
 	/// Actions is null until WithAction receives a non-null action.
 	/// </summary>
-	public class ConsoleResourceCommand : QUASADEX.Commands.Console.ConsoleCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	public class ConsoleResourceCommand : QUASADEX.Commands.Console.ConsoleCommand, QUASADEX.Commands.ICommandWithResult, QUASADEX.Commands.ICommandBase
 	{
 		public System.Collections.Generic.List<object> Actions;
 

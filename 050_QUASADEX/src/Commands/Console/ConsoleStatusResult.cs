@@ -14,7 +14,7 @@ namespace QUASADEX.Commands.Console
 
 		public string SearchCatalogURI;
 
-		public QUASADEX.BinaryIdentifier TargetIdentifier;
+		public QUASADEX.Commands.BinaryIdentifier TargetIdentifier;
 
 		public string UserURI;
 

@@ -28,7 +28,7 @@ namespace QUASADEX.Commands.Content
             REPLACE . Replace = MakeLong(1) .
         }
     ")]
-	public class ContentTransformCommand : QUASADEX.Commands.Content.ContentCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	public class ContentTransformCommand : QUASADEX.Commands.Content.ContentCommand, QUASADEX.Commands.ICommandWithResult, QUASADEX.Commands.ICommandBase
 	{
 		public object Input;
 

@@ -8,7 +8,7 @@ namespace QUASADEX.Commands.Content
             FORMAT LabelSyntax . Format = $ .
         }
     ")]
-	public class ContentTypeListCommand : QUASADEX.Commands.Content.ContentTypeCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase
+	public class ContentTypeListCommand : QUASADEX.Commands.Content.ContentTypeCommand, QUASADEX.Commands.ICommandWithResult, QUASADEX.Commands.ICommandBase
 	{
 		public object Format;
 	}

@@ -5,7 +5,7 @@ namespace QUASADEX.Commands.Content
 	/// required.
 	/// </summary>
 	[Common.SyntaxSpecificationAttribute("\r\n        (\r\n            QUOTE . Action = MakeString($) .\r\n        )\r\n        LabelSyntax . Argument = $ .\r\n    ")]
-	public class EscapeCommand : QUASADEX.Language.Commands.LanguageCommand, QUASADEX.ICommandBase, QUASADEX.ICommandWithResult, QUASADEX.Language.Abstract.IExpressionFactor
+	public class EscapeCommand : QUASADEX.Language.Commands.LanguageCommand, QUASADEX.Commands.ICommandBase, QUASADEX.Commands.ICommandWithResult, QUASADEX.Language.Abstract.IExpressionFactor
 	{
 		public object Action;
 

@@ -6,7 +6,7 @@ namespace QUASADEX.Commands.Content
 	/// Source comes first in one of three forms; rules and REQUIRED may then repeat in any order.
 	/// </summary>
 	[Common.SyntaxSpecificationAttribute("\r\n        (\r\n            NamespacePathSpecifier . Source = $ .\r\n        |\r\n            FROM ICommandWithResult . Source = $ .\r\n        |\r\n            identifier-with-suffix . Source = Translate($) .\r\n        )\r\n        {\r\n            ExtractParameter . WithRule($) . \r\n        |\r\n            REQUIRED . Required = 1 .\r\n        }\r\n    ")]
-	public class ExtractCommand : QUASADEX.Commands.Content.ContentCommand, QUASADEX.ICommandWithResult, QUASADEX.ICommandBase, QUASADEX.Language.Abstract.IExpressionFactor
+	public class ExtractCommand : QUASADEX.Commands.Content.ContentCommand, QUASADEX.Commands.ICommandWithResult, QUASADEX.Commands.ICommandBase, QUASADEX.Language.Abstract.IExpressionFactor
 	{
 		public object Source;
 

@@ -7,6 +7,6 @@ namespace QUASADEX.Commands.Content
 	{
 		public string LogicalURI;
 
-		public QUASADEX.Commands.Content.Specifiers.ContentSpecifier XSLT;
+		public QUASADEX.Commands.ContentSpecifier XSLT;
 	}
 }

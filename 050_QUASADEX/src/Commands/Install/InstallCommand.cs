@@ -11,7 +11,7 @@ namespace QUASADEX.Commands.Install
     /// <summary>
     /// Base for install commands.
     /// </summary>
-    public abstract class InstallCommand : Interfaces.ICommandBase
+    public abstract class InstallCommand : QUASADEX.Commands.ICommandBase
     {
     }
 
@@ -86,7 +86,7 @@ namespace QUASADEX.Commands.Install
     ")]
     [SerializationSyntax(SyntaxIdentifier.InstallListCommand)]
     [PermissionRequirement(typeof(MinimalAccess))]
-    public class InstallListCommand : InstallCommand, Interfaces.ICommandWithResult
+    public class InstallListCommand : InstallCommand, QUASADEX.Commands.ICommandWithResult
     {
         [SerializationSyntax(1)]
         public object Selector;

@@ -33,7 +33,7 @@ namespace QUASADEX.Commands.Parser
         public bool ValidateOnly;
     }
 
-    public abstract class ParserCommand : Common.ICommandBase
+    public abstract class ParserCommand : QUASADEX.Commands.ICommandBase
     {
     }
 

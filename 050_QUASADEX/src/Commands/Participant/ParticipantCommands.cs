@@ -6,7 +6,7 @@ using QUASADEX.Interfaces;
 
 namespace QUASADEX.Commands.Participant
 {
-    public abstract class ParticipantCommand : Common.ICommandBase
+    public abstract class ParticipantCommand : QUASADEX.Commands.ICommandBase
     {
         // Things about participants in general are here, even if objects construct them that are not this commonality type.
     }

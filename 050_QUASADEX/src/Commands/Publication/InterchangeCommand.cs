@@ -3,7 +3,7 @@ namespace QUASADEX.Commands.Publication
 	/// <summary>
 	/// Base for interchange commands; it adds nothing beyond ICommandBase.
 	/// </summary>
-	public abstract class InterchangeCommand : QUASADEX.Interfaces.ICommandBase
+	public abstract class InterchangeCommand : QUASADEX.Commands.ICommandBase
 		{
 		/// <summary>
 		/// Initializes a new instance.

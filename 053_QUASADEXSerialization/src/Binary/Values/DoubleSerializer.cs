@@ -6,7 +6,7 @@ namespace QUASADEX.Serialization.Binary.Values
 {
 	internal class DoubleSerializer : ValueSerializer
 	{
-		public override SyntaxIdentifier ID => Tokens._TT_DOUBLE;
+		public override SyntaxIdentifier ID => SyntaxIdentifier.Double;
 
 		public override object Read(ISerializationReader reader)
 		{

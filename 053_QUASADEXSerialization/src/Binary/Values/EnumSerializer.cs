@@ -6,7 +6,7 @@ namespace QUASADEX.Serialization.Binary.Values
 {
 	internal class EnumSerializer : ValueSerializer
 	{
-		public override SyntaxIdentifier ID => Tokens._TT_TYPE;
+		public override SyntaxIdentifier ID => SyntaxIdentifier.Enumeration;
 
 		private Type EnumerationType { get; }
 

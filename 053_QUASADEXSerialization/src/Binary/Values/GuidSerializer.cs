@@ -7,7 +7,7 @@ namespace QUASADEX.Serialization.Binary.Values
 {
 	internal class GuidSerializer : ValueSerializer
 	{
-		public override SyntaxIdentifier ID => Tokens._TT_SBUFFER;
+		public override SyntaxIdentifier ID => SyntaxIdentifier.Guid;
 
 		public override void Write(object value, ISerializationWriter writer)
 		{

@@ -7,7 +7,7 @@ namespace QUASADEX.Serialization.Binary.Values
 {
 	internal class Int32ArraySerializer : ValueSerializer
 	{
-		public override SyntaxIdentifier ID => Tokens._TT_ARRAY_I32;
+		public override SyntaxIdentifier ID => SyntaxIdentifier.Int32Array;
 
 		public override void Write(object value, ISerializationWriter writer)
 		{

@@ -6,7 +6,7 @@ namespace QUASADEX.Serialization.Binary.Values
 {
 	internal class Integer64Serializer : ValueSerializer
 	{
-		public override SyntaxIdentifier ID => Tokens._TT_I64;
+		public override SyntaxIdentifier ID => SyntaxIdentifier.Integer64;
 
 		public override void Write(object value, ISerializationWriter writer)
 		{

@@ -6,7 +6,7 @@ namespace QUASADEX.Serialization.Binary.Values
 {
 	internal class IntegerSerializer : ValueSerializer
 	{
-		public override SyntaxIdentifier ID => Tokens._TT_I32;
+		public override SyntaxIdentifier ID => SyntaxIdentifier.Integer;
 
 		public override void Write(object value, ISerializationWriter writer)
 		{

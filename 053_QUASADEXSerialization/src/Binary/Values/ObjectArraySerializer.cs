@@ -10,7 +10,7 @@ namespace QUASADEX.Serialization.Binary.Values
 {
 	internal class ObjectArraySerializer : ValueSerializer
 	{
-		public override SyntaxIdentifier ID => Tokens._TT_ARRAY_OBJ;
+		public override SyntaxIdentifier ID => SyntaxIdentifier.ObjectArray;
 		public Type CollectionType { get; private set; }
 		public ObjectArraySerializer(Type type)
 		{

@@ -6,7 +6,7 @@ namespace QUASADEX.Serialization.Binary.Values
 {
 	internal class StringSerializer : ValueSerializer
 	{
-		public override SyntaxIdentifier ID => Tokens._TT_STRING;
+		public override SyntaxIdentifier ID => SyntaxIdentifier.String;
 
 		public override void Write(object value, ISerializationWriter writer)
 		{

@@ -9,6 +9,6 @@ namespace QUASADEX.Commands.Content.Results
 
 		public long ContentLength;
 
-		public QUASADEX.BinaryIdentifier ContentKey;
+		public QUASADEX.Commands.BinaryIdentifier ContentKey;
 	}
 }

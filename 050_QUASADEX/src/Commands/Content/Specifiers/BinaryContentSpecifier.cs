@@ -7,7 +7,7 @@ namespace QUASADEX.Commands.Content.Specifiers
 	/// Raw bytes serialized as member 0x10 under syntax identifier 0x9a.
 	/// </summary>
 	[QUASADEX.Attributes.SerializationSyntaxAttribute((QUASADEX.Attributes.SyntaxIdentifier)0x9a)]
-	public class BinaryContentSpecifier : QUASADEX.Commands.Content.Specifiers.ContentSpecifier
+	public class BinaryContentSpecifier : QUASADEX.Commands.ContentSpecifier
 	{
 		[QUASADEX.Attributes.SerializationSyntaxAttribute(0x10L)]
 		public byte[] Data;

@@ -4,13 +4,13 @@ namespace QUASADEX.Commands.Content.Specifiers
 	/// Member tags are 0x10, 0x12 and 0x11, so declaration order does not match wire order.
 	/// </summary>
 	[QUASADEX.Attributes.SerializationSyntaxAttribute((QUASADEX.Attributes.SyntaxIdentifier)0x17)]
-	public class EncapsulatedContentSpecifier : QUASADEX.Commands.Content.Specifiers.ContentSpecifier
+	public class EncapsulatedContentSpecifier : QUASADEX.Commands.ContentSpecifier
 	{
 		[QUASADEX.Attributes.SerializationSyntaxAttribute(0x10L)]
 		public object EncapsulationMethod;
 
 		[QUASADEX.Attributes.SerializationSyntaxAttribute(0x12L)]
-		public QUASADEX.Commands.Content.Specifiers.ContentSpecifier Content;
+		public QUASADEX.Commands.ContentSpecifier Content;
 
 		/// <summary>
 		/// Starts empty, never null.

@@ -3,7 +3,7 @@ namespace QUASADEX.Commands.Content.Specifiers
 	/// <summary>
 	/// Content referred to through a handle.
 	/// </summary>
-	public class FileContentSpecifier : QUASADEX.Commands.Content.Specifiers.ContentSpecifier
+	public class FileContentSpecifier : QUASADEX.Commands.ContentSpecifier
 	{
 		public object Handle;
 	}

@@ -4,7 +4,7 @@ namespace QUASADEX.Commands.Content.Specifiers
 	/// The resource name is required; ASSEMBLY is optional and leaves Assembly null when omitted.
 	/// </summary>
 	[Common.SyntaxSpecificationAttribute("\r\n        general-string . ResourceName = $ .\r\n        [\r\n            ASSEMBLY AssemblySpecifier . Assembly = $ .\r\n        ]\r\n    ")]
-	public class ResourceContentSpecifier : QUASADEX.Commands.Content.Specifiers.ContentSpecifier
+	public class ResourceContentSpecifier : QUASADEX.Commands.ContentSpecifier
 	{
 		public object Assembly;
 

@@ -4,7 +4,7 @@ namespace QUASADEX.Commands.Content.Specifiers
 	/// Content taken from an expression that is evaluated later.
 	/// </summary>
 	[Common.SyntaxSpecificationAttribute("\r\n        ExpressionSyntax . Expression = $ .\r\n    ")]
-	public class StringContentSpecifier : QUASADEX.Commands.Content.Specifiers.ContentSpecifier
+	public class StringContentSpecifier : QUASADEX.Commands.ContentSpecifier
 	{
 		[QUASADEX.Attributes.SerializationSyntaxAttribute(0x10L)]
 		public object Expression;

@@ -5,7 +5,7 @@ namespace QUASADEX.Commands.Content.Specifiers
 	/// </summary>
 	[Common.SyntaxSpecificationAttribute("\r\n        general-string . Text = $ .\r\n        [\r\n            FORMAT ContentType . ContentType = $ .\r\n        ]\r\n    ")]
 	[QUASADEX.Attributes.SerializationSyntaxAttribute((QUASADEX.Attributes.SyntaxIdentifier)0x4)]
-	public class TextContentSpecifier : QUASADEX.Commands.Content.Specifiers.ContentSpecifier
+	public class TextContentSpecifier : QUASADEX.Commands.ContentSpecifier
 	{
 		[QUASADEX.Attributes.SerializationSyntaxAttribute(0x10L)]
 		public string Text;

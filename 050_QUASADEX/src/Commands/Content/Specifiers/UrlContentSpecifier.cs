@@ -9,7 +9,7 @@ namespace QUASADEX.Commands.Content.Specifiers
             DEFER . Defer = MakeLong(1) .
         }
     ")]
-	public class UrlContentSpecifier : QUASADEX.Commands.Content.Specifiers.ContentSpecifier
+	public class UrlContentSpecifier : QUASADEX.Commands.ContentSpecifier
 	{
 		[QUASADEX.Attributes.SerializationSyntaxAttribute(0x10L)]
 		public object URL;

@@ -7,7 +7,7 @@ namespace QUASADEX.Commands.Conversation.Results
 	[QUASADEX.Attributes.HtmlConverterAttribute("ConversationToHtmlConverter")]
 	public class ConversationInviteResult
 	{
-		public QUASADEX.BinaryIdentifier ContentKey;
+		public QUASADEX.Commands.BinaryIdentifier ContentKey;
 
 		public System.Collections.Generic.List<QUASADEX.Commands.Conversation.Results.ConversationPublicationResult> Results = new System.Collections.Generic.List<QUASADEX.Commands.Conversation.Results.ConversationPublicationResult>();
 
@@ -15,7 +15,7 @@ namespace QUASADEX.Commands.Conversation.Results
 
 		public QUASADEX.Interfaces.IIdentityReference Sender;
 
-		public QUASADEX.BinaryIdentifier PublicationKey;
+		public QUASADEX.Commands.BinaryIdentifier PublicationKey;
 
 		public QUASADEX.Commands.Publication.PublicationDescriptor Publication;
 

@@ -49,11 +49,11 @@ namespace QUASADEX.Commands.Conversation.Results
 		[QUASADEX.Attributes.HtmlHiddenCell]
 		public System.DateTime LastModified;
 
-		public QUASADEX.BinaryIdentifier PublicationKey;
+		public QUASADEX.Commands.BinaryIdentifier PublicationKey;
 
 		public System.DateTime PublicationTime;
 
-		public QUASADEX.BinaryIdentifier ContentKey;
+		public QUASADEX.Commands.BinaryIdentifier ContentKey;
 
 		[QUASADEX.Attributes.HtmlHiddenCell]
 		public object Channel;

@@ -68,7 +68,7 @@ namespace QUASADEX.Commands.Testing.Results
 
 		[ SerializationSyntax (9) ]	
 		[ HtmlHiddenCell ]
-		public Cf.BinaryIdentifier ExamineeIdentifier;
+		public Model.BinaryIdentifier ExamineeIdentifier;
 
 		[ SerializationSyntax (10) ]
 		[ ColumnDescriptor (Sortable: true) ]

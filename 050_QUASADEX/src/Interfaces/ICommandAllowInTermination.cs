@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// A command that may still run while its execution target terminates.
+    /// </summary>
+    public interface ICommandAllowInTermination
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using QUASADEX.Commands;
+
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// A command whose result is a session manager; the syntax of the next command can take it as input.
+    /// </summary>
+    public interface ICommandWithSessionManagerResult : ICommandWithResult
+    {
+    }
+}
