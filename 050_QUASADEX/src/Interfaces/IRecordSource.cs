@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace QUASADEX.Interfaces
 {
     /// <summary>
-    /// A result that is shown as a table: the type of its records and the records.
+    /// A result that lists records of one type, shown as the rows of a table.
     /// </summary>
     public interface IRecordSource
     {
