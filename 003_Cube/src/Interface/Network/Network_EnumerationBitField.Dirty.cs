@@ -31,6 +31,7 @@ namespace Cube.Interface.Network
     [Flags]
     public enum RouteOptions
     {
+        None = 0x00,
         Logical = 0x00,
         PreferTCP = 0x10,
         PreferUDP = 0x20, // checked in priority
