@@ -51,7 +51,7 @@ namespace BRIVOTEC.Security.Abstract
 		/// Conducts a single leg of the authentication, returning either a denial, or transmittable challenge
 		/// or response.
 		/// </summary>
-		byte[]? Transact(byte[]? input);
+		byte[]? Transact(byte[]? input = null);
         /// <summary>
         /// Derives a session key based on the conditions of the session protocol, in a reproducible way.
         /// </summary>

@@ -6,7 +6,7 @@ namespace DRATAVEL.Network.Relay
 {
 	class CUBE5122CallContext : IFunctionCallContext
 	{
-		public CUBE5122CallContext(IWebDispatcher dispatcher, IAuthorizationTicket ticket)
+		public CUBE5122CallContext(IWebDispatcher dispatcher, IAuthorizationTicket ticket = null)
 		{
 			Dispatcher = dispatcher;
 			Ticket = ticket;
