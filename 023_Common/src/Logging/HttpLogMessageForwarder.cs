@@ -40,6 +40,7 @@ namespace Common.Logging {
             AddHandler<ProcessExitEvent>(ProcessExit);
             AddHandler<DisposeEvent>(ProcessDispose);
             AddHandler<CleanupCompletedEvent>(ProcessCleanupCompleted);
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => QueueEvent(new ProcessExitEvent());
         }
 
         public HttpLogMessageForwarder(string url)

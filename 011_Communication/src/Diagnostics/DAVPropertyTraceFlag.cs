@@ -1,0 +1,8 @@
+namespace Communication.Diagnostics
+{
+    /// <summary>
+    /// Trace flags: marker types switched on by type with ClassTrace.SetTrace and read with
+    /// ClassTrace.IsTraceEnabled.
+    /// </summary>
+    public class DAVPropertyTraceFlag { }
+}
