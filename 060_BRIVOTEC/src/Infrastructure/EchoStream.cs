@@ -1,9 +1,9 @@
 using System;
-using System.Buffers;
 using System.IO;
 
 using Common;
 using Common.Stateful;
+using BRIVOTEC.Diagnostics;
 
 namespace BRIVOTEC.Infrastructure
 {

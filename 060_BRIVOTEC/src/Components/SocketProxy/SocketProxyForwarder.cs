@@ -8,6 +8,7 @@ namespace BRIVOTEC.Components.SocketProxy
     using BRIVOTEC.Network.Logical;
     using BRIVOTEC.Network.Logical.Data;
     using BRIVOTEC.Network.Logical.Messages;
+    using BRIVOTEC.Network.Physical;
     using BRIVOTEC.Network.Physical.Serialization;
     using Common.Stateful;
     using System;

@@ -7,6 +7,7 @@ using StatefulObject = Common.Stateful.StatefulObject;
 using IXRENIX.Serialization;
 using IXRENIX.Diagnostics;
 using IXRENIX.Converters;
+using MIF.Abstract;
 
 namespace IXRENIX.Abstract
 {

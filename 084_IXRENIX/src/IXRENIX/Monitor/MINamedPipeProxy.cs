@@ -12,6 +12,7 @@ using WaitableEvent = Common.WaitableEvent;
 using System.Linq;
 using IXRENIX.Diagnostics;
 using IXRENIX.Abstract;
+using MIF;
 
 namespace IXRENIX.Monitor
 {

@@ -1,6 +1,8 @@
 using Common;
 using Common.Stateful;
 using IXRENIX.Abstract;
+using MIF;
+using MIF.Abstract;
 using System;
 using System.Threading.Tasks;
 

@@ -1,6 +1,7 @@
 using Common;
 using Common.Stateful;
 using MIF.Abstract;
+using IXRENIX.Abstract;
 using MIF.Converters;
 using MIF.Data;
 using MIF.Data.RecordSets;

@@ -3,6 +3,7 @@ namespace MIF.Monitor
     using Common;
     using Common.Stateful;
     using MIF.Abstract;
+    using IXRENIX.Monitor;
     using MIF.Data;
     using MIF.Data.RecordSets;
     using System;
