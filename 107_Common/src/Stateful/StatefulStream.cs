@@ -191,7 +191,11 @@ namespace Common.Stateful
         {
         }
 
-        protected void CompleteWaitableEvent(WaitableEvent e, Exception error) => e.Complete(error);
+        /// <summary>
+        /// Completes off the processing thread, so completion callbacks such as an EndRead never
+        /// run inside event processing.
+        /// </summary>
+        protected void CompleteWaitableEvent(WaitableEvent e, Exception error) => DeferredCompletionWorker.Instance.QueueWork(() => e.Complete(error));
 
         protected void ReportUnhandledEvent(object e)
         {
