@@ -8,8 +8,8 @@ namespace Common.Tokenization
 {
     /// <summary>
     /// Rules that read one token at a position of a text: whitespace, /* comments */, quoted
-    /// strings, words (joined by dashes or dots into one token when written without spaces) and
-    /// single characters. A derived collection changes what a syntax class reads.
+    /// strings, words (joined by dashes, dots, slashes or @ into one token when written without
+    /// spaces) and single characters. A derived collection changes what a syntax class reads.
     /// </summary>
     public class TokenizerRuleCollection
     {
@@ -36,6 +36,7 @@ namespace Common.Tokenization
             { '$', () => new Dollar() },
             { '@', () => new AtSign() },
             { '*', () => new Asterisk() },
+            { '#', () => new Sharp() },
         };
 
         /// <summary>
@@ -84,30 +85,53 @@ namespace Common.Tokenization
         }
 
         /// <summary>
-        /// A word, or words joined by one kind of separator, dash or dot, with a word after each.
+        /// A word, or words joined by one kind of separator (dash, dot or slash) with a word after
+        /// each; words with dots around one @ make an e-mail address.
         /// </summary>
         private Token ReadWords(string text, ref int position)
         {
             var elements = new List<Token> { ReadWord(text, ref position) };
             char joiner = '\0';
+            bool email = false;
 
-            while (position + 1 < text.Length
-                && (text[position] == '-' || text[position] == '.')
-                && (joiner == '\0' || text[position] == joiner)
-                && IsWordCharacter(text[position + 1]))
+            while (position + 1 < text.Length && IsWordCharacter(text[position + 1]))
             {
-                joiner = text[position];
-                elements.Add(joiner == '-' ? (Token)new DashSeparator() : new DotSeparator());
+                char c = text[position];
+
+                if (c == '@' && !email && joiner != '-' && joiner != '/')
+                {
+                    email = true;
+                }
+                else if ((c == '-' || c == '.' || c == '/') && (joiner == '\0' || c == joiner) && !(email && c != '.'))
+                {
+                    joiner = c;
+                }
+                else
+                {
+                    break;
+                }
+
                 position++;
+                elements.Add(_characters[c]());
                 elements.Add(ReadWord(text, ref position));
             }
 
-            if (elements.Count == 1)
+            if (email)
             {
-                return elements[0];
+                return new EmailAddress(elements);
             }
 
-            return joiner == '-' ? (Token)new DashedString(elements) : new DottedString(elements);
+            switch (elements.Count == 1 ? '\0' : joiner)
+            {
+                case '-':
+                    return new DashedString(elements);
+                case '.':
+                    return new DottedString(elements);
+                case '/':
+                    return new PathString(elements);
+                default:
+                    return elements[0];
+            }
         }
 
         private Token ReadWord(string text, ref int position)

@@ -3,7 +3,7 @@ namespace Common.Tokens
     /// <summary>
     /// The character ':'.
     /// </summary>
-    public class SimpleColonSeparator : Separator
+    public class SimpleColonSeparator : ColonSeparator
     {
         public SimpleColonSeparator()
             : base(":")

@@ -1,7 +1,0 @@
-namespace Common.ParserFramework
-{
-	/// <summary>
-	/// Test on one reduction stack item or lookahead.
-	/// </summary>
-	public delegate bool Predicate(object item);
-}

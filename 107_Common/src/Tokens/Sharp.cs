@@ -1,0 +1,13 @@
+namespace Common.Tokens
+{
+    /// <summary>
+    /// The character '#'.
+    /// </summary>
+    public class Sharp : Token
+    {
+        public Sharp()
+            : base("#")
+        {
+        }
+    }
+}
