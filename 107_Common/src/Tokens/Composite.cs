@@ -4,9 +4,9 @@ using System.Linq;
 namespace Common.Tokens
 {
     /// <summary>
-    /// A token read as a sequence of other tokens, for example a dashed word or a quoted string.
+    /// A string read as a sequence of other tokens, for example a dashed word or a quoted string.
     /// </summary>
-    public abstract class Composite : Token
+    public abstract class Composite : GeneralString
     {
         protected Composite(string value, IEnumerable<Token> elements)
             : base(value)

@@ -1,7 +1,7 @@
 namespace Common.Tokens
 {
     /// <summary>
-    /// An unquoted word of letters, digits and underscores.
+    /// A word of letters, digits and underscores, or a string read from several tokens.
     /// </summary>
     public class GeneralString : Token
     {
