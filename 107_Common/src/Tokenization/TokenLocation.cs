@@ -1,22 +1,22 @@
 namespace Common.Tokenization
 {
     /// <summary>
-    /// Location of a token read by a TokenReader; Offset is the index of its first character.
+    /// Location of a token read by a TokenReader.
     /// </summary>
     internal class TokenLocation : ITokenLocation
     {
-        public TokenLocation(string baseuri, int line, int column, int offset)
+        public TokenLocation(string baseuri, int line, int column, int startposition)
         {
             BaseURI = baseuri;
             Line = line;
             Column = column;
-            Offset = offset;
+            StartPosition = startposition;
         }
 
         public string BaseURI { get; }
         public int Line { get; }
         public int Column { get; }
-        public int Offset { get; }
+        public int StartPosition { get; }
 
         public override string ToString()
         {

@@ -48,7 +48,7 @@ namespace Common.Tokenization
 
             if (token?.Location is TokenLocation location)
             {
-                _position = location.Offset;
+                _position = location.StartPosition;
             }
         }
 

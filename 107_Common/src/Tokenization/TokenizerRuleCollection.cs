@@ -7,9 +7,10 @@ using Common.Tokens;
 namespace Common.Tokenization
 {
     /// <summary>
-    /// Rules that read one token at a position of a text: whitespace, /* comments */, quoted
-    /// strings, words (joined by dashes, dots, slashes or @ into one token when written without
-    /// spaces) and single characters. A derived collection changes what a syntax class reads.
+    /// Rules that read one token at a position of a text: whitespace, comments (/* */ and -- to
+    /// the end of the line), quoted strings, words (joined by dashes, dots, slashes or @ into one
+    /// token when written without spaces) and single characters. A derived collection changes what
+    /// a syntax class reads.
     /// </summary>
     public class TokenizerRuleCollection
     {
@@ -55,6 +56,13 @@ namespace Common.Tokenization
                 }
 
                 return new Whitespace(text.Substring(start, position - start));
+            }
+
+            if (c == '-' && position + 1 < text.Length && text[position + 1] == '-')
+            {
+                int end = text.IndexOf('\n', position);
+                position = end < 0 ? text.Length : end;
+                return new Comment(text.Substring(start, position - start));
             }
 
             if (c == '/' && position + 1 < text.Length && text[position + 1] == '*')

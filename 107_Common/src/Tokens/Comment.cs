@@ -1,7 +1,7 @@
 namespace Common.Tokens
 {
     /// <summary>
-    /// A comment between /* and */.
+    /// A comment: text between /* and */, or from -- to the end of the line.
     /// </summary>
     public class Comment : Token
     {
