@@ -8,9 +8,9 @@ namespace Common.Tokenization
 {
     /// <summary>
     /// Rules that read one token at a position of a text: whitespace, comments (/* */ and -- to
-    /// the end of the line), quoted strings, words (joined by dashes, dots, slashes or @ into one
-    /// token when written without spaces) and single characters. A derived collection changes what
-    /// a syntax class reads.
+    /// the end of the line), quoted strings, URLs, $variables, words (joined by dashes, dots,
+    /// slashes or @ into one token when written without spaces) and single characters. A derived
+    /// collection changes what a syntax class reads.
     /// </summary>
     public class TokenizerRuleCollection
     {
@@ -82,6 +82,12 @@ namespace Common.Tokenization
                 return ReadWords(text, ref position);
             }
 
+            if (c == '$' && position + 1 < text.Length && (char.IsLetter(text[position + 1]) || text[position + 1] == '_'))
+            {
+                position++;
+                return new Variable("$" + ReadWord(text, ref position).Value);
+            }
+
             position++;
             Func<Token> create;
             return _characters.TryGetValue(c, out create) ? create() : new Character(c.ToString());
@@ -101,6 +107,11 @@ namespace Common.Tokenization
             var elements = new List<Token> { ReadWord(text, ref position) };
             char joiner = '\0';
             bool email = false;
+
+            if (elements[0] is Identifier && string.CompareOrdinal(text, position, "://", 0, 3) == 0)
+            {
+                return ReadUrl(elements[0], text, ref position);
+            }
 
             while (position + 1 < text.Length && IsWordCharacter(text[position + 1]))
             {
@@ -140,6 +151,26 @@ namespace Common.Tokenization
                 default:
                     return elements[0];
             }
+        }
+
+        /// <summary>
+        /// The rest of a URL after its scheme, up to a blank, a quote or an angle bracket.
+        /// </summary>
+        private Token ReadUrl(Token scheme, string text, ref int position)
+        {
+            int start = position + 3;
+
+            position = start;
+            while (position < text.Length && !char.IsWhiteSpace(text[position]) && "<>\"'".IndexOf(text[position]) < 0)
+            {
+                position++;
+            }
+
+            return new UrlString(new Token[]
+            {
+                scheme, new SimpleColonSeparator(), new PathSeparator(), new PathSeparator(),
+                new GeneralString(text.Substring(start, position - start))
+            });
         }
 
         private Token ReadWord(string text, ref int position)

@@ -6,7 +6,7 @@ namespace Common.Tokens
     /// <summary>
     /// Words joined by dashes with no space between, for example "quoted-string".
     /// </summary>
-    public class DashedString : Composite
+    public class DashedString : SeparatedString
     {
         public DashedString(IEnumerable<Token> elements)
             : base(string.Concat(elements.Select(e => e.Value)), elements)

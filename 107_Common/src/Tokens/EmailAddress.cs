@@ -6,7 +6,7 @@ namespace Common.Tokens
     /// <summary>
     /// An e-mail address, for example "someone@example.com".
     /// </summary>
-    public class EmailAddress : Composite
+    public class EmailAddress : InternetString
     {
         public EmailAddress(IEnumerable<Token> elements)
             : base(string.Concat(elements.Select(e => e.Value)), elements)

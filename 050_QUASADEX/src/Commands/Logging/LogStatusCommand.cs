@@ -48,13 +48,13 @@ namespace QUASADEX.Commands.Logging
     [SyntaxSpecification(@"
         FROM
         (
-            identfier-with-suffix . Source = $ .
+            identifier-with-suffix . Source = $ .
         |
             FILE NamespacePathSpecifier . Source = $ .
         )
         TO
         (
-            identfier-with-suffix . Destination = $ .
+            identifier-with-suffix . Destination = $ .
         )
     ")]
     public class LogTransferCommand: LogCommand { public object Source; public object Destination; }
