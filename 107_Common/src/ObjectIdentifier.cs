@@ -21,7 +21,7 @@ namespace Common
             ulong v = 0;
             foreach (var b in encoded)
             {
-                v = (v << 7) | (ulong)(b & 0x7f);
+                v = (v << 7) | (byte)(b & 0x7f);
                 if ((b & 0x80) != 0)
                     continue;
                 if (arcs.Count == 0)

@@ -1,0 +1,51 @@
+using System;
+using System.Security.Cryptography;
+
+namespace Common
+{
+    /// <summary>
+    /// Byte array helpers: text forms, digests, parts and XOR.
+    /// </summary>
+    public static class ByteArrayExtensions
+    {
+        public static string ToBase32(this byte[] data) => Base32Encoding.GetString(data);
+
+        /// <summary>
+        /// Upper case hex digits of the bytes.
+        /// </summary>
+        public static string ToHex(this byte[] data) => HexEncoding.GetString(data);
+
+        /// <summary>
+        /// Hex digits of at most count bytes from offset on.
+        /// </summary>
+        public static string ToHex(this byte[] data, int offset, int count)
+        {
+            return HexEncoding.GetString(data.Extract(offset, Math.Min(count, data.Length - offset)));
+        }
+
+        public static byte[] ToSHA256(this byte[] data)
+        {
+            using (var sha = SHA256.Create())
+                return sha.ComputeHash(data);
+        }
+
+        /// <summary>
+        /// A copy of count bytes from offset on.
+        /// </summary>
+        public static byte[] Extract(this byte[] data, int offset, int count)
+        {
+            var result = new byte[count];
+            Array.Copy(data, offset, result, 0, count);
+            return result;
+        }
+
+        /// <summary>
+        /// XORs the mask into the data in place, over the length of the shorter of the two.
+        /// </summary>
+        public static void Xor(this byte[] data, byte[] mask)
+        {
+            for (var i = 0; i < Math.Min(data.Length, mask.Length); i++)
+                data[i] ^= mask[i];
+        }
+    }
+}

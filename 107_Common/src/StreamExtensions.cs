@@ -1,0 +1,53 @@
+using System.IO;
+using System.Text;
+
+namespace Common
+{
+    /// <summary>
+    /// Reads and writes integers in the variable length form of <see cref="IntegerEncoding"/>,
+    /// and buffers and UTF-8 strings as their length followed by their bytes.
+    /// </summary>
+    public static class StreamExtensions
+    {
+        public static void WriteVarInteger(this Stream s, long value)
+        {
+            var buffer = new byte[10];
+            s.Write(buffer, 0, IntegerEncoding.Encode(value, buffer));
+        }
+
+        public static long ReadVarInteger(this Stream s)
+        {
+            return IntegerEncoding.Decode(() =>
+            {
+                var b = s.ReadByte();
+                if (b < 0)
+                    throw new EndOfStreamException();
+                return (byte)b;
+            });
+        }
+
+        public static void WriteVarBuffer(this Stream s, byte[] data)
+        {
+            s.WriteVarInteger(data.Length);
+            s.Write(data, 0, data.Length);
+        }
+
+        public static byte[] ReadVarBuffer(this Stream s) => s.ReadBuffer(checked((int)s.ReadVarInteger()));
+
+        public static void WriteString(this Stream s, string text) => s.WriteVarBuffer(Encoding.UTF8.GetBytes(text));
+
+        public static string ReadString(this Stream s) => Encoding.UTF8.GetString(s.ReadVarBuffer());
+
+        /// <summary>
+        /// Reads exactly count bytes; throws at the end of the stream before that.
+        /// </summary>
+        public static byte[] ReadBuffer(this Stream s, int count)
+        {
+            var result = new byte[count];
+            for (int n = 0, r; n < count; n += r)
+                if ((r = s.Read(result, n, count - n)) <= 0)
+                    throw new EndOfStreamException();
+            return result;
+        }
+    }
+}
