@@ -3,7 +3,6 @@ using DORLERIA.Publications;
 using DORLERIA.Publications.Data;
 using DORLERIA.Security;
 using Common;
-using Common.Extensions;
 using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Client.Extensions;
 using BRIVOTEC.Consensus.Rest.Data;

@@ -19,7 +19,6 @@ using Common.Tokens;
 using System.Collections;
 using QUASADEX.Collections;
 using QUASADEX.Interfaces;
-using Common.Extensions;
 using QUASADEX.Converter;
 using QUASADEX.Serialization.Binary.Abstract;
 using QUASADEX.Names;

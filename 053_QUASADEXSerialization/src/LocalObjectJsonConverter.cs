@@ -6,7 +6,6 @@ using System.Reflection;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Converter.CommonConverters;
 using Common;
-using Common.Asn1;
 using Common.Tokens;
 using QUASADEX.Commands;
 using QUASADEX.StereoTypes;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 using Common;
 using Common.Configuration;
-using Common.Extensions;
 using Common.Stateful;
 
 using MIF.Abstract;

@@ -1,5 +1,4 @@
 using Common;
-using Common.Extensions;
 using MIF.Abstract;
 using MIF.Data;
 using System.Collections.Generic;

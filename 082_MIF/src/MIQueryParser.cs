@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MIF.Data;
-using Common.Extensions;
 
 namespace MIF
 {

@@ -40,6 +40,17 @@ namespace Common
         }
 
         /// <summary>
+        /// The bytes of the data followed by those of the tail, in a new array.
+        /// </summary>
+        public static byte[] Concat(this byte[] data, byte[] tail)
+        {
+            var result = new byte[data.Length + tail.Length];
+            Array.Copy(data, result, data.Length);
+            Array.Copy(tail, 0, result, data.Length, tail.Length);
+            return result;
+        }
+
+        /// <summary>
         /// XORs the mask into the data in place, over the length of the shorter of the two.
         /// </summary>
         public static void Xor(this byte[] data, byte[] mask)

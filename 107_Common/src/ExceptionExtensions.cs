@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Common;
 using System.Reflection;
-using Common.Exceptions;
 
 namespace Common
 {

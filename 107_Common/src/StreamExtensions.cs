@@ -9,6 +9,8 @@ namespace Common
     /// </summary>
     public static class StreamExtensions
     {
+        public static void Write(this Stream s, byte[] data) => s.Write(data, 0, data.Length);
+
         public static void WriteVarInteger(this Stream s, long value)
         {
             var buffer = new byte[10];

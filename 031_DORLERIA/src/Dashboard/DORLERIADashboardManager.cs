@@ -9,7 +9,6 @@ using System.Linq;
 using Lazy = System.Lazy<DORLERIA.Interfaces.IFileAccessor>;
 
 using Common;
-using Common.ComponentModel;
 
 using DORLERIA.Interfaces;
 using DORLERIA.Serialization;

@@ -10,8 +10,6 @@ using System.Threading.Tasks;
 using System.Security.Cryptography.X509Certificates;
 
 using Common;
-using Common.File;
-using Common.Streams;
 
 using Abstract;
 using Collections;

@@ -1,6 +1,5 @@
 using System;
 
-using Common.Invocation;
 
 using Common.Stateful;
 

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Security.Context;
 
 using Common;
-using Common.Invocation;
 using Common.Stateful;
 
 using DORLERIA.Collections;

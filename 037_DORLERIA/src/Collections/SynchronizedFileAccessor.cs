@@ -1,7 +1,5 @@
 using Common;
-using Common.Generics;
 using Common.Stateful;
-using Common.Lockable;
 
 using DORLERIA.Interfaces;
 using DORLERIA.Diagnostics;

@@ -23,7 +23,6 @@ using DORLERIA.Security.Protection.Services;
 using DORLERIA.Streams;
 using Common;
 using Common.Data;
-using Common.Expressions;
 using Common.Stateful;
 using Microsoft.SqlServer.Server;
 using Security.Context;

@@ -7,7 +7,6 @@ using DORLERIA.Security.Data;
 using Common;
 using Common.Collections;
 using Common.Stateful;
-using Common.Symbols;
 
 namespace DORLERIA.Security
 {

@@ -4,7 +4,6 @@ namespace DORLERIA.Repositories {
 
     using System.Threading.Tasks;
     using Common;
-    using Common.RFC;
 
     public interface IRepositoryPreferences {
         /// <summary>

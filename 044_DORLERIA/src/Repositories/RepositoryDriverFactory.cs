@@ -4,7 +4,6 @@ using DORLERIA.Exceptions;
 using DORLERIA.Publications;
 using DORLERIA.Validation;
 using Common;
-using Common.Invoke;
 using Diagnostics;
 using System;
 

@@ -1,6 +1,5 @@
 using Common;
 using Common.Collections;
-using Common.Comparison;
 using Common.Logging;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
 using Common;
-using Common.Constant;
 using Cube;
 using Cube.Interface.Security;
 using System;

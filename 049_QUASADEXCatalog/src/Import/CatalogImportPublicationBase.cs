@@ -9,7 +9,6 @@ using Cube.Log;
 using QUASADEX.Transport;
 using System;
 using System.IO;
-using Common.Constant;
 using System.Linq;
 using QUASADEX.Commands.Publication;
 using QUASADEX.ContentTypes.Applications;

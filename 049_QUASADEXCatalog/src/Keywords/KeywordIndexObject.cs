@@ -7,7 +7,6 @@ using System;
 using System.Linq;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Publication.Elements;
-using Common.Constant;
 using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Converter;
 using QUASADEX.Diagnostics;

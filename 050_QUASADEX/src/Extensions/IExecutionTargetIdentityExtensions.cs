@@ -37,7 +37,6 @@ using QUASADEX.Commands.Storage;
 using QUASADEX.Commands.Namespace.Results;
 using Commands.ECIC;
 using static QUASADEX.Extensions.IExecutionTargetExecuteExtensions;
-using Common.Console;
 using QUASADEX.Conduit;
 using QUASADEX.Commands.Mail;
 using Communication.Interfaces;

@@ -10,7 +10,6 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using QUASADEX.Commands.Session.Parameters;
-using Common.Console;
 using static Settings.Environment;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;

@@ -11,7 +11,6 @@ using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using QUASADEX.Commands.Session.Parameters;
 using Common;
-using Common.Console;
 using static Settings.Environment;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;

@@ -15,7 +15,6 @@ using System.Collections.Concurrent;
 using QUASADEX.Commands.Trust.Scripts;
 using QUASADEX.Commands.Session.Parameters;
 using QUASADEX.Commands.Identifiers;
-using Common.Console;
 using static Settings.Environment;
 using QUASADEX.Commands.Platform;
 

@@ -3,7 +3,6 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Platform;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using Common.FileSystem;
 using System.Collections.Generic;
 using System.IO;
 

@@ -1,6 +1,5 @@
 using Collections;
 using Common;
-using Common.FileSystem;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Platform;

@@ -38,7 +38,6 @@ using QUASADEX.Security.Operations;
 using QUASADEX.Security.Services.Dynamic;
 using QUASADEX.Serialization.CR1;
 using Common;
-using Common.Implementation.Serialization;
 using Security.Implementation.Certificates;
 using QUASADEX.Security.Remoting;
 using QUASADEX.Security.Remoting.Protocol;

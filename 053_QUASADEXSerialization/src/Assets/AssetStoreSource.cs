@@ -3,7 +3,6 @@ using QUASADEX.Commands.Asset;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;
 using Common;
-using Common.Types;
 
 namespace QUASADEX.Serialization.Assets
 {

@@ -1,7 +1,6 @@
 namespace Communication.Diagnostics
 {
   using Common;
-  using Common.Contracts;
 
   /// <summary>Represents a tracepoint switch.</summary>
   public abstract class DnsTraceFlag

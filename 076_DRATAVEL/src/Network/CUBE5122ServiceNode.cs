@@ -9,7 +9,6 @@ using System.Xml.XPath;
 using Common;
 using Common.Collections;
 using Common.Stateful;
-using Common.Threading;
 using Common.X509;
 using BRIVOTEC.Components;
 using BRIVOTEC.Network;

@@ -21,7 +21,6 @@ using System.Threading.Tasks;
 using System.Reflection;
 
 using System.IO;
-using Common.Console;
 using DORLERIA.Security.Data;
 using DORLERIA.Security;
 using DRATAVEL.Server;

@@ -9,7 +9,6 @@ using System.Xml;
 using System.Threading.Tasks;
 
 using Common;
-using Common.ExtensionMethods;
 using Common.Stateful;
 
 using DRATAVEL.UI.STK;

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 
 using Common;
-using Common.ExtensionMethods;
 
 namespace DRATAVEL.Setup
 {

@@ -2,7 +2,6 @@ using DRATAVEL.Setup.Data;
 using DRATAVEL.Setup.Abstract;
 using DRATAVEL.Setup.Actions;
 using Common;
-using Common.Shell;
 using Common.Stateful;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using System.IO;
 using Newtonsoft.Json;
-using Common.Json;
 using System.Web;
 using Communication.Interfaces;
 using Common.Stateful;

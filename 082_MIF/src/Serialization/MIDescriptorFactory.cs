@@ -1,5 +1,4 @@
 using Common;
-using Common.Extensions;
 using MIF.Data.Attributes;
 using MIF.Data.RecordSets;
 using System;

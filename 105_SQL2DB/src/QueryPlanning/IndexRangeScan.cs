@@ -1,6 +1,5 @@
 using Common;
 using Common.Data;
-using Common.Extensions;
 
 using SQL2DB.Extensions;
 using SQL2DB.Language.Queries.Conditions;

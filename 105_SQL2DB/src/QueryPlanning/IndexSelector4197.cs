@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Common;
-using Common.Extensions;
 
 using SQL2DB.Diagnostics;
 using SQL2DB.Extensions;

@@ -1,5 +1,4 @@
 using Common;
-using Common.Extensions;
 using Security.Diagnostics;
 using Security.ECIC.Elements;
 using Security.ECIC.State;

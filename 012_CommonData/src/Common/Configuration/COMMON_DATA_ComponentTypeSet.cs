@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Common.Initialization;
 
 namespace Common.Configuration
 {

@@ -4,7 +4,6 @@ using DORLERIA.Diagnostics;
 using DORLERIA.Shell.Model;
 using Common;
 using Common.Collections;
-using Common.Trace;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -14,11 +13,7 @@ using DORLERIA.Network;
 using System.IO;
 using System.Net.Http.Headers;
 using DORLERIA.Database;
-using Common.IO;
 using XDatabaseConnection = DORLERIA.Database.DatabaseConnection;
-using Common.DLR;
-using Common.Traffic;
-using Common.Network;
 using DORLERIA.Shell.Attributes;
 using DORLERIA.Collections;
 using DORLERIA.Exceptions;
@@ -37,7 +32,6 @@ using Security.Context.Settings;
 using DORLERIA.FileSystems;
 using DORLERIA.Threading;
 using Common.Data;
-using Common.Text;
 using DORLERIA.Databases;
 using System.Collections;
 using DORLERIA.Database.Complementary;
@@ -50,9 +44,7 @@ using System.Net.Http;
 using DORLERIA.Network.Model.Exceptions;
 using DORLERIA.Network.Model.Interfaces;
 using Security.Abstract;
-using Common.Transfer;
 using Security.Tools;
-using Common.Exceptions;
 
 namespace DORLERIA.Shell.Abstract
 {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 
 using Common;
-using Common.File;
 
 using Abstract;
 using Publications;

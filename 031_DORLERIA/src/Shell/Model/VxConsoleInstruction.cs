@@ -14,7 +14,6 @@ using DORLERIA.Streams;
 using DORLERIA.Symbols;
 using Common;
 using Common.Data;
-using Common.Text;
 using Communication.Client.WebSocket;
 using Communication.Monitoring;
 using Communication.Monitoring.Model;

@@ -1,7 +1,6 @@
 using System.Security;
 
 using Common;
-using Common.Patterns.Locking;
 
 using DORLERIA.Namespaces;
 using DORLERIA.Schemas;

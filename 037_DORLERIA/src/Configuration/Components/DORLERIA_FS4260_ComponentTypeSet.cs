@@ -18,7 +18,6 @@ using DORLERIA.Storage.Data;
 using DORLERIA.Streams;
 using Common;
 using Common.Collections;
-using Common.Invocation;
 using Common.Stateful;
 
 using Security.Context;

@@ -5,7 +5,6 @@ using QUASADEX.Commands;
 using QUASADEX.Commands.Content;
 using QUASADEX.Extensions;
 using Common;
-using Common.ComponentModel;
 using QUASADEX.Interfaces;
 
 namespace QUASADEX.Catalog.Import.Implementation

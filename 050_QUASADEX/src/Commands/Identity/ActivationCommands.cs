@@ -11,7 +11,6 @@ namespace QUASADEX.Commands.Identity
    using Presentation;
    using System;
    using Common;
-   using Common.Data.Interfaces;
    using QUASADEX.Commands.Publication.Elements;
 
    public class ActivationManagerGetCommand

@@ -10,7 +10,7 @@ using QUASADEX.Commands.Data.Parameters;
 using QUASADEX.Data.Parameters;
 using QUASADEX.Commands.Namespace.Results;
 using QUASADEX.Commands.Publication;
-using Common.Attributes;
+using Common;
 
 namespace QUASADEX.Commands.Logging
 {

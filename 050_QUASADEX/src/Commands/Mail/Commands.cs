@@ -15,7 +15,7 @@ using QUASADEX.Commands.Workspace;
 using QUASADEX.Commands.Mail.Specifiers;
 using QUASADEX.Commands.Mail.Elements;
 using QUASADEX.Commands.Mail.Renderings;
-using Common.Attributes;
+using Common;
 
 namespace QUASADEX.Commands.Mail
 {

@@ -1,5 +1,4 @@
 using Common;
-using Common.Drawing;
 using QUASADEX.Attributes;
 
 namespace QUASADEX.Commands.Server

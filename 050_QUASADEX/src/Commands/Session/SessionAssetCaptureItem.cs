@@ -2,7 +2,6 @@ using QUASADEX;
 using QUASADEX.Attributes;
 using QUASADEX.RuntimeTypes;
 using Common;
-using Common.Serialization;
 
 namespace QUASADEX.Commands.Session
 {

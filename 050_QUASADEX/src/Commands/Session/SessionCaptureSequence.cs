@@ -4,8 +4,6 @@ using QUASADEX.Conversions;
 using Common;
 using System;
 using QUASADEX.RuntimeTypes;
-using Common.Serialization;
-using Common.Binary;
 
 namespace QUASADEX.Commands.Session
 {

@@ -8,7 +8,6 @@ using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
 using QUASADEX.Expressions;
 using QUASADEX.StereoTypes;
-using Common.Language;
 
 namespace QUASADEX.Commands.Session
 {

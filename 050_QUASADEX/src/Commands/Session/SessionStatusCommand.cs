@@ -1,4 +1,3 @@
-using Common.Linq;
 using System.Security.Principal;
 using System.Security.Cryptography;
 using Microsoft.Win32;
@@ -13,7 +12,6 @@ using QUASADEX.Conversions;
 using Common;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Security;
-using Common.Security;
 
 namespace QUASADEX.Commands.Session
 {

@@ -1,7 +1,6 @@
 using QUASADEX.Navigation;
 using QUASADEX.StereoTypes;
 using Common;
-using Common.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 using QUASADEX;

@@ -46,8 +46,6 @@ using QUASADEX.StereoTypes.Admission;
 using QUASADEX.StereoTypes.Mail;
 using QUASADEX.Commands.Security.Custody.Host;
 using QUASADEX.Commands.Security.Custody;
-using Common.Exceptions;
-using Common.Properties;
 
 namespace QUASADEX.Configuration.CommandTypeSets
 {

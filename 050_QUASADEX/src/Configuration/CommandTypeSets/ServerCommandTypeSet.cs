@@ -44,8 +44,6 @@ using QUASADEX.StereoTypes.Admission;
 using QUASADEX.StereoTypes.Mail;
 using QUASADEX.Commands.Security.Custody.Host;
 using QUASADEX.Commands.Security.Custody;
-using Common.Exceptions;
-using Common.Properties;
 using QUASADEX.Commands.Server;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Server.Handlers;

@@ -42,8 +42,6 @@ using QUASADEX.StereoTypes.Admission;
 using QUASADEX.StereoTypes.Mail;
 using QUASADEX.Commands.Security.Custody.Host;
 using QUASADEX.Commands.Security.Custody;
-using Common.Exceptions;
-using Common.Properties;
 using QUASADEX.Commands.Session.Object;
 
 namespace QUASADEX.Configuration.CommandTypeSets

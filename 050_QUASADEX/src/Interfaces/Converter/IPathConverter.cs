@@ -1,6 +1,6 @@
 using System;
 
-using Common.Text;
+using Common;
 
 namespace QUASADEX.Interfaces.Converter
 {

@@ -10,7 +10,6 @@ using QUASADEX.Handles;
 using QUASADEX.Extensions;
 using QUASADEX.Exceptions;
 
-using Common.Timings;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;

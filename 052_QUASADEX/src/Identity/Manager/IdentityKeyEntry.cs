@@ -12,7 +12,6 @@ using QUASADEX.Security.Certificates;
 using QUASADEX.Trust;
 
 using Common;
-using Common.Serialization;
 
 using Security;
 

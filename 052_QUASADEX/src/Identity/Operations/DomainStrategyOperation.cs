@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Extensions;
 using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Executables;

@@ -1,5 +1,4 @@
 using Common;
-using Common.Extensions;
 using System;
 using System.Collections.Generic;
 using QUASADEX;

@@ -1,5 +1,4 @@
 using Common;
-using Common.Extensions;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;

@@ -1,6 +1,5 @@
 using System;
 using Common;
-using Common.Extensions;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;

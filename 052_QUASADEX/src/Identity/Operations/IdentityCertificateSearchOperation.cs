@@ -13,7 +13,6 @@ using QUASADEX.Operations;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust.Statements;
 using Common;
-using Common.Extensions;
 
 namespace QUASADEX.Identity.Operations
 {

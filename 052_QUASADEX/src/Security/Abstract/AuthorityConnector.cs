@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using Security;
 
 using Common;
-using Common.History;
-using Common.Interfaces;
 
 using QUASADEX.Diagnostics;
 using QUASADEX.Commands;

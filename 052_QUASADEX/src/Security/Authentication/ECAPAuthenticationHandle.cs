@@ -4,7 +4,6 @@ using Security;
 using Security.Interfaces.Authentication;
 
 using Common;
-using Common.Interfaces;
 
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces.Factory;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Common;
-using Common.Interfaces;
 
 using Security;
 using Security.Tokens;

@@ -6,8 +6,6 @@ using Security;
 
 using Common;
 using Common.Data;
-using Common.Network;
-using Common.Interfaces;
 
 using QUASADEX.Commands;
 using QUASADEX.Extensions;

@@ -8,8 +8,6 @@ using Security.Interfaces.KeyStores;
 using Serialization.BER;
 
 using Common;
-using Common.Network;
-using Common.Interfaces;
 
 using QUASADEX.Extensions;
 using QUASADEX.Commands;

@@ -6,7 +6,6 @@ using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Security.Persistence;
 
-using Common.Interfaces;
 
 using QUASADEX.Commands;
 

@@ -1,4 +1,3 @@
-using Common.Implementation;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Configuration.TypeSet;
 using QUASADEX.Security.Configuration;

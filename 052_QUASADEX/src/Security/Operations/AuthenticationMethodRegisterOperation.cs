@@ -6,7 +6,6 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security;
 using Zentity.Platform;
 using Common;
-using Common.Extensions;
 using System;
 using System.Linq;
 

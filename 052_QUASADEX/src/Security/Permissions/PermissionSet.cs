@@ -3,7 +3,6 @@ using QUASADEX.Security;
 using QUASADEX.Commands.Security;
 using Zentity.Platform;
 using Common;
-using Common.Extensions;
 using Common.Logging;
 using System;
 using System.Collections.Generic;

@@ -13,9 +13,6 @@ using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;
-using Common.Extensions;
-using Common.Reflection;
-using Common.Virtualization;
 
 using QUASADEX.Catalog;
 using QUASADEX.Catalog.GroupCount;

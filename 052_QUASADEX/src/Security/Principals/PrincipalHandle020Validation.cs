@@ -9,8 +9,6 @@ using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;
-using Common.Extensions;
-using Common.Statements;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;

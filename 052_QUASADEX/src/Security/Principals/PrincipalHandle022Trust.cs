@@ -25,7 +25,6 @@ using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
 using static QUASADEX.Trust.TrustCollection;
 using Events;
-using Common.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Services.Protocol.Extensions;
 

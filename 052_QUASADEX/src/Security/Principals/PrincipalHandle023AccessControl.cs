@@ -8,7 +8,6 @@ using QUASADEX.Authorisation.Principals;
 using static Common.ExceptionExtensions;
 using QUASADEX.Catalog;
 using QUASADEX.Authorisation;
-using Common.Extensions;
 using QUASADEX.Trust;
 
 namespace QUASADEX.Security.Principals

@@ -1,4 +1,3 @@
-using Common.Extensions;
 using Common.Logging;
 using QUASADEX.Catalog.Operations;
 using QUASADEX.Commands.Presentation;

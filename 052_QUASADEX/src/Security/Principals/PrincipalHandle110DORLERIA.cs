@@ -8,7 +8,6 @@ using DORLERIA.Enumerations;
 using DORLERIA.Integration;
 using DORLERIA.Types.Core;
 using DORLERIA.Types.Packages;
-using Common.Extensions;
 using Common.Logging;
 using QUASADEX.History;
 using QUASADEX.Interfaces;

@@ -3,7 +3,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Security;
 using QUASADEX.Utilities;
 using Common;
-using Common.Extensions;
 using Common.Logging;
 using Zentity.Platform;
 using System.ServiceModel;

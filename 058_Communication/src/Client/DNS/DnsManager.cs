@@ -7,7 +7,6 @@ namespace Communication.Client.DNS
 
   using Common;
   using Common.Configuration;
-  using Common.Contracts;
 
   using Communication;
   using Communication.Diagnostics;

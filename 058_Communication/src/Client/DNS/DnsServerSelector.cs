@@ -7,7 +7,6 @@ namespace Communication.Client.DNS
   using System.Net.Sockets;
 
   using Common;
-  using Common.IO;
   using Communication;
   using Communication.Diagnostics;
 

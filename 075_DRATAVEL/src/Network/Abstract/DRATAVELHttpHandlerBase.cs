@@ -4,7 +4,6 @@ using System.Web;
 using System.IO;
 
 using Common;
-using Common.IO;
 
 using DRATAVEL.Diagnostics;
 using DRATAVEL.Exceptions;

@@ -1,7 +1,6 @@
 using System.Linq;
 
 using Common;
-using Common.Forced;
 
 using Security.P4536;
 using Security.P4536.P4837;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using Common;
 using Common.Logging;
-using Common.Forced;
 
 using DRATAVEL.Serialization;
 using DRATAVEL.Network.Abstract;

@@ -5,7 +5,6 @@ using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Operations.Listing;
 using BRIVOTEC.Consensus.Operations;
 using System.Collections.Generic;
-using Common.Json;
 using BRIVOTEC.Consensus.Client.Operations;
 using BRIVOTEC.Network.Messaging;
 using QUASADEX.Data.Converter;

@@ -10,7 +10,7 @@ using QUASADEX.Commands.Publication;
 using QUASADEX.Commands;
 
 using QUASADEX.StereoTypes.Mail;
-using Common.Attributes;
+using Common;
 using QUASADEX.Interfaces;
 
 namespace QUASADEX.Commands.Mail.Elements

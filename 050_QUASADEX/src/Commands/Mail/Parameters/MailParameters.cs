@@ -19,7 +19,7 @@ using QUASADEX.Commands.Catalog.Parameters;
 using QUASADEX.Commands.Mail.Specifiers;
 using QUASADEX.Commands.Mail.Elements;
 using QUASADEX.Commands.Mail.Renderings;
-using Common.Attributes;
+using Common;
 using System.Net.Mail;
 using QUASADEX.Tools.Commands.Catalog.Parameters;
 

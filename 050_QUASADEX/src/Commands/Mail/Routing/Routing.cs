@@ -3,7 +3,7 @@ using System.Linq;
 
 using QUASADEX;
 using QUASADEX.Attributes;
-using Common.Attributes;
+using Common;
 
 namespace QUASADEX.Commands.Mail.Routing
 {

@@ -2,7 +2,7 @@ using System;
 
 using QUASADEX;
 using QUASADEX.Attributes;
-using Common.Attributes;
+using Common;
 
 namespace QUASADEX.Commands.Mail.Specifiers
 {

@@ -4,7 +4,6 @@ using QUASADEX.Commands.Testing.ParameterTypes;
 using Common;
 using Cf = QUASADEX;
 using QUASADEX.Attributes;
-using Common.Services;
 
 namespace QUASADEX.Commands.Testing.Parameters
 	{

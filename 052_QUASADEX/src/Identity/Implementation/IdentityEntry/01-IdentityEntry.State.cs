@@ -6,7 +6,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Handles;
 using QUASADEX.Identity.Abstract;
 using QUASADEX.Interfaces;
-using Common.CompilerServices;
 
 namespace QUASADEX.Identity.Implementation.IdentityEntry
 {

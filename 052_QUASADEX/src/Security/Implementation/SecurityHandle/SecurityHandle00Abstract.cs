@@ -13,7 +13,6 @@ using Security.Handles.Stream;
 using Security.Interfaces;
 using Security.Protection;
 using Common;
-using Common.Environment;
 
 namespace QUASADEX.Security.Implementation.SecurityHandle
 {

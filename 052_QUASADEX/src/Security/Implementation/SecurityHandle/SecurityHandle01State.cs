@@ -21,8 +21,6 @@ using Security.Interfaces.KeyStores;
 using Security.Keystore;
 using Security.Passwords;
 using Common;
-using Common.Cryptography;
-using Common.Threading;
 
 namespace QUASADEX.Security.Implementation.SecurityHandle
 {

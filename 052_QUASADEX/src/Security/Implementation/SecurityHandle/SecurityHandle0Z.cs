@@ -3,7 +3,6 @@ using QUASADEX.Commands.Security.Results;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using Common;
-using Common.Environment;
 
 namespace QUASADEX.Security.Implementation.SecurityHandle
 {

@@ -13,7 +13,6 @@ using Security.Exceptions;
 using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Common;
-using Common.Environment;
 
 namespace QUASADEX.Security.Implementation.Supervisor
 {

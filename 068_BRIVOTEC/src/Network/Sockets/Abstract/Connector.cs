@@ -8,7 +8,6 @@ using Common.Buffering;
 using Common.Logging;
 using Common.Statistics;
 using Common.Stateful;
-using Common.Texting;
 using BRIVOTEC.Diagnostics;
 using BRIVOTEC.Network.Abstract;
 using BRIVOTEC.Network.Diagnostics;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Common;
 using Security.Diagnostics;
-using Common.TextReporting;
 using Security.Catalogs.Abstract;
 using Security.Interfaces.Catalogs;
 

@@ -16,7 +16,6 @@ using QUASADEX.Interfaces.Converter;
 using QUASADEX.Diagnostics;
 
 using Common;
-using Common.Extensions;
 using System.Diagnostics.Contracts;
 
 namespace QUASADEX.Identity.Domain.Implementation.HandleObject

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Routing.Scheduling;
-using Common.Scheduling;
 using QUASADEX.Exceptions;
 using QUASADEX.Identity.Domain.Implementation.ExecutionContext;
 using QUASADEX.Identity.Domain.Implementation.HandleObject;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Scheduling;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Network;
 using QUASADEX.Commands.Identifiers;

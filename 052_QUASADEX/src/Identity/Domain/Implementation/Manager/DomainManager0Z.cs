@@ -1,7 +1,6 @@
 using QUASADEX.Interfaces;
 
 using Common;
-using Common.Validation;
 
 namespace QUASADEX.Identity.Domain.Implementation.Manager
 {

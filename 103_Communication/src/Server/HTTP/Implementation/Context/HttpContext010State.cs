@@ -10,8 +10,6 @@ using Communication.Interfaces.Serializer;
 using Communication.Serializer;
 using Communication.Server.WebSockets.Abstract;
 using Common;
-using Common.Data.Resources;
-using Common.Sessions;
 using Communication.Server.Implementation.Session;
 using Communication.Server.ManagementEvents;
 

@@ -13,8 +13,6 @@ using Communication.Interfaces.Serializer;
 using Communication.Serializer;
 using Communication.Server.WebSockets.Abstract;
 using Common;
-using Common.Data.Resources;
-using Common.Sessions;
 using Common.Statistics;
 using Communication.Server.HTTP.Abstract;
 using Communication.Server.HTTP.Implementation.Send;
