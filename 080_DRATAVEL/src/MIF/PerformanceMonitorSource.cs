@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MIF;
 using MIF.Converters;
 using MIF.Data;
+using Common;
 using Common.Statistics;
 
 namespace DRATAVEL.MIF

@@ -143,7 +143,7 @@ namespace Communication.Server.RSH4581
                     {
                         try
                         {
-                            if (InputBuffer.GetBuffer(ref offset, ref requested))
+                            if (InputBuffer.GetBuffer(out offset, out requested))
                             {
                                 IO.ReadAsync(
                                     InputBuffer.Buffer, offset, requested).
