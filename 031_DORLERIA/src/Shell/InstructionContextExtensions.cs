@@ -26,7 +26,6 @@ using Communication.Client.WebSocket.MIF;
 
 using Model;
 using Security;
-using static Common.Statics;
 
 using global::Security.Context;
 

@@ -13,7 +13,6 @@ using DORLERIA.Serialization;
 using DORLERIA.Streams;
 using Common;
 using Common.Stateful;
-using static Common.DebugExtensions;
 using static Common.DigestFormatter;
 using static Common.ObjectDebugFormatter;
 using static Common.Threading.ThreadExtensions;

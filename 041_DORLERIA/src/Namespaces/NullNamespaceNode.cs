@@ -7,7 +7,6 @@ using DORLERIA.Changes;
 using DORLERIA.Interfaces;
 using DORLERIA.Namespaces;
 using DORLERIA.Changes.Fragments;
-using CFOB=Common.ObjectBuilder;
 //======================================
 internal class NullNamespaceNode : INamespaceNode {
 /// <summary>

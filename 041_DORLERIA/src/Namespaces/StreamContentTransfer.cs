@@ -8,7 +8,6 @@ using DORLERIA.Content.Streams;
 using DORLERIA.Content;
 using static DORLERIA.TransferImplementationExtensions;
 
-using CFOB=Common.ObjectBuilder;
 
 using MimeTypes = DORLERIA.Common.MimeTypes;
 using DORLERIA.Streams;

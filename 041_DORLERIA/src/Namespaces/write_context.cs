@@ -15,7 +15,6 @@ using static DORLERIA.TransferImplementationExtensions;
 
 namespace DORLERIA.Namespaces;
 
-using CFOB=ObjectBuilder;
 //======================================
 internal class WriteContext : IWriteContext, IDisposable {
 //======================================

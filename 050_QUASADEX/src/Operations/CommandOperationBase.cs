@@ -7,7 +7,6 @@ using QUASADEX.Parser;
 using Common;
 using System;
 
-using ARGS = Common.ArgumentsNameAttribute;
 
 namespace QUASADEX.Operations
 {

@@ -2,7 +2,6 @@ using System;
 using DORLERIA.Changes;
 using DORLERIA.Streams;
 using Common;
-using CFOB=Common.ObjectBuilder;
 
 namespace DORLERIA.Namespaces.Strategies {
 //=====================================================
