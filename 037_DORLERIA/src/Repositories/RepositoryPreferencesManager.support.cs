@@ -15,7 +15,6 @@ using Common;
 using Common.Stateful;
 using static Common.DigestFormatter;
 using static Common.ObjectDebugFormatter;
-using static Common.Threading.ThreadExtensions;
 using static Common.StringExtensions;
 using DS = DORLERIA.Repositories.Preferences.RepositoryPreferencesDataSet;
 

@@ -11,7 +11,6 @@ using QUASADEX.Extensions;
 using static QUASADEX.StereoTypes.Notifications;
 using NetworkProxyFolder = QUASADEX.StereoTypes.IdentifierTypes.BuildProxyFolder;
 using QUASADEX.References;
-using static Common.Extensions;
 using QUASADEX.Syntax;
 using static QUASADEX.BackwardCompatibility;
 using QUASADEX.Converter.Rules;

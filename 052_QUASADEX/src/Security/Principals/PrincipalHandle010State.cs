@@ -35,7 +35,6 @@ using QUASADEX.Trust;
 
 using Cube;
 
-using static Common.Environment;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
 
 namespace QUASADEX.Security.Principals

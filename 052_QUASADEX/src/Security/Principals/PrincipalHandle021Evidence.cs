@@ -21,8 +21,6 @@ using QUASADEX.Trust;
 
 using Cube;
 
-using static Common.Environment;
-using static Common.Statements.SubstatementBase;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
 
 namespace QUASADEX.Security.Principals
