@@ -10,8 +10,6 @@ using System.Threading.Tasks;
 using System.Security.Cryptography.X509Certificates;
 
 using Common;
-using Common.File;
-using Common.Streams;
 
 using Abstract;
 using Collections;
@@ -28,7 +26,6 @@ using Communication.Client.WebSocket.MIF;
 
 using Model;
 using Security;
-using static Common.Statics;
 
 using global::Security.Context;
 

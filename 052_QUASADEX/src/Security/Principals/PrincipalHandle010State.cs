@@ -13,9 +13,6 @@ using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;
-using Common.Extensions;
-using Common.Reflection;
-using Common.Virtualization;
 
 using QUASADEX.Catalog;
 using QUASADEX.Catalog.GroupCount;
@@ -38,7 +35,6 @@ using QUASADEX.Trust;
 
 using Cube;
 
-using static Common.Environment;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
 
 namespace QUASADEX.Security.Principals

@@ -10,8 +10,6 @@ using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;
-using Common.Extensions;
-using Common.Statements;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
@@ -23,8 +21,6 @@ using QUASADEX.Trust;
 
 using Cube;
 
-using static Common.Environment;
-using static Common.Statements.SubstatementBase;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
 
 namespace QUASADEX.Security.Principals
