@@ -77,8 +77,8 @@ namespace DRATAVEL.Network
                 entry = this.GetEntry(username);
 
                 // The factory is called only when no receiver exists for the user and instance,
-                // and runs while the lock is held.
-                if (!entry.Receivers.TryGetValue(instance, out result))
+                // and runs while the lock is held; without a factory nothing is added.
+                if (!entry.Receivers.TryGetValue(instance, out result) && factory != null)
                 {
                     result = factory();
                     entry.Receivers.Add(instance, result);

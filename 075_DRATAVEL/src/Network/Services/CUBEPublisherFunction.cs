@@ -7,7 +7,6 @@ using Common.Forced;
 
 using DRATAVEL.Serialization;
 using DRATAVEL.Network.Abstract;
-using DRATAVEL.Network.Dispatcher;
 using DRATAVEL.Publisher;
 using DRATAVEL.Data;
 

@@ -1,0 +1,10 @@
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// CONTROL request: the action to run.
+    /// </summary>
+    public class ControlRequest
+    {
+        public string Action;
+    }
+}

@@ -1,0 +1,9 @@
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// DELETE response.
+    /// </summary>
+    public class DeleteResponse
+    {
+    }
+}

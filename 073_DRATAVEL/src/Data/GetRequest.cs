@@ -1,0 +1,10 @@
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// GET request.
+    /// </summary>
+    public class GetRequest
+    {
+        public GetParameters Parameters;
+    }
+}

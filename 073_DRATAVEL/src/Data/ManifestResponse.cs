@@ -1,0 +1,14 @@
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// MANIFEST response: the resulting document.
+    /// </summary>
+    public class ManifestResponse
+    {
+        public string Disposition;
+
+        public string ContentType;
+
+        public byte[] Content;
+    }
+}

@@ -1,0 +1,18 @@
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// Status record of a consensus node.
+    /// </summary>
+    public class NodeStatus
+    {
+        public string KeyIdentifier;
+
+        public string LNA;
+
+        public bool IsConsensusNode;
+
+        public int NumberOfNodes;
+
+        public int NumberOfKeys;
+    }
+}

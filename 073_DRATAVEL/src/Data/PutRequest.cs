@@ -1,0 +1,16 @@
+using System;
+using System.IO;
+
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// PUT request: the content stream and its parameters.
+    /// </summary>
+    public class PutRequest
+    {
+        [NonSerialized]
+        public Stream Content;
+
+        public PutParameters Parameters;
+    }
+}

@@ -1,0 +1,20 @@
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// A quota or voucher action for a user.
+    /// </summary>
+    public class QuotaRequest
+    {
+        public string Action;
+
+        public string AffectedUserName;
+
+        public string UserNameRestriction;
+
+        public long CapacityRequested;
+
+        public long QuotaRequested;
+
+        public string VoucherCode;
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// One policy that retains an item.
+    /// </summary>
+    public class RetentionStatus
+    {
+        public string PolicyName;
+
+        public string PolicyOwner;
+
+        public string StorageGroup;
+
+        public int PolicyDisposition;
+
+        public int RetentionDisposition;
+
+        public DateTime StartTime;
+    }
+}

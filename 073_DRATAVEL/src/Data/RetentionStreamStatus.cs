@@ -1,0 +1,14 @@
+namespace DRATAVEL.Data
+{
+    /// <summary>
+    /// One stream held by a policy.
+    /// </summary>
+    public class RetentionStreamStatus
+    {
+        public byte[] StreamKey;
+
+        public int ItemKind;
+
+        public long FileSize;
+    }
+}

@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+
+using DRATAVEL.Data;
+
+namespace DRATAVEL.Publisher
+{
+    /// <summary>
+    /// The publisher plug-in of a repository that offers the "cube/people-4981" service.
+    /// </summary>
+    public interface ICUBE4981PublisherService
+    {
+        bool EnableDiagnosticShell { get; set; }
+
+        Task Initialize();
+
+        /// <summary>
+        /// The context is the function call context of the request.
+        /// </summary>
+        Task<PublisherResponse> Accept(object context, PublisherRequest request);
+    }
+}
