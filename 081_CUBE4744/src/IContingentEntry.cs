@@ -15,7 +15,6 @@ using BRIVOTEC.Contingent;
 using Common;
 using CUBE4744.Monitoring;
 
-using ClientFactory = DRATAVEL.CUBE4365ClientFactory;
 
 namespace CUBE4744
 {

@@ -40,7 +40,6 @@ using DRATAVEL.Exceptions;
 using DRATAVEL.Network;
 using DRATAVEL.Network.Abstract;
 using DRATAVEL.Security;
-using DRATAVEL.Security.Abstract;
 using Serialization.BER;
 
 namespace BRIVOTEC.Consensus

@@ -1,6 +1,5 @@
 using BRIVOTEC.Security;
 using DRATAVEL.Data;
-using DRATAVEL.Tools;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;

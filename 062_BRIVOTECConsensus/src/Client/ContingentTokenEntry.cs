@@ -1,7 +1,6 @@
 using BRIVOTEC.Network;
 using BRIVOTEC.Security;
 using DRATAVEL.Data;
-using DRATAVEL.Tools;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;

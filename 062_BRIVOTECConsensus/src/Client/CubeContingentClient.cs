@@ -7,7 +7,6 @@ using DRATAVEL;
 using DRATAVEL.Data;
 using DRATAVEL.Network;
 using DRATAVEL.Security;
-using DRATAVEL.Tools;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -3,7 +3,6 @@ using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Sockets;
 using BRIVOTEC.Security;
-using DRATAVEL.Tools;
 using Common;
 using Common.Collections;
 using System;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 
-using CUBE4365;
 
 using DRATAVEL.Data;
 

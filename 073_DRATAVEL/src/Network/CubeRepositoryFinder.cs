@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using CUBE4365;
 
 using Communication.Interfaces;
 using Communication.Client.DNS;

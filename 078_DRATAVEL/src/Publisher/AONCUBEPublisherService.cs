@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Common;
 using Common.Diagnostics;
 using Common.Stateful;
-using DRATAVEL.Abstract;
 using DRATAVEL.Data;
 using DRATAVEL.Diagnostics;
 using DRATAVEL.Network.Abstract;

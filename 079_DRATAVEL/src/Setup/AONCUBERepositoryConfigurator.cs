@@ -24,17 +24,10 @@ using System.IO;
 using Common.Console;
 using DORLERIA.Security.Data;
 using DORLERIA.Security;
-using DRATAVEL.Server;
-using DRATAVEL.Repository;
 using DRATAVEL.Setup.Data;
 using DRATAVEL.Setup.Abstract;
 using DRATAVEL.Security;
 using DRATAVEL.Diagnostics;
-using DRATAVEL.Host;
-using DRATAVEL.CloudClient;
-using DRATAVEL.Cloud;
-using DRATAVEL.Setup.Common;
-using DRATAVEL.Daemon;
 using DORLERIA.Messages;
 using DRATAVEL.Setup.Actions.TCPSessionRecovery;
 

@@ -24,7 +24,7 @@ namespace DRATAVEL.Setup
 	/// <summary>
 	/// Requests a repository host certificate through the P4989 host verification and P4671 certificate services.
 	/// </summary>
-	public sealed class CUBERepositoryCertReq: IHttpHandler, IDisposable
+	public sealed class CUBERepositoryCertReq: Communication.Interfaces.IHttpHandler, IDisposable
 	{
 		/// <summary>
 		/// Created on first use of Server, so the listener only starts once RequestCertificate
@@ -200,7 +200,7 @@ namespace DRATAVEL.Setup
 		}
 
 #region implementation: IHttpHandler
-		void IHttpHandler.ProcessRequest(HttpContextBase context)
+		void Communication.Interfaces.IHttpHandler.ProcessRequest(HttpContextBase context)
 		{
 			var rq=context.Request;
 			var rs=context.Response;

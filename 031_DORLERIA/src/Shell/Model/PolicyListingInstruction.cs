@@ -3,7 +3,6 @@ using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
 using DORLERIA.Shell.Commands;
 using DRATAVEL.Data;
-using DRATAVEL.Local;
 using Common;
 using System;
 using System.Collections.Generic;

@@ -23,7 +23,6 @@ using BRIVOTEC.Security.Store;
 using DRATAVEL.Data;
 using DRATAVEL.Security;
 using DRATAVEL.Network.Abstract;
-using DRATAVEL.Common;
 
 namespace BRIVOTEC.Consensus.Abstract
 {

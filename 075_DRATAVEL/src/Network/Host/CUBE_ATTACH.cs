@@ -3,7 +3,6 @@ namespace DRATAVEL.Network.Host
     using DRATAVEL.Data;
     using DRATAVEL.Network;
     using DRATAVEL.Network.Host;
-    using DRATAVEL.Network.Runtime;
     using DRATAVEL.Network.Services;
     using DRATAVEL.Diagnostics;
     using Common;

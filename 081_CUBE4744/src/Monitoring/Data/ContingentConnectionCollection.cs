@@ -11,7 +11,6 @@ using BRIVOTEC.Network.Messaging;
 using QUASADEX.Data.Converter;
 using QUASADEX.Database;
 using QUASADEX.Commands;
-using DRATAVEL.Contracts;
 
 namespace CUBE4744.Monitoring.Data
 {

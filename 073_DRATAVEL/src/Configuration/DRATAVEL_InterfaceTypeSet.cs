@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+
+namespace DRATAVEL.Configuration
+{
+    /// <summary>
+    /// The types the repository API exchanges; the binary serializer numbers them in this order,
+    /// so a new type goes at the end.
+    /// </summary>
+    public class DRATAVEL_InterfaceTypeSet : Common.ITypeSet
+    {
+        /// <summary>
+        /// Sent by clients in the X-CubeAPIVersion header; the host accepts 2.0.x.
+        /// </summary>
+        public static string InterfaceVersion => "2.0.0";
+
+        private static readonly Type[] _types = new Type[]
+        {
+            typeof(Data.AccessControlEntry),
+            typeof(Data.AccessControlRecord),
+            typeof(Data.AccessControlResult),
+            typeof(Data.AttachParameters),
+            typeof(Data.AttachRequest),
+            typeof(Data.AttachResponse),
+            typeof(Data.AttachResult),
+            typeof(Data.AttachmentAccessControl),
+            typeof(Data.AttachmentSignature),
+            typeof(Data.AttachmentToBeSigned),
+            typeof(Data.AuthRequestParameters),
+            typeof(Data.AuthTokenData),
+            typeof(Data.BackupParameters),
+            typeof(Data.BackupStatus),
+            typeof(Data.CertificateParameters),
+            typeof(Data.CertificateStatus),
+            typeof(Data.ConfigurationRequest),
+            typeof(Data.ConfigurationResponse),
+            typeof(Data.ConsensusReplicationStatus),
+            typeof(Data.ContentBinding),
+            typeof(Data.ContentContainerCollection),
+            typeof(Data.ContentContainerStatus),
+            typeof(Data.ContentStatus),
+            typeof(Data.ContentStatusCollection),
+            typeof(Data.ControlRequest),
+            typeof(Data.ControlResponse),
+            typeof(Data.DeleteRequest),
+            typeof(Data.DeleteResponse),
+            typeof(Data.GetParameters),
+            typeof(Data.GetRequest),
+            typeof(Data.GetResponse),
+            typeof(Data.GroupMemberResult),
+            typeof(Data.HeadParameters),
+            typeof(Data.HeadRequest),
+            typeof(Data.HeadResponse),
+            typeof(Data.JobParameters),
+            typeof(Data.JobResult),
+            typeof(Data.JobStatus),
+            typeof(Data.JobStatusCollection),
+            typeof(Data.ManifestRequest),
+            typeof(Data.ManifestResponse),
+            typeof(Data.NodeStatus),
+            typeof(Data.NotificationIndication),
+            typeof(Data.NotificationRecipient),
+            typeof(Data.PermissionRecord),
+            typeof(Data.PermissionUserInfo),
+            typeof(Data.PublisherRequest),
+            typeof(Data.PublisherResponse),
+            typeof(Data.PullParameters),
+            typeof(Data.PullResult),
+            typeof(Data.PushRequest),
+            typeof(Data.PushResult),
+            typeof(Data.PutParameters),
+            typeof(Data.PutRequest),
+            typeof(Data.PutResponse),
+            typeof(Data.QueryParameters),
+            typeof(Data.QueryRequest),
+            typeof(Data.QueryResponse),
+            typeof(Data.QuotaRequest),
+            typeof(Data.QuotaResponse),
+            typeof(Data.RepositoryCertificateStatus),
+            typeof(Data.RepositoryStatus),
+            typeof(Data.RetentionParameters),
+            typeof(Data.RetentionPolicyStatus),
+            typeof(Data.RetentionRequest),
+            typeof(Data.RetentionResponse),
+            typeof(Data.RetentionResult),
+            typeof(Data.RetentionStatus),
+            typeof(Data.RetentionStreamStatus),
+            typeof(Data.SessionStatus),
+            typeof(Data.SignatureStatus),
+            typeof(Data.StatusRequest),
+            typeof(Data.StatusResponse),
+            typeof(Data.StorageStatus),
+            typeof(Data.StreamKeySet),
+            typeof(Data.SubscribeRequest),
+            typeof(Data.SubscribeResponse),
+            typeof(Data.SubscriptionStatus),
+            typeof(Data.VoucherStatus),
+            typeof(Replication.Data.AccessControlReplicationRecord),
+            typeof(Replication.Data.AnchorReplicationRecord),
+            typeof(Replication.Data.AttachmentReplicationRecord),
+            typeof(Replication.Data.BackupFileHeader),
+            typeof(Replication.Data.CertificateReplicationRecord),
+            typeof(Replication.Data.ContentBindingRecord),
+            typeof(Replication.Data.ContentReplicationRecord),
+            typeof(Replication.Data.ContentStreamRecord),
+            typeof(Replication.Data.PolicyReplicationRecord),
+            typeof(Replication.Data.ReplicationHeader),
+            typeof(Replication.Data.ReplicationTrailer),
+            typeof(Replication.Data.RetentionReplicationRecord),
+            typeof(Replication.Data.SignatureReplicationRecord),
+            typeof(Replication.ReplicationReadResult),
+            typeof(Replication.ReplicationWriteParameters),
+        };
+
+        public IEnumerable<Type> GetTypes() => _types;
+    }
+}
