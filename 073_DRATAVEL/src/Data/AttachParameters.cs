@@ -18,7 +18,7 @@ namespace DRATAVEL.Data
 
         public byte[] Content;
 
-        public DateTime? Expires;
+        public DateTime Expires;
 
         public AttachmentSignature Signature;
 

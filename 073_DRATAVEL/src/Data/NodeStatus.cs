@@ -7,7 +7,7 @@ namespace DRATAVEL.Data
     {
         public string KeyIdentifier;
 
-        public string LNA;
+        public byte[] LNA;
 
         public bool IsConsensusNode;
 

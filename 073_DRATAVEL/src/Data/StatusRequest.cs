@@ -1,10 +1,12 @@
+using System.Collections.Generic;
+
 namespace DRATAVEL.Data
 {
     /// <summary>
-    /// STATUS request; Action selects an optional status section.
+    /// STATUS request; Actions name optional status sections.
     /// </summary>
     public class StatusRequest
     {
-        public string Action;
+        public List<string> Actions;
     }
 }

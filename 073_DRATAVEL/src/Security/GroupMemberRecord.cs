@@ -19,8 +19,8 @@ namespace DRATAVEL.Security
 
         public byte[] Evidence;
 
-        public DateTime? NotBefore;
+        public DateTime NotBefore;
 
-        public DateTime? NotAfter;
+        public DateTime NotAfter;
     }
 }

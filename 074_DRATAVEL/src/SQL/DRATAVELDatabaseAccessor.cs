@@ -834,9 +834,9 @@ namespace DRATAVEL.SQL
             db.AddParameter("SignerUserName", signer?.UserName);
             db.AddParameter("SignerKeyIdentifier", signer?.KeyIdentifier);
             // SignatureTime is sent only when the signature carries one.
-            if (p.Signature?.SignatureTime != null)
+            if (p.Signature != null && p.Signature.SignatureTime != default)
             {
-                db.AddDateTimeParameter("SignatureTime", p.Signature.SignatureTime.Value);
+                db.AddDateTimeParameter("SignatureTime", p.Signature.SignatureTime);
             }
             db.AddParameter("SignatureData", p.Signature?.VerifyData);
             db.AddDateTimeParameter("Expires", p.Expires);

@@ -220,8 +220,8 @@ namespace DRATAVEL.Network
         }
 
         /// <summary>
-        /// The database's status records, with the caller's name, and the repository's services
-        /// in its repository record.
+        /// The database's status records, with the caller's name and the repository's services in
+        /// its repository record, and the server's software and endpoints.
         /// </summary>
         public static StatusResponse Status(IFunctionCallContext fcc, StatusRequest request)
         {
@@ -229,9 +229,26 @@ namespace DRATAVEL.Network
 
             response.UPN = fcc.Ticket?.UserName;
 
-            foreach (var repository in (response.Items ?? new List<object>()).OfType<RepositoryStatus>())
+            response.Items = response.Items ?? new List<object>();
+
+            foreach (var repository in response.Items.OfType<RepositoryStatus>())
             {
                 repository.Services = fcc.DispatcherR?.Services?.ToList();
+            }
+
+            var assembly = typeof(CUBEFunctionDriver).Assembly.GetName();
+
+            response.Items.Add(new ServerStatus
+            {
+                ProductName = assembly.Name,
+                SoftwareVersion = assembly.Version.ToString(),
+                AcceptsClientCertificates = fcc.Dispatcher?.Server?.RequireClientCertificate == true,
+                Timestamp = DateTime.UtcNow,
+            });
+
+            foreach (var server in fcc.DispatcherR?.Servers ?? new ICubeRepositoryServer[0])
+            {
+                response.Items.Add(new RepositoryEndpointInfo { Location = server.Location });
             }
 
             return response;
