@@ -6,7 +6,6 @@ using Common.Logging;
 
 using DRATAVEL.Serialization;
 using DRATAVEL.Network.Abstract;
-using DRATAVEL.Network.Dispatcher;
 using DRATAVEL.Publisher;
 using DRATAVEL.Data;
 
