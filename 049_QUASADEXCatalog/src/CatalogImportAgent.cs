@@ -15,10 +15,8 @@ using QUASADEX.Catalog.Import.Handlers;
 using QUASADEX.Catalog.Import.Implementation;
 using QUASADEX.Catalog.Operations;
 using QUASADEX.Commands.Content;
-using QUASADEX.Commands.Publishing;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Exceptions;
-using QUASADEX.EventArguments;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 

@@ -47,7 +47,7 @@ public interface IExecutionTarget : IDisposable
     // This property returns the session identifier of the executuion target.
     //
 
-    CommunicationsFramework.SessionIdentifier TargetIdentifier { get; }
+    SessionIdentifier TargetIdentifier { get; }
 
     /////////////////////////////////////////////////////////////////////////////////////////////
     //

@@ -6,7 +6,6 @@ using Common;
 using QUASADEX.Serialization.Json;
 using QUASADEX.Serialization.Binary;
 using System.Reflection;
-using QUASADEX.Serialization.Diagnostics;
 using QUASADEX.Diagnostics;
 using QUASADEX.Commands;
 using QUASADEX.Interfaces;

@@ -1,11 +1,10 @@
 using System;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Synthetic;
 using QUASADEX.Serialization.Binary;
 using Common;
 using QUASADEX.Exceptions;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -17,13 +16,10 @@ using System.Linq;
 using System.Threading;
 using Common.Tokens;
 using System.Collections;
-using QUASADEX.Collections;
 using QUASADEX.Interfaces;
 using Common.Extensions;
 using QUASADEX.Converter;
 using QUASADEX.Serialization.Binary.Abstract;
-using QUASADEX.Names;
-using QUASADEX.Serialization.Binary.Dynamic;
 
 
 namespace QUASADEX.Serialization

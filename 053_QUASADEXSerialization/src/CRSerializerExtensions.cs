@@ -1,7 +1,6 @@
 using System.IO;
 using QUASADEX.Converter;
 using QUASADEX.Interfaces;
-using QUASADEX.Serialization.Binary.Dynamic;
 
 namespace QUASADEX.Serialization
 {

@@ -9,9 +9,8 @@ using System.Xml.Serialization;
 using Common;
 using QUASADEX.Serialization.Binary;
 using Common.Xml;
-using QUASADEX.Collections;
 using QUASADEX.Commands.Content.Specifiers;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Commands;
 using QUASADEX.Extensions;
 

@@ -1,5 +1,4 @@
 using QUASADEX.Interfaces;
-using QUASADEX.Packages;
 using Newtonsoft.Json;
 
 namespace QUASADEX.Serialization

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Reflection;
 using QUASADEX.RuntimeTypes;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using Common;
 using Common.Asn1;
 using Common.Tokens;

@@ -2,11 +2,9 @@ using System.Runtime.Serialization;
 using QUASADEX.StereoTypes;
 using QUASADEX.Commands;
 using QUASADEX.RuntimeTypes;
-using QUASADEX.Converter.CommonConverters;
-using QUASADEX.Packages;
+using static QUASADEX.Converter.CommonConverters;
 using Common;
 using QUASADEX.Serialization.Binary.Abstract;
-using QUASADEX.Serialization.Binary.Dynamic;
 
 namespace QUASADEX.Serialization
 {

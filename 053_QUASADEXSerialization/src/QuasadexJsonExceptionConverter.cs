@@ -1,6 +1,6 @@
 using System;
 using QUASADEX.Commands.Errors;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using Newtonsoft.Json;
 
 namespace QUASADEX.Serialization

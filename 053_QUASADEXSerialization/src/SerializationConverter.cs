@@ -1,8 +1,7 @@
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using System;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Commands;
-using QUASADEX.Interfaces.Session;
 
 namespace QUASADEX.Serialization
 {

@@ -1,8 +1,6 @@
 using QUASADEX;
 using QUASADEX.Commands.Console;
 using QUASADEX.Extensions;
-using QUASADEX.Implementation.Digipass.Resources;
-using QUASADEX.Implementation.Execution.Commands;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.Interfaces.Factory;

@@ -3,7 +3,6 @@ using QUASADEX.Commands.Console;
 using QUASADEX.ContentTypes;
 using QUASADEX.ContentTypes.Text;
 using QUASADEX.Extensions;
-using QUASADEX.Implementation.Digipass.Resources;
 using Common;
 using Communication.Interfaces;
 using Communication.Server.DIGID.Commands;

@@ -1,6 +1,5 @@
 using QUASADEX;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Key;
 using QUASADEX.Security;
 using QUASADEX.Security.Implementation.PasswordContext;
 using Common;

@@ -8,10 +8,7 @@ using QUASADEX.Commands;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
 using QUASADEX.Language;
-using QUASADEX.Language.Statement;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Language.Runtime;
-using QUASADEX.UserFaults;
 using QUASADEX.Extensions;
 using QUASADEX.StereoTypes;
 

@@ -13,7 +13,7 @@ using DORLERIA;
 using DORLERIA.Manifest;
 using DORLERIA.Validation;
 
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Exceptions;
 
 using Common;

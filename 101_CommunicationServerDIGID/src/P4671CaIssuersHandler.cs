@@ -4,7 +4,6 @@ using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Web;
 using Common;
 using Communication.Interfaces;
 using System.Web;

@@ -4,8 +4,6 @@ using QUASADEX.Commands;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Web;
-using QUASADEX.Web.Commands;
 using Common;
 using System;
 using System.Threading.Tasks;

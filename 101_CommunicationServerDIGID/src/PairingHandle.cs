@@ -7,13 +7,7 @@ using QUASADEX.Commands;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Exports;
-using QUASADEX.StereoTypes.Specifiers;
 
-using QUASADEX.Content.Converter;
-using QUASADEX.Content.Extensions;
-using QUASADEX.Content.Specifiers;
-using QUASADEX.Web.Commands;
 
 using Common;
 using CommandBus.Abstract;

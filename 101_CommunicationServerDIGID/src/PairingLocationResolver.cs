@@ -5,7 +5,6 @@ using System.Linq;
 using QUASADEX;
 using QUASADEX.Interfaces;
 using QUASADEX.Converter;
-using QUASADEX.Content.Specifiers;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Content;
@@ -13,10 +12,8 @@ using QUASADEX.Extensions;
 using QUASADEX.StereoTypes;
 
 using Concepts.Abstract;
-using QUASADEX.Commands.Content.Converter;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Handles;
-using QUASADEX.Web;
 using Common;
 using Communication.Server.DIGID.Abstract;
 using Communication.Server.DIGID.Commands;

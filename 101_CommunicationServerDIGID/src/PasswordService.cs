@@ -4,15 +4,12 @@ using System.Linq;
 using System.Web;
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Common;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Identity.Results;
-using QUASADEX.Convert;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
-using QUASADEX.KeyStore;
 using QUASADEX.StereoTypes;
 using Common;
 

@@ -5,7 +5,6 @@ namespace QUASADEX.Catalog.Abstract
     using Commands.Database.Parameters;
     using Interfaces;
     using Commands.Catalog;
-    using Annotations;
 
     /// <summary>
     /// The setters configure the search before Execute runs it.

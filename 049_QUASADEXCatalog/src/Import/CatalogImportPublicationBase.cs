@@ -3,10 +3,8 @@ using QUASADEX.Extensions;
 using QUASADEX.Serialization;
 using QUASADEX.Diagnostics;
 using Common;
-using QUASADEX.Commands.Keywords;
 using Cube;
 using Cube.Log;
-using QUASADEX.Transport;
 using System;
 using System.IO;
 using Common.Constant;
@@ -15,21 +13,16 @@ using QUASADEX.Commands.Publication;
 using QUASADEX.ContentTypes.Applications;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Keywords;
 using Cube.System.Packaging;
 using QUASADEX.Commands.Publication.Elements;
-using QUASADEX.Transport.File;
 using QUASADEX.Commands.Network;
 using QUASADEX.Commands.Content.Specifiers;
-using QUASADEX.Packaging;
 using Cube.System.Environment;
 using QUASADEX.Interfaces;
 using static QUASADEX.Service.LocatorExtensions;
 
 namespace QUASADEX.Catalog.Import
 {
-    using Interfaces.Parameters;
-    using Parameters;
     using static QUASADEX.Extensions.StreamExtensions;
     using static LogMessageExtensions;
 

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using QUASADEX.Commands.Common;
 using QUASADEX.Interfaces;
 using QUASADEX.Diagnostics;
 

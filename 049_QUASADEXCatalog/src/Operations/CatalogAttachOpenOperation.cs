@@ -5,7 +5,6 @@ using QUASADEX.Commands.Catalog;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
 using System.Linq.Expressions;
-using QUASADEX.Commands.Status;
 using QUASADEX.Extensions;
 using Common;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QUASADEX.Commands.AnchorData;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Results;
-using QUASADEX.Commands.Publications;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
 using Common;

@@ -2,7 +2,6 @@ using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Results;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Security;
-using QUASADEX.Common;
 using QUASADEX.Commands;
 using QUASADEX.Diagnostics;
 using QUASADEX.Exceptions;

@@ -1,6 +1,4 @@
-using QUASADEX.Catalog.Reflective;
 using QUASADEX.Commands;
-using QUASADEX.Common;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using Common;

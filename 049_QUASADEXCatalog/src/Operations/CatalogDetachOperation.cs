@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using QUASADEX.Commands.Catalog.Results;
-using QUASADEX.Common;
 using QUASADEX.Commands;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;

@@ -1,13 +1,7 @@
-using QUASADEX.Catalog.Reflective;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Common.Results;
-using QUASADEX.Common;
 using QUASADEX.Exceptions;
-using QUASADEX.Fibers;
 using QUASADEX.Interfaces;
-using QUASADEX.Converter.Linq;
-using QUASADEX.Persistence.Logging.Catalog;
 using Common;
 using Cube;
 using Cube.Interface;

@@ -2,7 +2,6 @@ namespace QUASADEX.Catalog.Operations
 {
 	using System;
 	using System.Linq;
-	using QUASADEX.Catalog.Documents;
 	using QUASADEX.Commands;
 	using QUASADEX.Commands.Catalog;
 	using QUASADEX.Commands.Content.Specifiers;

@@ -6,7 +6,7 @@ namespace QUASADEX.Attributes
     /// Names the converter that renders the type as HTML; without a name the default converter
     /// renders it.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Enum)]
     public class HtmlConverterAttribute : Attribute
     {
         public string ConverterTypeName { get; }

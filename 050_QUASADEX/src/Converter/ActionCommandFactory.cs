@@ -3,7 +3,6 @@ using System.Web;
 using System.Linq;
 using System.Collections.Generic;
 
-using QUASADEX.Data;
 using Common;
 
 using QUASADEX.Converter;

@@ -3,10 +3,8 @@ using System.Data.SqlClient;
 
 using QUASADEX.Interfaces;
 using QUASADEX.Diagnostics;
-using QUASADEX.Resources;
 using Common;
 
-using QUASADEX.Data;
 
 namespace QUASADEX.Converter
 {

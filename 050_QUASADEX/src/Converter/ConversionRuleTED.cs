@@ -1,10 +1,8 @@
 using System;
 using System.Data.SqlClient;
 
-using QUASADEX.Data;
 
 using QUASADEX.Interfaces;
-using QUASADEX.Resources;
 using Common;
 
 

@@ -3,7 +3,6 @@ using System.Text;
 using System.Web;
 using System.Linq;
 
-using QUASADEX.Data;
 using Common;
 
 using QUASADEX.Converter;

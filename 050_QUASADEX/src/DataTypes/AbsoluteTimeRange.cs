@@ -2,18 +2,14 @@ using System;
 using System.ServiceModel;
 
 using QUASADEX.Language;
-using QUASADEX.Language.Metadata;
 
 using Common;
-using QUASADEX.Data;
 using Common.Data;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands;
 
-using QUASADEX.Server;
 using QUASADEX.Diagnostics;
-using QUASADEX.Resources;
 
 namespace QUASADEX.DataTypes
 {

@@ -1,6 +1,5 @@
 using QUASADEX.DataTypes;
 using QUASADEX.Diagnostics;
-using QUASADEX.Collections;
 
 
 namespace QUASADEX.Diagnostics

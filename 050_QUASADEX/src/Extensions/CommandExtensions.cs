@@ -6,7 +6,7 @@ namespace QUASADEX.Extensions
 
 	using QUASADEX.Commands;
 	using QUASADEX.Commands.Errors;
-	using QUASADEX.Converter.CommonConverters;
+	using static QUASADEX.Converter.CommonConverters;
 
 	using Common;
 

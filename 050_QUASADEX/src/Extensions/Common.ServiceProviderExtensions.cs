@@ -314,7 +314,7 @@ namespace QUASADEX.Extensions {
 
 
 namespace QUASADEX.Extensions {
-	using QUASADEX.Converter.CommonConverters;
+	using static QUASADEX.Converter.CommonConverters;
 	using QUASADEX.Exceptions;
 	using QUASADEX.Interfaces;
 	using QUASADEX.Interfaces.Converter;
@@ -454,10 +454,6 @@ namespace QUASADEX.Extensions {
 	using QUASADEX.Converter;
 	using QUASADEX.Exceptions;
 	using QUASADEX.Interfaces;
-	using QUASADEX.Messaging;
-	using QUASADEX.Packaging.Aggregate;
-	using QUASADEX.SetBase;
-	using QUASADEX.SetBase.Properties;
 	using QUASADEX.StereoTypes;
 	using QUASADEX.Trust;
 	using Common;
@@ -528,7 +524,6 @@ namespace QUASADEX.Extensions {
 	using QUASADEX.Commands.Namespace;
 	using QUASADEX.Interfaces;
 	using QUASADEX.Language.Syntax;
-	using QUASADEX.Namespaces;
 	using QUASADEX.StereoTypes;
 	using Common;
 	using System;
@@ -538,7 +533,6 @@ namespace QUASADEX.Extensions {
 	using QUASADEX.Trust.Statements;
 	using QUASADEX.Trust;
 	using QUASADEX.Exceptions;
-	using QUASADEX.Messaging;
 
 	public static class ITrustCollectionExtensions {
 		public static void AddPermission(this IDictionary<string, ITrustCollection> d, IExecutionContext ec, QUASADEX.Commands.Security.DomainAccessPermission p, Intent defaultintent) {
@@ -594,7 +588,7 @@ namespace QUASADEX.Extensions {
 
 namespace QUASADEX.Extensions {
 	using QUASADEX.Commands.Catalog;
-	using QUASADEX.Converter.CommonConverters;
+	using static QUASADEX.Converter.CommonConverters;
 	using Common;
 	using System.Collections.Generic;
 

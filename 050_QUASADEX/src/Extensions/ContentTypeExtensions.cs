@@ -1,6 +1,6 @@
 namespace QUASADEX.Extensions
 {
-	using QUASADEX.Converter.CommonConverters;
+	using static QUASADEX.Converter.CommonConverters;
 
 	/// <summary>
 	/// Provides extensions to <see cref="ContentType"/>.

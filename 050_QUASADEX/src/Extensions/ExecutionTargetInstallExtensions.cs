@@ -3,7 +3,7 @@ namespace QUASADEX.Extensions
 	using Common;
 	using Common.Xml;
 
-	using QUASADEX.Converter.CommonConverters;
+	using static QUASADEX.Converter.CommonConverters;
 
 	using System.Reflection;
 	using QUASADEX.Commands.Content;

@@ -2,7 +2,7 @@ namespace QUASADEX.Extensions
 {
 	using System;
 	using QUASADEX.Converter;
-	using QUASADEX.Converter.CommonConverters;
+	using static QUASADEX.Converter.CommonConverters;
 	using QUASADEX.Converter.Manager;
 	using QUASADEX.Interfaces;
 

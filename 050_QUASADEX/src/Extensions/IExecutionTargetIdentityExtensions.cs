@@ -2,7 +2,6 @@
 
 
 using QUASADEX.Interfaces;
-using QUASADEX.Reporting;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Trust;
 using QUASADEX.Commands.Parser;
@@ -12,7 +11,6 @@ using QUASADEX.Language.Syntax;
 using QUASADEX.Commands.Session;
 using QUASADEX.Language.Commands;
 using QUASADEX.Commands.Namespace;
-using QUASADEX.Commands.Notifications;
 using cfstrust=QUASADEX.Trust;
 using QUASADEX.Language.Arithmetics;
 using cfsid=QUASADEX.Commands.Identity;
@@ -22,7 +20,6 @@ using QUASADEX.Commands.Platform;
 using QUASADEX.Commands.Workspace;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Security;
-using QUASADEX.Commands.Session.Parameters;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Routing;
 using QUASADEX.Commands.Cube;
@@ -30,7 +27,6 @@ using QUASADEX.Commands.Namespace.Parameters;
 using QUASADEX.Commands.Namespace.Locators;
 using QUASADEX.Commands.Errors;
 using QUASADEX.Converter;
-using QUASADEX.Commands.Identity.Authentication;
 using QUASADEX.Commands.Platform.Conditions;
 using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage;
@@ -38,14 +34,12 @@ using QUASADEX.Commands.Namespace.Results;
 using Commands.ECIC;
 using static QUASADEX.Extensions.IExecutionTargetExecuteExtensions;
 using Common.Console;
-using QUASADEX.Conduit;
 using QUASADEX.Commands.Mail;
 using Communication.Interfaces;
 using static Common.StringExtensions;
 using Common;
 using DORLERIA.Namespaces;
 using DORLERIA.Caching;
-using QUASADEX.Interfaces.Attributes;
 
 #endregion
 

@@ -4,7 +4,6 @@ using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Language.Arithmetics;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Reporting;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,22 +3,18 @@
 using System;
 
 using QUASADEX.Interfaces;
-using QUASADEX.Reporting;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Platform;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
-using QUASADEX.Commands.Session.Parameters;
 using Common;
 using Common.Console;
 using static Settings.Environment;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;
-using QUASADEX.Commands.Configuration.Parameters;
 using QUASADEX.Commands.Platform.Conditions;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Extents;
 using Settings;
 using QUASADEX.Commands.Routing;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Common;
 using QUASADEX.Interfaces;
-using QUASADEX.Reporting;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Session;
 using QUASADEX.Commands.Identity;
@@ -13,7 +12,6 @@ using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using QUASADEX.Commands.Catalog;
 using System.Linq;
-using QUASADEX.Commands.Session.Parameters;
 using QUASADEX.Commands.Platform;
 using static Settings.Constants;
 

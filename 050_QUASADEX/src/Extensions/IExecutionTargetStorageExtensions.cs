@@ -6,9 +6,7 @@ using QUASADEX.Commands.Cube;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Exceptions;
 using QUASADEX.Commands.Storage.Parameters;
-using QUASADEX.Language.Text;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Information;
 using QUASADEX.Commands.Storage.Results;
 
 using static QUASADEX.Common.Constant.Parameter;

@@ -3,7 +3,6 @@
 using System;
 using Common;
 using QUASADEX.Interfaces;
-using QUASADEX.Reporting;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Session;
 using QUASADEX.Commands.Storage;

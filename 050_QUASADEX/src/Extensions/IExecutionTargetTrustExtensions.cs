@@ -3,7 +3,6 @@
 using System;
 using Common;
 using QUASADEX.Interfaces;
-using QUASADEX.Reporting;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Session;
 using QUASADEX.Commands.Trust;
@@ -12,8 +11,6 @@ using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using cfstrust=QUASADEX.Trust;
 using System.Collections.Concurrent;
-using QUASADEX.Commands.Trust.Scripts;
-using QUASADEX.Commands.Session.Parameters;
 using QUASADEX.Commands.Identifiers;
 using Common.Console;
 using static Settings.Environment;

@@ -1,6 +1,5 @@
 #region Using Directives
 using DORLERIA.Primitives;
-using QUASADEX.Commands.Conversation.Elements;
 using QUASADEX.Commands.Mail;
 using QUASADEX.Commands.Mail.Elements;
 using QUASADEX.Commands.Mail.Results;
@@ -10,7 +9,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using Commands.Namespace.Results;
 using Common;
-using QUASADEX.Commands.Mail.Improvements;
 using MIMEKit;
 using System.Collections.Generic;
 using System.Linq;

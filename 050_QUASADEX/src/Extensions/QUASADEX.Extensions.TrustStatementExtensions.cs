@@ -1,4 +1,4 @@
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Trust;
 using System;
 

@@ -4,7 +4,7 @@ namespace QUASADEX.Extensions
 	using System.Collections.Generic;
 	using Common;
 	using QUASADEX.Commands;
-	using QUASADEX.Converter.CommonConverters;
+	using static QUASADEX.Converter.CommonConverters;
 	using QUASADEX.Interfaces;
 
 	/// <summary>

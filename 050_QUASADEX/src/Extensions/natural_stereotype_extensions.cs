@@ -10,14 +10,12 @@ namespace QUASADEX.Extensions {
 	using QUASADEX.Commands.Session;
 	using QUASADEX.Commands.Content;
 	using QUASADEX.Commands.Security;
-	using QUASADEX.Commands.Security.Access;
 
 	using QUASADEX.RuntimeTypes;
 	using QUASADEX.ContentTypes;
 
 	using QUASADEX.StereoTypes;
 	using QUASADEX.StereoTypes.Notifications;
-	using QUASADEX.ExceptionTypes;
 
 	using Common;
 	using Security.Access;
@@ -34,16 +32,13 @@ namespace QUASADEX.Extensions {
     using QUASADEX.Commands.Trust;
     using QUASADEX.Commands.Logging.Performance;
     using QUASADEX.Commands.Logging;
-    using QUASADEX.Interfaces.AtStart;
     using QUASADEX.Commands.Workspace;
     using QUASADEX.Commands.Mail;
     using QUASADEX.Interfaces.Converter;
     using StereoTypes.Diagnostics;
-    using QUASADEX.CommandTypes.Atoms;
-    using QUASADEX.Converter.CommonConverters;
+    using static QUASADEX.Converter.CommonConverters;
     using QUASADEX.Commands.Identity;
     using QUASADEX.Commands.Database;
-    using QUASADEX.Commands.Console.Specifiers;
 
     
     public static class IExecutionContextExtensions

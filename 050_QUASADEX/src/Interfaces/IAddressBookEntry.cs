@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using QUASADEX.Attributes;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Error;
 using QUASADEX.Commands.Workspace;
 using QUASADEX.Commands.Workspace.Results;
-using CommunicationsFramework;
 
 namespace QUASADEX.Interfaces
 {

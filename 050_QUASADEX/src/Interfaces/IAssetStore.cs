@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QUASADEX.Attributes;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Asset.Results;
-using QUASADEX.Commands.Error;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 

@@ -6,7 +6,6 @@ using QUASADEX.Commands.Security;
 using QUASADEX.Exceptions;
 using System;
 using System.Collections.Generic;
-using QUASADEX.Commands.Error;
 using QUASADEX.Commands.Catalog.Results;
 using QUASADEX.Commands.Publication;
 

@@ -1,7 +1,6 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Error;
 using QUASADEX.Exceptions;
 using System.Collections.Generic;
 using QUASADEX.Commands.Security;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Error;
 using QUASADEX.Commands.Publication;
-using CommunicationsFramework;
 using QUASADEX.Attributes;
 using QUASADEX.Commands;
 using QUASADEX.Exceptions;

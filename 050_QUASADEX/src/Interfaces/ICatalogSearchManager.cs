@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using QUASADEX.Attributes;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Error;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Results;
-using CommunicationsFramework;
 
 namespace QUASADEX.Interfaces
 {

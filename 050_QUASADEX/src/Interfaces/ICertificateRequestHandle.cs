@@ -1,6 +1,5 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Error;
 using QUASADEX.Exceptions;
 using Security;
 using Security.Interfaces;

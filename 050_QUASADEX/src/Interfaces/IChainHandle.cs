@@ -1,7 +1,6 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Chain;
-using QUASADEX.Commands.Error;
 using QUASADEX.Exceptions;
 
 namespace QUASADEX.Interfaces

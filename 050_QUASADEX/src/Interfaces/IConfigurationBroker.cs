@@ -6,7 +6,6 @@ using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Identifiers;
-using QUASADEX.Commands.Publication.Settings;
 using QUASADEX.Commands.Storage.Locators;
 
 

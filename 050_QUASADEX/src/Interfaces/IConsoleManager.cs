@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using QUASADEX.Interfaces.Console;
 
 
 namespace QUASADEX.Interfaces

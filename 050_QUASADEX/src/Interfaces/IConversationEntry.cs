@@ -5,7 +5,6 @@ using QUASADEX.Commands;
 using QUASADEX.Commands.Conversation;
 using QUASADEX.Commands.Conversation.Results;
 using QUASADEX.Commands.Publication;
-using QUASADEX.Commands.Roles;
 using QUASADEX.Commands.Workspace;
 
 using QUASADEX.Interfaces.Conversation;

@@ -6,7 +6,6 @@ using Common;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Conversation;
 using QUASADEX.Commands.Publication;
-using QUASADEX.Commands.Roles;
 using QUASADEX.Commands.Workspace;
 using QUASADEX.Trust;
 

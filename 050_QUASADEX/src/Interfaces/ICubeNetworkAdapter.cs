@@ -17,7 +17,6 @@ using QUASADEX.Commands.Cube.Results;
 using QUASADEX.Commands.Cube.Specifiers;
 
 using QUASADEX.Commands.Identifiers;
-using QUASADEX.Concurrency;
 using Cube.Interface;
 using QUASADEX.Interfaces;
 using Cube.Network;

@@ -5,7 +5,6 @@ using Security;
 
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Concurrency;
 
 using QUASADEX.Interfaces;
 

@@ -1,5 +1,4 @@
 using QUASADEX;
-using QUASADEX.Concurrency;
 
 using QUASADEX.Interfaces;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using QUASADEX;
-using QUASADEX.Concurrency;
 using QUASADEX.Commands.Cube.Results;
 using QUASADEX.Commands.Cube;
 

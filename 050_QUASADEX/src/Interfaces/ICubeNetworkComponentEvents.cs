@@ -1,7 +1,6 @@
 using System;
 
 using QUASADEX;
-using QUASADEX.Concurrency;
 
 using QUASADEX.Interfaces;
 

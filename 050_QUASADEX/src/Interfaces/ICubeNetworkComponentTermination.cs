@@ -1,6 +1,5 @@
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Concurrency;
 
 using QUASADEX.Interfaces;
 

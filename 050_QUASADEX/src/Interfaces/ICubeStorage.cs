@@ -8,10 +8,8 @@ using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Storage.Locators;
 using QUASADEX.Commands.Content;
-using QUASADEX.Commands.Citation;
 
 using QUASADEX.Commands.Publication;
-using QUASADEX.Commands.Login;
 using QUASADEX.Commands.Cube;
 using Cube.Interface;
 

@@ -1,8 +1,6 @@
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Database;
-using QUASADEX.Commands.Database.Specifiers;
-using QUASADEX.Commands.Database.Serialization;
 
 using QUASADEX.Interfaces;
 

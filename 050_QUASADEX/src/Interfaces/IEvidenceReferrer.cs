@@ -1,3 +1,5 @@
+using QUASADEX.Trust;
+
 namespace QUASADEX.Interfaces
 {
     public interface IEvidenceReferrer

@@ -3,7 +3,6 @@ using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
-using QUASADEX.Parser;
 using Common;
 using System;
 

@@ -19,12 +19,8 @@ using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.Extensions;
 using QUASADEX.Commands;
-using QUASADEX.Parser;
-using QUASADEX.Protocol;
 using QUASADEX.Trust;
-using QUASADEX.Commands.Admin;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Data;
 
 using Cube;
 using Cube.Interface;

@@ -6,11 +6,9 @@ using System.Diagnostics;
 using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Configuration;
-using QUASADEX.Data;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Parser;
 using QUASADEX.Platform;
 using Common;
 

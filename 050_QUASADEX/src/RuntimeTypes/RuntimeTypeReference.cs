@@ -3,8 +3,6 @@ using QUASADEX.Commands;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Parser;
-using QUASADEX.Persistent;
 using QUASADEX.RuntimeTypes;
 using Common;
 using System;

@@ -1,6 +1,5 @@
 using QUASADEX.Attributes;
 using Common;
-using QUASADEX.Parser;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands;

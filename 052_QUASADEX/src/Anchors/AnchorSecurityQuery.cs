@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Xml.Serialization;
 using QUASADEX.Anchors.Abstract;
 using QUASADEX.Anchors.Attachments;
-using QUASADEX.Anchors.Exceptions;
 using QUASADEX.Diagnostics;
 using QUASADEX.Interfaces;
 using Common;

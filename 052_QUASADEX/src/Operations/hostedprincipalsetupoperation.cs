@@ -5,9 +5,7 @@ using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Facility.Controller;
 using QUASADEX.Identity;
-using QUASADEX.Cube;
 using QUASADEX.Security;
 
 using Common;

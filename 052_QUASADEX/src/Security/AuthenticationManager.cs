@@ -10,13 +10,10 @@ using QUASADEX.Commands.Identity.Results;
 using QUASADEX.Commands.Security;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Controller;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.Security.Abstract;
 using QUASADEX.Security.Implementation.AuthenticationManager;
-using QUASADEX.Security.Implementation.AuthenticationManager.AuthenticationManager00Abstract;
 using QUASADEX.Security.Operations;
-using QUASADEX.Security.Operations.IdentityService;
 using Communication.Interfaces;
 
 namespace QUASADEX.Security

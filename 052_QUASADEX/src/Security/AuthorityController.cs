@@ -4,7 +4,6 @@ using Common;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Controller;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Security.Operations;

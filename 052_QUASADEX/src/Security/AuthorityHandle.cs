@@ -16,9 +16,7 @@ using QUASADEX.Interfaces;
 using QUASADEX.Identity.Abstract;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.Security.Implementation.AuthorityHandle;
-using QUASADEX.Security.Implementation.AuthorityHandle.AuthorityHandle00Abstract;
 using QUASADEX.Security.Operations;
-using QUASADEX.Security.Operations.IdentityService;
 
 namespace QUASADEX.Security
 {

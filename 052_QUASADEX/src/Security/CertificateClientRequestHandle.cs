@@ -3,17 +3,14 @@ using Common;
 using QUASADEX.Attributes;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
-using QUASADEX.Protocol.Babble;
 using Protocols = QUASADEX.Protocol.Babble;
 
 using QUASADEX.Handles;
-using QUASADEX.Importable;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Security;
 
-using QUASADEX.Commands.Security.Certificate;
 using QUASADEX.Commands.Security.Credentials;
 using QUASADEX.Commands.Security.Passwords;
 

@@ -8,7 +8,6 @@ using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Platform;
 using QUASADEX.Extensions;
-using QUASADEX.Extensions.Task;
 using QUASADEX.Interfaces;
 using QUASADEX.Handles;
 using QUASADEX.StereoTypes;

@@ -8,11 +8,8 @@ using QUASADEX.Security;
 using QUASADEX.Security.Operations;
 using QUASADEX.Security.Credentials;
 using QUASADEX.Security.Containers;
-using QUASADEX.Security.Extensions;
 using QUASADEX.StereoTypes;
 
-using QUASADEX.Protocol.Babble;
-using QUASADEX.IO;
 
 using QUASADEX.Commands.Security.Credentials;
 

@@ -13,7 +13,6 @@ using Security;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.StereoTypes;
-using QUASADEX.Extensions.Task;
 
 namespace QUASADEX.Security
 {

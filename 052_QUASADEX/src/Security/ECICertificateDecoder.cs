@@ -2,7 +2,6 @@ using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Converter.Rules;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
-using QUASADEX.Localization;
 using Common;
 using Security;
 

@@ -6,16 +6,13 @@ using QUASADEX.Extensions;
 using QUASADEX.Operations;
 using QUASADEX.Commands.Identity.Locators;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Handles.Persistence;
 using QUASADEX.Commands.Security;
-using QUASADEX.Interfaces.Persistence;
 using QUASADEX.Exceptions;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Configuration;
 using QUASADEX.Configuration.CommandTypeSets;
 using QUASADEX.Serialization;
 using QUASADEX.Commands;
-using QUASADEX.SessionProtocol;
 using Common;
 
 using Security;

@@ -1,6 +1,6 @@
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;

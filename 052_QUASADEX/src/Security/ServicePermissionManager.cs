@@ -7,7 +7,6 @@ using QUASADEX.Serialization;
 using QUASADEX.Security.Schema;
 using QUASADEX.Interfaces;
 using QUASADEX.Handles;
-using QUASADEX.Common;
 using QUASADEX.Security.Abstract;
 using Common;
 using Common.Stateful;

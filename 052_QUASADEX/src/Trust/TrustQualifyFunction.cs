@@ -9,7 +9,7 @@ using QUASADEX.Operations;
 using QUASADEX.StereoTypes;
 using QUASADEX.Logging;
 using QUASADEX.Comparers;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Diagnostics;
 using QUASADEX.Trust.Statements;
 using QUASADEX.Extensions;

@@ -1,5 +1,4 @@
 using System;
-using Enumerator;
 using QUASADEX.Exceptions;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using System;
 using QUASADEX.RuntimeTypes;
-using Enumerator;
 
 namespace QUASADEX.Serialization.Binary
 {

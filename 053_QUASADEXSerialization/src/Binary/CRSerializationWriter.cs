@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using QUASADEX.RuntimeTypes;
-using Enumerator;
 
 namespace QUASADEX.Serialization.Binary
 {

@@ -17,15 +17,9 @@ using BRIVOTEC.Consensus.Clients;
 using BRIVOTEC.Consensus.Messages;
 using BRIVOTEC.Consensus.Client.Operations;
 
-using QUASADEX.Artifact.Data;
-using QUASADEX.Artifact.Messages;
-using QUASADEX.Artifact.Client.Operations;
 
-using QUASADEX.Service.Messages;
-using QUASADEX.Service.Client.Operations;
 
 using System.Security.Cryptography.X509Certificates;
-using QUASADEX.Artifact.Factory;
 using BRIVOTEC.Consensus.Factory;
 using System.IO;
 

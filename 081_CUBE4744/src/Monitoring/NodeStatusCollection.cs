@@ -5,8 +5,6 @@ using BRIVOTEC.Network.Abstract;
 using BRIVOTEC.Network.TCP;
 using System.Collections.Generic;
 using DRATAVEL.Data;
-using QUASADEX.Data.Converter;
-using QUASADEX.Data;
 
 namespace CUBE4744.Monitoring
 {

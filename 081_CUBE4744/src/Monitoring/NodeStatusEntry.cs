@@ -6,8 +6,6 @@ using BRIVOTEC.Network.TCP;
 using System.Threading.Tasks;
 using DRATAVEL.Data;
 using System.Linq;
-using QUASADEX.Data.Converter;
-using QUASADEX.Data;
 using System;
 
 namespace CUBE4744.Monitoring

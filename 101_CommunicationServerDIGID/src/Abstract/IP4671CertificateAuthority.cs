@@ -6,7 +6,6 @@ using Common;
 using System.Security.Cryptography;
 using Security.Passwords;
 using Security.Principal;
-using QUASADEX.Context;
 using Security.Interfaces.Passwords;
 using Syntax.Ber;
 

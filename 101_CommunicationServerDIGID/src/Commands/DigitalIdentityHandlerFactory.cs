@@ -7,7 +7,6 @@ namespace Communication.Server.DIGID.Commands
     using QUASADEX.Attributes;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Server;
-    using QUASADEX.Copy;
     using Common;
 
     /// <summary>

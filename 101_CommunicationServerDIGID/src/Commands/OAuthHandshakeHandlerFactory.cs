@@ -2,7 +2,6 @@ namespace Communication.Server.DIGID.Commands
 {
     using System;
     using QUASADEX.Commands.Server;
-    using QUASADEX.Copy;
     using QUASADEX.Attributes;
     using QUASADEX;
     using Common;

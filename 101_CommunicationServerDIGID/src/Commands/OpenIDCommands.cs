@@ -3,7 +3,6 @@ namespace Communication.Server.DIGID.Commands
     using Communication.Session;
     using QUASADEX;
     using QUASADEX.Commands;
-    using QUASADEX.Commands.Data;
     using QUASADEX.Commands.Server;
     using Common;
     using Common.Data;

@@ -6,14 +6,12 @@ using System.Text;
 
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Static;
 using QUASADEX.Exceptions;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Operations;
 using QUASADEX.Language;
-using QUASADEX.Commands.Security.Access;
 
 using Common;
 using Common.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using Common;
-using QUASADEX.Catalog.Implementation.Interfaces;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Chain;
 using QUASADEX.Diagnostics;

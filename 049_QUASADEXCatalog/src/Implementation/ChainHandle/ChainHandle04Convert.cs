@@ -1,4 +1,3 @@
-using QUASADEX.Catalog.Implementation.Interfaces;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Chain;
 using QUASADEX.Commands.Content.Specifiers;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 

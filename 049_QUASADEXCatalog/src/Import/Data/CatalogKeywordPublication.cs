@@ -1,6 +1,6 @@
 using System;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;

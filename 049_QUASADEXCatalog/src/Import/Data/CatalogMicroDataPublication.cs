@@ -7,7 +7,7 @@ using Common;
 
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Publication.Elements;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;

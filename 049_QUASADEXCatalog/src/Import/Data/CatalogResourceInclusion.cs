@@ -1,7 +1,7 @@
 using System.Linq;
 using QUASADEX.Catalog.Implementation;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;
 

@@ -11,8 +11,6 @@ using QUASADEX.StereoTypes;
 using QUASADEX.ContentTypes.Applications;
 using QUASADEX.ContentTypes.Image;
 using QUASADEX.ContentTypes.Text;
-using QUASADEX.ContentTypes.Multimedia;
-using QUASADEX.ContentTypes.Binary;
 using QUASADEX.Commands.Publication.Elements;
 
 namespace QUASADEX.Catalog.Import.Data {

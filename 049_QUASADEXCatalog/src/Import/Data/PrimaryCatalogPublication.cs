@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.Compression;
 
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Core.Serialization;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.ContentTypes.Applications;

@@ -12,7 +12,7 @@ using QUASADEX.Catalog.Import.Data;
 
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Publication;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 

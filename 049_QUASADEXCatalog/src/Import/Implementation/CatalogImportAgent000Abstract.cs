@@ -15,7 +15,6 @@ using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Content;
 using QUASADEX.Catalog.Import.Data;
 using QUASADEX.Interfaces.Converter;
-using QUASADEX.Commands.Repository;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Security;
 

@@ -6,10 +6,9 @@ using System.Threading.Tasks;
 using DORLERIA.Extensions;
 using DORLERIA.Namespaces;
 using QUASADEX.Commands;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Model.Catalog;
 using QUASADEX.StereoTypes;
 using Common;
 

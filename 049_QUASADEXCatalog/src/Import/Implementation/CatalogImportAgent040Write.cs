@@ -8,12 +8,11 @@ using System.Security.Cryptography;
 
 using QUASADEX.Catalog;
 using QUASADEX.Catalog.Import.Data;
-using QUASADEX.Catalog.Import.Providers;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Storage.Locators.Streams;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;
 

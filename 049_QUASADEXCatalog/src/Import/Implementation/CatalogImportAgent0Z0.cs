@@ -1,12 +1,9 @@
 using Common;
 using QT = Common.QuoteFormat;
-using QUASADEX.Data.Streams;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Content;
 using QUASADEX.Commands.Content.Specifiers;
-using QUASADEX.Commands.Republica.Import;
 using QUASADEX.Converter;
-using QUASADEX.Data.Names;
 using QUASADEX.Interfaces;
 
 namespace QUASADEX.Catalog.Import.Implementation

@@ -7,7 +7,6 @@ using Common;
 
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Results;
-using QUASADEX.Interfaces.Presentation;
 using Security;
 
 namespace QUASADEX.Publication

@@ -4,7 +4,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Security;
-using QUASADEX.Commands.Reporting.Results;
 namespace QUASADEX.Commands.Asset
 {
     /// <summary>

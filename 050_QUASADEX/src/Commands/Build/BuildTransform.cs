@@ -1,4 +1,3 @@
-using QUASADEX.Commands.Catalog.Preparation;
 using QUASADEX.Commands.Namespace.Abstract;
 using Common;
 using System.Collections.Generic;

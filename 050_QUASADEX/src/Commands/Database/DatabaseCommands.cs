@@ -3,25 +3,14 @@ using System.Collections.Generic;
 
 namespace QUASADEX.Commands.Database
 {
-	using QUASADEX.Commands.IO;
-	using QUASADEX.Commands.Schema;
 	using Common;
 	using QUASADEX.Commands.Publication;
-	using QUASADEX.Commands.Publication.Commands;
-	using QUASADEX.Common;
-	using QUASADEX.Commands.Building;
 	using QUASADEX.Commands.Language;
-	using QUASADEX.Commands.Initialization.Conditions;
 	using QUASADEX.Commands.Interfaces;
 	using System.Data.SqlClient;
 	using QUASADEX.Diagnostics;
-	using QUASADEX.Opcodes;
-	using QUASADEX.Symbols;
 	using QUASADEX.Language;
-	using QUASADEX.Commands.Security.Signature;
 	using System.Collections.Generic;
-	using QUASADEX.Commands.Database.Commands;
-	using QUASADEX.Commands.Database.Commands.Backup;
 	using QUASADEX.Attributes;
 
 	[HelpGroup("General")]

@@ -4,8 +4,6 @@ using QUASADEX;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Runtime.Platform.Library.Adapter;
-using QUASADEX.Language.Parser;
 
 namespace QUASADEX.Commands.Database
 {

@@ -1,9 +1,6 @@
 using QUASADEX;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Initialization.Conditions;
-using QUASADEX.Commands.Initialization.Conditions.TextValue;
 using QUASADEX.Commands.Interfaces;
-using QUASADEX.Common;
 using Common;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
 using QUASADEX;
-using QUASADEX.Common;
 
 namespace QUASADEX.Commands.Deployment
 {

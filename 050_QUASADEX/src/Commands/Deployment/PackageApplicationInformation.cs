@@ -1,6 +1,5 @@
 namespace QUASADEX.Commands.Deployment
 {
-	using QUASADEX.Commands.Building;
 
 	/// <summary>
 	/// This holds descriptive metadata only, and none of its fields is checked here.

@@ -4,7 +4,6 @@ namespace QUASADEX.Commands.Deployment
 	using System;
 	using QUASADEX.Commands.Interfaces;
 	using Common;
-	using QUASADEX.Commands.Schema;
 	using QUASADEX.Commands.Deployment.Elements;
 	using QUASADEX.Attributes;
 

@@ -2,7 +2,6 @@ using QUASADEX;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Interfaces;
 using Common;
-using QUASADEX.Common;
 using QUASADEX.Commands.Language;
 
 namespace QUASADEX.Commands.Deployment

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 namespace QUASADEX.Commands.Deployment
 {
 	using QUASADEX.Attributes;
-	using QUASADEX.Commands.Building;
 	using Common;
 	using System.Linq.Expressions;
 

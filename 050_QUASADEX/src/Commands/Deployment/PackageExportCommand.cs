@@ -1,13 +1,7 @@
 namespace QUASADEX.Commands.Deployment
 {
 	using QUASADEX.Attributes;
-	using QUASADEX.Commands.Building;
 	using QUASADEX.Commands.Catalog;
-	using QUASADEX.Commands.IO;
-	using QUASADEX.Commands.Publication.Context;
-	using QUASADEX.Commands.Schema;
-	using QUASADEX.Commands.Version;
-	using QUASADEX.Common;
 	using QUASADEX.Interfaces;
 	using Common;
 

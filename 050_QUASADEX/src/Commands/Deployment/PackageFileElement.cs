@@ -4,11 +4,7 @@ using System;
 
 namespace QUASADEX.Commands.Deployment
 {
-	using QUASADEX.Commands.Building;
-	using QUASADEX.Commands.Initialization;
-	using QUASADEX.Commands.IO;
 	using QUASADEX.Commands.Language;
-	using QUASADEX.Commands.Schema;
 
 	/// <summary>
 	/// A path is required. The content source is optional, so Content may be null.

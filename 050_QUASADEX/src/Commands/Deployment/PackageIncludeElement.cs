@@ -3,9 +3,7 @@ using Common;
 
 namespace QUASADEX.Commands.Deployment
 {
-	using QUASADEX.Commands.Building;
 	using QUASADEX.Commands.Catalog;
-	using QUASADEX.Commands.Initialization;
 	using QUASADEX.Commands.Language;
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using QUASADEX.Commands.Interfaces;
-using QUASADEX.Common;
 
 namespace QUASADEX.Commands.Deployment
 {

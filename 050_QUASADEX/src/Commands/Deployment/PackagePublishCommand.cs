@@ -2,20 +2,13 @@ using System.Xml.Serialization;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Publication.Commands;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX;
-using QUASADEX.Common;
 using System.Security.Cryptography;
-using QUASADEX.Commands.Security.Signature;
 
 namespace QUASADEX.Commands.Deployment
 {
 	using QUASADEX.Attributes;
-	using QUASADEX.Commands.IO;
-	using QUASADEX.Commands.Publication.Context;
-	using QUASADEX.Commands.Status;
-	using QUASADEX.Common.Security.Signatures;
 
 	/// <summary>
 	/// TO and ON both set Destination, and any number of source forms overwrite Source. The last

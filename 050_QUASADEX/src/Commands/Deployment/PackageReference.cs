@@ -2,11 +2,8 @@ namespace QUASADEX.Commands.Deployment
 {
 	using QUASADEX.Attributes;
 	using QUASADEX.Commands;
-	using QUASADEX.Commands.Building;
 	using QUASADEX.Commands.Catalog;
 	using QUASADEX.Commands.Interfaces;
-	using QUASADEX.Commands.Publication.Context;
-	using QUASADEX.Common;
 	using Common;
 	using System;
 	using System.Xml.Serialization;

@@ -1,21 +1,15 @@
 using System.Xml.Serialization;
 
 using QUASADEX;
-using QUASADEX.Commands.Interfaces.Expressions;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Language;
-using QUASADEX.Commands.Schema;
-using QUASADEX.Commands.IO;
 using QUASADEX.Commands.Deployment;
-using QUASADEX.Commands.Initialization.Conditions;
-using QUASADEX.Commands.Initialization.Conditions.SystemValue;
 
 namespace QUASADEX.Commands.Deployment
 {
-	using QUASADEX.Common;
 
     /// <summary>
     /// The reference is required. AS, ON and REFRESH are optional.

@@ -27,7 +27,6 @@ namespace QUASADEX.Commands.Deployment.SearchArguments
 	using System.Collections.Generic;
 	using QUASADEX.Commands.Catalog;
 	using QUASADEX.Commands.Deployment;
-	using QUASADEX.Common;
 
 	public class PackageBranchSearchArgument : PackageSearchArgument
 	{

@@ -4,19 +4,13 @@ using QUASADEX;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Publication.Elements;
-using QUASADEX.Commands.Schema;
 using QUASADEX.Commands.Language;
 using QUASADEX.Commands.Deployment;
-using QUASADEX.Common;
 
 namespace QUASADEX.Commands.Deployment
 {
-	using QUASADEX.Commands.IO;
-	using QUASADEX.Security.Cryptography;
-	using QUASADEX.Common.Security.Signatures;
 	using QUASADEX.Commands.Deployment.SearchArguments;
 	using QUASADEX.Commands.Deployment.Results;
-	using QUASADEX.Commands.Building;
 	using QUASADEX.Attributes;
 
 	/// <summary>

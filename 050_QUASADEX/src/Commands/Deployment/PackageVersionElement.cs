@@ -1,10 +1,7 @@
 using QUASADEX;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Initialization.Conditions;
-using QUASADEX.Commands.Initialization.Conditions.SystemValue;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication.Elements;
-using QUASADEX.Common;
 using Common;
 using System;
 

@@ -3,10 +3,8 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Attributes;
    using QUASADEX.Commands.Identity.Locators;
    using QUASADEX.Commands.Platform;
-   using QUASADEX.Commands.Publication.Compression.WebGzip;
    using QUASADEX.Commands.Security;
    using QUASADEX.Interfaces;
-   using QUASADEX.Resources;
    using Language.Abstract;
    using Presentation;
    using System;

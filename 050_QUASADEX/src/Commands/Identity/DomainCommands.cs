@@ -5,15 +5,10 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Commands.Platform;
    using QUASADEX.Commands.Platform.Specifiers;
    using QUASADEX.Interfaces;
-   using QUASADEX.Presentation;
-   using QUASADEX.Resources;
    using Language.Abstract;
    using System;
    using System.Collections.Generic;
    using Common;
-   using QUASADEX.Connectivity;
-   using QUASADEX.Commands.Publication.Compression.WebGzip;
-   using QUASADEX.Commands.Publication.Content;
 
    [SyntaxSpecification(@"
         ExpressionSyntax . Domain = $ .

@@ -5,7 +5,6 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Commands.Publication;
    using QUASADEX.Commands.Publication.Elements;
    using QUASADEX.Interfaces;
-   using QUASADEX.Resources;
    using Language.Abstract;
    using System;
    using System.Collections.Generic;

@@ -6,7 +6,6 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Commands.Publication;
    using QUASADEX.Interfaces;
    using QUASADEX.StereoTypes.Information;
-   using Reflection;
    using Security;
    using System;
    using System.Collections.Generic;

@@ -3,11 +3,8 @@ using System.Text;
 
 using QUASADEX;
 using QUASADEX.Attributes;
-using QUASADEX.Data.Content;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.Commands.Identifiers;
-using QUASADEX.Commands.Data.Parameters;
-using QUASADEX.Data.Parameters;
 using QUASADEX.Commands.Namespace.Results;
 using QUASADEX.Commands.Publication;
 using Common.Attributes;

@@ -5,7 +5,6 @@ using QUASADEX;
 using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.StereoTypes;
-using QUASADEX.Data.Content;
 using QUASADEX.Commands;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Publication;

@@ -3,7 +3,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Mail;
-using QUASADEX.Data.Content;
 using QUASADEX.Commands;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Publication;

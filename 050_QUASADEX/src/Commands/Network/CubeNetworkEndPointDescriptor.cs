@@ -1,6 +1,4 @@
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Operation;
-using QUASADEX.Commands.Symbol;
 using Common;
 using System;
 

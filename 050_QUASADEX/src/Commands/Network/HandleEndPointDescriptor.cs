@@ -1,5 +1,3 @@
-using QUASADEX.Commands.Operation;
-using QUASADEX.Commands.Symbol;
 
 namespace QUASADEX.Commands.Network
 {

@@ -1,6 +1,5 @@
 using Common; using Common.Logging; using System.Net;
 using System.Runtime.Serialization; using QUASADEX.Suite;
-using QUASADEX.Commands.Operation;
 
 namespace QUASADEX.Commands.Network
 {

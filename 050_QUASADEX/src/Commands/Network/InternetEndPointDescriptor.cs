@@ -1,6 +1,4 @@
 using Common; using Common.Logging; using System.Net;
-using QUASADEX.Commands.Operation;
-using QUASADEX.Suite;
 
 using QUASADEX.Attributes;
 

@@ -1,6 +1,4 @@
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Investiture;
-using QUASADEX.Commands.Locator;
 using QUASADEX.Commands.Network.Parameters;
 using Common;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using QUASADEX.Suite;
 using QUASADEX.Attributes;
 
 namespace QUASADEX.Commands.Network

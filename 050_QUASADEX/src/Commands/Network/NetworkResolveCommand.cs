@@ -2,10 +2,7 @@ using QUASADEX.Commands.Network.Parameters;
 using Common;
 using System.Collections.Generic;
 using QUASADEX.Commands.Network;
-using QUASADEX.Suite;
-using QUASADEX.Commands.Investiture;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Locator;
 
 namespace QUASADEX.Commands.Network
 {

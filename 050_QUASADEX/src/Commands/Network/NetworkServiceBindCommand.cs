@@ -1,5 +1,4 @@
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Locator;
 using Common;
 
 namespace QUASADEX.Commands.Network

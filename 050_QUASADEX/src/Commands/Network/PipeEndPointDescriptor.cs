@@ -1,5 +1,4 @@
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Symbol;
 using Common;
 
 namespace QUASADEX.Commands.Network

@@ -1,5 +1,4 @@
 using QUASADEX.Attributes;
-using QUASADEX.Suite;
 using Common; using Common.Logging; using System;
 
 namespace QUASADEX.Commands.Network

@@ -1,16 +1,7 @@
 using Common; using System;
 using System.Collections.Generic;
-using QUASADEX.Suite;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Locator;
-using QUASADEX.Commands.Investiture;
 using QUASADEX.Commands.Network;
-using QUASADEX.Commands.Operation;
-using QUASADEX.Commands.Association;
-using QUASADEX.Commands.Runtime;
-using QUASADEX.Commands.Collection;
-using QUASADEX.Collection;
-using QUASADEX.Commands.Symbol;
 using Common.Logging;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Parser;

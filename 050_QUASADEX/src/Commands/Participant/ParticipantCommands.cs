@@ -1,7 +1,6 @@
 using QUASADEX.Commands.Identity;
 using Common; using Common.Logging; using System.Text;
 using QUASADEX.Commands.Parser;
-using QUASADEX.Commands.Locator;
 using QUASADEX.Interfaces;
 
 namespace QUASADEX.Commands.Participant

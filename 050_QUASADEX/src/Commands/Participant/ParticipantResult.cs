@@ -1,9 +1,7 @@
 using Common; using Common.Logging; using System.Xml.Serialization;
-using QUASADEX.Commands.Symbol;
 using QUASADEX.Attributes;
 using System;
 using QUASADEX.Commands.Network;
-using QUASADEX.Commands.Locator;
 
 namespace QUASADEX.Commands.Participant
 {

@@ -1,4 +1,3 @@
-using QUASADEX.Deployment;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Attributes;

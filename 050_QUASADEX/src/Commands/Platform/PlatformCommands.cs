@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Platform.Specifiers;
 using QUASADEX.Commands.Platform.OperatingSystems;
-using QUASADEX.Commands.Locator;
 using QUASADEX.Commands.Platform.Conditions;
 using QUASADEX.Commands.Platform.Results;
 using Common;

@@ -4,7 +4,6 @@ using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Session;
 using QUASADEX.Interfaces;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Stores;
 using Common;
 
 namespace QUASADEX.Commands.Publication

@@ -5,7 +5,6 @@ using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Session;
 using QUASADEX.Interfaces;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication

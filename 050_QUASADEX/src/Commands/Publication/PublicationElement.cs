@@ -2,11 +2,8 @@ using System.Security.Cryptography;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Interfaces;
-using QUASADEX.Credentials.Registry;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Parser;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication

@@ -1,14 +1,10 @@
 using System.Linq;
 using QUASADEX.Commands.Content.Specifiers;
-using QUASADEX.Commands.Publication.Sources;
 using QUASADEX.Commands.Server;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Session;
-using QUASADEX.ContentTypes.Management;
 using QUASADEX.Interfaces;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Namespace;
-using QUASADEX.Stores;
 using Common;
 
 namespace QUASADEX.Commands.Publication

@@ -3,7 +3,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.ContentTypes.Security;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Security.Serialization.Syntax;
 
 namespace QUASADEX.Commands.Publication
 	{

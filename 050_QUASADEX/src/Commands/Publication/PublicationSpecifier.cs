@@ -1,12 +1,7 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Interfaces;
-using QUASADEX.Enterprise;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Parser;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
-using QUASADEX.Storage.Binary;
-using QUASADEX.Storage.Disk;
 using Common;
 
 namespace QUASADEX.Commands.Publication

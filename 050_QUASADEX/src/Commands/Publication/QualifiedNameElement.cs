@@ -1,8 +1,6 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Interfaces;
-using QUASADEX.Parser;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication

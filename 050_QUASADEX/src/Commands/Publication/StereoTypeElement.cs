@@ -2,7 +2,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication

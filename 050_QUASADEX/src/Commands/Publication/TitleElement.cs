@@ -3,7 +3,6 @@ using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Publication.Abstract;
 using QUASADEX.ContentTypes.Text;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Serialization.Syntax;
 
 namespace QUASADEX.Commands.Publication
 	{

@@ -1,5 +1,4 @@
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Endpoints;
 
 namespace QUASADEX.Commands.Routing
 	{

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using QUASADEX.Commands.Endpoints;
 using QUASADEX.Interfaces;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Routing

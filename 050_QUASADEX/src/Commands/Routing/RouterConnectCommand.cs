@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using QUASADEX.Commands.Endpoints;
 using QUASADEX.Commands.Session;
 using QUASADEX.Interfaces;
 using QUASADEX.Language.Syntax;

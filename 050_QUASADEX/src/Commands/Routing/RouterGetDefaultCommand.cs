@@ -1,4 +1,3 @@
-using QUASADEX.Commands.Password;
 using QUASADEX.Commands.Server;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Session;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QUASADEX.Commands.Mail;
-using QUASADEX.Commands.Net;
 using QUASADEX.Commands.Identity;
 
 using Common;

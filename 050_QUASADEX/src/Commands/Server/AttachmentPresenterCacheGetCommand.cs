@@ -1,7 +1,5 @@
 using QUASADEX;
 using QUASADEX.RuntimeTypes;
-using QUASADEX.Navigation;
-using QUASADEX.EcHost;
 using Common;
 using QUASADEX.Commands.Security;
 

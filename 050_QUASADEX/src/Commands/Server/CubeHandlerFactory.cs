@@ -1,5 +1,4 @@
 using QUASADEX;
-using QUASADEX.Store.Cube;
 using QUASADEX.Attributes;
 using Common;
 using QUASADEX.RuntimeTypes;

@@ -1,7 +1,6 @@
 using DORLERIA;
 using Common;
 using QUASADEX.RuntimeTypes;
-using QUASADEX.Store.Cube;
 
 namespace QUASADEX.Commands.Server
 {

@@ -1,6 +1,5 @@
 using QUASADEX;
 using QUASADEX.Attributes;
-using QUASADEX.Conversions;
 using Common;
 using System;
 using QUASADEX.RuntimeTypes;

@@ -1,4 +1,3 @@
-using QUASADEX.Conversions;
 using QUASADEX.RuntimeTypes;
 using Common;
 using System.Security.Principal;
@@ -6,7 +5,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Attributes;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
-using QUASADEX.Expressions;
 using QUASADEX.StereoTypes;
 using Common.Language;
 

@@ -2,7 +2,6 @@ using QUASADEX;
 using QUASADEX.Attributes;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.StereoTypes;
-using QUASADEX.Conversions;
 using Common;
 
 namespace QUASADEX.Commands.Session

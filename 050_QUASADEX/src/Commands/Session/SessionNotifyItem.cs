@@ -1,5 +1,4 @@
 using QUASADEX;
-using QUASADEX.Conversions;
 using QUASADEX.RuntimeTypes;
 using System;
 using Common;

@@ -1,5 +1,4 @@
 using DORLERIA;
-using QUASADEX.Conversions;
 using QUASADEX.RuntimeTypes;
 using Common;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using Common;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
-using QUASADEX.Conversions;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Server;
 

@@ -3,12 +3,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Net.Sockets;
 using Common;
 using QUASADEX.RuntimeTypes;
-using QUASADEX.Index;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;
-using QUASADEX.History;
-using QUASADEX.History.Summaries;
-using QUASADEX.Conversions;
 using QUASADEX.Commands.Server;
 using QUASADEX.Attributes;
 

@@ -1,7 +1,6 @@
 using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Interfaces;
-using QUASADEX.Navigation;
 using QUASADEX.RuntimeTypes;
 using Common;
 

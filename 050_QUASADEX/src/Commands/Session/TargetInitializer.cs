@@ -1,4 +1,3 @@
-using QUASADEX.Navigation;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.StereoTypes;
 using Common;

@@ -1,4 +1,3 @@
-using QUASADEX.Navigation;
 using QUASADEX.StereoTypes;
 using Common;
 using Common.Serialization;

@@ -1,5 +1,4 @@
 using QUASADEX.StereoTypes.Testing;
-using QUASADEX.ComponentModel;
 using QUASADEX.Commands.Testing.Parameters;
 using QUASADEX.Commands.Testing.Results;
 using QUASADEX.Commands.Testing.Abstract;

@@ -1,6 +1,4 @@
 using QUASADEX.Attributes;
-using QUASADEX.Common;
-using QUASADEX.Data.Keys;
 
 namespace QUASADEX.Commands.Trust;
 

@@ -1,5 +1,3 @@
 using QUASADEX.Attributes;
-using QUASADEX.Common;
-using QUASADEX.Data.Keys;
 
 namespace QUASADEX.Commands.Trust;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using QUASADEX.Attributes;
-using QUASADEX.Common;
-using QUASADEX.Data.Keys;
 using Common;
 
 namespace QUASADEX.Commands.Trust;

@@ -3,7 +3,6 @@ using System; using System.Collections.Generic; using QUASADEX.Attributes; using
 using QUASADEX.Commands.Network;
 
 
-using QUASADEX.Commands.Restful;
 using QUASADEX.Commands.Database;
 using QUASADEX.Commands.Presentation;
 

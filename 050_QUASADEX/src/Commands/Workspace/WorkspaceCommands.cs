@@ -1,7 +1,6 @@
 using System; using QUASADEX.Attributes;
 using System.Collections.Generic;
 using QUASADEX.Commands.Network;
-using QUASADEX.Commands.ProtectionState;
 using QUASADEX.Commands.Database.Parameters;
 using Common;
 

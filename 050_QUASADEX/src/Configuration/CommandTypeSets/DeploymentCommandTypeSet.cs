@@ -14,7 +14,6 @@ using QUASADEX.Commands.Interfaces;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Deployment;
 using QUASADEX.StereoTypes.UserInterfaces;
-using QUASADEX.Commands.Deployment.Parameters;
 using QUASADEX.Commands.Deployment.Results;
 
 namespace QUASADEX.Configuration.CommandTypeSets

@@ -1,7 +1,6 @@
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Infrastructure;
 using QUASADEX.Commands.Infrastructure.Results;
-using QUASADEX.Commands.Platforms;
 using QUASADEX.Commands.Storage;
 using QUASADEX.Commands.Storage.Locators;
 using Common;

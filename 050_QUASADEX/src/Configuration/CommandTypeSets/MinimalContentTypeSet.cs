@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Common;
-using QUASADEX.Config;
 
 namespace QUASADEX.Configuration.CommandTypeSets
 {

@@ -10,8 +10,6 @@ using QUASADEX.ContentTypes;
 using QUASADEX.Commands.Security.Credentials;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.ContentTypes.Text;
-using QUASADEX.Commands.Porting.Synchronization.Elements;
-using QUASADEX.Commands.Porting;
 using QUASADEX.Commands.Deployment;
 using QUASADEX.ContentTypes.Security;
 using QUASADEX.Commands.Publication;

@@ -5,7 +5,6 @@ using Common;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Interfaces;
-using QUASADEX.Commands.Message.Contacts;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Publications;
 using QUASADEX.ContentTypes;

@@ -1,6 +1,5 @@
 using QUASADEX.Attributes;
 using QUASADEX.Interfaces;
-using QUASADEX.ExecutionContext;
 using System;
 using System.Collections.Generic;
 using IO= System.IO;
@@ -10,12 +9,9 @@ using Common;
 using QUASADEX.Extensions;
 using static QUASADEX.StereoTypes.Notifications;
 using NetworkProxyFolder = QUASADEX.StereoTypes.IdentifierTypes.BuildProxyFolder;
-using QUASADEX.References;
 using static Common.Extensions;
-using QUASADEX.Syntax;
 using static QUASADEX.BackwardCompatibility;
 using QUASADEX.Converter.Rules;
-using QUASADEX.Inferences;
 
 
 

@@ -3,7 +3,6 @@ using System;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Deployment;
-using QUASADEX.Commands.Display;
 using QUASADEX.Commands.Namespace;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Security;

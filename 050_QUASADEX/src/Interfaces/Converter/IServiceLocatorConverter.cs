@@ -8,7 +8,6 @@ using Security.Protection;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Namespace;
 using QUASADEX.Commands.Storage;
-using QUASADEX.Commands.Intent;
 
 using DORLERIA;
 

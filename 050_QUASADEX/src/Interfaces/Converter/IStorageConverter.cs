@@ -11,7 +11,6 @@ using QUASADEX.Commands;
 using QUASADEX.Commands.Storage;
 using QUASADEX.Commands.Storage.Locators;
 using QUASADEX.Commands.Storage.Results;
-using QUASADEX.Commands.Intent;
 
 using DORLERIA;
 

@@ -1,11 +1,9 @@
 using System;
 
-using QUASADEX.Handlers;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Content;
 using QUASADEX.Commands.Storage.Locators;
-using QUASADEX.Interfaces.Trampoline;
 
 using Security;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using DORLERIA;
 
-using QUASADEX.Interfaces.Trampoline;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Namespace;
 

@@ -1,6 +1,5 @@
 using Common;
 
-using QUASADEX.Commands.Workspace.Queries;
 
 using ActionCommandDescriptor = QUASADEX.Commands.Workspace.ActionCommandDescriptor;
 

@@ -1,7 +1,7 @@
 namespace QUASADEX.Language.Converters
 {
     using QUASADEX.Converter;
-    using QUASADEX.Converter.CommonConverters;
+    using static QUASADEX.Converter.CommonConverters;
     using QUASADEX.Converter.Rules;
     using QUASADEX.Extensions;
     using QUASADEX.Interfaces;

@@ -5,7 +5,6 @@ namespace QUASADEX.Language.Support
     using Common.Tokens;
     using Common;
 
-    using Converter.CommonConverters;
 
     using QUASADEX.Commands.Catalog;
     using QUASADEX.Interfaces;

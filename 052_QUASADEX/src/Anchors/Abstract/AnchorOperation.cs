@@ -1,6 +1,5 @@
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Security;
-using QUASADEX.Commands.Security.KeyStore;
 using QUASADEX.Interfaces;
 using QUASADEX.Logging;
 using QUASADEX.Operations;

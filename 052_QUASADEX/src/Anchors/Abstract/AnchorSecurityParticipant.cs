@@ -1,6 +1,5 @@
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
-using QUASADEX.Security.Access;
 using QUASADEX.Commands.Security;
 using QUASADEX.Logging;
 using QUASADEX.Security.Abstract;
@@ -15,8 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Principal;
 using QUASADEX.ContentTypes.Catalog;
-using QUASADEX.AccessControl;
-using QUASADEX.Security.Principal;
 using QUASADEX.Extensions;
 using Cube.Json;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using QUASADEX.Anchors.Abstract;
-using QUASADEX.Anchors.Exceptions;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Namespace;

@@ -5,26 +5,17 @@ namespace QUASADEX.Configuration.Components
 {
     using QUASADEX.Anchors;
     using QUASADEX.Anchors.Operations;
-    using QUASADEX.Anchors.Streams;
-    using QUASADEX.Cache;
     using QUASADEX.Commands.Security;
-    using QUASADEX.Eventing;
     using QUASADEX.Identity;
-    using QUASADEX.Identity.API;
-    using QUASADEX.Identity.Extensions;
     using QUASADEX.Interfaces;
     using QUASADEX.Operations;
-    using QUASADEX.Operations.Journals;
-    using QUASADEX.Resources;
     using QUASADEX.Security;
     using QUASADEX.Security.Authority;
     using QUASADEX.Security.Connectors;
     using QUASADEX.Security.Containers;
-    using QUASADEX.Security.IdentityProviders;
     using QUASADEX.Security.Operations;
     using QUASADEX.Security.Permissions;
     using QUASADEX.Security.Schema;
-    using QUASADEX.Validation;
     using Common;
 
     /// <summary>

@@ -4,7 +4,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Identity;
 using QUASADEX.Identity.Information;
 using QUASADEX.Identity.Manager;
-using QUASADEX.Native;
 using Common;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ namespace QUASADEX.Identity.Abstract
 {
     using QUASADEX.Interfaces;
     using QUASADEX.Operations;
-    using QUASADEX.Identity.Extensions;
     using QUASADEX.Diagnostics;
     using Common;
 

@@ -20,18 +20,13 @@ using QUASADEX.Extensions;
 using QUASADEX.Identity.Domain.Events;
 using QUASADEX.Identity.Domain.Implementation;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Logging;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.Interfaces.Identity;
-using QUASADEX.Interfaces.Journal;
 using QUASADEX.Platform;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Cube;
-using QUASADEX.StereoTypes.Identity;
 using QUASADEX.Trust.Statements;
 using QUASADEX.Trust.Scopes;
-using QUASADEX.Workflows;
-using QUASADEX.Workflows.PullSources;
 
 #endregion
 

@@ -6,11 +6,9 @@ using QUASADEX.Interfaces;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Identifiers;
 
-using QUASADEX.StereoTypes.Identity;
 using QUASADEX.StereoTypes.Cube;
 
 using QUASADEX.Identity.Domain.Events;
-using QUASADEX.Utilities;
 
 #endregion Imports
 

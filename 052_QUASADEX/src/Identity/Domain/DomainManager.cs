@@ -14,25 +14,17 @@ using Common.Timings;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Identity.Triggers;
 using QUASADEX.Commands.Identifiers;
 
-using QUASADEX.Converters;
 
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Identity;
 
-using QUASADEX.Interfaces.Logging;
-using QUASADEX.Interfaces.Journal;
-using QUASADEX.Interfaces.Serialization;
 using QUASADEX.Interfaces.Identity;
-using QUASADEX.Interfaces.Runtime;
 
 using QUASADEX.Identity.Domain.Events;
 using QUASADEX.Identity.Domain.Implementation;
 using QUASADEX.Identity.Strategies;
 
-using QUASADEX.ThreadCommon;
 
 using QUASADEX.Trust;
 using QUASADEX.Interfaces.Converter;

@@ -8,12 +8,10 @@ using QUASADEX.Commands.Identifiers;
 
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Logging;
 using QUASADEX.Interfaces.Identity;
 using QUASADEX.Platform;
 
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Identity;
 
 using Common;
 

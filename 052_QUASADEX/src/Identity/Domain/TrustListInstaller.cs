@@ -13,14 +13,12 @@ using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Identity;
 using QUASADEX.Interfaces.Converter;
-using QUASADEX.Interfaces.Platform;
 
 using QUASADEX.Trust;
 using QUASADEX.Trust.Scopes;
 using QUASADEX.Trust.Statements;
 
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Identity;
 using QUASADEX.StereoTypes.Trust;
 
 using QUASADEX.Diagnostics;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Identity.Elements;
 
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 
 using QUASADEX.Extensions;
 using QUASADEX.Identity.Abstract;

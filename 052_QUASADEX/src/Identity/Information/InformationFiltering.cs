@@ -1,7 +1,6 @@
 using Common;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Identity.Elements;
-using QUASADEX.Commands.Info;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Security.Credentials;

@@ -9,17 +9,14 @@ using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Results;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Information;
 using QUASADEX.Commands.Storage;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
-using QUASADEX.Identity.Elements;
 using QUASADEX.Identity.Operations;
 using QUASADEX.Interfaces;
 
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Information;
-using QUASADEX.StereoTypes.Security.Uplift.Service;
 using QUASADEX.Trust;
 
 #endregion

@@ -1,17 +1,12 @@
 using Common;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog.Results;
-using QUASADEX.Commands.Digital;
 using QUASADEX.Commands.Publication.Elements;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Identity.Abstract;
-using QUASADEX.Identity.Elements;
 using QUASADEX.Identity.Operations;
-using QUASADEX.Information;
-using QUASADEX.Information.Matching;
 using QUASADEX.Interfaces;
-using QUASADEX.Operations.Search;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Information;
 using QUASADEX.Trust;

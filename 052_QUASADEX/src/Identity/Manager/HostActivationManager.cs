@@ -5,7 +5,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Handles;
 using QUASADEX.Identity.Abstract;
 using QUASADEX.StereoTypes;
-using QUASADEX.Trust.Identifiers;
 
 using Common;
 

@@ -2,17 +2,11 @@ using System.Diagnostics.Contracts;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Security;
-using QUASADEX.Common;
 using QUASADEX.Diagnostics;
 using QUASADEX.Extensions;
 using QUASADEX.Identity.Abstract;
 using QUASADEX.Identity.Implementation.IdentityEntry;
 using QUASADEX.Interfaces;
-using QUASADEX.Serialization.Common;
-using QUASADEX.Serialization.DataTypes;
-using QUASADEX.Serialization.Representations.HTML;
-using QUASADEX.Serialization.Representations.XML;
-using QUASADEX.Security.Certificates;
 using QUASADEX.Trust;
 
 using Security;

@@ -6,9 +6,7 @@ using QUASADEX.Extensions;
 using QUASADEX.Identity.Abstract;
 using QUASADEX.Identity.Implementation.IdentityEntry;
 using QUASADEX.Interfaces;
-using QUASADEX.Principals;
 using QUASADEX.Security;
-using QUASADEX.Security.Certificates;
 using QUASADEX.Trust;
 
 using Common;

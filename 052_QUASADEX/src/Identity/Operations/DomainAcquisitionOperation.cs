@@ -8,7 +8,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Security;
-using QUASADEX.Validation;
 using Common;
 using System;
 using System.Security.Principal;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using QUASADEX.Async;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;

@@ -5,13 +5,10 @@ using Common;
 using Common.Extensions;
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Executables;
 using QUASADEX.Commands.Security;
 using QUASADEX.Exceptions;
-using QUASADEX.ExpressionEngine;
 using QUASADEX.Identity.Strategies;
 using QUASADEX.Interfaces;
-using QUASADEX.Validation;
 using QUASADEX.Operations;
 using QUASADEX.Trust;
 

@@ -8,7 +8,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Serialization;
 using QUASADEX.Trust;
 using QUASADEX.Security;
-using QUASADEX.SecurityAssociations;
 using Security.Interfaces;
 using Security.Interfaces.Passwords;
 using QUASADEX.ContentTypes.Security;

@@ -16,8 +16,6 @@ using QUASADEX.Serialization;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Information;
 using Common;
-using QUASADEX.Resolution;
-using QUASADEX.Commands.Identity.Sections;
 using IdentityInformationFormat = QUASADEX.Commands.Identity.Parameters.IdentityInformationFormat;
 namespace QUASADEX.Identity.Operations;
 /// <summary>

@@ -1,5 +1,4 @@
 using QUASADEX.Commands;
-using QUASADEX.Commands.Abstract;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Identity;
@@ -7,9 +6,6 @@ using QUASADEX.Commands.Identity.Elements;
 using QUASADEX.Commands.Mail.Elements;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Publication.Elements;
-using QUASADEX.Commands.Publication.Elements.StructuredItem.ItemList;
-using QUASADEX.Commands.Publication.Elements.TypedItem.ByteItem;
-using QUASADEX.Commands.Publication.Elements.TypedItem.TextItem;
 using QUASADEX.Commands.Security;
 using QUASADEX.Commands.Storage;
 using QUASADEX.ContentTypes.Applications;

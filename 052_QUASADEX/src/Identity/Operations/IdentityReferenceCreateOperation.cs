@@ -5,19 +5,14 @@ using System.Collections.Generic;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Common;
-using QUASADEX.Converter.Conversions;
 using QUASADEX.Converter.Rules;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Identity.Abstract;
 using QUASADEX.Identity.Operations;
 using QUASADEX.Interfaces;
-using QUASADEX.IO;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Operations;
-using QUASADEX.Storage.Command;
-using QUASADEX.Storage.Data;
 
 namespace QUASADEX.Identity.Operations
 {

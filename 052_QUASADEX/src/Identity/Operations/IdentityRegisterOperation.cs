@@ -1,22 +1,16 @@
 using System;
 
-using QUASADEX.Certificate.Absolute;
 using QUASADEX.Commands.Publication;
-using QUASADEX.Common;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Identity.Manager;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Exceptions;
 using QUASADEX.Operations;
-using QUASADEX.Types.Security;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Security;
-using QUASADEX.Session;
-using QUASADEX.Session.Operations;
 using QUASADEX.Converter;
-using QUASADEX.Converter.Conversions;
 using QUASADEX.Logging;
 using QUASADEX.StereoTypes.Trust;
 using Security;

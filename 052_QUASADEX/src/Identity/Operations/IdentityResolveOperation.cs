@@ -13,14 +13,12 @@ using QUASADEX.Commands.Identity.Locators;
 using QUASADEX.Commands.Platform;
 using QUASADEX.Commands.Session;
 using QUASADEX.Commands.Storage;
-using QUASADEX.Common;
 using QUASADEX.Converter;
 using QUASADEX.Converter.Rules;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
-using QUASADEX.Storage.Data;
 
 namespace QUASADEX.Identity.Operations
 {

@@ -4,17 +4,14 @@ using System.Linq;
 
 using Common;
 
-using QUASADEX.Identity.Services;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Platform;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Extensions;
-using QUASADEX.Common;
 using QUASADEX.Operations;
 using QUASADEX.Commands.Identifiers;
-using QUASADEX.Storage.Data;
 
 namespace QUASADEX.Identity.Operations
 {

@@ -3,7 +3,6 @@ using System;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Common;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;

@@ -1,4 +1,3 @@
-using QUASADEX.Certificate.Absolute;
 using QUASADEX.Converter.Rules;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Exceptions;

@@ -1,7 +1,6 @@
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Extensions;
-using QUASADEX.Interfaces.Provider;
 using Common;
 
 

@@ -3,7 +3,6 @@ using System;
 using QUASADEX.Commands.Security;
 using QUASADEX.Interfaces;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.References;
 using QUASADEX.Security;
 
 using Common;

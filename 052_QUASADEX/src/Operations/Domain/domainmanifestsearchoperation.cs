@@ -1,19 +1,16 @@
 using System.Linq;
 
 using QUASADEX.Catalog;
-using QUASADEX.Catalog.Qualifiers;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Operations.Catalog;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 
 using Common;
 using Security;
-using QUASADEX.Interfaces.Facility.Controller;
 
 namespace QUASADEX.Operations.Domain
 {

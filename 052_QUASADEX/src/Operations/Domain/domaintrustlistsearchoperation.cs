@@ -10,7 +10,6 @@ using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 using Common;
 using Security;
-using QUASADEX.Interfaces.Facility.Controller;
 
 namespace QUASADEX.Operations.Domain
 {

@@ -11,20 +11,13 @@ using Common.Interfaces;
 
 using QUASADEX.Diagnostics;
 using QUASADEX.Commands;
-using QUASADEX.Entity;
 using QUASADEX.Extensions;
 using QUASADEX.Operations;
 using QUASADEX.Interfaces;
 using QUASADEX.Exceptions;
-using QUASADEX.Collections;
 using QUASADEX.StereoTypes;
-using QUASADEX.Converter.CommonConverters;
-using QUASADEX.Script.Construction;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Commands.Session;
-using QUASADEX.Commands.Context;
-using QUASADEX.Stereos.Session;
-using QUASADEX.Commands.Script;
-using QUASADEX.Constants.Script;
 using QUASADEX.Commands.Security;
 
 namespace QUASADEX.Security.Abstract

@@ -8,8 +8,6 @@ using Security.KeyHandle;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
-using QUASADEX.Compilation;
-using QUASADEX.Operations.NamingContexts;
 
 namespace QUASADEX.Security.Abstract
 {

@@ -4,8 +4,6 @@ using Security.KeyHandle;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
-using QUASADEX.Compilation;
-using QUASADEX.Handles.Worker;
 
 namespace QUASADEX.Security.Abstract
 {

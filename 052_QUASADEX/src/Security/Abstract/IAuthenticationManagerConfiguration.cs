@@ -5,13 +5,11 @@ using QUASADEX.Interfaces;
 using QUASADEX.Logging;
 using QUASADEX.Operations;
 using QUASADEX.Security.Authentication;
-using QUASADEX.Tables;
 using Security.Access;
 using Security.Protection;
 using Common;
 using System;
 using Cube;
-using QUASADEX.Native;
 using Security.Interfaces;
 using QUASADEX.Extensions;
 

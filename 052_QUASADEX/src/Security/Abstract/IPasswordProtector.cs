@@ -1,4 +1,3 @@
-using QUASADEX.Collections;
 using QUASADEX.Security.Authentication;
 using Cube;
 using Cube.Exceptions;

@@ -2,14 +2,10 @@ using System;
 using Cube.Exceptions;
 using Cube;
 using QUASADEX;
-using QUASADEX.Services;
 using QUASADEX.Interfaces;
-using QUASADEX.Collections;
 using System.Security.Principal;
-using QUASADEX.Security.Access;
 using QUASADEX.Security;
 using QUASADEX.Operations;
-using QUASADEX.Interfaces.Native;
 using Security;
 
 namespace QUASADEX.Security.Abstract

@@ -5,14 +5,10 @@ using Security.Interfaces.Authentication;
 using Common;
 
 using QUASADEX.Extensions;
-using QUASADEX.Collections.Errors;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
-using QUASADEX.Compilation;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Session;
-using QUASADEX.Handles.Worker;
-using QUASADEX.Security.Collections.Templates;
 
 namespace QUASADEX.Security.Abstract
 {

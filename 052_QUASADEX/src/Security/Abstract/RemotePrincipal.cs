@@ -4,16 +4,12 @@ using Security;
 using Security.Interfaces;
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Io;
 using QUASADEX.Logging;
 using QUASADEX.Interfaces;
 using QUASADEX.Exceptions;
 using QUASADEX.Operations;
-using QUASADEX.Native;
 using Common;
-using QUASADEX.Journaling;
 using Security.Access;
-using QUASADEX.Interfaces.Native;
 
 namespace QUASADEX.Security.Abstract
 {

@@ -1,15 +1,12 @@
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security;
-using QUASADEX.Commands.Security.KeyStore;
 using QUASADEX.Database;
 using QUASADEX.Interfaces;
 using Security;
 using QUASADEX.Logging;
 using QUASADEX.Operations;
 using Cube;
-using QUASADEX.Security.Data.Access;
-using QUASADEX.Tables;
 using Common;
 using System;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using QUASADEX.Interfaces.Security;
 using QUASADEX.Operations;
-using QUASADEX.Security.Passwords;
 using QUASADEX.Serialization;
 using PM = Security.Interfaces.Passwords;
 using System.Security.Cryptography;

@@ -5,7 +5,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Operations;
 using QUASADEX.Security.Permissions;
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Subject;
 using Common;
 using Security;
 using System.Xml.Schema;

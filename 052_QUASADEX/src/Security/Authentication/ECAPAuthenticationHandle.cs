@@ -9,8 +9,6 @@ using Common.Interfaces;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Context;
-using QUASADEX.Commands.Identifier;
 
 namespace QUASADEX.Security.Authentication
 {

@@ -1,7 +1,5 @@
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces.Factory;
-using QUASADEX.Commands.Context;
-using QUASADEX.Commands.Identifier;
 
 namespace QUASADEX.Security.Authentication
 {

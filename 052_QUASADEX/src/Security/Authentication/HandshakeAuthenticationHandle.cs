@@ -12,13 +12,10 @@ using Security.Interfaces.KeyStores;
 
 using QUASADEX.Extensions;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Context;
-using QUASADEX.Commands.Identifier;
 using QUASADEX.Interfaces;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.StereoTypes;
-using QUASADEX.Security.Interfaces;
 using QUASADEX.Security.Abstract;
 
 using Communication.Interfaces;

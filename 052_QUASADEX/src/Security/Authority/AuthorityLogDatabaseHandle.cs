@@ -14,15 +14,10 @@ using QUASADEX.Extensions;
 using QUASADEX.Exceptions;
 using QUASADEX.Operations;
 using QUASADEX.Interfaces;
-using QUASADEX.Handles.Worker;
-using QUASADEX.Commands.Context;
 using QUASADEX.StereoTypes.Managers;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Identifier;
-using QUASADEX.Extensions.Sheduling;
 using QUASADEX.Commands.Security.Report;
-using QUASADEX.Commands.Security.ValidateMethod;
 
 
 namespace QUASADEX.Security.Authority

@@ -13,14 +13,9 @@ using Common.Interfaces;
 
 using QUASADEX.Extensions;
 using QUASADEX.Commands;
-using QUASADEX.Compilation;
-using QUASADEX.Commands.Context;
-using QUASADEX.Commands.Identifier;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Factory;
-using QUASADEX.Handles.Worker;
 using QUASADEX.StereoTypes.Managers;
-using QUASADEX.Commands.Security.ValidateMethod;
 using QUASADEX.Commands.Security.Report;
 
 namespace QUASADEX.Security.Authority

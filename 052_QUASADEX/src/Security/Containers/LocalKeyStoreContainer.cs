@@ -1,5 +1,4 @@
 using System;
-using QUASADEX.Commands.Factory;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;

@@ -5,7 +5,7 @@ using System.Xml;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Security.Credentials;
 using QUASADEX.Commands.Security.Passwords;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.ContentTypes.Security;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;

@@ -1,6 +1,5 @@
 using Common.Implementation;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Configuration.TypeSet;
 using QUASADEX.Security.Configuration;
 using QUASADEX.Serialization;
 

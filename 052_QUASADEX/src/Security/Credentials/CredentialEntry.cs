@@ -1,4 +1,3 @@
-using QUASADEX.Domain;
 using QUASADEX.Interfaces;
 using Security.Interfaces.Authentication;
 

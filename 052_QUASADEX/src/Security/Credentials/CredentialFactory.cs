@@ -1,17 +1,12 @@
-using QUASADEX.Controller.Catalog;
 using QUASADEX.Commands;
 using System;
 using System.IO;
-using QUASADEX.Commands.Catalog.Formats;
-using QUASADEX.Commands.Catalog.Versions;
 using QUASADEX.Commands.Identifiers;
-using QUASADEX.Commands.Publication.Expansion;
 using QUASADEX.Commands.Security.Credentials;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
 using QUASADEX.Publication;
-using QUASADEX.Publication.Sinks;
 using QUASADEX.Serialization;
 using QUASADEX.Commands.Publication.Elements;
 

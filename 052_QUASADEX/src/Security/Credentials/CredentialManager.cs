@@ -1,8 +1,5 @@
 using QUASADEX.Catalog;
-using QUASADEX.Commands.Identity.Catalog.Parameters;
 using QUASADEX.Exceptions;
-using QUASADEX.Identification;
-using QUASADEX.Security.Implementation.CredentialManager;
 
 
 namespace QUASADEX.Security.Credentials

@@ -2,18 +2,12 @@ using System;
 using System.IO;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Interface;
 using QUASADEX.ContentTypes.Security;
-using QUASADEX.Controller.Catalog;
-using QUASADEX.Controller.Operations;
-using QUASADEX.Converters;
-using QUASADEX.Domain;
 using QUASADEX.Exceptions;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Security;
 using QUASADEX.StereoTypes;
-using QUASADEX.Tasks.Operators;
 using Security.Interfaces.Authentication;
 
 

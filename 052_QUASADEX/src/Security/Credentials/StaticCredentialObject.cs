@@ -4,7 +4,7 @@ using System.Reflection;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Security.Credentials;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using Common;

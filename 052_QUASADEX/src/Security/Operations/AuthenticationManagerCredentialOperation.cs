@@ -1,10 +1,8 @@
-using QUASADEX.Datasets;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Security;
 using QUASADEX.Operations;
 using Common;
 using Common.Logging;
-using QUASADEX.History;
 using System;
 
 namespace QUASADEX.Security.Operations

@@ -7,7 +7,6 @@ using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Security;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
-using QUASADEX.Expressions;
 using QUASADEX.Interfaces;
 using QUASADEX.Logging;
 using QUASADEX.Security;

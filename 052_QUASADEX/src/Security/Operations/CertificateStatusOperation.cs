@@ -5,7 +5,6 @@ using QUASADEX.Commands;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security;
-using QUASADEX.Expressions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;

@@ -1,6 +1,5 @@
 using QUASADEX.Catalog;
 using QUASADEX.Catalog.Operations;
-using QUASADEX.Catalog.Qualifiers;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Results;
@@ -11,7 +10,6 @@ using QUASADEX.Commands.Security.Credentials;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.PublicationRecords;
 using QUASADEX.Operations;
 using QUASADEX.Security.Credentials;
 using QUASADEX.Trust;

@@ -11,7 +11,6 @@ namespace QUASADEX.Security.Operations
   using QUASADEX.Commands.Security.Passwords;
   using QUASADEX.Operations;
   using QUASADEX.Security.Abstract;
-  using QUASADEX.Security.Extensions;
 
   /// <summary>
   /// Looks up and returns an associated PASSWORD transaction.

@@ -8,7 +8,6 @@ namespace QUASADEX.Security.Operations
 {
   using Common;
   using QUASADEX;
-  using QUASADEX.ContentTypes.System;
   using QUASADEX.Exceptions;
   using QUASADEX.Interfaces;
   using QUASADEX.Extensions;

@@ -15,8 +15,6 @@ using Common.Statements;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Converter;
-using QUASADEX.Engine.Creators;
-using QUASADEX.Processors.Common;
 using QUASADEX.Trust;
 
 using Cube;

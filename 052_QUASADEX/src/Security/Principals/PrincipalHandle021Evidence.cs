@@ -16,9 +16,7 @@ using Common.Statements;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Converter;
-using QUASADEX.Engine.Creators;
 using QUASADEX.Interfaces;
-using QUASADEX.Processors.Common;
 using QUASADEX.Trust;
 
 using Cube;

@@ -8,16 +8,10 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Extensions;
 using static QUASADEX.Extensions.IExecutionTargetIdentityExtensions;
 using static QUASADEX.Extensions.SecurityExtensions;
-using QUASADEX.Authorisation.Principals;
-using QUASADEX.Authorisation.Trust;
 using QUASADEX.Commands.Security;
-using QUASADEX.Dump;
 using QUASADEX.Exceptions;
-using QUASADEX.Identity.Extensions;
-using QUASADEX.Interfaces.Principals;
 using QUASADEX.Security.Authentication;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
-using QUASADEX.Security.Principals.Actions;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Trust;
 using static QUASADEX.StereoTypes.Handles.UnregisteredStereoTypes;
@@ -27,7 +21,6 @@ using static QUASADEX.Trust.TrustCollection;
 using Events;
 using Common.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Services.Protocol.Extensions;
 
 namespace QUASADEX.Security.Principals
 {

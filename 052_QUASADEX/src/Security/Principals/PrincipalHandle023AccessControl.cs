@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using static QUASADEX.Commands.AuthorisationDecision;
 using QUASADEX.Commands.Security;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Principals;
-using QUASADEX.Authorisation.Principals;
 using static Common.ExceptionExtensions;
 using QUASADEX.Catalog;
-using QUASADEX.Authorisation;
 using Common.Extensions;
 using QUASADEX.Trust;
 

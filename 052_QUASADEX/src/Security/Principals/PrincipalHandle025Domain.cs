@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using QUASADEX.Commands.Identifiers;
-using QUASADEX.Framework;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Identity.Conditions;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using Common;

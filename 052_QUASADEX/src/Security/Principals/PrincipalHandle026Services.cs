@@ -1,9 +1,8 @@
-using QUASADEX.Framework;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Extensions;
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 
 namespace QUASADEX.Security.Principals
 {

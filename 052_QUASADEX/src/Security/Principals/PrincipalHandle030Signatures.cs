@@ -10,7 +10,6 @@ using Cube.Converters;
 using Security;
 using Security.Interfaces.Principals;
 
-using QUASADEX.Framework;
 using QUASADEX.Extensions;
 using QUASADEX.Commands.Identity;
 

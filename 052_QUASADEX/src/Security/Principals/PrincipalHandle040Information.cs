@@ -20,8 +20,6 @@ namespace QUASADEX.Security.Principals
   using QUASADEX.Identity;
   using QUASADEX.Identity.Information;
   using QUASADEX.Identity.Abstract;
-  using QUASADEX.SubsystemDomain.Catalog;
-  using QUASADEX.SubsystemDomain.Identity;
   using QUASADEX.StereoTypes.Notifications;
   using QUASADEX.StereoTypes.Information;
   using Extensions;

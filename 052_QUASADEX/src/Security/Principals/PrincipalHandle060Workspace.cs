@@ -10,9 +10,6 @@ namespace QUASADEX.Security.Principals
   using QUASADEX.Commands.Workspace;
   using QUASADEX.Interfaces;
   using QUASADEX.Converter;
-  using QUASADEX.SubsystemDomain.Storage;
-  using QUASADEX.SubsystemDomain.Catalog;
-  using QUASADEX.SubsystemDomain.Security;
   using Extensions;
   using Diagnostics;
   using Security;

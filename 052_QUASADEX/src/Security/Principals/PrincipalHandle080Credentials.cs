@@ -13,8 +13,6 @@ namespace QUASADEX.Security.Principals
   using QUASADEX.Commands.Workspace;
   using QUASADEX.Interfaces;
   using QUASADEX.StereoTypes.Notifications;
-  using QUASADEX.SubsystemDomain.Storage;
-  using QUASADEX.SubsystemDomain.Security;
   using Extensions;
   using Diagnostics;
 

@@ -8,7 +8,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
-using QUASADEX.Utilities;
 using Common;
 using Zentity.Platform;
 using System;

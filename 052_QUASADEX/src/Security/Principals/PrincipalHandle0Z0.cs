@@ -1,6 +1,5 @@
 using Common.Extensions;
 using Common.Logging;
-using QUASADEX.History;
 using QUASADEX.Interfaces;
 using Common;
 using QUASADEX.Commands;

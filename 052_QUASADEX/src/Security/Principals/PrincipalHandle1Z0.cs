@@ -1,7 +1,5 @@
-using QUASADEX.History;
 using QUASADEX.Interfaces;
 using QUASADEX.Security;
-using QUASADEX.Utilities;
 using Common;
 using Common.Extensions;
 using Common.Logging;

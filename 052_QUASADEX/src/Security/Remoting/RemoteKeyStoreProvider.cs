@@ -7,7 +7,6 @@ namespace QUASADEX.Security.Remoting
     using QUASADEX.ContentTypes.Security;
     using QUASADEX.Exceptions;
     using QUASADEX.Extensions;
-    using QUASADEX.Types;
     using Common;
     using Communication.Session;
     using global::Security;

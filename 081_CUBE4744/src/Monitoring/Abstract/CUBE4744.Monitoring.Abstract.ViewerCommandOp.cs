@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Common;
 
-using QUASADEX.Commands.Abstract;
 using System.Security.Cryptography.X509Certificates;
 
 using Interface = CUBE4744.Monitoring.Data;

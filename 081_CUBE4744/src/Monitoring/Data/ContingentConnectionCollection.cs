@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Common.Json;
 using BRIVOTEC.Consensus.Client.Operations;
 using BRIVOTEC.Network.Messaging;
-using QUASADEX.Data.Converter;
 using QUASADEX.Database;
 using QUASADEX.Commands;
 using DRATAVEL.Contracts;

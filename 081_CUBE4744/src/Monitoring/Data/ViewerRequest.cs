@@ -1,6 +1,5 @@
 using System;
 
-using QUASADEX.Commands.Result;
 using Common;
 
 namespace CUBE4744.Monitoring.Data

@@ -10,7 +10,6 @@ using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Operations;
 using CUBE4744.Plugin;
 using System.Collections.Generic;
-using QUASADEX.Data.Converter;
 using System.Data;
 using QUASADEX.Database;
 

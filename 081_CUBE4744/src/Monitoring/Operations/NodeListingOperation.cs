@@ -8,7 +8,6 @@ using BRIVOTEC.Contingent;
 using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Operations;
 using CUBE4744.Plugin;
-using QUASADEX.Data.Converter;
 using QUASADEX.Database;
 
 namespace CUBE4744.Monitoring.Operations

@@ -5,10 +5,8 @@ namespace Communication.Server.DIGID.Implementation.Pairing {
 
     using QUASADEX;
     using QUASADEX.Commands;
-    using QUASADEX.Commands.Activation;
     using QUASADEX.Commands.Errors;
     using QUASADEX.Commands.Identity;
-    using QUASADEX.Commands.Identity.Actions;
     using QUASADEX.Commands.Identity.Locators;
     using QUASADEX.Commands.Identity.Results;
     using QUASADEX.Commands.Security.Credentials;

@@ -8,7 +8,6 @@ using QUASADEX.Commands.Identity.Locators;
 using QUASADEX.Commands.Security.Credentials;
 using QUASADEX.Configuration.InterfaceTypeSets;
 using QUASADEX.Extensions;
-using QUASADEX.Implementation.Configuration;
 using QUASADEX.Converter;
 using QUASADEX.Interfaces.Converter;
 using Common;

@@ -1,9 +1,7 @@
 using System;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Catalog.Interfaces;
 using QUASADEX.Commands.Catalog.Results;
-using QUASADEX.Commands.Keywords;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using Common;

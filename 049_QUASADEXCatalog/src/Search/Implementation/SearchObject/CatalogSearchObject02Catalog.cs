@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Catalog.Interfaces;
-using QUASADEX.Commands.Keywords;
 using QUASADEX.Interfaces;
 using Common;
 using QUASADEX.ContentTypes;

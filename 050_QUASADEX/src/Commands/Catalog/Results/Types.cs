@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;
 using QUASADEX.Attributes;
-using QUASADEX.ObjectConverter;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Namespace;
 using QUASADEX.Commands.Security;
 using QUASADEX.Commands.Session;
-using QUASADEX.Client.Serialization;
 using QUASADEX.Commands.Publication;
 
 using Common;

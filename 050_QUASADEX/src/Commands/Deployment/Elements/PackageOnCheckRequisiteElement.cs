@@ -1,4 +1,3 @@
-using QUASADEX.Commands.Initialization.Conditions;
 using QUASADEX.Commands.Interfaces;
 using Common;
 

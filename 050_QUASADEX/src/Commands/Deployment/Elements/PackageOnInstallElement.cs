@@ -1,11 +1,8 @@
-using QUASADEX.Commands.Initialization.Conditions;
 using QUASADEX.Commands.Interfaces;
 using Common;
 
 namespace QUASADEX.Commands.Deployment.Elements
 {
-	using QUASADEX.Commands.Building;
-	using QUASADEX.Commands.Initialization;
 
 	/// <summary>
 	/// CONDITION and the command block may each appear in any order and may repeat, and the last

@@ -1,12 +1,9 @@
-using QUASADEX.Commands.Initialization.Conditions;
 using QUASADEX.Commands.Interfaces;
 using Common;
 using System;
 
 namespace QUASADEX.Commands.Deployment.Elements
 {
-	using QUASADEX.Commands.Building;
-	using QUASADEX.Commands.Initialization;
 	using System.Xml.Serialization;
 
 	/// <summary>

@@ -2,8 +2,6 @@ namespace QUASADEX.Commands.Deployment.Results
 {
 	using QUASADEX.Attributes;
 	using QUASADEX.Commands.Publication;
-	using QUASADEX.Common;
-	using QUASADEX.HTML;
 	using QUASADEX.Interfaces;
 	using Common;
 	using System;

@@ -3,7 +3,6 @@ namespace QUASADEX.Commands.Infrastructure.Results
    using System;
    using System.Collections.Generic;
    using QUASADEX.Interfaces;
-   using QUASADEX.Connectivity;
 
    public class InfrastructureUseCaseCollection
    : RecordSource<InfrastructureUseCaseResult>

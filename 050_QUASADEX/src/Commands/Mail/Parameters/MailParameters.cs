@@ -6,7 +6,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Mail;
-using QUASADEX.Data.Content;
 using QUASADEX.Commands;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Publication;
@@ -15,13 +14,11 @@ using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Mail.Results;
 using QUASADEX.Commands.Mail.Parameters;
 using QUASADEX.Commands.Workspace;
-using QUASADEX.Commands.Catalog.Parameters;
 using QUASADEX.Commands.Mail.Specifiers;
 using QUASADEX.Commands.Mail.Elements;
 using QUASADEX.Commands.Mail.Renderings;
 using Common.Attributes;
 using System.Net.Mail;
-using QUASADEX.Tools.Commands.Catalog.Parameters;
 
 namespace QUASADEX.Commands.Mail.Parameters
 {

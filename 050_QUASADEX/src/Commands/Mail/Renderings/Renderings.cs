@@ -10,9 +10,6 @@ using QUASADEX.Commands.Mail;
 using QUASADEX.Commands.Mail.Specifiers;
 using QUASADEX.Commands.Mail.Results;
 using QUASADEX.Interfaces;
-using QUASADEX.Data.Content;
-using QUASADEX.Data.Parameters;
-using QUASADEX.Data.Library;
 
 namespace QUASADEX.Commands.Mail.Renderings
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using QUASADEX;
 using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
-using QUASADEX.Data.Content;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Workspace;

@@ -1,6 +1,5 @@
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 
 namespace QUASADEX.Commands.Namespace.Abstract

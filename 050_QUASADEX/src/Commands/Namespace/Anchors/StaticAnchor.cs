@@ -1,6 +1,5 @@
 using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
-using QUASADEX.Bitsets;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
 

@@ -2,7 +2,6 @@ using Common;
 using QUASADEX;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 

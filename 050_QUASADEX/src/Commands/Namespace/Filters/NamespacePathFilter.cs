@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QUASADEX;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 
 using QUASADEX.Commands.Database;

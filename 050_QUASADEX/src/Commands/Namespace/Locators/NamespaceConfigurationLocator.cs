@@ -2,7 +2,6 @@ using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 
 using Common;

@@ -1,9 +1,7 @@
 using QUASADEX;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
-using QUASADEX.Virtualization;
 using System.Security.AccessControl;
 using Common;
 

@@ -1,7 +1,6 @@
 using QUASADEX;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
-using QUASADEX.Namespaces;
 
 using Common;
 

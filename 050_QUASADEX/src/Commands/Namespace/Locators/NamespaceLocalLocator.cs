@@ -3,7 +3,6 @@ using QUASADEX.Attributes;
 using QUASADEX;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
-using QUASADEX.Namespaces;
 
 using Common;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using QUASADEX;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Commands.Namespace.Abstract;
 

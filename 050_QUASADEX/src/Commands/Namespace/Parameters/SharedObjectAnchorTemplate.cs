@@ -1,6 +1,5 @@
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Commands.Namespace.Abstract;
 

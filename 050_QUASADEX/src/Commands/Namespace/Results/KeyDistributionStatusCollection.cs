@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Common;
 
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.Interfaces;
 
 namespace QUASADEX.Commands.Namespace.Results

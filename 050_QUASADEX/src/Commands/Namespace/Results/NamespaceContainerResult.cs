@@ -6,11 +6,9 @@ using QUASADEX;
 using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.Commands;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 
-using QUASADEX.Sequences;
 
 namespace QUASADEX.Commands.Namespace.Results
 {

@@ -3,7 +3,6 @@ using System;
 using Common;
 
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.Interfaces;
 
 namespace QUASADEX.Commands.Namespace.Results

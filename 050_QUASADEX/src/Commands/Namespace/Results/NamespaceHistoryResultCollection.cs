@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QUASADEX.Attributes;
 using Common;
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 

@@ -1,7 +1,6 @@
 using Common;
 
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Workspace;
 using QUASADEX.Attributes;

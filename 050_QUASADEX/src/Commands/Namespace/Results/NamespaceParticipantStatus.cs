@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using QUASADEX.Attributes;
 using Common;
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 

@@ -11,7 +11,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Commands.Database;
 using QUASADEX.Interfaces;
 
-using QUASADEX.Sequences;
 
 namespace QUASADEX.Commands.Namespace.Results
 {

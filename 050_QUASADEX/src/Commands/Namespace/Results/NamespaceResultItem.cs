@@ -5,12 +5,10 @@ using QUASADEX;
 using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.Commands;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Workspace;
 
-using QUASADEX.Sequences;
 
 namespace QUASADEX.Commands.Namespace.Results
 {

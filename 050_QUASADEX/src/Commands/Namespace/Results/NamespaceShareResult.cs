@@ -5,7 +5,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Conversation.Results;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 

@@ -3,7 +3,6 @@ using System;
 using QUASADEX.Attributes;
 using Common;
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 

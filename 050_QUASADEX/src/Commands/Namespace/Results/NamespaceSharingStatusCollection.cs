@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common;
 using QUASADEX.Attributes;
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 

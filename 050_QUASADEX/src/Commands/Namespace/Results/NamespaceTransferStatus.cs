@@ -2,7 +2,6 @@ using System;
 
 using Common;
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 

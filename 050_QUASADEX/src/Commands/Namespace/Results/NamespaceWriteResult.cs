@@ -1,7 +1,6 @@
 using QUASADEX.Attributes;
 using Common;
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 

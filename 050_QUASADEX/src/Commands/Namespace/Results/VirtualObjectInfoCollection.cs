@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 using Common;
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
-using QUASADEX.Virtualization;
 
 namespace QUASADEX.Commands.Namespace.Results
 {

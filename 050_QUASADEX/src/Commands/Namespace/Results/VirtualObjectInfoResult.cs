@@ -1,8 +1,6 @@
 using Common;
 using QUASADEX;
-using QUASADEX.Namespaces;
 using QUASADEX.RuntimeTypes;
-using QUASADEX.Virtualization;
 
 namespace QUASADEX.Commands.Namespace.Results
 {

@@ -1,5 +1,4 @@
 using Common; using Common.Logging; using System.Net;
-using QUASADEX.Suite;
 using QUASADEX.Attributes;
 
 namespace QUASADEX.Commands.Network.Results

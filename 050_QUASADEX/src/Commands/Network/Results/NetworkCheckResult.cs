@@ -1,11 +1,8 @@
 using QUASADEX;
 using Common;
-using QUASADEX.Suite;
 using Common.Logging;
 using QUASADEX.Commands.Network;
-using QUASADEX.Commands.Symbol;
 using QUASADEX.Commands.Parser;
-using QUASADEX.Commands.Collection;
 using QUASADEX.Attributes;
 
 namespace QUASADEX.Commands.Network.Results

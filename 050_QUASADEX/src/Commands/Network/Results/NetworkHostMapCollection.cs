@@ -1,4 +1,3 @@
-using QUASADEX.Suite;
 using System.Collections.Generic;
 
 namespace QUASADEX.Commands.Network.Results

@@ -1,4 +1,3 @@
-using QUASADEX.Suite;
 
 namespace QUASADEX.Commands.Network.Results
 {

@@ -1,7 +1,5 @@
 using Common;
 using QUASADEX.Interfaces;
-using QUASADEX.Commands.Locator;
-using QUASADEX.Commands.Investiture;
 using QUASADEX.Commands.Parser;
 
 namespace QUASADEX.Commands.Platform.Conditions

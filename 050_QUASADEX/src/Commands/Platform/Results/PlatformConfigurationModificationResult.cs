@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using QUASADEX.Suite;
 using QUASADEX.Commands.Namespace;
 
 using Common;

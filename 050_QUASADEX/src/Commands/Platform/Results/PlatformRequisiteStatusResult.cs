@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using QUASADEX.Suite;
 
 using Common;
 using Common.Logging;

@@ -1,5 +1,4 @@
 using QUASADEX.Commands.Platform.Specifiers;
-using QUASADEX.Suite;
 using Common;
 using Common.Logging;
 using System.Security.Cryptography.X509Certificates;

@@ -2,7 +2,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Security.Serialization.Syntax;
 
 namespace QUASADEX.Commands.Publication.Elements
 	{

@@ -1,10 +1,7 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Interfaces;
-using QUASADEX.Serialization.Syntax;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Security.Serialization.Syntax;
-using QUASADEX.Commands.Transfer;
 
 namespace QUASADEX.Commands.Publication.Elements
 	{

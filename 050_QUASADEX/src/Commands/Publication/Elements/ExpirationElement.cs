@@ -2,7 +2,6 @@ using System;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication.Elements

@@ -1,5 +1,4 @@
 using QUASADEX.Language.Syntax;
-using QUASADEX.Serialization.Syntax;
 
 namespace QUASADEX.Commands.Publication.Elements
 	{

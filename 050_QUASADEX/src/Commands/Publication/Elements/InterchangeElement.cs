@@ -1,10 +1,6 @@
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Namespace;
-using QUASADEX.Serialization.Syntax;
-using QUASADEX.Stores;
 using Common;
-using QUASADEX.Commands.Namespace.Catalogs;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Session;
 using QUASADEX.Interfaces;

@@ -1,9 +1,7 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Parser;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication.Elements

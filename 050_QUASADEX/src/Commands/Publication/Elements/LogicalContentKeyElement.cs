@@ -1,9 +1,7 @@
 using System.Security.Cryptography;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Interfaces;
-using QUASADEX.Parser;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
 using Common;
 using QUASADEX.Language.Syntax;
 

@@ -2,8 +2,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Parser;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication.Elements

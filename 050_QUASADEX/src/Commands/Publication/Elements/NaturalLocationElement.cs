@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using QUASADEX.Attributes;
-using QUASADEX.Parser;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
 using Common;
 using QUASADEX.Commands.Interfaces;
 

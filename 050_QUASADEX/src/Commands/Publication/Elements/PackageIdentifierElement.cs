@@ -1,9 +1,6 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Parser;
-using QUASADEX.Serialization.Syntax;
-using QUASADEX.Storage.Binary;
 using Common;
 
 namespace QUASADEX.Commands.Publication.Elements

@@ -1,6 +1,5 @@
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication.Presence

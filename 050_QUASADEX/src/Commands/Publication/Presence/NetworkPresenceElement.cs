@@ -2,10 +2,8 @@ using System.Reflection.Emit;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication.Elements;
-using QUASADEX.ContentTypes.Ontology;
 using QUASADEX.ContentTypes.Text;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication.Presence

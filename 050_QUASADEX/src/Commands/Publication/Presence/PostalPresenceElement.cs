@@ -1,8 +1,6 @@
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
-using QUASADEX.Storage.Binary;
 using Common;
 
 namespace QUASADEX.Commands.Publication.Presence

@@ -1,9 +1,7 @@
-using QUASADEX.Commands.Endpoints;
 using QUASADEX.Commands.Server;
 using QUASADEX.Commands.Session;
 using Common;
 using QUASADEX.Interfaces;
-using QUASADEX.Stores;
 
 namespace QUASADEX.Commands.Routing.Results
 	{

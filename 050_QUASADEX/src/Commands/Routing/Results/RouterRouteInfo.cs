@@ -1,5 +1,4 @@
 using QUASADEX.Commands.Session;
-using QUASADEX.Credentials.Registry.Storage;
 using QUASADEX.Interfaces;
 using Common;
 using QUASADEX.Attributes;

@@ -1,9 +1,6 @@
 using System.Reflection.Emit;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Endpoints;
 using QUASADEX.Commands.Server;
-using QUASADEX.Communication.Sessions.QUASADEX;
-using QUASADEX.Credentials.Registry.Storage;
 using QUASADEX.Interfaces;
 using QUASADEX.Language.Syntax;
 using Common;

@@ -1,5 +1,4 @@
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Endpoints;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Security;
 using QUASADEX.Interfaces;

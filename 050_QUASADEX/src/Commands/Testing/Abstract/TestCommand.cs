@@ -1,15 +1,11 @@
 using Cf = QUASADEX;
 using QUASADEX.StereoTypes.Testing;
 using QUASADEX.Commands.Testing.Results;
-using QUASADEX.Changesets;
 using QUASADEX.Commands.Storage;
 using QUASADEX.Commands.Task;
-using QUASADEX.Commands.Event.Indications;
-using QUASADEX.Commands.Event;
 using QUASADEX.Commands.Task.Instructions;
 using QUASADEX.Commands.Task.Parameters;
 using QUASADEX.Commands.Testing.Parameters;
-using QUASADEX.Commands.Licensing.SystemProduct;
 using QUASADEX.Interfaces;
 using Common;
 using Dorleria;

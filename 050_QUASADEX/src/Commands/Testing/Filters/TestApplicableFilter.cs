@@ -1,5 +1,3 @@
-using QUASADEX.ComponentModel;
-using QUASADEX.Commands.Testing.Misc;
 using Common;
 using Cf = QUASADEX;
 

@@ -1,4 +1,3 @@
-using QUASADEX.Commands.Testing.Misc;
 using Common;
 using Cf = QUASADEX;
 

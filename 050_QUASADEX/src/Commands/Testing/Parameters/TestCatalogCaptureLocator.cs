@@ -2,7 +2,6 @@ using Common;
 using Cf = QUASADEX;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Testing.ParameterTypes;
 
 namespace QUASADEX.Commands.Testing.Parameters
 	{

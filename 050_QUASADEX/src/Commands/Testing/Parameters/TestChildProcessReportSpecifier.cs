@@ -1,7 +1,6 @@
 using Common;
 using Cf = QUASADEX;
 using QUASADEX.Commands.Storage.Parameters;
-using QUASADEX.Commands.Testing.ParameterTypes;
 using QUASADEX.Commands.Namespace;
 
 namespace QUASADEX.Commands.Testing.Parameters

@@ -1,6 +1,5 @@
 using Cf = QUASADEX;
 using Common;
-using QUASADEX.StereoTypes.Storage;
 using QUASADEX.Commands.Testing.Parameters;
 using StorageCommon = QUASADEX.Commands.Storage.Parameters;
 

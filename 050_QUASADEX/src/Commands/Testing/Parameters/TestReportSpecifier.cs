@@ -1,7 +1,6 @@
 using Cf = QUASADEX;
 using QUASADEX.Commands.Testing.Results;
 using QUASADEX.Commands.Testing.Abstract;
-using QUASADEX.StereoTypes.Storage;
 using Common;
 using Dorleria;
 

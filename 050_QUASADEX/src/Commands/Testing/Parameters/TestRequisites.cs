@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
-using QUASADEX.Commands.Testing.ParameterTypes;
 using Common;
 using Cf = QUASADEX;
 using QUASADEX.Attributes;

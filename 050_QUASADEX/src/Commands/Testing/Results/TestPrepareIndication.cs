@@ -1,6 +1,4 @@
 using Common;
-using QUASADEX.Commands.Event;
-using QUASADEX.Commands.Event.Indications;
 
 namespace QUASADEX.Commands.Testing.Results
 	{

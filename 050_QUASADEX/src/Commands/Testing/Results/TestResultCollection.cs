@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using QUASADEX.Commands.Testing.Results;
 using QUASADEX.Interfaces;
-using QUASADEX.StereoTypes.Storage;
 using Common;
 using Cf = QUASADEX;
 using Model = QUASADEX.Commands;

@@ -1,6 +1,5 @@
 using Common;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Restful;
 
 namespace QUASADEX.Commands.Workspace.Conditions;
 

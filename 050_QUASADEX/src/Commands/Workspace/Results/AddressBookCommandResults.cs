@@ -1,7 +1,6 @@
 using System.Collections.Generic; 
 using QUASADEX.Attributes; 
 using QUASADEX.Attributes.HTML; 
-using QUASADEX.Collections; 
 using QUASADEX.Commands.Presentation;
 
 namespace QUASADEX.Commands.Workspace.Results;

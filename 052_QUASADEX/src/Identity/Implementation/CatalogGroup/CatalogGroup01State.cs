@@ -1,6 +1,5 @@
 using System;
 using Common;
-using QUASADEX.Security.Principal;
 
 namespace QUASADEX.Identity.Implementation.CatalogGroup
 {

@@ -17,15 +17,9 @@ using QUASADEX.Commands.Publication.Roles;
 using QUASADEX.Identity.Abstract;
 using System.Linq;
 using System;
-using QUASADEX.Identity.Permissions;
-using QUASADEX.Identity.Accounts;
 using QUASADEX.Converter;
-using QUASADEX.Commands.K3Host.Elements;
-using QUASADEX.Security.Principal;
-using QUASADEX.Commands.Publication.Versions;
 using System.Xml.Serialization;
 using QUASADEX.Exceptions;
-using QUASADEX.Commands.Publication.Annotation;
 
 namespace QUASADEX.Identity.Implementation.CatalogGroup
 {

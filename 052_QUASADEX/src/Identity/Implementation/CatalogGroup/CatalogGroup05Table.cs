@@ -4,9 +4,6 @@ using Common;
 using QUASADEX.Commands.Catalog;
 
 using QUASADEX.Identity.Abstract;
-using QUASADEX.Commands.Catalog.Qualifications;
-using QUASADEX.Identity.Permissions;
-using QUASADEX.Security.Protection.Primitives;
 
 using QUASADEX.Converter;
 using QUASADEX.Interfaces;

@@ -13,7 +13,7 @@ using QUASADEX.Commands.Security;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 
 using QUASADEX.Trust;
 

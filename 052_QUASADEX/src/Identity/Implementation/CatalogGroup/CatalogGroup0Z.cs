@@ -9,7 +9,7 @@ using QUASADEX.Commands.Namespace;
 using QUASADEX.Commands.Security;
 using QUASADEX.Interfaces;
 
-using QUASADEX.Converter.CommonConverters;
+using static QUASADEX.Converter.CommonConverters;
 
 using QUASADEX.Identity.Implementation;
 

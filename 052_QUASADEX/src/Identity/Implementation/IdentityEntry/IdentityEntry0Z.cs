@@ -1,15 +1,12 @@
 using System;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Qualification;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Handles;
 using QUASADEX.Identity.Abstract;
-using QUASADEX.Identity.Observers;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes.Notifications;
-using QUASADEX.StereoTypes.Qualifiers;
 using QUASADEX.StereoTypes.Trust;
 using Common;
 using Communication.Interfaces;

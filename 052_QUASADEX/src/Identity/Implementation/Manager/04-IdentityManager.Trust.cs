@@ -1,14 +1,11 @@
 using System;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Events;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Qualification;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Executive;
 using QUASADEX.StereoTypes.Notifications;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;

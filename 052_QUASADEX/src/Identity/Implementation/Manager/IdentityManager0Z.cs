@@ -1,17 +1,13 @@
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Qualification;
 using QUASADEX.Commands.Trust;
 using QUASADEX.Diagnostics;
-using QUASADEX.Identity.Observers;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
-using QUASADEX.Observe;
 using QUASADEX.Security;
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Qualifiers;
 using QUASADEX.Trust;
 using Common;
 using Communication.Interfaces;

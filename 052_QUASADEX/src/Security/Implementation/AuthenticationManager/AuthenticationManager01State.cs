@@ -1,8 +1,6 @@
 using System;
 using Common;
 using Security.Interfaces;
-using QUASADEX.Controller.Catalog;
-using QUASADEX.Publication.Loader;
 using QUASADEX.StereoTypes;
 using Cube.Implementation;
 using Security.Authentication.Scheduling;

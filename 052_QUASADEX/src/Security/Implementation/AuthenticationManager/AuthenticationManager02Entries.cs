@@ -9,7 +9,6 @@ using Security.Interfaces.Authentication;
 using QUASADEX.Catalog;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identifiers;
-using QUASADEX.Exceptions.Operators;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Security.Credentials;

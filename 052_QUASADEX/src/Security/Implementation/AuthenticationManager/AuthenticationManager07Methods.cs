@@ -1,14 +1,11 @@
 using System;
 using Common;
 using QUASADEX.Commands;
-using QUASADEX.Controller.CommandIntake;
 using Security;
 using Security.Implementation;
 using Security.Interfaces;
 using Security.Interfaces.Authentication;
 using Security.Authentication.Scheduling;
-using QUASADEX.Commands.Authentication;
-using QUASADEX.Commands.Authentication.Descriptors;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;

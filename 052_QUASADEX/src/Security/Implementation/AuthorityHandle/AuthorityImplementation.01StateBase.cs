@@ -8,7 +8,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
-    using QUASADEX.Commands.Security.Protocols;
     using QUASADEX.Handles;
     using static global::Security.ISecurityProtocolTerminalExtensions;
     using Security.Implementation;
@@ -23,7 +22,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using global::Security.Authority;
     using QUASADEX.Extensions;
     using QUASADEX.Commands.Identifiers;
-    using QUASADEX.Commands.Discovery;
     using global::Security.Interfaces.KeyStores;
     using QUASADEX.Commands.Catalog;
     using QUASADEX.Commands.Storage;

@@ -9,7 +9,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
-    using QUASADEX.Commands.Security.Protocols;
     using QUASADEX.Handles;
     using Security.Implementation;
     using global::Security.Interfaces;
@@ -22,7 +21,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Extensions;
     using QUASADEX.Commands.Identifiers;
     using QUASADEX.Commands.Identity;
-    using QUASADEX.Commands.Discovery;
     using QUASADEX.StereoTypes.Trust;
 
     internal abstract class AuthorityHandle02Domains : AuthorityHandle01State

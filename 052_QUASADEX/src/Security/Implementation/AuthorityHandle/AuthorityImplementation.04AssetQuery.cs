@@ -10,7 +10,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Extensions;
     using QUASADEX.Commands.Identifiers;
     using QUASADEX.Commands.Identity;
-    using QUASADEX.Commands.Discovery;
 
     /// <summary>
     /// Defines an intermediate asset implementation supporting the asset-query feature.

@@ -12,7 +12,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using global::Security.Interfaces.Certificates;
     using QUASADEX.Extensions;
     using QUASADEX.Commands.Identifiers;
-    using QUASADEX.Commands.Discovery;
     using global::Security.Extensions;
 
     internal abstract class AuthorityHandle05Issuer : AuthorityHandle04AssetQuery

@@ -18,7 +18,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using Common;
     using QUASADEX.Diagnostics;
     using global::Security.Extensions;
-    using QUASADEX.Interfaces.Handles;
 
     /// <summary>
     /// Defines an intermediate <see cref="AuthorityHandle"/> implementation

@@ -7,7 +7,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
-    using QUASADEX.Commands.Security.Protocols;
     using Security.Implementation;
     using global::Security.ECIC.Elements;
     using Security;

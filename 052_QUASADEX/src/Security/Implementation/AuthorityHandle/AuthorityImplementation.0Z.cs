@@ -8,7 +8,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
-    using QUASADEX.Commands.Security.Protocols;
     using QUASADEX.Handles;
     using static global::Security.ISecurityProtocolTerminalExtensions;
     using Security.Implementation;

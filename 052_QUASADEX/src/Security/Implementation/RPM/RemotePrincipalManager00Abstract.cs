@@ -4,7 +4,6 @@ using QUASADEX.Diagnostics;
 using QUASADEX.Exceptions;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
-using QUASADEX.Log;
 using QUASADEX.Security.Implementation.SecurityHandle;
 using Security;
 using Security.Interfaces;

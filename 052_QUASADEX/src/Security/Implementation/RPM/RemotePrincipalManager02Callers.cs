@@ -15,7 +15,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Trust;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Trust;
-using QUASADEX.StereoTypes.Services;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Security;

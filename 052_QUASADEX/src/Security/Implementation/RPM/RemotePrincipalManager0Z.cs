@@ -8,10 +8,6 @@ using QUASADEX.Serialization;
 using QUASADEX.Extensions;
 using QUASADEX.Commands.Security;
 using QUASADEX.Commands.Security.Results;
-using QUASADEX.Functions;
-using QUASADEX.StereoTypes.Services;
-using QUASADEX.Commands.Security.Arguments;
-using QUASADEX.Serialization.Results;
 
 namespace QUASADEX.Security.Implementation.RPM
 {

@@ -13,13 +13,11 @@ using QUASADEX.Security.Abstract;
 
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Function;
 using QUASADEX.RuntimeTypes;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
-using QUASADEX.Commands.Security.Arguments;
 using QUASADEX.Security.Principals;
 
 namespace QUASADEX.Security.Implementation.RemotePrincipal

@@ -17,13 +17,11 @@ using QUASADEX.Security.Abstract;
 using QUASADEX.Extensions;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
-using QUASADEX.Function;
 using QUASADEX.RuntimeTypes;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
-using QUASADEX.Commands.Security.Arguments;
 using QUASADEX.Security.Principals;
 using QUASADEX.Security.Remoting;
 

@@ -7,7 +7,6 @@ using QUASADEX.Extensions;
 
 using QUASADEX.Identity.Domain.Events;
 
-using QUASADEX.Collections;
 using QUASADEX.Exceptions;
 
 using QUASADEX.Interfaces;
@@ -17,8 +16,6 @@ using QUASADEX.Interfaces.Identity;
 using QUASADEX.Operations.Domain;
 
 using QUASADEX.Trust;
-using QUASADEX.Systems;
-using QUASADEX.Systems.Factory;
 
 using QUASADEX.Commands.Storage;
 using System.Linq;

@@ -2,7 +2,6 @@ using Common;
 
 using QUASADEX.Extensions;
 
-using QUASADEX.Collections;
 
 using QUASADEX.Exceptions;
 using QUASADEX.Identity.Domain.Events;
@@ -10,7 +9,6 @@ using QUASADEX.Identity.Domain.Events;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Interfaces.Identity;
-using QUASADEX.Systems.Factory;
 
 using QUASADEX.Operations.Domain;
 

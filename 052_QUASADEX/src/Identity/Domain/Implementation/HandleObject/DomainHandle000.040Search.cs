@@ -14,7 +14,6 @@ using System.Collections.Concurrent;
 
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Identity;
-using QUASADEX.Systems.Factory;
 using QUASADEX.Interfaces.Factory;
 
 using QUASADEX.Operations.Domain;

@@ -5,13 +5,10 @@ using Common;
 using Common.Routing.Scheduling;
 using Common.Scheduling;
 using QUASADEX.Exceptions;
-using QUASADEX.Identity.Domain.Implementation.ExecutionContext;
 using QUASADEX.Identity.Domain.Implementation.HandleObject;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Identity;
-using QUASADEX.Interfaces.Session;
-using QUASADEX.Metadata;
 
 namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 {

@@ -11,7 +11,6 @@ using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Cache;
 using QUASADEX.Exceptions;
-using QUASADEX.Identity.Domain.Implementation.ExecutionContext;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Identity;

@@ -5,8 +5,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.Interfaces.Identity;
-using QUASADEX.Interfaces.Traits;
-using QUASADEX.Metadata.Traits;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Scopes;
 using System.Linq;

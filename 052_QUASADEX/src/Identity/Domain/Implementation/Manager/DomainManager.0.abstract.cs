@@ -7,7 +7,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Identity;
-using QUASADEX.Interfaces.Journal;
 
 #endregion Imports
 

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using Common;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Journal;
 
 #endregion Imports
 

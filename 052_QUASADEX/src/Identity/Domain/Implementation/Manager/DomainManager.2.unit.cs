@@ -7,7 +7,6 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Journal;
 
 using QUASADEX.Identity.Strategies;
 

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Interfaces
+{
+    /// <summary>
+    /// An element of a package publication.
+    /// </summary>
+    public interface IPackageElement
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Interfaces
+{
+    /// <summary>
+    /// An element of a package that takes part in its installation.
+    /// </summary>
+    public interface IPackageInstallationElement
+    {
+    }
+}

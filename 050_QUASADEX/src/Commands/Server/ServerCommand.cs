@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Server
+{
+    /// <summary>
+    /// Base of the server commands.
+    /// </summary>
+    public abstract class ServerCommand
+    {
+    }
+}

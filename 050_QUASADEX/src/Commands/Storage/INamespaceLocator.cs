@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Storage
+{
+    /// <summary>
+    /// Locates a namespace.
+    /// </summary>
+    public interface INamespaceLocator
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.ContentTypes
+{
+    /// <summary>
+    /// A content type that is published through a catalog.
+    /// </summary>
+    public interface PublicationContentType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces.Converter
+{
+    /// <summary>
+    /// Converts credentials from and to the forms the commands use.
+    /// </summary>
+    public interface ICredentialConverter
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// A stereotype that describes a package.
+    /// </summary>
+    public interface IPackageStereoType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// A stereotype that describes a publication.
+    /// </summary>
+    public interface IPublicationStereoType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// A service specifier whose service supports basic credentials.
+    /// </summary>
+    public interface ISupportBasicCredentials
+    {
+    }
+}

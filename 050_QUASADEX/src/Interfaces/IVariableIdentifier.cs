@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// Identifies a variable of the session.
+    /// </summary>
+    public interface IVariableIdentifier
+    {
+    }
+}

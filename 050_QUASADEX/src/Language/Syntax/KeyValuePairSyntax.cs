@@ -1,0 +1,9 @@
+namespace QUASADEX.Language.Syntax
+{
+    /// <summary>
+    /// A key and its value.
+    /// </summary>
+    public class KeyValuePairSyntax
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.StereoTypes.Abstract
+{
+    /// <summary>
+    /// An intent whose subject is a principal.
+    /// </summary>
+    public interface IntentWithPrincipalSubject
+    {
+    }
+}
