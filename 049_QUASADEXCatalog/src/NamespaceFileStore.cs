@@ -92,7 +92,7 @@ namespace QUASADEX.Catalog
         /// Creates a fresh key and writes a duplicate of its cryptogram as the first object, so
         /// that LoadProtection can read it back.
         /// </summary>
-        protected override Security.Interfaces.Protection.IKeyStreamFactory CreateProtection()
+        protected override global::Security.Interfaces.Protection.IKeyStreamFactory CreateProtection()
         {
             Common.ObjectFactory.CreateInstance<QUASADEX.Interfaces.IEncryptionKeyContext>(out var cryptogram, Credential);
 
@@ -101,12 +101,12 @@ namespace QUASADEX.Catalog
             cryptogram.Create();
             var p1675 = cryptogram.Duplicate(null, new QUASADEX.ContentTypes.Security.KeyExchange1675ContentType()) as QUASADEX.Commands.Security.EncryptionCryptogram;
             WriteObject(p1675);
-            var fac = Common.ObjectFactory.GetService<Security.Interfaces.Protection.IKeyStreamFactory>();
+            var fac = Common.ObjectFactory.GetService<global::Security.Interfaces.Protection.IKeyStreamFactory>();
             fac.SetKey(cryptogram);
             return fac;
         }
 
-        protected override Security.Interfaces.Protection.IKeyStreamFactory LoadProtection()
+        protected override global::Security.Interfaces.Protection.IKeyStreamFactory LoadProtection()
         {
             // Expects the first serialized object to be the cryptogram written by
             // CreateProtection. Any other object is rejected.
@@ -127,7 +127,7 @@ namespace QUASADEX.Catalog
             if (!cryptogram.Load(p1675))
                 throw new System.Exception("TODO: could not load this cryptogram, maybe another?");
 
-            var fac = Common.ObjectFactory.GetService<Security.Interfaces.Protection.IKeyStreamFactory>();
+            var fac = Common.ObjectFactory.GetService<global::Security.Interfaces.Protection.IKeyStreamFactory>();
             fac.SetKey(cryptogram);
             return fac;
         }

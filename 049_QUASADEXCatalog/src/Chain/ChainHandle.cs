@@ -288,7 +288,7 @@ namespace QUASADEX.Catalog.Chain
 			e.WaitAndValidate();
 		}
 
-		public override StereoTypes.StereoType GetKind()
+		public override StereoType GetKind()
 		{
 			return new ChainStereoType();
 		}

@@ -1,9 +1,9 @@
 using Common;
 using QUASADEX.Language.Abstract;
-using System; using System.Collections; using System.Collections.Generic; using System.Globalization; using System.Linq; using System.Reflection; using System.Text; using QUASADEX.Language.Syntax; using QUASADEX.Launcher; using System.IO; using QUASADEX;
+using System; using System.Collections; using System.Collections.Generic; using System.Globalization; using System.Linq; using System.Reflection; using System.Text; using QUASADEX.Language.Syntax; using System.IO; using QUASADEX;
 
 
-using QUASADEX.Commands.Database.Parameters; using QUASADEX.Attributes; using QUASADEX.Commands; using QUASADEX.Language; using QUASADEX.Commands.Services;
+using QUASADEX.Commands.Database.Parameters; using QUASADEX.Attributes; using QUASADEX.Commands; using QUASADEX.Language;
 
 namespace QUASADEX.Commands;
 

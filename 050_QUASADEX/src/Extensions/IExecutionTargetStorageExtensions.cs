@@ -9,7 +9,6 @@ using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Storage.Results;
 
-using static QUASADEX.Common.Constant.Parameter;
 
 namespace QUASADEX.Extensions
 {

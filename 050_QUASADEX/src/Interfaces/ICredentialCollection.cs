@@ -1,5 +1,4 @@
 using QUASADEX.Interfaces;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Security.Passwords;
 using Common;
 

@@ -1,4 +1,3 @@
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Database;
 

@@ -25,7 +25,6 @@ using QUASADEX.Commands.Mail.Results;
 using QUASADEX.Commands.Namespace.Results;
 using QUASADEX.Commands.Network.Parameters;
 using QUASADEX.Commands.Network.Results;
-using QUASADEX.Commands.Publication.Results;
 using QUASADEX.Commands.Security.Results;
 using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage.Results;

@@ -5,7 +5,6 @@ using System.Threading;
 using Common;
 using QUASADEX.Logging;
 
-using static QUASADEX.Journal;
 
 namespace QUASADEX.Operations
 {

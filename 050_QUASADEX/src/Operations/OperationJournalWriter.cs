@@ -25,9 +25,6 @@ using QUASADEX.Commands.Catalog;
 using Cube;
 using Cube.Interface;
 
-using static QUASADEX.CF_CFGX;
-using static QUASADEX.GlobalQUASADEXAssertions;
-using ARG           = QUASADEX.PARG;
 
 using Cube.Trust;
 using Common.Logging;

@@ -14,11 +14,9 @@ using Common;
 
 
 
-using ARG = QUASADEX.PARG;
 
 namespace QUASADEX.Platform
 {
-    using static QUASADEX.GlobalQUASADEXAssertions;
 
     /// <summary>
     /// Platform specific API for configuration queries. The overall API as well as the platform

@@ -3,7 +3,6 @@ using Common;
 using QUASADEX.Attributes;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
-using Protocols = QUASADEX.Protocol.Babble;
 
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;

@@ -72,7 +72,7 @@ namespace QUASADEX.Serialization.Operations
             OnStreamOpened();
         }
 
-        public Security.Interfaces.Protection.IKeyStream K { get; set; }
+        public IKeyStream K { get; set; }
 
         public virtual bool IsPositionAllowed => CanSeek;
 

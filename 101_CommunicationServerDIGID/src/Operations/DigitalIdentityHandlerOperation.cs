@@ -6,7 +6,6 @@ using QUASADEX;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
-using Events = QUASADEX.Events;
 
 using Communication.Server.DIGID.Preferences;
 	

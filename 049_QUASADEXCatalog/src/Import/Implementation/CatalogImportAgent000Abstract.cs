@@ -20,7 +20,6 @@ using QUASADEX.Commands.Security;
 
 using Common;
 
-using IExecutionContext = QUASADEX.Commands.ExecutionContext.IContext;
 
 namespace QUASADEX.Catalog.Import.Implementation
 {

@@ -12,7 +12,6 @@ using Common;
 
 using System;
 
-using IExecutionContext = QUASADEX.Commands.ExecutionContext.IContext;
 
 namespace QUASADEX.Catalog.Import.Implementation
 {

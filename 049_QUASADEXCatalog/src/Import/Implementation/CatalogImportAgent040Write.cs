@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using QUASADEX.Catalog;
 using QUASADEX.Catalog.Import.Data;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Storage.Locators.Streams;
 using static QUASADEX.Converter.CommonConverters;

@@ -6,7 +6,6 @@ namespace QUASADEX.Commands.Database
 	using Common;
 	using QUASADEX.Commands.Publication;
 	using QUASADEX.Commands.Language;
-	using QUASADEX.Commands.Interfaces;
 	using System.Data.SqlClient;
 	using QUASADEX.Diagnostics;
 	using QUASADEX.Language;

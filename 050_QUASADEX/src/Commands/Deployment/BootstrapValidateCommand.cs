@@ -1,6 +1,5 @@
 using QUASADEX;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Interfaces;
 using Common;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ namespace QUASADEX.Commands.Deployment
 {
 	using QUASADEX.Attributes;
 	using QUASADEX.Commands;
-	using QUASADEX.Commands.Interfaces;
 	using System.Collections.Generic;
 	using Common;
 
@@ -73,7 +72,7 @@ namespace QUASADEX.Commands.Deployment
 		/// The grammar calls this for each parsed Element, and the parameter type limits entries to
 		/// IPackageElement even though the list holds object.
 		/// </summary>
-		void Add(Commands.Interfaces.IPackageElement include)
+		void Add(IPackageElement include)
 		{
 			Elements.Add(include);
 		}

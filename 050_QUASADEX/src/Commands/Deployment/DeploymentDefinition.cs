@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
 using QUASADEX;
 

@@ -2,7 +2,6 @@ namespace QUASADEX.Commands.Deployment
 {
 	using QUASADEX.Commands.Publication;
 	using System;
-	using QUASADEX.Commands.Interfaces;
 	using Common;
 	using QUASADEX.Commands.Deployment.Elements;
 	using QUASADEX.Attributes;

@@ -1,6 +1,5 @@
 using QUASADEX;
 using QUASADEX.Commands.Publication;
-using QUASADEX.Commands.Interfaces;
 using Common;
 using QUASADEX.Commands.Language;
 

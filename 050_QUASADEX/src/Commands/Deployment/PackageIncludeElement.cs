@@ -1,4 +1,3 @@
-using QUASADEX.Commands.Interfaces;
 using Common;
 
 namespace QUASADEX.Commands.Deployment

@@ -1,4 +1,3 @@
-using QUASADEX.Commands.Interfaces;
 
 namespace QUASADEX.Commands.Deployment
 {

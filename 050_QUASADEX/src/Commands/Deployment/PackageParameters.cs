@@ -1,7 +1,6 @@
 namespace QUASADEX.Commands.Deployment
 {
 	using QUASADEX.Commands.Catalog;
-	using QUASADEX.Commands.Interfaces;
 	using Common;
 
 	/// <summary>

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using QUASADEX.Commands.Publication;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX;

@@ -3,7 +3,6 @@ namespace QUASADEX.Commands.Deployment
 	using QUASADEX.Attributes;
 	using QUASADEX.Commands;
 	using QUASADEX.Commands.Catalog;
-	using QUASADEX.Commands.Interfaces;
 	using Common;
 	using System;
 	using System.Xml.Serialization;

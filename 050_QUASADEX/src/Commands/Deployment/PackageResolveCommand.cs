@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 
 using QUASADEX;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Language;

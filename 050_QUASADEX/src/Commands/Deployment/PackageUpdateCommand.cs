@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 
 using QUASADEX;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Language;

@@ -1,6 +1,5 @@
 using QUASADEX;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication.Elements;
 using Common;
 using System;

@@ -451,7 +451,7 @@ namespace QUASADEX.Commands.Identifiers
         /// <summary>
         /// Gets/sets the properties.
         /// </summary>
-        public Language.Syntax.NameValueDictionarySyntax Properties;
+        public QUASADEX.Language.Syntax.NameValueDictionarySyntax Properties;
 
         /// <summary>
         /// Gets/sets the method.

@@ -5,7 +5,7 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Commands.Platform;
    using QUASADEX.Commands.Security;
    using QUASADEX.Interfaces;
-   using Language.Abstract;
+   using QUASADEX.Language.Abstract;
    using Presentation;
    using System;
    using Common;

@@ -5,7 +5,7 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Commands.Platform;
    using QUASADEX.Commands.Platform.Specifiers;
    using QUASADEX.Interfaces;
-   using Language.Abstract;
+   using QUASADEX.Language.Abstract;
    using System;
    using System.Collections.Generic;
    using Common;

@@ -5,7 +5,7 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Commands.Publication;
    using QUASADEX.Commands.Publication.Elements;
    using QUASADEX.Interfaces;
-   using Language.Abstract;
+   using QUASADEX.Language.Abstract;
    using System;
    using System.Collections.Generic;
    using Common;

@@ -1,5 +1,5 @@
 using Common; using Common.Logging; using System.Net;
-using System.Runtime.Serialization; using QUASADEX.Suite;
+using System.Runtime.Serialization;
 
 namespace QUASADEX.Commands.Network
 {

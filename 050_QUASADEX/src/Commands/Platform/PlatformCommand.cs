@@ -1,5 +1,4 @@
 using Common;
-using Middleware = QUASADEX.Meta;
 using System.Collections.Generic;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Interfaces;

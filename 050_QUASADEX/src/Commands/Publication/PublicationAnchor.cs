@@ -1,7 +1,6 @@
 using QUASADEX.Commands.Namespace;
 using QUASADEX.Language.Syntax;
 using Common;
-using QUASADEX.Commands.Interfaces;
 
 namespace QUASADEX.Commands.Publication
 	{

@@ -3,7 +3,6 @@ using QUASADEX.Commands.Publication.Roles;
 using QUASADEX.Interfaces;
 using QUASADEX.Language.Syntax;
 using Common;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Publication.Elements;
 

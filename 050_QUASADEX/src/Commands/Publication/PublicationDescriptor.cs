@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Session;
 using QUASADEX.Interfaces;

@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Content.Specifiers;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Serialization;
 using Common;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.ContentTypes.Security;
 using QUASADEX.Language.Syntax;
 

@@ -1,5 +1,4 @@
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Serialization;
 using Common;
 

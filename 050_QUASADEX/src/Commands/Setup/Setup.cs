@@ -160,7 +160,7 @@ namespace QUASADEX.Commands.Setup
   {
     public object Handle;
     public object[] Verbs;
-    public Language.Syntax.NameValueDictionarySyntax Parameters;
+    public QUASADEX.Language.Syntax.NameValueDictionarySyntax Parameters;
     /// <summary>
     /// Builds a new array on each verb so order follows the command line; with n verbs this copies
     /// O(n squared) elements, which is fine for short lists.

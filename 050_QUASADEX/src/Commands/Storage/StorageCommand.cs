@@ -182,7 +182,7 @@ namespace QUASADEX.Commands.Storage
     public System.Collections.Generic.IEnumerable<Type> GetTypes()
     {
       return new Type[] {
-        typeof( QUASADEX.Commands.Storage.Locators.StreamLocator ),
+        typeof( QUASADEX.Commands.StreamLocator ),
         typeof( QUASADEX.Commands.Storage.Locators.Streams.DigestStreamLocator ),
         typeof( QUASADEX.Commands.Storage.Locators.Streams.StorageStreamLocator ),
         typeof( QUASADEX.Commands.Storage.Locators.Streams.EncryptedStreamLocator ),

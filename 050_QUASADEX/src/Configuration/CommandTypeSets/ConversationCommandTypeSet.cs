@@ -13,7 +13,6 @@ using QUASADEX.StereoTypes.Credentials;
 using QUASADEX.Commands.Security;
 using QUASADEX.Commands.Security.Abstract;
 using QUASADEX.Commands.Security.Passwords;
-using QUASADEX.Commands.Interfaces;
 
 namespace QUASADEX.Configuration.CommandTypeSets
 {

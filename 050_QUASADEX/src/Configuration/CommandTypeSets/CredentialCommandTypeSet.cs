@@ -5,7 +5,6 @@ using QUASADEX.StereoTypes.Credentials;
 using QUASADEX.Commands.Security;
 using QUASADEX.Commands.Security.Abstract;
 using QUASADEX.Commands.Security.Passwords;
-using QUASADEX.Commands.Interfaces;
 using Common;
 
 namespace QUASADEX.Configuration.CommandTypeSets

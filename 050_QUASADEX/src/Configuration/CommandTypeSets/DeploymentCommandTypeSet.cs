@@ -9,7 +9,6 @@ using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Deployment;
 using QUASADEX.Commands.Deployment.Conditions;
 using QUASADEX.Commands.Deployment.Elements;
-using QUASADEX.Commands.Interfaces;
 
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Deployment;

@@ -8,7 +8,6 @@ using Element = System.Xml.XmlElement;
 using Common;
 using QUASADEX.Extensions;
 using static QUASADEX.StereoTypes.Notifications;
-using NetworkProxyFolder = QUASADEX.StereoTypes.IdentifierTypes.BuildProxyFolder;
 using static Common.Extensions;
 using static QUASADEX.BackwardCompatibility;
 using QUASADEX.Converter.Rules;

@@ -34,7 +34,7 @@ namespace QUASADEX.Interfaces.Converter
         /// </summary>
         global::QUASADEX.IExecutionTarget ConnectExecutionTarget(global::QUASADEX.IExecutionContext ec, object argument, IPrincipalHandle actor, Common.ITypeSet iftset = null);
 
-        QUASADEX.ICubeNetworkAdapter ConvertToCubeNetworkAdapter(QUASADEX.IExecutionContext ec, object argument);
+        QUASADEX.Interfaces.ICubeNetworkAdapter ConvertToCubeNetworkAdapter(QUASADEX.IExecutionContext ec, object argument);
 
         /// <summary>
         /// With nothrow at its default of true, arguments that cannot be resolved are expected to
@@ -55,9 +55,9 @@ namespace QUASADEX.Interfaces.Converter
         /// </summary>
         System.Collections.Generic.IEnumerable<IPEndPoint> ConvertToIPEndPoint(System.Net.EndPoint ep);
 
-        QUASADEX.ICubeClusterNode ConvertToCubeClusterNode(IExecutionContext ec, object argument);
+        QUASADEX.Interfaces.ICubeClusterNode ConvertToCubeClusterNode(IExecutionContext ec, object argument);
 
-        QUASADEX.ICubeReportSource ConvertToCubeReportSource(QUASADEX.IExecutionContext ec, object argument);
+        QUASADEX.Interfaces.ICubeReportSource ConvertToCubeReportSource(QUASADEX.IExecutionContext ec, object argument);
 
         Communication.Interfaces.ISessionManager ConvertToSessionManager(global::QUASADEX.IExecutionContext ec, object argument);
 

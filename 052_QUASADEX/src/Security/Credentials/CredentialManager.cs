@@ -15,6 +15,6 @@ namespace QUASADEX.Security.Credentials
 		/// <summary>
 		/// Reports the credential manager stereotype.
 		/// </summary>
-		public override StereoTypes.StereoType GetKind() => new StereoTypes.CredentialManagerStereoType();
+		public override StereoType GetKind() => new StereoTypes.CredentialManagerStereoType();
 	}
 }

@@ -3,7 +3,7 @@ namespace QUASADEX.Commands.Conversation.Conditions
 	/// <summary>
 	/// Condition kind for state changes, with no members beyond its base.
 	/// </summary>
-	public class StateChangeCondition : QUASADEX.Commands.Conversation.Conditions.ConversationKindCondition
+	public class StateChangeCondition : QUASADEX.Commands.Conversation.ConversationKindCondition
 	{
 	}
 }

@@ -1,7 +1,6 @@
 namespace QUASADEX.Commands.Deployment.Elements
 {
 	using QUASADEX.Attributes;
-	using QUASADEX.Commands.Interfaces;
 	using Common;
 
 	/// <summary>

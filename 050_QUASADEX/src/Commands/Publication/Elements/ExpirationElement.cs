@@ -1,6 +1,5 @@
 using System;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
 using Common;
 

@@ -4,7 +4,6 @@ using Common;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Session;
 using QUASADEX.Interfaces;
-using QUASADEX.Commands.Interfaces;
 
 namespace QUASADEX.Commands.Publication.Elements
 	{

@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Serialization;
 using Common;
 using QUASADEX.Language.Syntax;

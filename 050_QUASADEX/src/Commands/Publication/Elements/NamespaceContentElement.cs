@@ -1,6 +1,5 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Content.Specifiers;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Language.Syntax;
 using Common;
 

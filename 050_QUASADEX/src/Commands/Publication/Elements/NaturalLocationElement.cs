@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using QUASADEX.Attributes;
 using QUASADEX.Serialization;
 using Common;
-using QUASADEX.Commands.Interfaces;
 
 namespace QUASADEX.Commands.Publication.Elements
 	{

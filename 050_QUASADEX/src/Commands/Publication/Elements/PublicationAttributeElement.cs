@@ -1,6 +1,5 @@
 using Common;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 
 namespace QUASADEX.Commands.Publication.Elements
 {

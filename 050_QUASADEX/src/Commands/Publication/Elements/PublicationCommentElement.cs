@@ -1,5 +1,4 @@
 using Common;
-using Meta = QUASADEX.Meta;
 using QUASADEX.Commands.Publication.Abstract;
 using QUASADEX.Attributes;
 

@@ -1,5 +1,4 @@
 using Common;
-using Meta = QUASADEX.Meta;
 
 namespace QUASADEX.Commands.Publication.Elements
 {

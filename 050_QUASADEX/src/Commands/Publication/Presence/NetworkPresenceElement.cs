@@ -1,6 +1,5 @@
 using System.Reflection.Emit;
 using QUASADEX.Commands.Content.Specifiers;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.ContentTypes.Text;
 using QUASADEX.Language.Syntax;

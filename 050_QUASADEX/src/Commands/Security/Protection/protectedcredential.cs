@@ -6,7 +6,7 @@ namespace QUASADEX.Commands.Security.Protection
 	[SyntaxSpecification(@"
         NamespacePathSpecifier . Location = $ .
     ")]
-	public class ProtectedFileValue : Language.Abstract.IProtectedValue
+	public class ProtectedFileValue : QUASADEX.Language.Abstract.IProtectedValue
 	{
 		public object Location;
 	}
@@ -22,7 +22,7 @@ namespace QUASADEX.Commands.Security.Protection
             general-string . Source = $ .
         }
     ")]
-	public class ProtectedStringValue : Language.Abstract.IProtectedValue
+	public class ProtectedStringValue : QUASADEX.Language.Abstract.IProtectedValue
 	{
 		public object Source;
 	}

@@ -105,7 +105,7 @@ namespace QUASADEX.Commands.Storage.Results
     // The original locator used to open the volume.
 
     [Attributes.HtmlHiddenCell]
-    public Locators.StorageLocator Locator;
+    public StorageLocator Locator;
 
     // The identity associated with the volume, if any.
 

@@ -74,6 +74,6 @@ namespace QUASADEX.Commands.Storage.Volumes
 		/// Tag 4 carries the stream that holds the bytes of this range.
 		/// </summary>
 		[Attributes.SerializationSyntax( 4 )]
-		public Locators.StreamLocator Locator;
+		public StreamLocator Locator;
   }
 }

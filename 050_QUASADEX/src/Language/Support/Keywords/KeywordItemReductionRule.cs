@@ -1,6 +1,6 @@
 namespace QUASADEX.Language.Support.Keywords
 {
-    using Commands.Catalog;
+    using QUASADEX.Commands.Catalog;
     using Common;
     using Common.ParserFramework;
     using Common.Tokens;

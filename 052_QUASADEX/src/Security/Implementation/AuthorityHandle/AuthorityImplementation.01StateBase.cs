@@ -5,7 +5,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using Common;
     using QUASADEX.Exceptions;
     using QUASADEX.Interfaces;
-    using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
     using QUASADEX.Handles;

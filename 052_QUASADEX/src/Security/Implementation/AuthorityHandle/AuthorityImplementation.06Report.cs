@@ -10,7 +10,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Extensions;
     using QUASADEX.Interfaces;
     using QUASADEX.Interfaces.Converter;
-    using QUASADEX.Interfaces.Network;
     using Common;
     using QUASADEX.StereoTypes.Trust;
 

@@ -4,7 +4,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using System.Collections.Generic;
     using QUASADEX.Exceptions;
     using QUASADEX.Interfaces;
-    using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
     using Security.Implementation;

@@ -5,7 +5,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Exceptions;
     using QUASADEX.Interfaces;
     using QUASADEX.Interfaces.Converter;
-    using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
     using QUASADEX.Handles;

@@ -1,4 +1,4 @@
-namespace QUASADEX.Commands.Interfaces
+namespace QUASADEX.Commands
 {
     /// <summary>
     /// An element of a package publication.

@@ -1,0 +1,11 @@
+namespace QUASADEX.Commands {
+    using QUASADEX.Attributes;
+
+    /// <summary>
+    /// Carries a command to the session that runs it.
+    /// </summary>
+    public class CommandRequest : CommandMessage {
+        [SerializationSyntax(16)]
+        public object Command;
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Cube.Results
+{
+    /// <summary>
+    /// Summary of one medium of a cube.
+    /// </summary>
+    public class CubeMediaSummaryItem
+    {
+    }
+}

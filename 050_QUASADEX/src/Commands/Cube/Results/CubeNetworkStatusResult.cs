@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Cube.Results
+{
+    /// <summary>
+    /// Status of the cube network.
+    /// </summary>
+    public class CubeNetworkStatusResult
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Cube.Results
+{
+    /// <summary>
+    /// Status of the key set of a cube node.
+    /// </summary>
+    public class CubeNodeKeySetStatusResult
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Cube.Results
+{
+    /// <summary>
+    /// Summary of the routes of a cube node.
+    /// </summary>
+    public class CubeNodeRouteSummary
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Cube.Results
+{
+    /// <summary>
+    /// Summary of the routing table.
+    /// </summary>
+    public class CubeRoutingSummaryResult
+    {
+    }
+}

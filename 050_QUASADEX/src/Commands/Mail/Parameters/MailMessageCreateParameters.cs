@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Mail.Parameters
+{
+    /// <summary>
+    /// Parameters of creating a mail message.
+    /// </summary>
+    public class MailMessageCreateParameters
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace QUASADEX.Commands.Workspace
+{
+    /// <summary>
+    /// How the workspace presents an action.
+    /// </summary>
+    public enum ActionCommandPresentation
+    {
+        Default,
+        EnablePage,
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// Routes mail messages to their recipients.
+    /// </summary>
+    public interface IMailRouter
+    {
+    }
+}

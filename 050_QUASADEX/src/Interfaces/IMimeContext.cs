@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// A MIME message parsed from a stream.
+    /// </summary>
+    public interface IMimeContext
+    {
+    }
+}
