@@ -5,6 +5,7 @@ using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Catalog.Results;
 using System;
 using System.Linq;
+using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Publication.Elements;
 using Common.Constant;

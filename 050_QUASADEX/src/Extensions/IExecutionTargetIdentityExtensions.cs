@@ -31,7 +31,6 @@ using QUASADEX.Commands.Platform.Conditions;
 using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage;
 using QUASADEX.Commands.Namespace.Results;
-using Commands.ECIC;
 using static QUASADEX.Extensions.IExecutionTargetExecuteExtensions;
 using Common.Console;
 using QUASADEX.Commands.Mail;

@@ -9,12 +9,10 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using Common.Console;
-using static Settings.Environment;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;
 using QUASADEX.Commands.Platform.Conditions;
 using QUASADEX.Commands.Catalog;
-using Settings;
 
 #endregion
 

@@ -10,12 +10,10 @@ using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using Common;
 using Common.Console;
-using static Settings.Environment;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;
 using QUASADEX.Commands.Platform.Conditions;
 using QUASADEX.Commands.Catalog;
-using Settings;
 using QUASADEX.Commands.Routing;
 
 #endregion

@@ -13,7 +13,6 @@ using cfstrust=QUASADEX.Trust;
 using System.Collections.Concurrent;
 using QUASADEX.Commands.Identifiers;
 using Common.Console;
-using static Settings.Environment;
 using QUASADEX.Commands.Platform;
 
 #endregion

@@ -17,7 +17,6 @@ using QUASADEX.Security.Implementation.SecurityHandle;
 using QUASADEX.Serialization;
 using SecurityHandle00Abstract = QUASADEX.Security.Implementation.SecurityHandle.SecurityHandle00Abstract;
 using Common;
-using CR.Extensions;
 using Cube.Discovery;
 using Cube.Exceptions;
 using Cube.Format.CubeReader.Serialization.Extensions;

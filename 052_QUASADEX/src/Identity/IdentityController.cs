@@ -1,4 +1,3 @@
-using Collections;
 using Common;
 using Common.FileSystem;
 using QUASADEX.Commands;

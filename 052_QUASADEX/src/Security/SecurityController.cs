@@ -27,7 +27,6 @@ using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Evidences;
-using ECI;
 using Security.Algebra;
 using QUASADEX.Security.Abstract;
 using QUASADEX.Security.Permissions;

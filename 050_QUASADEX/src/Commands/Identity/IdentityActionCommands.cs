@@ -5,6 +5,7 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Commands.Platform.Specifiers;
    using QUASADEX.Commands.Publication;
    using QUASADEX.Interfaces;
+   using QUASADEX.Language.Abstract;
    using QUASADEX.StereoTypes.Information;
    using Security;
    using System;

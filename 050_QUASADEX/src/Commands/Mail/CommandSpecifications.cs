@@ -182,7 +182,7 @@ namespace QUASADEX.Commands.Mail
 		/// Called only by derived grammars through "AddRouting($)", and excluded from generation by
 		/// the attribute.
 		/// </summary>
-		[GeneratorIgnore]
+		[Common.GeneratorIgnore]
 		protected void AddRouting( object argument )
 		{
 			this.RoutingInformation.Add(argument);

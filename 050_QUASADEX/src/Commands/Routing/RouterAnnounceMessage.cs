@@ -13,7 +13,7 @@ namespace QUASADEX.Commands.Routing
         /// Initialized here so callers can add endpoints without a null check; an empty list means
         /// no endpoints.
         /// </summary>
-        public List<Endpoints.NetworkEndPointDescriptor> Endpoints = new List<Endpoints.NetworkEndPointDescriptor>();
+        public List<NetworkEndPointDescriptor> Endpoints = new List<NetworkEndPointDescriptor>();
 
         #endregion Public Fields
 

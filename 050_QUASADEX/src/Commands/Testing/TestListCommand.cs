@@ -6,7 +6,6 @@ using QUASADEX.Commands.Testing.Parameters;
 using QUASADEX.Commands.Testing.Abstract;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes.Testing;
-using Dorleria;
 
 namespace QUASADEX.Commands.Testing
 	{

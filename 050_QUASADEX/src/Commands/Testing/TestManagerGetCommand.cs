@@ -5,7 +5,6 @@ using QUASADEX.Commands.Testing.Abstract;
 using QUASADEX.Interfaces;
 using Common;
 using Cf = QUASADEX;
-using Dorleria;
 
 namespace QUASADEX.Commands.Testing
 	{

@@ -12,9 +12,7 @@ using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes.Trust;
 using Common;
-using Dorleria;
 using QUASADEX;
-using Change;
 
 namespace QUASADEX.Commands.Trust
 	{

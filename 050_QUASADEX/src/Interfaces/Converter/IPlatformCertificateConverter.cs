@@ -1,6 +1,5 @@
 using System;
 
-using Versioning;
 
 using Security;
 using Security.Protection;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Cryptography;
 
 using QUASADEX.Commands.Security;
 using QUASADEX.Trust;

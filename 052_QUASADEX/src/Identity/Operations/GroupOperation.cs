@@ -4,7 +4,6 @@ using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
 using QUASADEX.Extensions;
-using Authentication;
 using QUASADEX.Security;
 using Security;
 using QUASADEX.Commands;

@@ -1,6 +1,7 @@
 using System.Linq;
 
 using QUASADEX.Catalog;
+using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Extensions;

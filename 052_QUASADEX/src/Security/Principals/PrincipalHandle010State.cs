@@ -7,9 +7,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 
-using dorleria.changesets;
-using dorleria.formats;
-using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;

@@ -4,8 +4,6 @@
 using System;
 using System.Linq;
 
-using dorleria.changesets;
-using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;

@@ -5,8 +5,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 
-using dorleria.changesets;
-using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using QUASADEX.Interfaces;
 using Common;
-using Dorleria;
 
 namespace QUASADEX.Commands.Task.Results
 	{

@@ -8,7 +8,6 @@ using QUASADEX.Commands.Task.Parameters;
 using QUASADEX.Commands.Testing.Parameters;
 using QUASADEX.Interfaces;
 using Common;
-using Dorleria;
 using local = QUASADEX.Commands.Testing;
 
 namespace QUASADEX.Commands.Testing.Abstract

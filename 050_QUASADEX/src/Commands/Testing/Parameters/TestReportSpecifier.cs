@@ -2,7 +2,6 @@ using Cf = QUASADEX;
 using QUASADEX.Commands.Testing.Results;
 using QUASADEX.Commands.Testing.Abstract;
 using Common;
-using Dorleria;
 
 namespace QUASADEX.Commands.Testing.Parameters
 	{

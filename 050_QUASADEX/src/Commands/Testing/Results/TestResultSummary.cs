@@ -3,7 +3,6 @@ using QUASADEX.Commands.Testing.Results;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes.Testing;
 using Common;
-using Dorleria;
 using Cf = QUASADEX;
 using Model = QUASADEX.Commands;
 using Kf = QUASADEX.Commands.Testing;

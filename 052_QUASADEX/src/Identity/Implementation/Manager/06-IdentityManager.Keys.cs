@@ -18,7 +18,6 @@ using QUASADEX.Trust;
 using Communication.Interfaces;
 using Communication.Sessions;
 using Common;
-using Observe;
 using Security;
 using Security.Principals.Statements;
 

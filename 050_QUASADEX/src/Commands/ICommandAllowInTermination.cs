@@ -1,4 +1,4 @@
-namespace QUASADEX.Interfaces
+namespace QUASADEX.Commands
 {
     /// <summary>
     /// A command that may still run while its execution target terminates.

@@ -1,4 +1,4 @@
-namespace QUASADEX.Commands.Storage
+namespace QUASADEX.Commands
 {
     /// <summary>
     /// Locates a namespace.

@@ -1,4 +1,4 @@
-namespace QUASADEX.Commands.Mail.Parameters
+namespace QUASADEX.Commands.Mail
 {
     /// <summary>
     /// Parameters of creating a mail message.

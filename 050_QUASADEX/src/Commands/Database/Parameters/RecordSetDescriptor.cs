@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Database.Parameters
+{
+    /// <summary>
+    /// Describes a record set.
+    /// </summary>
+    public class RecordSetDescriptor
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// Status a console reports.
+    /// </summary>
+    public enum ConsoleReportCode
+    {
+    }
+}

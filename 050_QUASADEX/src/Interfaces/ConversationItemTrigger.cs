@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// What triggers a report of a conversation item.
+    /// </summary>
+    public enum ConversationItemTrigger
+    {
+    }
+}

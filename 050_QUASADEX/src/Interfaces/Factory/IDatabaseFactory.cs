@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces.Factory
+{
+    /// <summary>
+    /// Creates databases.
+    /// </summary>
+    public interface IDatabaseFactory
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces
+{
+    /// <summary>
+    /// An operation that runs in an execution context.
+    /// </summary>
+    public interface IExecutionContextOperation
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.StereoTypes
+{
+    /// <summary>
+    /// An object that holds trust collections.
+    /// </summary>
+    public interface ITrustContainer
+    {
+    }
+}
