@@ -3,7 +3,6 @@
 using System;
 using Common;
 using QUASADEX.Interfaces;
-using QUASADEX.Reporting;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Session;
 using QUASADEX.Commands.Storage;
@@ -14,6 +13,7 @@ using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage.Results;
 using static Settings.Environment;
+using Common.Console;
 
 #endregion
 

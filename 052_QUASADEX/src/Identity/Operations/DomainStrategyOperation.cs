@@ -4,13 +4,10 @@ using System.Linq;
 using Common;
 using QUASADEX;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Executables;
 using QUASADEX.Commands.Security;
 using QUASADEX.Exceptions;
-using QUASADEX.ExpressionEngine;
 using QUASADEX.Identity.Strategies;
 using QUASADEX.Interfaces;
-using QUASADEX.Validation;
 using QUASADEX.Operations;
 using QUASADEX.Trust;
 

@@ -8,8 +8,6 @@ using Common;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Context;
-using QUASADEX.Commands.Identifier;
 
 namespace QUASADEX.Security.Authentication
 {

@@ -1,5 +1,4 @@
 using QUASADEX.Commands;
-using QUASADEX.Commands.Configuration.TypeSet;
 using QUASADEX.Security.Configuration;
 using QUASADEX.Serialization;
 

@@ -4,8 +4,6 @@
 using System;
 using System.Linq;
 
-using dorleria.changesets;
-using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;
@@ -13,8 +11,6 @@ using Common.ErrorHandling;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Converter;
-using QUASADEX.Engine.Creators;
-using QUASADEX.Processors.Common;
 using QUASADEX.Trust;
 
 using Cube;

@@ -5,8 +5,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 
-using dorleria.changesets;
-using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;
@@ -14,9 +12,7 @@ using Common.ErrorHandling;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Converter;
-using QUASADEX.Engine.Creators;
 using QUASADEX.Interfaces;
-using QUASADEX.Processors.Common;
 using QUASADEX.Trust;
 
 using Cube;

@@ -1,5 +1,4 @@
 using Common.Logging;
-using QUASADEX.History;
 using QUASADEX.Interfaces;
 using Common;
 using QUASADEX.Commands;

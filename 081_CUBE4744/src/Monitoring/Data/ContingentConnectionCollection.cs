@@ -7,7 +7,6 @@ using BRIVOTEC.Consensus.Operations;
 using System.Collections.Generic;
 using BRIVOTEC.Consensus.Client.Operations;
 using BRIVOTEC.Network.Messaging;
-using QUASADEX.Data.Converter;
 using QUASADEX.Database;
 using QUASADEX.Commands;
 

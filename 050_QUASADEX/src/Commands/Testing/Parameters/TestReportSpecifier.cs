@@ -1,9 +1,7 @@
 using Cf = QUASADEX;
 using QUASADEX.Commands.Testing.Results;
 using QUASADEX.Commands.Testing.Abstract;
-using QUASADEX.StereoTypes.Storage;
 using Common;
-using Dorleria;
 
 namespace QUASADEX.Commands.Testing.Parameters
 	{

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using QUASADEX.Exceptions;
-using QUASADEX.Identity.Domain.Implementation.ExecutionContext;
 using QUASADEX.Identity.Domain.Implementation.HandleObject;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Identity;
-using QUASADEX.Interfaces.Session;
-using QUASADEX.Metadata;
 
 namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 {
