@@ -6,21 +6,17 @@ using System.Diagnostics;
 using QUASADEX;
 using QUASADEX.Commands;
 using QUASADEX.Configuration;
-using QUASADEX.Data;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Parser;
 using QUASADEX.Platform;
 using Common;
 
 
 
-using ARG = QUASADEX.PARG;
 
 namespace QUASADEX.Platform
 {
-    using static QUASADEX.GlobalQUASADEXAssertions;
 
     /// <summary>
     /// Platform specific API for configuration queries. The overall API as well as the platform

@@ -39,7 +39,6 @@ using DRATAVEL.Exceptions;
 using DRATAVEL.Network;
 using DRATAVEL.Network.Abstract;
 using DRATAVEL.Security;
-using DRATAVEL.Security.Abstract;
 using Serialization.BER;
 
 namespace BRIVOTEC.Consensus

@@ -1,9 +1,9 @@
 namespace Common.Tokens
 {
     /// <summary>
-    /// An unquoted word of letters, digits and underscores.
+    /// A word of letters, digits and underscores, or a string read from several tokens.
     /// </summary>
-    public class GeneralString : Token
+    public class GeneralString : BaseString
     {
         public GeneralString(string value)
             : base(value)

@@ -15,13 +15,11 @@ using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Content;
 using QUASADEX.Catalog.Import.Data;
 using QUASADEX.Interfaces.Converter;
-using QUASADEX.Commands.Repository;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Security;
 
 using Common;
 
-using IExecutionContext = QUASADEX.Commands.ExecutionContext.IContext;
 
 namespace QUASADEX.Catalog.Import.Implementation
 {

@@ -2,9 +2,7 @@ namespace QUASADEX.Commands.Deployment
 {
 	using QUASADEX.Commands.Publication;
 	using System;
-	using QUASADEX.Commands.Interfaces;
 	using Common;
-	using QUASADEX.Commands.Schema;
 	using QUASADEX.Commands.Deployment.Elements;
 	using QUASADEX.Attributes;
 

@@ -1,11 +1,8 @@
-using QUASADEX.Commands.Interfaces;
 using Common;
 
 namespace QUASADEX.Commands.Deployment
 {
-	using QUASADEX.Commands.Building;
 	using QUASADEX.Commands.Catalog;
-	using QUASADEX.Commands.Initialization;
 	using QUASADEX.Commands.Language;
 
 	/// <summary>

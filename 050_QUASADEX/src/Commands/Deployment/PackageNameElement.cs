@@ -1,5 +1,3 @@
-using QUASADEX.Commands.Interfaces;
-using QUASADEX.Common;
 
 namespace QUASADEX.Commands.Deployment
 {

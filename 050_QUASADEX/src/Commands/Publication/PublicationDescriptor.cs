@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Session;
 using QUASADEX.Interfaces;
-using QUASADEX.Serialization.Syntax;
 using Common;
 
 namespace QUASADEX.Commands.Publication

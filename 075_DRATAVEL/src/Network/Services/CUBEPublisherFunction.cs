@@ -3,11 +3,9 @@ using System.Threading.Tasks;
 
 using Common;
 using Common.Logging;
-using Common.Forced;
 
 using DRATAVEL.Serialization;
 using DRATAVEL.Network.Abstract;
-using DRATAVEL.Network.Dispatcher;
 using DRATAVEL.Publisher;
 using DRATAVEL.Data;
 

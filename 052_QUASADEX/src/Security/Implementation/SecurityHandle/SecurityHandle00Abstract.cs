@@ -4,16 +4,12 @@ using QUASADEX.Commands.Security.Results;
 using QUASADEX.Configuration;
 using QUASADEX.Diagnostics;
 using QUASADEX.Extensions;
-using QUASADEX.Handle;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
-using QUASADEX.Services.Client;
-using QUASADEX.StreamHandle;
 using Security.Handles.Stream;
 using Security.Interfaces;
 using Security.Protection;
 using Common;
-using Common.Environment;
 
 namespace QUASADEX.Security.Implementation.SecurityHandle
 {
