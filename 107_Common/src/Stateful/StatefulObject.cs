@@ -143,18 +143,18 @@ namespace Common.Stateful
                 SubmitLog(Log.CreateDebug().WithHeader("[{0,-30}] {1}", this, f).WithData(data));
         }
 
-        protected void Trace(bool t, LogSeverity severity, string f, params object[] data)
+        protected void Trace(bool onlylogit, LogSeverity severity, string f, params object[] data)
         {
-            if (t)
+            if (onlylogit)
                 SubmitLog(Log.Create(severity).WithHeader("[{0,-30}] {1}", this, f).WithData(data));
         }
 
         protected void Trace(string message, params object[] data) => Trace(Verbose, message, data);
 
-        protected void Warning(bool displaystate, string message, params object[] data)
+        protected void Warning(bool displaystate, string f, params object[] data)
         {
             if (displaystate)
-                SubmitLog(Log.CreateWarning().WithHeader("[{0,-30}] {1}", this, message).WithData(data));
+                SubmitLog(Log.CreateWarning().WithHeader("[{0,-30}] {1}", this, f).WithData(data));
         }
 
         protected void Warning(string message, params object[] data) => Warning(true, message, data);

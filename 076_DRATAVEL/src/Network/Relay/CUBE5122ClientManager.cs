@@ -67,7 +67,7 @@ namespace DRATAVEL.Network.Relay
 			}
 			catch (Exception ex)
 			{
-				Warning(condition: true, "W5170-10: @ProcessConnect: error: " + ex.Message, ex);
+				Warning(true, "W5170-10: @ProcessConnect: error: " + ex.Message, ex);
 				error = ex;
 			}
 			e.Complete(error);
