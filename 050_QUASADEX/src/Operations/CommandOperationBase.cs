@@ -3,11 +3,9 @@ using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
-using QUASADEX.Parser;
 using Common;
 using System;
 
-using ARGS = Common.ArgumentsNameAttribute;
 
 namespace QUASADEX.Operations
 {

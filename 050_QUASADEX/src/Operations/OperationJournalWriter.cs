@@ -19,19 +19,12 @@ using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Converter;
 using QUASADEX.Extensions;
 using QUASADEX.Commands;
-using QUASADEX.Parser;
-using QUASADEX.Protocol;
 using QUASADEX.Trust;
-using QUASADEX.Commands.Admin;
 using QUASADEX.Commands.Catalog;
-using QUASADEX.Data;
 
 using Cube;
 using Cube.Interface;
 
-using static QUASADEX.CF_CFGX;
-using static QUASADEX.GlobalQUASADEXAssertions;
-using ARG           = QUASADEX.PARG;
 
 using Cube.Trust;
 using Common.Logging;

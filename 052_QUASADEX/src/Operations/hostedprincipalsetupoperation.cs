@@ -5,9 +5,7 @@ using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Interfaces.Facility.Controller;
 using QUASADEX.Identity;
-using QUASADEX.Cube;
 using QUASADEX.Security;
 
 using Common;
@@ -107,7 +105,7 @@ namespace QUASADEX.Operations
 			catch (Exception e)
 			{
 				visible = true;
-				footer = footer.WithSeverity(LogSeverity.ERROR)
+				footer = footer.WithSeverity(LogSeverity.Error)
 					.WithHeader("E2211-04: hosted principal setup failed [" + e.GetType().Name + "]:")
 					.WithExceptionData(e);
 				// Every failure, argument errors included, is rethrown wrapped in an

@@ -722,7 +722,7 @@ namespace DRATAVEL.SQL
             // Aggregation sees the inquiry result, so the changes sent depend on which policies
             // the item already holds.
             RetentionParameters[] retentionchanges = RetentionAggregator.Aggregate(inquiry, initialchanges, Ticket, actioncode).ToArray();
-            Trace(ShowRetention, LogSeverity.M1, "M4364-12: CUBE retention " + itemkey.To20String() + " action " + actioncode + " apply " + retentionchanges.Count() + " change(s):", inquiry.ToDebugString(), initialchanges.ToDebugString(), retentionchanges.ToDebugString());
+            Trace(ShowRetention, LogSeverity.Debug, "M4364-12: CUBE retention " + itemkey.To20String() + " action " + actioncode + " apply " + retentionchanges.Count() + " change(s):", inquiry.ToDebugString(), initialchanges.ToDebugString(), retentionchanges.ToDebugString());
 
             foreach (var change in retentionchanges)
             {
@@ -834,9 +834,9 @@ namespace DRATAVEL.SQL
             db.AddParameter("SignerUserName", signer?.UserName);
             db.AddParameter("SignerKeyIdentifier", signer?.KeyIdentifier);
             // SignatureTime is sent only when the signature carries one.
-            if (p.Signature?.SignatureTime != null)
+            if (p.Signature != null && p.Signature.SignatureTime != default)
             {
-                db.AddDateTimeParameter("SignatureTime", p.Signature.SignatureTime.Value);
+                db.AddDateTimeParameter("SignatureTime", p.Signature.SignatureTime);
             }
             db.AddParameter("SignatureData", p.Signature?.VerifyData);
             db.AddDateTimeParameter("Expires", p.Expires);

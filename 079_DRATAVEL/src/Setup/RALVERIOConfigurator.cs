@@ -2,7 +2,6 @@ using DRATAVEL.Setup.Data;
 using DRATAVEL.Setup.Abstract;
 using DRATAVEL.Setup.Actions;
 using Common;
-using Common.Shell;
 using Common.Stateful;
 using System;
 using System.Collections.Generic;
@@ -256,7 +255,7 @@ namespace DRATAVEL.Setup
                next=new Assessment();
                break;
              case "2":
-               cc.ConsoleHelper.PrintBox("To abort parameter input, press CTRL-C.","Configuration Editing",LogSeverity.Hint);
+               cc.ConsoleHelper.PrintBox("To abort parameter input, press CTRL-C.","Configuration Editing",LogSeverity.Notice);
                next=new HostName();
                break;
              case "3":

@@ -7,9 +7,10 @@ using Common.Tokens;
 namespace Common.Tokenization
 {
     /// <summary>
-    /// Rules that read one token at a position of a text: whitespace, /* comments */, quoted
-    /// strings, words (joined by dashes or dots into one token when written without spaces) and
-    /// single characters. A derived collection changes what a syntax class reads.
+    /// Rules that read one token at a position of a text: whitespace, comments (/* */ and -- to
+    /// the end of the line), quoted strings, URLs, $variables, words (joined by dashes, dots,
+    /// slashes or @ into one token when written without spaces) and single characters. A derived
+    /// collection changes what a syntax class reads.
     /// </summary>
     public class TokenizerRuleCollection
     {
@@ -36,6 +37,7 @@ namespace Common.Tokenization
             { '$', () => new Dollar() },
             { '@', () => new AtSign() },
             { '*', () => new Asterisk() },
+            { '#', () => new Sharp() },
         };
 
         /// <summary>
@@ -56,6 +58,13 @@ namespace Common.Tokenization
                 return new Whitespace(text.Substring(start, position - start));
             }
 
+            if (c == '-' && position + 1 < text.Length && text[position + 1] == '-')
+            {
+                int end = text.IndexOf('\n', position);
+                position = end < 0 ? text.Length : end;
+                return new Comment(text.Substring(start, position - start));
+            }
+
             if (c == '/' && position + 1 < text.Length && text[position + 1] == '*')
             {
                 int end = text.IndexOf("*/", position + 2, StringComparison.Ordinal);
@@ -73,6 +82,12 @@ namespace Common.Tokenization
                 return ReadWords(text, ref position);
             }
 
+            if (c == '$' && position + 1 < text.Length && (char.IsLetter(text[position + 1]) || text[position + 1] == '_'))
+            {
+                position++;
+                return new Variable("$" + ReadWord(text, ref position).Value);
+            }
+
             position++;
             Func<Token> create;
             return _characters.TryGetValue(c, out create) ? create() : new Character(c.ToString());
@@ -84,30 +99,78 @@ namespace Common.Tokenization
         }
 
         /// <summary>
-        /// A word, or words joined by one kind of separator, dash or dot, with a word after each.
+        /// A word, or words joined by one kind of separator (dash, dot or slash) with a word after
+        /// each; words with dots around one @ make an e-mail address.
         /// </summary>
         private Token ReadWords(string text, ref int position)
         {
             var elements = new List<Token> { ReadWord(text, ref position) };
             char joiner = '\0';
+            bool email = false;
 
-            while (position + 1 < text.Length
-                && (text[position] == '-' || text[position] == '.')
-                && (joiner == '\0' || text[position] == joiner)
-                && IsWordCharacter(text[position + 1]))
+            if (elements[0] is Identifier && string.CompareOrdinal(text, position, "://", 0, 3) == 0)
             {
-                joiner = text[position];
-                elements.Add(joiner == '-' ? (Token)new DashSeparator() : new DotSeparator());
+                return ReadUrl(elements[0], text, ref position);
+            }
+
+            while (position + 1 < text.Length && IsWordCharacter(text[position + 1]))
+            {
+                char c = text[position];
+
+                if (c == '@' && !email && joiner != '-' && joiner != '/')
+                {
+                    email = true;
+                }
+                else if ((c == '-' || c == '.' || c == '/') && (joiner == '\0' || c == joiner) && !(email && c != '.'))
+                {
+                    joiner = c;
+                }
+                else
+                {
+                    break;
+                }
+
                 position++;
+                elements.Add(_characters[c]());
                 elements.Add(ReadWord(text, ref position));
             }
 
-            if (elements.Count == 1)
+            if (email)
             {
-                return elements[0];
+                return new EmailAddress(elements);
             }
 
-            return joiner == '-' ? (Token)new DashedString(elements) : new DottedString(elements);
+            switch (elements.Count == 1 ? '\0' : joiner)
+            {
+                case '-':
+                    return new DashedString(elements);
+                case '.':
+                    return new DottedString(elements);
+                case '/':
+                    return new PathString(elements);
+                default:
+                    return elements[0];
+            }
+        }
+
+        /// <summary>
+        /// The rest of a URL after its scheme, up to a blank, a quote or an angle bracket.
+        /// </summary>
+        private Token ReadUrl(Token scheme, string text, ref int position)
+        {
+            int start = position + 3;
+
+            position = start;
+            while (position < text.Length && !char.IsWhiteSpace(text[position]) && "<>\"'".IndexOf(text[position]) < 0)
+            {
+                position++;
+            }
+
+            return new UrlString(new Token[]
+            {
+                scheme, new SimpleColonSeparator(), new PathSeparator(), new PathSeparator(),
+                new GeneralString(text.Substring(start, position - start))
+            });
         }
 
         private Token ReadWord(string text, ref int position)

@@ -5,8 +5,8 @@ namespace QUASADEX.Commands.Identity
    using QUASADEX.Commands.Platform.Specifiers;
    using QUASADEX.Commands.Publication;
    using QUASADEX.Interfaces;
+   using QUASADEX.Language.Abstract;
    using QUASADEX.StereoTypes.Information;
-   using Reflection;
    using Security;
    using System;
    using System.Collections.Generic;

@@ -1,12 +1,10 @@
 using QUASADEX.StereoTypes.Testing;
-using QUASADEX.ComponentModel;
 using QUASADEX.Commands.Testing.Parameters;
 using QUASADEX.Commands.Testing.Results;
 using QUASADEX.Commands.Testing.Abstract;
 using QUASADEX.Interfaces;
 using Common;
 using Cf = QUASADEX;
-using Dorleria;
 
 namespace QUASADEX.Commands.Testing
 	{

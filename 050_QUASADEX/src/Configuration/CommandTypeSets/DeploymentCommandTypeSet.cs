@@ -9,12 +9,10 @@ using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Deployment;
 using QUASADEX.Commands.Deployment.Conditions;
 using QUASADEX.Commands.Deployment.Elements;
-using QUASADEX.Commands.Interfaces;
 
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Deployment;
 using QUASADEX.StereoTypes.UserInterfaces;
-using QUASADEX.Commands.Deployment.Parameters;
 using QUASADEX.Commands.Deployment.Results;
 
 namespace QUASADEX.Configuration.CommandTypeSets

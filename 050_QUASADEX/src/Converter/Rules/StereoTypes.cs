@@ -1,6 +1,5 @@
 using QUASADEX.Attributes;
 using QUASADEX.Interfaces;
-using QUASADEX.ExecutionContext;
 using System;
 using System.Collections.Generic;
 using IO= System.IO;
@@ -11,11 +10,10 @@ using QUASADEX.Extensions;
 using static QUASADEX.StereoTypes.Notifications;
 using NetworkProxyFolder = QUASADEX.StereoTypes.IdentifierTypes.BuildProxyFolder;
 using QUASADEX.References;
-using static Common.Extensions;
 using QUASADEX.Syntax;
+using static Common.Extensions;
 using static QUASADEX.BackwardCompatibility;
 using QUASADEX.Converter.Rules;
-using QUASADEX.Inferences;
 
 
 

@@ -5,26 +5,18 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 
-using dorleria.changesets;
-using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;
-using Common.Extensions;
-using Common.Statements;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Converter;
-using QUASADEX.Engine.Creators;
 using QUASADEX.Interfaces;
-using QUASADEX.Processors.Common;
 using QUASADEX.Trust;
 
 using Cube;
 
-using static Common.Environment;
-using static Common.Statements.SubstatementBase;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
 
 namespace QUASADEX.Security.Principals

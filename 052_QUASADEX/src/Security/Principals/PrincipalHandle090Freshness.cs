@@ -1,4 +1,3 @@
-using Common.Extensions;
 using Common.Logging;
 using QUASADEX.Catalog.Operations;
 using QUASADEX.Commands.Presentation;
@@ -8,7 +7,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
-using QUASADEX.Utilities;
 using Common;
 using Zentity.Platform;
 using System;

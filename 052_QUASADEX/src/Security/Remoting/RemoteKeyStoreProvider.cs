@@ -7,7 +7,6 @@ namespace QUASADEX.Security.Remoting
     using QUASADEX.ContentTypes.Security;
     using QUASADEX.Exceptions;
     using QUASADEX.Extensions;
-    using QUASADEX.Types;
     using Common;
     using Communication.Session;
     using global::Security;
@@ -231,7 +230,7 @@ namespace QUASADEX.Security.Remoting
             // retry.
             Log
                 .CreateDebug()
-                .WithSeverity(LogSeverity.Alert)
+                .WithSeverity(LogSeverity.Highlight)
                 .WithHeader("R2957-05: RKS should retry error [" + ex.GetType().Name + "]:")
                 .WithData(ex)
                 .Submit();

@@ -1,5 +1,3 @@
-using QUASADEX.Commands.Initialization.Conditions;
-using QUASADEX.Commands.Interfaces;
 using Common;
 
 namespace QUASADEX.Commands.Deployment.Elements

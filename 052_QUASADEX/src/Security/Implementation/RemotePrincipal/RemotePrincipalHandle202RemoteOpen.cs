@@ -17,13 +17,11 @@ using QUASADEX.Security.Abstract;
 using QUASADEX.Extensions;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
-using QUASADEX.Function;
 using QUASADEX.RuntimeTypes;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
-using QUASADEX.Commands.Security.Arguments;
 using QUASADEX.Security.Principals;
 using QUASADEX.Security.Remoting;
 
@@ -156,7 +154,7 @@ namespace QUASADEX.Security.Implementation.RemotePrincipal
                     tw.WriteLine("RemoteHandle: " + _remotehandle.Owner + " " + _remotehandle.Handle);
                     tw.WriteLine("Connector:    [" + Connector + "]");
 
-                    Log.CreateInformation().WithSeverity(LogSeverity.Diagnostics).WithEventCode(this, nameof(Initialize)).WithHeader("M3085-09: RPM client " + HostedPrincipal.Name.Quote() + " established:")
+                    Log.CreateInformation().WithSeverity(LogSeverity.Debug).WithEventCode(this, nameof(Initialize)).WithHeader("M3085-09: RPM client " + HostedPrincipal.Name.Quote() + " established:")
                         .WithData(tw.Text)
                         .Submit();
                 }
