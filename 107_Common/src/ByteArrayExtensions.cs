@@ -29,6 +29,12 @@ namespace Common
                 return sha.ComputeHash(data);
         }
 
+        public static byte[] ToSHA1(this byte[] data)
+        {
+            using (var sha = SHA1.Create())
+                return sha.ComputeHash(data);
+        }
+
         /// <summary>
         /// A copy of count bytes from offset on.
         /// </summary>

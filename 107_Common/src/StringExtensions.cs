@@ -83,6 +83,11 @@ namespace Common
         public static string ToPath(this IEnumerable<string> segments) => string.Join("/", segments ?? Enumerable.Empty<string>());
 
         /// <summary>
+        /// The segments of a slash separated path, as <see cref="PathBuilder.Parse"/> gives them.
+        /// </summary>
+        public static string[] SplitPath(this string path) => PathBuilder.Parse(path).ToArray();
+
+        /// <summary>
         /// Joins path segments to a path from the root, as in /a/b/c.
         /// </summary>
         public static string ToRootedPath(this IEnumerable<string> segments) => "/" + segments.ToPath();
