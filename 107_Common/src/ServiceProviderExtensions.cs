@@ -8,16 +8,20 @@ namespace Common
     public static class ServiceProviderExtensions
     {
         /// <summary>
+        /// The service of type T, or the default when the provider has none.
+        /// </summary>
+        public static T GetService<T>(this IServiceProvider sp) => sp.TryGetService<T>();
+
+        /// <summary>
         /// The service of type T; throws when the provider has none.
         /// </summary>
-        public static T GetService<T>(this IServiceProvider sp)
+        public static void GetService<T>(this IServiceProvider sp, out T service)
         {
-            if (!sp.TryGetService(out T service))
+            if (!sp.TryGetService(out service))
                 throw new InvalidOperationException("E2262-03: service [" + typeof(T).Name + "] is not provided by [" + sp + "].");
-            return service;
         }
 
-        public static void GetService<T>(this IServiceProvider sp, out T service) => service = sp.GetService<T>();
+        public static T TryGetService<T>(this IServiceProvider sp) => sp.TryGetService(out T service) ? service : default(T);
 
         public static bool TryGetService<T>(this IServiceProvider sp, out T service)
         {
