@@ -27,12 +27,12 @@ namespace Common
         }
 
         /// <summary>
-        /// A DNS host name: dot separated labels of letters, digits and inner dashes, each at most
-        /// 63 characters, 253 in all.
+        /// A qualified DNS host name: two or more dot separated labels of letters, digits and inner
+        /// dashes, each at most 63 characters, 253 in all. A single label such as localhost is none.
         /// </summary>
         public static bool ValidateHostName(this string name)
         {
-            if (string.IsNullOrEmpty(name) || name.Length > 253)
+            if (string.IsNullOrEmpty(name) || name.Length > 253 || !name.Contains("."))
                 return false;
             return name.Split('.').All(l => 0 < l.Length && l.Length <= 63 && l[0] != '-' && l[l.Length - 1] != '-'
                 && l.All(c => c < 128 && (char.IsLetterOrDigit(c) || c == '-')));
@@ -51,12 +51,9 @@ namespace Common
         }
 
         /// <summary>
-        /// A name qualified by its domain: an email name, or a host name of more than one label.
+        /// A name qualified by its domain: an email name or a host name.
         /// </summary>
-        public static bool IsQualifiedName(this string name)
-        {
-            return name.ValidateEmailName() || (name.ValidateHostName() && name.Contains("."));
-        }
+        public static bool IsQualifiedName(this string name) => name.ValidateEmailName() || name.ValidateHostName();
 
         /// <summary>
         /// A file name without directory part and without characters the file system refuses.
