@@ -31,13 +31,5 @@ namespace Common
             }
             return got ;
         }
-
-        /// <summary>
-        /// Joins the items' texts with the separator; a null item gives an empty text.
-        /// </summary>
-        public static string ToSeparatorList<T>(this IEnumerable<T> c, string separator = ", ")
-        {
-            return string.Join(separator, c);
-        }
     }
 }

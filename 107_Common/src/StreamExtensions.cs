@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 
@@ -39,6 +40,22 @@ namespace Common
         public static void WriteString(this Stream s, string text) => s.WriteVarBuffer(Encoding.UTF8.GetBytes(text));
 
         public static string ReadString(this Stream s) => Encoding.UTF8.GetString(s.ReadVarBuffer());
+
+        /// <summary>
+        /// Copies the next length bytes of the stream to the destination.
+        /// </summary>
+        /// <returns>False when the stream ended before.</returns>
+        public static bool CopySection(this Stream s, Stream destination, long length)
+        {
+            var buffer = new byte[(int)Math.Min(81920, Math.Max(1, length))];
+            for (int r; 0 < length; length -= r)
+            {
+                if ((r = s.Read(buffer, 0, (int)Math.Min(buffer.Length, length))) <= 0)
+                    return false;
+                destination.Write(buffer, 0, r);
+            }
+            return true;
+        }
 
         /// <summary>
         /// Reads exactly count bytes; throws at the end of the stream before that.

@@ -62,6 +62,11 @@ namespace Common
             return "[" + (text ?? string.Empty).Replace("]", "]]") + "]";
         }
 
+        /// <summary>
+        /// Joins the items' texts with the separator; a null item gives an empty text.
+        /// </summary>
+        public static string ToSeparatorList<T>(this IEnumerable<T> items, string separator = ", ") => string.Join(separator, items);
+
         public static byte[] ToUTF8(this string text) => Encoding.UTF8.GetBytes(text);
 
         /// <summary>
