@@ -98,6 +98,8 @@ namespace DRATAVEL.Configuration
             typeof(Data.RepositoryEndpointInfo),
             typeof(Data.AttachParameterCollection),
             typeof(Data.AttachResultCollection),
+            typeof(Data.NotificationControl),
+            typeof(Data.ErrorIndication),
             typeof(Data.ServerStatus),
             typeof(Replication.Data.AccessControlReplicationRecord),
             typeof(Replication.Data.AnchorReplicationRecord),
