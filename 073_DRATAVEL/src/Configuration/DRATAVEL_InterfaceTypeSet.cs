@@ -100,6 +100,7 @@ namespace DRATAVEL.Configuration
             typeof(Data.AttachResultCollection),
             typeof(Data.NotificationControl),
             typeof(Data.ErrorIndication),
+            typeof(Data.NotificationAdvise),
             typeof(Data.ServerStatus),
             typeof(Replication.Data.AccessControlReplicationRecord),
             typeof(Replication.Data.AnchorReplicationRecord),
