@@ -4,15 +4,20 @@ using System.Linq;
 
 using Common;
 
+using Communication.Client.WebSocket;
+using Communication.Server.HTTP.Abstract;
+
 using DRATAVEL.Data;
 using DRATAVEL.Network.Abstract;
+using DRATAVEL.Network.WS;
 
 namespace DRATAVEL.Network.Host
 {
     /// Network service host, GET method (CUBE-GET WEB)
     ///
-    /// A content key in parameter 'd' answers with that content; any other path is a file of the
-    /// local web application directory.
+    /// A web-socket upgrade hands the connection to a CUBEWebSocketService, which then answers the
+    /// caller's requests and notifications; a content key in parameter 'd' answers with that
+    /// content; any other path is a file of the local web application directory.
     internal class CUBE_GET
     : WebTask
     {
@@ -27,6 +32,19 @@ namespace DRATAVEL.Network.Host
 
         protected override bool OnBegin()
         {
+            if ("websocket".Equals(Request.Headers["Upgrade"], StringComparison.OrdinalIgnoreCase) && CC.HttpContext is IRawSocketContext raw)
+            {
+                string key = Request.Headers["Sec-WebSocket-Key"];
+                this.Check(key != null, "E4555-16: web-socket key missing.");
+                Response.StatusCode = 101;
+                Response.AddHeader("Connection", "Upgrade");
+                Response.AddHeader("Upgrade", "websocket");
+                Response.AddHeader("Sec-WebSocket-Accept", Convert.ToBase64String((key + WebSocketConstants.StaticUUID).ToUTF8().ToSHA1()));
+                // The connection switches once this response is sent.
+                raw.SwitchToRawMode(new CUBEWebSocketService(this), null);
+                return (true);
+            }
+
             string d = Request.QueryString["d"];
             Stream content;
 
