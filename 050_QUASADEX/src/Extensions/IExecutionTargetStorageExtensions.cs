@@ -6,12 +6,9 @@ using QUASADEX.Commands.Cube;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Exceptions;
 using QUASADEX.Commands.Storage.Parameters;
-using QUASADEX.Language.Text;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Information;
 using QUASADEX.Commands.Storage.Results;
 
-using static QUASADEX.Common.Constant.Parameter;
 
 namespace QUASADEX.Extensions
 {

@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 using System.Reflection;
 
 using System.IO;
-using Common.Console;
 using DORLERIA.Security.Data;
 using DORLERIA.Security;
 using DRATAVEL.Setup.Data;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.Commands.Catalog;
 using QUASADEX;
-using QUASADEX.Common;
 
 namespace QUASADEX.Commands.Deployment
 {

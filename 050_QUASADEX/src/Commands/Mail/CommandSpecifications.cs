@@ -5,7 +5,6 @@ using QUASADEX;
 using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.StereoTypes;
-using QUASADEX.Data.Content;
 using QUASADEX.Commands;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Publication;
@@ -17,7 +16,7 @@ using QUASADEX.Commands.Workspace;
 using QUASADEX.Commands.Mail.Specifiers;
 using QUASADEX.Commands.Mail.Elements;
 using QUASADEX.Commands.Mail.Renderings;
-using Common.Attributes;
+using Common;
 
 namespace QUASADEX.Commands.Mail
 {
@@ -183,7 +182,7 @@ namespace QUASADEX.Commands.Mail
 		/// Called only by derived grammars through "AddRouting($)", and excluded from generation by
 		/// the attribute.
 		/// </summary>
-		[GeneratorIgnore]
+		[Common.GeneratorIgnore]
 		protected void AddRouting( object argument )
 		{
 			this.RoutingInformation.Add(argument);

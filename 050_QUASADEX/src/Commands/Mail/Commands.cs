@@ -3,7 +3,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Attributes.HTML;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Mail;
-using QUASADEX.Data.Content;
 using QUASADEX.Commands;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Publication;
@@ -15,7 +14,7 @@ using QUASADEX.Commands.Workspace;
 using QUASADEX.Commands.Mail.Specifiers;
 using QUASADEX.Commands.Mail.Elements;
 using QUASADEX.Commands.Mail.Renderings;
-using Common.Attributes;
+using Common;
 
 namespace QUASADEX.Commands.Mail
 {

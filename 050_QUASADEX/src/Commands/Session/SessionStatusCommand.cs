@@ -1,4 +1,3 @@
-using Common.Linq;
 using System.Security.Principal;
 using System.Security.Cryptography;
 using Microsoft.Win32;
@@ -7,13 +6,9 @@ using QUASADEX.Security;
 using QUASADEX.RuntimeTypes;
 using QUASADEX.Interfaces;
 using QUASADEX.Commands.Server;
-using QUASADEX.Navigation;
-using QUASADEX.Expressions;
-using QUASADEX.Conversions;
 using Common;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Security;
-using Common.Security;
 
 namespace QUASADEX.Commands.Session
 {

@@ -10,13 +10,11 @@ using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Assets;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
 using Common;
 using Common.Logging;
 using Security;
-using QUASADEX.Resolution;
 using QUASADEX.Converter.Rules;
 using QUASADEX.Commands;
 using QUASADEX.Language.Syntax;
@@ -170,7 +168,7 @@ catch (Exception x)
 use_verbose = use_verbose || ShowWarnings;
 verbose = verbose.
 WithHeader("E2128-17: identity open operation failed:\n" + x.ToSummaryString()).
-WithSeverity(Common.LogSeverity.Severe).
+WithSeverity(Common.LogSeverity.Error).
 WithExceptionData(x);
 if (x is IGeneralException)
 throw;

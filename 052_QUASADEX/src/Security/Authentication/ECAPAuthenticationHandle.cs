@@ -4,13 +4,10 @@ using Security;
 using Security.Interfaces.Authentication;
 
 using Common;
-using Common.Interfaces;
 
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Context;
-using QUASADEX.Commands.Identifier;
 
 namespace QUASADEX.Security.Authentication
 {

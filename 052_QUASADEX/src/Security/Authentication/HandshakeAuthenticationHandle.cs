@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Common;
-using Common.Interfaces;
 
 using Security;
 using Security.Tokens;
@@ -12,13 +11,10 @@ using Security.Interfaces.KeyStores;
 
 using QUASADEX.Extensions;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Context;
-using QUASADEX.Commands.Identifier;
 using QUASADEX.Interfaces;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.StereoTypes;
-using QUASADEX.Security.Interfaces;
 using QUASADEX.Security.Abstract;
 
 using Communication.Interfaces;

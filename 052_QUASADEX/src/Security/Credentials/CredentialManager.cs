@@ -1,8 +1,5 @@
 using QUASADEX.Catalog;
-using QUASADEX.Commands.Identity.Catalog.Parameters;
 using QUASADEX.Exceptions;
-using QUASADEX.Identification;
-using QUASADEX.Security.Implementation.CredentialManager;
 
 
 namespace QUASADEX.Security.Credentials
@@ -18,6 +15,6 @@ namespace QUASADEX.Security.Credentials
 		/// <summary>
 		/// Reports the credential manager stereotype.
 		/// </summary>
-		public override StereoTypes.StereoType GetKind() => new StereoTypes.CredentialManagerStereoType();
+		public override StereoType GetKind() => new StereoTypes.CredentialManagerStereoType();
 	}
 }

@@ -1,6 +1,4 @@
-using Common.Extensions;
 using Common.Logging;
-using QUASADEX.History;
 using QUASADEX.Interfaces;
 using Common;
 using QUASADEX.Commands;

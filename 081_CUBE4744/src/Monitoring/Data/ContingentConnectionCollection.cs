@@ -5,10 +5,8 @@ using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Operations.Listing;
 using BRIVOTEC.Consensus.Operations;
 using System.Collections.Generic;
-using Common.Json;
 using BRIVOTEC.Consensus.Client.Operations;
 using BRIVOTEC.Network.Messaging;
-using QUASADEX.Data.Converter;
 using QUASADEX.Database;
 using QUASADEX.Commands;
 

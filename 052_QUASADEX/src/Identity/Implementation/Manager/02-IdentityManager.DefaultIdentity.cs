@@ -1,15 +1,12 @@
 using System;
 using System.Threading;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Events;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Qualification;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Executive;
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Executive;
 using QUASADEX.StereoTypes.Notifications;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
@@ -51,7 +48,7 @@ namespace QUASADEX.Identity.Implementation.Manager
                 {
                     _defaultidentity = handle;
 
-                    if(Verbose==true) Log.Create(LogSeverity.Info).WithEventCode(this,"SetDefaultIdentity").WithHeader("M2106-02: using identity {0} on target [{1}].",_defaultidentity.GetQualifiedName().Quote(),Target).Submit();
+                    if(Verbose==true) Log.Create(LogSeverity.Information).WithEventCode(this,"SetDefaultIdentity").WithHeader("M2106-02: using identity {0} on target [{1}].",_defaultidentity.GetQualifiedName().Quote(),Target).Submit();
                     
                     send = true;
                 }

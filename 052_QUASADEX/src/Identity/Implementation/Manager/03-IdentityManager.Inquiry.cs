@@ -1,14 +1,11 @@
 using System;
 using System.Threading.Tasks;
 using QUASADEX.Commands;
-using QUASADEX.Commands.Events;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Qualification;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;
-using QUASADEX.StereoTypes.Executive;
 using QUASADEX.StereoTypes.Notifications;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
@@ -59,7 +56,7 @@ namespace QUASADEX.Identity.Implementation.Manager
             {
                 // A failed inquiry is only logged, never rethrown, because it runs on a pool
                 // thread where no caller would observe it.
-                Log.CreateDebug().WithSeverity(principal.IsTrustedName?LogSeverity.Information:LogSeverity.Relax)
+                Log.CreateDebug().WithSeverity(principal.IsTrustedName?LogSeverity.Information:LogSeverity.Notice)
                                 .WithHeader("W2560-17: identity manager default principal ["+principal?.ToString()+"] inquiry error ["+e.GetType().Name+"]:")
                                 .WithExceptionData(e)
                                 .Submit();

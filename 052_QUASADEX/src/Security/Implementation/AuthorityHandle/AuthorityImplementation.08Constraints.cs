@@ -4,10 +4,8 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using System.Collections.Generic;
     using QUASADEX.Exceptions;
     using QUASADEX.Interfaces;
-    using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
-    using QUASADEX.Commands.Security.Protocols;
     using Security.Implementation;
     using global::Security.ECIC.Elements;
     using Security;

@@ -5,10 +5,8 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Exceptions;
     using QUASADEX.Interfaces;
     using QUASADEX.Interfaces.Converter;
-    using QUASADEX.Interfaces.Network;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
-    using QUASADEX.Commands.Security.Protocols;
     using QUASADEX.Handles;
     using static global::Security.ISecurityProtocolTerminalExtensions;
     using Security.Implementation;

@@ -5,11 +5,6 @@ using QUASADEX.Diagnostics;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using QUASADEX.Proxies;
-using QUASADEX.Proxy;
-using QUASADEX.SchedulingSystem;
-using QUASADEX.StereoTypes.Common;
-using QUASADEX.StructureSupport;
 using Security.Commands.Security;
 using Security.Commands.Security.Results;
 using Security.Extensions;
@@ -21,8 +16,6 @@ using Security.Interfaces.KeyStores;
 using Security.Keystore;
 using Security.Passwords;
 using Common;
-using Common.Cryptography;
-using Common.Threading;
 
 namespace QUASADEX.Security.Implementation.SecurityHandle
 {

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands
+{
+    /// <summary>
+    /// Locates a namespace.
+    /// </summary>
+    public interface INamespaceLocator
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Mail
+{
+    /// <summary>
+    /// Parameters of creating a mail message.
+    /// </summary>
+    public class MailMessageCreateParameters
+    {
+    }
+}
