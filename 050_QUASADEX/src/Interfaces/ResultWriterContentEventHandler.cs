@@ -1,9 +1,7 @@
-using System;
-
 namespace QUASADEX.Interfaces
 {
     /// <summary>
-    /// Handles the event a result writer raises before it writes the content.
+    /// Handles a content of a result before the result writer writes it.
     /// </summary>
-    public delegate void ResultWriterContentEventHandler(object sender, EventArgs e);
+    public delegate void ResultWriterContentEventHandler(object sender, ResultWriterContentEventArgs e);
 }

@@ -1,7 +1,7 @@
 namespace QUASADEX.Language.Syntax
 {
     /// <summary>
-    /// Base of the syntax elements that stand for a constant value.
+    /// Base of the nodes that stand for a constant value, such as literals and null.
     /// </summary>
     public abstract class ConstantSyntax
     {

@@ -1,11 +1,12 @@
 using System;
 
-namespace QUASADEX.Attributes
+namespace Common
 {
     /// <summary>
-    /// Priority of the class when several command classes match the same input.
+    /// Rank of a command among those its leading words leave open: the lowest priority is chosen.
+    /// A command without it ranks after those that have it.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class CommandSelectionPriorityAttribute : Attribute
     {
         public int Priority { get; }
