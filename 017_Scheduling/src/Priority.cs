@@ -31,5 +31,10 @@ namespace Scheduling
         
 
         Lowest = 9999,
+
+        /// <summary>
+        /// The priority of work queued without one of its own.
+        /// </summary>
+        Default = Lowest,
     }
 }

@@ -12,7 +12,6 @@ namespace Communication.Server.HTTP.Implementation.Context
     using Interfaces.HTTP;
     using Abstract;
     using Diagnostics;
-    using Server.HTTP.Diagnostics;
 
     public abstract partial class HttpContext000Abstract : HttpContextLocal, IHttpContextToResponse
     {

@@ -6,14 +6,7 @@ using System.Text;
 using Communication.Exceptions;
 using Communication.Interfaces.HTTP;
 using Communication.Interfaces;
-using Communication.Interfaces.Serializer;
-using Communication.Serializer;
-using Communication.Server.WebSockets.Abstract;
 using Common;
-using Common.Data.Resources;
-using Common.Sessions;
-using Communication.Server.Implementation.Session;
-using Communication.Server.ManagementEvents;
 
 namespace Communication.Server.HTTP.Implementation.Context {
 ////////////////////////////////////////////////////////////////////////////////////////

@@ -5,20 +5,12 @@ using System.Net.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
-using Communication.Server.HTTP.Implementation.Status;
 using Communication.Exceptions;
 using Communication.Interfaces.HTTP;
 using Communication.Interfaces;
-using Communication.Interfaces.Serializer;
-using Communication.Serializer;
-using Communication.Server.WebSockets.Abstract;
 using Common;
-using Common.Data.Resources;
-using Common.Sessions;
 using Common.Statistics;
 using Communication.Server.HTTP.Abstract;
-using Communication.Server.HTTP.Implementation.Send;
-using Communication.Server.HTTP.Implementation.Receive;
 using Scheduling;
 
 namespace Communication.Server.HTTP.Implementation.Context {

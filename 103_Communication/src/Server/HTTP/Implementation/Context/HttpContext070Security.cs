@@ -225,7 +225,8 @@ namespace Communication.Server.HTTP.Implementation.Context
       {
         TraceDebug(ShowCertificates, "M5005-04: certificate " + certificate.Subject.Quote() + " validate ...");
         var validationparms = new CertificateValidationParameters();
-        validationparms.Certificate = certificate;
+        validationparms.Certificate = certificate as X509Certificate2 ?? new X509Certificate2(certificate);
+        validationparms.ClientIP = ClientIP;
         validationparms.Chain = chain;
         var validationresult = S.ValidateClientCertificate(validationparms);
         // A null result from S counts as a default result, whose Accepted value decides.

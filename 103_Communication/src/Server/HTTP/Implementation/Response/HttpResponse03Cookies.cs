@@ -1,5 +1,4 @@
 using Communication.Server.HTTP.Abstract;
-using Communication.Session;
 using Common;
 using System;
 using System.Linq;

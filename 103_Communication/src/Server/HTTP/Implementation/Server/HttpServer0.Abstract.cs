@@ -1,8 +1,6 @@
 using Common;
 using Communication.Server.HTTP.Abstract;
 using Communication.Server.HTTP.Data;
-using Communication.Server.HTTP.Helpers;
-using Communication.Server.HTTP.Implementation.Client;
 using Communication.Server.HTTP.Implementation.Context;
 using System;
 using Communication.Interfaces.HTTP;

@@ -1,8 +1,5 @@
 using Common;
 using Communication.Server.HTTP.Abstract;
-using Communication.Server.HTTP.Data;
-using Communication.Server.HTTP.Helpers;
-using Communication.Server.HTTP.Implementation.Client;
 using System;
 
 namespace Communication.Server.HTTP.Implementation.Server

@@ -1,8 +1,6 @@
 using Common;
 using Communication.Interfaces;
 using Communication.Server.HTTP.Abstract;
-using Communication.Server.HTTP.Data;
-using Communication.Server.HTTP.Helpers;
 using Communication.Server.HTTP.Implementation.Context;
 using Communication.Server.HTTP.X5262;
 using System;

@@ -1,6 +1,5 @@
 using Common;
 using Communication.Server.HTTP.Abstract;
-using Communication.Server.HTTP.Helpers;
 using Communication.Server.HTTP.Logging;
 using System;
 
