@@ -6,6 +6,10 @@ namespace Communication.Interfaces
         /// First member, so a default WebServerState value reads as Unavailable.
         /// </summary>
         Unavailable,
-        Active
+        Active,
+        /// <summary>
+        /// The server was taken out of the manager and takes no routed requests.
+        /// </summary>
+        Neutral
     };
 }

@@ -13,7 +13,8 @@ namespace Communication.Interfaces.DAV
 	public enum DAVLockScope
 	{
 		exclusive,
-		shared
+		shared,
+		Exclusive = exclusive
 	}
 	#endregion
 }
