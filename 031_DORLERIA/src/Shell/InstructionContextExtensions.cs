@@ -10,8 +10,6 @@ using System.Threading.Tasks;
 using System.Security.Cryptography.X509Certificates;
 
 using Common;
-using Common.File;
-using Common.Streams;
 
 using Abstract;
 using Collections;
@@ -28,7 +26,6 @@ using Communication.Client.WebSocket.MIF;
 
 using Model;
 using Security;
-using static Common.Statics;
 
 using global::Security.Context;
 
@@ -149,7 +146,7 @@ public static class InstructionContextExtensions
                 // empty.
                 mline.AppendFormat("|{0}", rms.ConnectError?.Message);
             }
-            ic.Print(mline.ToString(), rss.IsConnected ? LogSeverity.Event : LogSeverity.Warning);
+            ic.Print(mline.ToString(), rss.IsConnected ? LogSeverity.Information : LogSeverity.Warning);
             // Details are printed only for a session that has a host name.
             if (showmanifest && (hostname is not null))
             {

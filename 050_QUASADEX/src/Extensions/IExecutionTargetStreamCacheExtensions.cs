@@ -3,7 +3,6 @@
 using System;
 using Common;
 using QUASADEX.Interfaces;
-using QUASADEX.Reporting;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Session;
 using QUASADEX.Commands.Storage;
@@ -13,8 +12,8 @@ using System.IO;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage.Results;
-using Common.Console;
 using static Settings.Environment;
+using Common.Console;
 
 #endregion
 

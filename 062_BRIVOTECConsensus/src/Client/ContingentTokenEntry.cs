@@ -1,7 +1,6 @@
 using BRIVOTEC.Network;
 using BRIVOTEC.Security;
 using DRATAVEL.Data;
-using DRATAVEL.Tools;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
@@ -68,13 +67,13 @@ namespace BRIVOTEC.Consensus.Client
                 Destination = Address,
             };
 
-            Log.Create(LogSeverity.Debug3)
+            Log.Create(LogSeverity.Debug)
                 .WithHeader("R5235-16: request access-token from " + Address.ToPrintableString() + " ...")
                 .Submit();
 
             await node.Execute(authenticate);
 
-            Log.Create(LogSeverity.Debug3)
+            Log.Create(LogSeverity.Debug)
                 .WithHeader("R5235-16: received access token from " + Address.ToPrintableString() + ".")
                 .Submit();
 

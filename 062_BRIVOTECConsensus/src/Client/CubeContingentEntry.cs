@@ -3,7 +3,6 @@ using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Sockets;
 using BRIVOTEC.Security;
-using DRATAVEL.Tools;
 using Common;
 using Common.Collections;
 using System;
@@ -126,7 +125,7 @@ namespace BRIVOTEC.Consensus.Client
 
         void Trace(string message)
         {
-            Trace(true, LogSeverity.Debug3, message);
+            Trace(true, LogSeverity.Debug, message);
         }
 
         void Warning(string message)
@@ -410,7 +409,7 @@ namespace BRIVOTEC.Consensus.Client
                     result = new ContingentTicketEntry(this, cert, username);
                     _tickets.Add(username, result);
 
-                    Trace(true, LogSeverity.Debug1, "M5235-13: CUBE contingent client ticket entry [" + result + "] created.");
+                    Trace(true, LogSeverity.Debug, "M5235-13: CUBE contingent client ticket entry [" + result + "] created.");
                 }
             }
 

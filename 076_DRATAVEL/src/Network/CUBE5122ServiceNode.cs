@@ -9,7 +9,6 @@ using System.Xml.XPath;
 using Common;
 using Common.Collections;
 using Common.Stateful;
-using Common.Threading;
 using Common.X509;
 using BRIVOTEC.Components;
 using BRIVOTEC.Network;
@@ -19,19 +18,14 @@ using BRIVOTEC.Security;
 using BRIVOTEC.Security.Abstract;
 using BRIVOTEC.Security.Data;
 using BRIVOTEC.Security.P4759;
-using DRATAVEL.Common.Network;
 using DRATAVEL.Converters;
 using DRATAVEL.Data;
 using DRATAVEL.Diagnostics;
 using DRATAVEL.Exceptions;
-using DRATAVEL.Host.CrossCert;
 using DRATAVEL.Network.Abstract;
-using DRATAVEL.Network.CrossCert;
 using DRATAVEL.Network.Relay;
-using DRATAVEL.Network.Server;
 using DRATAVEL.Security;
 using DRATAVEL.Serialization;
-using CUBE5991.Common.Network;
 using Serialization.S4450;
 using BRIVOTEC.Network.Logical.Data;
 
@@ -324,7 +318,7 @@ namespace DRATAVEL.Network
             AuthenticationResponse r = new AuthenticationResponse();
             r.Data = prot.Transact(authq.Data);
             if (prot.IsCompleted) RemoveAuthenticationProtocolInstance(sid);
-            Trace(ShowAuthentication, prot.IsCompleted ? LogSeverity.Info : LogSeverity.Verbose,
+            Trace(ShowAuthentication, prot.IsCompleted ? LogSeverity.Information : LogSeverity.Verbose,
                 $"R5201-11: CRRP authentication host I/O:", authq.ToDebugString(), r.ToDebugString());
             return r;
         }

@@ -15,13 +15,11 @@ using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Content;
 using QUASADEX.Catalog.Import.Data;
 using QUASADEX.Interfaces.Converter;
-using QUASADEX.Commands.Repository;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Security;
 
 using Common;
 
-using IExecutionContext = QUASADEX.Commands.ExecutionContext.IContext;
 
 namespace QUASADEX.Catalog.Import.Implementation
 {
@@ -158,7 +156,7 @@ namespace QUASADEX.Catalog.Import.Implementation
         }
         protected void TraceUpload(string message)
         {
-            TraceConditional(ShowContentWriting, LogSeverity.NOTICE, message);
+            TraceConditional(ShowContentWriting, LogSeverity.Notice, message);
         }
         protected void TraceReferences(string message)
         {
@@ -169,7 +167,7 @@ namespace QUASADEX.Catalog.Import.Implementation
         {
             if (ShowUnresolvedLinks)
                 Log.CreateDebug()
-                    .WithSeverity(LogSeverity.WARNING)
+                    .WithSeverity(LogSeverity.Warning)
                     .WithHeader(message)
                     .WithData(data).Submit();
         }

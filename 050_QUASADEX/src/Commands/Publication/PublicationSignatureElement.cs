@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.ContentTypes.Security;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Security.Serialization.Syntax;
 
 namespace QUASADEX.Commands.Publication
 	{

@@ -1,11 +1,8 @@
 using QUASADEX;
 using QUASADEX.Attributes;
-using QUASADEX.Conversions;
 using Common;
 using System;
 using QUASADEX.RuntimeTypes;
-using Common.Serialization;
-using Common.Binary;
 
 namespace QUASADEX.Commands.Session
 {

@@ -1,30 +1,18 @@
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Trust;
-using QUASADEX.Commands.Trust.ParameterTypes;
 using QUASADEX.Commands.Testing;
 using QUASADEX.Commands.Testing.Results;
 using QUASADEX.Commands.Storage;
-using QUASADEX.Commands.Subscription;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Task;
 using QUASADEX.Commands.Task.Results;
 using QUASADEX.Commands.Identity;
-using QUASADEX.Commands.Event;
 using QUASADEX.Commands.Namespace;
-using QUASADEX.Commands.Application;
-using QUASADEX.Commands.Licensing;
 using QUASADEX.Commands.Storage.Parameters;
-using QUASADEX.Commands.Component;
-using QUASADEX.Changesets;
-using QUASADEX.Security.Keys;
 using QUASADEX.Interfaces;
-using QUASADEX.StereoTypes.Storage;
 using QUASADEX.StereoTypes.Trust;
-using QUASADEX.Definitions.CodeAnalysis;
 using Common;
-using Dorleria;
 using QUASADEX;
-using Change;
 
 namespace QUASADEX.Commands.Trust
 	{

@@ -1,6 +1,5 @@
 using System;
 using Common;
-using Common.Extensions;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
@@ -8,7 +7,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Serialization;
 using QUASADEX.Trust;
 using QUASADEX.Security;
-using QUASADEX.SecurityAssociations;
 using Security.Interfaces;
 using Security.Interfaces.Passwords;
 using QUASADEX.ContentTypes.Security;
@@ -107,7 +105,7 @@ namespace QUASADEX.Identity.Operations
 
                 // log evaluate message
                 l.WithHeader("M2326-07: identity {0} acquired in {1:0.000}s.", result.Name.Quote(), stowatch.Elapsed.TotalSeconds)
-                    .WithSeverity(LogSeverity.Narrative);
+                    .WithSeverity(LogSeverity.Information);
             }
             catch(Exception e)
             {

@@ -13,7 +13,6 @@ using QUASADEX.Operations;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust.Statements;
 using Common;
-using Common.Extensions;
 
 namespace QUASADEX.Identity.Operations
 {
@@ -94,7 +93,7 @@ namespace QUASADEX.Identity.Operations
 
                     // log search message
                     l.WithHeader("M2708-05: identity certificate search yielded {0} result(s).", _found.Count)
-                        .WithSeverity(_found.Any() ? LogSeverity.Narrative : LogSeverity.Warning);
+                        .WithSeverity(_found.Any() ? LogSeverity.Information : LogSeverity.Warning);
                 }
                 else
                 {

@@ -7,8 +7,6 @@ using QUASADEX.Catalog.Operations;
 using QUASADEX.Commands.Identity.Results;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Results;
-using QUASADEX.Commands.Catalog.Qualifiers;
-using QUASADEX.Commands.Expression.Terms;
 using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.ContentTypes.Applications;
@@ -19,7 +17,6 @@ using QUASADEX.Operations;
 using Common;
 using Common.Logging;
 using QUASADEX.Logging;
-using QUASADEX.Resolution;
 using QUASADEX.StereoTypes.Information;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
@@ -114,7 +111,7 @@ WithData(SourceURI);
 catch (Exception x)
 {
 verbose = verbose.
-WithSeverity(Common.LogSeverity.Severe).
+WithSeverity(Common.LogSeverity.Error).
 WithHeader("E2378-07: identity information search error [" + x.GetType().Name + "]:").
 WithExceptionData(x);
 // General exceptions pass through unchanged; anything else is wrapped so callers see one inquiry

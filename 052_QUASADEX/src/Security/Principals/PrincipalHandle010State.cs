@@ -7,38 +7,20 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 
-using dorleria.changesets;
-using dorleria.formats;
-using dorleria.manifests;
 
 using Common;
 using Common.ErrorHandling;
-using Common.Extensions;
-using Common.Reflection;
-using Common.Virtualization;
 
 using QUASADEX.Catalog;
-using QUASADEX.Catalog.GroupCount;
 using QUASADEX.Commands;
-using QUASADEX.Creator;
-using QUASADEX.Data;
-using QUASADEX.Data.Extensions;
-using QUASADEX.Data.Helpers;
-using QUASADEX.Data.Interpretations;
-using QUASADEX.Data.Interpreters;
-using QUASADEX.Data.Reporting;
-using QUASADEX.Data.Writers;
 using QUASADEX.Identity;
-using QUASADEX.Implementation;
 using QUASADEX.Interfaces;
-using QUASADEX.Rvk.Ber;
 using QUASADEX.Security;
 using QUASADEX.Serialization;
 using QUASADEX.Trust;
 
 using Cube;
 
-using static Common.Environment;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
 
 namespace QUASADEX.Security.Principals

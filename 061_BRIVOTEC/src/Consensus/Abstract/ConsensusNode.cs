@@ -23,7 +23,6 @@ using BRIVOTEC.Security.Store;
 using DRATAVEL.Data;
 using DRATAVEL.Security;
 using DRATAVEL.Network.Abstract;
-using DRATAVEL.Common;
 
 namespace BRIVOTEC.Consensus.Abstract
 {
@@ -275,7 +274,7 @@ namespace BRIVOTEC.Consensus.Abstract
         params object[] data
       )
     {
-      Log.Create(LogSeverity.ALERT)
+      Log.Create(LogSeverity.Highlight)
         .WithHeader("[{0,-30}] {1}", this, message)
         .WithData(data)
         .Submit();

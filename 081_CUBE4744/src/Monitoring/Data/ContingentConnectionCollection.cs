@@ -5,13 +5,10 @@ using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Operations.Listing;
 using BRIVOTEC.Consensus.Operations;
 using System.Collections.Generic;
-using Common.Json;
 using BRIVOTEC.Consensus.Client.Operations;
 using BRIVOTEC.Network.Messaging;
-using QUASADEX.Data.Converter;
 using QUASADEX.Database;
 using QUASADEX.Commands;
-using DRATAVEL.Contracts;
 
 namespace CUBE4744.Monitoring.Data
 {

@@ -1,11 +1,7 @@
 using System.Security.Cryptography;
 using QUASADEX.Attributes;
-using QUASADEX.Commands.Interfaces;
 using QUASADEX.ContentTypes.Text;
-using QUASADEX.Parser;
-using QUASADEX.Security.Serialization.Syntax;
 using QUASADEX.Serialization;
-using QUASADEX.Serialization.Syntax;
 using Common;
 using QUASADEX.Language.Syntax;
 using QUASADEX.Commands.Content.Specifiers;

@@ -1,14 +1,9 @@
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Language.Syntax;
-using QUASADEX.Namespace;
-using QUASADEX.Serialization.Syntax;
-using QUASADEX.Stores;
 using Common;
-using QUASADEX.Commands.Namespace.Catalogs;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Session;
 using QUASADEX.Interfaces;
-using QUASADEX.Commands.Interfaces;
 
 namespace QUASADEX.Commands.Publication.Elements
 	{

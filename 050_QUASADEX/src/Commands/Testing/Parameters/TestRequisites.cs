@@ -1,10 +1,8 @@
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
-using QUASADEX.Commands.Testing.ParameterTypes;
 using Common;
 using Cf = QUASADEX;
 using QUASADEX.Attributes;
-using Common.Services;
 
 namespace QUASADEX.Commands.Testing.Parameters
 	{
