@@ -6,7 +6,6 @@ using Communication.Server.DAV.Data;
 
 using obj = System.Object;
 using http = System.Int32;
-using Communication.Server.DAV.Tokens;
 
 namespace Communication.Interfaces
 {

@@ -6,7 +6,6 @@ namespace Communication.Client.DNS
   using System.Net;
 
   using Common;
-  using Common.Configuration;
 
   using Communication;
   using Communication.Diagnostics;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Xml;
+using Common;
 
 using Communication.Interfaces.DAV;
 using Communication.Server.DAV.Abstract;

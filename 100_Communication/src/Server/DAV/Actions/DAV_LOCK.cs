@@ -4,7 +4,6 @@ using Common;
 using Communication.Interfaces;
 using System.Threading.Tasks;
 using System.Threading;
-using Communication.Client.DAV.Operation.HighLevel;
 using Communication.Interfaces.DAV;
 using System.Security.Cryptography;
 using Communication.Server.DAV.Abstract;

@@ -4,7 +4,6 @@ using System.Web;
 using System.IO;
 using Common;
 using Communication.Interfaces;
-using Communication.Client.DAV.Operation.HighLevel;
 
 using operation = System.String;
 

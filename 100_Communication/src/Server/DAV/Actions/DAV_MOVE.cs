@@ -1,4 +1,3 @@
-using Communication.Server.DAV.Tokens;
 
 namespace Communication.Server.DAV.Actions
 {

@@ -5,7 +5,6 @@ using Common;
 using Communication.Interfaces;
 using DavDialect = Communication.Server.DAV.Data.DAVPropFindParameters;
 using Communication.Interfaces.DAV;
-using Communication.Client.DAV.Operation.HighLevel;
 using Communication.Server.DAV.Data;
 
 using first_arg = System.Boolean;

@@ -4,7 +4,6 @@ using System.IO;
 using Common;
 using Communication.Interfaces;
 using Communication.Interfaces.DAV;
-using Communication.Client.DAV.Operation.HighLevel;
 using Communication.Server.DAV.Data;
 
 using prop_name = System.String;

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using Common;
 using Communication.Interfaces;
-using Communication.Client.DAV.Operation.HighLevel;
 
 using Communication.Server.DAV.Actions;
 

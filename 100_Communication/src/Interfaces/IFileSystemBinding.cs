@@ -1,0 +1,9 @@
+namespace Communication.Interfaces
+{
+	/// <summary>
+	/// Marks an object that binds a server to a file system.
+	/// </summary>
+	public interface IFileSystemBinding
+	{
+	}
+}
