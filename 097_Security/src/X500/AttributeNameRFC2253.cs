@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Common;
 using Serialization.BER;
 
 namespace Security.X500

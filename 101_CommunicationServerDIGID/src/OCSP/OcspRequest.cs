@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Common;
 using Serialization.BER;
 
 namespace Communication.Server.DIGID.OCSP {

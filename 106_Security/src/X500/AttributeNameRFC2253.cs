@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Common;
 using Serialization.BER;
 
 namespace Security.X500

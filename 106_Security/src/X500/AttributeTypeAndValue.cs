@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Common;
 using Serialization.BER;
 
 namespace Security.X500

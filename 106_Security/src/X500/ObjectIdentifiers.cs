@@ -1,3 +1,4 @@
+using Common;
 using Serialization.BER;
 
 namespace Security.X500

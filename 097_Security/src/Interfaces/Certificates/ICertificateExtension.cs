@@ -1,3 +1,4 @@
+using Common;
 using Serialization.BER;
 using System;
 using System.Linq;using System.Text;

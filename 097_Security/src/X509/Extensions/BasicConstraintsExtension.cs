@@ -1,3 +1,4 @@
+using Common;
 using Serialization.BER;
 using Security.X500;
 

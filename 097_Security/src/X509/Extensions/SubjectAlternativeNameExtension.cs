@@ -1,4 +1,5 @@
 using Security.X500;
+using Common;
 using Serialization.BER;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,10 +8,10 @@ namespace Security.X509.Extensions
     /// </summary>
     class UnknownExtension : ExtensionBase
     {
-        Serialization.BER.ObjectIdentifier _oid;
+        Common.ObjectIdentifier _oid;
         byte[] _rawdata;
 
-        public override Serialization.BER.ObjectIdentifier ID
+        public override Common.ObjectIdentifier ID
         {
             get
             {
@@ -19,7 +19,7 @@ namespace Security.X509.Extensions
             }
         }
 
-        public UnknownExtension(Serialization.BER.ObjectIdentifier oid, byte[] rawdata)
+        public UnknownExtension(Common.ObjectIdentifier oid, byte[] rawdata)
         {
             _oid = oid;
             _rawdata = rawdata;

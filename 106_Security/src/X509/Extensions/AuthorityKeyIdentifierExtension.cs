@@ -1,4 +1,5 @@
 using Security.X500;
+using Common;
 using Serialization.BER;
 
 namespace Security.X509.Extensions

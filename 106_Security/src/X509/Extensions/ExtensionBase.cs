@@ -1,5 +1,6 @@
 using System;
 using Serialization;
+using Common;
 using Serialization.BER;
 using Security.Interfaces.Certificates;
 

@@ -1,4 +1,5 @@
 using System;
+using Common;
 using Serialization.BER;
 using Security.X500;
 using Security.Interfaces.Certificates;
