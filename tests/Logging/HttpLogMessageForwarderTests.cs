@@ -1,0 +1,48 @@
+using System.Net;
+using System.Net.Sockets;
+using Common;
+using Common.Logging;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.Logging;
+
+public class HttpLogMessageForwarderTests
+{
+    [Fact]
+    public void SubmittedMessageIsPostedToTheCollector()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://localhost:{port}/log/");
+        listener.Start();
+        var paths = new List<string>();
+        var received = Task.Run(() =>
+        {
+            while (true)
+            {
+                var context = listener.GetContext();
+                paths.Add(context.Request.Url.AbsolutePath);
+                var messages = context.Request.HttpMethod == "POST"
+                    ? new LogMessageBinarySerializer().DeserializeFromStream(context.Request.InputStream).ToList()
+                    : null;
+                context.Response.Close();
+                var found = messages?.FirstOrDefault(m => m.Header == "W0002-01: forwarded");
+                if (found != null)
+                    return found;
+            }
+        });
+
+        LogContext.Default.AddFollower(new HttpLogMessageForwarder($"http://localhost:{port}/log/"));
+        Log.CreateWarning().WithHeader("W0002-01: forwarded").WithData("detail").Submit();
+
+        Assert.True(received.Wait(TimeSpan.FromSeconds(20)));
+        Assert.Equal(new[] { "/log/setup", "/log/submit" }, paths.Take(2));
+        Assert.Equal(LogSeverity.Warning, received.Result.Severity);
+        Assert.Equal(LogContext.Default.Application, received.Result.Application);
+        Assert.Equal("detail", received.Result.Body.Single().Content);
+    }
+}
