@@ -1,6 +1,7 @@
 using BRIVOTEC.Infrastructure;
 using Common;
 using Common.Stateful;
+using Communication.Monitoring;
 using DRATAVEL.UI.STK;
 using DRATAVEL.UI.STK.Devices;
 using Xunit;
@@ -102,5 +103,17 @@ public class StatefulObjectTests
         timers.SetTimeout("other", 0.05, () => fired.Complete(new InvalidOperationException()));
         Assert.True(timers.CancelTimeout("other"));
         Assert.False(timers.CancelTimeout("other"));
+    }
+
+    [Fact]
+    public void AFailedClientIsBlockedForTheRetryDelayUntilItSucceeds()
+    {
+        var client = new NetworkClientBlacklist().Lookup("192.0.2.7");
+        client.ReportEvent(false, "login");
+        Assert.True(client.IsBlocked);
+        Assert.InRange((client.BlockedUntil - DateTime.UtcNow).TotalSeconds, 1, 5);
+
+        client.ReportEvent(true, "login");
+        Assert.False(client.IsBlocked);
     }
 }
