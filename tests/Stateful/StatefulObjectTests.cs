@@ -8,6 +8,11 @@ using Xunit;
 
 namespace DRATAVELHostProgram.Tests.Stateful;
 
+/// <summary>
+/// These machines log as they run, so they run apart from tests that read what followers wrote.
+/// </summary>
+[CollectionDefinition(nameof(StatefulObjectTests), DisableParallelization = true)]
+[Collection(nameof(StatefulObjectTests))]
 public class StatefulObjectTests
 {
     [Fact]
