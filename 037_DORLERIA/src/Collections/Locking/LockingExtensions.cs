@@ -22,7 +22,6 @@ using DORLERIA.Repositories;
 using DORLERIA.FileSystems;
 using DORLERIA.Interfaces;
 
-using Interface;
 
 namespace DORLERIA.Collections.Locking
 {
