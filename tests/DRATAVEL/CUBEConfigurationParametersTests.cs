@@ -6,6 +6,28 @@ namespace DRATAVELHostProgram.Tests.DRATAVEL;
 public class CUBEConfigurationParametersTests
 {
     [Fact]
+    public void ConfigurationFileSetsTheParametersItNames()
+    {
+        // As the host reads its -c file.
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, "<configuration><appSettings><add key=\"HostName\" value=\"repo.example\"/><add key=\"Protocols\" value=\"https;crrp\"/></appSettings></configuration>");
+        try
+        {
+            var parameters = CubeRepositoryConfigurationHelper.LoadConfigurationParameters(file, true);
+            Assert.Equal("repo.example", parameters.HostName);
+            Assert.Equal("https;crrp", parameters.Protocols);
+            Assert.Null(parameters.ServiceName);
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+
+        Assert.Throws<FileNotFoundException>(() => CubeRepositoryConfigurationHelper.LoadConfigurationParameters(file, true));
+        Assert.Null(CubeRepositoryConfigurationHelper.LoadConfigurationParameters(file, false).HostName);
+    }
+
+    [Fact]
     public void ConnectionStringFollowsTheProviderAndTheDataDirectory()
     {
         var root = Path.GetTempPath();
