@@ -1,3 +1,4 @@
+using Common.Data;
 using DRATAVEL.Configuration;
 using Xunit;
 
@@ -28,16 +29,20 @@ public class CUBEConfigurationParametersTests
     }
 
     [Fact]
-    public void ConnectionStringFollowsTheProviderAndTheDataDirectory()
+    public void ConnectionStringFollowsTheProviderAndBindsToADetectedDriver()
     {
+        // As the host's ValidateConnectionString after DetectDrivers.
         var root = Path.GetTempPath();
         var parameters = new CUBEConfigurationParameters { WorkingDirectory = root, DataDirectory = "data", DatabaseCatalogName = "CUBE" };
-
         Assert.Equal(Path.Combine(root, "data"), parameters.GetDataDirectory());
         Assert.Equal("Provider=VDB;Data Source=" + Path.Combine(root, "data", "Database") + ";CreateIf=true;Initial Catalog=CUBE", parameters.GetConnectionString(createif: true));
 
         parameters.DatabaseProvider = "MSSQL";
         parameters.DataSource = "db1";
-        Assert.Equal("Provider=MSSQL;Data Source=db1;Integrated Security=true;Initial Catalog=CUBE", parameters.GetConnectionString());
+        DbProviderDetector.DetectDrivers();
+        var binding = DbConnectionFactory.GetBinding(parameters.GetConnectionString());
+        Assert.Equal("MSSQL", binding.Provider);
+        Assert.Equal("Data Source=db1;Integrated Security=true;Initial Catalog=CUBE", binding.ConnectionString);
+        Assert.Throws<NotSupportedException>(() => DbConnectionFactory.GetBinding("Provider=NONE;Data Source=x"));
     }
 }
