@@ -1,3 +1,4 @@
+using Common;
 
 namespace QUASADEX.Commands.Deployment
 {

@@ -1,3 +1,4 @@
+using Common;
 using System.Xml.Serialization;
 
 using QUASADEX;

@@ -1,3 +1,4 @@
+using Common;
 using QUASADEX.Attributes;
 using QUASADEX.Language.Commands;
 

@@ -1,3 +1,4 @@
+using Common;
 using QUASADEX.Interfaces;
 using QUASADEX.Language.Syntax;
 

@@ -1,3 +1,4 @@
+using Common;
 using System.Collections.Generic;
 using QUASADEX.Attributes;
 using QUASADEX.ContentTypes.Security;

@@ -1,3 +1,4 @@
+using Common;
 using QUASADEX.Attributes;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Language.Syntax;

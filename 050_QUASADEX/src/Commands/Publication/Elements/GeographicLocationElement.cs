@@ -1,3 +1,4 @@
+using Common;
 using QUASADEX.Language.Syntax;
 
 namespace QUASADEX.Commands.Publication.Elements
