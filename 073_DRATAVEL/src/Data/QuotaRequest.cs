@@ -5,7 +5,7 @@ namespace DRATAVEL.Data
     /// </summary>
     public class QuotaRequest
     {
-        public string Action;
+        public QuotaAction Action;
 
         public string AffectedUserName;
 

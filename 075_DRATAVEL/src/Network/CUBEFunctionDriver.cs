@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml;
 
 using Common;
 
@@ -26,6 +27,7 @@ namespace DRATAVEL.Network
         public const string AccessControlContentType = "cube/acl-4937-05";
         public const string PublisherContentType = "cube/people-4981";
         public const string GroupCertificateContentType = "quasadex/group-cert-4535-09";
+        public const string VoucherContentType = "cube/topup-4959";
 
         private static bool ShowVerbose => ClassTrace.IsTraceEnabled(typeof(DRATAVELFunctionTraceFlag));
 
@@ -256,7 +258,7 @@ namespace DRATAVEL.Network
 
         /// <summary>
         /// Hands the document to the service of its content type: access control, group
-        /// certificates or the publisher.
+        /// certificates, vouchers or the publisher.
         /// </summary>
         public static ManifestResponse Manifest(IFunctionCallContext fcc, ManifestRequest request)
         {
@@ -275,6 +277,10 @@ namespace DRATAVEL.Network
                     CUBEGroupManagement.RegisterGroupCertificate(fcc, request.Content);
                     break;
 
+                case VoucherContentType:
+                    response.Content = VoucherManifest(fcc, request.Content);
+                    break;
+
                 case PublisherContentType:
                     response.Content = CUBEPublisherFunction.AcceptPublisherRequest(fcc, request.Content).Result;
                     break;
@@ -286,6 +292,57 @@ namespace DRATAVEL.Network
             response.Disposition = "accepted";
 
             return response;
+        }
+
+        /// <summary>
+        /// Runs the voucher action the document's root element names, and answers with a
+        /// VoucherStatus element that carries the quota figures, or the error in ErrorMessage.
+        /// </summary>
+        private static byte[] VoucherManifest(IFunctionCallContext fcc, byte[] content)
+        {
+            var status = new VoucherStatus();
+
+            try
+            {
+                var query = new XmlDocument();
+                using (var stream = new MemoryStream(content))
+                {
+                    query.Load(stream);
+                }
+
+                var root = query.DocumentElement;
+                var request = new QuotaRequest
+                {
+                    Action = (QuotaAction)Enum.Parse(typeof(QuotaAction), root.LocalName),
+                    AffectedUserName = root.GetAttribute("UserName"),
+                    VoucherCode = root.HasAttribute("VoucherCode") ? root.GetAttribute("VoucherCode") : null,
+                    QuotaRequested = root.HasAttribute("Quota") ? long.Parse(root.GetAttribute("Quota")) : 0,
+                    CapacityRequested = root.HasAttribute("Capacity") ? long.Parse(root.GetAttribute("Capacity")) : 0,
+                };
+
+                status = fcc.DA.Quota(request).Items?.OfType<VoucherStatus>().LastOrDefault() ?? status;
+            }
+            catch (Exception ex)
+            {
+                status.ErrorMessage = ex.ToSummaryString();
+            }
+
+            var answer = new XmlDocument();
+            var element = (XmlElement)answer.AppendChild(answer.CreateElement("VoucherStatus"));
+            element.SetAttribute("VoucherID", status.VoucherID.ToString());
+            element.SetAttribute("QuotaLimit", status.QuotaLimit.ToString());
+            element.SetAttribute("CapacityLimit", status.CapacityLimit.ToString());
+            element.SetAttribute("QuotaPurchased", status.QuotaPurchased.ToString());
+            element.SetAttribute("CapacityPurchased", status.CapacityPurchased.ToString());
+            element.SetAttribute("QuotaUsed", status.QuotaUsed.ToString());
+            element.SetAttribute("CapacityUsed", status.CapacityUsed.ToString());
+            element.SetAttribute("ErrorMessage", status.ErrorMessage ?? "");
+
+            using (var stream = new MemoryStream())
+            {
+                answer.Save(stream);
+                return stream.ToArray();
+            }
         }
 
         #endregion
