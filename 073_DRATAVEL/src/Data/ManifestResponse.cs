@@ -5,7 +5,7 @@ namespace DRATAVEL.Data
     /// </summary>
     public class ManifestResponse
     {
-        public string Disposition;
+        public int Disposition;
 
         public string ContentType;
 

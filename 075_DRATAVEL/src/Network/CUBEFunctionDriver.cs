@@ -26,7 +26,7 @@ namespace DRATAVEL.Network
     {
         public const string AccessControlContentType = "cube/acl-4937-05";
         public const string PublisherContentType = "cube/people-4981";
-        public const string GroupCertificateContentType = "quasadex/group-cert-4535-09";
+        public const string GroupCertificateContentType = "quasadex/gmc-4537-09";
         public const string VoucherContentType = "cube/topup-4959";
 
         private static bool ShowVerbose => ClassTrace.IsTraceEnabled(typeof(DRATAVELFunctionTraceFlag));
@@ -288,8 +288,6 @@ namespace DRATAVEL.Network
                 default:
                     throw new NotSupportedException("E4265-27: CUBE manifest content type " + request.ContentType.Quote() + " was not supported.");
             }
-
-            response.Disposition = "accepted";
 
             return response;
         }
