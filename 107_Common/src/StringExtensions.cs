@@ -62,6 +62,11 @@ namespace Common
             return "[" + (text ?? string.Empty).Replace("]", "]]") + "]";
         }
 
+        /// <summary>
+        /// Joins the items' texts with the separator; a null item gives an empty text.
+        /// </summary>
+        public static string ToSeparatorList<T>(this IEnumerable<T> items, string separator = ", ") => string.Join(separator, items);
+
         public static byte[] ToUTF8(this string text) => Encoding.UTF8.GetBytes(text);
 
         /// <summary>
@@ -81,6 +86,11 @@ namespace Common
         /// Joins path segments with slashes, as in a/b/c.
         /// </summary>
         public static string ToPath(this IEnumerable<string> segments) => string.Join("/", segments ?? Enumerable.Empty<string>());
+
+        /// <summary>
+        /// The segments of a slash separated path, as <see cref="PathBuilder.Parse"/> gives them.
+        /// </summary>
+        public static string[] SplitPath(this string path) => PathBuilder.Parse(path).ToArray();
 
         /// <summary>
         /// Joins path segments to a path from the root, as in /a/b/c.

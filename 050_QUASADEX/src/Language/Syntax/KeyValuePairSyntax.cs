@@ -1,16 +1,12 @@
 namespace QUASADEX.Language.Syntax
 {
-    using Attributes;
-
     /// <summary>
-    /// A key and its value; a key given without a value has a null value.
+    /// A named value, for example one parameter of a command.
     /// </summary>
     public class KeyValuePairSyntax
     {
-        [SerializationSyntax(1)]
         public string Key;
 
-        [SerializationSyntax(2)]
         public object Value;
 
         public KeyValuePairSyntax()
