@@ -2,6 +2,8 @@ namespace QUASADEX.Catalog.Abstract
 {
     using System.Collections.Generic;
 
+    using Annotations;
+
     using Commands.Database.Parameters;
     using Interfaces;
     using Commands.Catalog;

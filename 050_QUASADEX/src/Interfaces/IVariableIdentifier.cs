@@ -1,9 +1,9 @@
 namespace QUASADEX.Interfaces
 {
     /// <summary>
-    /// Identifies a variable of the session.
+    /// Identifies a variable of the session by its key and suffix.
     /// </summary>
-    public interface IVariableIdentifier
+    public interface IVariableIdentifier : IAssetOrVariableIdentifier
     {
     }
 }

@@ -4,7 +4,6 @@ using QUASADEX.Security.Abstract;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security;
-using Zentity.Platform;
 using Common;
 using System;
 

@@ -1,7 +1,6 @@
 using QUASADEX.Interfaces;
 using QUASADEX.Security;
 using QUASADEX.Commands.Security;
-using Zentity.Platform;
 using Common;
 using Common.Extensions;
 using Common.Logging;

@@ -9,7 +9,6 @@ using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
 using Common;
-using Zentity.Platform;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -11,8 +11,6 @@ using DORLERIA.Types.Packages;
 using Common.Extensions;
 using Common.Logging;
 using QUASADEX.Interfaces;
-using Zentity.Library;
-using Zentity.Platform;
 using Common;
 using System.Security.AccessControl;
 using System.Security.Principal;

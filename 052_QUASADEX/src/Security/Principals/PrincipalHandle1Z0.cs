@@ -3,7 +3,6 @@ using QUASADEX.Security;
 using Common;
 using Common.Extensions;
 using Common.Logging;
-using Zentity.Platform;
 using System.ServiceModel;
 
 

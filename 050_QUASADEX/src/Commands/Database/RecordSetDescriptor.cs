@@ -1,4 +1,4 @@
-namespace QUASADEX.Commands.Database.Parameters
+namespace QUASADEX.Commands.Database
 {
     /// <summary>
     /// Describes a record set.

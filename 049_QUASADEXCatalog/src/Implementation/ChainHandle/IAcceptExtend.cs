@@ -1,0 +1,9 @@
+namespace QUASADEX.Catalog.Implementation.ChainHandle
+{
+    /// <summary>
+    /// A chain state in which the chain can be extended.
+    /// </summary>
+    public interface IAcceptExtend
+    {
+    }
+}
