@@ -17,7 +17,6 @@ using System.Threading;
 using Common.Tokens;
 using System.Collections;
 using QUASADEX.Interfaces;
-using Common.Extensions;
 using QUASADEX.Converter;
 using QUASADEX.Serialization.Binary.Abstract;
 

@@ -40,6 +40,7 @@ namespace Common.Logging {
             AddHandler<ProcessExitEvent>(ProcessExit);
             AddHandler<DisposeEvent>(ProcessDispose);
             AddHandler<CleanupCompletedEvent>(ProcessCleanupCompleted);
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => QueueEvent(new ProcessExitEvent());
         }
 
         public HttpLogMessageForwarder(string url)
@@ -196,7 +197,7 @@ namespace Common.Logging {
                 // Logs the recovery only after a retry from Failed, matching the error suppression
                 // in ProcessError.
                 if(c.WasFailed) {
-                    Log.Create(LogSeverity.Info)
+                    Log.Create(LogSeverity.Information)
                         .WithHeader($"M4496-02: HLF connection to {Location} recovered.")
                         .Submit();
                 }

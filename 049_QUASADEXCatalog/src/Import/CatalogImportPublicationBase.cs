@@ -7,7 +7,6 @@ using Cube;
 using Cube.Log;
 using System;
 using System.IO;
-using Common.Constant;
 using System.Linq;
 using QUASADEX.Commands.Publication;
 using QUASADEX.ContentTypes.Applications;

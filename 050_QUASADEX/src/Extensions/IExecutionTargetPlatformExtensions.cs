@@ -8,6 +8,8 @@ using QUASADEX.Commands.Platform;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
+using QUASADEX.Commands.Session.Parameters;
+using static Settings.Environment;
 using Common.Console;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;

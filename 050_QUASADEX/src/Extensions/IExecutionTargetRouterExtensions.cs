@@ -9,6 +9,7 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using Common;
+using static Settings.Environment;
 using Common.Console;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;

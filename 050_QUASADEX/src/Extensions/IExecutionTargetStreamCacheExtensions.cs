@@ -12,6 +12,7 @@ using System.IO;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage.Results;
+using static Settings.Environment;
 using Common.Console;
 
 #endregion

@@ -12,6 +12,7 @@ using svc=System.ComponentModel;
 using cfstrust=QUASADEX.Trust;
 using System.Collections.Concurrent;
 using QUASADEX.Commands.Identifiers;
+using static Settings.Environment;
 using Common.Console;
 using QUASADEX.Commands.Platform;
 

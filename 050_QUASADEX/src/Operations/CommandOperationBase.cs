@@ -6,7 +6,6 @@ using QUASADEX.Interfaces.Converter;
 using Common;
 using System;
 
-using ARGS = Common.ArgumentsNameAttribute;
 
 namespace QUASADEX.Operations
 {

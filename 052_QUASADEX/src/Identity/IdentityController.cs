@@ -1,5 +1,4 @@
 using Common;
-using Common.FileSystem;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Platform;

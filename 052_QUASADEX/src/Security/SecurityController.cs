@@ -19,7 +19,6 @@ using QUASADEX.Interfaces.Security;
 using QUASADEX.Security;
 using QUASADEX.Security.Operations;
 using Common;
-using Common.Implementation.Serialization;
 using Security.Implementation.Certificates;
 using QUASADEX.Security.Remoting;
 using QUASADEX.Serialization;

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using System.IO;
 using Newtonsoft.Json;
-using Common.Json;
 using System.Web;
 using Communication.Interfaces;
 using Common.Stateful;
@@ -23,14 +22,11 @@ using BRIVOTEC.Consensus.Operations;
 using BRIVOTEC.Consensus.Client.Abstract;
 using CUBE4744.Monitoring.Serialization;
 using CUBE4744.Monitoring.Operations;
-using DRATAVEL.Common;
 using CUBE4744.Monitoring.Data;
-using DRATAVEL.Contracts;
 using BRIVOTEC.Contingent;
 using QUASADEX.Converter;
 using CUBE4744.Monitoring.Abstract;
 using DRATAVEL.Serialization;
-using DRATAVEL.Discovery;
 using CUBE4744.Simulation;
 using BRIVOTEC.Network.Messaging;
 using QUASADEX.Commands;
@@ -78,7 +74,7 @@ namespace CUBE4744.Monitoring
         {
             if (ShowCalls)
             {
-                Log.Create(error == null ? LogSeverity.Info : LogSeverity.Warning)
+                Log.Create(error == null ? LogSeverity.Information : LogSeverity.Warning)
                     .WithHeader("[{0,-30}] M4777-16: CUBE viewer {1} {2,-20} {3,-6} {4}", this, prefix, e.Operation?.ToString()?.SQLIDQuote(), e.Context.Request.HttpMethod, error?.Message)
                     .WithExceptionData(error)
                     .WithFormattedData(data)

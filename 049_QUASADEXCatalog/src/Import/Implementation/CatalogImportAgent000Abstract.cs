@@ -156,7 +156,7 @@ namespace QUASADEX.Catalog.Import.Implementation
         }
         protected void TraceUpload(string message)
         {
-            TraceConditional(ShowContentWriting, LogSeverity.NOTICE, message);
+            TraceConditional(ShowContentWriting, LogSeverity.Notice, message);
         }
         protected void TraceReferences(string message)
         {
@@ -167,7 +167,7 @@ namespace QUASADEX.Catalog.Import.Implementation
         {
             if (ShowUnresolvedLinks)
                 Log.CreateDebug()
-                    .WithSeverity(LogSeverity.WARNING)
+                    .WithSeverity(LogSeverity.Warning)
                     .WithHeader(message)
                     .WithData(data).Submit();
         }

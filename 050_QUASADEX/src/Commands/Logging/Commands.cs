@@ -7,7 +7,7 @@ using QUASADEX.Attributes.HTML;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Namespace.Results;
 using QUASADEX.Commands.Publication;
-using Common.Attributes;
+using Common;
 
 namespace QUASADEX.Commands.Logging
 {

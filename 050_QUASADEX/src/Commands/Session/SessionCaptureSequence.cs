@@ -3,8 +3,6 @@ using QUASADEX.Attributes;
 using Common;
 using System;
 using QUASADEX.RuntimeTypes;
-using Common.Serialization;
-using Common.Binary;
 
 namespace QUASADEX.Commands.Session
 {

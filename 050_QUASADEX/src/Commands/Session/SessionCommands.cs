@@ -6,7 +6,6 @@ using QUASADEX.Attributes;
 using QUASADEX.Language;
 using QUASADEX.Language.Abstract;
 using QUASADEX.StereoTypes;
-using Common.Language;
 
 namespace QUASADEX.Commands.Session
 {

@@ -1,6 +1,5 @@
 using QUASADEX.StereoTypes;
 using Common;
-using Common.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 using QUASADEX;

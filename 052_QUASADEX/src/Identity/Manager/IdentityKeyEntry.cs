@@ -10,7 +10,6 @@ using QUASADEX.Security;
 using QUASADEX.Trust;
 
 using Common;
-using Common.Serialization;
 
 using Security;
 

@@ -1,4 +1,3 @@
-using Common.Implementation;
 using QUASADEX.Commands;
 using QUASADEX.Security.Configuration;
 using QUASADEX.Serialization;

@@ -5,7 +5,6 @@ using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security;
 using Common;
-using Common.Extensions;
 using System;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Security;
 using QUASADEX.Commands.Security;
 using Common;
-using Common.Extensions;
 using Common.Logging;
 using System;
 using System.Collections.Generic;

@@ -10,9 +10,6 @@ using System.Threading.Tasks;
 
 using Common;
 using Common.ErrorHandling;
-using Common.Extensions;
-using Common.Reflection;
-using Common.Virtualization;
 
 using QUASADEX.Catalog;
 using QUASADEX.Commands;
@@ -24,7 +21,6 @@ using QUASADEX.Trust;
 
 using Cube;
 
-using static Common.Environment;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
 
 namespace QUASADEX.Security.Principals

@@ -7,8 +7,6 @@ using System.Linq;
 
 using Common;
 using Common.ErrorHandling;
-using Common.Extensions;
-using Common.Statements;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;
@@ -17,8 +15,6 @@ using QUASADEX.Trust;
 
 using Cube;
 
-using static Common.Environment;
-using static Common.Statements.SubstatementBase;
 using static QUASADEX.Security.Principals.PrincipalHandle000Abstract;
 
 namespace QUASADEX.Security.Principals

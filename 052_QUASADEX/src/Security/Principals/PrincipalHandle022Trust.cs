@@ -18,6 +18,7 @@ using static QUASADEX.StereoTypes.Handles.UnregisteredStereoTypes;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
 using static QUASADEX.Trust.TrustCollection;
+using Events;
 using Common.Extensions;
 using QUASADEX.Interfaces;
 

@@ -1,7 +1,6 @@
 using QUASADEX.Interfaces;
 using QUASADEX.Security;
 using Common;
-using Common.Extensions;
 using Common.Logging;
 using System.ServiceModel;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common;
 using Cf = QUASADEX;
 using QUASADEX.Attributes;
-using Common.Services;
 
 namespace QUASADEX.Commands.Testing.Parameters
 	{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Scheduling;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Network;
 using QUASADEX.Commands.Identifiers;
@@ -270,7 +269,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 				}
 				if (Verbose)
 				{
-					(Log.CreateDebug().WithSeverity(sl == null ? LogSeverity.error : LogSeverity.normal)).WithHeader("M2489-10: domain " + Name + " get service [" + service + "] in state [" + State + "] stage " + stage + " ...").WithStackTrace().Submit();
+					(Log.CreateDebug().WithSeverity(sl == null ? LogSeverity.Error : LogSeverity.Information)).WithHeader("M2489-10: domain " + Name + " get service [" + service + "] in state [" + State + "] stage " + stage + " ...").WithStackTrace().Submit();
 				}
 				e.Result = sl;
 			}
