@@ -7,7 +7,7 @@ namespace QUASADEX.Attributes
     /// property, its element tag, with the identifier Context.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Field | AttributeTargets.Property)]
-    public class SerializationSyntaxAttribute : Attribute
+    public class SerializationSyntaxAttribute : Attribute, Common.ISerializationIdentifierAttribute
     {
         public SyntaxIdentifier ID { get; }
 
