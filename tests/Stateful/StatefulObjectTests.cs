@@ -1,12 +1,18 @@
 using BRIVOTEC.Infrastructure;
 using Common;
 using Common.Stateful;
+using Communication.Monitoring;
 using DRATAVEL.UI.STK;
 using DRATAVEL.UI.STK.Devices;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.Stateful;
 
+/// <summary>
+/// These machines log as they run, so they run apart from tests that read what followers wrote.
+/// </summary>
+[CollectionDefinition(nameof(StatefulObjectTests), DisableParallelization = true)]
+[Collection(nameof(StatefulObjectTests))]
 public class StatefulObjectTests
 {
     [Fact]
@@ -102,5 +108,17 @@ public class StatefulObjectTests
         timers.SetTimeout("other", 0.05, () => fired.Complete(new InvalidOperationException()));
         Assert.True(timers.CancelTimeout("other"));
         Assert.False(timers.CancelTimeout("other"));
+    }
+
+    [Fact]
+    public void AFailedClientIsBlockedForTheRetryDelayUntilItSucceeds()
+    {
+        var client = new NetworkClientBlacklist().Lookup("192.0.2.7");
+        client.ReportEvent(false, "login");
+        Assert.True(client.IsBlocked);
+        Assert.InRange((client.BlockedUntil - DateTime.UtcNow).TotalSeconds, 1, 5);
+
+        client.ReportEvent(true, "login");
+        Assert.False(client.IsBlocked);
     }
 }
