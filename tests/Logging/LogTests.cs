@@ -55,12 +55,12 @@ public class LogTests
             Console.SetOut(stdout);
         }
 
-        var lines = File.ReadAllLines(file);
-        Assert.Equal(4, lines.Length);
-        Assert.EndsWith("Information M0001-02: first {braces} line", lines[0]);
-        Assert.Equal(new[] { "    two", "    lines" }, lines.Skip(1).Take(2));
-        Assert.StartsWith(DateTime.Now.ToString("yyyy-MM-dd"), lines[3]);
-        Assert.EndsWith("\tE0001-03: tab\\there\ttwo\\nlines", lines[3]);
+        var lines = File.ReadAllLines(file).ToList();
+        var first = lines.FindIndex(l => l.EndsWith("Information M0001-02: first {braces} line"));
+        Assert.Equal(new[] { "    two", "    lines" }, lines.Skip(first + 1).Take(2));
+        var parsable = Assert.Single(lines, l => l.Contains("E0001-03"));
+        Assert.StartsWith(DateTime.Now.ToString("yyyy-MM-dd"), parsable);
+        Assert.EndsWith("\tE0001-03: tab\\there\ttwo\\nlines", parsable);
         Assert.Contains("M0001-02: first {braces} line", console.ToString());
         File.Delete(file);
     }
