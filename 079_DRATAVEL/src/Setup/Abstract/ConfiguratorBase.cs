@@ -240,7 +240,7 @@ namespace DRATAVEL.Setup.Abstract
 		{
 			if (condition)
 			{
-				Log.Create(LogSeverity.Detail).WithHeader("[{0,-30}] {1}", this, message).WithData(data).Submit();
+				Log.Create(LogSeverity.Verbose).WithHeader("[{0,-30}] {1}", this, message).WithData(data).Submit();
 			}
 		}
 
@@ -274,7 +274,7 @@ namespace DRATAVEL.Setup.Abstract
 					text.AppendLine(member.Name + " = " + (member.Name.Contains("Password") ? "*****" : value));
 				}
 			}
-			ConsoleHelper.PrintBox(text.ToString(), "Configuration " + ConfigurationPath, LogSeverity.Hint).Wait();
+			ConsoleHelper.PrintBox(text.ToString(), "Configuration " + ConfigurationPath, LogSeverity.Notice).Wait();
 		}
 
 		public void ConfigurationValidate()
@@ -298,7 +298,7 @@ namespace DRATAVEL.Setup.Abstract
 			text.AppendLine("Runtime = " + Environment.Version);
 			text.AppendLine("Working directory = " + (WorkingDirectory ?? Directory.GetCurrentDirectory()));
 			text.AppendLine("Elevated = " + IsProcessElevated);
-			ConsoleHelper.PrintBox(text.ToString(), "Platform", LogSeverity.Hint).Wait();
+			ConsoleHelper.PrintBox(text.ToString(), "Platform", LogSeverity.Notice).Wait();
 		}
 
 		public void CertificatePrint()
@@ -317,7 +317,7 @@ namespace DRATAVEL.Setup.Abstract
 			{
 				text.AppendLine("No repository certificate.");
 			}
-			ConsoleHelper.PrintBox(text.ToString(), "Repository Certificate", LogSeverity.Hint).Wait();
+			ConsoleHelper.PrintBox(text.ToString(), "Repository Certificate", LogSeverity.Notice).Wait();
 		}
 
 		protected void AssessmentStatusPrint(AssessmentStatus status)
@@ -327,7 +327,7 @@ namespace DRATAVEL.Setup.Abstract
 			{
 				text.AppendLine(field.Name + " = " + field.GetValue(status));
 			}
-			ConsoleHelper.PrintBox(text.ToString(), "Assessment", LogSeverity.Hint).Wait();
+			ConsoleHelper.PrintBox(text.ToString(), "Assessment", LogSeverity.Notice).Wait();
 		}
 
 		#endregion
