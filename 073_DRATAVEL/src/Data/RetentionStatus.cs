@@ -13,9 +13,9 @@ namespace DRATAVEL.Data
 
         public string StorageGroup;
 
-        public int PolicyDisposition;
+        public PolicyDisposition PolicyDisposition;
 
-        public int RetentionDisposition;
+        public Cube.Interface.Bulk.RetentionDisposition RetentionDisposition;
 
         public DateTime StartTime;
     }

@@ -945,7 +945,7 @@ namespace DRATAVEL.SQL
                 // Exactly one BackupStatus row is expected; the trace runs after it is read so it
                 // can include the result.
                 result = ReadRecords(db).OfType<BackupStatus>().TheOneAndOnly();
-                TraceSQL(db, ShowBackup, "M4715-01: CUBE procedure [CUBE_P_BackupControl] setup:", result.ToDebugString());
+                TraceSQL(db, ShowBackup, "M4715-01: CUBE procedure [CUBE_P_BackupControl] setup:", null, result.ToDebugString());
             }
             return result;
         }
@@ -973,7 +973,7 @@ namespace DRATAVEL.SQL
                 db.AddParameter("BackupLabel", backuplabel);
                 // No matching backup returns null.
                 result = ReadRecords(db).OfType<BackupStatus>().FirstOrDefault();
-                TraceSQL(db, ShowBackup, "M4715-08: CUBE procedure [CUBE_P_BackupControl] inquiry:", result.ToDebugString());
+                TraceSQL(db, ShowBackup, "M4715-08: CUBE procedure [CUBE_P_BackupControl] inquiry:", null, result.ToDebugString());
             }
             return result;
         }

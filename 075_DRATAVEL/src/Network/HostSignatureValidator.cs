@@ -1,7 +1,6 @@
 namespace DRATAVEL.Network
 {
     using System;
-    using DORLERIA.Payload;
     using DRATAVEL.Converters;
     using DRATAVEL.Data;
     using DRATAVEL.Exceptions;

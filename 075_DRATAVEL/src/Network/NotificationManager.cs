@@ -1,6 +1,5 @@
 namespace DRATAVEL.Network
 {
-    using DORLERIA.Payload;
     using DRATAVEL.Data;
     using DRATAVEL.Diagnostics;
     using Common;

@@ -1,7 +1,6 @@
 namespace DRATAVEL.Network
 {
     using System;
-    using DORLERIA.Payload;
     using DRATAVEL.Network.Abstract;
     using DRATAVEL.Security;
     using Communication.Interfaces.HTTP;

@@ -4,7 +4,6 @@ namespace DRATAVEL.Network
     using System.Linq;
     using System.Net;
     using System.Web;
-    using DORLERIA.Payload;
     using DRATAVEL.Network.Abstract;
     using DRATAVEL.Security;
     using Common;

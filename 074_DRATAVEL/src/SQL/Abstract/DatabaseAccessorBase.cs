@@ -13,6 +13,7 @@ using DRATAVEL.Replication.Data;
 using DRATAVEL.Security;
 
 using global::Security.Context;
+using RetentionDisposition = Cube.Interface.Bulk.RetentionDisposition;
 
 namespace DRATAVEL.SQL.Abstract
 {
