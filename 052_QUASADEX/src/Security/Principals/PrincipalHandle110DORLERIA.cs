@@ -10,8 +10,6 @@ using DORLERIA.Types.Core;
 using DORLERIA.Types.Packages;
 using Common.Logging;
 using QUASADEX.Interfaces;
-using Zentity.Library;
-using Zentity.Platform;
 using Common;
 using System.Security.AccessControl;
 using System.Security.Principal;
