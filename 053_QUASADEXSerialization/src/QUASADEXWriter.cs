@@ -460,7 +460,7 @@ namespace QUASADEX.Serialization
                 WriteHeader(write);
 
                 if (write.CanSeek)
-                    _current.ContentOffset = write.Position - _current.RecordPosition.Value;
+                    _current.ContentOffset = write.Position.Value - _current.RecordPosition.Value;
 
                 write.WriteBytes(content);
 

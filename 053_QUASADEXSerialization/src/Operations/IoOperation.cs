@@ -21,7 +21,7 @@ namespace QUASADEX.Serialization.Operations
             S = null;
         }
 
-        public void UseStream(StreamAccessor accessor, System.Nullable<long> position)
+        public void UseStream(StreamAccessor accessor, System.Nullable<long> position = null)
         {
             if (accessor == null) throw new System.ArgumentNullException("accessor");
 

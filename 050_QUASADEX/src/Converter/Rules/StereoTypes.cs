@@ -7,7 +7,7 @@ using Document = System.Xml.XmlDocument;
 using Element = System.Xml.XmlElement;
 using Common;
 using QUASADEX.Extensions;
-using static QUASADEX.StereoTypes.Notifications;
+using QUASADEX.StereoTypes.Notifications;
 using NetworkProxyFolder = QUASADEX.StereoTypes.IdentifierTypes.BuildProxyFolder;
 using QUASADEX.References;
 using QUASADEX.Syntax;
