@@ -8,7 +8,6 @@ using QUASADEX.Commands.Platform;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
-using QUASADEX.Commands.Session.Parameters;
 using static Settings.Environment;
 using Common.Console;
 using QUASADEX.Trust;

@@ -27,8 +27,6 @@ using QUASADEX.Commands.Security.OpenIdentity;
 using QUASADEX.StereoTypes.Security;
 using QUASADEX.Commands.Security.Protection;
 using QUASADEX.StereoTypes.Mail;
-using QUASADEX.Commands.Security.Custody.Host;
-using QUASADEX.Commands.Security.Custody;
 using Common.Exceptions;
 using Common.Properties;
 

@@ -23,9 +23,6 @@ using QUASADEX.Commands.Security.OpenIdentity;
 using QUASADEX.Commands.Security.Protection;
 using QUASADEX.StereoTypes.Security;
 using QUASADEX.StereoTypes.Mail;
-using QUASADEX.Commands.Security.Custody.Host;
-using QUASADEX.Commands.Security.Custody;
-using QUASADEX.Commands.Session.Object;
 using Common.Exceptions;
 using Common.Properties;
 

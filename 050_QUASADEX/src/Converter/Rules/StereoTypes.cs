@@ -9,8 +9,6 @@ using Common;
 using QUASADEX.Extensions;
 using QUASADEX.StereoTypes.Notifications;
 using NetworkProxyFolder = QUASADEX.StereoTypes.IdentifierTypes.BuildProxyFolder;
-using QUASADEX.References;
-using QUASADEX.Syntax;
 using static Common.Extensions;
 using static QUASADEX.BackwardCompatibility;
 using QUASADEX.Converter.Rules;
