@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Common;
 using System.Reflection;
+using Common.Exceptions;
 
 namespace Common
 {

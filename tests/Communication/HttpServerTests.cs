@@ -1,0 +1,81 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Web;
+using Communication.Server.HTTP;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.Communication
+{
+    /// <summary>
+    /// Serves requests on 127.0.0.1 through the project's own HTTP server, its connection contexts
+    /// and its response layers.
+    /// </summary>
+    public class HttpServerTests : IDisposable
+    {
+        private readonly HttpServer _server;
+        private readonly string _base;
+
+        /// <summary>
+        /// Answers "<method> <path> <body>" as plain text.
+        /// </summary>
+        private class EchoHandler : global::Communication.Interfaces.IHttpHandler
+        {
+            public void ProcessRequest(HttpContextBase context)
+            {
+                var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.ContentType = "text/plain";
+                context.Response.Write(context.Request.HttpMethod + " " + context.Request.Path + " " + body);
+            }
+        }
+
+        public HttpServerTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            _server = new HttpServer { Address = IPAddress.Loopback, Port = port };
+            _server.AddHandlerMapping("/echo", new EchoHandler());
+            _server.Start();
+            _base = "http://127.0.0.1:" + port;
+        }
+
+        public void Dispose() => _server.Dispose();
+
+        private static (int, string) Send(WebClient client, Func<WebClient, string> call)
+        {
+            try { return (200, call(client)); }
+            catch (WebException e) when (e.Response is HttpWebResponse r) { return ((int)r.StatusCode, null); }
+        }
+
+        [Fact]
+        public void ServesRequestsOnOneConnection()
+        {
+            using var client = new WebClient();
+            Assert.Equal((200, "GET /echo/a "), Send(client, c => c.DownloadString(_base + "/echo/a")));
+            Assert.Equal((200, "POST /echo/b payload"), Send(client, c => c.UploadString(_base + "/echo/b", "payload")));
+        }
+
+        [Fact]
+        public void AnswersUnmappedPathWith404()
+        {
+            using var client = new WebClient();
+            Assert.Equal((404, null), Send(client, c => c.DownloadString(_base + "/nothing")));
+        }
+
+        [Fact]
+        public void ReadsChunkedRequestContent()
+        {
+            using var tcp = new TcpClient("127.0.0.1", _server.Port);
+            var io = tcp.GetStream();
+            var request = "POST /echo/c HTTP/1.1\r\nHost: x\r\nTransfer-Encoding: chunked\r\nConnection: close\r\n\r\n3\r\nabc\r\n2\r\nde\r\n0\r\n\r\n";
+            io.Write(Encoding.ASCII.GetBytes(request), 0, request.Length);
+            var answer = new StreamReader(io).ReadToEnd();
+            Assert.StartsWith("HTTP/1.1 200 OK\r\n", answer);
+            Assert.EndsWith("\r\n\r\nPOST /echo/c abcde", answer);
+        }
+    }
+}
