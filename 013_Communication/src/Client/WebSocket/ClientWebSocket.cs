@@ -397,7 +397,7 @@ namespace Communication.Client.WebSocket
                 if (connect.IsCompleted)
                 {
                     // Do we have an undelivered error ...
-                    var error = connect.Exception;
+                    Exception error = connect.Exception;
                     if (error != null)
                     {
                         // connect has completed here, so Exception holds an AggregateException

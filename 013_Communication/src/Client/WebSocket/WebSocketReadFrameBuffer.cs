@@ -8,7 +8,7 @@ namespace Communication.Client.WebSocket
 	/// whole payload are in, its payload is read unmasked, and ClearFrame drops the frame so the
 	/// next one can be decoded.
 	/// </summary>
-	public class WebSocketReadFrameBuffer : IDisposable
+	public class WebSocketReadFrameBuffer : WebSocketFrameBuffer
 	{
 		private MemoryStream			_data = new MemoryStream();
 		private WebSocketFrameHeader	_frame;
@@ -26,7 +26,14 @@ namespace Communication.Client.WebSocket
 		/// </summary>
 		public bool IsAtEof => IsFrameComplete && _payloadread == _frame.PayloadLength;
 
-		public void Write(byte[] buffer, int offset, int count)
+		/// <summary>
+		/// The end of the current frame's payload read so far.
+		/// </summary>
+		public override long Position => (_frame == null) ? 0 : _frame.PayloadOffset + _payloadread;
+
+		public override long Length => _data.Length;
+
+		public override void Write(byte[] buffer, int offset, int count)
 		{
 			_data.Position = _data.Length;
 			_data.Write(buffer, offset, count);
@@ -113,6 +120,6 @@ namespace Communication.Client.WebSocket
 			return header;
 		}
 
-		public void Dispose() => _data.Dispose();
+		public override void Dispose() => _data.Dispose();
 	}
 }

@@ -8,7 +8,7 @@ namespace Communication.Client.WebSocket
 	/// Collects payload to send and encodes it as one final RFC 6455 frame. A client masks its
 	/// frames with a fresh random key each; a server does not.
 	/// </summary>
-	public class WebSocketWriteFrameBuffer : IDisposable
+	public class WebSocketWriteFrameBuffer : WebSocketFrameBuffer
 	{
 		private readonly bool			_masked;
 		private readonly MemoryStream	_payload = new MemoryStream();
@@ -22,9 +22,11 @@ namespace Communication.Client.WebSocket
 		/// <summary>
 		/// Payload bytes waiting to be sent.
 		/// </summary>
-		public long Length => _payload.Length;
+		public override long Length => _payload.Length;
 
-		public void Write(byte[] buffer, int offset, int count) => _payload.Write(buffer, offset, count);
+		public override long Position => _payload.Position;
+
+		public override void Write(byte[] buffer, int offset, int count) => _payload.Write(buffer, offset, count);
 
 		/// <summary>
 		/// The frame of all payload written so far; the buffer is empty afterwards.
@@ -64,7 +66,7 @@ namespace Communication.Client.WebSocket
 			return new ArraySegment<byte>(frame.GetBuffer(), 0, (int)frame.Length);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			_payload.Dispose();
 			_random.Dispose();

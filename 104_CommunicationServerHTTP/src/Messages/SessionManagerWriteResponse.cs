@@ -1,0 +1,7 @@
+namespace Communication.Server.HTTP.Messages
+{
+	public class SessionManagerWriteResponse
+	{
+	public bool Success;
+	}
+}
