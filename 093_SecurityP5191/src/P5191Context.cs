@@ -6,11 +6,9 @@ using Common.Stateful;
 using Common.X509;
 using Security.P5191.Data;
 using Security.Configuration;
-using Security.Cryptography;
 using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Security.KeyStores;
-using Security.Keys;
 using Security.Protection;
 
 namespace Security.P5191

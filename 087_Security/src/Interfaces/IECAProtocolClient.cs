@@ -1,7 +1,5 @@
 using Security;
-using Security.Channel;
 using Security.Interfaces;
-using Security.Policy;
 
 namespace Security.Interfaces
 {

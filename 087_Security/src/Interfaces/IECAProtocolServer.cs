@@ -1,8 +1,5 @@
 using Security;
-using Security.Channel;
 using Security.Configuration;
-using Security.Configuration.Policy;
-using Security.Policy;
 using System.Linq;
 using Security;
 

@@ -8,7 +8,6 @@ using Security.Extensions;
 using Security.Exceptions;
 using Security.ECIC;
 using Security.ECIC.Elements;
-using Security.Identifiers;
 using Security.Serialization;
 using Common;
 

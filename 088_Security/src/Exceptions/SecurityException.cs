@@ -1,7 +1,6 @@
 using System;
 using Serialization;
 using Security;
-using Security.Identifiers;
 
 namespace Security.Exceptions
 {

@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using Security.Exceptions;
 using Security.Interfaces.KeyStores;
 using Security.Interfaces.Catalogs;
-using Security.KeyStores.States;
 using Common.Data;
 using Common;
 using Security.Diagnostics;

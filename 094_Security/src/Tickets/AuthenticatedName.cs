@@ -7,22 +7,22 @@ namespace Security.Tickets
 	/// <summary>
 	/// Each subtype carries its own protocol identifier, so the name kind survives encoding.
 	/// </summary>
-	[BERProtocolSerialization(SecuritySerializationIdentifier.AUTH_ANON_NAME)]
+	[BERProtocolSerialization(SecuritySerializationIdentifier.AuthenticatedAnonymousName)]
 	public class AuthenticatedAnonymousName : AuthenticatedName
 	{
 	}
 
-	[BERProtocolSerialization(SecuritySerializationIdentifier.AUTH_TRUST_NAME)]
+	[BERProtocolSerialization(SecuritySerializationIdentifier.AuthenticatedTrustedName)]
 	public class AuthenticatedTrustedName : AuthenticatedName
 	{
 	}
 
-	[BERProtocolSerialization(SecuritySerializationIdentifier.AUTH_GROUP_MSHIP)]
+	[BERProtocolSerialization(SecuritySerializationIdentifier.GroupMembership)]
 	public class GroupMembership : AuthenticatedName
 	{
 	}
 
-	[BERProtocolSerialization(SecuritySerializationIdentifier.ANON_NAME)]
+	[BERProtocolSerialization(SecuritySerializationIdentifier.AnonymousName)]
 	public sealed class AnonymousName : AuthenticatedName
 	{
 	}

@@ -3,9 +3,6 @@ using Security.Exceptions;
 using Security.Interfaces;
 using Security.Interfaces.Authentication;
 using Security.Interfaces.Principals;
-using Security.Interfaces.Transfer;
-using Security.Interfaces.TransferSecurity;
-using Security.Messages;
 using Security.Serialization;
 
 

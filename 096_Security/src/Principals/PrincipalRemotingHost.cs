@@ -3,7 +3,6 @@ using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Security.Interfaces.Principals;
 using Security.Serialization;
-using Security.Serialization.Encoding;
 using System;
 
 namespace Security.Principals {

@@ -1,9 +1,7 @@
 using Security;
-using Security.Cryptography;
 using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Security.Serialization;
-using Security.Serialization.Encoding;
 using System;
 using System.IO;
 

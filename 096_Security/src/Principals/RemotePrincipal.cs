@@ -4,7 +4,6 @@ using Security.Serialization;
 using Security.Exceptions;
 using Security.Certificates;
 using Security.Interfaces;
-using Security.Serialization.Encoding;
 using Security;
 using Security.ECIC;
 using Security.ECAP;

@@ -1,6 +1,5 @@
 using Security.Interfaces;
 using Security.Serialization;
-using Security.Serialization.Encoding;
 
 namespace Security.Principals {
 /// <summary>

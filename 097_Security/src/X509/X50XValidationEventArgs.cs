@@ -1,6 +1,5 @@
 using Common;
 
-using Security.Cryptography;
 using Security.Interfaces.Certificates;
 
 using Security.X500;

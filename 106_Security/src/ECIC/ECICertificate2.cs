@@ -5,7 +5,6 @@ using Security.ECIC.State;
 using Security.Exceptions;
 using Security.Interfaces;
 using Security.Interfaces.Certificates;
-using Security.Interfaces.Identity;
 using Security.Interfaces.KeyStores;
 using Security.Methods;
 using Security.Methods.Signature;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Security.Interfaces.Catalogs;
-using Security.KeyStores.States;
 using System.Diagnostics;
 using Security.Interfaces;
 using Security.Diagnostics;

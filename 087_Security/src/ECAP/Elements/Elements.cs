@@ -9,7 +9,7 @@ namespace Security.ECAP.Elements {
         public Byte[] RawData;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Certificate)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Certificate)]
     internal class CertificateElement:Element {
         [BERSerialization(1)]
         public byte[] EncodedCertificate;
@@ -25,13 +25,13 @@ namespace Security.ECAP.Elements {
     public abstract class Element {
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_CompoundObject)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Collection)]
     public sealed class ElementCollection:Element {
         [BERSerialization(1)]
         public List<Object> Elements=new List<object>();
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_IssuedCertificate)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.IssuedCertificate)]
     internal class IssuedCertificateElement:Element {
         [BERSerialization(1)]
         public byte[] EncodedCertificate;
@@ -44,13 +44,13 @@ namespace Security.ECAP.Elements {
         }
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_OriginalCredential)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.OriginalCredential)]
     internal class OriginalCredentialElement:Element {
         [BERSerialization(1)]
         public byte[] EncodedCredential;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Protected)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Protected)]
     internal class ProtectedElement:Element {
         /// <summary>
         /// Defaults to this method name unless set otherwise.
@@ -62,7 +62,7 @@ namespace Security.ECAP.Elements {
         public Byte[] EncipheredContent;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_ProtectionSelector)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.ProtectionSelector)]
     public class ProtectionSelectorElement:Element {
         /// <summary>
         /// The value 1 selects the AES protection method; no other value is acted on.
@@ -74,25 +74,25 @@ namespace Security.ECAP.Elements {
     public abstract class PublicKeyElement:BinaryElement {
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_ClientEphemeral)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.ClientEphemeralElement)]
     internal class ClientEphemeralElement:PublicKeyElement {
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_ServerEphemeral)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.ServerEphemeralElement)]
     internal class ServerEphemeralElement:PublicKeyElement {
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAPv2_AnonymousAlpha)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.AnonymousAlphaElement)]
     internal class AnonymousAlphaElement:PublicKeyElement {
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_RequestedClass)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.RequestedClassElement)]
     public class RequestedClassElement:Element {
         [BERSerialization(1)]
         public string ClassIdentifier;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Sequence)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.SequenceElement)]
     internal class SequenceElement:Element {
         [BERSerialization(1)]
         public Int64 Number;
@@ -101,11 +101,11 @@ namespace Security.ECAP.Elements {
     public abstract class SignatureElement:BinaryElement {
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_ImplicitSignature)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.ImplicitSignature)]
     internal class ImplicitSignature:SignatureElement {
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAPv2_ImplicitCertificateCompletionValue)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.ImplicitCertificateCompletionValue)]
     internal class ImplicitCertificateCompletionValue:SignatureElement {
     }
 
@@ -114,11 +114,11 @@ namespace Security.ECAP.Elements {
         public String Name;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAPv2_EmailSubscriber)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.EmailSubscriberElement)]
     internal class EmailSubscriberElement:SubscriberElement {
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAPv2_IXNETROSubscriber)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.IXNETROSubscriberElement)]
     internal class IXNETROSubscriberElement:SubscriberElement {
     }
 }

@@ -4,7 +4,7 @@ using Security.Serialization;
 using Serialization;
 
 namespace Security.ECAP.Elements {
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Credential)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.CredentialElement)]
     internal class CredentialElement:Element {
         /// <summary>
         /// Plain-text field; the server only logs it masked.
@@ -13,25 +13,25 @@ namespace Security.ECAP.Elements {
         public String Password;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_ServiceIdentification)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.ServiceIdentificationElement)]
     internal class ServiceIdentificationElement:Element {
         [BERSerialization(1)]
         public String ID;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_NameRequested)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.NameRequestedElement)]
     internal class NameRequestedElement:Element {
         [BERSerialization(1)]
         public String QualifiedName;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_TicketPayload)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.TicketPayloadElement)]
     internal class TicketPayloadElement:Element {
         [BERSerialization(1)]
         public Byte[] Payload;
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAPv2_ActivationCode)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.ActivationCodeElement)]
     internal class ActivationCodeElement:Element {
         [BERSerialization(1)]
         public String ActivationCode;

@@ -16,7 +16,7 @@ namespace Security.ECAP.Messages {
     /// <summary>
     /// The client's first message, carrying its ephemeral key.
     /// </summary>
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Commitment)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Commitment)]
     public class Commitment:Message {
         public Commitment() {
         }
@@ -25,19 +25,19 @@ namespace Security.ECAP.Messages {
     /// <summary>
     /// The server's reply: its key, protected certificate and signature.
     /// </summary>
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Challenge)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Challenge)]
     public class Challenge:Message {
         public Challenge() {
         }
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Response)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Response)]
     public class Response:Message {
         public Response() {
         }
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Ticket)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Ticket)]
     public class Ticket:Message {
         public Ticket() {
         }
@@ -46,25 +46,25 @@ namespace Security.ECAP.Messages {
     /// <summary>
     /// A credential request, answered with Status.
     /// </summary>
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Request)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Request)]
     public class Request:Message {
         public Request() {
         }
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Status)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Status)]
     public class Status:Message {
         public Status() {
         }
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Publish)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Publish)]
     public class Publish:Message {
         public Publish() {
         }
     }
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.ECAP_Error)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Error)]
     public class Error:Message {
         public Error() {
         }

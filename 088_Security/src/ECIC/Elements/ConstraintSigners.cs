@@ -1,7 +1,6 @@
 using UPN=System.String;
 using Serialization;
 using Security.ECIC;
-using Identifiers=Security.Identifiers;
 
 namespace Security.ECIC.Elements
 {

@@ -1,6 +1,5 @@
 using System;
 using Security;
-using Identifiers=Security.Identifiers;
 
 namespace Security.Interfaces.Certificates
 {

@@ -6,7 +6,6 @@ using Security.ECIC.Elements;
 using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Security.Interfaces.Certificates;
-using Security.Identifiers;
 using Security.Extensions;
 using Security.Exceptions;
 using Common;

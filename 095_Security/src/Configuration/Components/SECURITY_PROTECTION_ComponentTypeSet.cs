@@ -6,9 +6,6 @@ using Security.Exceptions;
 using Security.Interfaces;
 using Security.Interfaces.Authentication;
 using Security.Interfaces.Principals;
-using Security.Interfaces.TransferSecurity;
-using Security.Keys;
-using Security.Messages;
 using Security.Methods.Passwords;
 using Security.Protection;
 

@@ -23,7 +23,7 @@ namespace Security.Methods.Symmetric
     /// encrypt-then-mac method using aes-cbc + hmac-sha-256
     /// </summary>
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.N3555SymmetricEncryptCbcHsha256128)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.AesCbcHmacSha256ProtectionMethod)]
     public class AesCbcHmacSha256ProtectionMethod : SymmetricProtectionMethod
     {
 
@@ -35,7 +35,7 @@ namespace Security.Methods.Symmetric
     /// gcm with aes, SP800-38D
     /// </summary>
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.N2532EncryptCipher)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.AesGcmProtectionMethod)]
     public class AesGcmProtectionMethod : SymmetricProtectionMethod
     {
 
@@ -48,7 +48,7 @@ namespace Security.Methods.Symmetric
     /// ccm with aes, rfc3610
     /// </summary>
 
-    [BERProtocolSerialization(SecuritySerializationIdentifier.N3056EncryptCipher)]
+    [BERProtocolSerialization(SecuritySerializationIdentifier.Aes3056ProtectionMethod)]
     public class Aes3056ProtectionMethod : SymmetricProtectionMethod
     {
 

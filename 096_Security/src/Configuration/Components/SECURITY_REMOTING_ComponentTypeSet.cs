@@ -1,4 +1,3 @@
-using Security.CodeGeneration;
 using Security.Interfaces;
 using Security.Interfaces.Principals;
 using Security.Principals;

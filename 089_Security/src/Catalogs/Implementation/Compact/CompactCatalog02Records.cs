@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using static System.StringComparison;
 using Security.Interfaces.Catalogs;
-using Security.Comparers;
 using static Security.Catalogs.Implementation.Compact.CompactCatalog00;
 
 using Exception = System.Exception;
