@@ -11,7 +11,6 @@ using Common;
 using Security;
 using Security.Context;
 using Security.P4363;
-using Security.P4536.Extensions;
 using Security.Passwords;
 using Security.Interfaces.Passwords;
 

@@ -12,6 +12,7 @@ using Security.Interfaces;
 using Security.Interfaces.Authentication;
 using Security.Interfaces.Authorities;
 using Security.Interfaces.Certificates;
+using Security.Interfaces.Factory;
 using Security.Interfaces.KeyStores;
 using Security.Interfaces.Passwords;
 using Security.Methods.Asymmetric;

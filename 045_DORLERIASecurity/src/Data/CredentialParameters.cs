@@ -1,7 +1,6 @@
 using Security.Interfaces.Passwords;
 using Security;
 using Security.Context;
-using Security.Context.DORLERIA;
 using Security.P4363;
 using Security.P4536;
 using System.Runtime.ConstrainedExecution;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common;
 using Security.Interfaces;
+using Security.Interfaces.Factory;
 
 namespace Security.Serialization
 {

@@ -14,7 +14,6 @@ using Security.Context;
 using Security.DALSARO.Data;
 using Security.P4536.Data;
 using Security.DALSARO;
-using Security.P4536.Extensions;
 using Security.P4536;
 
 namespace DORLERIA.Security.Groups

@@ -1,0 +1,7 @@
+namespace Security.ECAP.States {
+    /// <summary>
+    /// An interactive state that implements this takes the password.
+    /// </summary>
+    internal interface CanSetPassword {
+    }
+}

@@ -1,0 +1,69 @@
+using System.Security.Cryptography;
+using Common;
+using Security.P4363;
+using Security.Streams;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.Security;
+
+public class ProtectionServiceTests
+{
+    const string KeyId = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
+
+    static (PasswordProtectionService, PasswordCredential) ServiceWithPassword(string password)
+    {
+        var service = new PasswordProtectionService();
+        var credential = new PasswordCredential { KeyIdentifier = KeyId, Password = password };
+        service.AddCredential(credential);
+        return (service, credential);
+    }
+
+    [Fact]
+    public void ProtectedDataComesBackWithTheSameKeyOnly()
+    {
+        var service = new PasswordProtectionService();
+        var key = service.CreateKey();
+        var plain = "table row content".ToUTF8();
+
+        var cipher = service.Protect(key, plain);
+        // The random IV leads the cipher text, so two protections of the same data differ.
+        Assert.Equal(global::Security.P4363.Abstract.ProtectionService.BlockSize + 32, cipher.Length);
+        Assert.NotEqual(cipher, service.Protect(key, plain));
+        Assert.Equal(plain, service.UnProtect(key, cipher));
+
+        Assert.Throws<ArgumentException>(() => service.LoadKey(new byte[16]));
+    }
+
+    [Fact]
+    public void KeyCryptogramOpensUnderTheSamePasswordInAnotherService()
+    {
+        var (first, _) = ServiceWithPassword("secret");
+        var key = first.CreateKey();
+        var cryptogram = first.GenerateKeyCryptogram(key, KeyId.ToLower());
+        var cipher = first.Protect(key, "row".ToUTF8());
+
+        var (second, _) = ServiceWithPassword("secret");
+        var reopened = second.OpenKeyCryptogram(KeyId, cryptogram);
+        Assert.Equal("row".ToUTF8(), second.UnProtect(reopened, cipher));
+
+        // No credential stands under another key identifier.
+        Assert.Throws<ArgumentException>(() => first.GenerateKeyCryptogram(key, "ZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZ"));
+    }
+
+    [Fact]
+    public void DigestStreamHashesWhatPassesThrough()
+    {
+        var data = "content of a stream".ToUTF8();
+        var destination = new MemoryStream();
+        using var digest = new SHA256DigestWriteStream(destination);
+        digest.Write(data, 0, data.Length);
+
+        Assert.Equal(SHA256.Create().ComputeHash(data), digest.GetDigest());
+        Assert.Equal(data, destination.ToArray());
+        Assert.Equal(data.Length, digest.GetComputedLength());
+
+        using var reader = new SHA256DigestReadStream(new MemoryStream(data));
+        reader.CopyTo(Stream.Null);
+        Assert.Equal(digest.GetDigest(), reader.GetDigest());
+    }
+}
