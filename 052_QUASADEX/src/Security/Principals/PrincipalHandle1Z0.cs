@@ -2,7 +2,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Security;
 using Common;
 using Common.Logging;
-using Zentity.Platform;
 using System.ServiceModel;
 
 
