@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Common;
-using Content.File;
 using Security.ECIC;
 using Security.Interfaces.Certificates;
 using Security.Interfaces.KeyStores;
@@ -90,6 +89,15 @@ namespace Security.Certificates
 		public void InvalidateCertificates()
 		{
 			_certificates = null;
+		}
+
+		/// <summary>
+		/// Removes the certificate attribute from the certificate's key.
+		/// </summary>
+		public void DeleteCertificate(ICertificate certificate)
+		{
+			_store.SetKeyAttribute(certificate.GetPublicKey(), KeyAttribute.Certificate, null);
+			InvalidateCertificates();
 		}
 
 		private void Validate()

@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using Content.File;
 using Common;
 using Security.Extensions;
 using Security.Interfaces.Certificates;
