@@ -47,7 +47,7 @@ namespace CUBE4744
             var node = await Parent.ClientNode;
             await node.Execute(authenticate);
             var ticket = authenticate.TicketReceived;
-            CUBESecurityMonitor.Report(SecurityEventCode.AccessTicket, ticket, this);
+            CUBESecurityMonitor.Report(SecurityEventCode.AccessTicketReceive, ticket, this);
             return ticket;
         }
     }

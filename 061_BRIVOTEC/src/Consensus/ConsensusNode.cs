@@ -1074,7 +1074,7 @@ namespace BRIVOTEC.Consensus
 						subject, disposition, null);
 				Trace(true, LogSeverity.Highlight, "R4750-05: network-certificate for "
 						+ subject.NetworkName + " issued.");
-				CUBESecurityMonitor.Report(SecurityEventCode.CertificateCreation,
+				CUBESecurityMonitor.Report(SecurityEventCode.NodeContingentCertIssued,
 						c, this);
 
 				CS.RegisterCertificate(c);

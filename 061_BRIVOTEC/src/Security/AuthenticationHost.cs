@@ -170,7 +170,7 @@ namespace BRIVOTEC.Security
             CertMap.Insert(certificate);
 
             /// Report the certificate
-            CUBESecurityMonitor.Report(SecurityEventCode.HostCertificate, certificate);
+            CUBESecurityMonitor.Report(SecurityEventCode.NodeAuthCertCreate, certificate);
 
             // Return the certificate.
             return certificate;
@@ -280,7 +280,7 @@ namespace BRIVOTEC.Security
             CertMap.Insert(certificate);
 
             /// Report the certificate
-            CUBESecurityMonitor.Report(SecurityEventCode.NodeEntity, certificate);
+            CUBESecurityMonitor.Report(SecurityEventCode.NodeValCertCreate, certificate);
 
             // Return the certificate.
             return certificate;
@@ -438,7 +438,7 @@ namespace BRIVOTEC.Security
                 case "consensus-member":
                 case "contingent-member":
                     /// Report the event.
-                    CUBESecurityMonitor.Report(SecurityEventCode.ProducerCertificate, cert);
+                    CUBESecurityMonitor.Report(SecurityEventCode.NodeCertCheck, cert);
 
                     // Accept the host.
                     result = true;
@@ -447,7 +447,7 @@ namespace BRIVOTEC.Security
                 // Examine a client for contingent validation.
                 case "contingent-client":
                     /// Report the event.
-                    CUBESecurityMonitor.Report(SecurityEventCode.ConsumerCertificate, cert);
+                    CUBESecurityMonitor.Report(SecurityEventCode.ClientCertCheck, cert);
 
                     // Log the host for contingent consumption.
                     result = true;

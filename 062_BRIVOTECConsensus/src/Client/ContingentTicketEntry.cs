@@ -75,7 +75,7 @@ namespace BRIVOTEC.Consensus.Client
 
             // The received ticket is reported before being returned, so the security monitor sees
             // every ticket this entry obtains, including a null one.
-            Security.CUBESecurityMonitor.Report(Security.Data.SecurityEventCode.AT4309_UnityAccessControl, result, this);
+            Security.CUBESecurityMonitor.Report(Security.Data.SecurityEventCode.AccessTicketReceive, result, this);
             return result;
         }
     }

@@ -47,7 +47,11 @@ namespace BRIVOTEC.Security.Data
 		/// N1 or N3 event indicating conditional access reserevd for new or mobile members and users while a
 		/// contingent P5066 node source certificate is being issued.
 		/// </summary>
-		NodeContingentCertAccepted
+		NodeContingentCertAccepted,
+		/// <summary>
+		/// A certificate store registered a certificate it did not hold.
+		/// </summary>
+		CertificateStoreChanged
 	}
 	/// <summary>
 	/// Tells a caller whether to abort the session, continue it, or ignore a reported error.
