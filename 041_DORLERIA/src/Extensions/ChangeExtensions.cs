@@ -1,0 +1,82 @@
+using DORLERIA.Changes;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace DORLERIA.Extensions
+{
+    public static class ChangeExtensions
+    {
+        /// <summary>
+        /// Wraps the change in one change of the given kind per path element, the first element
+        /// outermost.
+        /// </summary>
+        public static Change PrependPath(this Change change, IEnumerable<String> path, Template kind = Template.any)
+        {
+            foreach (var name in (path ?? Enumerable.Empty<String>()).Reverse())
+            {
+                change = new Change(name, kind).WithElement(change);
+            }
+            return change;
+        }
+
+        public static Change PrependPath(this Change change, String name, Template kind = Template.any)
+        {
+            return change.PrependPath(new[] { name }, kind);
+        }
+
+        /// <summary>
+        /// A copy of the header whose elements are moved below the path.
+        /// </summary>
+        public static ChangeSet PrependPath(this ChangeSet cset, IEnumerable<String> path, Template kind = Template.any)
+        {
+            var names = (path ?? Enumerable.Empty<String>()).ToArray();
+            if (names.Length == 0)
+            {
+                return cset;
+            }
+            var top = ChangeSetFactory.Any(names[0], kind);
+            var inner = top;
+            foreach (var name in names.Skip(1))
+            {
+                var next = new Change(name, kind);
+                inner.AddElement(next);
+                inner = next;
+            }
+            inner.WithElements(cset.Elements);
+            return cset.CloneHeader().WithElement(top);
+        }
+
+        public static Change WithElements(this Change change, IEnumerable<Change> elements)
+        {
+            foreach (var e in elements ?? Enumerable.Empty<Change>())
+            {
+                change.AddElement(e);
+            }
+            return change;
+        }
+
+        /// <summary>
+        /// A copy holding the changes the predicate keeps, each with its kept children. With
+        /// noChildren a kept "any" change whose children were all dropped is dropped as well.
+        /// </summary>
+        public static ChangeSet Filter(this ChangeSet cset, Func<ChangeSetFilterArgs, Boolean> predicate, Boolean noChildren = false)
+        {
+            var filtration = new ChangeFiltration();
+            filtration.OnFilterBefore += (s, e) => { if (!predicate(e)) e.Change = null; };
+            if (noChildren)
+            {
+                filtration.OnFilterAfter += (s, e) => { if (e.Change.Kind == Template.any && !e.Change.Elements.Any()) e.Change = null; };
+            }
+            return filtration.Copy(cset);
+        }
+
+        /// <summary>
+        /// Number of changes in the tree.
+        /// </summary>
+        public static Int32 TotalCount(this IChangeContainer container)
+        {
+            return container.Elements.Sum(e => 1 + e.TotalCount());
+        }
+    }
+}
