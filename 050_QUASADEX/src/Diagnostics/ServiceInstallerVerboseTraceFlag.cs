@@ -1,4 +1,4 @@
-namespace QUASADEX.Diagnostics
+namespace Platform.Services.Diagnostics
 {
 	/// <summary>
 	/// Standalone service installer verbose flag.
