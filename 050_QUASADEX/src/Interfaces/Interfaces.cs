@@ -46,7 +46,6 @@ using Security.Interfaces.Passwords;
 using Security.Interfaces.Protection;
 using DORLERIA;
 using DORLERIA.Interfaces;
-using DORLERIA.Common;
 
 namespace QUASADEX.Interfaces
 {
