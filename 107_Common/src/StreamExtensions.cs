@@ -29,6 +29,8 @@ namespace Common
             });
         }
 
+        public static int ReadVarInt32(this Stream s) => checked((int)s.ReadVarInteger());
+
         public static void WriteVarBuffer(this Stream s, byte[] data)
         {
             s.WriteVarInteger(data.Length);

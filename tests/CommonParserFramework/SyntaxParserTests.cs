@@ -1,0 +1,70 @@
+using Common;
+using Common.ParserFramework;
+using Common.ParserFramework.Exceptions;
+using QUASADEX.Language;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.CommonParserFramework;
+
+public abstract class TestCredentialCommand
+{
+}
+
+[SyntaxSpecification(@"
+    general-string . Name = $ .
+    [ AS identifier . Actor = $ . ]
+")]
+public class TestCredentialOpenCommand : TestCredentialCommand
+{
+    public string Name, Actor;
+}
+
+[SyntaxSpecification(@"
+    general-string . Name = $ .
+")]
+[CommandSelectionPriority(9)]
+public class TestCredentialCreateStaticCommand : TestCredentialCommand
+{
+    public string Name;
+}
+
+public class SyntaxParserTests
+{
+    [Fact]
+    public void ParsesTypeSetTextIntoItsDescriptorAndWritesItBack()
+    {
+        var parser = new CommandTypeSetParser();
+
+        var descriptor = parser.ParseTypeSetDescriptor("TYPESET \"k\" 3 { 5 a b 6 QUASADEX.Commands.X 'q r' }");
+
+        Assert.Equal("k", descriptor.Key);
+        Assert.Equal(3, descriptor.Version);
+        Assert.Equal(new[] { 5, 6 }, descriptor.Descriptors.Select(d => d.Number));
+        Assert.Equal(new[] { "a", "b" }, descriptor.Descriptors[0].Names);
+        Assert.Equal(new[] { "QUASADEX.Commands.X", "q r" }, descriptor.Descriptors[1].Names);
+        Assert.Equal(2, parser.ParseTypeSetDescriptor(parser.UnParse(descriptor)).Descriptors.Count);
+    }
+
+    private static SyntaxParser CreateCredentialParser()
+    {
+        var cache = new ProductionCache();
+        cache.LoadTypes(typeof(TestCredentialCommand), typeof(TestCredentialOpenCommand), typeof(TestCredentialCreateStaticCommand));
+        return new SyntaxParser(cache, typeof(TestCredentialCommand));
+    }
+
+    [Fact]
+    public void LeadingWordsSelectTheCompletelyNamedClassElseTheLowestPriority()
+    {
+        var open = Assert.IsType<TestCredentialOpenCommand>(CreateCredentialParser().Parse("test credential open k AS me"));
+        Assert.Equal(("k", "me"), (open.Name, open.Actor));
+
+        Assert.Equal("k", Assert.IsType<TestCredentialCreateStaticCommand>(CreateCredentialParser().Parse("test credential k")).Name);
+    }
+
+    [Fact]
+    public void RejectsTextOutsideTheSyntax()
+    {
+        Assert.Throws<SyntaxParsingException>(() => CreateCredentialParser().Parse("test credential open k = 1"));
+        Assert.Throws<ClassSelectionException>(() => CreateCredentialParser().Parse("bogus k"));
+    }
+}
