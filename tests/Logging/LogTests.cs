@@ -12,12 +12,22 @@ public class LogTests
         public void Submit(ILogMessage message, LogMessageSubmitOptions options) => Messages.Add(message);
     }
 
+    private class FailingFollower : ILogFollower
+    {
+        public void Submit(ILogMessage message, LogMessageSubmitOptions options)
+        {
+            if (message.Header.StartsWith("W0001-01"))
+                throw new IOException("disk full");
+        }
+    }
+
     [Fact]
-    public void SubmittedMessageReachesEveryFollowerAboveTheMinimumSeverity()
+    public void SubmittedMessageReachesEveryWorkingFollowerAboveTheMinimumSeverity()
     {
         var first = new CollectingFollower();
         var second = new CollectingFollower();
         LogContext.Default.AddFollower(first);
+        LogContext.Default.AddFollower(new FailingFollower());
         LogContext.Default.AddFollower(second);
         LogContext.Default.AddFollower(first);
 

@@ -6,7 +6,8 @@ using System.Threading;
 namespace Common.Logging {
     /// <summary>
     /// Hands each submitted message that reaches <see cref="MinimumSeverity"/> to all its
-    /// followers, in the order they were added; a follower added twice gets it once.
+    /// followers, in the order they were added; a follower added twice gets it once, and one that
+    /// throws is reported on standard error and skipped.
     /// </summary>
     public class LogContext {
         private readonly List<ILogFollower> _followers = new List<ILogFollower>();
@@ -41,7 +42,13 @@ namespace Common.Logging {
 
             message.Sequence = Interlocked.Increment(ref _sequence);
             foreach(var follower in followers) {
-                follower.Submit(message, LogMessageSubmitOptions.None);
+                try {
+                    follower.Submit(message, LogMessageSubmitOptions.None);
+                }
+                catch(Exception ex) {
+                    // A failing follower must not fail the code that logs, nor keep the others from the message.
+                    Console.Error.WriteLine($"E0006-01: log follower [{follower}] failed: {ex.Message}");
+                }
             }
         }
     }
