@@ -1,4 +1,3 @@
-using DORLERIA.Presentation;
 using DORLERIA.Repositories;
 using DORLERIA.Diagnostics;
 using DORLERIA.Shell.Model;
@@ -9,42 +8,24 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using static System.Net.Mime.MediaTypeNames;
-using DORLERIA.Network;
 using System.IO;
 using System.Net.Http.Headers;
 using DORLERIA.Database;
-using XDatabaseConnection = DORLERIA.Database.DatabaseConnection;
 using DORLERIA.Shell.Attributes;
 using DORLERIA.Collections;
 using DORLERIA.Exceptions;
 using DORLERIA.Security.Data;
-using DORLERIA.Background;
 using DORLERIA.Configuration;
 using DORLERIA.Security;
 using DORLERIA.Streams;
-using DORLERIA.Symbols;
 using Security.Interfaces.Passwords;
-using Security.Information;
 using Security.Interfaces.Certificates;
-using Security.Identifier;
 using Security.Context;
-using Security.Context.Settings;
 using DORLERIA.FileSystems;
-using DORLERIA.Threading;
 using Common.Data;
-using DORLERIA.Databases;
 using System.Collections;
-using DORLERIA.Database.Complementary;
-using DORLERIA.Configurations;
-using DORLERIA.Database.TDE;
-using DORLERIA.Database.Orchestration;
 using Common.Configuration;
-using DORLERIA.Network.Server;
 using System.Net.Http;
-using DORLERIA.Network.Model.Exceptions;
-using DORLERIA.Network.Model.Interfaces;
-using Security.Abstract;
-using Security.Tools;
 
 namespace DORLERIA.Shell.Abstract
 {

@@ -1,3 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Common;
+using DORLERIA.Shell.Abstract;
+using DORLERIA.Shell.Attributes;
 using Security.Context;
 using Security.P4363;
 
