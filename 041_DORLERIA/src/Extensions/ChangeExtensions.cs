@@ -78,5 +78,22 @@ namespace DORLERIA.Extensions
         {
             return container.Elements.Sum(e => 1 + e.TotalCount());
         }
+
+        /// <summary>
+        /// The names down the chain of containers that hold exactly one change each, above the
+        /// first change that is no such container.
+        /// </summary>
+        public static IEnumerable<String> GetCommonPrefixPath(this ChangeSet cset)
+        {
+            var result = new List<String>();
+            IChangeContainer container = cset;
+            while (container.Elements.Count() == 1 && container.Elements.Single().Elements.Any())
+            {
+                var single = container.Elements.Single();
+                result.Add(single.Name);
+                container = single;
+            }
+            return result;
+        }
     }
 }

@@ -27,6 +27,20 @@ public enum NamespaceEventCode
     CollectionMounted,
 
     CollectionUnMounted,
+
+    Persisted,
+
+    PropertyChange,
+
+    Insert = Inserted,
+
+    Complete = Completed,
+
+    ManifestChange = ManifestChanged,
+
+    Mount = CollectionMounted,
+
+    UnMount = CollectionUnMounted,
 }
 
 /// <summary>

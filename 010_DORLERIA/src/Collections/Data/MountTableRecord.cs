@@ -8,6 +8,9 @@ namespace DORLERIA.Collections.Data
 		Disabled = 0,
 		OnDemand = 1,
 		Automatic = 2,
+		InvalidNoUnmount = 3,
+		AutoMount = Automatic,
+		ManualMount = OnDemand,
 		}
 
 
@@ -25,6 +28,11 @@ namespace DORLERIA.Collections.Data
 		Available = 7,
 		Unavailable = 8,
 		Failed = 9,
+		Locked = 10,
+		Origin = 11,
+		Attached = Mounted,
+		Error = Failed,
+		MountFailed = Failed,
 		}
 
 
