@@ -78,7 +78,7 @@ public class ManifestPublicationSource : IPublicationSource
     {
         get => M.References;
     }
-    public IEnumerable<Repositories.IRepositoryLocator> Repositories
+    public IEnumerable<IRepositoryLocator> Repositories
     {
         // Each repository reference is resolved through RepositoryManager lazily on each
         // enumeration; a null list stays null.

@@ -11,7 +11,7 @@ namespace DORLERIA.Implementation.FileStore
     using Common.Diagnostics;
 
     using Security;
-    using Security.Interfaces.Protection;
+    using global::Security.Interfaces.Protection;
 
     using Diagnostics;
 
