@@ -3,7 +3,6 @@ namespace SQL2DB.BlockDevices
     using Common;
 
     using SQL2DB.Diagnostics;
-    using SQL2DB.Exceptions;
     using SQL2DB.Interop;
     using SQL2DB.Interop.BlockDeviceCallback;
     using SQL2DB.PhysicalSchema;

@@ -1,5 +1,4 @@
 using SQL2DB.Diagnostics;
-using SQL2DB.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,7 +3,6 @@ using System.Data;
 
 namespace SQL2DB.Client {
    using SQL2DB.PhysicalSchema;
-   using SQL2DB.Exceptions;
    using SQL2DB.Diagnostics;
 
 

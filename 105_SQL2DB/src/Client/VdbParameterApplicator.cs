@@ -7,7 +7,6 @@ namespace SQL2DB.Client {
    using SQL2DB.Op;
    using SQL2DB.Op.Load;
    using SQL2DB.Diagnostics;
-   using SQL2DB.Exceptions;
    using SQL2DB.Interfaces;
    using SQL2DB.LogicalSchema;
    using SQL2DB.Interop;

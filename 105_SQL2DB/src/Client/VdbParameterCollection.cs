@@ -7,7 +7,6 @@ using Common;
 
 namespace SQL2DB.Client {
    using SQL2DB.Diagnostics;
-   using SQL2DB.Exceptions;
    using SQL2DB.PhysicalSchema;
 
    /// <summary>

@@ -1,0 +1,16 @@
+using System;
+
+namespace SQL2DB.LogicalSchema;
+
+/// <summary>
+/// A column or parameter type as the record layouts and readers see it.
+/// </summary>
+public interface IDataType
+{
+	/// <summary>
+	/// The bytes the type takes in the fixed length part of a record; 0 for variable sized types.
+	/// </summary>
+	int FixedPartLength { get; }
+
+	Type GetRuntimeType();
+}
