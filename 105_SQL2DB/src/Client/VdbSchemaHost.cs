@@ -24,7 +24,7 @@ namespace SQL2DB.Client {
       /// and reported as installed when checked.
       /// </summary>
       public SqlSchemaObjectType SupportedObjectTypes {
-         get { return SqlSchemaObjectType.TABLE | SqlSchemaObjectType.PROCEDURE; }
+         get { return SqlSchemaObjectType.table | SqlSchemaObjectType.procedure; }
       }
 
       /// <summary>
@@ -97,13 +97,13 @@ namespace SQL2DB.Client {
          using(var cmd = conn.CreateCommand()) {
             cmd.AddParameter("@Name", name);
 
-            if (sotype == SqlSchemaObjectType.TABLE) {
+            if (sotype == SqlSchemaObjectType.table) {
                cmd.CommandText = "SELECT TableID FROM [SYSTEM_TABLES] WHERE TableName = @Name";
                using (var rd = cmd.ExecuteReader()) {
                   exists = rd.Read();
                }
             }
-            else if (sotype == SqlSchemaObjectType.PROCEDURE) {
+            else if (sotype == SqlSchemaObjectType.procedure) {
                cmd.CommandText = "SELECT ProcedureID FROM [SYSTEM_PROCEDURES] WHERE ProcedureName = @Name";
                using (var rd = cmd.ExecuteReader()) {
                   exists = rd.Read();
@@ -131,7 +131,7 @@ namespace SQL2DB.Client {
          // before a connection is opened.
          string verb;
          if (update) {
-            if (sotype == SqlSchemaObjectType.PROCEDURE) {
+            if (sotype == SqlSchemaObjectType.procedure) {
                verb = "ALTER";
             }
             else {
