@@ -4,7 +4,6 @@ using QUASADEX.Serialization;
 using QUASADEX.Diagnostics;
 using Common;
 using Cube;
-using Cube.Log;
 using System;
 using System.IO;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Linq;
 using Common;
 using Cube;
 using Cube.Collections;
-using Cube.Log;
 using Cube.Schema;
 
 using QUASADEX.Catalog.Abstract;

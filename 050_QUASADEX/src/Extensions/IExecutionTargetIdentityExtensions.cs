@@ -32,7 +32,6 @@ using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage;
 using QUASADEX.Commands.Namespace.Results;
 using static QUASADEX.Extensions.IExecutionTargetExecuteExtensions;
-using Common.Console;
 using QUASADEX.Commands.Mail;
 using Communication.Interfaces;
 using static Common.StringExtensions;

@@ -10,7 +10,6 @@ using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using Common;
 using static Settings.Environment;
-using Common.Console;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;
 using QUASADEX.Commands.Platform.Conditions;

@@ -13,7 +13,6 @@ using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage.Results;
 using static Settings.Environment;
-using Common.Console;
 
 #endregion
 

@@ -13,7 +13,6 @@ using cfstrust=QUASADEX.Trust;
 using System.Collections.Concurrent;
 using QUASADEX.Commands.Identifiers;
 using static Settings.Environment;
-using Common.Console;
 using QUASADEX.Commands.Platform;
 
 #endregion

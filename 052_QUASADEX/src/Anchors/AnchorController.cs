@@ -19,7 +19,6 @@ namespace QUASADEX.Anchors
     using Cube.Catalogs;
     using Cube.Interface;
     using Cube.Interface.Logging;
-    using Cube.Logging;
     using Cube.Security;
 
     /// <summary>

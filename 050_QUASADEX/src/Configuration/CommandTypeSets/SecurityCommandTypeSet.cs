@@ -28,7 +28,6 @@ using QUASADEX.StereoTypes.Security;
 using QUASADEX.Commands.Security.Protection;
 using QUASADEX.StereoTypes.Mail;
 using Common.Exceptions;
-using Common.Properties;
 
 namespace QUASADEX.Configuration.CommandTypeSets
 {

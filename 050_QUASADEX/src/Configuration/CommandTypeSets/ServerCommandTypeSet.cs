@@ -26,7 +26,6 @@ using QUASADEX.StereoTypes.Security;
 using QUASADEX.Commands.Security.Protection;
 using QUASADEX.StereoTypes.Mail;
 using Common.Exceptions;
-using Common.Properties;
 using QUASADEX.Commands.Server;
 using QUASADEX.Commands.Server.Results;
 using QUASADEX.Commands.Server.Handlers;

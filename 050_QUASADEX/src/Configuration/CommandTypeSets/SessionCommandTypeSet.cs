@@ -24,7 +24,6 @@ using QUASADEX.Commands.Security.Protection;
 using QUASADEX.StereoTypes.Security;
 using QUASADEX.StereoTypes.Mail;
 using Common.Exceptions;
-using Common.Properties;
 
 namespace QUASADEX.Configuration.CommandTypeSets
 {

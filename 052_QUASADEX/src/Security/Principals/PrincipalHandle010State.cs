@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 
 
 using Common;
-using Common.ErrorHandling;
 
 using QUASADEX.Catalog;
 using QUASADEX.Commands;

@@ -6,7 +6,6 @@ using System.Linq;
 
 
 using Common;
-using Common.ErrorHandling;
 
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identity;

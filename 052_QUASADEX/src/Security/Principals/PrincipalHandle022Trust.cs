@@ -18,7 +18,6 @@ using static QUASADEX.StereoTypes.Handles.UnregisteredStereoTypes;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
 using static QUASADEX.Trust.TrustCollection;
-using Common.Extensions;
 using QUASADEX.Interfaces;
 
 namespace QUASADEX.Security.Principals

@@ -5,7 +5,6 @@ using QUASADEX.Commands.Security;
 using QUASADEX.Interfaces;
 using static Common.ExceptionExtensions;
 using QUASADEX.Catalog;
-using Common.Extensions;
 using QUASADEX.Trust;
 
 namespace QUASADEX.Security.Principals
