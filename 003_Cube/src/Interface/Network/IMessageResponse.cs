@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IMessageResponse : IMessage, IAnnotationContainer { } }
