@@ -16,7 +16,7 @@ namespace BRIVOTEC.Security.Data
         public override byte[] Encoded { get; }
         public override CubeNetKeyFormat Format { get; }
 
-        public RawPublicKeyInfo(byte[] encoded, CubeNetKeyFormat format = CubeNetKeyFormat.PKCS8)
+        public RawPublicKeyInfo(byte[] encoded, CubeNetKeyFormat format = CubeNetKeyFormat.SubjectPublicKey)
         {
             // Encoded data is required; the identifier and certificate are only computed on first
             // use.
@@ -34,10 +34,10 @@ namespace BRIVOTEC.Security.Data
             string result;
             switch (Format)
             {
-                case CubeNetKeyFormat.SPKI:
+                case CubeNetKeyFormat.SubjectPublicKey:
                     result = Encoded.ToSHA1().ToBase32();
                     break;
-                case CubeNetKeyFormat.X509Certificate:
+                case CubeNetKeyFormat.X509EncodedCertificate:
                     // Hashes the seventh child of the to-be-signed part of the certificate, which
                     // in the standard certificate layout is the subject public key info, so the
                     // identifier matches that of the bare key.
@@ -53,7 +53,7 @@ namespace BRIVOTEC.Security.Data
 
         private X509Certificate2 ValidateKeyCertificate()
         {
-            return CubeNetKeyFormat.X509Certificate == Format ? new X509Certificate2(Encoded) : null;
+            return CubeNetKeyFormat.X509EncodedCertificate == Format ? new X509Certificate2(Encoded) : null;
         }
 
         public override string ToString() => $"{GetType().Name}({KeyIdentifier.To7String()},{Format.ToString().Substring(0, 1)})";

@@ -37,7 +37,7 @@ namespace BRIVOTEC.Security.Implementation
             AsymmetricAlgorithm key,
             byte[] encoded,
             bool hasprivatekey,
-            CubeNetKeyFormat format = CubeNetKeyFormat.PKCS8,
+            CubeNetKeyFormat format = CubeNetKeyFormat.SubjectPublicKey,
             X509Certificate2 cert = null)
         {
             _id = ObjectNumberFactory.GetNextID();
@@ -82,7 +82,7 @@ namespace BRIVOTEC.Security.Implementation
             // A certificate passed in wins; otherwise one is parsed from the encoded bytes only
             // for the certificate format, else null.
             return _givencert ??
-                (CubeNetKeyFormat.X509Certificate == Format
+                (CubeNetKeyFormat.X509EncodedCertificate == Format
                     ? new X509Certificate2(Encoded)
                     : default);
         }

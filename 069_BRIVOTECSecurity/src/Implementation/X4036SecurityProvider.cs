@@ -69,7 +69,7 @@ namespace BRIVOTEC.Security.Implementation
             }
             // The encoded data is the whole certificate, and the identifier comes from the
             // certificate rather than from those bytes.
-            return new X4036PublicKeyInfo(keyid, key, encoded, privatekeyknown, CubeNetKeyFormat.X509Certificate, cert);
+            return new X4036PublicKeyInfo(keyid, key, encoded, privatekeyknown, CubeNetKeyFormat.X509EncodedCertificate, cert);
         }
     }
 }
