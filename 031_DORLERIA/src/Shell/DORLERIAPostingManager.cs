@@ -15,7 +15,7 @@ namespace DORLERIA.Shell
     using DORLERIA.Streams.Abstract;
     using Common;
     using Common.Stateful;
-    using Security.Context;
+    using global::Security.Context;
     using System;
     using System.Collections.Generic;
     using System.Linq;

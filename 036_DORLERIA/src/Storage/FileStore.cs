@@ -16,8 +16,8 @@ namespace DORLERIA.Storage
 
     using Security;
     using Security.Interfaces.KeyHandling;
-    using Security.Interfaces.Protection;
-    using Security.Protection;
+    using global::Security.Interfaces.Protection;
+    using global::Security.Protection;
     using Endorsements;
     using Reporting;
     using Changes;

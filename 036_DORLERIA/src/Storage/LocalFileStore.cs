@@ -5,7 +5,7 @@ namespace DORLERIA.Storage
     using Implementation.FileStore;
 
     using Notaries;
-    using Security.Interfaces.Protection;
+    using global::Security.Interfaces.Protection;
 
     /// <summary>
     /// Store backed by a container file at a path; Location is fixed at construction.

@@ -1,6 +1,6 @@
 namespace DORLERIA.Repositories {
     using Security;
-    using Security.Context;
+    using global::Security.Context;
 
     /// <summary>
     /// Carries only the security context used for repository access.

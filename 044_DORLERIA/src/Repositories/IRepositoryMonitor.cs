@@ -2,7 +2,7 @@ namespace DORLERIA.Repositories {
     using DORLERIA;
     using DORLERIA.Repositories.Data;
     using DORLERIA.Streams.Data;
-    using Security.Context;
+    using global::Security.Context;
     using System.Collections.Generic;
     using System.Security.Policy;
     using System.Threading.Tasks;

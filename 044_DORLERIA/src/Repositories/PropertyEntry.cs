@@ -7,7 +7,7 @@ using Diagnostics;
 
 namespace DORLERIA.Repositories
 {
-    using Security.Context;
+    using global::Security.Context;
 
     /// <summary>
     /// Defines a repository property entry with lazy instantiation and caching.

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace DORLERIA.Repositories
 {
-    using Security.Context;
+    using global::Security.Context;
 
     using static DORLERIA.Repositories.RepositoryLog;
 

@@ -103,7 +103,7 @@ namespace DORLERIA.Repositories
 		/// <summary>
 		/// Returns the asynchronous notification service for a repository instance.
 		/// </summary>
-		public static System.Threading.Tasks.Task<Object> GetNotificationService(IRepositoryLocator locator, Security.Context.ISecurityContext security)
+		public static System.Threading.Tasks.Task<Object> GetNotificationService(IRepositoryLocator locator, global::Security.Context.ISecurityContext security)
 		{
 			var param = new RepositoryDriverParameters();
 			param.Location = locator.SelectedLocation;

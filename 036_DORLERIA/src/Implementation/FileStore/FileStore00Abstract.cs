@@ -10,8 +10,8 @@ namespace DORLERIA.Implementation.FileStore
     using Common;
     using Common.Diagnostics;
 
-    using Security;
-    using Security.Interfaces.Protection;
+    using global::Security;
+    using global::Security.Interfaces.Protection;
 
     using Diagnostics;
 

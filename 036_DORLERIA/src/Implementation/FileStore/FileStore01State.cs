@@ -7,7 +7,7 @@ namespace DORLERIA.Implementation.FileStore
 
     using Common;
     using Common.Diagnostics;
-    using Security.Interfaces.Protection;
+    using global::Security.Interfaces.Protection;
     using Interfaces.Errors;
 
     public abstract partial class FileStore01State

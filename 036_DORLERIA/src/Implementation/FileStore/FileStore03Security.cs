@@ -5,7 +5,7 @@ namespace DORLERIA.Implementation.FileStore
 
     using Common;
 
-    using Security;
+    using global::Security;
     using Diagnostics;
 
     public abstract class FileStore03Security

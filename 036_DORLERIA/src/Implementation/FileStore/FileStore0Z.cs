@@ -10,8 +10,8 @@ namespace DORLERIA.Implementation.FileStore
 
     using Security;
     using Security.Interfaces.KeyHandling;
-    using Security.Interfaces.Protection;
-    using Security.Protection;
+    using global::Security.Interfaces.Protection;
+    using global::Security.Protection;
 
     using DORLERIA.Exceptions;
     using DORLERIA.Interfaces.Errors;
