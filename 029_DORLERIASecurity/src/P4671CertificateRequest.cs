@@ -9,7 +9,6 @@ using DORLERIA.Security.Abstract;
 using Common;
 using Common.Collections;
 using Common.Stateful;
-using Security.Principal;
 using Serialization.BER;
 
 namespace DORLERIA.Security

@@ -1,7 +1,6 @@
 using DORLERIA.Publications.Abstract;
 using Common;
 using Common.Stateful;
-using Security.Cryptography;
 using System;
 using System.Collections.Generic;
 using System.IO;

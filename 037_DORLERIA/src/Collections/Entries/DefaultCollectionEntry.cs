@@ -10,7 +10,6 @@ using DORLERIA.Presentation;
 using DORLERIA.Collections;
 using DORLERIA.Collections.Data;
 
-using Security.Cryptography;
 
 using DORLERIA.Collections.Abstract;
 using System.Linq;

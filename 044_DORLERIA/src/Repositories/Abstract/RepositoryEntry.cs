@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Common;
 using Common.Collections;
 using Security.Context;
-using Security.Principal;
 using DORLERIA.Manifest;
 using DORLERIA.Repositories.Data;
 using DORLERIA.Validation;
