@@ -10,7 +10,7 @@ namespace DORLERIA.Implementation.FileStore
     using Common;
     using Common.Diagnostics;
 
-    using Security;
+    using global::Security;
     using global::Security.Interfaces.Protection;
 
     using Diagnostics;
