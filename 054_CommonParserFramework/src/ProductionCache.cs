@@ -329,7 +329,7 @@ namespace Common.ParserFramework
 
 						// A type is assignable from itself, so the type is enqueued again here;
 						// the hash set is what keeps this from looping.
-						types = type.Assembly.GetTypes().Where(t => type.IsAssignableFrom(t));
+						types = PartialTypeResolver.GetLoadableTypes(type.Assembly).Where(t => PartialTypeResolver.IsAssignableFromLoadable(type, t));
 
 						foreach (Type t in types)
 						{

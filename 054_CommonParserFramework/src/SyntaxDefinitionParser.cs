@@ -56,13 +56,13 @@ namespace Common.ParserFramework
 				{
 					_tokentypedictionary = new CommandDictionary();
 
-					var tokentypes = typeof(Token).Assembly.GetTypes().Where(
-						t => typeof(Token).IsAssignableFrom(t));
+					var tokentypes = PartialTypeResolver.GetLoadableTypes(typeof(Token).Assembly).Where(
+						t => PartialTypeResolver.IsAssignableFromLoadable(typeof(Token), t));
 
 					_tokentypedictionary.AddTypes(tokentypes);
 
-					var classtypes = typeof(Token).Assembly.GetTypes().Where(
-						t => typeof(TokenClass).IsAssignableFrom(t));
+					var classtypes = PartialTypeResolver.GetLoadableTypes(typeof(Token).Assembly).Where(
+						t => PartialTypeResolver.IsAssignableFromLoadable(typeof(TokenClass), t));
 
 					_tokentypedictionary.AddTypes(classtypes);
 				}

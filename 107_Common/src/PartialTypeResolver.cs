@@ -76,7 +76,24 @@ namespace Common
             return type != null;
         }
 
-        internal static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        internal static IEnumerable<Type> GetLoadableTypes(Assembly assembly) => GetLoadableTypes(assembly, true);
+
+        /// <summary>
+        /// IsAssignableFrom for a type of GetLoadableTypes; false where the runtime cannot load the type's fields.
+        /// </summary>
+        internal static bool IsAssignableFromLoadable(Type type, Type candidate)
+        {
+            try
+            {
+                return type.IsAssignableFrom(candidate);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly, bool retry)
         {
             try
             {
@@ -85,6 +102,11 @@ namespace Common
             catch (ReflectionTypeLoadException ex)
             {
                 return ex.Types.Where(t => t != null);
+            }
+            catch (TypeLoadException) when (retry)
+            {
+                // Mono reports the first type it cannot load this way; asked again, it lists the others.
+                return GetLoadableTypes(assembly, false);
             }
         }
     }
