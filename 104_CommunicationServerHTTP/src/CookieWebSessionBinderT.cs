@@ -118,6 +118,25 @@ namespace Communication.Server.HTTP
 		return result;
 		}
 
+	public bool TryGetSession( object hardstreamincoming, object agentincoming, out IWebBrowserSession session ) => TryGetSession( out session );
+
+	public void BindCookieSession( IWebBrowserSession session, object hardstream, object agent ) => AddHeader( session, hardstream, agent );
+
+	public void ReleaseCookieSession( IWebBrowserSession session, object hardstream, object agent )
+		{
+		HttpCookie cookie = new HttpCookie( CookieIdentifier );
+		cookie.HttpOnly = true;
+		cookie.Expires = DateTime.Now.AddDays( -1 );
+		Context.Response.SetCookie( cookie );
+		}
+
+	public void AddHeader( IWebBrowserSession session, object hardstreamoriginstream, object agentincoming )
+		{
+		HttpCookie cookie = new HttpCookie( CookieIdentifier, session.ID );
+		cookie.HttpOnly = true;
+		Context.Response.SetCookie( cookie );
+		}
+
 	void SetState( BinderState snew )
 		{
 		var sold = State;

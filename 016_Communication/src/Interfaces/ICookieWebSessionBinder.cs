@@ -18,6 +18,8 @@ namespace Communication.Interfaces
         /// <summary>
         /// This follows the Try pattern; the stream and agent arguments are untyped objects.
         /// </summary>
+        bool TryGetSession(out IWebBrowserSession session);
+
         bool TryGetSession(Object hardstreamincoming, Object agentincoming, out IWebBrowserSession session);
 
         void AddHeader(IWebBrowserSession session, Object hardstreamoriginstream, Object agentincoming);
