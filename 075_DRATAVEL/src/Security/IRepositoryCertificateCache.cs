@@ -3,7 +3,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Security.Cryptography.X509Certificates;
 
-using static Common.Logger.Abstract.ILogHeader;
 using Common;
 using System.Security.Cryptography;
 using DORLERIA.Security;
