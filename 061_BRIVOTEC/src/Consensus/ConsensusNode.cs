@@ -119,7 +119,7 @@ namespace BRIVOTEC.Consensus
 		public BRIVOTEC.Security.ICertificateStore CS
 			=> _certificatestore.Value;
 
-		public BRIVOTEC.Contingent.IContingentMonitor Contingent
+		public IContingentMonitor Contingent
 			=> _monitor.Value;
 
 

@@ -47,7 +47,7 @@ using Security.Context;
 
 using StatefulBase      = Common.Stateful.StatefulObject.StateBase;
 using StatefulEvent     = Common.Stateful.StatefulObject.EventBase;
-using RealvoNorement   = BRIVOTEC.Network.Logical.Data.ServiceRealvoNorement;
+using ServiceRealvoNorement   = BRIVOTEC.Network.Logical.Data.ServiceRealvoNorement;
 
 namespace BRIVOTEC.Consensus
 {
@@ -209,11 +209,11 @@ namespace BRIVOTEC.Consensus
 
         private class ServicePublishResultEvent: StatefulEvent
         {
-            public RealvoNorement SRE {get;}
+            public ServiceRealvoNorement SRE {get;}
             public bool         Successful {get;}
             public Exception         Error {get;}
 
-            public ServicePublishResultEvent(RealvoNorement sre)
+            public ServicePublishResultEvent(ServiceRealvoNorement sre)
             {
                 this.SRE        = sre;
                 // Successful is true only for an Accept status; the exception constructor leaves
@@ -981,7 +981,7 @@ namespace BRIVOTEC.Consensus
 
         private void SendServiceLookupRequest()
         {
-            RealvoNorement sre = NetworkMessageFactory.CreateServiceLookup(this.ContingentName, 1);
+            ServiceRealvoNorement sre = NetworkMessageFactory.CreateServiceLookup(this.ContingentName, 1);
             NetworkStatusMessage request = NetworkMessageFactory.CreateNetworkStatusRequest(this, this.Adapter.LocalAddress).WithTimestamp().WithContent(sre);
 
             // Recording the request time here is what lets TriggerServiceLookup tell an
@@ -993,7 +993,7 @@ namespace BRIVOTEC.Consensus
             this.SendToNetwork(request, null);
         }
 
-        private bool ReceiveServiceLookupResponse(RealvoNorement sre, NetworkStatusMessage message)
+        private bool ReceiveServiceLookupResponse(ServiceRealvoNorement sre, NetworkStatusMessage message)
         {
             this.Trace(this.ShowResolver, "M4058-10: ----> resolver lookup response ["+sre.StatusCode.ToString()+"]:", sre.ToDebugString());
             // The response timestamp is compared against ServiceLookupRequestPending, so both come
@@ -1019,7 +1019,7 @@ namespace BRIVOTEC.Consensus
         {
             try
             {
-                RealvoNorement sre = NetworkMessageFactory.CreateServicePublication(this.Adapter, this, this.ContingentName, revoke, BindScope.Default);
+                ServiceRealvoNorement sre = NetworkMessageFactory.CreateServicePublication(this.Adapter, this, this.ContingentName, revoke, BindScope.Default);
                 NetworkStatusMessage request = NetworkMessageFactory.CreateNetworkStatusRequest(this, this.Adapter.LocalAddress).WithContent(sre);
 
                 this.Trace(this.ShowResolver, "M5209-01: <---- publish request:", sre.ToDebugString());
@@ -1035,7 +1035,7 @@ namespace BRIVOTEC.Consensus
             }
         }
 
-        private bool ReceiveServicePublishResponse(RealvoNorement sre)
+        private bool ReceiveServicePublishResponse(ServiceRealvoNorement sre)
         {
             this.Trace(this.ShowResolver, "M5209-01: ----> publish response:", sre.ToDebugString());
             this.QueueEvent(new ServicePublishResultEvent(sre));
@@ -1045,7 +1045,7 @@ namespace BRIVOTEC.Consensus
         private bool OnNetworkStatusResponse(NetworkStatusMessage networkstatus)
         {
             bool handled = false;
-            RealvoNorement sre = networkstatus.Contents.OfType<RealvoNorement>().FirstOrDefault();
+            ServiceRealvoNorement sre = networkstatus.Contents.OfType<ServiceRealvoNorement>().FirstOrDefault();
 
             if (sre != null)
             {
