@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Database.Abstract;
+using BRIVOTEC.Consensus.Network;
 using BRIVOTEC.Network;
 using BRIVOTEC.Security;
 using BRIVOTEC.Security.Data;
