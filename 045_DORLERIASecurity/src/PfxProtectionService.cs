@@ -14,13 +14,10 @@ using Security.P4363;
 using Security.Passwords;
 using Security.Interfaces.Passwords;
 
-using DORLERIA.Core;
 using DORLERIA.Diagnostics;
-using DORLERIA.Diagnostics.Extensions;
 using DORLERIA.Exceptions;
 using DORLERIA.Security.Data;
 using DORLERIA.Security.Abstract;
-using DORLERIA.Security.Extensions;
 using DORLERIA.Configuration;
 
 namespace DORLERIA.Security

@@ -1044,7 +1044,7 @@ namespace BRIVOTEC.Consensus
 		{
 			CertificateValidationResult r;
 
-			if((r = NetworkSecurity.ValidateCertificate(certificate)) != CertificateValidationResult.Accepted) {
+			if((r = NetworkSecurity.ValidateCertificate(certificate)) != CertificateValidationResult.Validated) {
 				throw new BadCertificateException("E4068-13: certificate [" + certificate
 						+ "] was not accepted (" + r + ").");
 			}

@@ -513,7 +513,7 @@ namespace BRIVOTEC.Contingent
 				// whatever state the node is in.
 				if (!WasCertIssued)
 				{
-					ContingentCertificateFactory.Issue(Node, Address, CertificateDisposition.Default);
+					ContingentCertificateFactory.Issue(Node, Address, CertificateDisposition.NONE);
 				}
 
 				if (State is Initial || State is Lookup || State is Connecting)
@@ -771,7 +771,7 @@ namespace BRIVOTEC.Contingent
 						//
 						//	Issue local certificate prior to Status_INJECT:
 						//
-						if (!WasCertIssued) ContingentCertificateFactory.Issue(Node, Address, CertificateDisposition.Default);
+						if (!WasCertIssued) ContingentCertificateFactory.Issue(Node, Address, CertificateDisposition.NONE);
 						SendStatusInject();
 					}
 				}

@@ -290,7 +290,7 @@ namespace BRIVOTEC.Security
         {
             var                             status = NetworkSecurity.ValidateCertificate(certificate);
 
-            if (status != CertificateValidationResult.Success)
+            if (status != CertificateValidationResult.Validated)
             {
                 throw new NetworkCertificateException("E5230-05: certificate validation failed (" + status.ToString() + ").");
             }

@@ -235,7 +235,7 @@ namespace BRIVOTEC.Components.Security
         // Validation throws before AM.Register, so a certificate that fails validation is never
         // registered.
         var result = Security.ValidateCertificate(c);
-        Check(result == CertificateValidationResult.Certified, "E4074-10: bad signature.");
+        Check(result == CertificateValidationResult.Validated, "E4074-10: bad signature.");
 
         // 2. register the sender's data
 
@@ -261,7 +261,7 @@ namespace BRIVOTEC.Components.Security
         Check((sender = request.Sender) != null, "E4073-02: sender required.");
 
         clientcert = Security.LoadCertificate(clientcert);
-        Check(Security.ValidateCertificate(clientcert) == CertificateValidationResult.Certified, "E4073-03: certificate signature validation failed.");
+        Check(Security.ValidateCertificate(clientcert) == CertificateValidationResult.Validated, "E4073-03: certificate signature validation failed.");
 
         // The address is recomputed from the network name and public key in the certificate. This
         // binds the claimed sender address to the key that signed the certificate.

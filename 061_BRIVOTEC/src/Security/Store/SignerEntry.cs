@@ -31,9 +31,9 @@ namespace BRIVOTEC.Security.Store
                 Verifier                    = signature.Verifier
             };
 
-            // The stored copy is always marked Success, because the store accepts only
+            // The stored copy is always marked Validated, because the store accepts only
             // certificates that have already passed validation.
-            Signature.Status                = CertificateValidationResult.Success; 
+            Signature.Status                = CertificateValidationResult.Validated; 
         }
     }
 }

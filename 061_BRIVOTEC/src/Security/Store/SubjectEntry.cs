@@ -106,7 +106,7 @@ namespace BRIVOTEC.Security.Store
             var                             signatures = certificate.Signatures ?? Enumerable.Empty<Signature>();
  
             DebugVerifier.Assert(certificate.Subject.NetworkName == NetworkName);
-            DebugVerifier.Assert(signatures.All(s => s.Status == CertificateValidationResult.Success));
+            DebugVerifier.Assert(signatures.All(s => s.Status == CertificateValidationResult.Validated));
 
 
             lock(_signers)

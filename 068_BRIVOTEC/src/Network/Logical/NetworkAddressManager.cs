@@ -163,7 +163,7 @@ namespace BRIVOTEC.Network.Logical
 			// note: this function MUST supply private key to security provider.
 			CubeNetPublicKeyInfo pki = address.PublicKey;
 			// Resolved before the private key check below, which throws regardless of disposition.
-			CertificateDisposition disposition = disabled ? CertificateDisposition.Disabled : CertificateDisposition.Valid;
+			CertificateDisposition disposition = disabled ? CertificateDisposition.Disabled : CertificateDisposition.Ordinary;
 			Subject subject = new Subject(address.NetworkName, pki);
 
 			// The certificate is self-signed with this key, so an address holding only a public

@@ -156,7 +156,7 @@ namespace BRIVOTEC.Network.Services
             var result = Security.ValidateCertificate(netcert);
             // Any result other than Valid throws AuthenticationException and nothing is
             // registered.
-            Check(result == CertificateValidationResult.Valid, "E4074-10: bad signature.");
+            Check(result == CertificateValidationResult.Validated, "E4074-10: bad signature.");
 
             NetworkAddressManager.AM.Register(netcert);
 
