@@ -1,7 +1,6 @@
 using System;
 
 using BRIVOTEC.Security;
-using BRIVOTEC.Core;
 
 namespace BRIVOTEC.Security.Data
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Common;
 using Common.Logging;
 
-using BRIVOTEC.Core;
 using BRIVOTEC.Diagnostics;
 using BRIVOTEC.Security.Data;
 
