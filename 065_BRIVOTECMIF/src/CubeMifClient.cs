@@ -28,7 +28,7 @@ namespace BRIVOTEC.MIF
     /// Network node that resolves MIF sources through a service lookup, moves from Connecting to
     /// Running once at least one source is known, and routes queries to sources by host name.
     /// </summary>
-    public class CubeMifClient : UserNetworkNode, ICubeMifClient
+    public class CubeMifClient : UserNetworkNode, ICubeMifClient, IMIFQueryContext
     {
         /// <summary>
         /// Pending reads are keyed by the request timestamp, so responses are matched by

@@ -69,10 +69,10 @@ namespace BRIVOTEC.MIF
         {
             switch (e.Code)
             {
-                case ComponentRegistryEventCode.Insert:
+                case ComponentRegistryEventCode.Added:
                     this.QueueEvent<ComponentEvent>(new ComponentEvent(e.Component, true));
                     break;
-                case ComponentRegistryEventCode.Remove:
+                case ComponentRegistryEventCode.Removed:
                     this.QueueEvent<ComponentEvent>(new ComponentEvent(e.Component, false));
                     break;
             }

@@ -6,10 +6,6 @@ using BRIVOTEC.Network;
 using BRIVOTEC.Consensus;
 using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Factory;
-using BRIVOTEC.Messaging;
-using BRIVOTEC.Data;
-using BRIVOTEC.Servers;
-using BRIVOTEC.Utility;
 using BRIVOTEC.Contingent;
 
 using Common;

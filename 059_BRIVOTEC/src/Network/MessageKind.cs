@@ -68,6 +68,15 @@ namespace BRIVOTEC.Network
         ServiceStatus = 258,
 
         AuthenticationMessage = 259,
+
+        /// <summary>
+        /// Names the network and client code use for the kinds above.
+        /// </summary>
+        Control = ControlInterface,
+
+        DirectRequest = MANIFEST,
+
+        AuthenticationRequest = AuthenticationMessage,
     }
 }
 #endregion

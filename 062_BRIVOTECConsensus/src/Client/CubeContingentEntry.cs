@@ -5,6 +5,8 @@ using BRIVOTEC.Network.Sockets;
 using BRIVOTEC.Security;
 using Common;
 using Common.Collections;
+using CUBE4744;
+using DRATAVEL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -385,7 +387,7 @@ namespace BRIVOTEC.Consensus.Client
         Task<IContingentClientNode>
         IContingentEntry.GetNode() => ClientNode;
 
-        void IContingentEntry.SetSimulator(object simulatorinstance)
+        public void SetSimulator(object simulatorinstance)
         {
             // The given simulator is only read when the simulator is first created, so it must be
             // set before that.

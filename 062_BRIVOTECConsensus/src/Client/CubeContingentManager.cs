@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using BRIVOTEC.Contingent;
 using BRIVOTEC.Diagnostics;
 using BRIVOTEC.Network;
+using CUBE4744;
 using DRATAVEL;
 using DRATAVEL.Data;
 using DRATAVEL.Network;

@@ -5,7 +5,6 @@ using BRIVOTEC.MIF.Abstract;
 using BRIVOTEC.MIF.Data.Network;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Abstract;
-using BRIVOTEC.Network.Adapters;
 using BRIVOTEC.Network.Logical.Data;
 using MIF;
 using MIF.Data;

@@ -1,3 +1,5 @@
+using Cube.Diagnostics;
+
 namespace BRIVOTEC.Diagnostics
 {
     /// <summary>

@@ -14,7 +14,6 @@ using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Security.Abstract;
-using BRIVOTEC.Security.Abstract.Web;
 using BRIVOTEC.Security.Data;
 
 namespace BRIVOTEC.Security

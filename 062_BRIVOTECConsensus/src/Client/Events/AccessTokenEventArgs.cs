@@ -7,6 +7,8 @@ using BRIVOTEC.Network;
 
 namespace BRIVOTEC.Consensus.Client.Events
 	{
+	public delegate void AccessTokenEventHandler(object sender,AccessTokenEventArgs args);
+
 	/// <summary>
 	/// Carries an access token request for one node; the handler sets Token or calls
 	/// CompletionCallback.

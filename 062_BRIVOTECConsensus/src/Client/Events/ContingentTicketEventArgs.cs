@@ -4,6 +4,8 @@ using System;
 
 namespace BRIVOTEC.Consensus.Client.Events
 	{
+	public delegate void ContingentTicketEventHandler(object sender,ContingentTicketEventArgs args);
+
 	/// <summary>
 	/// Carries a ticket request for a named contingent; the result is returned through Ticket or
 	/// CompletionCallback.

@@ -7,7 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using DORLERIA.Security;
 using BRIVOTEC.Consensus.Client.Operations.Abstract;
-using BRIVOTEC.Consensus.Data.Abstract;
 using BRIVOTEC.Diagnostics;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;

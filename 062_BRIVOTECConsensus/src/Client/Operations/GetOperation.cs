@@ -5,8 +5,8 @@ using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Consensus.Client.Operations.Abstract;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Messages;
-using BRIVOTEC.Consensus.Tickets.Delegation;
 using BRIVOTEC.Diagnostics;
+using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;
@@ -14,7 +14,6 @@ using BRIVOTEC.Storage;
 using BRIVOTEC.Storage.Abstract;
 using BRIVOTEC.Storage.Data;
 using BRIVOTEC.Storage.Serialization;
-using BRIVOTEC.Storage.Serialization.Binary;
 using DRATAVEL.Data;
 using Common;
 

@@ -66,7 +66,7 @@ public class ManifestOperation : Operation
 		}
 	
 	protected override void
-	OnTransact(Network.Message message)
+	OnTransact(BRIVOTEC.Network.Message message)
 		{
 		switch(message)
 			{
@@ -93,7 +93,7 @@ public class ManifestOperation : Operation
 			// precedes the content.
 			var request = new RelayMessage(relaystream:null);
 			request.Sender = this.Context.Address;
-			request.Type = new Network.Logical.Data.MessageType(MessageKind.DirectRequest);
+			request.Type = new MessageType(MessageKind.DirectRequest);
 			ManifestHeaderSerializer.Serialize(header,request.Body);
 
 			Send(request);

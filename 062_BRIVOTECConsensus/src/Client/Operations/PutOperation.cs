@@ -15,7 +15,6 @@ using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;
-using BRIVOTEC.Resources;
 using BRIVOTEC.Security;
 using BRIVOTEC.Storage.Data;
 using BRIVOTEC.Storage.Exceptions;
@@ -26,7 +25,6 @@ using DRATAVEL.Security;
 using Common;
 using Security.Context;
 
-using static BRIVOTEC.Storage.Constants;
 
 
 namespace BRIVOTEC.Consensus.Client.Operations
@@ -101,7 +99,7 @@ PutOperation : MasteredOperation
 		}
 	
 	protected override void
-	OnTransact(Network.Message input)
+	OnTransact(BRIVOTEC.Network.Message input)
 		{
 		switch(State)
 			{

@@ -12,6 +12,20 @@ namespace BRIVOTEC.Infrastructure.Events
         Removed,
     }
     /// <summary>
+    /// A component added to or removed from the ComponentRegistry.
+    /// </summary>
+    public class ComponentRegistryEventArgs : EventArgs
+    {
+        public ComponentRegistryEventArgs(ComponentRegistryEventCode code, object component)
+        {
+            Code = code;
+            Component = component;
+        }
+
+        public ComponentRegistryEventCode Code { get; }
+        public object Component { get; }
+    }
+    /// <summary>
     /// Handler for events related only to the ComponentRegistry.
     /// </summary>
     public delegate void ComponentRegistryEventHandler(Object sender, ComponentRegistryEventArgs args);

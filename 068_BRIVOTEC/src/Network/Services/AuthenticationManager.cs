@@ -8,7 +8,6 @@ using BRIVOTEC.Network.Exceptions;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Security;
 using BRIVOTEC.Security.Data;
-using IP5189.Abstract.Asn;
 using static System.Diagnostics.Debug;
 using static Common.ServiceProviderExtensions;
 

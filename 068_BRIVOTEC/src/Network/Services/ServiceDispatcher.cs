@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BRIVOTEC.Network.Abstract;
 using static System.Diagnostics.Debug;
-using IP5189.Abstract.Asn;
 
 namespace BRIVOTEC.Network.Services
 {

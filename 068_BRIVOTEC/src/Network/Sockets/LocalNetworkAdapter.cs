@@ -12,7 +12,6 @@ using BRIVOTEC.Exceptions;
 using BRIVOTEC.Network.Abstract;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Network.Logical.Data;
-using BRIVOTEC.Network.Logical.Exceptions;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Connections;
 using BRIVOTEC.Network.Physical.Elements;

@@ -9,9 +9,7 @@ using Common;
 using Common.Stateful;
 using Common.Buffering;
 
-using BRIVOTEC.IPMessaging;
 using BRIVOTEC.Network.Abstract;
-using BRIVOTEC.Network.Elements;
 using BRIVOTEC.Network.Physical;
 
 using BRIVOTEC.Network.Exceptions;

@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.Diagnostics.Contracts;
 
 using Common;
-using Communication.Ports.P5191;
 using BRIVOTEC.Security;
 using BRIVOTEC.Security.Abstract;
 using BRIVOTEC.Network.Sockets.Abstract;

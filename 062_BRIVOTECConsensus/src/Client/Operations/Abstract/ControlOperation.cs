@@ -119,7 +119,7 @@ namespace BRIVOTEC.Consensus.Client.Operations.Abstract
 				}
 			}
 
-		protected override void OnTransact(Network.Message message)
+		protected override void OnTransact(BRIVOTEC.Network.Message message)
 			{
 			if (message is RelayMessage response && response.IsResponse)
 				{

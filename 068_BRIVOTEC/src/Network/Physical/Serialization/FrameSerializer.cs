@@ -9,10 +9,8 @@ using BRIVOTEC.Diagnostics;
 using BRIVOTEC.Network.Exceptions;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Physical.Elements;
-using BRIVOTEC.Network.Physical.IO;
 using BRIVOTEC.Network.Routing;
 using BRIVOTEC.Security;
-using BRIVOTEC.Security.Cryptography;
 
 namespace BRIVOTEC.Network.Physical.Serialization
 {
