@@ -54,6 +54,20 @@ namespace BRIVOTEC.Security
         {
         }
 
+        /// <summary>
+        /// Nothing to exchange: the session is authenticated from the start.
+        /// </summary>
+        public System.Threading.Tasks.Task<Message> Transact(Message input) => System.Threading.Tasks.Task.FromResult<Message>(null);
+
+        public byte[] DeriveSessionKey(byte[] tweak = null) => Protocol.DeriveSessionKey(tweak);
+
+        public System.Threading.Tasks.Task EnqueueWaiter() => System.Threading.Tasks.Task.CompletedTask;
+
+        /// <summary>
+        /// Never pending, so an error never changes the session.
+        /// </summary>
+        public SessionResponseStatus Report(Exception error) => SessionResponseStatus.NoEffect;
+
         public string ToDebugString()
         {
             // The arrow points from origin to destination, reversed when this side is the

@@ -93,6 +93,22 @@ namespace BRIVOTEC.Security
             return QueueEvent(new WaiterEvent()).Task;
         }
 
+        /// <summary>
+        /// A transmission or service error fails the session only while it is pending; in any other
+        /// state it has no effect.
+        /// </summary>
+        public SessionResponseStatus Report(Exception error)
+        {
+            lock (_syncroot)
+            {
+                if (!(State is Pending))
+                    return SessionResponseStatus.NoEffect;
+
+                SetState(new Failed(error));
+            }
+            return SessionResponseStatus.Abort;
+        }
+
         #region overrides
 
         /// <summary>
