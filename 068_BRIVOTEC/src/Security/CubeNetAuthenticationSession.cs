@@ -14,7 +14,6 @@ using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Security.Abstract;
-using BRIVOTEC.Security.Abstract.Web;
 using BRIVOTEC.Security.Data;
 
 namespace BRIVOTEC.Security
@@ -92,6 +91,22 @@ namespace BRIVOTEC.Security
         public Task EnqueueWaiter()
         {
             return QueueEvent(new WaiterEvent()).Task;
+        }
+
+        /// <summary>
+        /// A transmission or service error fails the session only while it is pending; in any other
+        /// state it has no effect.
+        /// </summary>
+        public SessionResponseStatus Report(Exception error)
+        {
+            lock (_syncroot)
+            {
+                if (!(State is Pending))
+                    return SessionResponseStatus.NoEffect;
+
+                SetState(new Failed(error));
+            }
+            return SessionResponseStatus.Abort;
         }
 
         #region overrides
