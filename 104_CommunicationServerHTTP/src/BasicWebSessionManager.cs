@@ -144,6 +144,15 @@ namespace Communication.Server.HTTP
 		return session;
 		}
 
+	/// <summary>
+	/// This manager makes no pairing sessions; like CreateAuthenticated with an argument it does
+	/// not take, it answers null.
+	/// </summary>
+	public virtual IWebBrowserSession CreatePairing( object pairarg )
+		{
+		return null;
+		}
+
 	public IWebBrowserSession Lookup( string id )
 		{
 		if( ! NameValidation.ValidateBase32Identifier( id ) || ! Base32Encoding.TryGetBytes( id, out var bytes ) )

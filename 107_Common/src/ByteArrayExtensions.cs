@@ -46,6 +46,11 @@ namespace Common
         }
 
         /// <summary>
+        /// A copy of all the bytes; null stays null.
+        /// </summary>
+        public static byte[] CloneBuffer(this byte[] data) => (byte[])data?.Clone();
+
+        /// <summary>
         /// The bytes of the data followed by those of the tail, in a new array.
         /// </summary>
         public static byte[] Concat(this byte[] data, byte[] tail)
