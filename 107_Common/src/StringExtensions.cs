@@ -83,6 +83,14 @@ namespace Common
         }
 
         /// <summary>
+        /// Removes the prefix from the start of the text if it starts with it.
+        /// </summary>
+        public static string TrimPrefix(this string text, string prefix)
+        {
+            return text.StartsWith(prefix, StringComparison.Ordinal) ? text.Substring(prefix.Length) : text;
+        }
+
+        /// <summary>
         /// Joins path segments with slashes, as in a/b/c.
         /// </summary>
         public static string ToPath(this IEnumerable<string> segments) => string.Join("/", segments ?? Enumerable.Empty<string>());

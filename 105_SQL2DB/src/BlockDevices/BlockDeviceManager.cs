@@ -16,7 +16,7 @@ namespace SQL2DB.BlockDevices
     using System.Diagnostics;
     using System.Runtime.InteropServices;
     using Interop;
-    using SQL2DB.Security.P4363;
+    using Security.P4363;
     using System.Collections.Generic;
     using Common.Buffering;
 

@@ -1,6 +1,6 @@
 namespace SQL2DB.BlockDevices
 {
-    using SQL2DB.Security.P4363;
+    using Security.P4363;
 
     /// <summary>
     /// Passed to the container only when a folder is first mapped.

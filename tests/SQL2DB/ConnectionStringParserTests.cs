@@ -1,0 +1,36 @@
+using System;
+
+using SQL2DB.Client;
+using SQL2DB.Engine;
+
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.SQL2DB
+{
+	public class ConnectionStringParserTests
+	{
+		[Fact]
+		public void EqualConnectionStringsShareOnePooledAdapter()
+		{
+			var parser = new ConnectionStringParser();
+
+			var a = parser.ParseConnectionString("Data Source=/tmp/vdb-test;Initial Catalog=cat1");
+			var b = parser.ParseConnectionString("data source = /tmp/vdb-test ; INITIAL CATALOG=cat0;Initial Catalog=cat1");
+			var c = parser.ParseConnectionString("Data Source=/tmp/vdb-test;Initial Catalog=cat2");
+
+			Assert.Same(a, b);
+			Assert.NotSame(a, c);
+			Assert.Equal("cat2", ((IInProcessDataEngineAdapter)c).CatalogName);
+			Assert.Equal("/tmp/vdb-test", ((IInProcessDataEngineAdapter)c).FilesDirectory);
+		}
+
+		[Fact]
+		public void ServerOrMissingDataSourceIsRefused()
+		{
+			var parser = new ConnectionStringParser();
+
+			Assert.Throws<NotSupportedException>(() => parser.ParseConnectionString("Server=;Data Source=/tmp/vdb-test"));
+			Assert.Throws<ArgumentException>(() => parser.ParseConnectionString("Initial Catalog=cat1"));
+		}
+	}
+}
