@@ -12,8 +12,6 @@ using MIF.Data;
 using MIF.Data.RecordSets;
 using DORLERIA.Management.Data;
 using DORLERIA.Management.Abstract;
-using DORLERIA.Streams.Management;
-using DORLERIA.Streams.Management.Data;
 
 namespace DORLERIA.Management
 {

@@ -1,12 +1,9 @@
 using DORLERIA.Security;
-using DORLERIA.Security.Extensions;
 using Common;
 using BRIVOTEC.Consensus.Client;
-using BRIVOTEC.Consensus.Client.Peering;
 using DRATAVEL.Network;
 using Security.Context;
 using Security.OAuth;
-using Security.DALSARO;
 using System;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;

@@ -4,8 +4,6 @@ using DORLERIA.Publications.Data;
 using DORLERIA.Security;
 using Common;
 using BRIVOTEC.Consensus.Client;
-using BRIVOTEC.Consensus.Client.Extensions;
-using BRIVOTEC.Consensus.Rest.Data;
 using DRATAVEL.Data;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DORLERIA.Streams.Repositories;
 using Common;
 
 namespace DORLERIA.Management.Data

@@ -1,7 +1,5 @@
 using Communication.Client;
 using Common;
-using Repositories;
-using Repositories.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

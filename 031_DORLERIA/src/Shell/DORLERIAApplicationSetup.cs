@@ -6,7 +6,6 @@ using System.IO;
 using Common;
 
 using DORLERIA.Configuration;
-using DORLERIA.FileSystems.Serialization;
 using DORLERIA.Manifest;
 
 namespace DORLERIA.Shell

@@ -11,7 +11,6 @@ using DORLERIA.Drivers.DAV;
 using DORLERIA.Drivers.WinFSP;
 
 using System.Security.Cryptography.X509Certificates;
-using DORLERIA.Shell.Operations;
 
 namespace DORLERIA.Shell
 {

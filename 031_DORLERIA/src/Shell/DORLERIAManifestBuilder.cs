@@ -16,7 +16,6 @@ using DORLERIA.Security;
 using DORLERIA.Validation;
 using Common;
 using Common.Collections;
-using Presentation.PHTML;
 using Security.Context;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 namespace DORLERIA.Shell
 {
-    using DORLERIA.Capture;
     using DORLERIA.Changes;
     using DORLERIA.Exceptions;
     using DORLERIA.Extensions;

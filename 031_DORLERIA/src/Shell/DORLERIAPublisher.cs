@@ -7,7 +7,6 @@ using Common;
 
 using Security.Context;
 
-using DORLERIA.IO;
 using DORLERIA.Manifest;
 using DORLERIA.Security;
 using DORLERIA.Publications;

@@ -22,7 +22,6 @@ using Publications.Data;
 using Repositories;
 using Repositories.Data;
 using Replication.Data;
-using Communication.Client.WebSocket.MIF;
 
 using Model;
 using Security;

@@ -15,17 +15,13 @@ namespace DORLERIA.Storage
     using Common.Diagnostics;
 
     using Security;
-    using Security.Interfaces.KeyHandling;
     using global::Security.Interfaces.Protection;
     using global::Security.Protection;
-    using Endorsements;
-    using Reporting;
     using Changes;
 
     using Interfaces;
     using Repositories;
 
-    using Policies;
 
     using Serialization;
     using Implementation.FileStore;

@@ -4,7 +4,6 @@ namespace DORLERIA.Storage
 
     using Implementation.FileStore;
 
-    using Notaries;
     using global::Security.Interfaces.Protection;
 
     /// <summary>

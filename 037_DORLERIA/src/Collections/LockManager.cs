@@ -3,7 +3,6 @@ using System.Linq;
 using System.Timers;
 using System.Collections.Generic;
 
-using DORLERIA.Collections.Interfaces;
 using DORLERIA.Collections.Locking;
 
 using Common;

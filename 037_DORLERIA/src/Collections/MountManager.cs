@@ -6,7 +6,6 @@ using DORLERIA.Interfaces;
 using DORLERIA.Serialization;
 using DORLERIA.FileSystems;
 using DORLERIA.Collections.Data;
-using DORLERIA.Collections.Interfaces;
 
 using Common;
 using Common.Stateful;

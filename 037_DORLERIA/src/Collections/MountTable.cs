@@ -4,10 +4,7 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 
 using DORLERIA.FileSystems;
-using DORLERIA.FileSystems.Repository;
 using DORLERIA.Collections.Data;
-using DORLERIA.Collections.Interfaces;
-using DORLERIA.Tasks;
 using DORLERIA.Serialization;
 using DORLERIA.Publications;
 using DORLERIA.Validation;

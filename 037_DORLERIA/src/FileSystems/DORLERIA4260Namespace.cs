@@ -5,10 +5,8 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using DORLERIA.Changes;
-using DORLERIA.Changes.Contracts;
 using DORLERIA.Collections;
 using DORLERIA.Collections.Data;
-using DORLERIA.Containers.Data;
 using DORLERIA.Content;
 using DORLERIA.Database;
 using DORLERIA.Diagnostics;
@@ -18,8 +16,6 @@ using DORLERIA.Namespaces;
 using DORLERIA.Replication;
 using DORLERIA.Replication.Data;
 using DORLERIA.Repositories;
-using DORLERIA.Security.Protection;
-using DORLERIA.Security.Protection.Services;
 using DORLERIA.Streams;
 using Common;
 using Common.Data;
@@ -27,7 +23,6 @@ using Common.Stateful;
 using Microsoft.SqlServer.Server;
 using Security.Context;
 using Security.P4363;
-using Security.DALSARO;
 using P4828C = Security.DALSARO.UserCredential;
 
 namespace DORLERIA.FileSystems

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using DORLERIA.Changes;
 using DORLERIA.Extensions;
-using DORLERIA.Security.Services;
 
 using Common;
 

@@ -1,4 +1,3 @@
-using System.Collections.Immutable;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

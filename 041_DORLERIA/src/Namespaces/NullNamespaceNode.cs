@@ -6,7 +6,6 @@ namespace DORLERIA.Namespaces;
 using DORLERIA.Changes;
 using DORLERIA.Interfaces;
 using DORLERIA.Namespaces;
-using DORLERIA.Changes.Fragments;
 //======================================
 internal class NullNamespaceNode : INamespaceNode {
 /// <summary>

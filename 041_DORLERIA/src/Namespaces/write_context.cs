@@ -2,7 +2,6 @@ using System;
 using Common;
 using System.Diagnostics;
 using System.Collections.Generic;
-using DORLERIA.Recognition;
 using DORLERIA.Changes;
 using DORLERIA.Interfaces;
 using DORLERIA.Content.Streams;

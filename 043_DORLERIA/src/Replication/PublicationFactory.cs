@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 using Common;
 using DORLERIA.Changes;
-using DORLERIA.Groups;
 using DORLERIA.Publications;
 using DORLERIA.Publications.Data;
 using DORLERIA.Repositories;

@@ -11,7 +11,6 @@ using Common.Logging;
 
 using DORLERIA.Changes;
 using DORLERIA.Extensions;
-using DORLERIA.Groups;
 using DORLERIA.Repositories;
 using DORLERIA.Manifest;
 using DORLERIA.Streams;

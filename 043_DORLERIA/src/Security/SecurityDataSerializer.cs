@@ -5,7 +5,6 @@ using Serialization.BER;
 
 using DORLERIA.Repositories;
 using DORLERIA.Streams;
-using DORLERIA.IO;
 using DORLERIA.Security.Data;
 
 namespace DORLERIA.Security

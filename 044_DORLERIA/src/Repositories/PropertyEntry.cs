@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Common;
-using Diagnostics;
 
 namespace DORLERIA.Repositories
 {

@@ -2,7 +2,6 @@ using DORLERIA.Exceptions;
 using DORLERIA.Publications;
 using DORLERIA.Repositories.Data;
 using Common;
-using Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@ using DORLERIA.Exceptions;
 using DORLERIA.Publications;
 using DORLERIA.Validation;
 using Common;
-using Diagnostics;
 using System;
 
 namespace DORLERIA.Repositories

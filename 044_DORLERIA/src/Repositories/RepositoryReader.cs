@@ -6,7 +6,6 @@ using DORLERIA.Streams.IO;
 using DORLERIA.Streams.IO.Contexts;
 using DORLERIA.Streams.IO.Read;
 using DORLERIA.Streams.Segments;
-using DORLERIA.Streams.Text;
 using Common;
 using Common.Segmentation;
 using System;

@@ -8,8 +8,6 @@ using Common;
 using DORLERIA.Streams;
 using DORLERIA.Streams.Abstract;
 using DORLERIA.Streams.Caching;
-using DORLERIA.Streams.Digests;
-using DORLERIA.Streams.Digests.Fingerprinting;
 using DORLERIA.Content;
 
 namespace DORLERIA.Repositories

@@ -7,7 +7,6 @@ using DORLERIA.Shell.Attributes;
 using DORLERIA.Shell.Data;
 using DORLERIA.Streams.IO;
 using DORLERIA.Streams.IO.Contexts;
-using DORLERIA.Symbols;
 using Common;
 using Common.Collections;
 using Security.Streams;

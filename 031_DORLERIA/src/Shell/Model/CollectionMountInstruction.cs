@@ -5,7 +5,6 @@ using DORLERIA.Repositories;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
 using DORLERIA.Shell.Data;
-using DORLERIA.Symbols;
 using Common;
 using System;
 using System.Collections.Generic;

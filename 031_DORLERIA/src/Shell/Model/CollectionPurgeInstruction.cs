@@ -10,12 +10,10 @@ using DORLERIA.Shell.Abstract;
 using DORLERIA.Changes;
 using DORLERIA.Replication;
 using DORLERIA.Replication.Data;
-using Security.Entity.Data;
 using Common;
 using Common.Data;
 using DORLERIA.Repositories;
 using DORLERIA.Repositories.Data;
-using Security.Queueables.Data;
 
 namespace DORLERIA.Shell.Model
 {

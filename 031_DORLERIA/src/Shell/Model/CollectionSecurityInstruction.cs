@@ -2,7 +2,6 @@ using DORLERIA.Publications;
 using DORLERIA.Publications.Data;
 using DORLERIA.Security;
 using DORLERIA.Security.Data;
-using DORLERIA.Security.Entity.Data;
 using DORLERIA.Security.Groups;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Namespaces;
 using DORLERIA.Shell.Attributes;
-using DORLERIA.Info;
 using DORLERIA.Security.Data;
 using DORLERIA.Streams.Data;
 using DORLERIA.Collections;

@@ -1,5 +1,4 @@
 using System.Text;
-using DORLERIA.Info;
 using DORLERIA.Namespaces;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;

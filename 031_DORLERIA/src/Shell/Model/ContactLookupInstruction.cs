@@ -13,7 +13,6 @@ using DORLERIA.Repositories;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
 using DORLERIA.Streams.Abstract;
-using DORLERIA.Streams.Model;
 using Common;
 using Common.Collections;
 using Security.Context;

@@ -4,7 +4,6 @@ using DORLERIA.Manifest;
 using DORLERIA.Manifest.Builder;
 using DORLERIA.Publications;
 using DORLERIA.Publications.Data;
-using DORLERIA.Publishing;
 using DORLERIA.Repositories;
 using DORLERIA.Repositories.Data;
 using DORLERIA.Security;

@@ -18,7 +18,6 @@ using DORLERIA.Security;
 using DORLERIA.Security.Data;
 using DORLERIA.Repositories;
 using DORLERIA.Repositories.Data;
-using Phtml.Cube;
 
 namespace DORLERIA.Shell.Model
 {

@@ -7,7 +7,6 @@ using DORLERIA.Shell.Attributes;
 using DORLERIA.Shell.Abstract;
 using Common;
 using Common.Collections;
-using DORLERIA.Host;
 using Security.Context;
 using DORLERIA.Repositories;
 

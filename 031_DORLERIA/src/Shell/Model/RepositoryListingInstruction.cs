@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DORLERIA.Host;
 using DORLERIA.Repositories;
 using DORLERIA.Repositories.Data;
 using DORLERIA.Shell;

@@ -7,7 +7,6 @@ using Common;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
 using Security.Context;
-using Security.P4536.Providers;
 using Security.P4363;
 using DORLERIA.Shell.Data;
 

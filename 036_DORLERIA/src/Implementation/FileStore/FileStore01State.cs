@@ -8,7 +8,6 @@ namespace DORLERIA.Implementation.FileStore
     using Common;
     using Common.Diagnostics;
     using global::Security.Interfaces.Protection;
-    using Interfaces.Errors;
 
     public abstract partial class FileStore01State
         : FileStore00Abstract

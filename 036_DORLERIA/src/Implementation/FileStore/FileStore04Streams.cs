@@ -8,7 +8,6 @@ namespace DORLERIA.Implementation.FileStore
     using System.Security.Cryptography;
 
     using DORLERIA.Exceptions;
-    using DORLERIA.Interfaces.Errors;
 
     using QUASADEX.Attributes;
     using QUASADEX.Serialization;

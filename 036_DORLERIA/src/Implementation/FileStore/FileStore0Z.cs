@@ -9,12 +9,10 @@ namespace DORLERIA.Implementation.FileStore
     using Common.Diagnostics;
 
     using Security;
-    using Security.Interfaces.KeyHandling;
     using global::Security.Interfaces.Protection;
     using global::Security.Protection;
 
     using DORLERIA.Exceptions;
-    using DORLERIA.Interfaces.Errors;
 
     /// <summary>
     /// Adds no members of its own; it closes the implementation chain below FileStore10Abstract.

@@ -1,17 +1,12 @@
 namespace DORLERIA.Implementation.FileStore
     {
-    using CodeSigning;
 
-    using Merkle;
 
     using Common;
     using Common.Diagnostics;
 
     using DORLERIA.Changes;
-    using DORLERIA.Endorsements;
-    using DORLERIA.Reporting;
     using DORLERIA.Serialization;
-    using DORLERIA.Notaries;
 
     using DORLERIA.Interfaces;
 

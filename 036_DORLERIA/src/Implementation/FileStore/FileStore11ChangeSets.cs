@@ -1,15 +1,12 @@
 using DORLERIA.Changes;
 using DORLERIA.Extensions;
-using DORLERIA.Implementation.Crypto;
 using DORLERIA.Serialization;
 using Common;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Security.Interfaces.Content;
 using QUASADEX.Attributes;
-using DORLERIA.Serialization.Interfaces;
 using DORLERIA.Interfaces;
 
 namespace DORLERIA.Implementation.FileStore

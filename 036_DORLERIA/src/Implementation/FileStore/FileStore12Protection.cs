@@ -1,9 +1,7 @@
 using DORLERIA.Exceptions;
 using Common;
-using DORLERIA.Implementation.Crypto;
 using System;
 using Security.Interfaces.Protection;
-using Security.Interfaces.KeyHandle;
 using DORLERIA.Extensions;
 
 namespace DORLERIA.Implementation.FileStore

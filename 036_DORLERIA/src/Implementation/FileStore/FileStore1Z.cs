@@ -1,5 +1,4 @@
 using Common;
-using Security.Interfaces.KeyHandle;
 using Security.Interfaces.Protection;
 
 namespace DORLERIA.Implementation.FileStore

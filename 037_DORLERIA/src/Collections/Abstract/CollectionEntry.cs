@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Common;
 using Common.Stateful;
-using DORLERIA.Agent.Concurrency;
 using DORLERIA.Changes;
 using DORLERIA.Collections.Data;
 using DORLERIA.Diagnostics;

@@ -1,6 +1,5 @@
 using System;
 
-using DORLERIA.Agent.Concurrency;
 
 namespace DORLERIA.Collections.Data
 {

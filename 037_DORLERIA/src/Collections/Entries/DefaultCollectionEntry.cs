@@ -3,10 +3,8 @@ using System.Security;
 using Common;
 
 using DORLERIA.Namespaces;
-using DORLERIA.Schemas;
 using DORLERIA.Interfaces;
 using DORLERIA.Repositories;
-using DORLERIA.Presentation;
 using DORLERIA.Collections;
 using DORLERIA.Collections.Data;
 

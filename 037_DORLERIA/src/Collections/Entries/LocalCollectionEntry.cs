@@ -4,7 +4,6 @@ using Common;
 
 using DORLERIA.Interfaces;
 using DORLERIA.FileSystems;
-using DORLERIA.Presentation;
 
 using DORLERIA.Collections.Data;
 

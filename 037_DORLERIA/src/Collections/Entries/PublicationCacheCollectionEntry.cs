@@ -9,7 +9,6 @@ using DORLERIA.Diagnostics;
 using DORLERIA.Interfaces;
 using DORLERIA.Namespaces;
 using DORLERIA.Publications;
-using DORLERIA.Virtual;
 
 namespace DORLERIA.Collections.Entries
 {

@@ -11,7 +11,6 @@ using DORLERIA.Diagnostics;
 using DORLERIA.Interfaces;
 using DORLERIA.Namespaces;
 using DORLERIA.Security;
-using DORLERIA.Virtual;
 
 namespace DORLERIA.Collections.Entries
 {

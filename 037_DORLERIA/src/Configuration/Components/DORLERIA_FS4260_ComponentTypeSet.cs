@@ -14,7 +14,6 @@ using DORLERIA.Publications;
 using DORLERIA.Repositories;
 using DORLERIA.Serialization;
 using DORLERIA.Security;
-using DORLERIA.Storage.Data;
 using DORLERIA.Streams;
 using Common;
 using Common.Collections;

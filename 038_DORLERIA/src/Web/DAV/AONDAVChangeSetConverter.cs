@@ -10,9 +10,7 @@ using System.Text;
 using System.Collections.Generic;
 using DORLERIA.Extensions;
 using Common;
-using DORLERIA.Executable;
 using Communication.Server.DAV.Factory;
-using Communication.Server.DAV.Request;
 using Communication.Interfaces;
 using Communication.Interfaces.DAV;
 

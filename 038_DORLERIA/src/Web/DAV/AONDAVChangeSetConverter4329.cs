@@ -4,12 +4,10 @@ using System;
 using System.Linq;
 using System.Xml;
 using System.Web;
-using Communication.Interfaces.Properties;
 using Communication.Server.DAV;
 using DORLERIA.Web.DAV.Abstract;
 using DORLERIA.Changes;
 using DORLERIA.Manifest;
-using Communication.Interfaces.DAV.Properties;
 
 namespace DORLERIA.Web.DAV
 {

@@ -2,12 +2,10 @@ namespace DORLERIA.Web.DAV
 {
     using System.Threading.Tasks;
     using DORLERIA.Collections;
-    using DORLERIA.Environments;
     using DORLERIA.Extensions;
     using DORLERIA.Interfaces;
     using DORLERIA.Manifest;
     using DORLERIA.Publications;
-    using DORLERIA.Publications.Interfaces;
     using DORLERIA.Repositories;
     using DORLERIA.Streams;
     using Common;

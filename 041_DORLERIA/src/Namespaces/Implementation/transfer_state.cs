@@ -5,7 +5,6 @@ using DORLERIA.Streams;
 using DORLERIA.Interfaces;
 using DORLERIA.Content.Streams;
 using CL = Common.Log;
-using DORLERIA.Changes.Fragments;
 using DORLERIA.Changes;
 
 using static DORLERIA.TransferImplementationExtensions;
@@ -16,7 +15,6 @@ using DORLERIA.Diagnostics;
 
 using System.Collections.Generic;
 using System.Diagnostics;
-using DORLERIA.Repository;
 using DORLERIA.Extensions;
 
 namespace DORLERIA.Namespaces.Implementation;

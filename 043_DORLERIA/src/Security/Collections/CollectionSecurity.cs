@@ -2,7 +2,6 @@ using DORLERIA.Changes;
 using DORLERIA.Content;
 using DORLERIA.Diagnostics;
 using DORLERIA.Extensions;
-using DORLERIA.Literals;
 using DORLERIA.Publications;
 using DORLERIA.Publications.Data;
 using DORLERIA.Replication;

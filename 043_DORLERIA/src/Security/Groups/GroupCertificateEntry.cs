@@ -11,9 +11,7 @@ using Common;
 using DORLERIA.Validation;
 using DORLERIA.Security.Data;
 using Security.Context;
-using Security.DALSARO.Data;
 using Security.P4536.Data;
-using Security.DALSARO;
 using Security.P4536;
 
 namespace DORLERIA.Security.Groups

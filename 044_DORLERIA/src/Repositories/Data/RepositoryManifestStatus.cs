@@ -1,11 +1,8 @@
 namespace DORLERIA.Repositories.Data {
-	using DORLERIA.Contracts;
 
 	using DORLERIA.Streams.Data;
-	using DORLERIA.Catalogs;
 	using System.Diagnostics.CodeAnalysis;
 	using DORLERIA.Streams.IO;
-    using Segmentation.Data;
 
     /// <summary>
     /// Unknown is zero, so a default value reads as Unknown.

@@ -1,5 +1,4 @@
 using System;
-using DORLERIA.Changesets;
 using DORLERIA.Manifest;
 
 namespace DORLERIA.Repositories.Data

@@ -1,5 +1,4 @@
 using System;
-using Diagnostics;
 using Common;
 using System.IO;
 using System.Diagnostics;

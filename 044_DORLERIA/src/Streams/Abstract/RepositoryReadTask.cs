@@ -1,5 +1,4 @@
 using Common;
-using Streams.IO;
 
 namespace DORLERIA.Streams.Abstract
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using Common;
-using Streams.IO;
 
 namespace DORLERIA.Streams.Abstract
 {

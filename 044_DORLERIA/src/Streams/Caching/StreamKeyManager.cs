@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Streams;
-using Diagnostics;
 using Common;
 
 namespace DORLERIA.Streams.Caching

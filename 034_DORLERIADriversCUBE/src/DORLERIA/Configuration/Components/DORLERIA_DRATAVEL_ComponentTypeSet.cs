@@ -1,5 +1,4 @@
 using DORLERIA.Drivers.CUBE;
-using DORLERIA.Extensions.CUBE;
 using DORLERIA.Notifications;
 using DORLERIA.Repositories;
 using Common;

@@ -11,7 +11,6 @@ using DORLERIA.Streams.IO;
 using DORLERIA.Streams.Data;
 using DORLERIA.Streams.Abstract;
 using DORLERIA.Streams.Segments;
-using DORLERIA.Streams.Utilities;
 using DORLERIA.Exceptions;
 using Security.Streams;
 
