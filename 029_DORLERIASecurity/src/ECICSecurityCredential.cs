@@ -6,6 +6,7 @@ using Common;
 using Security;
 using Security.Context;
 using Security.Interfaces.Certificates;
+using Security.Interfaces.KeyStores;
 
 namespace DORLERIA.Security
 {

@@ -72,7 +72,52 @@ public class ManifestPublicationSource : IPublicationSource
     }
     public IEnumerable<PublicationResult> Publications
     {
-        get => M.Publications;
+        // Results given through SetPublications replace the manifest's own.
+        get => _publications ?? M.Publications;
+    }
+    public PublicationACL AccessControl
+    {
+        get => M.AccessControl;
+    }
+    public ChangeSet ChangeSet
+    {
+        // The manifest is published again as it stands; it brings no changes of its own.
+        get => new ChangeSet();
+    }
+    public string CollectionTemplate
+    {
+        get => M.CollectionTemplate.ToString();
+    }
+    public bool HasCollectionSecurity
+    {
+        get => false;
+    }
+    public SharingGroup Sharing
+    {
+        get => new SharingGroup().WithParticipants(M.Participants ?? Enumerable.Empty<SharingParticipant>());
+    }
+    public bool ParticipantNotificationRequired
+    {
+        get => M.Template.IsNotificationRequired();
+    }
+    public bool WasManifestLoaded
+    {
+        get => true;
+    }
+    private PublicationResult[] _publications;
+
+    public IEnumerable<PublicationResult> GetNotifications(SharingParticipant sp)
+    {
+        return M.GetNotifications(sp);
+    }
+    public void SetPublications(IEnumerable<PublicationResult> existing)
+    {
+        _publications = existing.ToArray();
+    }
+    public void ReportPublication(PublicationResultCollection result, SharingParticipant sp = null)
+    {
+        // An editable manifest keeps the results, as the manifest builder's template does.
+        (M as IPublicationManifestTemplate)?.SetPublications(result.Results, sp);
     }
     public IEnumerable<PublicationReference> References
     {

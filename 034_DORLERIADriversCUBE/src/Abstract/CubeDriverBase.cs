@@ -1,5 +1,6 @@
 using DRATAVEL;
 using DRATAVEL.Security;
+using DRATAVEL.Data;
 using DORLERIA.Diagnostics;
 using DORLERIA.Drivers.CUBE.Data;
 using DORLERIA.Exceptions;

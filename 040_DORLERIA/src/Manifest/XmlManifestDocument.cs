@@ -859,6 +859,19 @@ namespace DORLERIA.Manifest
             }
         }
 
+        public void RemoveRepository(string location)
+        {
+            location = RepositoryUriValidator.NormalizeRepositoryURI(location);
+            var container = this.GetContainer("Repositories", false);
+            var found = container?.ChildNodes.OfType<XmlElement>()
+                .Where(ux => ux.InnerText.Equals(location, StringComparison.InvariantCultureIgnoreCase)).ToList();
+            if (found?.Count > 0)
+            {
+                found.ForEach(ux => container.RemoveChild(ux));
+                this.InvalidateRepositories();
+            }
+        }
+
         public void AddRepositories(IEnumerable<string> arguments)
         {
             var existing = this.Repositories.ToHashSet();

@@ -6,10 +6,8 @@ using DORLERIA.Interfaces;
 using DORLERIA.Extensions;
 using DORLERIA.Content.Streams;
 using DORLERIA.Content;
-using static DORLERIA.TransferImplementationExtensions;
 
 
-using MimeTypes = DORLERIA.Common.MimeTypes;
 using DORLERIA.Streams;
 
 namespace DORLERIA.Namespaces;

@@ -5,12 +5,12 @@ using System.Collections.Generic;
 using DORLERIA.Changes;
 using DORLERIA.Interfaces;
 using DORLERIA.Content.Streams;
+using DORLERIA.Streams;
 using DORLERIA.Diagnostics;
 using DORLERIA.Namespaces;
 using DORLERIA.Extensions;
 using CL = Common.Log;
 
-using static DORLERIA.TransferImplementationExtensions;
 
 namespace DORLERIA.Namespaces;
 

@@ -219,11 +219,11 @@ namespace DORLERIA.Publications
 
         /// <summary>
         /// The path is the kind's default container plus a hash of the collection URI, so equal
-        /// URIs always map to the same path. Unknown falls back to Conversation.
+        /// URIs always map to the same path. Unspecified falls back to Conversation.
         /// </summary>
-        public static string BuildConversationMountPath(string colluri, ManifestKind kind = ManifestKind.Unknown)
+        public static string BuildConversationMountPath(string colluri, ManifestKind kind = ManifestKind.Unspecified)
         {
-            kind = kind == ManifestKind.Unknown ? ManifestKind.Conversation : kind;
+            kind = kind == ManifestKind.Unspecified ? ManifestKind.Conversation : kind;
             colluri = colluri?? throw new ArgumentNullException(nameof(colluri));
             var dis = colluri.ToSHA256().To20String();
             // container path is default path for repsective kind
@@ -264,7 +264,7 @@ namespace DORLERIA.Publications
         public static string CreatePublicationIdentifier(ManifestKind kind)
         {
             // Unknown becomes Tag; the kind name is lowercased, e.g. "quasadex:tag:<guid>".
-            kind = kind == ManifestKind.Unknown ? ManifestKind.Tag : kind;
+            kind = kind == ManifestKind.Unspecified ? ManifestKind.Tag : kind;
             return $"quasadex:{kind.ToString().ToLower()}:{Guid.NewGuid().ToString("D")}";
         }
 

@@ -1,3 +1,4 @@
+using DORLERIA.Repositories.Abstract;
 using DORLERIA.Exceptions;
 using DORLERIA.Publications;
 using DORLERIA.Repositories.Data;
@@ -10,7 +11,6 @@ namespace DORLERIA.Repositories
 {
     using global::Security.Context;
 
-    using static DORLERIA.Repositories.RepositoryLog;
 
     /// <summary>
     /// Defines a repository instance with a particular configuration.

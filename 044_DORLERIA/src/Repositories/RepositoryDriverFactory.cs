@@ -8,7 +8,6 @@ using System;
 
 namespace DORLERIA.Repositories
 {
-    using static DORLERIA.Repositories.RepositoryLog;
 
     /// <summary>
     /// Creates repository driver instances for repository locations.

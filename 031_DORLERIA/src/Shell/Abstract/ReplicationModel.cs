@@ -48,6 +48,12 @@ namespace DORLERIA.Shell.Abstract
             URIs = [];
         }
     
+        public override void Execute(IInstructionContext ic)
+        {
+            var replication = ic.GetReplication() ?? throw new System.NotSupportedException("E5175-16: the file system does not support replication.");
+            Execute(ic, replication, Repositories);
+        }
+
         protected abstract void Execute(IInstructionContext ic, IFileSystemReplication replication, IEnumerable<IRepositoryLocator> repos);
     }
 }

@@ -1,3 +1,4 @@
+using DORLERIA.Collections;
 using DORLERIA.Publications;
 using DORLERIA.Publications.Data;
 using DORLERIA.Security;

@@ -1,3 +1,5 @@
+using DORLERIA.Publications.Data;
+using Common.Collections;
 using System;
 using System.Collections.Generic;
 using System.IO;

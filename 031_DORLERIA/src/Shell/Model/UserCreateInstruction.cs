@@ -1,3 +1,4 @@
+using DORLERIA.Security.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;

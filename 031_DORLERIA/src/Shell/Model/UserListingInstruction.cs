@@ -1,3 +1,5 @@
+using DORLERIA.Security.Abstract;
+using DORLERIA.Security.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -208,6 +208,20 @@ namespace DORLERIA.Implementation.FileStore
             {
             }
 
+        /// <summary>
+        /// Marks the state reached when a store is loaded for the first time.
+        /// </summary>
+        protected interface IFirstTime
+            {
+            }
+
+        /// <summary>
+        /// Marks a connecting state that holds the credential to connect with.
+        /// </summary>
+        protected interface ICredentialAvailable
+            {
+            }
+
         protected abstract class Closing
             : StateBase
             {

@@ -1,3 +1,4 @@
+using DORLERIA.FileSystems;
 using System.Security;
 
 using Common;

@@ -2,7 +2,7 @@ using System;
 
 namespace DORLERIA.Security.Trust;
 
-using Publications;
+using DORLERIA.Publications;
 
 /// <summary>
 /// Wraps a manifest entry. Time and relation are computed lazily on first access.

@@ -1,3 +1,4 @@
+using DORLERIA.Collections;
 using System.IO;
 using System.Xml;
 using Communication.Server.DAV;

@@ -7,7 +7,6 @@ using DORLERIA.Content.Streams;
 using CL = Common.Log;
 using DORLERIA.Changes;
 
-using static DORLERIA.TransferImplementationExtensions;
 using ChangeCode = DORLERIA.Changes.ChangeDisposition;
 
 using DORLERIA.Content;
@@ -85,6 +84,10 @@ protected Namespace00Abstract() {}
 protected abstract class StateBase {
 public override string ToString() { return GetType().Name; }}
 //===================================
+/// <summary>
+/// Marks the states in which attribute inserts are applied at once.
+/// </summary>
+protected interface IAcceptAttributes {}
 protected abstract class OpeningState : StateBase, IAcceptAttributes {}
 /// <summary>
 /// The opening states and Ready accept attributes; Closing and Final do not.

@@ -1,3 +1,4 @@
+using DORLERIA.Publications;
 using Common;
 using Security.Context;
 using System;
