@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Collections.Generic;
 
-using DORLERIA.Collections.Interfaces;
 using DORLERIA.Collections.Locking;
 
 using Common;

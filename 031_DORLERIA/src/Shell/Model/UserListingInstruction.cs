@@ -1,3 +1,5 @@
+using DORLERIA.Security.Abstract;
+using DORLERIA.Security.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,7 +9,6 @@ using Common;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
 using Security.Context;
-using Security.P4536.Providers;
 using Security.P4363;
 using DORLERIA.Shell.Data;
 

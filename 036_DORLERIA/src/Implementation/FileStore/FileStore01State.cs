@@ -8,7 +8,6 @@ namespace DORLERIA.Implementation.FileStore
     using Common;
     using Common.Diagnostics;
     using global::Security.Interfaces.Protection;
-    using Interfaces.Errors;
 
     public abstract partial class FileStore01State
         : FileStore00Abstract
@@ -206,6 +205,20 @@ namespace DORLERIA.Implementation.FileStore
 
         protected abstract class Connecting
             : StateBase
+            {
+            }
+
+        /// <summary>
+        /// Marks the state reached when a store is loaded for the first time.
+        /// </summary>
+        protected interface IFirstTime
+            {
+            }
+
+        /// <summary>
+        /// Marks a connecting state that holds the credential to connect with.
+        /// </summary>
+        protected interface ICredentialAvailable
             {
             }
 

@@ -1,3 +1,4 @@
+using DORLERIA.Collections;
 using System.IO;
 using System.Xml;
 using Communication.Server.DAV;
@@ -10,9 +11,7 @@ using System.Text;
 using System.Collections.Generic;
 using DORLERIA.Extensions;
 using Common;
-using DORLERIA.Executable;
 using Communication.Server.DAV.Factory;
-using Communication.Server.DAV.Request;
 using Communication.Interfaces;
 using Communication.Interfaces.DAV;
 

@@ -5,10 +5,8 @@ using DORLERIA.Streams;
 using DORLERIA.Interfaces;
 using DORLERIA.Content.Streams;
 using CL = Common.Log;
-using DORLERIA.Changes.Fragments;
 using DORLERIA.Changes;
 
-using static DORLERIA.TransferImplementationExtensions;
 using ChangeCode = DORLERIA.Changes.ChangeDisposition;
 
 using DORLERIA.Content;
@@ -16,7 +14,6 @@ using DORLERIA.Diagnostics;
 
 using System.Collections.Generic;
 using System.Diagnostics;
-using DORLERIA.Repository;
 using DORLERIA.Extensions;
 
 namespace DORLERIA.Namespaces.Implementation;
@@ -87,6 +84,10 @@ protected Namespace00Abstract() {}
 protected abstract class StateBase {
 public override string ToString() { return GetType().Name; }}
 //===================================
+/// <summary>
+/// Marks the states in which attribute inserts are applied at once.
+/// </summary>
+protected interface IAcceptAttributes {}
 protected abstract class OpeningState : StateBase, IAcceptAttributes {}
 /// <summary>
 /// The opening states and Ready accept attributes; Closing and Final do not.
