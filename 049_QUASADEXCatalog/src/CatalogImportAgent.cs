@@ -6,9 +6,7 @@ using Common;
 using Cube;
 using Cube.Interface;
 using Cube.Interface.Security;
-using Cube.Streams;
 using Security;
-using Security.Interface;
 
 using QUASADEX.Catalog.Import;
 using QUASADEX.Catalog.Import.Handlers;

@@ -6,7 +6,6 @@ using System.Linq;
 
 using Common;
 using Cube;
-using Security.Interface;
 
 using QUASADEX.Catalog.Abstract;
 using QUASADEX.Catalog.Cache;

@@ -12,7 +12,6 @@ using System;
 using System.Linq;
 
 namespace QUASADEX.Catalog.Import {
-    using static QUASADEX.Compression.CompressionExtensions;
     using static Common.LogMessageExtensions;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using Cube.FileSystem;
 using QUASADEX.Extensions;
 using QUASADEX.Serialization;
 using QUASADEX.Diagnostics;
@@ -11,17 +10,13 @@ using QUASADEX.Commands.Publication;
 using QUASADEX.ContentTypes.Applications;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Catalog;
-using Cube.System.Packaging;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Network;
 using QUASADEX.Commands.Content.Specifiers;
-using Cube.System.Environment;
 using QUASADEX.Interfaces;
-using static QUASADEX.Service.LocatorExtensions;
 
 namespace QUASADEX.Catalog.Import
 {
-    using static QUASADEX.Extensions.StreamExtensions;
     using static LogMessageExtensions;
 
     /// <summary>

@@ -10,8 +10,6 @@ using QUASADEX.Operations;
 using Common;
 using Cube;
 using Cube.Interface;
-using Cube.Microdata;
-using Cube.Xml.Structures;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Common;
 using Cube;
-using Cube.Schema;
 
 using QUASADEX.Catalog.Abstract;
 using QUASADEX.Commands.Catalog;

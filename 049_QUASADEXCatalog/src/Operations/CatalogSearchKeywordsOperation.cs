@@ -4,8 +4,6 @@ using System.Linq;
 
 using Common;
 using Cube;
-using Cube.Collections;
-using Cube.Schema;
 
 using QUASADEX.Catalog.Abstract;
 using QUASADEX.Catalog.Search;

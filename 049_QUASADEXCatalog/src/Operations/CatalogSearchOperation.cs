@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 
 using Common;
-using Cube.Schema;
 
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Catalog.Results;

@@ -462,7 +462,7 @@ namespace QUASADEX.Extensions {
 	using System.IO;
 	using System.Linq;
 
-	using Security;
+	using global::Security;
 	using DORLERIA.Changes;
 	using DORLERIA;
 

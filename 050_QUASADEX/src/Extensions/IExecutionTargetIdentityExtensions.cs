@@ -37,7 +37,6 @@ using Communication.Interfaces;
 using static Common.StringExtensions;
 using Common;
 using DORLERIA.Namespaces;
-using DORLERIA.Caching;
 
 #endregion
 

@@ -1,7 +1,6 @@
 #region Using Directives
 
 using DORLERIA;
-using DORLERIA.Caching;
 using DORLERIA.Namespaces;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Namespace;

@@ -8,7 +8,6 @@ using QUASADEX.Commands.Platform;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
-using static Settings.Environment;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;
 using QUASADEX.Commands.Platform.Conditions;

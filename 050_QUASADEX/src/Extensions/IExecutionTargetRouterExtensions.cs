@@ -9,7 +9,6 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Language.Syntax;
 using svc=System.ComponentModel;
 using Common;
-using static Settings.Environment;
 using QUASADEX.Trust;
 using QUASADEX.Language.Commands;
 using QUASADEX.Commands.Platform.Conditions;

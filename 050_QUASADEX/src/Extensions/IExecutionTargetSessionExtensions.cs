@@ -13,7 +13,6 @@ using svc=System.ComponentModel;
 using QUASADEX.Commands.Catalog;
 using System.Linq;
 using QUASADEX.Commands.Platform;
-using static Settings.Constants;
 
 #endregion
 

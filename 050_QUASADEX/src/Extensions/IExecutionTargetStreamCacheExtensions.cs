@@ -12,7 +12,6 @@ using System.IO;
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Storage.Parameters;
 using QUASADEX.Commands.Storage.Results;
-using static Settings.Environment;
 
 #endregion
 

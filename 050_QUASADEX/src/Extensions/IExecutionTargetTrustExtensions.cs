@@ -12,7 +12,6 @@ using svc=System.ComponentModel;
 using cfstrust=QUASADEX.Trust;
 using System.Collections.Concurrent;
 using QUASADEX.Commands.Identifiers;
-using static Settings.Environment;
 using QUASADEX.Commands.Platform;
 
 #endregion

@@ -2,7 +2,6 @@ using QUASADEX.Commands.Namespace;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Parser;
 using QUASADEX.Commands.Session;
-using static Settings.Constants;
 
 using QUASADEX.Interfaces;
 using System;

@@ -1,5 +1,4 @@
 #region Using Directives
-using DORLERIA.Primitives;
 using QUASADEX.Commands.Mail;
 using QUASADEX.Commands.Mail.Elements;
 using QUASADEX.Commands.Mail.Results;

@@ -18,7 +18,6 @@ namespace QUASADEX.Extensions {
 	using QUASADEX.StereoTypes.Notifications;
 
 	using Common;
-	using Security.Access;
 	using QUASADEX.Commands.Console;
 	using QUASADEX.Commands.Install;
 	using QUASADEX.Converter;

@@ -10,7 +10,6 @@ using Cube.Interface;
 using Cube.Interface.Certificates;
 
 using Cube.Interface.Consensus;
-using Cube.Interface.Contingents;
 using Cube.Interface.Mark;
 using QUASADEX.Interfaces;
 

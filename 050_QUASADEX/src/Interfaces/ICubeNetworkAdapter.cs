@@ -19,7 +19,6 @@ using QUASADEX.Commands.Cube.Specifiers;
 using QUASADEX.Commands.Identifiers;
 using Cube.Interface;
 using QUASADEX.Interfaces;
-using Cube.Network;
 
 
 namespace QUASADEX.Interfaces

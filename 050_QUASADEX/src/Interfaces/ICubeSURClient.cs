@@ -8,7 +8,6 @@ using QUASADEX.Commands.Cube;
 using QUASADEX.Commands.Publication;
 
 using Cube.Interface;
-using Cube.Interface.Contingents;
 
 using QUASADEX.Interfaces;
 

@@ -26,7 +26,6 @@ using Cube;
 using Cube.Interface;
 
 
-using Cube.Trust;
 using Common.Logging;
 using QUASADEX.Logging;
 

@@ -16,9 +16,7 @@ namespace QUASADEX.Anchors
     using QUASADEX.Security;
     using QUASADEX.Security.Permissions;
     using Common;
-    using Cube.Catalogs;
     using Cube.Interface;
-    using Cube.Interface.Logging;
     using Cube.Security;
 
     /// <summary>

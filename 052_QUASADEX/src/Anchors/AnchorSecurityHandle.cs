@@ -1,5 +1,3 @@
-using DORLERIA.Interfaces.Serialization.ACPSec;
-using DORLERIA.Serialization.ACPSec;
 using QUASADEX.Anchors;
 using QUASADEX.Anchors.Abstract;
 using QUASADEX.Anchors.Attachments;
@@ -17,9 +15,7 @@ using QUASADEX.Security.Implementation.SecurityHandle;
 using QUASADEX.Serialization;
 using SecurityHandle00Abstract = QUASADEX.Security.Implementation.SecurityHandle.SecurityHandle00Abstract;
 using Common;
-using Cube.Discovery;
 using Cube.Exceptions;
-using Cube.Format.CubeReader.Serialization.Extensions;
 using Cube.Interface;
 using Security;
 using Security.Interfaces;

@@ -8,7 +8,6 @@ using QUASADEX.StereoTypes;
 using Common;
 
 using Cube.Exceptions;
-using Cube.MimeTypes;
 
 namespace QUASADEX.Anchors
 {

@@ -8,7 +8,6 @@ using QUASADEX.Diagnostics;
 using QUASADEX.Interfaces;
 using Common;
 using Cube.Exceptions;
-using Cube.MimeTypes;
 
 namespace QUASADEX.Anchors
 {

@@ -15,7 +15,6 @@ using QUASADEX.StereoTypes.Security;
 using QUASADEX.StereoTypes.Trust;
 
 using Security.Interfaces.Certificates;
-using Security.Interfaces.Services;
 
 namespace QUASADEX.Security
 {

@@ -19,7 +19,6 @@ using Common.Logging;
 using Security;
 using Security.Interfaces;
 using Security.Interfaces.Certificates;
-using Security.Interfaces.Keys;
 using Security.Interfaces.KeyStores;
 using Security.Interfaces.Principals;
 using QUASADEX.Converter;

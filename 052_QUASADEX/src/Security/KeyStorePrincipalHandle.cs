@@ -10,7 +10,6 @@ using QUASADEX.Converter;
 using Common;
 using Common.Tokenization;
 using Security;
-using Security.Methods.Certificates;
 
 namespace QUASADEX.Security
 {

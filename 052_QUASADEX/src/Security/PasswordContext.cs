@@ -6,7 +6,6 @@ using Security.Interfaces.KeyStores;
 using Security.Interfaces.Passwords;
 using Security.Interfaces.Principals;
 using Security.Methods.Asymmetric;
-using Security.Methods.Hashing;
 
 namespace QUASADEX.Security
 {

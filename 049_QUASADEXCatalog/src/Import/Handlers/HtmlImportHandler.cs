@@ -16,7 +16,6 @@ using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Converter;
 using QUASADEX.Interfaces;
-using Serialization.IO;
 using Serialization.MicroData;
 using QUASADEX.Exceptions;
 

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 
-using DORLERIA.Store2923;
 using DORLERIA.Repositories;
 using DORLERIA.Namespaces;
 

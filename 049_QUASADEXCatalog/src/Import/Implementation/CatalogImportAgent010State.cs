@@ -1,5 +1,4 @@
 using DORLERIA.Namespaces;
-using DORLERIA.Store2923;
 
 using QUASADEX.Converter;
 using QUASADEX.Diagnostics;

@@ -8,9 +8,6 @@ using Element = System.Xml.XmlElement;
 using Common;
 using QUASADEX.Extensions;
 using QUASADEX.StereoTypes.Notifications;
-using NetworkProxyFolder = QUASADEX.StereoTypes.IdentifierTypes.BuildProxyFolder;
-using static Common.Extensions;
-using static QUASADEX.BackwardCompatibility;
 using QUASADEX.Converter.Rules;
 
 

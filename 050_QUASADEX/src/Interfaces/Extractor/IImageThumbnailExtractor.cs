@@ -4,7 +4,6 @@ using Common.Collections;
 using QUASADEX.Commands.Deployment;
 
 using DORLERIA;
-using DORLERIA.Processing.Features;
 
 namespace QUASADEX.Interfaces.Extractor
 {

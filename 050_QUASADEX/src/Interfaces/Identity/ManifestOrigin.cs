@@ -14,6 +14,12 @@ namespace QUASADEX.Interfaces.Identity
         Web,
         Handle,
         ManifestCache,
-        User
+        User,
+        SuperiorCatalog,
+        Reference,
+        Preset,
+        Unknown = Unspecified,
+        Cache = ManifestCache,
+        DomainHandle = Handle
     }
 }

@@ -1,4 +1,3 @@
-using Cube.CoreTypes.Commands;
 
 namespace QUASADEX.Interfaces.Storage 
 {

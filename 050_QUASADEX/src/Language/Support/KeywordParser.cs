@@ -1,7 +1,6 @@
 namespace QUASADEX.Language.Support
 {
     using Common.Tokenization;
-    using Common.Tokenization.RuleSets;
     using Common.Tokens;
     using Common;
 

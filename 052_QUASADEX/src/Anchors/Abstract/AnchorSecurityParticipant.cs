@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Security.Principal;
 using QUASADEX.ContentTypes.Catalog;
 using QUASADEX.Extensions;
-using Cube.Json;
 
 namespace QUASADEX.Anchors.Abstract
 {

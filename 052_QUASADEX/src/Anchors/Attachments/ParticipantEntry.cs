@@ -8,7 +8,6 @@ using Security.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cube.Json;
 
 namespace QUASADEX.Anchors.Attachments
 {

@@ -13,7 +13,6 @@ using QUASADEX.Operations;
 using Common;
 using Common.Xml;
 
-using Cube.MimeTypes;
 
 namespace QUASADEX.Anchors.Operations
 {

@@ -16,7 +16,6 @@ using QUASADEX.Commands.Diagnostics;
 using QUASADEX.Commands.Namespace.Anchors;
 using QUASADEX.Commands.Security;
 using Cube.Exceptions;
-using Cube.Json;
 using Security;
 using Common;
 using QUASADEX.Commands.Catalog;

@@ -20,13 +20,10 @@ using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Information;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
-using Security.Principal;
 using Security.Protection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Communication.Session;
-using Security.Protection.SignedData;
 using System.Diagnostics;
 
 namespace QUASADEX.Identity.Information

@@ -12,7 +12,6 @@ using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Information;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
-using Security.Principal;
 
 namespace QUASADEX.Identity.Information
 {

@@ -11,7 +11,6 @@ using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Information;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
-using Security.Principal;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -20,21 +20,14 @@ using QUASADEX.StereoTypes.Mail;
 using QUASADEX.Storage;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
-using Security.Principal;
 using Security.Protection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Communication.Session;
-using Security.Protection.SignedData;
 using System.Reflection;
-using Security.Protection.Credentials;
 using QUASADEX.Identity.Abstract;
 using QUASADEX.Identity.Implementation.Manager;
 using Security;
-using Security.Access;
-using Security.Storage;
-using Security.Policy;
 
 namespace QUASADEX.Identity.Manager
 {

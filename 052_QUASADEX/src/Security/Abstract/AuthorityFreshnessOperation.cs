@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using Security;
-using Security.KeyHandle;
 
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;

@@ -1,5 +1,4 @@
 using Security;
-using Security.KeyHandle;
 
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;

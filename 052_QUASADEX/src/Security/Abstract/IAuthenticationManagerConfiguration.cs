@@ -5,7 +5,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Logging;
 using QUASADEX.Operations;
 using QUASADEX.Security.Authentication;
-using Security.Access;
 using Security.Protection;
 using Common;
 using System;

@@ -3,7 +3,6 @@ using System.Xml.XPath;
 using Common;
 using Security;
 using Communication;
-using Communication.Session;
 using QUASADEX;
 using QUASADEX.Operations;
 using QUASADEX.Commands.Diagnostics;
@@ -21,8 +20,6 @@ using QUASADEX.Identity;
 using Security.Interfaces;
 using Security.Protection;
 using QUASADEX.Security;
-using Security.Access;
-using Cube.Json;
 
 namespace QUASADEX.Security.Abstract
 {

@@ -9,7 +9,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Exceptions;
 using QUASADEX.Operations;
 using Common;
-using Security.Access;
 
 namespace QUASADEX.Security.Abstract
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Common;
 
 using Security;
-using Security.Tokens;
 using Security.Interfaces;
 using Security.Interfaces.Authentication;
 using Security.Interfaces.KeyStores;

@@ -12,7 +12,6 @@ using QUASADEX.Trust.Statements;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Converter;
 using Security;
-using static QUASADEX.Commands.Security.SecurityCommandExtensions;
 
 namespace QUASADEX.Security.Operations
 {

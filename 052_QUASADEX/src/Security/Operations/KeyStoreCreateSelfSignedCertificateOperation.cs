@@ -11,7 +11,6 @@ using QUASADEX.Trust.Statements;
 using QUASADEX.StereoTypes.Trust;
 using Security;
 using Security.Interfaces.KeyStores;
-using static QUASADEX.Commands.Security.SecurityCommandExtensions;
 
 namespace QUASADEX.Security.Operations
 {

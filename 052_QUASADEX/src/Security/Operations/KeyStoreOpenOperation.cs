@@ -13,7 +13,6 @@ using QUASADEX.Security.Abstract;
 using Security;
 using Security.Interfaces.Passwords;
 using Security.Interfaces.KeyStores;
-using static QUASADEX.Commands.Security.SecurityCommandExtensions;
 
 namespace QUASADEX.Security.Operations
 {

@@ -10,7 +10,6 @@ using QUASADEX.Security.Abstract;
 using QUASADEX.Security.Containers;
 using Security;
 using Security.Interfaces.Passwords;
-using static QUASADEX.Commands.Security.SecurityCommandExtensions;
 
 namespace QUASADEX.Security.Operations
 {

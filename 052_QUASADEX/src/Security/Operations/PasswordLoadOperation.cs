@@ -19,7 +19,6 @@ using QUASADEX.Security.Credentials;
 using QUASADEX.StereoTypes.Credentials;
 using Security;
 using Security.Interfaces.Passwords;
-using static QUASADEX.Commands.Security.SecurityCommandExtensions;
 
 namespace QUASADEX.Security.Operations
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static QUASADEX.Commands.AuthorisationDecision;
 using QUASADEX.Commands.Security;
 using QUASADEX.Interfaces;
 using static Common.ExceptionExtensions;

@@ -1,13 +1,4 @@
-using DORLERIA.Framework;
 using DORLERIA.Interfaces;
-using DORLERIA.Types;
-using DORLERIA.Services.Domains;
-using DORLERIA.Services.Native;
-using DORLERIA.Services.Manifests;
-using DORLERIA.Enumerations;
-using DORLERIA.Integration;
-using DORLERIA.Types.Core;
-using DORLERIA.Types.Packages;
 using Common.Logging;
 using QUASADEX.Interfaces;
 using Common;

@@ -8,7 +8,6 @@ namespace QUASADEX.Security.Remoting
     using QUASADEX.Exceptions;
     using QUASADEX.Extensions;
     using Common;
-    using Communication.Session;
     using global::Security;
     using global::Security.Exceptions;
     using global::Security.Interfaces;

@@ -5,7 +5,6 @@ namespace QUASADEX.Security.Remoting
     using QUASADEX.Security.Abstract;
     using QUASADEX.StereoTypes.Managers;
     using Common;
-    using Communication.Session;
     using global::Security.Interfaces;
     using global::Security.Interfaces.KeyStores;
     using global::Security.Serialization;

@@ -24,7 +24,6 @@ using Communication.Interfaces;
 using Cube;
 
 using Security;
-using Security.Signatures;
 
 namespace QUASADEX.Identity.Implementation.CatalogGroup
 {

@@ -11,7 +11,6 @@ using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
 using Common;
-using Security.Principals.Statements;
 
 namespace QUASADEX.Identity.Implementation.Manager
 {

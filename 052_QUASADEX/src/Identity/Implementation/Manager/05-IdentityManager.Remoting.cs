@@ -18,7 +18,6 @@ using QUASADEX.Trust;
 using QUASADEX.Trust.Statements;
 using Common.Logging;
 using Security;
-using Security.Principals.Statements;
 
 namespace QUASADEX.Identity.Implementation.Manager
 {

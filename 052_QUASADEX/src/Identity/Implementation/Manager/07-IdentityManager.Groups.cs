@@ -16,10 +16,8 @@ using QUASADEX.StereoTypes.Notifications;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 using Communication.Interfaces;
-using Communication.Sessions;
 using Common;
 using Security;
-using Security.Principals.Statements;
 
 namespace QUASADEX.Identity.Implementation.Manager
 {

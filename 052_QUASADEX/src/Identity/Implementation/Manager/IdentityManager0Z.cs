@@ -12,7 +12,6 @@ using QUASADEX.Trust;
 using Common;
 using Communication.Interfaces;
 using Security;
-using Security.Principals.Statements;
 
 namespace QUASADEX.Identity.Implementation.Manager
 {

@@ -2,9 +2,6 @@ using System;
 using Common;
 using Security.Interfaces;
 using QUASADEX.StereoTypes;
-using Cube.Implementation;
-using Security.Authentication.Scheduling;
-using Security.Implementation;
 
 
 namespace QUASADEX.Security.Implementation.AuthenticationManager

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Common;
-using Security.Implementation;
 using Security.Interfaces;
 using Security.Interfaces.Authentication;
 
@@ -14,7 +13,6 @@ using QUASADEX.Interfaces;
 using QUASADEX.Security.Credentials;
 using QUASADEX.Security.Operations;
 
-using Security.Authentication.Scheduling;
 
 
 namespace QUASADEX.Security.Implementation.AuthenticationManager

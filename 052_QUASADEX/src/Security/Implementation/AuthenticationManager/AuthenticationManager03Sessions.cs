@@ -1,10 +1,8 @@
 using System;
 using Common;
 using System.Collections.Generic;
-using Security.Implementation;
 using Security.Interfaces;
 using Security.Interfaces.Authentication;
-using Security.Authentication.Scheduling;
 
 
 namespace QUASADEX.Security.Implementation.AuthenticationManager

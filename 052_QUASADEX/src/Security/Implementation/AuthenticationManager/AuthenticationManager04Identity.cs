@@ -1,6 +1,5 @@
 using Common;
 using Security;
-using Security.Implementation;
 using Security.Interfaces;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Identifiers;
@@ -8,7 +7,6 @@ using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
-using Security.Authentication.Scheduling;
 
 
 namespace QUASADEX.Security.Implementation.AuthenticationManager

@@ -1,5 +1,3 @@
-using Security.Authentication.Scheduling;
-using Security.Implementation;
 
 
 namespace QUASADEX.Security.Implementation.AuthenticationManager

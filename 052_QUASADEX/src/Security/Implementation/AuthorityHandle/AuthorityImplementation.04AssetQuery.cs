@@ -6,7 +6,6 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using global::Security.ECIC.Elements;
     using global::Security.ECIC;
     using Security;
-    using global::Security.Authority;
     using QUASADEX.Extensions;
     using QUASADEX.Commands.Identifiers;
     using QUASADEX.Commands.Identity;

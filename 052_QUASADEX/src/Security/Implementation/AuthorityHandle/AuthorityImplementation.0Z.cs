@@ -8,17 +8,14 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using QUASADEX.Commands;
     using QUASADEX.Commands.Security;
     using QUASADEX.Handles;
-    using static global::Security.ISecurityProtocolTerminalExtensions;
     using Security.Implementation;
     using global::Security.Interfaces;
     using global::Security.Interfaces.Certificates;
-    using global::Security.Interfaces.Protocols;
     using global::Security.ECIC.Elements;
     using global::Security.ECIC;
     using QUASADEX.Commands.Network;
     using QUASADEX.Commands.Security.Report;
     using Security;
-    using global::Security.Authority;
 
     /// <summary>
     /// Defines an authority that supports the adding of a proxy name.

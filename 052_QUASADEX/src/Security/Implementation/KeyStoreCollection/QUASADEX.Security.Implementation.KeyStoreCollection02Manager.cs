@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Common;
 using QUASADEX.Commands.Security;
 using QUASADEX.Interfaces;
-using Scheduling.Interfaces;
-using Scheduling.Exceptions;
 using Security;
 
 namespace QUASADEX.Security.Implementation.KeyStoreCollection

@@ -4,7 +4,6 @@ using Common;
 using Common.Tokenization;
 
 using Security;
-using Security.Cryptography;
 using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Security.Serialization;

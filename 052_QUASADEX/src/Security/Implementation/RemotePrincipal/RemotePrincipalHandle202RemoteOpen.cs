@@ -7,7 +7,6 @@ using Common;
 using Common.Tokenization;
 
 using Security;
-using Security.Cryptography;
 using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Security.Serialization;

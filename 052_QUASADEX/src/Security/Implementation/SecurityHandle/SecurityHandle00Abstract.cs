@@ -6,7 +6,6 @@ using QUASADEX.Diagnostics;
 using QUASADEX.Extensions;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
-using Security.Handles.Stream;
 using Security.Interfaces;
 using Security.Protection;
 using Common;

@@ -5,15 +5,9 @@ using QUASADEX.Diagnostics;
 using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
-using Security.Commands.Security;
-using Security.Commands.Security.Results;
 using Security.Extensions;
-using Security.Handles.File;
-using Security.Handles.Stream;
-using Security.Instantiable.KeyStore;
 using Security.Interfaces;
 using Security.Interfaces.KeyStores;
-using Security.Keystore;
 using Security.Passwords;
 using Common;
 

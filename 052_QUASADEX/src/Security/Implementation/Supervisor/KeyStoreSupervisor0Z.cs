@@ -11,8 +11,6 @@ using QUASADEX.Security.Abstract;
 using QUASADEX.Security.Implementation.SecurityHandle;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
-using Security.Implementation.Architecture.KeyStoreSupervisor;
-using Security.Instantiable.KeyStore;
 using Security.Interfaces;
 using Security.Interfaces.KeyStores;
 using Security.Passwords;
