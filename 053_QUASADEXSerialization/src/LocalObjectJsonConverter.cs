@@ -12,6 +12,7 @@ using QUASADEX.StereoTypes;
 using QUASADEX.ContentTypes;
 using QUASADEX.Extensions;
 using QUASADEX.Exceptions;
+using QUASADEX.Serialization.Binary;
 
 namespace QUASADEX.Serialization
 {

@@ -22,6 +22,8 @@ namespace Common
 
         private readonly Dictionary<Type, int> _numbers = new Dictionary<Type, int>();
 
+        private bool _frozen;
+
         public SerializationTypeCollection(IEnumerable<Type> types)
             : base(types)
         {
@@ -75,10 +77,16 @@ namespace Common
         /// Gives the type this number in place of any it had.
         /// </summary>
         /// <exception cref="ArgumentException">When another type has the number.</exception>
+        /// <exception cref="InvalidOperationException">When the collection is frozen.</exception>
         public void AddTypeIdentifier(Type type, int number)
         {
             lock (_lock)
             {
+                if (_frozen)
+                {
+                    throw new InvalidOperationException("E2141-07: [" + this + "] is frozen; no identifier can be added.");
+                }
+
                 if (_bynumber.TryGetValue(number, out var other) && other != type)
                 {
                     throw new ArgumentException("E2141-05: serialization number " + number + " of [" + type.FullName + "] is taken by [" + other.FullName + "].");
@@ -91,6 +99,17 @@ namespace Common
 
                 _numbers[type] = number;
                 _bynumber[number] = type;
+            }
+        }
+
+        /// <summary>
+        /// After this, AddTypeIdentifier throws.
+        /// </summary>
+        public void Freeze()
+        {
+            lock (_lock)
+            {
+                _frozen = true;
             }
         }
 

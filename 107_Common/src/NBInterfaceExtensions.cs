@@ -3,9 +3,9 @@ using System.Text;
 namespace Common
 {
     /// <summary>
-    /// Strings in NB encoded content: the number of their UTF-8 bytes, then the bytes.
+    /// Strings and length buffers in NB encoded content: the number of bytes, then the bytes.
     /// </summary>
-    public static class NBExtensions
+    public static class NBInterfaceExtensions
     {
         public static void WriteString(this INBWriter writer, string text)
         {
@@ -15,5 +15,13 @@ namespace Common
         }
 
         public static string ReadString(this INBReader reader) => Encoding.UTF8.GetString(reader.ReadBuffer(reader.ReadNumber()));
+
+        public static void WriteLengthBuffer(this INBWriter writer, byte[] buffer)
+        {
+            writer.WriteNumber(buffer.Length);
+            writer.WriteBuffer(buffer);
+        }
+
+        public static byte[] ReadLengthBuffer(this INBReader reader) => reader.ReadBuffer(reader.ReadNumber());
     }
 }
