@@ -1,8 +1,8 @@
+using DORLERIA.Repositories.Abstract;
 using DORLERIA.Exceptions;
 using DORLERIA.Publications;
 using DORLERIA.Repositories.Data;
 using Common;
-using Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -11,7 +11,6 @@ namespace DORLERIA.Repositories
 {
     using global::Security.Context;
 
-    using static DORLERIA.Repositories.RepositoryLog;
 
     /// <summary>
     /// Defines a repository instance with a particular configuration.

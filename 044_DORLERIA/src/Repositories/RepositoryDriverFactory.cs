@@ -4,12 +4,10 @@ using DORLERIA.Exceptions;
 using DORLERIA.Publications;
 using DORLERIA.Validation;
 using Common;
-using Diagnostics;
 using System;
 
 namespace DORLERIA.Repositories
 {
-    using static DORLERIA.Repositories.RepositoryLog;
 
     /// <summary>
     /// Creates repository driver instances for repository locations.

@@ -1,12 +1,11 @@
+using DORLERIA.FileSystems;
 using System.Security;
 
 using Common;
 
 using DORLERIA.Namespaces;
-using DORLERIA.Schemas;
 using DORLERIA.Interfaces;
 using DORLERIA.Repositories;
-using DORLERIA.Presentation;
 using DORLERIA.Collections;
 using DORLERIA.Collections.Data;
 
