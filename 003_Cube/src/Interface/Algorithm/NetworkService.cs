@@ -4,7 +4,6 @@ using Cube.Interface.Algorithm;
 using Cube.Interface.Bulk;
 using Cube.Interface.Certificates;
 using Cube.Interface.Consensus;
-using Cube.Interface.Cryptography;
 using Cube.Interface.Database;
 using Cube.Interface.Events;
 using Cube.Interface.Pubsub;
@@ -14,14 +13,8 @@ using Cube.Interface.Media;
 using Cube.Interface.Transport;
 using Cube.Interface.Network;
 using Cube.Diagnostics;
-using Cube.Diagnostics.Json;
 using Cube.Database; 
 using Cube.Database.Media;
-using Cube.Cryptography.NC;
-using Cube.Cryptography.Sha3;
-using Cube.Network.Messages;
-using Cube.Namespace;
-using Cube.Promotion;
 using System.Collections.Concurrent;
 
 namespace Cube.Interface.Algorithm {

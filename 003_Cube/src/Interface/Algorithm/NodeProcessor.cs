@@ -2,7 +2,6 @@ using Cube.Attributes;
 using Cube.Interface.Bulk;
 using Cube.Interface.Certificates;
 using Cube.Interface.Consensus;
-using Cube.Interface.Cryptography;
 using Cube.Interface.Database;
 using Cube.Interface.Events;
 using Cube.Interface.Media;
@@ -15,7 +14,6 @@ using Cube.Database;
 using Cube.Security;
 using Common;
 using System.Diagnostics.CodeAnalysis;
-using Cube.Network.Messages;
 
 namespace Cube.Interface.Algorithm {
 }

@@ -1,7 +1,6 @@
 using Cube.Attributes;
 using Cube.Interface.Bulk;
 using Cube.Interface.Consensus;
-using Cube.Interface.Cryptography;
 using Cube.Interface.Database;
 using Cube.Interface.Events;
 using Cube.Diagnostics;

@@ -1,13 +1,10 @@
 using Common;
 using Cube.Attributes;
-using Cube.Certificates;
 using Cube.Converters;
 using Cube.Diagnostics;
-using Cube.Encrypt;
 using Cube.Interface.Bulk;
 using Cube.Interface.Certificates;
 using Cube.Interface.Consensus; 
-using Cube.Interface.Cryptography;
 using Cube.Interface.Database;
 using Cube.Interface.Events;
 using Cube.Interface.Mark;

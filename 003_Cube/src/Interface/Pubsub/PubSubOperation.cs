@@ -3,8 +3,6 @@ using Cube.Converters;
 using Cube.Interface.Consensus;
 using Cube.Interface.Messages;
 using Cube.Interface.Network;
-using Cube.Interface.PubSub;
-using Cube.Interface.Transport.Endpoint;
 using Cube.Diagnostics;
 using System.Collections.Immutable;
 
