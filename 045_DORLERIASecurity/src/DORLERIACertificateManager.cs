@@ -11,6 +11,7 @@ using DORLERIA.Diagnostics;
 using Common;
 using Common.Logging;
 using Common.Stateful;
+using Serialization.BER;
 using Security.Context;
 
 using DORLERIA_Key = DORLERIA.Diagnostics.DORLERIACertificateManagerTraceFlag;
@@ -149,7 +150,7 @@ namespace DORLERIA.Security
     public Task<ISecurityContext> LoadCertificateAsync(Stream source)
     {
       // read certificate content ...
-      var certificate = source.ReadArray();
+      var certificate = source.ReadAllBytes();
 
       // compute certificate identifier ...
       string identifier = certificate.ToSHA1().ToHexLower();

@@ -7,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 
 using Common;
+using Serialization.BER;
 
 using Security;
 using Security.Context;
@@ -181,7 +182,7 @@ namespace DORLERIA.Security
         {
             // The stream is read in full and parsed as a certificate collection without any
             // password, so this path can only read content that needs none.
-            var bytes = certdata.ReadArray();
+            var bytes = certdata.ReadAllBytes();
 
             ISecurityContext cred;
             var col = PfxCertificateLoader.GetCollection(bytes);

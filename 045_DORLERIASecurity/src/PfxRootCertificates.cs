@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using DORLERIA.Diagnostics;
 using DORLERIA.Security.Abstract;
+using DORLERIA.Security.Certificates;
 using Common;
 using Common.Collections;
 using Common.Stateful;

@@ -176,6 +176,10 @@ namespace DORLERIA.Security
             Warning("M5072-17: root certificate " + cert.GetCertHashString() + " is NOT trusted.");
             return false;
         }
+        protected virtual X509ChainPolicy GetChainPolicy()
+        {
+            return new X509ChainPolicy();
+        }
         private ChainPolicy SelectPolicy()
         {
             ChainPolicy policy = new ChainPolicy();
