@@ -31,6 +31,7 @@ using global::Security.Context;
 using DORLERIA.Shell.Data;
 
 using DRATAVEL.Data;
+using Communication.Client.WebSocket;
 
 public static class InstructionContextExtensions
 {
