@@ -9,7 +9,7 @@ namespace Common
     {
         private const string _table = "0123456789abcdefghijklmnopqrstuvwxyz";
 
-        public static string EncodeBase36(DateTime t)
+        public static string EncodeBase36(this DateTime t)
         {
             return EncodeBase36(t.Ticks);
         }
@@ -17,7 +17,7 @@ namespace Common
         /// <summary>
         /// Gives the most significant digit first. Zero or negative ticks produce an empty string.
         /// </summary>
-        public static string EncodeBase36(long ticks)
+        public static string EncodeBase36(this long ticks)
         {
             var b = new StringBuilder();
             while (0 < ticks)

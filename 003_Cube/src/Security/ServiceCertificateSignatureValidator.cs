@@ -1,3 +1,4 @@
+using Common;
 using Cube.Converters;
 using Cube.Interface.Certificates;
 using Security.Interfaces.Principals;

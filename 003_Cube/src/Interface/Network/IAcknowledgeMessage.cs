@@ -1,0 +1,1 @@
+namespace Cube.Interface.Network { public interface IAcknowledgeMessage : ITransmissionStatusMessage, IMessageWithStatusCode, IMessage, IAnnotationContainer { } }
