@@ -1,7 +1,8 @@
 namespace Common.Tokens
 {
     /// <summary>
-    /// A name written after a dollar sign, for example "$count"; Value includes the dollar sign.
+    /// A name written after a dollar sign, for example "$count" (in CFSL after an at sign,
+    /// "@count"); Value includes the sign.
     /// </summary>
     public class Variable : Asset
     {
