@@ -208,7 +208,7 @@ namespace BRIVOTEC.Utilities
                 case 'p':
                     if (InputEndpoint(out destinationaddress))
                     {
-                        Current.Bind(destinationaddress, BindAction.Listen);
+                        Current.Bind(destinationaddress, BindAction.Bind);
                     }
                     break;
                 case 't':

@@ -142,7 +142,7 @@ namespace BRIVOTEC.Utilities
         {
             // The console binds itself as an independent node, so replies from the adapter arrive
             // through INetworkNode.Transact.
-            Adapter.Bind(this, BindAction.Independent);
+            Adapter.Bind(this, BindAction.Bind);
             return this;
         }
 

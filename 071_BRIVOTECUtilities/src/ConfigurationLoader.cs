@@ -144,7 +144,7 @@ namespace BRIVOTEC.Utilities
             var
                 publicep = e.HasAttribute("public") ? ConfigurationLoader.ParseIPEndPoint(e.GetAttribute("public")) : null;
 
-            yield return (adapter) => adapter.Bind(ep, BindAction.Listen);
+            yield return (adapter) => adapter.Bind(ep, BindAction.Bind);
 
             if (publicep != null)
             {

@@ -62,6 +62,16 @@ namespace Common
         }
 
         /// <summary>
+        /// The bytes of the data followed by those of each tail in turn, in a new array.
+        /// </summary>
+        public static byte[] Concat(this byte[] data, params byte[][] tails)
+        {
+            foreach (var tail in tails)
+                data = data.Concat(tail);
+            return data;
+        }
+
+        /// <summary>
         /// XORs the mask into the data in place, over the length of the shorter of the two.
         /// </summary>
         public static void Xor(this byte[] data, byte[] mask)

@@ -55,7 +55,7 @@ namespace BRIVOTEC.Components
             AddHandler<TransactionEvent>(ProcessTransaction);
 
             ComponentRegistry.Instance.Register(this);
-            Adapter.Bind(this, BindAction.Add);
+            Adapter.Bind(this, BindAction.Bind);
         }
         /// <summary>
         /// The cast to object lets the string Tag and the address share one ?? expression. The tag
@@ -181,7 +181,7 @@ namespace BRIVOTEC.Components
             Check("SEP", sep != null);
 
             Trace(ShowServiceRegistration, LogSeverity.Information, $"M4029-09: found {element.Endpoints?.Count} endpoint(s), using {sep.ServiceAddress}.");
-            Adapter.Bind(sep, BindAction.Add);
+            Adapter.Bind(sep, BindAction.Bind);
             ServiceAddress = sep.ServiceAddress;
 
             Trace(Verbose, $"M5061-12: using service {ServiceAddress}.");
@@ -330,7 +330,7 @@ namespace BRIVOTEC.Components
         {
             // The node is unbound first, so the adapter stops delivering to it before the adapter
             // itself may be disposed.
-            Adapter.Bind(this, BindAction.Remove);
+            Adapter.Bind(this, BindAction.Unbind);
 
             // The adapter is disposed only when this node owns it.
             if (DisposeAdapterOnClose)

@@ -22,7 +22,7 @@ namespace BRIVOTEC.Consensus
             Node = node;
         }
 
-        public IEnumerable<Network.Message> ReceiveMessage(IFunctionCallContext context, RelayMessage input)
+        public IEnumerable<BRIVOTEC.Network.Message> ReceiveMessage(IFunctionCallContext context, RelayMessage input)
         {
             var output = Factory.MessageFactory.CreateResponse(input);
 

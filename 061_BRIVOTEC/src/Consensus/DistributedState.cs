@@ -13,6 +13,7 @@ using BRIVOTEC.Network;
 using DRATAVEL.Data;
 using Common;
 using Common.Statistics;
+using CongregationStates = BRIVOTEC.Consensus.Data.CongregationStates;
 
 namespace BRIVOTEC.Consensus
 {

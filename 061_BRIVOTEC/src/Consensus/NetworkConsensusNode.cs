@@ -708,7 +708,7 @@ namespace BRIVOTEC.Consensus
         /// </summary>
         protected override void OnLoadingCompleted()
         {
-            this.Adapter.Bind(this, BindAction.Register);
+            this.Adapter.Bind(this, BindAction.Bind);
             this.SetState(new SetupContingentConnect());
         }
 
@@ -793,7 +793,7 @@ namespace BRIVOTEC.Consensus
             {
                 foreach (ServiceEndpointDescriptor endpoint in e.Endpoints)
                 {
-                    this.Adapter.Bind(endpoint, BindAction.Register);
+                    this.Adapter.Bind(endpoint, BindAction.Bind);
                     NetworkAddress address = endpoint.ServiceAddress;
                     IContingentNodeMonitor guard = this.GetNodeGuard(address, GuardDisposition.ServiceDirectory);
                     if (guard != null)

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Common;
 
 using BRIVOTEC.Consensus.Data.Persistent;
+using BRIVOTEC.Consensus.Abstract;
 
 namespace BRIVOTEC.Contingent
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Common;
 
 using BRIVOTEC.Security;
+using BRIVOTEC.Consensus.Abstract;
 
 namespace BRIVOTEC.Contingent
 {

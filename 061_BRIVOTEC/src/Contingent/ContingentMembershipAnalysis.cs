@@ -5,6 +5,7 @@ using BRIVOTEC.Consensus;
 using BRIVOTEC.Network;
 using BRIVOTEC.Security;
 using BRIVOTEC.Diagnostics;
+using BRIVOTEC.Consensus.Abstract;
 
 namespace BRIVOTEC.Contingent
 {

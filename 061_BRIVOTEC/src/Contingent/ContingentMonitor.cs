@@ -13,12 +13,10 @@ using BRIVOTEC.Consensus;
 using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Data.Persistent;
-using BRIVOTEC.Consensus.Ledger;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Security;
 using BRIVOTEC.Security.Data;
-using BRIVOTEC.Security.Fields;
 using BRIVOTEC.Security.Store;
 using BRIVOTEC.Diagnostics;
 

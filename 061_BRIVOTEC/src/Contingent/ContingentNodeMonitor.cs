@@ -18,6 +18,7 @@ using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Logical.Messages;
 using BRIVOTEC.Consensus.Messages;
 using BRIVOTEC.Network.Physical.Elements;
+using BRIVOTEC.Consensus.Abstract;
 
 using ContingentNodeState = BRIVOTEC.Consensus.Data.Persistent.ContingentNodeState;
 

@@ -1,4 +1,5 @@
 using BRIVOTEC.Network;
+using BRIVOTEC.Consensus.Abstract;
 
 namespace BRIVOTEC.Contingent
 {

@@ -1,7 +1,6 @@
 using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Abstract;
-using BRIVOTEC.Network.Functions;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Storage.Abstract;

@@ -187,7 +187,7 @@ namespace BRIVOTEC.Consensus.Client
             foreach (var endpoint in endpoints)
             {
                 Trace("M4776-16: CUBE client [" + result + "] connect " + endpoint.Quote() + " ...");
-                result.Bind(endpoint, BindAction.AttachToLocalLoopback);
+                result.Bind(endpoint, BindAction.Connect);
             }
 
             return result;

@@ -11,6 +11,7 @@ using MIF.Data;
 using MIF.Converters;
 using Common;
 using BRIVOTEC.MIF.Data.Consensus;
+using BRIVOTEC.Consensus.Abstract;
 
 namespace BRIVOTEC.MIF.Accessors
 {

@@ -83,7 +83,7 @@ internal class ConnectInstruction : Instruction
         {
             this.Print($"-- connecting to {argument} ...");
 
-            this.Adapter.Bind(argument, BindAction.AttachPhysicalEndpoint);
+            this.Adapter.Bind(argument, BindAction.Connect);
         }
 
         // The callback runs on each status update and returns true to stop waiting; the 6.0

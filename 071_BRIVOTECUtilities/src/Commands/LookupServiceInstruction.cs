@@ -86,7 +86,7 @@ internal class LookupServiceInstruction : Instruction
 
                             // A route is set only for endpoints that carry bindings; binding-less
                             // ones are only printed.
-                            this.Adapter.Bind(sep, BindAction.SetRoute);
+                            this.Adapter.Bind(sep, BindAction.Bind);
                         }
                         else
                         {

@@ -1,5 +1,3 @@
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 using System;
 
 namespace BRIVOTEC.Consensus.Data

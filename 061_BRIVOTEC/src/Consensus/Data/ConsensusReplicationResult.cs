@@ -1,5 +1,3 @@
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Data
 {

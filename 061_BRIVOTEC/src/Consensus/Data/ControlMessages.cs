@@ -1,8 +1,6 @@
 using System;
 using System.Net.Http;
 using BRIVOTEC.Network;
-using BRIVOTEC.Serialization;
-using BRIVOTEC.Sanitation;
 using DRATAVEL.Data;
 using BRIVOTEC.Consensus.Exceptions;
 

@@ -1,6 +1,5 @@
 using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Network;
-using BRIVOTEC.Sanitation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,8 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;
-using BRIVOTEC.Serialization;
-using BRIVOTEC.Sanitation;
 
 namespace BRIVOTEC.Consensus.Data
 {

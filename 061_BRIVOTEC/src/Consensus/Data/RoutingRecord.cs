@@ -1,6 +1,4 @@
 using System.Security.Cryptography.X509Certificates;
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Network;
 using BRIVOTEC.Security;

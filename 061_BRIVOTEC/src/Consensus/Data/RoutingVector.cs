@@ -1,7 +1,5 @@
 using System;
 using Common;
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Data
 {

@@ -4,8 +4,6 @@ using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Exceptions;
 using BRIVOTEC.Consensus.Messages;
-using BRIVOTEC.Consensus.ServiceRequest;
-using BRIVOTEC.Consensus.Tasks;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;

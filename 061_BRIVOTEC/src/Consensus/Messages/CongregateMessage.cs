@@ -2,8 +2,6 @@ using System.Security.Cryptography.X509Certificates;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Messages.Abstract;
 using BRIVOTEC.Network;
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages
 {

@@ -3,8 +3,6 @@ using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Factory;
 using BRIVOTEC.Consensus.Messages.Abstract;
 using BRIVOTEC.Network;
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Messages.Abstract;
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages
 {

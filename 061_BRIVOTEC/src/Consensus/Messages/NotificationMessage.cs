@@ -1,7 +1,6 @@
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Physical.Serialization;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages
 {

@@ -3,8 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Messages.Abstract;
 using BRIVOTEC.Network;
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 using DRATAVEL.Data;
 
 namespace BRIVOTEC.Consensus.Messages

@@ -2,11 +2,8 @@ using System;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Data.Persistent;
 using BRIVOTEC.Consensus.Messages.Abstract;
-using BRIVOTEC.Consensus.ServiceRequest;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages
 {

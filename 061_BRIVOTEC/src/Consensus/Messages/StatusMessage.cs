@@ -5,7 +5,6 @@ using BRIVOTEC.Consensus.Messages.Abstract;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Security.Data;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages
 {

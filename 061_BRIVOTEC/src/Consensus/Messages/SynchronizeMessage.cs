@@ -2,9 +2,7 @@ using System;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Messages.Abstract;
 using BRIVOTEC.Network;
-using BRIVOTEC.Sanitation;
 using BRIVOTEC.Security.Data;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages
 {

@@ -3,6 +3,7 @@ using BRIVOTEC.Network;
 using BRIVOTEC.Security;
 using System;
 using System.Collections.Generic;
+using BRIVOTEC.Consensus.Abstract;
 
 namespace BRIVOTEC.Consensus.Network
 {

@@ -6,7 +6,6 @@ using BRIVOTEC.Diagnostics;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Logical.Messages;
-using BRIVOTEC.Network.Logical.Shared;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Security;

@@ -211,6 +211,16 @@ namespace BRIVOTEC.Security.P4759
     #endregion
     #region + protocol support +
 
+    /// <summary>
+    /// Both secrets travel enveloped to the other side only, so the key is known to the two peers
+    /// once the protocol has completed; the tweak tells the keys of one session apart.
+    /// </summary>
+    public byte[] DeriveSessionKey(byte[] tweak = null)
+    {
+      Check(IsCompleted, "E4760-25: CUBE authentication P4759 has not completed.");
+      return _secretC.Concat(_secretH, tweak ?? new byte[0]).ToSHA256();
+    }
+
     protected byte[] CreateNonce() => AccessTokenFactory.CreateNonce(16, false);
 
     protected DateTime GetTimestamp()

@@ -133,6 +133,7 @@ namespace BRIVOTEC.Security.P4759
         cmsbytes.ToPrettyString());
 
       this.Decode<Ticket>(cmsbytes, out var cargu);
+      _secretH = cargu.Secret;
 
       IContingentAccessTicket hostticket;
       var cattbytes = cargu.AccessTicket;

@@ -110,6 +110,7 @@ namespace BRIVOTEC.Security.P4759
 
       AccessTokenInfo acctoken;
       this.Decode<Response>(result, out var response);
+      _secretC = response.Secret;
 
       Trace(ShowIO, "W4760-22: CUBE authentication P4759 ----> response:",
         ObjectDebugFormatter.ToDebugString(response),

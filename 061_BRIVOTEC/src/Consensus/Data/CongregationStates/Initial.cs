@@ -3,8 +3,6 @@ using BRIVOTEC.Consensus.Diagnostics;
 using BRIVOTEC.Consensus.Exceptions;
 using BRIVOTEC.Consensus.Factory;
 using BRIVOTEC.Consensus.Messages;
-using BRIVOTEC.Consensus.Model;
-using BRIVOTEC.Consensus.Tasks;
 
 namespace BRIVOTEC.Consensus.Data.CongregationStates
 {

@@ -1,5 +1,4 @@
 using BRIVOTEC.Consensus.Data;
-using BRIVOTEC.Consensus.Model;
 
 namespace BRIVOTEC.Consensus.Data.CongregationStates
 {

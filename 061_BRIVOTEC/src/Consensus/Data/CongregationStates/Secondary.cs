@@ -1,7 +1,6 @@
 using System;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Messages;
-using BRIVOTEC.Consensus.Model;
 
 namespace BRIVOTEC.Consensus.Data.CongregationStates
 {

@@ -1,4 +1,3 @@
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages.Abstract
 {

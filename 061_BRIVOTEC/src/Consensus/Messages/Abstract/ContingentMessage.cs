@@ -1,7 +1,5 @@
 using System.Security.Cryptography.X509Certificates;
 using BRIVOTEC.Network;
-using BRIVOTEC.Sanitation;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages.Abstract
 {

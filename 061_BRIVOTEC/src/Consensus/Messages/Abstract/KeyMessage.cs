@@ -1,5 +1,4 @@
 using BRIVOTEC.Consensus.Data;
-using BRIVOTEC.Serialization;
 
 namespace BRIVOTEC.Consensus.Messages.Abstract
 {
