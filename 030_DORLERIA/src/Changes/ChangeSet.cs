@@ -47,9 +47,25 @@ namespace DORLERIA.Changes
 
         public IEnumerable<Change> Elements => _elements;
 
+        public Boolean IsFrozen { get; private set; }
+
         public void AddElement(Change child)
         {
+            if (IsFrozen)
+            {
+                throw new InvalidOperationException("E2922-05: change-set is frozen.");
+            }
             _elements.Add(child ?? throw new ArgumentNullException("child"));
+        }
+
+        /// <summary>
+        /// Freezing is one-way and freezes every element; the change set itself is returned.
+        /// </summary>
+        public ChangeSet Freeze()
+        {
+            IsFrozen = true;
+            _elements.ForEach(e => e.Freeze());
+            return this;
         }
 
         public ChangeSet WithID(String id)

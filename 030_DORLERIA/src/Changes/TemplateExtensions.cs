@@ -1,0 +1,14 @@
+namespace DORLERIA.Changes
+{
+    /// <summary>
+    /// Kinds a user sees as files and folders, and kinds that hold elements.
+    /// </summary>
+    public static class TemplateExtensions
+    {
+        public static bool IsContainer(this Template kind) => kind == Template.directory || kind == Template.Root || kind == Template.Reference;
+
+        public static bool IsUserVisible(this Template kind) => kind == Template.file || kind.IsContainer();
+
+        public static bool IsUserVisible(this Change change) => change.Kind.IsUserVisible();
+    }
+}
