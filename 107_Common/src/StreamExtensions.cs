@@ -12,6 +12,15 @@ namespace Common
     {
         public static void Write(this Stream s, byte[] data) => s.Write(data, 0, data.Length);
 
+        /// <summary>
+        /// SHA-256 of the stream read from its position to its end.
+        /// </summary>
+        public static byte[] ToSHA256(this Stream s)
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+                return sha.ComputeHash(s);
+        }
+
         public static void WriteVarInteger(this Stream s, long value)
         {
             var buffer = new byte[10];

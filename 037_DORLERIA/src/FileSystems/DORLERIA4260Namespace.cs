@@ -23,7 +23,6 @@ using Common.Stateful;
 using Microsoft.SqlServer.Server;
 using Security.Context;
 using Security.P4363;
-using P4828C = Security.DALSARO.UserCredential;
 
 namespace DORLERIA.FileSystems
 {

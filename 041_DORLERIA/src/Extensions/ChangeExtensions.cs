@@ -80,6 +80,14 @@ namespace DORLERIA.Extensions
         }
 
         /// <summary>
+        /// The stream contents of the changes in the tree, in tree order.
+        /// </summary>
+        public static IEnumerable<IStreamContent> ExtractStreamContents(this IChangeContainer container)
+        {
+            return container.Elements.SelectMany(e => (e.Content is IStreamContent sc ? new[] { sc } : new IStreamContent[0]).Concat(e.ExtractStreamContents()));
+        }
+
+        /// <summary>
         /// The names down the chain of containers that hold exactly one change each, above the
         /// first change that is no such container.
         /// </summary>

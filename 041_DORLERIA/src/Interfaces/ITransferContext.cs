@@ -28,4 +28,8 @@ public enum TransferStatus
     completed,
 
     error,
+
+    Pending = initial,
+    Running = progress,
+    Completed = completed,
 }
