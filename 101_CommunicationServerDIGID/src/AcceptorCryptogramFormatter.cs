@@ -5,7 +5,6 @@ using Common;
 using Communication.Server.DIGID.Conversion;
 using Security;
 using Security.Interfaces.KeyStores;
-using Security.Keyhandling;
 using Security.Methods.Asymmetric;
 using Security.Methods.Symmetric;
 using System;

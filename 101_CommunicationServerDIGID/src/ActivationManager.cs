@@ -4,12 +4,18 @@ using QUASADEX.Commands.Identity.Results;
 using QUASADEX.Extensions;
 using Security;
 using System;
+using System.Collections.Generic;
 
 namespace Communication.Server.DIGID
 {
     internal class ActivationManager : IActivationManager
     {
         private readonly IExecutionTarget _target;
+
+        /// <summary>
+        /// The last code created here, by subscriber name.
+        /// </summary>
+        private readonly Dictionary<string, string> _codes = new Dictionary<string, string>();
 
         public ActivationManager(IExecutionTarget target) => _target = target;
 
@@ -27,7 +33,23 @@ namespace Communication.Server.DIGID
 
             _target.ExecuteExtract(node, out ActivationSendResult result);
 
+            lock (_codes)
+            {
+                _codes[subscribername] = result.ActivationCode;
+            }
+
             return result.ActivationCode;
+        }
+
+        /// <summary>
+        /// The last code this manager created for the subscriber, or null.
+        /// </summary>
+        public String QueryLastActivationCode(String name)
+        {
+            lock (_codes)
+            {
+                return _codes.TryGetValue(name, out var code) ? code : null;
+            }
         }
 	}
 }

@@ -6,11 +6,6 @@ using Common;
 using Communication.Server.DIGID.CA;
 using Communication.Server.DIGID.Conversion;
 using Communication.Server.DIGID.OCSP;
-using Security.Interfaces.CA;
-using Security.Interfaces.CertificateAuthority.P4671;
-using Security.Interfaces.SCM;
-using Security.Interfaces.VirtualNamespace;
-using Security.Protocol;
 using System;
 
 namespace Communication.Server.DIGID

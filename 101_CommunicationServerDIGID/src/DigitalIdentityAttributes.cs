@@ -3,21 +3,15 @@ using QUASADEX;
 using Communication.Server.DIGID.Commands;
 using Communication.Server.DIGID.Messages;
 using Security.OAuth;
-using Security.Principal;
 using File = System.IO.File;
 using Security.Passwords;
 using System.IO;
 using Communication.Interfaces;
 using QUASADEX.Handles;
-using Communication.Client.DIGID;
 using Newtonsoft.Json;
 using QUASADEX.Commands;
 using System.Security.Cryptography.X509Certificates;
-using Security.Keystore;
-using Security.Keyhandle;
 using Security.Interfaces.Passwords;
-using Security.Challenges;
-using Syntax.Ber;
 
 namespace Communication.Server.DIGID
 {

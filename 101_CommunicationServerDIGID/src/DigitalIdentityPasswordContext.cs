@@ -3,6 +3,7 @@ using QUASADEX.Interfaces;
 using QUASADEX.Security;
 using QUASADEX.Security.Implementation.PasswordContext;
 using Common;
+using Security;
 using Security.Certificates;
 using Security.Interfaces;
 using Security.Interfaces.Passwords;

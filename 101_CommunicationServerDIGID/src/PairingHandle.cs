@@ -10,11 +10,8 @@ using QUASADEX.StereoTypes;
 
 
 using Common;
-using CommandBus.Abstract;
-using Concepts.Abstract;
 using Enumerable = System.Linq.Enumerable;
 
-using Communication.Server.DIGID.Anchor;
 using Communication.Server.DIGID.Commands;
 
 using Communication.Server.DIGID.Abstract;

@@ -11,7 +11,6 @@ using QUASADEX.Commands.Content;
 using QUASADEX.Extensions;
 using QUASADEX.StereoTypes;
 
-using Concepts.Abstract;
 using QUASADEX.Commands.Content.Specifiers;
 using QUASADEX.Handles;
 using Common;

@@ -1,13 +1,10 @@
 using Communication.Server.DIGID.Commands;
-using Security.Keystore;
 using System.Security.Cryptography.X509Certificates;
 using QUASADEX;
 using Common;
 using System.Security.Cryptography;
 using Security.Passwords;
-using Security.Principal;
 using Security.Interfaces.Passwords;
-using Syntax.Ber;
 
 namespace Communication.Server.DIGID.Abstract
 {

@@ -1,7 +1,6 @@
 using QUASADEX.Commands;
 using Communication.Server.DIGID.Commands;
 using System.Collections.Generic;
-using Syntax.Ber;
 
 namespace Communication.Server.DIGID.Abstract
 {

@@ -1,6 +1,5 @@
 using QUASADEX;
 using Common;
-using Communication.Client.DIGID;
 using Communication.Server.DIGID.Commands;
 using Security.OAuth;
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using QUASADEX;
 using QUASADEX.Handles;
 using QUASADEX.Interfaces;
@@ -16,6 +17,8 @@ namespace Communication.Server.DIGID.Abstract
 		public PreferenceRepository(IExecutionTarget et) : base(et) { }
         public abstract AcceptorInviterPreference GetAcceptorInviterPreference(string acceptor, string inviter);
         public abstract void SetPreference(string acceptor, string inviter, AcceptorPreference preference);
+        public abstract AccessToken CreateAccessToken(byte[] sessionkey, string qualifiedName, params string[] services);
+        public abstract List<HandshakeServiceBinding> GetServiceEndPoints(string domain, string service);
 		/// <summary>
 		/// Matches only a DigidPreferenceRepositoryStereoType argument. The requestor is not
 		/// considered.

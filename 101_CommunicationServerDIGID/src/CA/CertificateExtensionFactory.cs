@@ -6,7 +6,6 @@ namespace Communication.Server.DIGID.CA
 
     using Common;
 
-    using Security.Principal;
     using Security.X509;
     using Security.X500;
     using Serialization.BER;

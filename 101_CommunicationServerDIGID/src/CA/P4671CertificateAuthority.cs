@@ -13,7 +13,7 @@ namespace Communication.Server.DIGID.CA
     using Communication.Server.DIGID.Abstract;
     using Communication.Server.DIGID.CA.Data;
     using Communication.Server.DIGID.Commands;
-    using static Communication.Server.DIGID.Diagnostics;
+    using Communication.Server.DIGID.Diagnostics;
     using Exceptions;
     using Security.X509;
     using Serialization.BER;

@@ -2,7 +2,6 @@ using System;
 
 namespace Communication.Server.DIGID.Commands
 {
-    using Communication.Session;
 
     /// <summary>
     /// Base type for the preferences carried in AcceptorPreferences and SetPreferences lists.

@@ -1,13 +1,10 @@
 namespace Communication.Server.DIGID.Commands
 {
-    using Communication.Session;
     using QUASADEX;
     using QUASADEX.Commands;
     using QUASADEX.Commands.Server;
     using Common;
     using Common.Data;
-    using Security.Cryptography;
-    using Security.Principal;
 
     using System;
     using System.Collections.Generic;

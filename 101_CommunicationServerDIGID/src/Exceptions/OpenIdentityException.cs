@@ -1,6 +1,5 @@
 using System;
 using Common;
-using Media.HTTP;
 
 namespace Communication.Server.DIGID.Exceptions
 {

@@ -7,7 +7,6 @@ using QUASADEX.Handles;
 using QUASADEX.Interfaces;
 using Communication.Server.DIGID.Abstract;
 using Communication.Server.DIGID.Commands;
-using Communication.Session;
 using Common;
 using Communication.Server.DIGID.Diagnostics;
 

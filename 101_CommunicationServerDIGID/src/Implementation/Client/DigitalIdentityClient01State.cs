@@ -7,7 +7,6 @@ using Communication.Interfaces;
 using Security;
 using Security.Interfaces.Authentication;
 using Security.Interfaces.Passwords;
-using Security.Keyhandle;
 using Security.Passwords;
 using System;
 using System.Runtime.CompilerServices;

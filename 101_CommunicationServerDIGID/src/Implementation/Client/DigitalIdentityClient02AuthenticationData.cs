@@ -6,7 +6,6 @@ using QUASADEX.Interfaces.Converter;
 using QUASADEX.StereoTypes;
 using Common;
 using Communication.Server.DIGID.Exceptions;
-using Security.Interfaces.Principal;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using QUASADEX;
 using QUASADEX.Commands.Security.Credentials;
 using Common;
-using Security.Keyhandle;
 using System;
 using System.Linq;
 

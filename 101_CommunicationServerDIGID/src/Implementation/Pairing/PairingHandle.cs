@@ -19,12 +19,9 @@ namespace Communication.Server.DIGID.Implementation.Pairing {
 
     using Common;
 
-    using Communication.Server.CommandDispatcher;
     using Communication.Server.DIGID.Abstract;
     using Communication.Server.DIGID.Commands;
 
-    using Security.Credentials;
-    using K = Security.KeyStore.DatabaseStorageBinding;
 
     internal abstract class PairingHandle02Status : PairingHandle01State {
         private List<object> _userindications;

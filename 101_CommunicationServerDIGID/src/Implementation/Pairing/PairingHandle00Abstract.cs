@@ -19,7 +19,6 @@ using Communication.Server.DIGID.Diagnostics;
 using Communication.Server.DIGID.Messages;
 using Security.OAuth;
 using Common;
-using Communication.Server.DIGID.OIDC.Ws.Request;
 using Common.Logging;
 using Common.Data;
 
@@ -76,6 +75,10 @@ namespace Communication.Server.DIGID.Implementation.Pairing
         protected interface IAcceptorSelected
         {
             OpenIdentityPrincipalInfo Info { get; }
+        }
+
+        protected interface IAcceptorReady
+        {
         }
 
         protected class AcceptorReady : StateBase, IAcceptorConnection, IAcceptorReady, IAcceptorSelected

@@ -11,8 +11,6 @@ using QUASADEX.Extensions;
 using QUASADEX.Converter;
 using QUASADEX.Interfaces.Converter;
 using Common;
-using Communication.Interfaces.Connection;
-using Communication.Interfaces.Connection.App;
 using Communication.Server.DIGID.Commands;
 using System;
 using System.Collections.Generic;

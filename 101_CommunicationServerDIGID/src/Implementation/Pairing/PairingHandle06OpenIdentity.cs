@@ -1,3 +1,4 @@
+using QUASADEX;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security.OpenIdentity;
 using QUASADEX.Commands.Security.OpenIdentity.Results;

@@ -1,3 +1,4 @@
+using QUASADEX;
 using QUASADEX.Commands.Security.OpenIdentity.Results;
 using Communication.Server.DIGID.Commands;
 
