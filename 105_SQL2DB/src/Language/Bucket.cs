@@ -1,3 +1,6 @@
+using SQL2DB.DataTypes;
+using SQL2DB.DataTypes.Abstract;
+
 namespace SQL2DB.Language;
 
 /// <summary>
@@ -6,7 +9,25 @@ namespace SQL2DB.Language;
 /// </summary>
 public abstract class Bucket
 {
+	/// <summary>
+	/// Whether the part's value is fixed for the current row: a literal, or an expression of
+	/// columns whose tables are already placed in the plan.
+	/// </summary>
+	public virtual bool IsConstant => false;
+
+	/// <summary>
+	/// The type of the part's value; undefined unless the part knows it.
+	/// </summary>
+	public virtual DataType BucketDataType => new UndefinedDataType();
+
 	public virtual void AllocateVariables(StatementContext context)
 	{
 	}
+
+	/// <summary>
+	/// The part as SQL text that parses back to the same part.
+	/// </summary>
+	public virtual string GetReparseableString() => ToString();
+
+	public string ToSQL() => GetReparseableString();
 }

@@ -13,4 +13,9 @@ public interface IDataType
 	int FixedPartLength { get; }
 
 	Type GetRuntimeType();
+
+	/// <summary>
+	/// Reads the value stored at offset of a record's data.
+	/// </summary>
+	object ExtractRecordValue(byte[] data, int offset);
 }

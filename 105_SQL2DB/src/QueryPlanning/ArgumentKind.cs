@@ -8,7 +8,6 @@ using SQL2DB.Extensions;
 using SQL2DB.Language;
 using SQL2DB.LogicalSchema;
 using SQL2DB.LogicalSchema.Operators;
-using SQL2DB.Primitives.Collections;
 using SQL2DB.QueryPlanning;
 
 namespace SQL2DB.QueryPlanning;

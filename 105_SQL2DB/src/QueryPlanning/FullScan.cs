@@ -3,7 +3,6 @@ using Common;
 using SQL2DB.Diagnostics;
 using SQL2DB.Extensions;
 using SQL2DB.LogicalSchema;
-using SQL2DB.LogicalSchema.Abstract;
 using SQL2DB.LogicalSchema.Operators;
 
 namespace SQL2DB.QueryPlanning;

@@ -3,7 +3,6 @@ using Common.Data;
 
 using SQL2DB.Extensions;
 using SQL2DB.Language.Queries.Conditions;
-using SQL2DB.Language.Schema;
 using SQL2DB.LogicalSchema;
 using SQL2DB.LogicalSchema.Operators;
 using SQL2DB.QueryPlanning;

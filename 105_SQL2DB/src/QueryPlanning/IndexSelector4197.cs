@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 
 using Common;
@@ -11,12 +12,8 @@ using SQL2DB.Language.Abstract;
 using SQL2DB.Language.DQL;
 using SQL2DB.Language.Queries.Conditions;
 using SQL2DB.Language.Queries.Sources;
-using SQL2DB.Language.Schema;
 using SQL2DB.LogicalSchema;
-using SQL2DB.LogicalSchema.Abstract;
 using SQL2DB.LogicalSchema.Operators;
-using SQL2DB.Primitives;
-using SQL2DB.Primitives.Collections;
 using SQL2DB.QueryPlanning.Plans;
 
 namespace SQL2DB.QueryPlanning;

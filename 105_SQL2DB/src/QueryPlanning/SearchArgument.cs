@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Common;
 using SQL2DB.Extensions;
-using SQL2DB.Interface;
 using SQL2DB.Language;
 using SQL2DB.Language.DQL;
 using SQL2DB.Language.Queries;

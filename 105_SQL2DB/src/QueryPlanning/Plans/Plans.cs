@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using SQL2DB.Language.Queries.Conditions;
 using SQL2DB.LogicalSchema;
-using SQL2DB.Core;
 using SQL2DB.Diagnostics;
 using Common;
 using Common.Tokenization;

@@ -1,0 +1,10 @@
+namespace SQL2DB.LogicalSchema;
+
+/// <summary>
+/// The order of an index column or of an ORDER BY entry.
+/// </summary>
+public enum SortOrder
+{
+	Ascending,
+	Descending,
+}
