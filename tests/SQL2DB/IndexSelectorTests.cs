@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SQL2DB.Language;
+using SQL2DB.Language.DQL;
 using SQL2DB.Language.Relations;
 using SQL2DB.LogicalSchema;
 using SQL2DB.LogicalSchema.Operators;
@@ -36,6 +37,22 @@ namespace DRATAVELHostProgram.Tests.SQL2DB
 			Assert.Equal("PK_B", entries[1].Pivot.Index.Name);
 			Assert.Null(entries[1].ApplicableConditions);
 			Assert.Empty(plan.RemainingConditions.Relations);
+		}
+
+		[Fact]
+		public void OrderingTheIndexDeliversNeedsNoSort()
+		{
+			// SELECT * FROM A a WHERE a.X > 3 ORDER BY a.X ASC, and then DESC
+			Plan PlanOrderedBy(SortOrder order)
+			{
+				var a = new Alias("a", new Table(new Index("PK_A", "ID"), new Index("IX_X", "X")));
+				var range = new BinaryRelation(a.Column("X"), new Literal(3), new CompareGreaterOperator());
+				var ordering = new OrderingExpression(new[] { new OrderingValue(a.Column("X"), order) });
+				return new IndexSelector4197().WithTables(new[] { a }).WithCondition(range).WithOrdering(ordering).Plan;
+			}
+
+			Assert.IsType<NestedIteration>(PlanOrderedBy(SortOrder.Ascending));
+			Assert.IsType<NestedIteration>(Assert.IsType<Sorting>(PlanOrderedBy(SortOrder.Descending)).PreviousStep);
 		}
 
 		private class Literal : Bucket
