@@ -3,7 +3,8 @@ using System;
 namespace SQL2DB
 {
     /// <summary>
-    /// The native engine library found beside the program: where it is and its file version.
+    /// What the probe of the native engine library found; Version is null when the library is
+    /// not installed.
     /// </summary>
     public class LibraryStatus
     {
