@@ -62,5 +62,10 @@ namespace Security
         OriginalCredential = 52,
         Aes3056ProtectionMethod = 53,
         ProtectionSelector = 54,
+        KeyAgreement2 = 55,
+
+        // The key cryptogram under the names its writers and readers use.
+        KeyCryptogram = KeyCryptogram1675,
+        KeyCryptogram2 = KeyCryptogram1675,
     }
 }

@@ -50,7 +50,7 @@ namespace Security.Authentication
         /// <summary>
         /// Checks the unwrapped terminal, so a serialization wrapper does not hide the disposition.
         /// </summary>
-        public bool IsReady => Protocol?.Disposition == SecurityProtocolDisposition.accepted;
+        public bool IsReady => Protocol?.Disposition == SecurityProtocolDisposition.ready;
 
         public ISecurityPrincipal Local => _local;
 
@@ -112,7 +112,7 @@ namespace Security.Authentication
 
                 // SessionID is derived as soon as the protocol accepts; Complete may later replace
                 // it with the caller's identifier.
-                if (Protocol.Disposition == SecurityProtocolDisposition.accepted)
+                if (Protocol.Disposition == SecurityProtocolDisposition.ready)
                 {
                     SessionID = DeriveKey(null);
                 }
@@ -211,7 +211,7 @@ namespace Security.Authentication
             _protocol = protocol;
             _terminal = _protocol is Serialization.SerializationWrapper sw ? sw.Terminal : _protocol;
 
-            if (_protocol.Disposition == SecurityProtocolDisposition.accepted)
+            if (_protocol.Disposition == SecurityProtocolDisposition.ready)
             {
                 SetState(State.completed);
                 return;

@@ -2,6 +2,7 @@ using Security.Interfaces.Principals;
 using Security.Serialization;
 using Security.Tickets;
 using Serialization;
+using Common;
 
 namespace Security.Tickets
 {

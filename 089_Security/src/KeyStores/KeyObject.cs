@@ -13,6 +13,7 @@ using Security.Interfaces.Catalogs;
 using Common.Data;
 using Common;
 using Security.Diagnostics;
+using Security.KeyStores.States;
 
 // --------------------------------------
 // abstraction: key-store key objects [KeyObject]

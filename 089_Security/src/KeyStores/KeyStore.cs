@@ -240,7 +240,7 @@ public abstract class KeyStore : ContextBoundObject, IKeyStoreImplementation
             // the loop. Records that loaded remain in the store.
             if (!IgnoreLoadingErrors)
             {
-                throw new KeyStoreOpenException(message, _loadingerrors.CombineToOne());
+                throw new QUASADEX.Exceptions.KeyStoreOpenException(message, _loadingerrors.CombineToOne());
             }
         }
         else

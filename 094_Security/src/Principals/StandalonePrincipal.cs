@@ -153,7 +153,7 @@ namespace Security.Principals
             _store.GetService<IDSASigner>().DSASign(m, this._certificate.GetPublicKey(), out r, out s);
 			// Signature layout is r followed by s; VerifyDSASignature splits the input at its
 			// midpoint, so r and s must be the same length.
-			return r.Concat(new[] { s });
+			return r.Concat(s);
         }
 		
 		public byte[] CalculateDSASignature(byte[] m, Key signer)
@@ -161,7 +161,7 @@ namespace Security.Principals
 			byte[] r, s;
 
 			_store.GetService<IDSASigner>().DSASign(m, signer, out r, out s);
-			return r.Concat(new[] { s });
+			return r.Concat(s);
 		}
 
 		public bool VerifyDSASignature(byte[] m, byte[] verifydata)

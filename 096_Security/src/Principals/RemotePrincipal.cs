@@ -1,5 +1,6 @@
 using System;
 using Security.Interfaces.KeyStores;
+using Security.Interfaces.Principals;
 using Security.Serialization;
 using Security.Exceptions;
 using Security.Certificates;

@@ -15,7 +15,7 @@ namespace Security.X500
         /// _tag keeps the encoded tag so ToNode writes back the same kind; _value is a string or a
         /// DistinguishedName, and ToNode rejects anything else.
         /// </summary>
-        Serialization.BER.Tag _tag; Object _value;
+        Tag _tag; Object _value;
 
         public GeneralName(BERNode node)
         {

@@ -15,5 +15,6 @@ namespace Serialization.BER
         Application = APPLICATION,
         Context = CONTEXT,
         ContextSpecific = CONTEXT,
+        context_specific = CONTEXT,
     }
 }

@@ -97,7 +97,7 @@ namespace Security.Catalogs
 			}
 			catch (Exception ex)
 			{
-				Log.CreateWarning().WithEventCode(this).WithHeader("E3506-06: security catalog failed to unprotect key store stream:\n{0}", ex.ToSummaryString())
+				Log.CreateWarning().WithEventCode(this, nameof(LoadProtected)).WithHeader("E3506-06: security catalog failed to unprotect key store stream:\n{0}", ex.ToSummaryString())
 					.WithExceptionData(ex)
 					.Submit();
 				SetState(new CatalogFailed(ex));
@@ -109,7 +109,7 @@ namespace Security.Catalogs
 			}
 			catch (Exception ex2)
 			{
-				Log.CreateWarning().WithEventCode(this).WithHeader("E3506-07: failed to parse key store stream:\n{0}", ex2.ToSummaryString())
+				Log.CreateWarning().WithEventCode(this, nameof(LoadProtected)).WithHeader("E3506-07: failed to parse key store stream:\n{0}", ex2.ToSummaryString())
 					.WithExceptionData(ex2)
 					.Submit();
 				SetState(new CatalogFailed(ex2));

@@ -14,6 +14,6 @@ namespace Security.Interfaces.KeyStores
         /// Derives the session key from the shared secret, with the tweak separating the different
         /// uses.
         /// </summary>
-        byte[] DeriveSessionKey( Key seph, byte[] tweak );
+        byte[] DeriveSessionKey( Key seph, byte[] tweak = null );
     }
 }

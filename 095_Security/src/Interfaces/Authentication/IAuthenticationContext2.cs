@@ -27,7 +27,7 @@ namespace Security.Interfaces.Authentication
         /// <summary>
         /// Deriva la clave
         /// </summary>
-        byte[] DeriveKey(byte[] arbitrator);
+        byte[] DeriveKey(byte[] arbitrator = null);
 
     }
 }

@@ -17,7 +17,7 @@ namespace Security.Configuration.Components
             typeof (Security.X500.DistinguishedName),
             typeof (Security.X509.X509Certificate2Extensions4771),
             typeof (Security.X509.X50XValidationEventArgs),
-            typeof (Security.Certificates.CertificateManager),
+            typeof (Security.CertificateManager),
             typeof (Security.X509.X509CertificateBuilder) };
     }
 }

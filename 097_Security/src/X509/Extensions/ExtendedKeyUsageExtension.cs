@@ -23,7 +23,7 @@ namespace Security.X509.Extensions
         public void Add(ObjectIdentifier oid)
         {
             // Add ignores duplicates, but AddRange appends them as given.
-            if (_oids.Any(o => o.CompareTo(oid) == 0))
+            if (_oids.Any(o => o.CompareTo(oid.ToString()) == 0))
                 return;
             _oids.Add(oid);
         }

@@ -1,0 +1,9 @@
+namespace Security.KeyStores
+{
+    /// <summary>
+    /// A key that the catalog holds.
+    /// </summary>
+    public class KeyPersisted : KeyAvailableState
+    {
+    }
+}

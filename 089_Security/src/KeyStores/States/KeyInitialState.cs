@@ -1,0 +1,9 @@
+namespace Security.KeyStores.States
+{
+    /// <summary>
+    /// A new key object, before its identifier is assigned.
+    /// </summary>
+    public class KeyInitialState : KeyPersistState
+    {
+    }
+}
