@@ -117,6 +117,8 @@ namespace DRATAVEL.Configuration
             typeof(Replication.Data.SignatureReplicationRecord),
             typeof(Replication.ReplicationReadResult),
             typeof(Replication.ReplicationWriteParameters),
+            typeof(Data.AuthenticationRequest),
+            typeof(Data.AuthenticationResponse),
         };
 
         public IEnumerable<Type> GetTypes() => _types;

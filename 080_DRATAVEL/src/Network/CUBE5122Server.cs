@@ -1,14 +1,10 @@
 using BRIVOTEC.Components;
 using BRIVOTEC.Components.Data;
 using BRIVOTEC.Infrastructure;
-using BRIVOTEC.Logging.ComponentLogging;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Abstract;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Network.Logical.Data;
-using BRIVOTEC.Network.Logical.Structured;
-using BRIVOTEC.Network.Protocol.CubeRelay;
-using BRIVOTEC.Network.Protocol.CubeRelay.Reflectors;
 using BRIVOTEC.Network.Sockets;
 using BRIVOTEC.Security;
 using DRATAVEL.Diagnostics;
