@@ -20,5 +20,7 @@ namespace DRATAVEL.Data
         public string AlgorithmOID;
 
         public int KeyBitSize;
+
+        public bool IsTrustedName;
     }
 }

@@ -265,14 +265,12 @@ namespace DRATAVEL.Network
         {
             ICUBE4981PublisherService result = null;
 
-            if (Services.Contains("cube/people-4981"))
+            // The publisher is the plug-in the object factory finds; without one there is none.
+            if (Services.Contains("cube/people-4981") && ObjectFactory.TryCreateInstance(out result))
             {
-                result = new AONCUBEPublisherService
-                {
-                    PublisherActor = Security,
-                    RepositoryURI = Configuration.RepositoryLocation,
-                    LocalCacheDirectory = Configuration.LocalCacheDirectory,
-                };
+                result.PublisherActor = Security;
+                result.RepositoryURI = Configuration.RepositoryLocation;
+                result.LocalCacheDirectory = Configuration.LocalCacheDirectory;
             }
 
             return result;

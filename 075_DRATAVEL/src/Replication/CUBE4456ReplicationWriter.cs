@@ -272,7 +272,7 @@ namespace DRATAVEL.Replication
             // The DDNCA flag decides where the bytes go. When it is set the content is passed to
             // the database in the report below; when it is clear the bytes go only to the local
             // cache and the report carries a null Content.
-            var mustreplicate = (content.Disposition & ContentDisposition.DDNCA) != 0;
+            var mustreplicate = (content.Disposition & ContentRecordDisposition.ContentIncluded) != 0;
 
             if (!mustreplicate)
             {

@@ -100,7 +100,7 @@ namespace DRATAVEL.Security
 
 				var credential = Protection.OpenCredential(clientClone);
 
-				rv.SecurityContext = this.CreateAuthorizationTicket(credential, p.ClientIP);
+				rv.SecurityContext = this.CreateAuthorizationTicket(credential, p.ClientIP?.ToString());
 
 				Trace(Verbose, "M4687-04: CUBE client certificate " + credential.UserName.Quote()
 					+ " accepted " + (credential.IsTrustedName ? "trusted" : "anonymous") + "-name.");

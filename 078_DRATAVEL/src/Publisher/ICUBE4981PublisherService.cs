@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 
 using DRATAVEL.Data;
+using Security.Context;
 
 namespace DRATAVEL.Publisher
 {
@@ -10,6 +11,12 @@ namespace DRATAVEL.Publisher
     public interface ICUBE4981PublisherService
     {
         bool EnableDiagnosticShell { get; set; }
+
+        ISecurityContext PublisherActor { get; set; }
+
+        string RepositoryURI { get; set; }
+
+        string LocalCacheDirectory { get; set; }
 
         Task Initialize();
 

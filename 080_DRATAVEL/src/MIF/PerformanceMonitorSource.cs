@@ -39,7 +39,7 @@ namespace DRATAVEL.MIF
                         break;
                     default:
                         throw new NotSupportedException(
-                            $"{nameof(E4853)}-04: collection {collection.Quote()} not found.");
+                            $"E4853-04: collection {collection.Quote()} not found.");
                 }
             }
 

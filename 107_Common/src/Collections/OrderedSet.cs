@@ -47,6 +47,16 @@ namespace Common.Collections
 
         void ICollection<T>.Add(T item) => Add(item);
 
+        /// <summary>
+        /// Removes and returns the first item.
+        /// </summary>
+        public T RemoveFirst()
+        {
+            var item = _items[0];
+            Remove(item);
+            return item;
+        }
+
         public void AddRange(IEnumerable<T> items)
         {
             foreach (var item in items)

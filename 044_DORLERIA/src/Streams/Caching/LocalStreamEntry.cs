@@ -75,9 +75,10 @@ namespace DORLERIA.Streams.Caching
     //
     // We need to debug at all times
     //
-    protected bool ShowVerbose { get { return ClassTrace.IsTraceEnabled(typeof(Diagnostics.DORLERIALocalStreamEntryTraceFlag)); } }
-    protected bool ShowInsert { get { return ShowVerbose || ClassTrace.IsTraceEnabled(typeof(Diagnostics.DORLERIALocalStreamInsertTraceFlag)); } }
-    protected override bool ShowEvents { get { return base.ShowEvents || ClassTrace.IsTraceEnabled(typeof(Diagnostics.DORLERIALocalStreamEntryEventsTraceFlag)); } }
+    protected bool ShowVerbose { get { return ClassTrace.IsTraceEnabled(typeof(DORLERIA.Diagnostics.DORLERIALocalStreamEntryTraceFlag)); } }
+    protected bool ShowInsert { get { return ShowVerbose || ClassTrace.IsTraceEnabled(typeof(DORLERIA.Diagnostics.DORLERIALocalStreamInsertTraceFlag)); } }
+    protected override bool ShowEvents { get { return base.ShowEvents || ClassTrace.IsTraceEnabled(typeof(DORLERIA.Diagnostics.DORLERIALocalStreamEntryEventsTraceFlag)); } }
+    protected bool TraceFlag => ShowVerbose;
     protected void Check(bool condition, string message = null) { if (!condition) throw new ApplicationException(message ?? @"M4375-08: local stream check."); }
     //
     // The parent for the local stream entry

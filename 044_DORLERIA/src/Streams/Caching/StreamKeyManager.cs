@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
+using DORLERIA.Diagnostics;
 
 namespace DORLERIA.Streams.Caching
 {
