@@ -63,7 +63,7 @@ namespace MIF.Serialization
             // A member of an unsupported type makes the whole descriptor fail, and nothing is
             // cached for that type.
             if (!ConvertDataType(member.Type, out column.DataType))
-                throw  new NotSupportedException($"E4096-05: MI data-type [{member.Type}] member [{member.DeclaringType.FullName}.{member.Name}] was not supported.");
+                throw  new NotSupportedException($"E4096-05: MI data-type [{member.Type}] member [{member.Info.DeclaringType.FullName}.{member.Name}] was not supported.");
 
             var descriptor = member.Info.GetCustomAttribute<ColumnDescriptorAttribute>();
             // When a ColumnDescriptorAttribute is present it alone decides the layout;
@@ -73,14 +73,14 @@ namespace MIF.Serialization
                 column.CellTemplate = descriptor.CellTemplate;
                 // Default visibility maps to no flag; only hidden-by-default adds
                 // NoDefaultVisibility.
-                column.Flags |= descriptor.IsVisibleByDefault ? 0 : MIColumnFlags.NoDefaultVisibility;
+                column.Flags |= descriptor.IsVisibleByDefault ? 0 : MIColumnFlags.Hidden;
                 column.TextAlign = descriptor.TextAlign;
                 column.LabelRID = descriptor.Label;
                 column.Width = descriptor.Width;
             } else
             {
                 column.CellTemplate = ExtractCellTemplate(member);
-                column.Flags |= member.Info.GetCustomAttribute<MIColumnHiddenAttribute>() == null ? 0 : MIColumnFlags.NoDefaultVisibility;
+                column.Flags |= member.Info.GetCustomAttribute<MIColumnHiddenAttribute>() == null ? 0 : MIColumnFlags.Hidden;
             }
 
             return column;
@@ -137,6 +137,8 @@ namespace MIF.Serialization
 
             return result != MIDataType.Unspecified;
         }
+
+        private readonly Dictionary<Type, MIRecordDescriptor> _cache;
 
         private static readonly Lazy<MIDescriptorFactory> _instance = new Lazy<MIDescriptorFactory>(() => new MIDescriptorFactory());
     }

@@ -24,7 +24,7 @@ namespace MIF.Abstract
 			MIStatus ms = new MIStatus();
 			// Marks the responder as a provider and identifies its process and program to the
 			// client.
-			ms.Flags = MIStatusFlags.IsProvider;
+			ms.Flags = MIStatusFlags.Provider;
 			ms.ProcessID = Process.GetCurrentProcess().Id;
 			ms.ProgramName = MIManager.Instance.ProgramName;
 			return ms;

@@ -15,6 +15,7 @@ using Common.Stateful;
 using MIF.Abstract;
 using MIF.Data;
 using MIF.Diagnostics;
+using MIF.Extensions;
 using MIF.Serialization;
 
 namespace MIF.Provider

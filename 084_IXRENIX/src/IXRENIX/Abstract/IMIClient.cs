@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Common;
+using MIF;
 
 namespace IXRENIX.Abstract
 {

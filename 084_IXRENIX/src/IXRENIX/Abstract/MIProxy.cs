@@ -4,9 +4,9 @@ using Common;
 using Common.Stateful;
 using LogSeverity = Common.LogSeverity;
 using StatefulObject = Common.Stateful.StatefulObject;
-using IXRENIX.Serialization;
-using IXRENIX.Diagnostics;
-using IXRENIX.Converters;
+using MIF.Serialization;
+using MIF.Diagnostics;
+using MIF.Converters;
 using MIF.Abstract;
 
 namespace IXRENIX.Abstract

@@ -2,6 +2,7 @@ using System;
 using Common;
 using IXRENIX.Monitor;
 using IXRENIX.Abstract;
+using MIF.Monitor;
 
 namespace IXRENIX.Configuration
 {

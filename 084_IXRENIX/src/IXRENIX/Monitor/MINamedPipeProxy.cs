@@ -6,11 +6,12 @@ using System.Threading.Tasks;
 using Common;
 using Common.Stateful;
 using IXRENIX.Data;
-using IXRENIX.Serialization;
+using MIF.Data;
+using MIF.Serialization;
 using LogSeverity = Common.LogSeverity;
 using WaitableEvent = Common.WaitableEvent;
 using System.Linq;
-using IXRENIX.Diagnostics;
+using MIF.Diagnostics;
 using IXRENIX.Abstract;
 using MIF;
 
@@ -161,7 +162,7 @@ namespace IXRENIX.Monitor
 		private MIStatus CreateStatusRequest()
 		{
 			MIStatus request = new MIStatus();
-			request.Flags = MIStatusFlags.UseOpenDataMethodHandle | MIStatusFlags.UseAnalyzerMethodHandle;
+			request.Flags = MIStatusFlags.MonitorRequest;
 			request.ProcessID = Process.GetCurrentProcess().Id;
 
 			return request;

@@ -1,6 +1,7 @@
 using Common;
 using Common.Stateful;
 using IXRENIX.Abstract;
+using MIF.Monitor;
 using MIF;
 using MIF.Abstract;
 using System;

@@ -442,7 +442,7 @@ namespace MIF.Monitor
 
         private MIRecordSet GetDestinationsRS()
         {
-            MIRecordSet results = MIRecordSetFactory.Create("Destinations", _destinations.Values.Select(ConvertToMI), MIRecordSetFlags.NONE);
+            MIRecordSet results = MIRecordSetFactory.Create("Destinations", _destinations.Values.Select(ConvertToMI), MIRecordSetFlags.None);
             return results;
         }
 
