@@ -1,11 +1,10 @@
 using System.Diagnostics;
+using DRATAVEL.MIF;
 using IXRENIX.Monitor;
 using MIF;
 using MIF.Converters;
 using MIF.Extensions;
-using MIF.Logging;
 using MIF.Logging.Data;
-using MIF.Provider;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.MIF;
@@ -16,9 +15,7 @@ public class NamedPipeTests
     public void MonitorQueriesProviderOverNamedPipe()
     {
         var process = Process.GetCurrentProcess();
-        var provider = new MINamedPipeProvider();
-        provider.Start();
-        new MIPerformanceStatistics();
+        DRATAVELMIF.Start();
 
         var proxy = new MINamedPipeProxy(process.Id, MIPipeNameGenerator.GetPipeName(process.Id), process);
         proxy.Start();
@@ -28,13 +25,12 @@ public class NamedPipeTests
 
         Assert.True(proxy.IsConnected, proxy.Error?.ToString());
         Assert.Equal(process.Id, proxy.RemoteStatus.ProcessID);
-        var query = proxy.Query(new MIQuery("PerformanceMonitor"));
+        var query = proxy.Query(new MIQuery("Performance"));
         Assert.True(query.Wait(TimeSpan.FromSeconds(10)));
         var result = query.Result;
         var self = result.ExtractRecords<PerformanceMonitorMI>().Single();
         Assert.Equal(Environment.ProcessorCount, self.NumberOfProcessors);
-        Assert.Equal("PerformanceMonitor", result.ContainerPath);
+        Assert.Equal("Performance", result.ContainerPath);
         proxy.Dispose();
-        provider.Dispose();
     }
 }

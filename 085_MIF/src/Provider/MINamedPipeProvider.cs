@@ -422,7 +422,10 @@ namespace MIF.Provider
 			{
 			// Up to 10 concurrent instances share this name; further connections fail until one is
 			// released.
-			var pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 10, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, CreatePipeSecurity());
+			// Pipe access rules exist on Windows only; elsewhere the pipe's socket file permissions
+			// apply.
+			var security = OperatingSystemDetector.IsWindows ? CreatePipeSecurity() : null;
+			var pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 10, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, security);
 			return pipe;
 			}
 
