@@ -4,32 +4,28 @@ using System.Text.RegularExpressions;
 namespace Common
 {
     /// <summary>
-    /// Turns file-name wildcards ("*" any run of characters, "?" one character) into a regular
-    /// expression that matches the whole text, ignoring case.
+    /// Turns wildcard patterns ('*' any run of characters, '?' one character) into regular
+    /// expressions that match a whole name, ignoring case.
     /// </summary>
     public static class WildcardFactory
     {
-        public static Regex BuildWildcards(string wildcard)
+        public static Regex BuildWildcards(string pattern)
         {
-            return new Regex("^" + ToPattern(wildcard) + "$", RegexOptions.IgnoreCase);
+            return new Regex("^" + ToExpression(pattern) + "$", RegexOptions.IgnoreCase);
         }
 
         /// <summary>
-        /// A list separates its wildcards by ";", e.g. "*.html;*.xml"; the text matches if any of
-        /// them matches. Empty entries are skipped.
+        /// A list of patterns separated by ';' matches a name that any of them matches.
         /// </summary>
         public static Regex BuildWildcardsFromList(string list)
         {
-            var patterns = list.Split(';')
-                .Select(e => e.Trim())
-                .Where(e => e.Length != 0)
-                .Select(ToPattern);
+            var patterns = list.Split(';').Select(e => e.Trim()).Where(e => e.Length != 0).Select(ToExpression);
             return new Regex("^(" + string.Join("|", patterns) + ")$", RegexOptions.IgnoreCase);
         }
 
-        private static string ToPattern(string wildcard)
+        static string ToExpression(string pattern)
         {
-            return Regex.Escape(wildcard).Replace("\\*", ".*").Replace("\\?", ".");
+            return Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".");
         }
     }
 }
