@@ -2,6 +2,7 @@ namespace QUASADEX.Catalog.Abstract
 {
     using Operations;
     using Abstract;
+    using QUASADEX.Operations;
 
     /// <summary>
     /// Cache stays null until a subclass calls SetManifestCache.

@@ -11,6 +11,7 @@ using Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using QUASADEX.Operations;
 
 namespace QUASADEX.Catalog.Operations
 {

@@ -7,6 +7,7 @@ using Cube;
 using Cube.Interface;
 using System;
 using System.Threading;
+using QUASADEX.Operations;
 
 namespace QUASADEX.Catalog.Operations
 {

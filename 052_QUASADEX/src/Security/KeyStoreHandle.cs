@@ -15,6 +15,7 @@ using Security;
 using Security.Interfaces.Certificates;
 using Security.Interfaces.KeyStores;
 using Security.Interfaces.Principals;
+using Security.Interfaces;
 
 namespace QUASADEX.Security
 {

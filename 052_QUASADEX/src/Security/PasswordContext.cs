@@ -6,6 +6,7 @@ using Security.Interfaces.KeyStores;
 using Security.Interfaces.Passwords;
 using Security.Interfaces.Principals;
 using Security.Methods.Asymmetric;
+using Security.Interfaces;
 
 namespace QUASADEX.Security
 {

@@ -21,6 +21,7 @@ using QUASADEX.Diagnostics;
 using QUASADEX.Operations;
 using QUASADEX.StereoTypes;
 using Security;
+using QUASADEX.Interfaces;
 
 namespace QUASADEX.Identity.Information
 {

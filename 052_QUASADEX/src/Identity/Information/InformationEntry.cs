@@ -25,6 +25,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
+using QUASADEX.Commands.Catalog.Results;
 
 namespace QUASADEX.Identity.Information
 {

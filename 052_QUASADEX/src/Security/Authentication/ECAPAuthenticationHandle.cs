@@ -8,6 +8,7 @@ using Common;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Commands;
+using QUASADEX.Interfaces;
 
 namespace QUASADEX.Security.Authentication
 {

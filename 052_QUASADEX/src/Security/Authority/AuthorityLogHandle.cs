@@ -7,6 +7,7 @@ using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.StereoTypes.Managers;
 using QUASADEX.Commands.Security.Report;
+using QUASADEX.Handles;
 
 namespace QUASADEX.Security.Authority
 {

@@ -17,6 +17,7 @@ using Common;
 using Cube;
 using Cube.Interface;
 using Cube.Interface.Security;
+using QUASADEX.Operations;
 
 namespace QUASADEX.Security.Operations
 {

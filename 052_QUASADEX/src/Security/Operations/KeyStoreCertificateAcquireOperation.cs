@@ -5,6 +5,7 @@ using QUASADEX.Interfaces;
 using QUASADEX.Operations;
 
 using Common;
+using QUASADEX.Security.Abstract;
 
 using global::Security;
 

@@ -934,7 +934,7 @@ namespace QUASADEX.Security.Implementation.Supervisor
          Trace( Verbose, message );
       }
 
-      protected class KeyStoreIdentifier
+      protected internal class KeyStoreIdentifier
       {
          public readonly KeyStoreSpecifier Qualifier;
          public readonly object Location;
