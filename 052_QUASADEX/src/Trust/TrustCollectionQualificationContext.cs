@@ -14,5 +14,12 @@ namespace QUASADEX.Trust
 		{
 			_collection					= collection;
 		}
+		/// <summary>
+		/// A collection is not qualified again through its own cascade.
+		/// </summary>
+		public bool ShouldCascadeInto(ITrustCollection collection, object subject, object intent)
+		{
+			return collection != _collection;
+		}
 	}
 }

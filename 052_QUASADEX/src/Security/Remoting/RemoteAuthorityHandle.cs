@@ -67,6 +67,8 @@ namespace QUASADEX.Security.Remoting
 
 		public override StereoType GetKind() => new CertificateAuthorityStereoType();
 
+		public object GetService(Type type) => type.IsAssignableFrom(GetType()) ? this : null;
+
 		public IAuthorityConnector CreateConnector(ISecurityPrincipal caller, AuthorityConnectorParameters conpar)
 			{
 			return _connector.Clone(caller, conpar);
