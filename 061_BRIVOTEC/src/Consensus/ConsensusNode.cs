@@ -1123,11 +1123,11 @@ namespace BRIVOTEC.Consensus
 			var a = new ContingentAssessor(this);
 			a.ComputeActions();
 
-			if(State is Injection && Self.NodeState == ContingentState.Recovery) {
+			if(State is Injection && Self.NodeState == BRIVOTEC.Consensus.Data.Persistent.ContingentNodeState.Recovered) {
 				SetState(new Recovery());
 			}
 
-			if((State is Injection || State is Recovery) && Self.NodeState == ContingentState.Member) {
+			if((State is Injection || State is Recovery) && Self.NodeState == BRIVOTEC.Consensus.Data.Persistent.ContingentNodeState.Operational) {
 				SetState(new Ready());
 			}
 		}

@@ -157,14 +157,14 @@ namespace BRIVOTEC.Contingent
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS < ContingentNodeState.CONNECTING;
+			return LSR.LS < ContingentNodeState.Connecting;
 		}
 
 		private bool ShouldConcludeConnect(int index)
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS == ContingentNodeState.CONNECTING && LSR.ServiceStatusReceived == true && LSR.ServiceStatusRequested == true;
+			return LSR.LS == ContingentNodeState.Connecting && LSR.ServiceStatusReceived == true && LSR.ServiceStatusRequested == true;
 		}
 
 		/// <summary>
@@ -181,7 +181,7 @@ namespace BRIVOTEC.Contingent
 				{
 					switch (LSR.LS)
 					{
-						case ContingentNodeState.FAILED:
+						case ContingentNodeState.Unreachable:
 							{
 								this.Guards[i].ConnectStart();
 								break;
@@ -254,20 +254,20 @@ namespace BRIVOTEC.Contingent
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS >= ContingentNodeState.ServiceRequested || LSR.IsUnreachable == true;
+			return LSR.LS >= ContingentNodeState.Certified || LSR.IsUnreachable == true;
 		}
 		private bool IsCountedforMeshing(int index)
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS >= ContingentNodeState.ServiceRequested && LSR.LS <= ContingentNodeState.OPERATIONAL;
+			return LSR.LS >= ContingentNodeState.Certified && LSR.LS <= ContingentNodeState.Operational;
 		}
 
 		private bool ShouldStartMeshing(int index)
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.IsLocal == false && LSR.LS == ContingentNodeState.ServiceRequested;
+			return LSR.IsLocal == false && LSR.LS == ContingentNodeState.Certified;
 		}
 
 		private void StartRecovery()
@@ -294,14 +294,14 @@ namespace BRIVOTEC.Contingent
 
 			// RECOVERING is excluded so a recovery already under way does not satisfy readiness
 			// again.
-			return (LSR.LS >= ContingentNodeState.METHODED && LSR.LS != ContingentNodeState.RECOVERING && LSR.IsMember) || LSR.IsUnreachable == true;
+			return (LSR.LS >= ContingentNodeState.Meshed && LSR.LS != ContingentNodeState.Recovering && LSR.IsMember) || LSR.IsUnreachable == true;
 		}
 
 		private bool ShouldStartRecovery(int index)
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS == ContingentNodeState.METHODED && LSR.IsMember == true && LSR.IsLocal == false;
+			return LSR.LS == ContingentNodeState.Meshed && LSR.IsMember == true && LSR.IsLocal == false;
 		}
 
 		private void StartJoin()
@@ -321,14 +321,14 @@ namespace BRIVOTEC.Contingent
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS >= ContingentNodeState.RECOVERED;
+			return LSR.LS >= ContingentNodeState.Recovered;
 		}
 
 		private bool ShouldStartJoin(int index)
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS == ContingentNodeState.RECOVERED && LSR.IsLocal == false;
+			return LSR.LS == ContingentNodeState.Recovered && LSR.IsLocal == false;
 		}
 
 		private void StartOperational()
@@ -349,14 +349,14 @@ namespace BRIVOTEC.Contingent
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS >= ContingentNodeState.JOINED;
+			return LSR.LS >= ContingentNodeState.Joined;
 		}
 
 		private bool ShouldSetOperational(int index)
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			return LSR.LS == ContingentNodeState.JOINED && LSR.IsLocal == false;
+			return LSR.LS == ContingentNodeState.Joined && LSR.IsLocal == false;
 		}
 	}
 }

@@ -414,6 +414,14 @@ namespace BRIVOTEC.Contingent
 
 			return result;
 		}
+
+		public void RegisterService(string servicename)
+		{
+			lock (_syncroot)
+			{
+				_servicenames.Add(servicename);
+			}
+		}
 		//
 		//	Connecting:
 		//

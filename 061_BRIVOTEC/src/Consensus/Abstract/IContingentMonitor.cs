@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using BRIVOTEC.Contingent;
 using BRIVOTEC.Network;
 using BRIVOTEC.Security.Abstract;
 using BRIVOTEC.Security.Data;
@@ -18,16 +19,17 @@ namespace BRIVOTEC.Consensus.Abstract
         bool IsSynchronized { get; }
         int NumberOfConsensusNodes { get; }
         /// <summary>
-        /// Builds node monitors from all certificates in the store, or from a single certificate
-        /// status in the overload.
+        /// The nodes that form the contingent's clique of mutually trusting consensus nodes.
         /// </summary>
-        void Populate(ICertificateStore store);
-        void Populate(CertificateSubjectStatus certstat);
-        void ResetSynchronization();
-        void Revalidate(ICertificateStore store);
+        IReadOnlyCollection<IContingentNodeMonitor> Members { get; }
         /// <summary>
-        /// Returns the monitor for the node at this address.
+        /// Identifies the current set of members.
         /// </summary>
-        IContingentNodeMonitor AcquireMonitor(NetworkAddress address);
+        byte[] SOCMID { get; }
+        /// <summary>
+        /// Returns the monitor for the node at this address, created on first request when the
+        /// disposition admits the node, else null.
+        /// </summary>
+        IContingentNodeMonitor GetNodeGuard(NetworkAddress address, GuardDisposition disposition);
     }
 }

@@ -28,13 +28,13 @@ namespace BRIVOTEC.Consensus.Abstract
         bool IsMember { get; }
         SynchronizationState Synchronization { get; }
         DateTime LastRTS { get; }
-        void RegisterEndpoint(ServiceEndpointDescriptor sep);
+        bool RegisterEndpoint(ServiceEndpointDescriptor sep);
         void RegisterService(string servicename);
         /// <summary>
         /// Takes the last ready-to-sync time and returns a time for this synchronization run.
         /// </summary>
         DateTime StartSynchronization(DateTime lastrts);
-        void SetLastRTS(SynchronizationData sdata);
+        void SynchronizationReceived(SynchronizationData sdata);
         /// <summary>
         /// Marks a status exchange as outstanding for this node.
         /// </summary>

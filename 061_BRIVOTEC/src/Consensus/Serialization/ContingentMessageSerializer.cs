@@ -154,7 +154,7 @@ namespace BRIVOTEC.Consensus.Serialization
 
             flags |= status.Routing != null ? 0b00000010 : 0;
             flags |= status.LastRTS != default(DateTime) ? 0b00000100 : 0;
-            flags |= status.SenderNodeState != ContingentNodeState.Unspecified ? 0b00001000 : 0;
+            flags |= status.SenderNodeState != ContingentNodeState.Undefined ? 0b00001000 : 0;
             flags |= status.SOCMID != null ? 0b00010000 : 0;
             flags |= status.Certificates != null ? 0b00100000 : 0;
                 
