@@ -62,7 +62,7 @@ namespace BRIVOTEC.Security
                 {
                     case 1: at.ContingentName = node.GetUTF8String(); index = 2; break;
                     case 2: at.UserName = node.GetUTF8String(); index = 3; break;
-                    case 3: at.UserKey = new RawPublicKeyInfo(node.GetOuterBytes(), CubeNetKeyFormat.PublicKeyAlgorithmOctets); index = 4; break;
+                    case 3: at.UserKey = new RawPublicKeyInfo(node.GetOuterBytes(), CubeNetKeyFormat.SubjectPublicKey); index = 4; break;
                     case 4: at.CreatedTime = node.GetGeneralizedTime(); index = 5; break;
                     case 5:
                         if (node.Tag == UniversalTags.CS0C)

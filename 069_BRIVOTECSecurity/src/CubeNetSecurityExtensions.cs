@@ -20,7 +20,7 @@ namespace BRIVOTEC.Security
             PublicKeyDetails details = new PublicKeyDetails();
             switch (pkinfo.Format)
             {
-                case CubeNetKeyFormat.TrueX509:
+                case CubeNetKeyFormat.X509EncodedCertificate:
                     node = BERNode.Parse(pkinfo.Encoded).Nodes[0].Nodes[6];
                     break;
                 default:

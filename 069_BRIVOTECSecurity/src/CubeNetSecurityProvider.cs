@@ -517,7 +517,7 @@ namespace BRIVOTEC.Security
                 }
                 catch (System.Exception failed)
                 {
-                    throw new Exceptions.NetworkCertificateException($"E5195-06: certificate validation failed.", failed);
+                    throw new BRIVOTEC.Exceptions.NetworkCertificateException($"E5195-06: certificate validation failed.", failed);
                 }
             }
             else

@@ -90,7 +90,7 @@ namespace BRIVOTEC.Utilities
         {
             if (ShowIO)
             {
-                Log.Create()
+                Log.CreateDebug()
                     .WithHeader("[{0,-30}] {1,-5} <{2}|{3}|{4}> [{5,-30}]:"
                         , this, prefix, message.Sender, message.Recipient, message.Timestamp.Ticks, message)
                         .WithData(message.ToDebugString())

@@ -218,7 +218,7 @@ namespace BRIVOTEC.Consensus
                 this.SRE        = sre;
                 // Successful is true only for an Accept status; the exception constructor leaves
                 // it false.
-                this.Successful = SRE.StatusCode == ServiceResolverStatusCode.Accept;
+                this.Successful = SRE.StatusCode == ServiceResolverStatusCode.Successful;
             }
 
             public ServicePublishResultEvent(Exception ex)
@@ -1002,11 +1002,11 @@ namespace BRIVOTEC.Consensus
 
             switch (sre.StatusCode)
             {
-                case ServiceResolverStatusCode.Accept:
+                case ServiceResolverStatusCode.Successful:
                     this.QueueEvent(new ServiceLookupResultEvent(sre.Endpoints));
                     break;
 
-                case ServiceResolverStatusCode.NotFound:
+                case ServiceResolverStatusCode.ServiceNotFound:
                 default:
                     this.QueueEvent(new ServiceLookupUnsuccessfulEvent());
                     break;
@@ -1055,7 +1055,7 @@ namespace BRIVOTEC.Consensus
                         handled = this.ReceiveServiceLookupResponse(sre, networkstatus);
                         break;
 
-                    case ServiceResolverAction.Publish:
+                    case ServiceResolverAction.Publication:
                     case ServiceResolverAction.Revoke:
                         handled = this.ReceiveServicePublishResponse(sre);
                         break;

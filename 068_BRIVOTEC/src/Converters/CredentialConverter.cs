@@ -28,7 +28,7 @@ namespace BRIVOTEC.Converters
 			CubeNetPublicKeyInfo pkinfo = netcert.Subject.PublicKey;
 			// The KEY format carries its material in KeyCertificate; every other format exposes
 			// KeyObject, so the P5191 factory receives whichever object holds the key.
-			Object pkobj = (pkinfo.Format != CubeNetKeyFormat.KEY) ? pkinfo.KeyObject : pkinfo.KeyCertificate;
+			Object pkobj = (pkinfo.Format != CubeNetKeyFormat.X509EncodedCertificate) ? pkinfo.KeyObject : pkinfo.KeyCertificate;
 			//  identify the first signature without a public key (this is the self certificate signature)
 			Signature signature = netcert.Signatures.Where(s => (s.PublicKey == null)).FirstOrDefault();
 			// Without the self signature there is no timestamp or verifier to export, so the
@@ -66,10 +66,10 @@ namespace BRIVOTEC.Converters
 				CubeNetPublicKeyInfo pkinfo = security.LoadPublicKey(cert509);
 				subject = new Subject(name, pkinfo);
 				break;
-			case P5191CredentialFormat.X509_PUBLICKEY:
+			case P5191CredentialFormat.PublicKey:
 				// This encoding holds a bare public key, which is decoded into a certificate first
 				// so the same LoadPublicKey path serves both cases.
-				X509Certificate2 cert509v = PublicKeySerializer.DecodePublicKey(cred.EncodedCredential);
+				var cert509v = PublicKeySerializer.DecodePublicKey(cred.EncodedCredential);
 				pkinfo = security.LoadPublicKey(cert509v);
 				subject = new Subject(name, pkinfo);
 				break;

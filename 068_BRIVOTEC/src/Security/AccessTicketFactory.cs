@@ -2,6 +2,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using BRIVOTEC.Security.Data;
 using Serialization.BER;
+using Common;
 
 namespace BRIVOTEC.Security
 {

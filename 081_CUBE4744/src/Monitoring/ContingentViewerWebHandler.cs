@@ -17,8 +17,6 @@ using CUBE4744.Configuration;
 using BRIVOTEC.Consensus.Client.Operations;
 using BRIVOTEC.Network.Abstract;
 using BRIVOTEC.Network;
-using BRIVOTEC.Network.TCP;
-using BRIVOTEC.Consensus.Operations;
 using BRIVOTEC.Consensus.Client.Abstract;
 using CUBE4744.Monitoring.Serialization;
 using CUBE4744.Monitoring.Operations;
@@ -28,7 +26,6 @@ using QUASADEX.Converter;
 using CUBE4744.Monitoring.Abstract;
 using DRATAVEL.Serialization;
 using CUBE4744.Simulation;
-using BRIVOTEC.Network.Messaging;
 using QUASADEX.Commands;
 using static CUBE4744.Monitoring.Operations.SimulatorStart;
 

@@ -26,6 +26,19 @@ namespace Serialization.BER
 				return "(null)";
 			}
 		}
+		/// <summary>
+		/// The node of a value: an OCTET STRING for bytes, an INTEGER for a number; null for null.
+		/// </summary>
+		public static BERNode EncodeValue<V>(V value)
+		{
+			switch (value)
+			{
+				case null: return null;
+				case byte[] octets: return BERNode.CreateOctetString(octets);
+				case int number: return BERNode.CreateSignedInteger(number);
+				default: throw new NotSupportedException("BER encoding of [" + typeof(V).Name + "] was not supported.");
+			}
+		}
 		public static void ValidateTag(this BERNode node, Tag tag)
 		{
 			if (node.Tag != tag)

@@ -413,7 +413,7 @@ namespace BRIVOTEC.Components.SocketProxy
             {
                 // Any status other than Success becomes a lookup error, whose handling depends on
                 // the current state.
-                if (!(sre.StatusCode == ServiceResolverStatusCode.Success))
+                if (!(sre.StatusCode == ServiceResolverStatusCode.Successful))
                     this.QueueEvent(new ServiceLookupErrorEvent(sre));
                 else
                 {

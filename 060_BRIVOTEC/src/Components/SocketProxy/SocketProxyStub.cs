@@ -297,7 +297,7 @@ namespace BRIVOTEC.Components.SocketProxy
             {
                 if (State is Setup)
                 {
-                    if (value.StatusCode == ServiceResolverStatusCode.Success)
+                    if (value.StatusCode == ServiceResolverStatusCode.Successful)
                     {
                         QueueEvent(new SetupCompleteEvent());
                     }
@@ -311,7 +311,7 @@ namespace BRIVOTEC.Components.SocketProxy
                 else
                 if (State is Stopping)
                 {
-                    if (value.StatusCode == ServiceResolverStatusCode.Success)
+                    if (value.StatusCode == ServiceResolverStatusCode.Successful)
                     {
                         QueueEvent(new CleanupCompleteEvent());
                     }
@@ -325,7 +325,7 @@ namespace BRIVOTEC.Components.SocketProxy
                 else
                 if (State is Ready)
                 {
-                    if (value.StatusCode == ServiceResolverStatusCode.Success)
+                    if (value.StatusCode == ServiceResolverStatusCode.Successful)
                     {
                         PublicationLastSuccess = DateTime.UtcNow;
                     }

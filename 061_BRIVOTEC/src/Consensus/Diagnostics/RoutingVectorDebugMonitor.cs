@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using BRIVOTEC.Consensus.Data;
+using Common;
 
 namespace BRIVOTEC.Consensus.Diagnostics
 {

@@ -205,11 +205,11 @@ namespace BRIVOTEC.Consensus.Database
 
                     // An SPKI-formatted key is converted by CubeNetSecurityConverter before
                     // storage; a RAW key is stored as it stands.
-                    if (keyinfo.Format == CubeNetKeyFormat.CubeNetKeySPKI)
-                        db.AddParameter("PublicKeyInfo", CubeNetSecurityConverter.GetSubjectPublicKeyInfo(keyinfo.Encoded));
+                    if (keyinfo.Format == CubeNetKeyFormat.X509EncodedCertificate)
+                        db.AddParameter("PublicKeyInfo", CubeNetSecurityConverter.GetSubjectPublicKeyInfo(keyinfo.KeyCertificate));
                     else
                     {
-                        DebugVerifier.Assert(keyinfo.Format == CubeNetKeyFormat.CubeNetKeyRAW, null);
+                        DebugVerifier.Assert(keyinfo.Format == CubeNetKeyFormat.SubjectPublicKey, null);
                         db.AddParameter("PublicKeyInfo", keyinfo.Encoded);
                     }
 

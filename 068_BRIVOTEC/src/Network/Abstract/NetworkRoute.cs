@@ -71,7 +71,7 @@ namespace BRIVOTEC.Network.Logical
         {
             // A credential that fails the trust check throws before anything is changed, so the
             // entry keeps its earlier name and key.
-            if (!this.ValidateNetworkAddressTrust(key, networkname))
+            if (!Logical.NetworkAddressManager.ValidateNetworkAddressTrust(this, key, networkname))
             {
                 throw new ApplicationException("E5259-11: network credential (" + networkname + ", " + key + ") was not accepted.");
             }
@@ -79,7 +79,7 @@ namespace BRIVOTEC.Network.Logical
 
             // A private key is never replaced by a public one. In every other case an existing key
             // stays unless the new key brings a private key the old one lacked.
-            if (_publickey?.Format == CubeNetKeyFormat.Private && key.Format == CubeNetKeyFormat.Public)
+            if (_publickey?.HasPrivateKey == true && !key.HasPrivateKey)
             {
                 // discard (re-)assignment of the public key if the private key is already available
                 Log.Create(LogSeverity.Warning)

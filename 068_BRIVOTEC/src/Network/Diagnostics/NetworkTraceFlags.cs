@@ -9,6 +9,7 @@ namespace BRIVOTEC.Network.Diagnostics
     public class ConnectorRoutingTraceFlag { }
     public class ConnectorStateTraceFlag { }
     public class ConnectorVerboseTraceFlag { }
+    public class ConnectorWarningTraceFlags { }
     public class NetworkAdapterBindTraceFlag { }
     public class NetworkAdapterConnectionTraceFlag { }
     public class NetworkAdapterContextTraceFlag { }

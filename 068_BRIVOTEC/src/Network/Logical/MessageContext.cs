@@ -6,6 +6,7 @@ using BRIVOTEC.Diagnostics;
 using BRIVOTEC.Network.Abstract;
 using BRIVOTEC.Network.Exceptions;
 using BRIVOTEC.Network.Logical.Data;
+using BRIVOTEC.Network.Logical.Messages;
 using BRIVOTEC.Network.Logical.Processing;
 using BRIVOTEC.Network.Logical.Serialization;
 using BRIVOTEC.Network.Physical;

@@ -293,6 +293,7 @@ private void ProcessSecurity(SecurityEvent e)
     e.Complete(x);
 }
 private void ProcessDiscard(DiscardEvent e) => ContextDiscard(e.Context);
+private void ProcessDispatch(DispatchEvent e) => ProcessContext(ContextCreate(e.Message, e.Source));
 private void ProcessContext(MessageContext context)
 {
     try
@@ -442,7 +443,7 @@ private NetworkRoutingTable ValidateNetworkRoutingTable()
     routingtable.Reported += new EventHandler(OnRoutingChanged);
     return routingtable;
 }
-private IAuthenticationManager ValidateAuthenticationManager() => new AuthenticationManager(this);
+private IAuthenticationManager ValidateAuthenticationManager() => new Services.AuthenticationManager(this);
 /// <summary>
 /// Returns true when completion of the bind event is deferred, so that ProcessBind does not
 /// complete it. This base version always completes the bind immediately.

@@ -5,6 +5,7 @@ using BRIVOTEC.Network.Logical.Messages;
 using BRIVOTEC.Network.Logical.Serialization;
 using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Elements;
+using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Security;
 using BRIVOTEC.Security.Data;
 using System;
@@ -131,7 +132,7 @@ namespace BRIVOTEC.Network.Logical
 			// pub<netname,<local-address,4>>
 			ServiceRealvoNorement publish = new ServiceRealvoNorement();
 			publish.ServiceName = servicename;
-			publish.Action = revoke ? ServiceResolverAction.Revocation : ServiceResolverAction.Publication;
+			publish.Action = revoke ? ServiceResolverAction.Revoke : ServiceResolverAction.Publication;
 			// Local publications get depth 0 so they are not forwarded beyond this node.
 			publish.MaximumDepth = (scope == BindScope.Local) ? 0 : 1;
 			ServiceEndpointDescriptor endpoint = new ServiceEndpointDescriptor();

@@ -59,7 +59,7 @@ namespace BRIVOTEC.Network.Logical
 		/// <summary>
 		/// M4049-01: retrieve entry object by name.
 		/// </summary>
-		public LogicalEntry GetEntry(NetworkAddress address, bool createif)
+		public LogicalEntry GetEntry(NetworkAddress address, bool createif = false)
 		{
 			LogicalEntry result;
 

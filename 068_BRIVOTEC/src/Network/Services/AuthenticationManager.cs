@@ -8,6 +8,7 @@ using BRIVOTEC.Network.Exceptions;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Security;
 using BRIVOTEC.Security.Data;
+using Common;
 using static System.Diagnostics.Debug;
 using static Common.ServiceProviderExtensions;
 

@@ -273,12 +273,12 @@ namespace BRIVOTEC.Network.Sockets
                 if(0<r.Metric)
                 {
                     RemoteAdapterRoute  ra = new RemoteAdapterRoute(address,r.Metric);
-                    LogicalEntry        e = NRT.GetEntry(r.Destination,create:true);
+                    LogicalEntry        e = NRT.GetEntry(r.Destination,createif:true);
                     e.AddRoute(ra);
                 }
                 else
                 {
-                    NRT.GetEntry(r.Destination,create:false)?.SetAdapterStatus(address,false);
+                    NRT.GetEntry(r.Destination,createif:false)?.SetAdapterStatus(address,false);
                 }
             }
         }
@@ -316,7 +316,7 @@ namespace BRIVOTEC.Network.Sockets
         {
             IConnector c = null;
 
-            Diagnostics.DebugVerifier.Assert(IsProcessing);
+            BRIVOTEC.Diagnostics.DebugVerifier.Assert(IsProcessing);
             lock(SyncRoot)
             {
                 if(!_connectors.ContainsKey(key))
@@ -401,7 +401,7 @@ namespace BRIVOTEC.Network.Sockets
 
         protected sealed override IEnumerable<string> GetListenerEndpoints()
         {
-            Diagnostics.DebugVerifier.Assert(IsProcessing);
+            BRIVOTEC.Diagnostics.DebugVerifier.Assert(IsProcessing);
             foreach(Listener l in _listeners.Values)
             {
                 yield return l.URI;
@@ -448,7 +448,7 @@ namespace BRIVOTEC.Network.Sockets
         private void BindAdapterRouteInsert(IConnector connector)
         {
             NetworkAddress              ra = connector.RemoteAddress;
-            Diagnostics.DebugVerifier.Assert(ra!=null);
+            BRIVOTEC.Diagnostics.DebugVerifier.Assert(ra!=null);
             RemoteAdapterRoute  rar = new RemoteAdapterRoute(ra,1);
             LogicalEntry        le = NRT.GetEntry(ra,true);
             
@@ -490,7 +490,7 @@ namespace BRIVOTEC.Network.Sockets
                 {
                     ILogicalRoute   logicalroute = new RemoteAdapterRoute(d.AdapterAddress,2);
 
-                    NRT.GetEntry(sep.ServiceAddress,create:true).AddRoute(logicalroute);
+                    NRT.GetEntry(sep.ServiceAddress,createif:true).AddRoute(logicalroute);
                 }
                 handled = true;
             }

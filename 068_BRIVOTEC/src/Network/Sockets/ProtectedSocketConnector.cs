@@ -200,10 +200,10 @@ namespace BRIVOTEC.Network.Sockets
         {
             var ap = CubeNetAuthenticationFactory.CreateConnectorSession
             (
-                GetService<IAuthenticationManager>(Adapter),
+                Adapter.GetService<IAuthenticationManager>(),
                 LocalAddress,
                 IsInbound,
-                ConversationIdentification.Value
+                null
             );
 
             Trace(ShowSecurity, "M4056-12: authentication ", (IsInbound) ? "server" : "client", " context [", $"{ap}", "] created.");
@@ -501,7 +501,7 @@ namespace BRIVOTEC.Network.Sockets
         {
             AuthenticatedAddress = Logical.NetworkAddressManager.AM.Register(AC.RemoteCredential);
 
-            GetService<IAuthenticationManager>(Adapter, out var m);
+            Adapter.GetService<IAuthenticationManager>(out var m);
 
             m.RegisterSession(new ConnectorAuthenticationSession(AC, (IsInbound) ? AuthenticatedAddress : LocalAddress, (IsInbound) ? LocalAddress : AuthenticatedAddress, IsInbound));
         }

@@ -30,6 +30,16 @@ namespace BRIVOTEC.Network.Logical.Messages
 		}
 
 		/// <summary>
+		/// Adds each element to the contents and returns this message.
+		/// </summary>
+		public NetworkStatusMessage WithContents(IEnumerable<object> elements)
+		{
+			foreach (var element in elements)
+				WithContent(element);
+			return this;
+		}
+
+		/// <summary>
 		/// Stamps the message with the next timestamp and returns it.
 		/// </summary>
 		public NetworkStatusMessage WithTimestamp()

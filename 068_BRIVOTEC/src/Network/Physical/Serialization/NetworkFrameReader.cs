@@ -49,7 +49,7 @@ namespace BRIVOTEC.Network.Physical.Serialization
                     var key = ReadBuffer();
                     var nme = ReadString();
 
-                    PublicKeyInfo pub;
+                    CubeNetPublicKeyInfo pub;
                     pub = new RawPublicKeyInfo(key, kty);
 
                     var nad2 = NetworkAddressManager.ComputeAddress(nme, pub);

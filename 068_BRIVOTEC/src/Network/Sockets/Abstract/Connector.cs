@@ -870,7 +870,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
 				RoutingData rd = new RoutingData();
 				// At most 4 rules go in one frame; for example, 10 pending rules need three frames
 				// of 4, 4 and 2. More tells the peer whether to expect another batch.
-				rd.Rules = RQ_OUT.Read(maxitems: 4).ToArray();
+				rd.Rules = RQ_OUT.Read(maxcount: 4).ToArray();
 				rd.More = RQ_OUT.IsDataPending;
 				Trace(ShowRouting, "M4032-01: RQ_OUT.Read " + rd.Rules.Length + " rules(s)");
 				frame = frame.WithControl(rd);
@@ -884,7 +884,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
 			// because they are pushed under that address.
 			if (RemoteAddress != null)
 			{
-				RoutingRule[] rules = RQ_IN.Read(maxitems: int.MaxValue).ToArray();
+				RoutingRule[] rules = RQ_IN.Read(maxcount: int.MaxValue).ToArray();
 
 				if (Adapter is INetworkAdapterRouting iadapterl2)
 				{

@@ -19,6 +19,6 @@ namespace BRIVOTEC.Network.Sockets.Abstract
         /// <summary>
         /// Reserved. Anticipate issuing an OnSendComplete callback.
         /// </summary>
-        void Complete(System.Exception? error);
+        void Complete(System.Exception? error = null);
     }
 }
