@@ -83,7 +83,7 @@ namespace DORLERIA.Manifest
 		/// <summary>
 		/// The required flag marks the property as mandatory when it is set.
 		/// </summary>
-		void SetPropertyText(string propname, string textvalue, bool required = false);
+		void SetPropertyText(string propname, string textvalue, bool required = false, bool append = false);
 		void SetPermission(string username, PublicationPermission permission);
 		/// <summary>
 		/// With replace false the given entries are added to the existing permissions; with replace

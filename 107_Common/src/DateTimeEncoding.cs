@@ -131,7 +131,7 @@ namespace Common
         /// Empty input returns null; failed U10 parses return null; other text that cannot be
         /// parsed throws.
         /// </summary>
-        public static DateTime? DecodeDetect(string s)
+        public static DateTime? DecodeDetect(this string s)
         {
             var result = default(DateTime?);
             var isempty = string.IsNullOrEmpty(s);

@@ -13,9 +13,9 @@ namespace Common
         /// The segments of a path; slashes and backslashes both separate, empty segments are left
         /// out, so "/a//b/" gives a, b.
         /// </summary>
-        public static IEnumerable<string> Parse(string path)
+        public static PathElements Parse(string path)
         {
-            return (path ?? string.Empty).Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            return new PathElements((path ?? string.Empty).Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         /// <summary>

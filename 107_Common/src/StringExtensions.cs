@@ -13,6 +13,11 @@ namespace Common
     public static class StringExtensions
     {
         /// <summary>
+        /// The same as the extension, for callers that import this class with using static.
+        /// </summary>
+        public static string Quote(string text) => text.Quote(QuoteFormat.Default);
+
+        /// <summary>
         /// Quotes a text for a message; null gives "null" without quotes.
         /// </summary>
         public static string Quote(this string text, QuoteFormat format = QuoteFormat.Default)

@@ -22,7 +22,7 @@ namespace DORLERIA.Interfaces
         void Connect(object credential);
         void Load();
 
-        void Publish(ChangeSet cset, ChangeSetPublishParameters parameters);
+        void Publish(ChangeSet cset, ChangeSetPublishParameters parameters = null);
         /// <summary>
         /// The pointer is passed by ref so the store can move it forward, letting the next call
         /// resume where this one stopped.

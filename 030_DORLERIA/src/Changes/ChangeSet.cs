@@ -27,6 +27,11 @@ namespace DORLERIA.Changes
         public Boolean IsAggregate { get; set; }
 
         /// <summary>
+        /// True for a change set that the synchronizer may aggregate with the ones that follow.
+        /// </summary>
+        public Boolean AllowAggregate { get; set; }
+
+        /// <summary>
         /// The repository whose streams the contents refer to.
         /// </summary>
         public Object Repository { get; set; }
@@ -123,7 +128,7 @@ namespace DORLERIA.Changes
         {
             return new ChangeSet()
             {
-                ID = ID, ChangeTime = ChangeTime, Author = Author, IsSnapshot = IsSnapshot, IsAggregate = IsAggregate,
+                ID = ID, ChangeTime = ChangeTime, Author = Author, IsSnapshot = IsSnapshot, IsAggregate = IsAggregate, AllowAggregate = AllowAggregate,
                 Repository = Repository, Source = Source, Origin = Origin, UserContext = UserContext, BindingSource = BindingSource
             };
         }

@@ -10,5 +10,7 @@ namespace DORLERIA.Changes
         public static bool IsUserVisible(this Template kind) => kind == Template.file || kind.IsContainer();
 
         public static bool IsUserVisible(this Change change) => change.Kind.IsUserVisible();
+
+        public static bool IsFile(this Change change) => change.Kind == Template.file;
     }
 }

@@ -662,7 +662,10 @@ namespace DORLERIA.Manifest
         }
         public void ValidateSchema()
             => this.ValidateSchema(nothrow: false);
-        public void SetPropertyText(string propname, string value, bool required = false)
+        /// <summary>
+        /// With append, the value is added to the text the property has.
+        /// </summary>
+        public void SetPropertyText(string propname, string value, bool required = false, bool append = false)
         {
             // Whitespace-only values count as absent, so they remove the property unless it is
             // required, in which case they throw.
@@ -672,7 +675,7 @@ namespace DORLERIA.Manifest
             if (value != null)
             {
                 var container = this.GetContainer(propname);
-                container.InnerText = value;
+                container.InnerText = append ? container.InnerText + value : value;
                 // The whole cache is rebuilt because the property name is arbitrary and may back
                 // any cached value.
                 this.Invalidate();

@@ -88,6 +88,47 @@ namespace DORLERIA.Extensions
         }
 
         /// <summary>
+        /// With pendingonly, true while a write of the tree's directed contents is still pending;
+        /// otherwise true when any of them has a write to commit.
+        /// </summary>
+        public static Boolean HasPendingWrites(this IChangeContainer container, Boolean pendingonly)
+        {
+            return container.ExtractStreamContents().OfType<DORLERIA.Content.Streams.DirectedStreamContent>()
+                .Any(sc => sc.PendingWrite != null && (!pendingonly || sc.PendingWrite.IsPending));
+        }
+
+        /// <summary>
+        /// The change at the path below the container (a slash separated path or its names); null
+        /// when there is none.
+        /// </summary>
+        public static Change ExtractChange(this IChangeContainer container, IEnumerable<String> path)
+        {
+            Change result = null;
+            foreach (var name in path)
+            {
+                result = container?.Elements.FirstOrDefault(e => e.Name == name);
+                container = result;
+            }
+            return result;
+        }
+
+        public static Change ExtractChange(this IChangeContainer container, String path) => container.ExtractChange(Common.PathBuilder.Parse(path));
+
+        /// <summary>
+        /// The elements below the change at path, under the change set's header; empty when the
+        /// path holds no change.
+        /// </summary>
+        public static ChangeSet FilterPath(this ChangeSet cset, IEnumerable<String> path)
+        {
+            IChangeContainer container = cset;
+            foreach (var name in path)
+            {
+                container = container?.Elements.FirstOrDefault(e => e.Name == name);
+            }
+            return cset.CloneHeader().WithElements(container?.Elements ?? Enumerable.Empty<Change>());
+        }
+
+        /// <summary>
         /// The names down the chain of containers that hold exactly one change each, above the
         /// first change that is no such container.
         /// </summary>

@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Common;
-using DORLERIA.Application.Abstract;
 using Security.Context;
 using DORLERIA.Security;
 using DORLERIA.Security.Abstract;

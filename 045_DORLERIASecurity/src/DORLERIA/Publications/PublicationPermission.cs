@@ -16,6 +16,19 @@ namespace DORLERIA.Publications
 
         write = 1,
 
-        owner = 2
+        owner = 2,
+
+        /// <summary>
+        /// No permission: the name is listed without access.
+        /// </summary>
+        None = -1,
+
+        // the names callers use for the permissions above
+        Read = read,
+        Reader = read,
+        Write = write,
+        Writer = write,
+        verb = write,
+        Owner = owner,
     }
 }

@@ -5,9 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using Common;
-using DORLERIA.Application.Abstract;
 using DORLERIA.Security;
-using DORLERIA.Security.Model;
 using DRATAVEL.Setup.Abstract;
 
 namespace DRATAVEL.Setup.Actions

@@ -59,6 +59,15 @@ namespace DORLERIA.Publications.Data
         /// <see cref="PublicationPermission.owner"/> privilege for the
         /// publication.</para>
         /// </summary>
-        Owner = 100
+        Owner = 100,
+
+        // the names callers use for the roles above
+        None = Unspecified,
+        READER = Reader,
+        PART = Recipient,
+        Writer = Publisher,
+        Editor = Contributor,
+        MEMBER = Contributor,
+        OWNER = Owner,
     }
 }
