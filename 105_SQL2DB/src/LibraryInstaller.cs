@@ -11,27 +11,32 @@ namespace SQL2DB
     /// </summary>
     public static class LibraryInstaller
     {
-        private static readonly string _path = Path.Combine(
-            AppDomain.CurrentDomain.BaseDirectory,
-            Environment.OSVersion.Platform == PlatformID.Unix ? "libdb.so" : "LIBDB.DLL");
+        private static readonly Lazy<Task<LibraryStatus>> _status = new Lazy<Task<LibraryStatus>>(() => Task.Run(Probe));
 
-        private static readonly Lazy<bool> _installed = new Lazy<bool>(() => File.Exists(_path));
-
-        public static bool IsLibraryInstalled => _installed.Value;
+        public static bool IsLibraryInstalled => Status.Result.Version != null;
 
         /// <summary>
-        /// Set from the shell's parameters; the library is not built here, it is installed beside the program.
+        /// The probe of the installed library, run once on first use.
+        /// </summary>
+        public static Task<LibraryStatus> Status => _status.Value;
+
+        /// <summary>
+        /// Allows the library to be built from its sources; those sources are not part of this
+        /// repository, so only the installed library is probed.
         /// </summary>
         public static bool EnableLibraryBuild { get; set; }
 
-        /// <summary>
-        /// The installed library, or null when there is none.
-        /// </summary>
-        public static Task<LibraryStatus> Status => Task.Run(() => IsLibraryInstalled ? new LibraryStatus
+        private static LibraryStatus Probe()
         {
-            Version = Version.TryParse(FileVersionInfo.GetVersionInfo(_path).FileVersion, out var v) ? v : null,
-            InstallationDirectory = Path.GetDirectoryName(_path),
-            FileName = Path.GetFileName(_path),
-        } : null);
+            var directory = AppDomain.CurrentDomain.BaseDirectory;
+            var filename = Path.Combine(directory, Environment.OSVersion.Platform == PlatformID.Unix ? "libdb.so" : "LIBDB.DLL");
+            var status = new LibraryStatus { InstallationDirectory = directory, FileName = filename };
+            if (File.Exists(filename))
+            {
+                var info = FileVersionInfo.GetVersionInfo(filename);
+                status.Version = new Version(info.FileMajorPart, info.FileMinorPart, info.FileBuildPart, info.FilePrivatePart);
+            }
+            return status;
+        }
     }
 }
