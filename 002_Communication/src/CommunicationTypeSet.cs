@@ -17,6 +17,7 @@ namespace Communication
   using Communication.Interfaces.Mail;
   using Communication.Client.DNS;
   using Communication.Client.UDP;
+  using IMailRouter = QUASADEX.Interfaces.IMailRouter;
 
   /// <summary>
   /// Lists every type of this module that the host's type catalogue should know about; adding a
