@@ -609,8 +609,10 @@ namespace SQL2DB.BlockDevices
             var file = e.File;
             var buffer = p.Buffer;
             // Data from an unmanaged pointer is copied into a managed array so it can be
-            // serialized. A managed buffer is used as it is.
+            // serialized. A managed buffer is used as it is when it holds just the written range,
+            // as a stream's write at an offset does not.
             if (IntPtr.Zero != p.BufferPtr) { buffer = new byte[p.Length]; Marshal.Copy(p.BufferPtr, buffer, 0, p.Length); }
+            else if (0 != p.BufferOffset || p.Length != buffer.Length) { buffer = new byte[p.Length]; Array.Copy(p.Buffer, p.BufferOffset, buffer, 0, p.Length); }
             // TS rises by one on each write and orders the blocks. It is not restored from disk in
             // the code shown.
             var data = new DataBlock() { FileIndex = file.FileIndex, Length = p.Length, LBA = p.FileOffset, TS = ++_lastblockts };
