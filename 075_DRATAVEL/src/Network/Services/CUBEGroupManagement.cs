@@ -3,11 +3,7 @@ using System.Linq;
 using Common;
 
 using Security.P4536;
-using Security.P4536.P4837;
-using Security.P4536.P4839;
-using Security.P4536.P4841;
 using Security.P4536.Data;
-using Security.P4536.Entity;
 
 using DRATAVEL.Data;
 using DRATAVEL.Diagnostics;

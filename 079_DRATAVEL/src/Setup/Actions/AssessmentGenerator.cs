@@ -23,7 +23,6 @@ using Platform.Services.Data;
 using Security.Context;
 using Security.P4989;
 using Security.P4363;
-using Security.P4363.Definition;
 using DRATAVEL.Setup.Abstract;
 using DRATAVEL.Setup.Data;
 using DRATAVEL.Configuration;

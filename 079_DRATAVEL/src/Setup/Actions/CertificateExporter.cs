@@ -11,9 +11,6 @@ using DORLERIA.Security.Data;
 using DORLERIA.Security.Model;
 using Platform.Services;
 using Platform.Services.Data;
-using Security.CryptoServices;
-using Security.CryptoServices.Definition;
-using Security.Principal;
 using DRATAVEL.Setup.Abstract;
 
 namespace DRATAVEL.Setup.Actions
