@@ -1,4 +1,7 @@
 using Security;
+using Security.ECAP;
+using Security.Interfaces;
+using Security.Interfaces.Authorities;
 using Security.Interfaces.Authentication;
 using Xunit;
 
@@ -43,5 +46,53 @@ public class ECAProtocolTests
         var error = Assert.ThrowsAny<Exception>(() => Exchange(client, server));
         Assert.Equal("SecuritySignatureException", error.GetType().Name);
         Assert.False(server.IsReady);
+    }
+}
+
+public class ECAPEnrolmentTests
+{
+    /// <summary>
+    /// Test helper: an authority that asks for one activation code and issues its own kind of
+    /// certificate.
+    /// </summary>
+    sealed class TestAuthority : IPrincipalAuthority
+    {
+        public string Code;
+        public byte[] Published;
+        public string ValidateSubscriberName(ISecurityProtocolTerminal context, string name) => name.Contains("@") ? name : null;
+        public bool IsActivationRequired(ISecurityProtocolTerminal context, string name) => true;
+        public object SendActivationCode(ISecurityProtocolTerminal context, string name) => Code = "4711";
+        public bool ValidateActivationCode(ISecurityProtocolTerminal context, string ac) => ac == Code;
+        public string QueryActivationCode(ISecurityProtocolTerminal context) => Code;
+        public ICertificate Issue(ISecurityProtocolTerminal context, string name, Key alpha, out byte[] s)
+        {
+            s = alpha.ID;
+            return new TestPrincipal(name);
+        }
+        public void Publish(ISecurityProtocolTerminal context, byte[] certdata) => Published = certdata;
+    }
+
+    [Fact]
+    public void AnonymousSubscriberGetsACertificateAfterTheActivationCode()
+    {
+        var authority = new TestAuthority();
+        var client = new ECAProtocolFactory().CreateAnonymous(new TestPrincipal("anonymous"));
+        var server = new ECAProtocolFactory().CreateAuthority(new TestPrincipal("authority.example.org") { Authority = authority });
+        client.SetParameter("SubscriberName", "bob@example.org");
+
+        var challenge = server.Process(client.Start());
+        var status = server.Process(client.Process(challenge));
+        Assert.Null(client.Process(status));
+        Assert.Equal(SecurityProtocolDisposition.activation, client.Disposition);
+
+        client.SetParameter("ActivationCode", "4711");
+        var issued = server.Process(client.Start());
+        var ticket = server.Process(client.Process(issued));
+        Assert.Null(client.Process(ticket));
+
+        Assert.Equal(SecurityProtocolDisposition.ready, client.Disposition);
+        Assert.Equal(SecurityProtocolDisposition.ready, server.Disposition);
+        Assert.Equal("bob@example.org", ((ISecurityPrincipal)client.GetResult("NewPrincipal")).Name);
+        Assert.Equal(((ISecurityPrincipal)client.GetResult("NewPrincipal")).GetEncodedCertificate(), authority.Published);
     }
 }

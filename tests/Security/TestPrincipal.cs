@@ -32,7 +32,8 @@ sealed class TestPrincipal : ISecurityPrincipal, ICertificate, IPrincipalSigner,
     public bool IsTrustedName => false;
     public bool HasPrivateKey => !((RSACryptoServiceProvider)_rsa).PublicOnly;
     public ICertificate Certificate => this;
-    public object GetService(Type type) => type.IsInstanceOfType(this) ? this : null;
+    public object Authority { get; set; }
+    public object GetService(Type type) => type.IsInstanceOfType(this) ? this : type.IsInstanceOfType(Authority) ? Authority : null;
 
     // ICertificate
     public object Algorithm => "RSA";
@@ -64,7 +65,7 @@ sealed class TestPrincipal : ISecurityPrincipal, ICertificate, IPrincipalSigner,
         rsa.FromXmlString(text[1]);
         return new TestPrincipal(text[0], rsa);
     }
-    public ISecurityPrincipal InstallCertificate(byte[] cert, Key alpha, byte[] s) => throw new NotSupportedException();
+    public ISecurityPrincipal InstallCertificate(byte[] cert, Key alpha, byte[] s) => LoadCertificate(cert, null);
     public ICertificate ValidateCertificate(ICertificate c) => throw new NotSupportedException();
 
     // IKeyStoreSecret
