@@ -27,7 +27,12 @@ namespace DORLERIA.Security
         /// <summary>
         /// <para>The client authentication key usage.</para>
         /// </summary>
-        ClientAuthentication = 2
+        ClientAuthentication = 2,
+
+        /// <summary>
+        /// <para>A TLS server's certificate, as the server authentication usage.</para>
+        /// </summary>
+        SecureSocketsLayer = ServerAuthentication
     }
 
     /// <summary>

@@ -14,6 +14,10 @@ namespace BRIVOTEC.Security
         /// </summary>
         CubeNetPublicKeyInfo DefaultKey { get; }
         /// <summary>
+        /// Gets or sets the PFX file the default key is loaded from, when given.
+        /// </summary>
+        string DefaultPfxFileName { get; set; }
+        /// <summary>
         /// Replaces the default key, before it is first read.
         /// </summary>
         void SetDefaultKey(object argument);

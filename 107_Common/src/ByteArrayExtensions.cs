@@ -23,6 +23,11 @@ namespace Common
             return HexEncoding.GetString(data.Extract(offset, Math.Min(count, data.Length - offset)));
         }
 
+        /// <summary>
+        /// Compares as <see cref="ByteArrayComparer.CompareS"/>.
+        /// </summary>
+        public static int CompareS(this byte[] data, byte[] other) => ByteArrayComparer.CompareS(data, other);
+
         public static byte[] ToSHA256(this byte[] data)
         {
             using (var sha = SHA256.Create())

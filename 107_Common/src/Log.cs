@@ -22,6 +22,8 @@ namespace Common
 
         public static ILogMessageTemplate Create(LogSeverity severity) => new LogMessage(severity);
 
+        public static ILogMessageTemplate Create() => CreateDebug();
+
         public static ILogMessageTemplate CreateDebug() => Create(LogSeverity.Debug);
         public static ILogMessageTemplate CreateInformation() => Create(LogSeverity.Information);
         public static ILogMessageTemplate CreateStatus() => Create(LogSeverity.Status);

@@ -18,7 +18,7 @@ namespace Common
         private const int MaximumDepth = 6;
         private const string Indent = "    ";
 
-        public static string ToDebugString(this object argument)
+        public static string ToDebugString(object argument)
         {
             var builder = new StringBuilder();
             if (IsSimple(argument) || argument is byte[] || IsCompact(argument.GetType()))

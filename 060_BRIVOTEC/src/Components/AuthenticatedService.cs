@@ -6,6 +6,7 @@ using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Network.Logical.Messages;
 
+using BRIVOTEC.Components.Security;
 using BRIVOTEC.Diagnostics;
 using BRIVOTEC.Network.Physical;
 
@@ -24,6 +25,11 @@ namespace BRIVOTEC.Components
         }
 
         virtual protected bool ShowVerbose => false;
+
+        /// <summary>
+        /// The service's authentication sessions, one for each remote node.
+        /// </summary>
+        protected ServiceAuthentication SAM { get; } = new ServiceAuthentication();
 
         override protected IEnumerable<Message> OnTransact(Message message)
         {

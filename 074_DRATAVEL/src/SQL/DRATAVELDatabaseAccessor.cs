@@ -790,7 +790,7 @@ namespace DRATAVEL.SQL
             return result;
         }
 
-        public ConsensusReplicationStatus ReplicationStatus(Byte[] itemkey, String itemkind)
+        public ConsensusReplicationStatus ReplicationStatus(Byte[] itemkey = null, String itemkind = null)
         {
             // With no kind given, a null key queries the catalog and a key queries the anchor.
             itemkind = itemkind ?? (null == itemkey ? "catalog" : "anchor");

@@ -64,7 +64,7 @@ namespace DRATAVEL.Security
 
         void RetentionCollect(int policyid);
 
-        ConsensusReplicationStatus ReplicationStatus(byte[] itemkey, string itemkind);
+        ConsensusReplicationStatus ReplicationStatus(byte[] itemkey = null, string itemkind = null);
 
         JobStatusCollection JobFetch(DateTime after, int maxcount = 1);
 

@@ -10,6 +10,7 @@ using Common;
 using Common.Stateful;
 using Common.Collections;
 using Serialization.S4450;
+using Security.Context;
 
 using BRIVOTEC.Components;
 using BRIVOTEC.Components.Security;
@@ -137,7 +138,7 @@ namespace DRATAVEL.Network
         {
             // The incoming token is overwritten, so a new token is always issued for the ticket.
             // Its AccessToken bytes become the key that later requests must present.
-            token = AccessTokenFactory.CreateAccessToken(cticket);
+            token = BRIVOTEC.Security.AccessTokenFactory.CreateAccessToken(cticket);
             Trace(ShowVerbose, LogSeverity.Trace, "R5161-12: user " + cticket.UserName.Quote() + " register ticket:",
                 cticket.ToDebugString(), token.ToDebugString());
             // Registering the same token again replaces the earlier ticket.

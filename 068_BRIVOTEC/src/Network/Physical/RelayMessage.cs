@@ -90,6 +90,12 @@ namespace BRIVOTEC.Network.Physical
 		/// The <code>Sender</code>, <code>Recipient</code>, <code>RequestTimestamp</code> and <code>Session</code> properties are set accordingly.
 		/// The <code>Timestamp</code> is not set and must be assigned before transmission of the created instance.
 		/// </remarks>
+		public static RelayMessage CreateRequest()
+		{
+			// Sender and Recipient are assigned by the caller; the timestamp marks it a request.
+			return new RelayMessage(null) { Timestamp = UniqueTimeSource.GetUniqueTime() };
+		}
+
 		public static RelayMessage CreateResponse(RelayMessage request)
 		{
 			// Timestamp is left unset and must be assigned before sending; Via and Setup are not

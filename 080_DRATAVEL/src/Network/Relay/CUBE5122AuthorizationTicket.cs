@@ -4,6 +4,8 @@ using BRIVOTEC.Security.Data;
 
 using DRATAVEL.Security;
 
+using Common;
+
 namespace DRATAVEL.Network.Relay
 {
     internal class CUBE5122AuthorizationTicket : IAuthorizationTicket
