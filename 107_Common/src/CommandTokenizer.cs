@@ -4,42 +4,43 @@ using System.Text;
 namespace Common
 {
     /// <summary>
-    /// Splits a command line into words at white space; double quotes group a word that holds
-    /// white space and are dropped.
+    /// Splits a command line into its words: whitespace separates them, double quotes keep a word
+    /// with blanks together and are dropped. A null or blank line has no words.
     /// </summary>
     public class CommandTokenizer
     {
         public string[] Split(string line)
         {
-            var words = new List<string>();
-            var word = new StringBuilder();
-            bool quoted = false, inword = false;
+            var tokens = new List<string>();
+            var token = new StringBuilder();
+            var quoted = false;
+            var intoken = false;
 
             foreach (var c in line ?? string.Empty)
             {
                 if (c == '"')
                 {
                     quoted = !quoted;
-                    inword = true;
+                    intoken = true;
                 }
                 else if (char.IsWhiteSpace(c) && !quoted)
                 {
-                    if (inword)
-                        words.Add(word.ToString());
-                    word.Clear();
-                    inword = false;
+                    if (intoken)
+                        tokens.Add(token.ToString());
+                    token.Clear();
+                    intoken = false;
                 }
                 else
                 {
-                    word.Append(c);
-                    inword = true;
+                    token.Append(c);
+                    intoken = true;
                 }
             }
 
-            if (inword)
-                words.Add(word.ToString());
+            if (intoken)
+                tokens.Add(token.ToString());
 
-            return words.ToArray();
+            return tokens.ToArray();
         }
     }
 }

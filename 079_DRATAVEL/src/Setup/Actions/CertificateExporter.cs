@@ -4,16 +4,10 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Common;
 using Common.Data;
-using DORLERIA.Application.Abstract;
-using DORLERIA.Application.Setup;
 using DORLERIA.Security;
 using DORLERIA.Security.Data;
-using DORLERIA.Security.Model;
 using Platform.Services;
 using Platform.Services.Data;
-using Security.CryptoServices;
-using Security.CryptoServices.Definition;
-using Security.Principal;
 using DRATAVEL.Setup.Abstract;
 
 namespace DRATAVEL.Setup.Actions
