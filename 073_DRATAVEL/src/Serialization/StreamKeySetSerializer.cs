@@ -5,6 +5,7 @@ using System.IO;
 using Common;
 using DRATAVEL.Data;
 using Serialization.S4450;
+using TagMap = Serialization.S4450.TagMap;
 
 namespace DRATAVEL.Serialization
 {

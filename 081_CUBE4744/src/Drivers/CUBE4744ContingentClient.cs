@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using BRIVOTEC.Messaging;
-using BRIVOTEC.Data;
-using BRIVOTEC.Servers;
-using BRIVOTEC.Utility;
 using BRIVOTEC.Network;
 
 using Common;
 
 using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Data;
-using BRIVOTEC.Consensus.Clients;
 using BRIVOTEC.Consensus.Messages;
 using BRIVOTEC.Consensus.Client.Operations;
 

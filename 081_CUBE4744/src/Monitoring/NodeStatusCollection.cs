@@ -1,8 +1,6 @@
 using BRIVOTEC.Network;
 using BRIVOTEC.Consensus.Client.Operations;
-using BRIVOTEC.Consensus.Operations;
 using BRIVOTEC.Network.Abstract;
-using BRIVOTEC.Network.TCP;
 using System.Collections.Generic;
 using DRATAVEL.Data;
 

@@ -2,11 +2,8 @@ using BRIVOTEC.Network;
 using BRIVOTEC.Network.Abstract;
 using Common;
 using BRIVOTEC.Consensus.Client;
-using BRIVOTEC.Consensus.Operations.Listing;
-using BRIVOTEC.Consensus.Operations;
 using System.Collections.Generic;
 using BRIVOTEC.Consensus.Client.Operations;
-using BRIVOTEC.Network.Messaging;
 using QUASADEX.Database;
 using QUASADEX.Commands;
 

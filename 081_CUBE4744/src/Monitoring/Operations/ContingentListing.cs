@@ -7,8 +7,6 @@ using CUBE4744.Monitoring.Data;
 using System.Linq;
 using BRIVOTEC.Contingent;
 using BRIVOTEC.Consensus.Client;
-using BRIVOTEC.Consensus.Operations;
-using CUBE4744.Plugin;
 using System.Collections.Generic;
 using System.Data;
 using QUASADEX.Database;
