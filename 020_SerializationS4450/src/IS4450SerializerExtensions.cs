@@ -1,25 +1,27 @@
 using System.IO;
+using System.Text;
 
 namespace Serialization.S4450
 {
     /// <summary>
-    /// Whole-stream and whole-buffer forms of <see cref="IS4450Serializer"/>.
+    /// Whole-object serialization to and from streams and byte arrays; a stream is left open.
     /// </summary>
     public static class IS4450SerializerExtensions
     {
         public static void SerializeToStream(this IS4450Serializer serializer, Stream stream, object argument)
         {
-            using (var writer = new BinaryWriter(stream, System.Text.Encoding.UTF8, true))
+            using (var writer = new BinaryWriter(stream, Encoding.UTF8, true))
+            {
                 serializer.SerializeToWriter(writer, argument);
+            }
         }
 
-        /// <summary>
-        /// Reads one object graph; a graph of another type than T throws InvalidCastException.
-        /// </summary>
         public static T DeserializeFromStream<T>(this IS4450Serializer serializer, Stream stream)
         {
-            using (var reader = new BinaryReader(stream, System.Text.Encoding.UTF8, true))
+            using (var reader = new BinaryReader(stream, Encoding.UTF8, true))
+            {
                 return (T)serializer.DeserializeFromReader(reader);
+            }
         }
 
         public static byte[] SerializeToArray(this IS4450Serializer serializer, object argument)
@@ -33,8 +35,10 @@ namespace Serialization.S4450
 
         public static T DeserializeFromBuffer<T>(this IS4450Serializer serializer, byte[] buffer)
         {
-            using (var stream = new MemoryStream(buffer))
+            using (var stream = new MemoryStream(buffer, false))
+            {
                 return serializer.DeserializeFromStream<T>(stream);
+            }
         }
     }
 }

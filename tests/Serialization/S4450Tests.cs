@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DRATAVEL.Data;
 using DRATAVEL.Serialization;
 using Xunit;
@@ -7,36 +8,25 @@ namespace DRATAVELHostProgram.Tests.Serialization;
 public class S4450Tests
 {
     [Fact]
-    public void AttachParametersRoundTripThroughCubeBinarySerializer()
+    public void RepositoryRequestComesBackAsItWasSent()
     {
-        var expires = new DateTime(2026, 12, 13, 10, 0, 0, DateTimeKind.Utc);
-        var collection = new AttachParameterCollection
+        // As the CRRP node and the web tasks exchange requests: object, nested object, list and enum.
+        var key = new byte[32];
+        key[31] = 9;
+        var request = new RetentionRequest
         {
-            Items = new List<AttachParameters>
-            {
-                new AttachParameters
-                {
-                    ActionCode = AttachAction.Detach,
-                    ContentKey = new byte[] { 1, 2, 3 },
-                    ContentType = "text/plain",
-                    Expires = expires,
-                    Signature = new AttachmentSignature { KeyIdentifier = "k1", VerifyData = new byte[] { 9 } },
-                    Retention = new List<RetentionParameters> { new RetentionParameters { PolicyName = "p" } }
-                },
-                null
-            }
+            Action = RetentionAction.Delete,
+            Affected = new StreamKeySet().WithStreamKey(key),
+            Parameters = new List<RetentionParameters> { new RetentionParameters { PolicyName = "keep", ActionCode = RetentionAction.Delete }, null },
         };
 
-        var bytes = CUBE4450Serializer.Instance.SerializeToArray(collection);
-        var back = CUBE4450Serializer.Instance.DeserializeFromBuffer<AttachParameterCollection>(bytes);
+        var copy = CUBE4450Serializer.Instance.DeserializeFromBuffer<RetentionRequest>(CUBE4450Serializer.Instance.SerializeToArray(request));
 
-        Assert.Equal(2, back.Items.Count);
-        Assert.Null(back.Items[1]);
-        var item = back.Items[0];
-        Assert.Equal((AttachAction.Detach, "text/plain", expires), (item.ActionCode, item.ContentType, item.Expires));
-        Assert.Equal(new byte[] { 1, 2, 3 }, item.ContentKey);
-        Assert.Null(item.Content);
-        Assert.Equal("k1", item.Signature.KeyIdentifier);
-        Assert.Equal("p", item.Retention.Single().PolicyName);
+        Assert.Equal(RetentionAction.Delete, copy.Action);
+        Assert.Equal(new[] { key }, copy.Affected.StreamKeys);
+        Assert.Equal("keep", copy.Parameters[0].PolicyName);
+        Assert.Equal(RetentionAction.Delete, copy.Parameters[0].ActionCode);
+        Assert.Null(copy.Parameters[1]);
+        Assert.Null(CUBE4450Serializer.Instance.DeserializeFromBuffer<object>(CUBE4450Serializer.Instance.SerializeToArray(null)));
     }
 }
