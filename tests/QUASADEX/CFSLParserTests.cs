@@ -17,4 +17,13 @@ public class CFSLParserTests
         Assert.Equal("ca", Assert.IsType<AssetIdentifier>(command.Subject).Key);
         Assert.Equal(new object[] { "chain", "two" }, command.Arguments);
     }
+
+    [Fact]
+    public void DollarNamesAnAssetAndAtSignAVariable()
+    {
+        var parser = new CFSLParser(new[] { typeof(AuthorityStatusCommand) });
+
+        Assert.Equal("ca", Assert.IsType<AssetIdentifier>(((AuthorityStatusCommand)parser.Parse("authority status $ca")).Subject).Key);
+        Assert.Equal("v", Assert.IsType<VariableIdentifier>(((AuthorityStatusCommand)parser.Parse("authority status @v")).Subject).Key);
+    }
 }

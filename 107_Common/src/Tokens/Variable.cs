@@ -4,7 +4,7 @@ namespace Common.Tokens
     /// A name written after a dollar sign, for example "$count" (in CFSL after an at sign,
     /// "@count"); Value includes the sign.
     /// </summary>
-    public class Variable : Asset
+    public class Variable : IdentifierWithSuffix
     {
         public Variable(string value)
             : base(value)
