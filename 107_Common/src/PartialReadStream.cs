@@ -17,7 +17,13 @@ namespace Common
         {
             _source = source ?? throw new ArgumentNullException(nameof(source));
             _length = length;
+            BasePosition = source.CanSeek ? source.Position : 0;
         }
+
+        /// <summary>
+        /// The position of the source where this view begins.
+        /// </summary>
+        public long BasePosition { get; }
 
         public override bool CanRead => true;
         public override bool CanSeek => false;
