@@ -17,7 +17,13 @@ namespace Common
             _stream = stream ?? throw new ArgumentNullException(nameof(stream));
             _remaining = length;
             Length = length;
+            BasePosition = stream.CanSeek ? stream.Position : 0;
         }
+
+        /// <summary>
+        /// The position of the stream where this view begins.
+        /// </summary>
+        public long BasePosition { get; }
 
         public override bool CanRead => true;
         public override bool CanSeek => false;
