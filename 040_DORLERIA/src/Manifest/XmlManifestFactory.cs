@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Schema;
 
+using DORLERIA.Configuration;
 using DORLERIA.Manifest;
 
 using Common;
@@ -65,7 +66,7 @@ namespace DORLERIA.Manifest
 			doc.Load(reader);
 			// Because throwerr is true, the warning below is logged only when ValidateSchema
 			// returns false without throwing.
-			if (!doc.ValidateSchema(throwerr: true))
+			if (!doc.ValidateSchema(nothrow: false))
 				Log.CreateWarning()
 					.WithHeader("W4436-05: XML manifest validation found issues:")
 					.WithExceptionData(doc.Error)
