@@ -44,6 +44,11 @@ namespace DORLERIA.Changes
         public Object Origin { get; set; }
 
         /// <summary>
+        /// The database's identifier of the collection the change set is written to.
+        /// </summary>
+        public Int32 CollectionID { get; set; }
+
+        /// <summary>
         /// The database's row of the change set once it is written.
         /// </summary>
         public Object UserContext { get; set; }

@@ -11,6 +11,8 @@ namespace DORLERIA.Changes
 
         public static bool IsUserVisible(this Change change) => change.Kind.IsUserVisible();
 
+        public static bool CanHaveContent(this Template kind) => kind == Template.file || kind == Template.attribute || kind == Template.AttributeFile;
+
         public static bool IsFile(this Change change) => change.Kind == Template.file;
     }
 }

@@ -31,6 +31,14 @@ namespace DORLERIA.Security
     /// by a subject with the same default collection as this repository.
     /// </summary>
     Generic,
+
+    // the names callers use: the relation of a publication or repository location, and of a user
+    None = Unspecified,
+    Unknown = Unspecified,
+    Publication = Repository,
+    Confirmed = Repository,
+    Authored = Repository,
+    Trusted = User,
   }
 
   /// <summary>

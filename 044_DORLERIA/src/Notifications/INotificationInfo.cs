@@ -12,6 +12,11 @@ namespace DORLERIA.Notifications {
         /// sequence.
         /// </summary>
         Received = 10,
+
+        /// <summary>
+        /// The receiver opened the notification.
+        /// </summary>
+        Opened = 20,
     }
 
     public interface INotificationInfo {

@@ -4,7 +4,6 @@ using System.IO;
 using DORLERIA;
 using DORLERIA.Security;
 using DORLERIA.Security.Data;
-using DORLERIA.Security.Import;
 
 using Common;
 

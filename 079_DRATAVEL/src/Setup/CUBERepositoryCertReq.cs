@@ -9,7 +9,6 @@ using Common;
 using Security.Context;
 using DORLERIA.Security;
 using DORLERIA.Security.Abstract;
-using DORLERIA.Security.Definition;
 using Communication.Interfaces;
 using Communication.Server.HTTP;
 using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Common;
 using DORLERIA.Security.Abstract;
-using DORLERIA.Security.Definition;
 using Newtonsoft.Json;
 using Security.P4989;
 using Http=System.Net.Http;

@@ -11,5 +11,6 @@ namespace DORLERIA.Publications.Data
         Honored,
         Mounted,
         UnMounted,
+        Publish = Published,
     }
 }

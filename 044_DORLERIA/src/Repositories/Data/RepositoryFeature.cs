@@ -4,6 +4,9 @@ namespace DORLERIA.Repositories.Data {
 	/// </summary>
 	public enum RepositoryFeature {
 		IsUserCatalog = 1,
-		IsPublicationCatalog = 1 << 1
+		IsPublicationCatalog = 1 << 1,
+		None = 0,
+		People = IsUserCatalog,
+		Publications = IsPublicationCatalog,
 	}
 }
