@@ -8,9 +8,6 @@ using DORLERIA.Security;
 using DORLERIA.Security.Data;
 using Platform.Services;
 using Platform.Services.Data;
-using Security.CryptoServices;
-using Security.CryptoServices.Definition;
-using Security.Principal;
 using DRATAVEL.Setup.Abstract;
 
 namespace DRATAVEL.Setup.Actions
