@@ -20,7 +20,9 @@ namespace DRATAVELHostProgram.Tests.Communication
         /// </summary>
         private static Task<List<string>> Serve(TcpListener listener)
         {
-            return Task.Run(() =>
+            // A thread of its own, so a busy thread pool does not delay the greeting past the
+            // client's prompt timeout.
+            return Task.Factory.StartNew(() =>
             {
                 var lines = new List<string>();
                 using (var client = listener.AcceptTcpClient())
@@ -43,7 +45,7 @@ namespace DRATAVELHostProgram.Tests.Communication
                     }
                 }
                 return lines;
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         [Fact]
