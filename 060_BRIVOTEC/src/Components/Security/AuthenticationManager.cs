@@ -172,7 +172,7 @@ namespace BRIVOTEC.Components.Security
 
         switch (request.Action)
         {
-          case AuthenticationAction.AuthenticateLNA:
+          case AuthenticationAction.LNA:
             AuthenticateLNA(request, response);
             break;
           // For any other action, the prepared response goes back with its Status left unset.

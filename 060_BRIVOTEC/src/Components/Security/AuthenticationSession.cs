@@ -419,7 +419,7 @@ namespace BRIVOTEC.Components.Security
       {
         var request = new AuthenticationMessage();
 
-        request.Action = AuthenticationAction.AuthenticateLNA;
+        request.Action = AuthenticationAction.LNA;
         request.Recipient = Destination;
         request.Sender = Origin;
         request.Certificate = NetworkAddressManager.CreateCertificate(Origin);
@@ -439,7 +439,7 @@ namespace BRIVOTEC.Components.Security
         var abort = new ServiceStatusMessage();
 
         abort.RequestTimestamp = waiting.Timestamp;
-        abort.StatusCode = ServiceStatusCode.SessionAborted;
+        abort.StatusCode = ServiceStatusCode.AuthenticationError;
         abort.Recipient = waiting.Sender;
         abort.Sender = waiting.Recipient;
 

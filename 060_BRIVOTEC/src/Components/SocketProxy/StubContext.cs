@@ -303,7 +303,7 @@ namespace BRIVOTEC.Components.SocketProxy
 
             if (!WasRelayStarted)
             {
-                this.Parent.Send(NetworkMessageFactory.CreateTransmissionStatusMessage(Parent.Adapter, Incoming, TransmissionStatusCode.ErrorResponse, null, Incoming.Session));
+                this.Parent.Send(NetworkMessageFactory.CreateTransmissionStatusMessage(Parent.Adapter, Incoming, TransmissionStatusCode.UnspecifiedFailure, null, Incoming.Session));
             }
             else
             {
