@@ -146,6 +146,28 @@ namespace DORLERIA.Web.DAV
         /// Acquires the cookie container for the URI.
         /// </summary>
         /// <returns>A container of cookies for this namespace connection.</returns>
+        /// <summary>
+        /// Sends a request of the method for the path below the URL, with the content as its body;
+        /// an error status throws a WebException.
+        /// </summary>
+        public HttpStatusCode Send(string method, string path, Stream content = null)
+        {
+            var request = CreateRequest(method, URL.TrimEnd('/') + "/" + path.TrimStart('/'));
+            if (content != null)
+            {
+                using (var body = request.GetRequestStream())
+                {
+                    content.CopyTo(body);
+                }
+            }
+
+            using (var response = (HttpWebResponse)request.GetResponse())
+            {
+                Trace("M3423-05: " + method + " " + path.Quote() + " => " + ((int)response.StatusCode).ToString() + ".");
+                return response.StatusCode;
+            }
+        }
+
         protected override CookieContainer AcquireCookieContainer()
         {
             //  If cookies are known by namespace in globals, use.
