@@ -285,7 +285,7 @@ namespace CUBE4744
         {
             // Tickets are keyed by qualified user name, so a second certificate for the same user
             // reuses the first certificate's ticket.
-            string username = credential.GetQualifiedUserName();
+            string username = CubeNetSecurityConverter.GetQualifiedUserName(credential);
             var entry = GetTicketEntry(username, credential);
             var result = await entry.Ticket;
             return result;
@@ -294,7 +294,7 @@ namespace CUBE4744
         public async Task<DRATAVEL.ICUBE4365Client> GetClient(X509Certificate2 credential)
         {
             var node = await ClientNode;
-            var result = new CUBE4744.Drivers.CUBE4744ContingentClient(node, credential);
+            var result = new BRIVOTEC.Consensus.Client.CubeContingentClient(node, credential);
             return result;
         }
 

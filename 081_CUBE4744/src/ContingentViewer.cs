@@ -5,7 +5,6 @@ using BRIVOTEC.Consensus.Statistics;
 using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Network;
 using DRATAVEL.Data;
-using CUBE4744.Drivers;
 using CUBE4744.Monitoring.Abstract;
 using CUBE4744.Monitoring.Data;
 using System;

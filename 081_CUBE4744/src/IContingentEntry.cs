@@ -11,6 +11,8 @@ namespace CUBE4744
 	/// </summary>
 	public interface IContingentEntry
 	{
+		string ContingentName { get; }
+
 		INetworkAdapter Adapter { get; }
 
 		IContingentManifest Manifest { get; }
@@ -20,5 +22,7 @@ namespace CUBE4744
 		Task<IContingentSimulator> GetSimulatorAsync();
 
 		Task<IContingentClientNode> GetNode();
+
+		IContingentViewer Viewer { get; }
 	}
 }

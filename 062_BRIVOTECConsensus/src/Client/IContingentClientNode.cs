@@ -12,6 +12,7 @@ namespace BRIVOTEC.Consensus.Client
     public interface IContingentClientNode
     {
         INetworkAdapter Adapter { get; }
+        NetworkAddress[] ContingentNodes { get; }
         Task<Operation> Execute(Operation operation);
         /// <summary>
         /// Adds the listener, or removes it; the result tells whether the set changed.

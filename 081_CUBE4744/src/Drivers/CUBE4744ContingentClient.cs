@@ -21,6 +21,7 @@ using System.IO;
 using DRATAVEL;
 using DRATAVEL.Data;
 using DRATAVEL.Security;
+using BRIVOTEC.Security;
 
 namespace CUBE4744.Drivers
 {

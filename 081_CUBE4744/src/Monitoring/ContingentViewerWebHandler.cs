@@ -11,7 +11,6 @@ using System.Web;
 using Communication.Interfaces;
 using Common.Stateful;
 using System.Collections.Generic;
-using CUBE4744.CMM;
 using BRIVOTEC.Consensus.Client;
 using CUBE4744.Configuration;
 using BRIVOTEC.Consensus.Client.Operations;

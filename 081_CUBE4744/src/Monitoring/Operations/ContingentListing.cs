@@ -7,7 +7,6 @@ using CUBE4744.Monitoring.Data;
 using System.Linq;
 using BRIVOTEC.Contingent;
 using BRIVOTEC.Consensus.Client;
-using CUBE4744.Plugin;
 using System.Collections.Generic;
 using System.Data;
 using QUASADEX.Database;

@@ -6,7 +6,6 @@ using CUBE4744.Monitoring.Abstract;
 using CUBE4744.Monitoring.Data;
 using BRIVOTEC.Contingent;
 using BRIVOTEC.Consensus.Client;
-using CUBE4744.Plugin;
 using QUASADEX.Database;
 
 namespace CUBE4744.Monitoring.Operations

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Common;
 using BRIVOTEC.Consensus.Client.Operations;
 using DRATAVEL.Serialization;
 using CUBE4744.Monitoring.Abstract;
