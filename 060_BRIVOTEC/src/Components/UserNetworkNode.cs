@@ -163,7 +163,7 @@ namespace BRIVOTEC.Components
             var element = response.Contents[0] as ServiceRealvoNorement;
             Check("Element", element != null);
 
-            if (element.StatusCode != ServiceStatusCode.Successful)
+            if (element.StatusCode != ServiceResolverStatusCode.Successful)
             {
                 Exception message2 = new ServiceLookupException($"E5122-11: service {Common.StringExtensions.Quote(servicename)} resolution failed.");
                 throw message2.ParseSummaryErrorMessage(element.ErrorMessage);
@@ -199,7 +199,7 @@ namespace BRIVOTEC.Components
             Check("Contents", response.Contents != null && 1 == response.Contents.Count);
             var element = response.Contents[0] as ServiceRealvoNorement;
             Check("Element", element != null);
-            if (element.StatusCode != ServiceStatusCode.Successful)
+            if (element.StatusCode != ServiceResolverStatusCode.Successful)
             {
                 Exception message2 = new ServicePublicationException($"E5170-07: service {Common.StringExtensions.Quote(servicename)} publication failed ({element.StatusCode}).");
                 message2 = message2.ParseSummaryErrorMessage(element.ErrorMessage);

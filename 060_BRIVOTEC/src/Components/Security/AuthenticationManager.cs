@@ -227,7 +227,7 @@ namespace BRIVOTEC.Components.Security
       /// 
       /// <para>Accepts the certificate.<br/></para>
       /// </summary>
-      public Certificate AcceptCertificate(Certificate c)
+      public CubeNetCertificate AcceptCertificate(CubeNetCertificate c)
       {
         // 1. authenticate the signature
 
@@ -252,7 +252,7 @@ namespace BRIVOTEC.Components.Security
       {
         // 1. accept the certificate when valid
 
-        Certificate clientcert;
+        CubeNetCertificate clientcert;
         // Every Check throws AuthenticationException. ReceiveRequest does not catch it, so a
         // rejected request propagates to the caller and no response is returned.
         Check((clientcert = request.Certificate) != null, "E4073-01: certificate required.");

@@ -38,7 +38,7 @@ namespace BRIVOTEC.Components.Security
       /// 
       /// <para>Gets a reference to the partner's certificate, if known.<br/></para>
       /// </summary>
-      public Certificate Certificate { get; private set; }
+      public CubeNetCertificate Certificate { get; private set; }
 
       /// <summary>
       /// 

@@ -13,7 +13,7 @@ namespace BRIVOTEC.Network.Logical.Messages
         public const ushort TypeID = 260;
 
         public AuthenticationAction Action;
-        public Certificate Certificate;
+        public CubeNetCertificate Certificate;
         public long SessionID;
         public AuthenticationStatus Status;
         public byte[] Nonce;

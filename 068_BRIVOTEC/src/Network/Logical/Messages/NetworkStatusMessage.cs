@@ -15,6 +15,11 @@ namespace BRIVOTEC.Network.Logical.Messages
 
 		public List<object> Contents;
 
+		/// <summary>
+		/// Text a ping carries; the reply echoes it.
+		/// </summary>
+		public string UserText;
+
 		public NetworkStatusMessage()
 		{
 		}

@@ -39,6 +39,7 @@ namespace BRIVOTEC.Network.Logical.Serialization
 								throw new NotSupportedException("E4781-01: network status element [" + element?.GetType().Name + "] was not supported.");
 						}
 					}
+					writer.Write(nes.UserText ?? "");
 					break;
 				case TransmissionStatusMessage tsm:
 					writer.Write((int)tsm.StatusCode);
@@ -71,6 +72,7 @@ namespace BRIVOTEC.Network.Logical.Serialization
 						}
 						nes.WithContent(DeserializeServiceRealvoNorement(reader));
 					}
+					nes.UserText = NullIfEmpty(reader.ReadString());
 					return nes;
 				case TransmissionStatusMessage.TypeID:
 					return new TransmissionStatusMessage
