@@ -226,7 +226,7 @@ namespace BRIVOTEC.Components
             // assigned before the waiter is built.
             var wait = new ResponseWaiter<NetworkStatusMessage>(message.Timestamp);
 
-            Waiters.Add(wait);
+            lock (Waiters) Waiters.Add(wait);
             Send(message);
             wait.Wait();
 
@@ -362,6 +362,15 @@ namespace BRIVOTEC.Components
         }
 
         private List<ResponseWaiter> Waiters { get; } = new List<ResponseWaiter>();
+
+        private bool MatchWaiter(Message message)
+        {
+            lock (Waiters)
+            {
+                var waiter = Waiters.FirstOrDefault(w => w.Match(message));
+                return waiter != null && Waiters.Remove(waiter);
+            }
+        }
 
         protected ResponseWaitEvent SendRequest(Message message, Action<ResponseWaitEvent> callback = null)
         {
@@ -579,6 +588,11 @@ namespace BRIVOTEC.Components
                 // A waiter created without a callback reports the response as not processed. The
                 // message then falls through to the default handling in OnTransact.
                 result = !waiter.NoCallback;
+            }
+            else if (MatchWaiter(message))
+            {
+                // A ping's reply goes to the ResponseWaiter its sender blocks on.
+                result = true;
             }
             else
             {
