@@ -11,7 +11,7 @@ namespace BRIVOTEC.MIF
     /// </summary>
     public class CubeMifHostService : MIFNetworkServiceBase
     {
-        public override BindScope Scope => BindScope.External;
+        public override BindScope Scope => BindScope.Public;
 
         public CubeMifHostService(INetworkAdapter adapter)
             : base(adapter)

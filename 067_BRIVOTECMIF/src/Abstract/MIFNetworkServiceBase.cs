@@ -248,7 +248,7 @@ namespace BRIVOTEC.MIF.Abstract
                 {
                     if (!this.WasRegistered)
                     {
-                        if (this.Adapter.TryGetService(out Network.Abstract.IServiceDispatcher dispatcher))
+                        if (this.Adapter.TryGetService(out BRIVOTEC.Network.Abstract.IServiceDispatcher dispatcher))
                         {
                             dispatcher.RegisterService(this, this.MessageSelector);
                             this.WasRegistered = true;
