@@ -46,7 +46,7 @@ namespace Common
                 {
                     _types = _types ?? PartialTypeResolver.GetAllTypes().Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters).ToArray();
                     result = _types
-                        .Where(type.IsAssignableFrom)
+                        .Where(t => PartialTypeResolver.IsAssignableFromLoadable(type, t))
                         .Select((t, index) => new { Type = t, Index = index, Priority = t.GetCustomAttribute<ObjectFactoryAttribute>(false)?.Priority ?? 0 })
                         .OrderByDescending(e => e.Priority)
                         .ThenBy(e => e.Index)
