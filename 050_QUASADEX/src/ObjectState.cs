@@ -67,6 +67,7 @@ public enum ObjectState
     loaded      = 2026,
     created     = 2027,
     modified    = 2028,
+    strongly_accepted = 2029,
 
     // Intermediate states
     pending     = 3000,
@@ -103,6 +104,7 @@ public enum ObjectState
     discarded   = 5019,
     expired     = 5023,
     unsupported = 5024,
+    strongly_rejected = 5025,
 
     // Final generic state 
     final       = 9999

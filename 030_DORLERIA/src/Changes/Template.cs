@@ -29,6 +29,7 @@ namespace DORLERIA.Changes
         FILE = file,
         Stream = file,
         Regular = file,
+        Binary = file,
         Deleted = delete,
         Removal = delete,
         Remove = delete,

@@ -7,5 +7,8 @@ namespace QUASADEX.Commands {
     public class CommandRequest : CommandMessage {
         [SerializationSyntax(16)]
         public object Command;
+
+        [SerializationSyntax(17)]
+        public object Capabilities;
     }
 }

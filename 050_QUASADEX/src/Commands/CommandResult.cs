@@ -18,5 +18,8 @@ namespace QUASADEX.Commands {
 
         [SerializationSyntax(19)]
         public object Certificate;
+
+        [SerializationSyntax(20)]
+        public CommandStatusCode Status;
     }
 }

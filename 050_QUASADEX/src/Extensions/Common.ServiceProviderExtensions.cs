@@ -118,7 +118,7 @@ namespace QUASADEX.Extensions {
 	using System.IO;
 	using System.Linq;
 
-	public static class INamespaceHandleExtensions {
+	public static class INamespaceHandleNamespaceExtensions {
 		
 		/// <summary>
 		/// Returns the same root with the last path segment dropped, or null when the path is

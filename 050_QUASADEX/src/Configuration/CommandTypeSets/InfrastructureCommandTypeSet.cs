@@ -26,7 +26,7 @@ namespace QUASADEX.Configuration.CommandTypeSets
         {
             typeof(InfrastructureUseCaseResult),
             typeof(InfrastructureUseCaseCollection),
-            typeof(Platform.InfrastructureCommand),
+            typeof(QUASADEX.Commands.Platform.InfrastructureCommand),
             typeof(InfrastructureManagerGetCommand),
             typeof(InfrastructureDomainAcquireCommand),
             typeof(InfrastructureRunCommand),

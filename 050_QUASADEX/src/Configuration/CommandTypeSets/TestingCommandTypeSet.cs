@@ -41,7 +41,7 @@ namespace QUASADEX.Configuration.CommandTypeSets {
             typeof(QUASADEX.Commands.Testing.Results.TestResultItem),
             typeof(QUASADEX.Commands.Testing.Results.TestMethodResultItem),
             typeof(QUASADEX.Commands.Testing.Results.TestClassResultItem),
-            typeof(QUASADEX.Commands.Testing.TestResultCollection),
+            typeof(QUASADEX.Commands.Testing.Results.TestResultCollection),
             typeof(QUASADEX.Commands.Testing.Results.TestCapturePublicationItem),
             typeof(QUASADEX.Commands.Testing.Results.TestResultSummaryItem),
             typeof(QUASADEX.Commands.Testing.Results.TestResultSummary),

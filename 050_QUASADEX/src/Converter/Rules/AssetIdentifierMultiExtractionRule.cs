@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
+using Common;
 
 namespace QUASADEX.Converter.Rules
 {

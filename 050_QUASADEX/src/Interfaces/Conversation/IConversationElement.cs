@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+
+using QUASADEX.StereoTypes;
+
 namespace QUASADEX.Interfaces.Conversation
 {
     /// <summary>
@@ -5,5 +9,13 @@ namespace QUASADEX.Interfaces.Conversation
     /// </summary>
     public interface IConversationElement
     {
+        string Title { get; }
+
+        ObjectState ElementState { get; }
+
+        /// <summary>
+        /// The publication kinds of the element; a primary kind makes it an invitation.
+        /// </summary>
+        IEnumerable<PublicationKind> Kinds { get; }
     }
 }

@@ -1,3 +1,7 @@
+using System.IO;
+
+using QUASADEX.Commands;
+
 namespace QUASADEX.Interfaces.Converter
 {
     /// <summary>
@@ -5,5 +9,14 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IContentConverter
     {
+        string ConvertToString(IExecutionContext ec, object content);
+
+        byte[] ConvertToByteArray(IExecutionContext ec, object content);
+
+        Stream ConvertToStream(IExecutionContext ec, object content);
+
+        object ConvertToObject(IExecutionContext ec, object content);
+
+        ContentSpecifier ConvertToSpecifier(IExecutionContext ec, object content);
     }
 }

@@ -1,3 +1,5 @@
+using QUASADEX.Commands.Network;
+
 namespace QUASADEX.Interfaces.Converter
 {
     /// <summary>
@@ -5,5 +7,13 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface ICubeConverter
     {
+        /// <summary>
+        /// Parses a cube: URI into its endpoint descriptor.
+        /// </summary>
+        CubeNetworkEndPointDescriptor ParseToCubeNetworkEndPoint(string uri);
+
+        ObjectState ConvertServiceLevelToObjectState(Cube.Interface.Certificates.NodeServiceLevel level);
+
+        Cube.Interface.Security.IAttachmentSigner ConvertToAttachmentSigner(IExecutionContext ec, global::Security.ISecurityPrincipal signer);
     }
 }

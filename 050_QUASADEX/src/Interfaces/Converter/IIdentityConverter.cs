@@ -5,5 +5,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IIdentityConverter
     {
+        IIdentityReference ConvertToIdentityReference(object argument);
     }
 }

@@ -5,5 +5,9 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface ILogConverter
     {
+        /// <summary>
+        /// The text form of a command result for a log message; et may be null.
+        /// </summary>
+        string ConvertResultToText(object result, IExecutionTarget et);
     }
 }

@@ -1,3 +1,9 @@
+using System.Collections.Generic;
+
+using Communication.Interfaces;
+
+using QUASADEX.Commands.Mail.Elements;
+
 namespace QUASADEX.Interfaces.Converter
 {
     /// <summary>
@@ -5,5 +11,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IMailConverter
     {
+        IEnumerable<MailMessageReferenceElement> ExtractReferences(IMailMessage message);
     }
 }

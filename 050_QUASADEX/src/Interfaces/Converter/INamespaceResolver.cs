@@ -5,5 +5,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface INamespaceResolver
     {
+        INamespaceHandle ResolveNamespace(IExecutionContext ec, object argument, bool defaulttoroot);
     }
 }

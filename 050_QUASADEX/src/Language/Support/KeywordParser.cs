@@ -1,8 +1,10 @@
 namespace QUASADEX.Language.Support
 {
     using Common.Tokenization;
+    using Common.Tokenization.RuleSets;
     using Common.Tokens;
     using Common;
+    using static QUASADEX.Converter.CommonConverters;
 
 
     using QUASADEX.Commands.Catalog;

@@ -1,0 +1,9 @@
+namespace QUASADEX.Commands.Database.Parameters
+{
+    /// <summary>
+    /// One argument of RecordSetFilteringParameters.
+    /// </summary>
+    public class RecordSetFilterArgument
+    {
+    }
+}

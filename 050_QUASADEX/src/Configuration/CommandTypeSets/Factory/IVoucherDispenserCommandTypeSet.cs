@@ -1,0 +1,9 @@
+namespace QUASADEX.Configuration.CommandTypeSets.Factory
+{
+    /// <summary>
+    /// The command type set of the voucher dispenser commands, as the object factory hands it out.
+    /// </summary>
+    public interface IVoucherDispenserCommandTypeSet
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUASADEX.Interfaces.Factory
+{
+    /// <summary>
+    /// Controls the content type commands of an execution target.
+    /// </summary>
+    public interface IContentTypeController
+    {
+    }
+}
