@@ -1,6 +1,10 @@
+using System.Linq;
 using QUASADEX.Commands;
+using QUASADEX.Commands.Network;
 using QUASADEX.Commands.Security;
+using QUASADEX.Configuration.CommandTypeSets;
 using QUASADEX.Language;
+using QUASADEX.Language.Syntax;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.QUASADEX;
@@ -25,5 +29,19 @@ public class CFSLParserTests
 
         Assert.Equal("ca", Assert.IsType<AssetIdentifier>(((AuthorityStatusCommand)parser.Parse("authority status $ca")).Subject).Key);
         Assert.Equal("v", Assert.IsType<VariableIdentifier>(((AuthorityStatusCommand)parser.Parse("authority status @v")).Subject).Key);
+    }
+
+    [Fact]
+    public void SyntaxMethodsKeepDnsResolversApartFromSourcesInParseOrder()
+    {
+        var parser = new CFSLParser(new LanguageCommandTypeSet().GetTypes().Concat(new BasicCommandTypeSet().GetTypes()).Concat(new NetworkCommandTypeSet().GetTypes()));
+
+        var command = Assert.IsType<NetworkSetupCommand>(parser.Parse("network setup dns resolver1 from resource 'hosts' user bob"));
+
+        Assert.Equal(2, command.Arguments.Count);
+        var dns = Assert.IsType<NetworkResolverSpecifier>(command.Arguments[0]);
+        Assert.Equal("resolver1", Assert.IsType<LabelSyntax>(dns.Argument).Argument);
+        Assert.Equal("hosts", command.Arguments[1]);
+        Assert.Equal("bob", Assert.IsType<LabelSyntax>(command.UserName).Argument);
     }
 }
