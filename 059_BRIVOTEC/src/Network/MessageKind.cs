@@ -77,6 +77,42 @@ namespace BRIVOTEC.Network
         DirectRequest = MANIFEST,
 
         AuthenticationRequest = AuthenticationMessage,
+
+        Status = StatusMessage,
+
+        Certificate = CertificateMessage,
+
+        Failure = FailureMessage,
+
+        Attach = ATTACH,
+
+        Query = QUERY,
+
+        Sync = Synchronize,
+
+        Subscribe = SUBSCRIBE,
+
+        Notice = NOTIFY,
+
+        Retention = RETAIN,
+
+        Manifest = MANIFEST,
+
+        Storage = StorageMessage,
+
+        Replication = ReplicationMessage,
+
+        Authentication = ClientAuthenticationMessage,
+
+        /// <summary>
+        /// Relay kinds of the consensus node's session host (the stream session requests it
+        /// answers) and repository dispatcher, numbered after the other relay kinds.
+        /// </summary>
+        Session = 88,
+
+        Stream = Session,
+
+        Repository = 89,
     }
 }
 #endregion

@@ -907,7 +907,7 @@ namespace BRIVOTEC.Consensus
 					new {
 						token = context.Node.Address, status, statusSOCMID = status.SOCMID, contingentSOCMID = Contingent.SOCMID, si
 					}.ToDebugString(),
-					Contingent.ToDebugString(predicate: null));
+					Contingent.ToDebugString(rt: null));
 
 			ImportCertificates(status);
 
@@ -1135,7 +1135,7 @@ namespace BRIVOTEC.Consensus
 		private void AssessmentWork001()
 		{
 			Trace(true, LogSeverity.Debug, "R5233-07: @AssessmentWork in [" + State + "] ...",
-					Contingent.ToDebugString(predicate: null));
+					Contingent.ToDebugString(rt: null));
 
 			var nodes = Contingent.Nodes.ToArray();
 

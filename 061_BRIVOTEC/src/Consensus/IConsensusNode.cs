@@ -15,10 +15,9 @@ namespace BRIVOTEC.Consensus
 	/// A consensus node of a contingent as its distributed states, stores, replication and
 	/// management see it.
 	/// </summary>
-	public interface IConsensusNode
+	public interface IConsensusNode : INetworkNode
 	{
 		INetworkAdapter Adapter { get; }
-		NetworkAddress Address { get; }
 		ICertificateStore CS { get; }
 		IContingentMonitor Contingent { get; }
 		string ContingentName { get; }

@@ -46,6 +46,7 @@ using Security;
 using Security.Context;
 
 using StatefulBase      = Common.Stateful.StatefulObject.StateBase;
+using MessageKind       = BRIVOTEC.Network.MessageKind;
 using StatefulEvent     = Common.Stateful.StatefulObject.EventBase;
 using ServiceRealvoNorement   = BRIVOTEC.Network.Logical.Data.ServiceRealvoNorement;
 
@@ -927,7 +928,7 @@ namespace BRIVOTEC.Consensus
 
         private void SetupStorage()
         {
-            IFunctionCallContext call = this.CreateCallContext(null);
+            IFunctionCallContext call = this.CreateCallContext((DRATAVEL.Security.IAuthorizationTicket)null);
             CertificateStatus certificate = DRATAVELNodeInstaller.CertificateInstall(call, this.ApplicationSecurity);
             this.Trace(true, "M5240-05: using certificate "+certificate.CertificateID.ToString()+" "+certificate.KeyIdentifier+".");
 

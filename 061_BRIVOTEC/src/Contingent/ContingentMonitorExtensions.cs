@@ -5,6 +5,7 @@ using Common;
 
 using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Consensus.Data;
+using BRIVOTEC.Consensus.Messages;
 
 using BRIVOTEC.Network;
 using BRIVOTEC.Security.Data;

@@ -17,6 +17,7 @@ using Common.Stateful;
 using DRATAVEL.Converters;
 using Serialization.BER;
 using DRATAVEL.Data;
+using DRATAVEL.Security;
 
 namespace BRIVOTEC.Security
 {

@@ -26,5 +26,9 @@ namespace BRIVOTEC.Security
         CubeNetCertificate LookupCertificate(Subject subject, Subject signer);
         CubeNetCertificate[] GetPeerCertificates(Subject signer);
         bool AreMutuallyTrusting(Subject left, Subject right);
+        /// <summary>
+        /// The subject registered under the key identifier; with no name exactly one may be.
+        /// </summary>
+        Subject GetOtherNodeCert4765(string keyid, string name = null);
     }
 }

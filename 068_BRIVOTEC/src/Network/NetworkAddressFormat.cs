@@ -19,6 +19,10 @@ namespace BRIVOTEC.Network
         /// <summary>
         /// A TLV identifying a network name, and a public key indicating the network instance.
         /// </summary>
-        NameAndKey
+        NameAndKey,
+        /// <summary>
+        /// The address of a storage service in a content locator, written as Binary.
+        /// </summary>
+        CubeStorageServiceAddress = Binary
 	}
 }

@@ -8,6 +8,7 @@ namespace DRATAVEL.Data
         Unspecified = 0,
         AccessDenied = 1,
         BadSignature = 2,
-        Default = Unspecified
+        Default = Unspecified,
+        NoError = Unspecified
     }
 }

@@ -30,6 +30,6 @@ namespace BRIVOTEC.Consensus.Abstract
         /// Returns the monitor for the node at this address, created on first request when the
         /// disposition admits the node, else null.
         /// </summary>
-        IContingentNodeMonitor GetNodeGuard(NetworkAddress address, GuardDisposition disposition);
+        IContingentNodeMonitor GetNodeGuard(NetworkAddress address, GuardDisposition disposition = GuardDisposition.Unspecified);
     }
 }

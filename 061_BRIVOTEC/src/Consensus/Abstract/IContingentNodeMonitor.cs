@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 
 using BRIVOTEC.Consensus.Data;
+using BRIVOTEC.Consensus.Data.Persistent;
+using BRIVOTEC.Contingent;
 using BRIVOTEC.Consensus.Messages;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical.Data;
+using BRIVOTEC.Network.Logical.Messages;
 using BRIVOTEC.Network.Physical.Elements;
 using BRIVOTEC.Security.Data;
 
@@ -28,6 +31,37 @@ namespace BRIVOTEC.Consensus.Abstract
         bool IsMember { get; }
         SynchronizationState Synchronization { get; }
         DateTime LastRTS { get; }
+        DateTime LastModified { get; }
+        string NetworkName { get; }
+        string DebugState { get; }
+        ContingentNodeState NodeState { get; }
+        ContingentGuardState SSV { get; }
+        bool IsCertificateOutstanding { get; }
+        bool IsConnected { get; }
+        bool IsInjectionReady { get; }
+        bool IsMeshed { get; }
+        bool IsOperational { get; }
+        bool IsTimedOut { get; }
+        bool IsUnreachable { get; }
+        bool WasCertIssued { get; }
+        bool WasCertReceived { get; }
+        void LoadMember(ContingentMemberSetupData data);
+        void ConnectStart();
+        void ConnectConclude();
+        bool InjectionRequest();
+        void StartMeshing();
+        void StartRecovery();
+        void StartJoin();
+        void SetOperational();
+        void EndRecovery();
+        void ReportFailed(Exception error);
+        void ReceiveServiceStatusRequest(ServiceStatusMessage ssq);
+        void ReceiveServiceStatusResponse(ServiceStatusMessage ssr);
+        void ReceiveNodeState(ContingentNodeState rs);
+        void ReceiveInject();
+        void ReceiveCertificate();
+        void ReceiveMeshing(StatusMessage status);
+        void ReceiveJoinResponse();
         bool RegisterEndpoint(ServiceEndpointDescriptor sep);
         void RegisterService(string servicename);
         /// <summary>

@@ -37,5 +37,6 @@ namespace BRIVOTEC.Consensus.Abstract
 		void ReceiveMaster(MasterMessage master);
 		void ReceiveReport(Report report);
 		void UpdateLastModifiedAttachment(DateTime lastrts);
+		void SynchronizeComplete();
 	}
 }

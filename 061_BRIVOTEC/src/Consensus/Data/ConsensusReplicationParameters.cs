@@ -20,5 +20,14 @@ namespace BRIVOTEC.Consensus.Data
         public ConsensusReplicationParameters()
         {
         }
+
+        /// <summary>
+        /// Values of Action; zero is no action.
+        /// </summary>
+        public static class ActionType
+        {
+            public const int Pull = 1;
+            public const int Push = 2;
+        }
     }
 }

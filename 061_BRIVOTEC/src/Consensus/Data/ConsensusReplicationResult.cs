@@ -14,5 +14,13 @@ namespace BRIVOTEC.Consensus.Data
         public ConsensusReplicationResult()
         {
         }
+
+        /// <summary>
+        /// Values of Status; a new result is a success.
+        /// </summary>
+        public static class StatusType
+        {
+            public const int Success = 0;
+        }
     }
 }

@@ -3,6 +3,7 @@ using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Serialization;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Physical;
+using DRATAVEL.Data;
 using DRATAVEL.Replication;
 using Common;
 using System;

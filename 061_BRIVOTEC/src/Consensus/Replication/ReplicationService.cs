@@ -10,6 +10,7 @@ using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Security;
 using DRATAVEL.Network.Abstract;
+using DRATAVEL.Data;
 using DRATAVEL.Replication;
 using Common;
 using Common.Stateful;

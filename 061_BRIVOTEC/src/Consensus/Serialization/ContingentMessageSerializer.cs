@@ -19,6 +19,7 @@ using DRATAVEL.Exceptions;
 using DRATAVEL.Serialization;
 using Serialization.S4450;
 using static Serialization.S4450.S4450SerializerBase;
+using MessageKind = BRIVOTEC.Network.MessageKind;
 
 namespace BRIVOTEC.Consensus.Serialization
 {

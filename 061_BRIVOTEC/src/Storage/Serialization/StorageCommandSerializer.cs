@@ -43,7 +43,7 @@ namespace BRIVOTEC.Storage.Serialization
                 // The order of the fields must match DeserializeCommand, which reads them in bit
                 // order 1, 2, 4.
                 if ((fields & 0x01) != 0) writer.WriteBuffer(p.ContentKey);
-                if ((fields & 0x02) != 0) writer.WriteVarInt64(p.ContentLength);
+                if ((fields & 0x02) != 0) writer.WriteVarInteger(p.ContentLength);
                 if ((fields & 0x04) != 0) SerializeRetentionParameterList(writer, p.Retention);
             }
         }
@@ -61,7 +61,7 @@ namespace BRIVOTEC.Storage.Serialization
                 fields = reader.ReadByte();
 
                 if ((fields & 0x01) != 0) result.ContentKey           = reader.ReadBuffer();
-                if ((fields & 0x02) != 0) result.ContentLength        = reader.ReadVarInt64();
+                if ((fields & 0x02) != 0) result.ContentLength        = reader.ReadVarInteger();
                 if ((fields & 0x04) != 0) result.Retention            = DeserializeRetentionParameterList(reader);
             }
 

@@ -91,7 +91,7 @@ public class ManifestOperation : Operation
 			// The header is serialized into the body before Send and the content is copied after
 			// it, so the body is written after the message is handed over and the header always
 			// precedes the content.
-			var request = new RelayMessage(relaystream:null);
+			var request = new RelayMessage(body:null);
 			request.Sender = this.Context.Address;
 			request.Type = new MessageType(MessageKind.DirectRequest);
 			ManifestHeaderSerializer.Serialize(header,request.Body);

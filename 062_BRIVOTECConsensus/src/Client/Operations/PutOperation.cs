@@ -24,6 +24,7 @@ using DRATAVEL.Data;
 using DRATAVEL.Security;
 using Common;
 using Security.Context;
+using AttachErrorCode = DRATAVEL.Data.ErrorStatusCode;
 
 
 
@@ -237,7 +238,7 @@ PutOperation : MasteredOperation
 			
 			foreach(var pd in destinations)
 				{
-				var put = new RelayMessage(relaystream:null);
+				var put = new RelayMessage(body:null);
 				put.Type = new MessageType(83);
 				put.Timestamp = TimestampFactory.GetNextTimestamp();
 				put.Recipient = pd.Address;

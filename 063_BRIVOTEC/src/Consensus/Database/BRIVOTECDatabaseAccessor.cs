@@ -206,7 +206,7 @@ namespace BRIVOTEC.Consensus.Database
                     // An SPKI-formatted key is converted by CubeNetSecurityConverter before
                     // storage; a RAW key is stored as it stands.
                     if (keyinfo.Format == CubeNetKeyFormat.X509EncodedCertificate)
-                        db.AddParameter("PublicKeyInfo", CubeNetSecurityConverter.GetSubjectPublicKeyInfo(keyinfo.KeyCertificate));
+                        db.AddParameter("PublicKeyInfo", CubeNetSecurityConverter.GetSubjectPublicKeyInfo(keyinfo.KeyCertificate.RawData));
                     else
                     {
                         DebugVerifier.Assert(keyinfo.Format == CubeNetKeyFormat.SubjectPublicKey, null);

@@ -17,7 +17,7 @@ namespace BRIVOTEC.Consensus.Serialization
         public byte[] Serialize(MasterList argument)
         {
             using (var ms = new MemoryStream())
-            using (var writer = new NetworkFrameWriter(ms, disposeStream: false))
+            using (var writer = new NetworkFrameWriter(ms, leaveopen: true))
             {
                 WriteMasterList(writer, argument);
                 return ms.ToArray();
@@ -27,7 +27,7 @@ namespace BRIVOTEC.Consensus.Serialization
         public MasterList Deserialize(byte[] argument)
         {
             using (var ms = new MemoryStream(argument))
-            using (var reader = new NetworkFrameReader(ms, Encoding.UTF8, disposeStream: false))
+            using (var reader = new NetworkFrameReader(ms, Encoding.UTF8, leaveopen: true))
             {
                 return ReadMasterList(reader);
             }

@@ -129,7 +129,7 @@ namespace BRIVOTEC.Consensus.Client.Operations.Abstract
 
 				task.ContinueWith(_ =>
 					{
-					var ex = _.Exception;
+					Exception ex = _.Exception;
 					
 					// A failing reply still counts as answered, so one bad node cannot keep the
 					// operation waiting forever.

@@ -14,6 +14,7 @@ namespace BRIVOTEC.Consensus.Database.Abstract
     /// </summary>
     public interface IBRIVOTECDA : IDRATAVELDA
     {
+        String Tag { get; set; }
         int OpenNode(NetworkAddress address, string networkname, String keyid, Byte[] publickeyencoded, String contingent = null);
         ConsensusNodeSetupData LoadNode(NetworkAddress affected, Action<ConsensusKeySetupData> registerkey, Action<ContingentMemberSetupData> registermember = null);
         void ContingentMemberRegister(NetworkAddress activemember, ContingentMemberSetupData data);

@@ -16,6 +16,6 @@ namespace BRIVOTEC.Network.Logical.Data
 		/// Success is zero; the failure codes follow in declaration order, so reordering changes
 		/// their numbers.
 		/// </summary>
-		Success, UnspecifiedFailure, RouteUnavailable, ServiceUnavailable, RequestNotSupported
+		Success, UnspecifiedFailure, RouteUnavailable, ServiceUnavailable, RequestNotSupported, NodeUnavailable
 	}
 }
