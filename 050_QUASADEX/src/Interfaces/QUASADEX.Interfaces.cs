@@ -154,7 +154,7 @@ namespace QUASADEX.Interfaces {
 		/// </summary>
 		ServiceLocator GetServiceLocator(ServiceSpecifier service, object protocol = null);
 
-		void Refresh(PrincipalRefreshOption options);
+		void Refresh(PrincipalRefreshOption options = PrincipalRefreshOption.Refresh);
 
 		void InvalidateFreshness();
 

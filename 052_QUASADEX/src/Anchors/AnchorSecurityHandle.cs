@@ -100,13 +100,13 @@ namespace QUASADEX.Anchors
             switch (State)
             {
                 case SecurityHandle00Abstract.Ready:
-                    return ObjectState.READY;
+                    return ObjectState.ready;
                 case SecurityHandle00Abstract.Failed:
-                    return ObjectState.ERR;
+                    return ObjectState.failed;
                 case SecurityHandle00Abstract.NotFound:
-                    return ObjectState.DOESNOTEXIST;
+                    return ObjectState.notfound;
                 default:
-                    return ObjectState.NOTREADY;
+                    return ObjectState.pending;
             }
         }
         protected override void Closing()
@@ -448,8 +448,8 @@ namespace QUASADEX.Anchors
             }
             return result;
         }
-        private bool IsGrant(AccessControlAction action) { return (action == AccessControlAction.ADD || action == AccessControlAction.REPLACE); }
-        private bool IsRevoke(AccessControlAction action) { return action == AccessControlAction.REVOKE; }
+        private bool IsGrant(AccessControlAction action) { return (action == AccessControlAction.Grant || action == AccessControlAction.Replace); }
+        private bool IsRevoke(AccessControlAction action) { return action == AccessControlAction.Revoke; }
         private void QueryAttachments()
         {
             Query.Update();

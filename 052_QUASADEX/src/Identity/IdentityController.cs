@@ -348,7 +348,7 @@ namespace QUASADEX.Identity
             {
                 // The subject is resolved before the null check, so a null subject reaches
                 // GetPrincipal before the argument exception is thrown.
-                var resolvedprincipal = ec.GetPrincipal(subject, resolve: true);
+                var resolvedprincipal = ec.GetPrincipal(subject);
 
                 if (subject != null)
                 {

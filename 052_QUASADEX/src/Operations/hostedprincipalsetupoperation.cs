@@ -147,9 +147,9 @@ namespace QUASADEX.Operations
 			var state = req.GetObjectState();
 			switch (state)
 			{
-				case ObjectState.Completed:
+				case ObjectState.completed:
 					return req.NewPrincipal;
-				case ObjectState.Activation:
+				case ObjectState.activation:
 					throw new AutomaticEnrollmentException("E2128-19: certificate request requires activation;\n" +
 						"- automatic enrollment requires a trusted key store manager identity;\n" +
 						"- request for " + name.Quote() + (host != null ? " using host [" + host + "]" : null) + " fails.");

@@ -96,7 +96,7 @@ namespace QUASADEX.Security
             // of locks and other threadsafe methods. The authentication manager provides
             // service rather than object behavior. This also avoids unnecessary data copies.
 
-            ValidateEventProcessing();
+            ValidateEventProcessing(false);
 
             // Dispatches on the runtime type of argument. Null and unknown types throw, so a null
             // session here means a handler returned null.

@@ -157,7 +157,7 @@ namespace QUASADEX.Security
 
             // Attached only after every check has passed, so a rejected principal never holds a
             // reference to a half-built handle.
-            principal.AttachObject(this);
+            principal.AttachObject(this, HandleAttachOption.visible);
         }
 
         #endregion

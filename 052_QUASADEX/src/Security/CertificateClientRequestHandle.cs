@@ -35,7 +35,7 @@ namespace QUASADEX.Security
         public CertificateClientRequestHandle(IExecutionTarget et, global::Security.Interfaces.ISecurityProtocolTerminal protocol)
             : base(et)
 		{
-			_state = ObjectState.Transient;
+			_state = ObjectState.pending;
 
 			this.Protocol = protocol;
 		}
@@ -70,7 +70,7 @@ namespace QUASADEX.Security
 			{
 			case global::Security.Interfaces.SecurityProtocolDisposition.NoOp:
 				{
-					_state = ObjectState.Pending;
+					_state = ObjectState.pending;
 
 					break;
 				}
@@ -81,13 +81,13 @@ namespace QUASADEX.Security
 
                     base.AddDependOn(this.NewPrincipal);
 
-                    _state = ObjectState.Active;
+                    _state = ObjectState.running;
 
                     break;
                 }
 			default:
 				{
-					_state = ObjectState.Faulted;
+					_state = ObjectState.failed;
 
 					break;
 				}

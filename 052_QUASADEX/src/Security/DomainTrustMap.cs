@@ -193,7 +193,7 @@ namespace QUASADEX.Security
                 r.Domain = new InternetDomainSpecifier(domain);
                 r.Affected = _container;
                 r.Intent = s.Intent;
-                r.State = (s.Resolution is AcceptStatement) ? ObjectState.Permitted : ObjectState.Denied;
+                r.State = (s.Resolution is AcceptStatement) ? ObjectState.granted : ObjectState.rejected;
                 r.Subject = s.Subject;
                 yield return r;
             }

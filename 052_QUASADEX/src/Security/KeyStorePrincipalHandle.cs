@@ -10,6 +10,7 @@ using QUASADEX.Converter;
 using Common;
 using Common.Tokenization;
 using Security;
+using Security.Interfaces.KeyStores;
 
 namespace QUASADEX.Security
 {
@@ -155,7 +156,7 @@ namespace QUASADEX.Security
             {
                 if (ClassTrace.IsTraceEnabled(typeof(IdentityPrivateKeyTraceFlag)))
                 {
-                    Log.CreateDebug().WithEventCode(this).WithHeader("principal {0} private key {1} obtained."
+                    Log.CreateDebug().WithEventCode(this, nameof(RefreshKey)).WithHeader("principal {0} private key {1} obtained."
                         , Name, KeyID.To20String()).Submit();
                 }
 

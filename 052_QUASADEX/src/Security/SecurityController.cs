@@ -266,7 +266,7 @@ namespace QUASADEX.Security
                     cm.Argument = co.Summary;
                     cm.Evidence = co;
                     ec.Target.Execute(cm);
-                    Debug.CreateDebug().WithEventCode(this).WithHeader("trust list {0} installed from collection.", co.URI).Submit();
+                    Debug.CreateDebug().WithEventCode(this, nameof(ExecuteTrustListLoad)).WithHeader("trust list {0} installed from collection.", co.URI).Submit();
                 }
                 else
                 {
@@ -297,7 +297,7 @@ namespace QUASADEX.Security
                         cm.Evidence = new StaticEvidence("quasadex:trustlist");
                         ec.Target.Execute(cm);
                     }
-                    Debug.CreateDebug().WithEventCode(this).WithHeader("trust list {0} installed.", re.GetTitleText().Quote()).Submit();
+                    Debug.CreateDebug().WithEventCode(this, nameof(ExecuteTrustListLoad)).WithHeader("trust list {0} installed.", re.GetTitleText().Quote()).Submit();
                 }
             }
         }

@@ -544,6 +544,8 @@ namespace QUASADEX.Security
 			return ValidateHosted().GetPublicKey();
 		}
 
+		public override byte[] GetEncodedCertificate() => ValidateHosted().GetEncodedCertificate();
+
 		public override IIdentityReference GetIdentityReference(PrincipalReferenceKind kind = PrincipalReferenceKind.Default)
 		{
 			return HostedPrincipal.GetIdentityReference(kind);
@@ -621,6 +623,15 @@ namespace QUASADEX.Security
 			if (caller.Certificate == null) throw new ArgumentException("caller certificate required.");
 			_broker = broker;
 			_caller = caller;
+		}
+		/// <summary>
+		/// Acquires the hosted identity for the caller; the requested name is the handle that
+		/// later requests name in Transact.
+		/// </summary>
+		public string Open(string requestedname, out byte[] certdata)
+		{
+			certdata = _broker.AcquireHostedIdentity(requestedname, _caller).Certificate.GetBytes();
+			return requestedname;
 		}
 		public object Transact(object argument)
 		{

@@ -645,7 +645,7 @@ namespace QUASADEX.Trust
 		internal ResolutionStatement EvaluateStatement(object intent, TrustStatement statement, ITrustQualificationContext context)
 		{
 			ResolutionStatement		result	= default(ResolutionStatement);
-			TrustReason				reason	= TrustReason.None;
+			TrustReason				reason	= TrustReason.Unspecified;
 			switch (statement)
 			{
 				case null :
@@ -681,19 +681,19 @@ namespace QUASADEX.Trust
 								break;
 
 							default :
-								reason	= TrustReason.Reject_UnexpectedIntentStatement;
+								reason	= TrustReason.UnsupportedStatement;
 								break;
 						}
 					}
 					else
 					{
-						reason = TrustReason.Reject_IntentMismatch;
+						reason = TrustReason.IncompatibleIntent;
 					}
 
 					break;
 
 				default :
-					reason				= TrustReason.Reject_NonIntent;
+					reason				= TrustReason.UnsupportedIntentTrust;
 					break;
 			}
 			// Statements that produce no resolution are logged and treated as indifferent, never

@@ -124,14 +124,14 @@ namespace QUASADEX.Identity.Domain
 			// anything not listed maps to Unavailable.
 			lock (Lock)
 			{
-				if (State is DomainHandle.Initial)			{	return ObjectState.Inert;				}
-				if (State is DomainHandle.Ready)			{	return ObjectState.Open;				}
-				if (State is DomainHandle.StorageClosed)	{	return ObjectState.Joined;				}
+				if (State is DomainHandle.Initial)			{	return ObjectState.initial;				}
+				if (State is DomainHandle.Ready)			{	return ObjectState.ready;				}
+				if (State is DomainHandle.StorageClosed)	{	return ObjectState.closed;				}
 
 				if (	State is DomainHandle.StorageState
-					||	State is DomainHandle.Search)		{	return ObjectState.Work;				}
+					||	State is DomainHandle.Search)		{	return ObjectState.working;				}
 
-				return ObjectState.Unavailable;
+				return ObjectState.unavailable;
 			}
 		}
 
@@ -275,6 +275,15 @@ namespace QUASADEX.Identity.Domain
 			}
 
 			return null != existing;
+		}
+
+        /// <summary>
+        /// The superior domain is kept in the superior catalog of the domain manager.
+        /// </summary>
+		protected	override	bool		TryGetStorageFromManager(out StorageLocator locator)
+		{
+			locator = IsSuperior ? new Commands.Storage.SuperiorStorageLocator() : null;
+			return locator != null;
 		}
 
         /// <summary>

@@ -26,9 +26,11 @@ namespace QUASADEX.Identity.Groups
 
 		protected override Boolean CreateIf { get; }
 
-        protected override Object[] Elements { get; }
+        protected override Object[] Elements { get { lock (Lock) return _elements; } }
 
 		public Boolean IsModified { get { return GetIsModified(); } }
+
+		private Object[] _elements;
 
 		public CatalogGroupHandle(IExecutionTarget et, CatalopelmeTorarameters parameters) : base(et)
 		{
@@ -40,9 +42,17 @@ namespace QUASADEX.Identity.Groups
 			// Optional values get empty defaults so later code needs no null checks; the label may
 			// stay null.
 			InitialAccessControl = parameters.ACL ?? new AccessControlSpecifier();
-			Elements = parameters.Elements ?? new Object[0];
+			_elements = parameters.Elements ?? new Object[0];
 			CreateIf = parameters.CreateIf;
 			Label = parameters.Label;
+		}
+
+		/// <summary>
+		/// The element is published with the manifest from the next commit on.
+		/// </summary>
+		public void AddPublicationElement(object element)
+		{
+			lock (Lock) _elements = _elements.Concat(new[] { element }).ToArray();
 		}
 
 		public override StereoType GetKind() { return new CatalogGroupStereoType(); }

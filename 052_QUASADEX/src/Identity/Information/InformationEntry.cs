@@ -58,7 +58,7 @@ namespace QUASADEX.Identity.Information
         /// Error outranks results: an entry with a stored exception reports Error even when it
         /// holds results.
         /// </summary>
-        public ObjectState State => Error != null ? ObjectState.Error : Results.Any() ? ObjectState.Ready : ObjectState.NotFound;
+        public ObjectState State => Error != null ? ObjectState.failed : Results.Any() ? ObjectState.ready : ObjectState.notfound;
         protected InformationRecordCollection Records { get; }
         [Conditional("VERBOSE")]
         protected void Trace(string message, params object[] data) => Log.Create(LogSeverity.Trace).WithHeader("[{0,-30}] {1}", this, message).WithData(data).Submit();

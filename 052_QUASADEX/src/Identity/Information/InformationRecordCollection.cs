@@ -58,7 +58,7 @@ namespace QUASADEX.Identity.Information
             // With no current record, an empty list is returned, never null.
             return Current?.Descriptor.Items.Where(e => InformationFiltering.IsInformationPublicationElement.Invoke(e)).ToList()
                 ??
-                new object[] { };
+                new List<object>();
         }
 
         private readonly object _syncroot = new object();

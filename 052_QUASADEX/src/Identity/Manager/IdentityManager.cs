@@ -78,7 +78,7 @@ namespace QUASADEX.Identity.Manager
         {
             if (!handle.IsClosed)
             {
-                var kentry = GetKeyEntry(handle.KeyID);
+                var kentry = GetKeyEntry(handle.KeyID, true);
                 kentry.RegisterHandle(handle);
                 if (wait) kentry.Wait();
                 return kentry.Principal;
@@ -96,7 +96,7 @@ namespace QUASADEX.Identity.Manager
 
             IPrincipalHandle principal;
 
-            IdentityKeyEntry kentry = GetKeyEntry(cert.KeyID);
+            IdentityKeyEntry kentry = GetKeyEntry(cert.KeyID, true);
             // The loader delegate is passed rather than called here, so the key entry decides
             // whether the certificate is actually loaded.
             kentry.RegisterCertificate(store, cert, () => LoadFromCertificate(store, cert));
@@ -163,7 +163,7 @@ namespace QUASADEX.Identity.Manager
             var ts = new TrustCollectionStatement(intents.SelectMany(i => keyids.Select(k => new ExplicitTrustStatement(i, k, evidence: evidence))));
             foreach (var k in keyids)
             {
-                var kentry = GetKeyEntry(k.ID);
+                var kentry = GetKeyEntry(k.ID, true);
                 // Each key entry receives the whole collection, including statements about other
                 // keys.
                 kentry.SetExplicitTrust(ts);

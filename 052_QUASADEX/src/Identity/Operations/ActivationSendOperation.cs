@@ -629,7 +629,7 @@ namespace QUASADEX.Identity.Operations
                 // On failure, warnings also make the closing journal entry visible.
                 verbose |= this.ShowWarnings;
                 message = message.WithSeverity(LogSeverity.Warning).WithHeader($"E2127-15: activation-send message submission to [{Node.Sender}] failed:").WithExceptionData(e);
-                Journal.Write(nameof(Error), e);
+                Journal.Write("Error", e);
 
                 throw new HostActivationException($"E2127-15: activation-send failed to deliver activation-code.", e);
             }

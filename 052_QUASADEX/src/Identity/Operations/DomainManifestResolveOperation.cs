@@ -199,7 +199,7 @@ namespace QUASADEX.Identity.Operations
 			var _e = false;
 			var _w = false;
 
-			_m = Log.CreateDebug().WithHeader(header: "M2578-19: domain manifest resolve ...");
+			_m = Log.CreateDebug().WithHeader("M2578-19: domain manifest resolve ...");
 
 			CreateJournal();
 
@@ -247,13 +247,13 @@ namespace QUASADEX.Identity.Operations
 					_a();
 				}
 
-				_m = _m.WithHeader(header: "M2578-19: domain manifest resolve successful.");
+				_m = _m.WithHeader("M2578-19: domain manifest resolve successful.");
 			}
 			catch (Exception _e2)
 			{
 				_e = true;
 
-				_m = _m.WithSeverity(LogSeverity.Error).WithHeader(header: "{0}", field1: $"E2578-20: domain resolve operation failed:\n{_e2.ToSummaryString()}").WithExceptionData(_e2);
+				_m = _m.WithSeverity(LogSeverity.Error).WithHeader("{0}", field1: $"E2578-20: domain resolve operation failed:\n{_e2.ToSummaryString()}").WithExceptionData(_e2);
 
 				throw;
 			}

@@ -52,7 +52,7 @@ namespace QUASADEX.Identity.Operations
 			// The journal is named after the concrete type.
 			CreateJournal(GetType().Name);
 
-			_message = Log.CreateDebug().WithHeader(header: $"M2178-42: remote domain acquisition ...");
+			_message = Log.CreateDebug().WithHeader($"M2178-42: remote domain acquisition ...");
 
 			try
 			{
@@ -66,7 +66,7 @@ namespace QUASADEX.Identity.Operations
 
 				_handle = RequeryDomain();
 
-				_message = _message.WithHeader(header: $"M2178-42: domain {DomainName.Quote()} remote acquisition successful.");
+				_message = _message.WithHeader($"M2178-42: domain {DomainName.Quote()} remote acquisition successful.");
 			}
 			catch (Exception _e)
 			{
@@ -75,7 +75,7 @@ namespace QUASADEX.Identity.Operations
 				_message =
 					_message
 					.WithSeverity(LogSeverity.Error)
-					.WithHeader(header: $"E2127-03: domain {DomainName.Quote()} acquisition at superior failed [{_e.GetType().Name}]:")
+					.WithHeader($"E2127-03: domain {DomainName.Quote()} acquisition at superior failed [{_e.GetType().Name}]:")
 					.WithExceptionData(_e);
 
 				// Platform exceptions pass through unchanged; anything else is wrapped in a domain
@@ -86,7 +86,7 @@ namespace QUASADEX.Identity.Operations
 				}
 				else
 				{
-					throw new DomainAcquisitionException(header: $"E2127-03: domain {DomainName.Quote()} acquisition failed.", _e);
+					throw new DomainAcquisitionException($"E2127-03: domain {DomainName.Quote()} acquisition failed.", _e);
 				}
 			}
 			finally
@@ -171,7 +171,7 @@ namespace QUASADEX.Identity.Operations
 			// exist.
 			if (!(_s?.DomainExists ?? false))
 			{
-				throw new DomainAcquireException(header: $"E2162-06: remote domain acquisition failed.");
+				throw new DomainAcquireException($"E2162-06: remote domain acquisition failed.");
 			}
 		}
 	}

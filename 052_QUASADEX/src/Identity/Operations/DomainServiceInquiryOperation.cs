@@ -70,7 +70,7 @@ namespace QUASADEX.Identity.Operations
 
 				if (_service == default)
 				{
-					throw new ServiceInquiryException(header: $"E2179-60: domain " + Domain.Name.Quote() + " service inquiry did not yield any result(s).");
+					throw new ServiceInquiryException($"E2179-60: domain " + Domain.Name.Quote() + " service inquiry did not yield any result(s).");
 				}
 			}
 			catch (Exception _e)
@@ -81,7 +81,7 @@ namespace QUASADEX.Identity.Operations
 				}
 				else
 				{
-					throw new ServiceInquiryException(header: $"E2179-21: domain " + Domain.Name.Quote() + " service inquiry failed.", _e);
+					throw new ServiceInquiryException($"E2179-21: domain " + Domain.Name.Quote() + " service inquiry failed.", _e);
 				}
 			}
 			finally

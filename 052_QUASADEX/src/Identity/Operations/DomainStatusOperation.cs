@@ -51,7 +51,7 @@ namespace QUASADEX.Identity.Operations
 				_result = new DomainStatusResult
 				{
 					Specifier = _specifier,
-					State = ObjectState.Unknown
+					State = ObjectState.unspecified
 				};
 			}
 

@@ -61,7 +61,7 @@ namespace QUASADEX.Identity.Operations
             IEnumerable<IPrincipalHandle> result;
 
             // log flags
-            var verbose = ((StandardOperation)this).ShowVerbose;
+            var verbose = this.ShowVerbose;
 
             // message
             var l = Log.Create()
@@ -83,7 +83,7 @@ namespace QUASADEX.Identity.Operations
                 if (IsCatalogAvailable)
                 {
                     // verbose log
-                    if (((StandardOperation)this).ShowVerbose)
+                    if (this.ShowVerbose)
                     {
                         Log.Debug($"M2708-01: identity certificate {qualifier.ToDisplayName().Quote()} search catalog {this.Catalog.URI.Quote()} ...");
                     }

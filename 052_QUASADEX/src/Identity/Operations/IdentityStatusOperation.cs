@@ -165,7 +165,7 @@ namespace QUASADEX.Identity.Operations
         private void GetInformationList()
         {
             // Each information item becomes its own result rather than one nested collection.
-            _results.AddRange(Principal.GetInformation());
+            _results.AddRange(Principal.GetInformation(null));
         }
 
         private void RevalidatePrincipal()

@@ -401,7 +401,7 @@ namespace QUASADEX.Security.Containers
 		{
 			var result = new PasswordSearchResult()
 			{
-				State = ObjectState.Loaded,
+				State = ObjectState.loaded,
 			};
 
 			try
@@ -710,7 +710,7 @@ namespace QUASADEX.Security.Containers
 			}
 			public override ObjectState GetObjectState()
 			{
-				return ObjectState.Available;
+				return ObjectState.available;
 			}
 		}
 		private class P2885AccessHandle : AccessHandle
@@ -759,8 +759,8 @@ namespace QUASADEX.Security.Containers
 			public override ObjectState GetObjectState()
 			{
 				return WasLoaded?
-					Error == null? ObjectState.Available: ObjectState.Unavailable :
-					ObjectState.Loading;
+					Error == null? ObjectState.available: ObjectState.unavailable :
+					ObjectState.loading;
 			}
 
 			private bool WasLoaded;
@@ -785,19 +785,19 @@ namespace QUASADEX.Security.Containers
 
 				if(_accesshandles.Count == 0)
 				{
-					state = ObjectState.Missing;
+					state = ObjectState.absent;
 				}
 				else if(_accesshandles.All((h) => h.Error != null))
 				{
-					state = ObjectState.Unavailable;
+					state = ObjectState.unavailable;
 				}
 				else if(_accesshandles.Any((h) => h.IsAvailable))
 				{
-					state = ObjectState.Available;
+					state = ObjectState.available;
 				}
 				else
 				{
-					state = ObjectState.Loading;
+					state = ObjectState.loading;
 				}
 
 				return state;

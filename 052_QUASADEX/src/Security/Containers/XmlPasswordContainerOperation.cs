@@ -94,11 +94,11 @@ namespace QUASADEX.Security.Containers
 				{
 					argument.SaveToLocalFile(location.LocalPath);
 
-					control.State = ObjectState.Completed;
+					control.State = ObjectState.completed;
 				}
 				else
 				{
-					control.State = ObjectState.NotModified;
+					control.State = ObjectState.unmodified;
 				}
 			}
 			else

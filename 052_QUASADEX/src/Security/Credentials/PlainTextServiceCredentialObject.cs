@@ -11,6 +11,7 @@ using QUASADEX.Interfaces;
 using QUASADEX.Serialization;
 using QUASADEX.StereoTypes.Information;
 using Common;
+using Security.Interfaces;
 
 namespace QUASADEX.Security.Credentials
 {
@@ -43,6 +44,17 @@ namespace QUASADEX.Security.Credentials
 		{
 			_descriptor = descriptor;
 			return this;
+		}
+
+		/// <summary>
+		/// Accepts a password handle whose password equals the descriptor's password.
+		/// </summary>
+		public override bool AcceptCredential(object credential)
+		{
+			if (credential is IPasswordKeyHandle argument && _descriptor?.Password is string password)
+				return ByteArrayComparer.CompareS(argument.GetPassword(), password.ToUTF8()) == 0;
+
+			throw new NotSupportedException("service credential does not support validation of [" + credential + "].");
 		}
 
 		public override object Read(object key)

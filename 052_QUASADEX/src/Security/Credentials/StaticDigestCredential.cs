@@ -1,6 +1,7 @@
 using QUASADEX.Commands.Catalog;
 using QUASADEX.Interfaces;
 using Common;
+using Security.Interfaces;
 
 namespace QUASADEX.Security.Credentials
 {
@@ -18,6 +19,22 @@ namespace QUASADEX.Security.Credentials
 				throw new System.ArgumentNullException();
 
 			_keymaterial = keymaterial;
+		}
+
+		public override IQualifier CatalogAnchor => null;
+
+		public override System.IO.Stream Content => throw new System.NotSupportedException("digest credentials cannot be exported.");
+
+		/// <summary>
+		/// Accepts a message digest, given as bytes or as a password handle, equal to the digest
+		/// of the material.
+		/// </summary>
+		public override bool AcceptCredential(object credential)
+		{
+			var digest = (credential as IPasswordKeyHandle)?.GetPassword() ?? credential as byte[]
+				?? throw new System.NotSupportedException("digest credential does not support validation of [" + credential + "].");
+
+			return ByteArrayComparer.CompareS(digest, _keymaterial) == 0;
 		}
 
 		public override object Read(object key)

@@ -485,10 +485,10 @@ namespace QUASADEX.Security.Operations
         if (!item2.IsFresh && resign)
         {
           item2.WasGenerated = ReIssueFreshness(p);
-          item2.State = ObjectState.Revised;
+          item2.State = ObjectState.updated;
         }
         else
-          item2.State = (p.IsFresh) ? ObjectState.Found : ObjectState.NotFound;
+          item2.State = (p.IsFresh) ? ObjectState.present : ObjectState.notfound;
         collection.Items.Add(item2);
       }
     }

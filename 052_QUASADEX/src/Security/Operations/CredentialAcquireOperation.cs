@@ -165,8 +165,8 @@ namespace QUASADEX.Security.Operations
 
 				result.Status =
 					(result.Items.Length > 0)
-						? ObjectState.Success
-						: ObjectState.Fault;
+						? ObjectState.completed
+						: ObjectState.failed;
 
 				// compile...
 
@@ -181,7 +181,7 @@ namespace QUASADEX.Security.Operations
 					.WithExceptionData(E)
 					.WithStackTrace();
 
-				result.Status = ObjectState.Error;
+				result.Status = ObjectState.failed;
 
 				if (E is IGeneralException)
 					throw;

@@ -170,7 +170,7 @@ namespace QUASADEX.Security.Operations
 
 			result.SourceURI		= container.URI;
 			result.Implementation	= container.GetType();
-			result.Status			= ObjectState.Configured;
+			result.Status			= ObjectState.installed;
 
 			yield return result;
 

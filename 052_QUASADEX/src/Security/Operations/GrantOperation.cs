@@ -240,7 +240,7 @@ namespace QUASADEX.Security.Operations
 			// supports domain permissions.
 			if(SecurityConverter.ConvertToObjectWithDomainPermissions(EC, _affected, true) != null)
 			{
-				_result.Results.AddRange(ValidateObjectWithDomainPermissions().GetStatus(EC));
+				_result.Results.AddRange(ValidateObjectWithDomainPermissions().GetStatus(EC, null));
 			}
 		}
 	}

@@ -51,12 +51,12 @@ namespace QUASADEX.Security.Operations
 				keystoreinfo.ImplementationType = configuration.Implementation;
 				// Implementation or IsOperational may throw for a driver that cannot load; that
 				// must not break the whole listing.
-				keystoreinfo.State = configuration.IsOperational? ObjectState.Enabled : ObjectState.Disabled;
+				keystoreinfo.State = configuration.IsOperational? ObjectState.enabled : ObjectState.disabled;
 			}
 			catch (Exception)
 			{
 				// leave implementaton type null
-				keystoreinfo.State = ObjectState.Disabled;
+				keystoreinfo.State = ObjectState.disabled;
 			}
 			
 			// These properties are read outside the try, so an exception here still ends the

@@ -482,7 +482,7 @@ namespace QUASADEX.Security.Operations
       {
          var ss = new SecuritySessionStatusResult()
          {
-            GeneralState = ObjectState.Established,
+            GeneralState = ObjectState.connected,
             DefaultImplementation = KeyStoreConfigurationDefaults.DefaultImplementation,
             DefaultIdentity = Target.GetDefaultIdentity()
          };

@@ -62,7 +62,7 @@ namespace QUASADEX.Security.Principals
 
 		private void OnEnterValidation()
 		{
-			QueueEvent(new RequestFreshnessEvent());
+			QueueEvent(new RequestFreshnessEvent(false));
 			TryLookupDomainIf();
 		}
 		/// <summary>

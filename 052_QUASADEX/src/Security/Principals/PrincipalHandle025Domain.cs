@@ -364,7 +364,7 @@ namespace QUASADEX.Security.Principals
         private void SatisfyWaiters(bool all = false)
         {
             // Must run on the real-time event thread, because _domainwaiters is not locked.
-            ValidateEventProcessing(realtime: true);
+            ValidateEventProcessing(true);
             // Removing items while iterating forward needs the i-- so that the element shifted
             // into slot i is not skipped.
             for (int i = 0; i < _domainwaiters.Count; i++)

@@ -181,7 +181,7 @@ namespace QUASADEX.Security.Principals
         {
             TrustCollectionEventArgs ea = ie.Argument;
             Subject subject = ea.Subject;
-            ValidateEventProcessing();
+            ValidateEventProcessing(false);
             base.OnEvidenceRequired(ie);
             var intent = ea.Intent;
             // Only Freshness and PackagePublishing intents get evidence; other intents get none
@@ -297,7 +297,7 @@ namespace QUASADEX.Security.Principals
         /// </summary>
         private void FreshnessWork()
         {
-            ValidateEventProcessing();
+            ValidateEventProcessing(false);
             PrincipalEvent e;
             using (new WaitableContext(true, this))
             {

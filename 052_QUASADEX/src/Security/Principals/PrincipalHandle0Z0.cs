@@ -35,19 +35,19 @@ namespace QUASADEX.Security.Principals
             ObjectState result;
             if (State is Accepted)
             {
-                result = ObjectState.Accepted;
+                result = ObjectState.accepted;
             }
             else if (State is ReadyPrincipalState)
             {
-                result = ObjectState.Ready;
+                result = ObjectState.ready;
             }
             else if (State is Failed)
             {
-                result = ObjectState.Failed;
+                result = ObjectState.failed;
             }
             else
             {
-                result = ObjectState.Busy;
+                result = ObjectState.working;
             }
             return result;
         }

@@ -69,7 +69,7 @@ namespace QUASADEX.Trust.Validators
                 {
                     var cc = certificate.GetCertificateClass();
 
-                    result = cc == ECICertificateClass.PrimaryCertificate;
+                    result = cc == ECICertificateClass.primary;
 
                     if (!result)
                     {

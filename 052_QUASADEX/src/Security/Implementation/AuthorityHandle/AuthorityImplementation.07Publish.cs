@@ -18,6 +18,7 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
     using Common;
     using QUASADEX.Diagnostics;
     using global::Security.Extensions;
+    using global::Security.Interfaces.Certificates;
 
     /// <summary>
     /// Defines an intermediate <see cref="AuthorityHandle"/> implementation

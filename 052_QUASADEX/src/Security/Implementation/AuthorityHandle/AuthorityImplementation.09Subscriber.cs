@@ -68,7 +68,7 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
 
         private void ValidateRequestedClass(global::Security.Interfaces.ISecurityProtocolTerminal context)
         {
-            var val = context.GetResult(nameof(CERequestState.RequestedClass));
+            var val = context.GetResult(nameof(global::Security.ECAP.ECAProtocolAuthority.RequestedClass));
             switch (val)
             {
                 // No requested class leaves the context entry unchanged, so issuing uses the

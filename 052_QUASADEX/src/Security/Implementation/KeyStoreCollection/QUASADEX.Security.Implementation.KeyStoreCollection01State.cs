@@ -24,9 +24,9 @@ namespace QUASADEX.Security.Implementation.KeyStoreCollection
 		/// </summary>
 		public override ObjectState GetObjectState()
 		{
-			if (this.State is Connected) return state_lifetime_opened;
-			if (this.State is Initial) return state_rresolve_pending;
-			return state_lifetime_closed;
+			if (this.State is Connected) return ObjectState.connected;
+			if (this.State is Initial) return ObjectState.pending;
+			return ObjectState.closed;
 		}
 
 		protected KeyStoreCollection01State(IExecutionTarget et)

@@ -113,7 +113,7 @@ namespace QUASADEX.Security.Implementation.RPM
 			{
 				Parent = parent;
 				Waiters = new WaitableEventQueue<RPMWaitableEvent>();
-				State = ObjectState.Created;
+				State = ObjectState.created;
 
 				Principal = caller;
 				PrimaryName = caller.GetPrimaryName();
@@ -127,8 +127,8 @@ namespace QUASADEX.Security.Implementation.RPM
 			{
 				switch(State)
 				{
-					case ObjectState.Created:							
-						SetState(ObjectState.Loading);
+					case ObjectState.created:							
+						SetState(ObjectState.loading);
 						return true;
 					default:
 						return false;
@@ -143,10 +143,10 @@ namespace QUASADEX.Security.Implementation.RPM
 			{
 				switch(State)
 				{
-					case ObjectState.Loading:
+					case ObjectState.loading:
 						Waiters.Enqueue(e);
 						return true;
-					case ObjectState.Failed:
+					case ObjectState.failed:
 						throw new RemotePrincipalException("E2577-10: RPM caller [" + Principal + "] was not accepted.", Error);
 					default:
 						return false;
@@ -155,13 +155,13 @@ namespace QUASADEX.Security.Implementation.RPM
 
 			public void SetAccepted()
 			{
-				SetState(ObjectState.Active);
+				SetState(ObjectState.running);
 			}
 
 			public void SetFailed(Exception error)
 			{
 				Error = error;
-				SetState(ObjectState.Failed);
+				SetState(ObjectState.failed);
 			}
 
 			/// <summary>
@@ -177,8 +177,8 @@ namespace QUASADEX.Security.Implementation.RPM
 
 					switch(State)
 					{
-						case ObjectState.Active:
-						case ObjectState.Failed:
+						case ObjectState.running:
+						case ObjectState.failed:
 							Waiters.Requeue(e => Parent.QueueEvent(e));
 							break;
 					}
@@ -219,7 +219,7 @@ namespace QUASADEX.Security.Implementation.RPM
 				// Asking for a name other than the caller's primary name needs delegation
 				// permission.
 				IsDelegationPermissionRequired = caller.PrimaryName != name;
-				State = ObjectState.Created;
+				State = ObjectState.created;
 				Name = name;
 
 				_checkaccess = new Lazy<bool>(CheckAccess);
@@ -233,8 +233,8 @@ namespace QUASADEX.Security.Implementation.RPM
 
 					switch(State)
 					{
-						case ObjectState.Available:
-						case ObjectState.Failed:
+						case ObjectState.available:
+						case ObjectState.failed:
 							Waiters.Requeue(Parent.QueueEvent);
 							break;
 					}
@@ -246,17 +246,17 @@ namespace QUASADEX.Security.Implementation.RPM
 				// The first request moves the status to Loading and queues a start event instead
 				// of loading here. Any later request in Loading is parked, and settled states
 				// return false.
-				if(State == ObjectState.Created)
+				if(State == ObjectState.created)
 				{					
 					//
 					//  NOTE: we split the start into a separate event
 					//
 
-					SetState(ObjectState.Loading);
+					SetState(ObjectState.loading);
 					Parent.QueueEvent(new HostedStartEvent(this));
 				}
 
-				if(State == ObjectState.Loading)
+				if(State == ObjectState.loading)
 				{					
 					Waiters.Enqueue(e);
 					return true;
@@ -268,13 +268,13 @@ namespace QUASADEX.Security.Implementation.RPM
 			public void SetAvailable(ISecurityPrincipal principal)
 			{
 				Principal = principal;
-				SetState(ObjectState.Available);
+				SetState(ObjectState.available);
 			}
 
 			public void SetFailed(Exception error)
 			{
 				Error = error;
-				SetState(ObjectState.Failed);
+				SetState(ObjectState.failed);
 			}
 
 			/// <summary>

@@ -78,7 +78,7 @@ namespace QUASADEX.Security.Implementation.RPM
         protected CallerStatus GetCallerStatus(ISecurityPrincipal caller)
         {
             // Must run on the event-processing side, because the caller dictionary is not locked.
-            ValidateEventProcessing(forevent: true);
+            ValidateEventProcessing(true);
 
             if (!_callers.TryGetValue(caller.KeyID, out CallerStatus callerstatus))
             {
@@ -100,7 +100,7 @@ namespace QUASADEX.Security.Implementation.RPM
         private void ValidateWork(CallerStatus caller)
         {
             // Runs on a pool thread, not the event-processing side.
-            ValidateEventProcessing(forevent: false);
+            ValidateEventProcessing(false);
 
             // An exception from acceptance becomes the caller's failed state instead of escaping
             // the task.
@@ -147,7 +147,7 @@ namespace QUASADEX.Security.Implementation.RPM
         /// </summary>
         protected override Boolean OnCheckAccess(ISecurityPrincipal argument, Boolean fordelegation, string namerequested)
         {
-            this.ValidateEventProcessing(forevent: false);
+            this.ValidateEventProcessing(false);
 
             Boolean allow;
 

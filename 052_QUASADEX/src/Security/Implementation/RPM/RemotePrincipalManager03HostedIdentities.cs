@@ -134,7 +134,7 @@ namespace QUASADEX.Security.Implementation.RPM
         {
             // Runs on a pool thread; its result reaches the manager only through the hosted status
             // and the completion event.
-            ValidateEventProcessing(forevent: false);
+            ValidateEventProcessing(false);
 
             try
             {

@@ -106,7 +106,7 @@ namespace QUASADEX.Security.Implementation.RemotePrincipal
 
         private void Open()
         {
-            ValidateEventProcessing(forevent: false);
+            ValidateEventProcessing(false);
 
             try
             {
@@ -160,7 +160,7 @@ namespace QUASADEX.Security.Implementation.RemotePrincipal
 
                 // Created only after the hosted principal and remote handle are set, since the
                 // remoting client works through this handle.
-                _terminal = new RemotePrincipalRemotingClient(this);
+                _terminal = new RemotePrincipalRemotingClient(this, null);
 
                 // negotiate now if needed
                 CompleteNames();

@@ -10,6 +10,7 @@ using QUASADEX.Identity.Domain.Events;
 using QUASADEX.Exceptions;
 
 using QUASADEX.Interfaces;
+using QUASADEX.Interfaces.Internal;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Interfaces.Identity;
 

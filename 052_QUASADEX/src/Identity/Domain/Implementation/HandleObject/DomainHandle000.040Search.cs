@@ -13,6 +13,7 @@ using QUASADEX.Identity.Domain.Events;
 using System.Collections.Concurrent;
 
 using QUASADEX.Interfaces;
+using QUASADEX.Interfaces.Internal;
 using QUASADEX.Interfaces.Identity;
 using QUASADEX.Interfaces.Factory;
 

@@ -1,5 +1,6 @@
 using QUASADEX.Exceptions;
 using QUASADEX.Identity.Domain.Events;
+using QUASADEX.Interfaces.Internal;
 using Common;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,22 @@
+namespace QUASADEX.Commands.Namespace
+{
+    /// <summary>
+    /// Queries the anchor key distribution on a storage provider, as the owner.
+    /// </summary>
+    [Common.SyntaxSpecificationAttribute(@"
+        Anchor . Anchor = $ .
+        {
+            AS IdentitySpecifier . Owner = $ .
+        |
+            ON CatalogSpecifier . Provider = $ .
+        }
+    ")]
+    public class NamespaceAnchorStatusCommand : ICommandWithResult, ICommandBase
+    {
+        public object Anchor;
+
+        public object Owner;
+
+        public object Provider;
+    }
+}
