@@ -2,6 +2,7 @@ using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security;
 using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Interfaces;
+using QUASADEX.Extensions;
 using QUASADEX.StereoTypes.Trust;
 using QUASADEX.Trust;
 using QUASADEX.Trust.Scopes;

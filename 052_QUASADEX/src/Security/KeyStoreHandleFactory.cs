@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using QUASADEX.Commands.Identity.Locators;
 using QUASADEX.Commands.Security;
 using QUASADEX.Interfaces;
+using QUASADEX.Extensions;
 using QUASADEX.Operations;
 using Common;
 

@@ -6,6 +6,7 @@ using QUASADEX.Diagnostics;
 using QUASADEX.Comparers;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
+using QUASADEX.Extensions;
 using QUASADEX.Converter;
 using Common;
 using Common.Tokenization;

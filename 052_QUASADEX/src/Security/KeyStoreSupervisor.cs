@@ -6,6 +6,7 @@ using Common;
 using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
 using QUASADEX.Interfaces;
+using QUASADEX.Extensions;
 using QUASADEX.Security.Abstract;
 using QUASADEX.Security.Implementation.Supervisor;
 using QUASADEX.StereoTypes;

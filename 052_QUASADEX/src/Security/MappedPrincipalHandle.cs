@@ -1,6 +1,7 @@
 using QUASADEX.Identity;
 using QUASADEX.Diagnostics;
 using QUASADEX.Interfaces;
+using QUASADEX.Extensions;
 using System;
 using QUASADEX.Commands.Identity;
 using Common;

@@ -177,7 +177,7 @@ namespace QUASADEX.Identity.Manager
 
         public override IEnumerable<IPrincipalHandle> GetHandles()
         {
-            foreach (var handle in new[] { Principal }.WhereNotNull())
+            foreach (var handle in new[] { Principal }.Where(p => p != null))
             {
                 yield return handle;
             }
