@@ -1,3 +1,5 @@
+using QUASADEX.Commands.Security;
+
 namespace QUASADEX.Interfaces.Converter
 {
     /// <summary>
@@ -5,5 +7,13 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IAccessControlConverter
     {
+        AccessControlSpecifier ConvertToAccessControl(IExecutionContext ec, object argument, bool optional = false);
+
+        /// <summary>
+        /// Resolves the subjects of the access control to principals.
+        /// </summary>
+        AccessControlSpecifier MakePrincipalAccessControl(IExecutionContext ec, AccessControlSpecifier acl);
+
+        string ConvertToDebugString(AccessControlSpecifier acl);
     }
 }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using QUASADEX.Commands.Namespace;
+
 namespace QUASADEX.Interfaces.Converter
 {
     /// <summary>
@@ -5,5 +8,8 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IAnchorConverter
     {
+        Anchor ConvertToAnchor(IExecutionContext ec, object argument);
+
+        IEnumerable<byte[]> ConvertToAnchorBytes(IExecutionContext ec, object argument);
     }
 }

@@ -5,5 +5,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface ICredentialConverter
     {
+        ICredentialObject ConvertToCredentialObject(IExecutionContext ec, object argument);
     }
 }

@@ -5,5 +5,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IDatabaseConverter
     {
+        IDatabaseHandle ConvertToDatabaseHandle(IExecutionContext ec, object argument, bool create = false);
     }
 }

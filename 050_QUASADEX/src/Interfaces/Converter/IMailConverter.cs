@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Communication.Interfaces;
 
 using QUASADEX.Commands.Mail.Elements;
+using QUASADEX.Commands.Mail;
 
 namespace QUASADEX.Interfaces.Converter
 {
@@ -12,5 +13,7 @@ namespace QUASADEX.Interfaces.Converter
     public interface IMailConverter
     {
         IEnumerable<MailMessageReferenceElement> ExtractReferences(IMailMessage message);
+
+        MailRecipientSpecifier ConvertToRecipientSpecifier(IExecutionContext ec, object argument);
     }
 }
