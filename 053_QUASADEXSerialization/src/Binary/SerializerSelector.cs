@@ -73,7 +73,7 @@ namespace QUASADEX.Serialization.Binary
             return serializer;
         }
 
-        public ValueSerializer GetSerializer(SyntaxIdentifier id, Type type)
+        public ValueSerializer GetSerializer(SyntaxIdentifier id, Type type = null)
         {
             ValueSerializer serializer = null;
 

@@ -20,7 +20,6 @@ using Common;
 namespace QUASADEX.Catalog.Import.Implementation
 {
 	using E = CatalogImportAgent000Abstract;
-	using I = Importers;
 
 	abstract class CatalogImportAgent040Write: CatalogImportAgent031PostProcessing
 	{
