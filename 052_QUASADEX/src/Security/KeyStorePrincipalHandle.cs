@@ -6,10 +6,12 @@ using QUASADEX.Diagnostics;
 using QUASADEX.Comparers;
 using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
+using QUASADEX.Extensions;
 using QUASADEX.Converter;
 using Common;
 using Common.Tokenization;
 using Security;
+using Security.Interfaces.KeyStores;
 
 namespace QUASADEX.Security
 {
@@ -155,7 +157,7 @@ namespace QUASADEX.Security
             {
                 if (ClassTrace.IsTraceEnabled(typeof(IdentityPrivateKeyTraceFlag)))
                 {
-                    Log.CreateDebug().WithEventCode(this).WithHeader("principal {0} private key {1} obtained."
+                    Log.CreateDebug().WithEventCode(this, nameof(RefreshKey)).WithHeader("principal {0} private key {1} obtained."
                         , Name, KeyID.To20String()).Submit();
                 }
 
