@@ -505,7 +505,7 @@ namespace QUASADEX.Identity
         {
             var spec = DomainConverter.ConvertToDomainSpecifier(ec, node.Argument);
             // Lookup here harvests resolution actions and requires a complete domain.
-            var result = DomainManager.Lookup(ec, spec, dontHarvestResolutionActions: false, dontRequireComplete: false);
+            var result = DomainManager.Lookup(ec, spec);
 
             return result;
         }

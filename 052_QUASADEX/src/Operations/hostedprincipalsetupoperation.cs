@@ -4,6 +4,7 @@ using QUASADEX.Catalog;
 using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
 using QUASADEX.Extensions;
+using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Identity;
 using QUASADEX.Security;

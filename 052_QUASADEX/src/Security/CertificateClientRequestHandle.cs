@@ -68,13 +68,13 @@ namespace QUASADEX.Security
 
 			switch (state)
 			{
-			case global::Security.Interfaces.SecurityProtocolDisposition.NoOp:
+			case global::Security.Interfaces.SecurityProtocolDisposition.pending:
 				{
 					_state = ObjectState.pending;
 
 					break;
 				}
-			case global::Security.Interfaces.SecurityProtocolDisposition.Success:
+			case global::Security.Interfaces.SecurityProtocolDisposition.ready:
                 {
                     this.Remote = (PrincipalHandle)Protocol.GetResult("Remote");
                     this.NewPrincipal = (PrincipalHandle)Protocol.GetResult("NewPrincipal");

@@ -32,7 +32,7 @@ namespace QUASADEX.Security
 
 			// The handle is collected weakly before Initialize, so it is tracked even if
 			// initialization throws.
-			EC.Collect(handle, CollectOptions.Weak);
+			EC.Collect(handle, CollectOptions.Current);
 
 			handle.Initialize();
 

@@ -84,7 +84,7 @@ namespace QUASADEX.Anchors.Attachments
 					}
 					else
 					{
-						entry.Keep = AccessControlAction.Authorize != caction;
+						entry.Keep = AccessControlAction.Replace != caction;
 					}
 				}
 			}
@@ -167,7 +167,7 @@ namespace QUASADEX.Anchors.Attachments
 		/// </summary>
 		private Boolean IsGrant(AccessControlAction action)
 		{
-			return AccessControlAction.Grant == action || AccessControlAction.Authorize == action;
+			return AccessControlAction.Grant == action || AccessControlAction.Replace == action;
 		}
 
 		private Boolean IsRevoke(AccessControlAction action)

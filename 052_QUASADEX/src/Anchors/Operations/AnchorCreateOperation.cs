@@ -128,7 +128,7 @@ namespace QUASADEX.Anchors.Operations
                 WriteBindToAttachments();
 
                 message = message.WithSeverity(LogSeverity.Report).WithHeader("M2309-05: anchor {0} created on {1}.", AnchorKey.To7String(), Storage.URI.Quote());
-                result = new Commands.Namespace.Anchors.StaticAnchor(new Interfaces.SessionIdentifier(AnchorKey));
+                result = new Commands.Namespace.Anchors.StaticAnchor(new SessionIdentifier(AnchorKey));
             }
             catch (Exception x)
             {

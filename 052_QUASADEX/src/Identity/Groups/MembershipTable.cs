@@ -167,7 +167,7 @@ namespace QUASADEX.Identity.Groups
 			if (!_members.TryGetValue(key, out MemberEntry result) && createif)
 			{
 				// The kind follows the key prefix chosen by DeriveKeys.
-				result = new MemberEntry(argument, key.StartsWith("$keyid:") ? GroupMemberReferenceKind.Fingerprint : GroupMemberReferenceKind.QualifiedName);
+				result = new MemberEntry(argument, key.StartsWith("$keyid:") ? GroupMemberReferenceKind.KeyIdentifier : GroupMemberReferenceKind.QualifiedName);
 				_members.Add(key, result);
 				_modified = true;
 			}

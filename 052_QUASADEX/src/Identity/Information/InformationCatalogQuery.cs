@@ -6,6 +6,7 @@ using QUASADEX.Commands.Publication;
 using QUASADEX.Commands.Publication.Elements;
 using QUASADEX.Commands.Security.Credentials;
 using QUASADEX.Commands.Storage;
+using QUASADEX.Converter;
 using static QUASADEX.Converter.CommonConverters;
 using QUASADEX.Extensions;
 using QUASADEX.Identity.Abstract;

@@ -83,10 +83,10 @@ namespace QUASADEX.Identity.Operations
 					// lower-cased subject, so "Domain" also lands here.
 					case "domain-manifest": // backward compatible.
 					case "domain":
-						_search = new Operations.Domain.DomainManifestSearchOperation(EC, Journal).WithTrust(_trust);
+						_search = new QUASADEX.Operations.Domain.DomainManifestSearchOperation(EC, Journal).WithTrust(_trust);
 						break;
 					case "trust-list":
-						_search = new Operations.Domain.DomainTrustListSearchOperation(EC, Journal);
+						_search = new QUASADEX.Operations.Domain.DomainTrustListSearchOperation(EC, Journal);
 						break;
 					default:
 						// Any other subject is rejected before a search is built; the message

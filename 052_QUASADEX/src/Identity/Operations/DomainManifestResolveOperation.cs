@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Extensions;
+using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Identity;
 using QUASADEX.Operations;
@@ -253,7 +254,7 @@ namespace QUASADEX.Identity.Operations
 			{
 				_e = true;
 
-				_m = _m.WithSeverity(LogSeverity.Error).WithHeader("{0}", field1: $"E2578-20: domain resolve operation failed:\n{_e2.ToSummaryString()}").WithExceptionData(_e2);
+				_m = _m.WithSeverity(LogSeverity.Error).WithHeader("{0}", $"E2578-20: domain resolve operation failed:\n{_e2.ToSummaryString()}").WithExceptionData(_e2);
 
 				throw;
 			}

@@ -37,10 +37,10 @@ namespace QUASADEX.Identity.Operations
 			DomainStatusResult _result;
 
 			// With no argument the target's default domain is used, and a missing default throws.
-			var _specifier = _argument == default ? Target.GetDefaultDomainSpecifier(dontThrowExceptions: false) : DomainConverter.ConvertToDomainSpecifier(EC, _argument);
+			var _specifier = _argument == default ? Target.GetDefaultDomainSpecifier(false) : DomainConverter.ConvertToDomainSpecifier(EC, _argument);
 			// Looked up with noThrow, so an unknown domain yields a status of unknown state
 			// instead of an exception.
-			var _handle = Manager.Lookup(EC, _specifier, noWait: false, noThrow: true);
+			var _handle = Manager.Lookup(EC, _specifier, false, true);
 
 			if (_handle != default)
 			{

@@ -84,7 +84,7 @@ object arg = Node.Argument;
 // With no argument the actor is inquired, which fails when no actor is available.
 return arg is null ?
 ActorRequired :
-SecurityConverter.ConvertToPrincipalHandle(EC, arg, verify: false);
+SecurityConverter.ConvertToPrincipalHandle(EC, arg, false);
 }
 IEnumerable<object> ValidateKinds()
 {

@@ -60,14 +60,14 @@ public IdentityOpenOperation WithHostIdentity(object argument)
 {
 if (argument != null)
 {
-_host = SecurityConverter.ConvertToPrincipalHandle(EC, argument, verify: false);
+_host = SecurityConverter.ConvertToPrincipalHandle(EC, argument, false);
 }
 return this;
 }
 public IdentityOpenOperation WithCallerIdentity(object argument)
 {
 if (argument is not null)
-_caller = SecurityConverter.ConvertToPrincipalHandle(EC, argument, verify: false);
+_caller = SecurityConverter.ConvertToPrincipalHandle(EC, argument, false);
 return this;
 }
 /* key-store */
@@ -269,7 +269,7 @@ Locator = locator,
 HostIdentity = _host,
 CallerIdentity = _caller
 };
-_ = Target.ExecuteExtract<IPrincipalHandle>(command, out result);
+Target.ExecuteExtract<IPrincipalHandle>(command, out result);
 }
 catch (Exception x)
 {
@@ -279,7 +279,7 @@ return result;
 }
 IPrincipalHandle CreateFromSpecifier(object argument)
 {
-return SecurityConverter.ConvertToPrincipalHandle(EC, argument, verify: false, _store);
+return SecurityConverter.ConvertToPrincipalHandle(EC, argument, false, _store);
 }
 IdentityLocator SelectLocator(object argument)
 {

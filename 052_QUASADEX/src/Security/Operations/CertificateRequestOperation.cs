@@ -145,11 +145,11 @@ namespace QUASADEX.Security.Operations
 				// failure.
 				switch (Protocol.Disposition)
 				{
-					case SecurityProtocolDisposition.Suspended:
+					case SecurityProtocolDisposition.activation:
 						template = template.WithSeverity(LogSeverity.Warning)
 						.WithHeader("E2130-04: certificate request halted, activation required.");
 						break;
-					case SecurityProtocolDisposition.Accepted:
+					case SecurityProtocolDisposition.ready:
 						template = template.WithSeverity(LogSeverity.Success)
 							.WithEventCode(this, "CertificateRequest")
 							.WithHeader("E2130-05: certificate created using protocol [{0}].", Protocol.Identifier.GetType().Name);

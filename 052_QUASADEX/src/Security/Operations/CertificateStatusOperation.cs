@@ -6,6 +6,7 @@ using QUASADEX.Commands.Identifiers;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Security;
 using QUASADEX.Extensions;
+using QUASADEX.Exceptions;
 using QUASADEX.Interfaces;
 using QUASADEX.Operations;
 using QUASADEX.StereoTypes;

@@ -185,7 +185,7 @@ namespace QUASADEX.Security.Operations
 							"location argument [" + argument + "] was not accepted.");
 
 				case NamespacePathSpecifier _:
-					argument = NamespaceResolver.ResolveNamespace(EC, argument);
+					argument = NamespaceResolver.ResolveNamespace(EC, argument, false);
 					break;
 
 				default:

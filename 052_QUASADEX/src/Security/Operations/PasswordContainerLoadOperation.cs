@@ -41,7 +41,7 @@ namespace QUASADEX.Security.Operations
 		/// </summary>
 		public IPasswordContainer Load(Object argument)
 		{
-			INamespaceHandle source = NamespaceResolver.ResolveNamespace(EC, argument);
+			INamespaceHandle source = NamespaceResolver.ResolveNamespace(EC, argument, false);
 			IPasswordContainer result;
 
 			if (source.IsFile)

@@ -112,7 +112,7 @@ namespace QUASADEX.Security.Operations
 					break;
                         
 				case NamespacePathSpecifier p:
-					argument = NamespaceResolver.ResolveNamespace(EC, p);
+					argument = NamespaceResolver.ResolveNamespace(EC, p, false);
 					break;
                         
 				case INamespaceHandle n:
@@ -199,7 +199,7 @@ namespace QUASADEX.Security.Operations
 
 					// The location is resolved again, because the source may hold a path rather
 					// than a handle.
-					location = NamespaceResolver.ResolveNamespace(EC, filesource.Location);
+					location = NamespaceResolver.ResolveNamespace(EC, filesource.Location, false);
 					stream = Target.ReadFile(location);
                     
 					// The stream is decoded with the chosen protection; an unsupported protection

@@ -105,7 +105,7 @@ namespace QUASADEX.Security.Operations
         result.StaticActivationCode = ExpressionConverter.ConvertToString( EC, P.StaticActivationCode );
         // Attaching comes after both settings so the principal receives a fully configured
         // manager.
-        principal.AttachObject( result, HandleAttachOption.ParentPrincipalAccess );
+        principal.AttachObject( result, HandleAttachOption.visible );
 
         template = template.WithHeader( "M2158-07: password manager [{0}] created.", result );
       }

@@ -115,7 +115,7 @@ namespace QUASADEX.Security.Operations
     {
       INamespaceHandle          source;
 
-      source = NamespaceResolver.ResolveNamespace( EC, Node.Source );
+      source = NamespaceResolver.ResolveNamespace( EC, Node.Source, false );
 
       // Only plain-text sources are accepted; any other content type fails before the stream is
       // opened.

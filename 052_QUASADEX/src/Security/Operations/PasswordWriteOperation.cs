@@ -191,7 +191,7 @@ namespace QUASADEX.Security.Operations
 
       try
       {
-        container = NamespaceResolver.ResolveNamespace( EC, Node.Location );
+        container = NamespaceResolver.ResolveNamespace( EC, Node.Location, false );
 
         // An existing file is overwritten only when Replace is true, which is also its default.
         if ( container.Exists && ! Replace )

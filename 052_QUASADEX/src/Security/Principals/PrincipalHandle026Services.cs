@@ -3,6 +3,7 @@ using QUASADEX.Commands;
 using QUASADEX.Commands.Identifiers;
 using QUASADEX.Extensions;
 using static QUASADEX.Converter.CommonConverters;
+using QUASADEX.Commands.Identity;
 
 namespace QUASADEX.Security.Principals
 {

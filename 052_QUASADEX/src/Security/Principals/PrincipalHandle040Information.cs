@@ -17,6 +17,7 @@ namespace QUASADEX.Security.Principals
   using QUASADEX.Commands.Workspace;
   using QUASADEX.Interfaces;
   using QUASADEX.Converter;
+  using static QUASADEX.Converter.CommonConverters;
   using QUASADEX.Identity;
   using QUASADEX.Identity.Information;
   using QUASADEX.Identity.Abstract;

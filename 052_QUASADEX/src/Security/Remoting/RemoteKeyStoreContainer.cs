@@ -34,7 +34,7 @@ namespace QUASADEX.Security.Remoting
 
 		public HandleShutdownPriority ShutdownPriority
 		{
-			get { return HandleShutdownPriority.Devices; }
+			get { return HandleShutdownPriority.Security; }
 		}
 
 		public override string URI

@@ -172,7 +172,7 @@ namespace QUASADEX.Security.Remoting
                 command.Handle = Handle;
                 try
                 {
-                    _ = Remote.ExecuteExtract(out result, command);
+                    Remote.ExecuteExtract(out result, command);
                     retry = false;
                 }
                 catch (Exception ex)

@@ -6,6 +6,7 @@ using QUASADEX.Exceptions;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Executive;
+using Security;
 using QUASADEX.StereoTypes;
 using QUASADEX.StereoTypes.Notifications;
 using QUASADEX.StereoTypes.Trust;

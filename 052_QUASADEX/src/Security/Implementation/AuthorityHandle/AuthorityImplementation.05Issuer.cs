@@ -55,7 +55,7 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
                 // be covered by the issued result.
                 PopulateConstraints(entry, e);
                 cert.AddChainEntry(entry);
-                byte[] content = (new ECICBindingDataSerializer()).EncodeBindingData(entry, ConstraintSigners.Subscriber | ConstraintSigners.Issuer);
+                byte[] content = (new ECICBindingDataSerializer()).EncodeBindingData(entry, ConstraintSigners.Both);
                 e.SResult = keys.IssueCertificate(content, instancesecret, authPublic);
                 e.Certificate = cert;
                 // The report and the completion are queued, not run here, so log handlers run on

@@ -58,7 +58,7 @@ namespace QUASADEX.Security.Implementation.RPM
         {
             // Only a caller still in the validating state is queued, so a status that already
             // moved on is not validated again.
-            if (e.Caller.State == RPMState.CallerValidating)
+            if (e.Caller.State == ObjectState.loading)
             {
                 _callervalidation.Enqueue(e);
                 FlushCallerValidation();
@@ -137,7 +137,7 @@ namespace QUASADEX.Security.Implementation.RPM
 
         private bool LookupServiceAccessPermission(IPrincipalHandle principal, string namerequested)
         {
-            var result = Target.ExecuteExtract(new ServicePermissionCheckCommand() { Caller = principal, NameRequested = namerequested });
+            var result = Target.ExecuteExtract<QUASADEX.Commands.Security.Results.ServicePermissionResult>(new ServicePermissionCheckCommand() { Caller = principal, NameRequested = namerequested });
             return (result.IsGranted);
         }
 

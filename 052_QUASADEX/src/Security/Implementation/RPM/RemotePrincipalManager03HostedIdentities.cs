@@ -76,7 +76,7 @@ namespace QUASADEX.Security.Implementation.RPM
                         // even if the identity also failed.
                         if (hosted.IsAccessGranted)
                         {
-                            if (hosted.State == RPMState.HostedRegistered)
+                            if (hosted.State == ObjectState.available)
                                 e.Result = hosted.Principal;
                             else
                                 throw new RemotePrincipalException("E2577-11: hosted identity unavailable.", hosted.Error);

@@ -75,7 +75,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject {
                  _catalogstatus.TryGetValue(id, out CatalogSearchStatus status);
 
                 switch (status) {
-                    case CatalogSearchStatus.None:
+                    case CatalogSearchStatus.NotRequested:
                         CatalogSearchStart(id);
                         break;
 
@@ -104,7 +104,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject {
         private void ProcessCatalogSearchCompleted(CatalogSearchCompletedEvent e) {
             // A null error means success; the manifest itself arrives in a separate receive event
             // queued right after this one.
-            SetCatalogSearchStatus(e.ID, e.Error == null ? CatalogSearchStatus.SearchCompleted : CatalogSearchStatus.Failed);
+            SetCatalogSearchStatus(e.ID, e.Error == null ? CatalogSearchStatus.Found : CatalogSearchStatus.Failed);
         }
 
         private void SetCatalogSearchStatus(CatalogSearchIdentifier id, CatalogSearchStatus status) {
@@ -170,7 +170,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject {
                 // The superior storage locator is passed as source data; InitiateManifestSearch
                 // checks for this locator type to decide whether the superior catalog must be
                 // searched again for the domain manifest.
-                receive = new ManifestReceiveEvent(ManifestOrigin.SuperiorCatalog, manifest, sourceinfo: null, sourcedata: search.Storage);
+                receive = new ManifestReceiveEvent(ManifestOrigin.SuperiorCatalog, manifest, null, search.Storage);
             }
             catch (Exception e) {
                 error = e;

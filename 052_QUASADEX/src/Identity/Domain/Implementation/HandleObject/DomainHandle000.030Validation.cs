@@ -175,7 +175,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject {
                     ReportError(e);
                     // Any validator exception becomes a rejection, so a faulty manifest leads to
                     // search-failure handling instead of escaping the event handler.
-                    result = new RejectStatement(argument: null);
+                    result = new RejectStatement(null);
                 }
             }
 

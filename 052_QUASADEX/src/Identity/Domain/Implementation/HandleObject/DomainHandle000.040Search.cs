@@ -288,7 +288,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject {
                     // The first address that yields a publication wins; later addresses are not
                     // contacted.
                     if (result != null) {
-                        QueueEvent<ManifestReceiveEvent>(new ManifestReceiveEvent(ManifestOrigin.Web, result, u.ToString()));
+                        QueueEvent<ManifestReceiveEvent>(new ManifestReceiveEvent(ManifestOrigin.Web, result, u.ToString(), u));
                         break;
                     }
                 }

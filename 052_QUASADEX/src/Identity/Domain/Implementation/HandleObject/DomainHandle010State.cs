@@ -366,7 +366,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 			{
 				QueueEvent( new StorageSetEvent( parentstorage ) );
 			}
-			QueueEvent( new ManifestReceiveEvent( Interfaces.Identity.ManifestOrigin.DomainHandle, e.Handle.Manifest, storage: parentstorage ) );
+			QueueEvent( new ManifestReceiveEvent( Interfaces.Identity.ManifestOrigin.DomainHandle, e.Handle.Manifest, null, parentstorage ) );
 		}
 
 		private void ProcessStorageConnectLocator( StorageConnectLocatorEvent e )

@@ -332,7 +332,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 			ManifestOrigin origin = e.Previous.Previous.Origin;
 			if (origin != ManifestOrigin.Cache)
 			{
-				CacheWrite(ManifestKind.Manifest, e.Manifest, origin);
+				CacheWrite(ManifestKind.DomainManifest, e.Manifest, origin);
 			}
 		}
 		private bool CacheLookup(ManifestKind kind)
