@@ -222,7 +222,7 @@ namespace QUASADEX.Serialization
             if (id == SyntaxIdentifier.SoftToken) { return this.ReadObjectBodyJson(false); }
             var result = default(object);
             if (id == SyntaxIdentifier.DeprecatedValue) { id = SyntaxIdentifier.Value; }
-            ValueSerializer serializer = new SerializerSelector().GetSerializer(id);
+            ValueSerializer serializer = new SerializerSelector().GetSerializer(id, null);
             if (serializer != null)
             {
                 result = serializer.Read(this.CurrentReader);

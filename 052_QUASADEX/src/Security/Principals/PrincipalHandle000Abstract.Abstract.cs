@@ -951,7 +951,7 @@ namespace QUASADEX.Security.Principals
         /// </summary>
         public virtual HandleShutdownPriority ShutdownPriority
         {
-            get { return QUASADEX.Interfaces.HandleShutdownPriority.Principal; }
+            get { return QUASADEX.Interfaces.HandleShutdownPriority.Default; }
         }
     }
 

@@ -34,7 +34,7 @@ namespace QUASADEX.Security.Remoting
 
 		public HandleShutdownPriority ShutdownPriority
 		{
-			get { return HandleShutdownPriority.Security; }
+			get { return HandleShutdownPriority.Deferred; }
 		}
 
 		public override string URI
