@@ -47,7 +47,7 @@ namespace QUASADEX.Security
 			var principal = keystore.Target.ExecuteExtract<ISecurityPrincipal>(cmd, null);
 
 			keystore.GetService<global::Security.Interfaces.KeyStores.IKeyStoreAttributes>().SetKeyAttribute(
-				beta, global::Security.Interfaces.KeyStores.KeyAttribute.Signature, cert.GetBytes());
+				beta, global::Security.Interfaces.KeyStores.KeyAttribute.Certificate, cert.GetBytes());
 
 			if (Verbose)
 			{

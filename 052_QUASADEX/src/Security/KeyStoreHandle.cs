@@ -7,6 +7,7 @@ using QUASADEX.Commands.Trust;
 using QUASADEX.Exceptions;
 using QUASADEX.Identity;
 using QUASADEX.Interfaces;
+using QUASADEX.Extensions;
 using QUASADEX.Security.Implementation.KeyStoreHandle;
 using QUASADEX.StereoTypes;
 using Common;
@@ -101,9 +102,9 @@ namespace QUASADEX.Security
         {
             var certificates = new List<ICertificate>();
 
-            foreach (var key in Store.GetKeysWithAttribute(KeyAttribute.Certificate))
+            foreach (var key in Store.GetService<IKeyStoreInfo>().GetKeysWithAttribute(KeyAttribute.Certificate))
             {
-                var b = Store.GetKeyAttribute(key, KeyAttribute.Certificate);
+                var b = Store.GetService<IKeyStoreAttributes>().GetKeyAttribute(key, KeyAttribute.Certificate);
 
                 certificates.Add(new global::Security.ECIC.ECICertificateFactory().Load(b));
             }

@@ -149,7 +149,7 @@ namespace QUASADEX.Security
 
                 default:
 
-                    var store = GetCollection(new KeyStoreIdentifier(locator)).Lookup(locator.Name);
+                    var store = GetCollection(new KeyStoreIdentifier(locator)).Lookup(locator.Name, true);
 
                     return ObjectFactory.CreateInstance<IKeyStoreHandle>(Target, store, locator);
             }

@@ -86,7 +86,7 @@ namespace QUASADEX.Security.Operations
                     ServiceIdentity = ValidateServiceIdentity(),
                     Domain = _argument.Domain != null ? DomainConverter.ConvertToDomainSpecifier(this.EC, _argument.Domain) : null,
                     Group = ValidateGroupIdentifier(_argument.Group),
-                    Parameters = ExpressionConverter.Evaluate(this.EC, _argument.Parameters),
+                    Parameters = (QUASADEX.Language.Syntax.NameValueDictionarySyntax)ExpressionConverter.Evaluate(this.EC, _argument.Parameters),
                     Locators = NetworkConverter.EvaluateLocators(this.EC, _argument.Locators).ToList(),
                 };
                 _descriptor = descriptor;

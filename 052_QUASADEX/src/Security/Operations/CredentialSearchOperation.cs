@@ -96,7 +96,7 @@ namespace QUASADEX.Security.Operations
 			var visualize = ShowVerbose;
 
 			var debugmessage = Common.Log.CreateDebug()
-				.WithFormattedData("M2382-10: credential-search ...", Node);
+				.WithHeader("M2382-10: credential-search ...").WithFormattedData(Node);
 
 			CreateJournal();
 

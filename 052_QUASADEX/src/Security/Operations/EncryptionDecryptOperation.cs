@@ -58,7 +58,7 @@ namespace QUASADEX.Security.Operations
 					}
 					else if(content is IAssetIdentifier iassetid)
 					{
-						content	= new AssetIdentifierMultiExtractionRule(typeof(EncryptionResult)).Apply(EC, iassetid);
+						content	= new AssetIdentifierMultiExtractionRule(new[] { typeof(EncryptionResult) }).Apply(EC, iassetid);
 					}
 					else
 					{
