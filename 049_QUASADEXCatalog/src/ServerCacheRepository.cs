@@ -113,7 +113,7 @@ namespace QUASADEX.Catalog
             Stream _storagestream;
 
             public StorageStreamEntry(long contentlength, Stream source)
-                : base(contentlength, new MultiplexStreamSource(source, false))
+                : base(contentlength, new MultiplexStreamSourceAsync(source, false))
             {
                 _storagestream = source;
             }

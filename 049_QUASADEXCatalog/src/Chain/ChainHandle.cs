@@ -309,7 +309,7 @@ namespace QUASADEX.Catalog.Chain
 
 			// dispatch any outstanding requests.
 			if (State is SynchronizedState)
-				CompletePendingReaders();
+				CompletePendingReaders(null);
 		}
 		/// <summary>
 		/// Subclasses may override this to change the retention policy; the default is Standard.
@@ -318,7 +318,7 @@ namespace QUASADEX.Catalog.Chain
 		{
 			return new RetentionParameters
 			{
-				PolicyClass = RetentionPolicyClass.Standard,
+				PolicyClass = RetentionPolicyClass.ChainContent,
 			};
 		}
 

@@ -355,7 +355,7 @@ namespace QUASADEX.Catalog.Chain
 			// - used by other consumers to validate authority.
 
 			ap.Signature = Signer.CalculateSignature(
-				SignatureType.Blockchain,
+				SignatureType.DefaultFixedAttachment,
 				ap,
 				_current
 				);
@@ -431,7 +431,7 @@ namespace QUASADEX.Catalog.Chain
 							this,
 							nextkey,
 							(u) => Provider.Get(nextkey),
-							keyed: true
+							persist: true
 							)
 						)
 						{

@@ -50,7 +50,7 @@ namespace QUASADEX.Catalog.Chain
 			);
 
 			var p = sc
-				.GetProtection();
+				.GetProtection(null);
 
 			QueueEvent(
 				new ProtectionApplyEvent(p)

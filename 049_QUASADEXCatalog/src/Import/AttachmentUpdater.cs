@@ -86,7 +86,7 @@ namespace QUASADEX.Catalog.Import {
 
         public override bool Execute() {
             switch (Context.ImportAction) {
-                case CatalogImportAction.Export: {
+                case CatalogImportAction.Publish: {
                         var result = false;
                         // Unless forced, the write is skipped when a matching signed attachment
                         // already exists.
@@ -147,7 +147,7 @@ namespace QUASADEX.Catalog.Import {
                 // Without a signer the attachment is written unsigned, and a later Read will not
                 // find it.
                 if (Signer != null) {
-                    target.Signature = Signer.CalculateSignature(Cube.Interface.SignatureType.AuthenticationSignature, target, Anchor);
+                    target.Signature = Signer.CalculateSignature(Cube.Interface.SignatureType.DefaultFixedAttachment, target, Anchor);
                 }
                 target.Access = ConvertAccessControl();
                 Destination.Attach(Anchor, target);
@@ -168,7 +168,7 @@ namespace QUASADEX.Catalog.Import {
             };
             var result = Destination.Detach(identifier);
             // Only a Deleted disposition counts as an update, so any other outcome returns false.
-            WasUpdated = (result.Disposition == Cube.Interface.AttachmentDisposition.Deleted);
+            WasUpdated = (result.Disposition == Cube.Interface.AttachmentDisposition.Delete);
             return WasUpdated;
         }
 

@@ -377,7 +377,7 @@ namespace QUASADEX.Catalog.Operations
             else
             {
                 // With no signature type given, Sha384WithRsa is used.
-                result = SignatureType.Sha384WithRsa;
+                result = SignatureType.DefaultFixedAttachment;
             }
 
             // Resolving the signature type writes to the journal, so its first use should come
@@ -486,7 +486,7 @@ namespace QUASADEX.Catalog.Operations
                 apar.Access = base.AccessControlConverter.ConvertToCubeAccessControl(EC, this.ACL);
                 // Mode decides whether the provider adds these entries or replaces the current
                 // permissions.
-                apar.Access.Mode = (this.ReplacePermissions ? AccessModificationMode.Replace : AccessModificationMode.Add);
+                apar.Access.Mode = (this.ReplacePermissions ? AccessModificationMode.Replace : AccessModificationMode.Merge);
             }
 
             base.Journal.Write("AccessControl", apar.Access);

@@ -89,7 +89,7 @@ namespace QUASADEX.Catalog.Operations
             {
                 // Storages that are not connected are skipped with a warning instead of failing
                 // the whole search.
-                if (storage.GetObjectState() != ObjectState.Connected)
+                if (storage.GetObjectState() != ObjectState.connected)
                 {
                     base.Warning("R3564-14: catalog search storage " + storage.URI.Quote() + " was not connected, skipped.");
 

@@ -237,7 +237,7 @@ namespace QUASADEX.Catalog.Operations
 
                 // Only the Detached disposition counts; any other disposition is treated as not
                 // done.
-                if (result.Disposition == AttachmentDisposition.Detached)
+                if (result.Disposition == AttachmentDisposition.Delete)
                 {
                     detached++;
                 }

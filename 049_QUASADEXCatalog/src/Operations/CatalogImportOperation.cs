@@ -165,7 +165,7 @@ namespace QUASADEX.Catalog.Operations
                         return action;
 
                     case null:
-                        return CatalogImportAction.Merge;
+                        return CatalogImportAction.Publish;
 
                     case string text:
                         // Parsing ignores case, so "merge" and "Merge" are both accepted.

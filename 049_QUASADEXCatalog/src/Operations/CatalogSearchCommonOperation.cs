@@ -10,7 +10,7 @@ namespace QUASADEX.Catalog.Operations
 	using QUASADEX.ContentTypes;
 	using QUASADEX.Interfaces;
 	using Common;
-	using Security;
+	using global::Security;
 
 	/// <summary>
 	/// Represents common information for search operation.

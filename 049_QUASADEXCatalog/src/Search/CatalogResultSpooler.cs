@@ -1,3 +1,4 @@
+using Common;
 using QUASADEX.Catalog.Search.Implementation.Spooler;
 using QUASADEX.Commands.Catalog.Results;
 using QUASADEX.Commands.Database.Parameters;

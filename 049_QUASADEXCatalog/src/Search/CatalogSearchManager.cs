@@ -8,6 +8,7 @@ using QUASADEX.Commands.Database.Parameters;
 using QUASADEX.Diagnostics;
 using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
+using QUASADEX.StereoTypes;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -616,6 +616,10 @@ namespace QUASADEX.Extensions {
 		public static string ToDisplayName(this IQualifier c) {
 			return QualifierConverter.ConvertToString(c).ToSeparatorList(null);
 		}
+
+		public static IQualifier CombineURISequence(this IEnumerable<IQualifier> elements) {
+			return QualifierConverter.CombineURISequence(elements);
+		}
 	}
 }
 

@@ -95,9 +95,9 @@ namespace QUASADEX.Catalog.Implementation.ManifestCache
 		/// </summary>
 		public override ObjectState GetObjectState()
 		{
-			if (State is Ready) return ObjectState.Ready;
-			else if (State is Loading) return ObjectState.Pending;
-			else return ObjectState.Unknown;
+			if (State is Ready) return ObjectState.ready;
+			else if (State is Loading) return ObjectState.pending;
+			else return ObjectState.unspecified;
 		}
 		protected virtual void OnResetManifestCache() { }
 	}

@@ -2,6 +2,7 @@ using System.Linq;
 using QUASADEX.Catalog.Implementation;
 using QUASADEX.Commands.Catalog;
 using static QUASADEX.Converter.CommonConverters;
+using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.StereoTypes;
 

@@ -7,6 +7,7 @@ using DORLERIA.Namespaces;
 using QUASADEX.Extensions;
 using Common;
 using QUASADEX.Interfaces;
+using QUASADEX.Commands.Content;
 
 namespace QUASADEX.Catalog.Import.Implementation
 {

@@ -164,7 +164,7 @@ namespace QUASADEX.Catalog.Import.Implementation
 			lock(_validators)
 				xs = _validators.ToList();
 			TraceReferences("M2638-05: catalog import has " + xs.Count + " pending link-reference validators ...");
-			ReferenceProgress.SetTotalWork(xs.Count());
+			ReferenceProgress.SetTotalWork(xs.Count(), false);
 			foreach(ICatalogImportLinkValidation e in xs)
 			{
 				e.ValidateLinks(ImportContext);

@@ -1,0 +1,39 @@
+using QUASADEX.Commands.Security;
+using QUASADEX.Serialization;
+using QUASADEX.Exceptions;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.QUASADEX;
+
+public class CRSerializerTests
+{
+    [Fact]
+    public void CommandRecordReadsBackEqual()
+    {
+        var command = new AuthorityCertificateRequestCommand
+        {
+            Interaction = "request",
+            CertReqID = "r-7",
+            Data = new EncryptionKeyDescriptor { KeyID = "k1", ParameterR = new byte[] { 1, 2, 3 } },
+        };
+        var serializer = new CRSerializer(new[] { typeof(AuthorityCertificateRequestCommand), typeof(EncryptionKeyDescriptor) });
+
+        var read = Assert.IsType<AuthorityCertificateRequestCommand>(serializer.DeserializeFromByteArray(serializer.SerializeToByteArray(command)));
+
+        Assert.Equal("request", read.Interaction);
+        Assert.Equal("r-7", read.CertReqID);
+        Assert.Null(read.Selector);
+        var key = Assert.IsType<EncryptionKeyDescriptor>(read.Data);
+        Assert.Equal("k1", key.KeyID);
+        Assert.Equal(new byte[] { 1, 2, 3 }, key.ParameterR);
+        Assert.Null(key.KeyCheck);
+    }
+
+    [Fact]
+    public void RecordOfTypeOutsideTheTypeSetIsRejected()
+    {
+        var bytes = new CRSerializer(new[] { typeof(EncryptionKeyDescriptor) }).SerializeToByteArray(new EncryptionKeyDescriptor { KeyID = "k1" });
+
+        Assert.Throws<CRSerializationBinderException>(() => new CRSerializer(new[] { typeof(AuthorityCertificateRequestCommand) }).DeserializeFromByteArray(bytes));
+    }
+}
