@@ -24,7 +24,7 @@ namespace DORLERIA {
     /// <summary>
     /// return a service interface to a repository
     /// </summary>
-    void GetRepositoryService<T>(out T result, ISecurityContext security)
+    void GetRepositoryService<T>(out T result, ISecurityContext security = null)
         where T: class;
 
     /// <summary>

@@ -428,7 +428,7 @@ namespace DORLERIA.Drivers.CUBE
                 // Without a resolver the signature is marked Ignored and false is returned.
                 if (resolver is null)
                 {
-                    result.Disposition = SignatureDisposition.Ignored;
+                    result.Disposition = SignatureDisposition.Unvalidated;
                     if (!_wasresolvermissing)
                     {
                         _wasresolvermissing = true;
@@ -446,7 +446,7 @@ namespace DORLERIA.Drivers.CUBE
 
                     result.Disposition =
                     !signaturevalid
-                    ? SignatureDisposition.Invalid
+                    ? SignatureDisposition.NotValid
                     : SignatureDisposition.Valid;
                 }
             }
@@ -454,7 +454,7 @@ namespace DORLERIA.Drivers.CUBE
             {
                 ex = ex.PruneToSignificant();
 
-                result.Disposition = SignatureDisposition.Error;
+                result.Disposition = SignatureDisposition.Failed;
                 result.Error = ex;
 
                 Warning(true, "W4510-03: signature validation failed: " + ex.Message, ex);
@@ -563,11 +563,11 @@ namespace DORLERIA.Drivers.CUBE
         DORLERIA.Publications.Data.PublicationBindingDisposition ConvertAttachDisposition(AttachDisposition disposition) => disposition switch
         {
             AttachDisposition.NEW or
-            AttachDisposition.UPDATE => PublicationBindingDisposition.Success,
-            AttachDisposition.BLOCK => PublicationBindingDisposition.DistributionApproved,
+            AttachDisposition.UPDATE => PublicationBindingDisposition.Attached,
+            AttachDisposition.BLOCK => PublicationBindingDisposition.Published,
             AttachDisposition.DENIED or
-            AttachDisposition.OTHER => PublicationBindingDisposition.Error,
-            _ => PublicationBindingDisposition.Ignored,
+            AttachDisposition.OTHER => PublicationBindingDisposition.Failed,
+            _ => PublicationBindingDisposition.Unspecified,
         };
 
         /// <summary>

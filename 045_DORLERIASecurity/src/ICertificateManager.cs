@@ -32,7 +32,12 @@ namespace DORLERIA.Security
         /// <summary>
         /// <para>A TLS server's certificate, as the server authentication usage.</para>
         /// </summary>
-        SecureSocketsLayer = ServerAuthentication
+        SecureSocketsLayer = ServerAuthentication,
+
+        /// <summary>
+        /// <para>A peer user's certificate in a shell session, as the client authentication usage.</para>
+        /// </summary>
+        Chat = ClientAuthentication
     }
 
     /// <summary>

@@ -39,7 +39,7 @@ namespace Common
         /// <summary>
         /// The location with the relative path appended; a null path gives the location.
         /// </summary>
-        public static string Combine(string location, string relativepath)
+        public static string Combine(this string location, string relativepath)
         {
             return relativepath == null ? location : location.TrimEnd('/') + "/" + relativepath.TrimStart('/');
         }

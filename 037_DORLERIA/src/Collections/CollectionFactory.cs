@@ -205,7 +205,7 @@ namespace DORLERIA.Collections
             var fs = new LocalFileSystemProjector(uri.LocalPath);
             // Stats is called only for its side effect; if the local path cannot be read the
             // failure surfaces here, at creation, rather than at first use.
-            var state = fs.Stats(); 
+            var state = fs.Stats(string.Empty);
             return fs;
         } // private IFileSystemProjector CreateLocalFileSystemProjector(...Uri uri)
 
@@ -443,7 +443,7 @@ namespace DORLERIA.Collections
 
             ext = Path.GetExtension(relpath);
 
-            raw = global::Common.RuntimeAssemblyExtensions.GetResourceStream(asm, relpath);
+            raw = global::Common.AssemblyExtensions.GetResourceStream(asm, relpath);
 
             try
             {

@@ -565,7 +565,7 @@ namespace DORLERIA.Collections
             // SetResult throws if the ready task is already complete, so this relies on
             // InvalidateInventory creating a fresh task before each mount.
             _inventoryready.SetResult(0);
-            TriggerInventoryStatus(InventoryStatus.Available);
+            TriggerInventoryStatus(InventoryStatus.Ready);
         }
 
         /// <summary>

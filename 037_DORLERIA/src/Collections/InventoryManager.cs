@@ -634,7 +634,7 @@ namespace DORLERIA.Collections
 		{
 			Publications.Report(
 				centry.CollectionURI,
-				(centry.IsReady || centry.IsMounting) ? PublicationEventKind.CollectionMounted : PublicationEventKind.CollectionUnMounted,
+				(centry.IsReady || centry.IsMounting) ? PublicationEventKind.Mounted : PublicationEventKind.UnMounted,
 				PublicationOperations.GetReportParameters(centry.Manifest, Security));
 		}
 

@@ -104,7 +104,7 @@ namespace DORLERIA.Collections
 			if (!items.All(NameValidation.ValidateFileName)) { throw new ArgumentException("E4533-08: mount-path "+argument.Quote()+" contains invalid characters."); }
 			var result=items.ToRootedPath();
 			// A non-normalized argument is accepted but logged, together with a stack trace.
-			if (result!=argument) { Log.CreateWarning().WithHeader("W4534-03: @ValidateMountPath: argument/result mismatch:").WithFormattedData(new d<string,string>(argument,result)).WithStackTrace().Submit(); }
+			if (result!=argument) { Log.CreateWarning().WithHeader("W4534-03: @ValidateMountPath: argument/result mismatch:").WithFormattedData(new Tuple<string,string>(argument,result)).WithStackTrace().Submit(); }
 			return result;
 			}
 

@@ -699,10 +699,10 @@ namespace DORLERIA.FileSystems
 					{
 						_replications.TryGetValue(locator, out replicator);
 					}
-					ps.State = replicator != null ? replicator.GetReplicatorState() : ReplicatorState.Unknown;
+					ps.State = replicator != null ? replicator.GetReplicatorState() : ReplicatorState.Unspecified;
 					// A publication counts as enabled only while its replicator is in the Initial
 					// state. Publications with no replicator are reported as Unknown.
-					ps.IsEnabled = ps.State == ReplicatorState.Initial;
+					ps.IsEnabled = ps.State == ReplicatorState.Setup;
 				}
 			return result;
 		}

@@ -214,7 +214,7 @@ namespace DORLERIA.Manifest
             {
                 Check(signature.UserName == vc.Owner.UserName, "E4510-36: owner mismatch.");
 
-                if (signature.Disposition == SignatureDisposition.Undefined)
+                if (signature.Disposition == SignatureDisposition.Unvalidated)
                 {
                     var actor = Collections.DefaultSecurity;
 
@@ -224,7 +224,7 @@ namespace DORLERIA.Manifest
                 }
                 else
                 {
-                    result = (SignatureDisposition.Accepted == signature.Disposition);
+                    result = (SignatureDisposition.Valid == signature.Disposition);
                 }
             }
             catch (Exception x)

@@ -455,7 +455,7 @@ namespace DORLERIA.Messages
             
             // The dashboard URI is "/~/" followed by the base32 form of the content key.
             patch.URI = "/~/" + source.ContentKey.ToBase32();
-            patch.Event = ItemUsageEvent.ReceiveMessage;
+            patch.Event = ItemUsageEvent.Receive;
 
             return patch;
         }
@@ -541,7 +541,7 @@ namespace DORLERIA.Messages
             else
             {
                 Log.Restraint("R4531-02: TODO: message signature not present.");
-                result.SignatureDisposition = SignatureDisposition.Disabled;
+                result.SignatureDisposition = SignatureDisposition.NotPresent;
             }
 
             // The disposition is Sent when the signer matches the current user, otherwise

@@ -541,7 +541,7 @@ namespace DORLERIA.Repositories
       catch (Exception x)
       {
         Warning(Verbose, "W4841-14: DORLERIA manifest inquiry failed: " + x.Message, x);
-        result.ManifestStatus = RepositoryManifestStatus.ErrorException;
+        result.ManifestStatus = RepositoryManifestStatus.Error;
         result.ManifestError = x;
       }
     }

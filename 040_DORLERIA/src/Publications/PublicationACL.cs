@@ -32,6 +32,14 @@ namespace DORLERIA.Publications
         }
 
         /// <summary>
+        /// True if the user holds the permission or a higher one.
+        /// </summary>
+        public bool IsPermissionGranted(string upn, PublicationPermission permission)
+        {
+            return _entries.Any(e => e.UPN == upn && e.Permission >= permission);
+        }
+
+        /// <summary>
         /// A new list with one entry per user, holding the user's highest permission.
         /// </summary>
         public PublicationACL Normalize()

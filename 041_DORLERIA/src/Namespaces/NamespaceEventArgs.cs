@@ -39,5 +39,10 @@ namespace DORLERIA.Namespaces
             Change = change;
             Name = name;
         }
+
+        /// <summary>
+        /// The path that subscribers are notified of.
+        /// </summary>
+        public IEnumerable<String> GetNotificationPath() => Path;
     }
 }

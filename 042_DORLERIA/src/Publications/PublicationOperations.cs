@@ -151,7 +151,7 @@ namespace DORLERIA.Publications
                 Index = p.ContentIndex,
                 Bindings = new[]
                 {
-                    new PublicationBinding { AnchorKey = p.AnchorKey, RepositoryURI = p.RepositoryLocation, Disposition = PublicationBindingDisposition.Allow, },
+                    new PublicationBinding { AnchorKey = p.AnchorKey, RepositoryURI = p.RepositoryLocation, Disposition = PublicationBindingDisposition.Found, },
                 }.ToList(),
                 Signatures = p.Signatures,
             };
@@ -185,7 +185,7 @@ namespace DORLERIA.Publications
             r.Bindings.Add(new PublicationBinding
             {
                 AnchorKey = header.Record.AnchorKey,
-                Disposition = PublicationBindingDisposition.PublishLocal,
+                Disposition = PublicationBindingDisposition.Published,
                 RepositoryURI = repository.Location
             });
             return r;

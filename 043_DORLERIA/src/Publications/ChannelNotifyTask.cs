@@ -55,7 +55,7 @@ namespace DORLERIA.Publications
             this.ContentTypeAttachment = "x-application/message-4530-05";
 
             // Read access is granted only to the channel's own security user.
-            this.ACL = new PublicationACL().WithEntry(cp.Security.UserName, PublicationPermission.PP_READ);
+            this.ACL = new PublicationACL().WithEntry(cp.Security.UserName, PublicationPermission.Read);
 
             this.Protection = protection;
 

@@ -44,7 +44,7 @@ namespace DORLERIA.Publications
          {
          if (condition)
             {
-            LogEntry trace = Log.CreateDebug();
+            ILogMessageTemplate trace = Log.CreateDebug();
             trace.WithHeader("[{0,-30}] {1}", this, message);
             trace.WithData(data);
             trace.Submit();

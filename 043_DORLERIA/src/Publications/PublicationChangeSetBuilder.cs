@@ -48,7 +48,7 @@ namespace DORLERIA.Publications
          {
          if (condition)
             {
-            LogEntry trace = Log.CreateDebug();
+            ILogMessageTemplate trace = Log.CreateDebug();
             trace.WithHeader("[{0,-30}] {1}", this, message);
             trace.WithData(data);
             trace.Submit();
@@ -59,7 +59,7 @@ namespace DORLERIA.Publications
          {
          if (condition)
             {
-            LogEntry warning = Log.CreateWarning();
+            ILogMessageTemplate warning = Log.CreateWarning();
             warning.WithHeader("[{0,-30}] {1}", this, message);
             warning.WithData(data);
             warning.Submit();

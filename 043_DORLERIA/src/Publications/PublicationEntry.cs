@@ -74,7 +74,7 @@ namespace DORLERIA.Publications
          {
          if (condition)
             {
-            LogEntry trace = Log.Create(severity);
+            ILogMessageTemplate trace = Log.Create(severity);
             trace.WithHeader("[{0,-30}] {1}", this, message);
             trace.WithData(data);
             trace.Submit();

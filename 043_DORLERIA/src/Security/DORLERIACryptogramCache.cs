@@ -60,7 +60,7 @@ namespace DORLERIA.Security
 		/// Queued, not applied at once: a Lookup queued right after may run before or after the
 		/// handler takes effect, depending on event order.
 		/// </summary>
-		public static void RegisterHandler(ICryptogramHandler handler, bool remove)
+		public static void RegisterHandler(ICryptogramHandler handler, bool remove = false)
 		{
 			Instance.QueueEvent<RegisterHandlerEvent>(
 				new RegisterHandlerEvent(handler, remove));

@@ -518,7 +518,7 @@ namespace DORLERIA.Security
                 result = await gc.GetStatus();
 
             else
-                result = new GroupMemberStatus(GroupMemberDisposition.Taken);
+                result = new GroupMemberStatus(GroupMemberDisposition.Unavailable);
 
             Trace(Verbose, $"M4536-07: DORLERIA group {Anchor.To20String()} CPK was {(result.CPK != null ? "found " + result.CPK.KeyIdentifier.To20String() : "not found")}.",
                 new { Count = existing.Count, Users = existing.Certificates.Select(c => c.UserName).ToSeparatorList() }.ToDebugString(),

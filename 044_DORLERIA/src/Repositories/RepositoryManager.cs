@@ -271,7 +271,7 @@ namespace DORLERIA.Repositories
       /// <exception cref="ArgumentNullException"></exception>
       /// <exception cref="ArgumentException"></exception>
       /// <exception cref="InvalidOperationException"></exception>
-      public IRepositoryWriter GetWriter(Streams.IRepositoryBindingSource rbs = null) => new RepositoryWriter().WithBindingSource(rbs).WithCompression(Streams.Data.CompressionMethod.Default).WithProtection(new Streams.Data.ProtectionParameters(Streams.Data.ProtectionMethod.Default));
+      public IRepositoryWriter GetWriter(Streams.IRepositoryBindingSource rbs = null) => new RepositoryWriter().WithBindingSource(rbs).WithCompression(Streams.Data.CompressionMethod.GZIP).WithProtection(new Streams.Data.ProtectionParameters(Streams.Data.ProtectionMethod.SP4253));
 
       /// <summary>
       /// Returns a new reader for the given location.

@@ -161,9 +161,9 @@ namespace DORLERIA.Streams
             AddHandler<DisposeEvent>(ProcessDispose);
         }
 
-        public DORLERIAStream() : this(null) { }
+        public DORLERIAStream() : this((IStreamLocator)null) { }
 
-        public DORLERIAStream(StreamSegmentMap map, bool forreadonly = false, IRepositoryBindingSource bindingsource = null) : this(null, forreadonly, bindingsource)
+        public DORLERIAStream(StreamSegmentMap map, bool forreadonly = false, IRepositoryBindingSource bindingsource = null) : this((IStreamLocator)null, forreadonly, bindingsource)
         {
             // Set again because the chained constructor got forreadonly through its own parameter;
             // the map is copied after the segment map lazy exists.

@@ -51,5 +51,7 @@ namespace DORLERIA.Shell.Data
         public string ServerPort { get; set; }
 
         public string SettingsDirectory { get; set; }
+
+        public string TraceFlags { get; set; }
     }
 }

@@ -111,7 +111,7 @@ namespace DORLERIA.Replication.IO
 
             var keyset = LocatorEnumerator.ExpandLocators(this.Streams);
 
-            this.Trace(this.Verbose, $"M4296-12: expanding {Streams.Length} locator(s) found {keyset.StreamKeys.Count} stream-key(s) ...", $"{Streams.Select(s=>s.ContentKey.ToHex()).ToSeparatorList("\n")}", $"{keyset.StreamKeys.Select (k=>To20String(k)+ " " + k.ToHex() ).ToSeparatorList("\n")}");
+            this.Trace(this.Verbose, $"M4296-12: expanding {Streams.Length} locator(s) found {keyset.StreamKeys.Count} stream-key(s) ...", $"{Streams.Select(s=>s.ContentKey.ToHex()).ToSeparatorList("\n")}", $"{keyset.StreamKeys.Select (k=>DigestFormatter.To20String(k)+ " " + k.ToHex() ).ToSeparatorList("\n")}");
 
             // Head reduces the key list to the streams the destination still needs. An empty reply
             // means the destination is up to date.
@@ -119,7 +119,7 @@ namespace DORLERIA.Replication.IO
 
             if (0 < keyset.StreamKeys.Count)
             {
-                this.Trace(this.ShowSummary, $"M4930-10: uploading {keyset.StreamKeys.Count} stream(s) ...", $"{keyset.StreamKeys.Select (s=>To20String(s)).ToSeparatorList("\n")}");
+                this.Trace(this.ShowSummary, $"M4930-10: uploading {keyset.StreamKeys.Count} stream(s) ...", $"{keyset.StreamKeys.Select (s=>DigestFormatter.To20String(s)).ToSeparatorList("\n")}");
 
                 // All uploads start at once and run concurrently. WhenAll waits for every one of
                 // them before the results are assessed.

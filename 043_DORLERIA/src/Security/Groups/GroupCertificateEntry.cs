@@ -203,7 +203,7 @@ namespace DORLERIA.Security.Groups
                         cencoded =          certdata;
                         gmc =               new GroupCertificateSerializer(Mapper.ResolveSigner).DecodeGMC(certdata);
                      }
-                    if (cpk != null && gmc != null)  disposition = GroupMemberDisposition.Decoded;
+                    if (cpk != null && gmc != null)  disposition = GroupMemberDisposition.Present;
                 }
             }
             return new GroupMemberStatus(disposition, security, cencoded, cpk, gmc);
@@ -275,7 +275,7 @@ namespace DORLERIA.Security.Groups
     /// </summary>
     class GroupMemberStatus : IGroupMemberStatus
     {
-        public bool                     IsAvailable     => Disposition == GroupMemberDisposition.Decoded;
+        public bool                     IsAvailable     => Disposition == GroupMemberDisposition.Present;
 
         public ICollectionProtectionKey CPK             { get; }
 

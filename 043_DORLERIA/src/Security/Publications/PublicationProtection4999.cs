@@ -97,8 +97,8 @@ namespace DORLERIA.Security.Publications
             this.Actor = actor;
         }
 
-        protected bool Verbose => IsTraceEnabled(typeof(DORLERIAPublicationProtectionVerboseTraceFlag));
-        protected override bool ShowEvents => base.ShowEvents || IsTraceEnabled(typeof(DORLERIAPublicationProtectionEventsTraceFlag));
+        protected bool Verbose => ClassTrace.IsTraceEnabled(typeof(DORLERIAPublicationProtectionVerboseTraceFlag));
+        protected override bool ShowEvents => base.ShowEvents || ClassTrace.IsTraceEnabled(typeof(DORLERIAPublicationProtectionEventsTraceFlag));
 
         public override string ToString()
         {

@@ -5,7 +5,7 @@ using Common;
 
 namespace DORLERIA.Streams.Abstract
 {
-	using Diagnostics;
+	using DORLERIA.Diagnostics;
 	using IO;
 	using Repositories;
 

@@ -161,7 +161,7 @@ namespace DORLERIA.Streams.IO {
                     IoContextMonitor.Report(this,
                         _tasks.Count == 0
                         ? IoContextStatusCode.Completed
-                        : IoContextStatusCode.Closed,
+                        : IoContextStatusCode.Disposed,
                         null);
                 }
 

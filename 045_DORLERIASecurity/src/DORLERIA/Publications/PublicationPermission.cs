@@ -30,5 +30,6 @@ namespace DORLERIA.Publications
         Writer = write,
         verb = write,
         Owner = owner,
+        Any = read,
     }
 }

@@ -98,7 +98,7 @@ namespace DORLERIA.Streams.IO.Read
 			{
                 // Repository segments cache parsed locators per stream key, so repeated reads of
                 // the same blocklet deserialize it once.
-                var cle = rseg.StreamKey.Attach<LocatorCacheEntry>(k => new LocatorCacheEntry(k));
+                var cle = StreamKeyManager.Attach<LocatorCacheEntry>(rseg.StreamKey, k => new LocatorCacheEntry(k));
 				locator = cle.ReadLocator(rseg.ContentOffset, () => ReadLocatorFromContent(Segment));
 			}
             else locator = ReadLocatorFromContent(Segment);

@@ -54,7 +54,7 @@ namespace DORLERIA.Streams.IO.Read
         protected        Stream                Source         { get; private set;}
         protected byte[]                StreamKey      => this.Segment.StreamKey;
         protected RepositoryLocatorList DownloadLocations { get; private set;}
-        protected override bool Verbose => base.Verbose || ClassTrace.IsTraceEnabled(typeof(Diagnostics.DORLERIARepositoryDownloadTraceFlag));
+        protected override bool Verbose => base.Verbose || ClassTrace.IsTraceEnabled(typeof(DORLERIA.Diagnostics.DORLERIARepositoryDownloadTraceFlag));
 
 		#endregion
 		#region Public operations
@@ -312,7 +312,7 @@ namespace DORLERIA.Streams.IO.Read
 			Stream result;
 			switch (this.Compression)
 				{
-				case CompressionMethod.GZip:    
+				case CompressionMethod.GZIP:    
 					// The last argument leaves the inner stream open, which is why the protector
 					// and source are disposed separately afterwards.
 					result = new GZipStream(cascade, CompressionMode.Decompress, true);

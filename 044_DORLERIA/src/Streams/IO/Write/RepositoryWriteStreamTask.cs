@@ -189,7 +189,7 @@ namespace DORLERIA.Streams.IO.Write
             sdata.FileOffset = Section.Offset;
             sdata.FileLength = Section.Length;
             sdata.Compression = Compression;
-            sdata.Protection = Protection?.Method ?? ProtectionMethod.Zero;
+            sdata.Protection = Protection?.Method ?? ProtectionMethod.None;
             sdata.Format = Format;
 
             // Compression and protection streams are disposed first so their final bytes reach the
@@ -201,7 +201,7 @@ namespace DORLERIA.Streams.IO.Write
             ProtectStream = null;
 
             var contentlength = (SourceDigestStream != null)
-                ? (sdata.ContentKey = SourceDigestStream?.GetDigest().Intern(), SourceDigestStream.GetComputedLength()).Item2
+                ? (sdata.ContentKey = StreamKeyManager.Intern(SourceDigestStream.GetDigest()), SourceDigestStream.GetComputedLength()).Item2
                 : Source.Length;
             SourceDigestStream?.Dispose();
             SourceDigestStream = null;
@@ -239,7 +239,7 @@ namespace DORLERIA.Streams.IO.Write
             {
                 // leaveOpen keeps the underlying cascade usable after the compressor is disposed
                 // during unwind.
-                case CompressionMethod.DispersionDeflate: return new GZipStream(cascade, CompressionMode.Compress, leaveOpen: true);
+                case CompressionMethod.GZIP: return new GZipStream(cascade, CompressionMode.Compress, leaveOpen: true);
                 default: throw new NotSupportedException("E4259-18: compression method " + compression + " was not supported.");
             }
         }
