@@ -16,6 +16,11 @@ namespace Common
         public static string ToHex(this byte[] data) => HexEncoding.GetString(data);
 
         /// <summary>
+        /// Lower case hex digits of the bytes.
+        /// </summary>
+        public static string ToHexLower(this byte[] data) => data.ToHex().ToLowerInvariant();
+
+        /// <summary>
         /// Hex digits of at most count bytes from offset on.
         /// </summary>
         public static string ToHex(this byte[] data, int offset, int count)

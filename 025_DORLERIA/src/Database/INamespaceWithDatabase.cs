@@ -7,5 +7,10 @@ namespace DORLERIA.Database {
 	/// </summary>
 	public interface INamespaceWithDatabase: INamespace {
 		IDbConnection GetConnection();
+
+		/// <summary>
+		/// The URI naming the collection of this namespace.
+		/// </summary>
+		string URI { get; }
 	}
 }

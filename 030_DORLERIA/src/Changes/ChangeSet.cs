@@ -126,6 +126,45 @@ namespace DORLERIA.Changes
 
         public ChangeSet WithElementsOf(ChangeSet other) => this.WithElements(other?.Elements);
 
+        public Boolean IsEmpty => _elements.Count == 0;
+
+        public ChangeSet WithChangeTimeRightNow() => this.WithChangeTime(DateTime.UtcNow);
+
+        public ChangeSet WithRepository(Object repository)
+        {
+            this.Repository = repository;
+            return this;
+        }
+
+        public ChangeSet WithSource(Object source)
+        {
+            this.Source = source;
+            return this;
+        }
+
+        /// <summary>
+        /// Removes the elements of the same name before adding the new one.
+        /// </summary>
+        public void ReplaceElement(Change change)
+        {
+            if (IsFrozen)
+            {
+                throw new InvalidOperationException("E2922-05: change-set is frozen.");
+            }
+            _elements.RemoveAll(e => e.Name == change.Name);
+            this.AddElement(change);
+        }
+
+        /// <summary>
+        /// Copies of the elements down to depth levels of children.
+        /// </summary>
+        public IEnumerable<Change> CloneElements(Int32 depth) => _elements.Select(e => e.Clone(depth)).ToList();
+
+        /// <summary>
+        /// A copy of the header with copies of all elements, not frozen.
+        /// </summary>
+        public ChangeSet Clone() => this.CloneHeader().WithElements(this.CloneElements(Int32.MaxValue));
+
         /// <summary>
         /// A copy of the header without elements.
         /// </summary>

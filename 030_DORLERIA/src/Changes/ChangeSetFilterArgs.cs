@@ -16,6 +16,11 @@ namespace DORLERIA.Changes
 
         public IEnumerable<String> Path;
 
+        /// <summary>
+        /// The changes that contain Change, the nearest first.
+        /// </summary>
+        public IEnumerable<Change> Ancestors;
+
         public Boolean DisableRecurse;
     }
 }

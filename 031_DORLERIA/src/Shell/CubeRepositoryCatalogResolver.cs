@@ -33,7 +33,7 @@ namespace DORLERIA.Shell
             //
             // Set up the manifest cache, use the local publication cache as the data souce.
 
-            Cache = new DORLERIAManifestCache();
+            Cache = new DORLERIAManifestCache(null);
 
             ManifestSource = new PublicationCacheManifestSource(Cache);
 
@@ -79,7 +79,7 @@ namespace DORLERIA.Shell
 
             Trace(Verbose, "M5265-13: repository " + canonicallocation.Quote() + " searching at " + searchrepository.Location.Quote() + " ...");
 
-            var psr = await new SearchTask(searchrepository)
+            var psr = await new SearchTask(searchrepository, (global::Security.Context.ISecurityContext)null)
                 .WithContentType("x-application/pub-4504-17-repository")
                 .WithAnchors(anchors)
                 .Start();

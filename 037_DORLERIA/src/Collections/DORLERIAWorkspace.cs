@@ -536,7 +536,7 @@ namespace DORLERIA.Collections
                 // The continuation only logs; a failed auto-mount never throws into the caller.
                 Mount().ContinueWith(t =>
                 {
-                    var error = t.Exception;
+                    Exception error = t.Exception;
                     if (error != null)
                     {
                         error = error.PruneToSignificant();

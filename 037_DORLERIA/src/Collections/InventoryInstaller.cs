@@ -246,7 +246,7 @@ namespace DORLERIA.Collections
                 }
 
                 // The stream is not rewound here.
-                var content = new AdHocStreamContent(ms, leaveopen: true);
+                var content = new AdHocStreamContent(ms, owner: false);
                 // The change is created for the bare file name and then placed under
                 // "contacts/<name>" using the first two path segments.
                 change = ChangeSetFactory.File("manifest.xml", content).PrependPath(path.Take(2), default);

@@ -453,7 +453,7 @@ namespace DORLERIA.Collections
 				Workspace,
 				DORLERIAWorkspace.DefaultMountTableFileName,
 				LockDomain.Local,
-				configver: true);
+				enablenotifications: true);
 			var obj = new MountManager(fs);
 			_disposal.AddDisposal(obj);
 			return obj;

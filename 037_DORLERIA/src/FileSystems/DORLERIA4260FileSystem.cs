@@ -780,7 +780,7 @@ namespace DORLERIA.FileSystems
 			}
 			// Explicit URIs are merged with those of existing publications in an ordered set that
 			// drops duplicates; then only remote repositories are kept.
-			repositories.RemoveWhere(r => !r.Location.IsRemoteRepository());
+			repositories.RemoveWhere(r => !RepositoryUriValidator.IsRemoteRepository(r.Location));
 			if (repositories.Count > 0)
 			{
 				Trace(ShowVerbose, "M4376-07: synchronize " + repositories.Count + " repositories ..."

@@ -446,7 +446,7 @@ namespace DORLERIA.Messages
         {
             await Task.WhenAll(from message in messages
                                let report = ConvertToDashboardReport(message)
-                               select dashboard.AddReport(report));
+                               select dashboard.ReportItemUsage(report));
         }
 
         private ItemUsageReport ConvertToDashboardReport(MessageResult source)

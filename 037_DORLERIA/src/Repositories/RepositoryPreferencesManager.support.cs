@@ -246,10 +246,10 @@ namespace DORLERIA.Repositories
 
 			if (owner is not null)
 			{
-				WriteField(row, nameof(RepositorySettings.Owner), owner);
+				WriteField(row, "Owner", owner);
 			}
 
-			var oldpriority = ReadFieldInt32(row, nameof(RepositorySettings.SearchPriority), throwifmissing:true);
+			var oldpriority = ReadFieldInt32(row, nameof(RepositorySettings.SearchPriority), optional: false);
 			// Search priority only rises here: a stored value at or above the service default is
 			// kept, so a priority set through SetSearchPriority is never lowered by a later
 			// report.
@@ -260,13 +260,13 @@ namespace DORLERIA.Repositories
 				WriteField(row, nameof(RepositorySettings.SearchPriority), defpriority);
 			}
 
-			var oldcapab = (RepositoryFeature) ReadFieldInt32(row, nameof(RepositorySettings.Features), throwifmissing:true);
+			var oldcapab = (RepositoryFeature) ReadFieldInt32(row, "Features", optional: false);
 			// Features are replaced rather than merged, and only when the report names at least
 			// one known service; a report with no known service leaves the stored features
 			// unchanged.
 			if ((capabilities != RepositoryFeature.None) && (oldcapab != capabilities))
 			{
-				WriteField(row, nameof(RepositorySettings.Features), capabilities);
+				WriteField(row, "Features", capabilities);
 			}
 
 			// Storage rows are keyed by storage key and hold the write access and owner, so
@@ -289,7 +289,7 @@ namespace DORLERIA.Repositories
 			// These two fields are written on every update, so the latest report always replaces
 			// the stored write access and owner.
 			WriteField(stor, nameof(RepositorySettings.CanWrite), sstat.CanWrite());
-			WriteField(stor, nameof(RepositorySettings.Owner), sstat.Owner);
+			WriteField(stor, "Owner", sstat.Owner);
 
 			// The modified event is queued only when something actually changed, so a repeated
 			// identical report does not trigger a save.
@@ -355,7 +355,7 @@ namespace DORLERIA.Repositories
 			{
 				settings.Location = lrow[nameof(settings.Location)] as string;
 				settings.StorageKey = lrow[nameof(settings.StorageKey)] as byte[];
-				settings.SearchPriority = ReadFieldInt32(lrow, field: nameof(settings.SearchPriority), throwifmissing: true);
+				settings.SearchPriority = ReadFieldInt32(lrow, key: nameof(settings.SearchPriority), optional: false);
 				settings.DisplayName = lrow[nameof(settings.DisplayName)] as string;
 				if (lrow["LastServerTimestamp"] is DateTime date)
 				{

@@ -3,6 +3,7 @@ using Security.Context;
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using Common;
 
 using DORLERIA;
 using DORLERIA.Changes;

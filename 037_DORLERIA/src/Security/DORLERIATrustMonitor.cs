@@ -120,7 +120,7 @@ public class DORLERIATrustMonitor : ITrustMonitor {
   }
 
   private DORLERIA.Publications.PublicationEntry? GetPublicationEntry(Manifest.IManifestEntry mentry) {
-    Publications.PublicationEntry? result = null;
+    DORLERIA.Publications.PublicationEntry? result = null;
     if (mentry.Source is DORLERIA.Publications.PublicationCacheManifestSource source)
       result = source.GetPublicationEntry(mentry.Path);
     return result;

@@ -742,7 +742,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
    {
    D result = CreateDataSet();
 
-      await Accessor.Open(shared: true);
+      await Accessor.Open(exclusive: false);
 
       try {
          // An empty file yields an empty dataset from CreateDataSet instead of a parse error.
@@ -796,7 +796,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
    MemoryStream buffer = new MemoryStream();
 
       try {
-         await Accessor.Open(shared: true);
+         await Accessor.Open(exclusive: false);
          dataset.WriteXml(buffer);
          buffer.Position = 0;
          // Truncates before copying so a shorter document leaves no trailing bytes of the old

@@ -144,5 +144,51 @@ namespace DORLERIA.Extensions
             }
             return result;
         }
+
+        public static IChangeContainer WithElement(this IChangeContainer container, Change change)
+        {
+            container.AddElement(change);
+            return container;
+        }
+
+        public static IChangeContainer WithElements(this IChangeContainer container, IEnumerable<Change> changes)
+        {
+            foreach (var c in changes ?? Enumerable.Empty<Change>())
+            {
+                container.AddElement(c);
+            }
+            return container;
+        }
+
+        /// <summary>
+        /// Binds a change set, or the stream content of a change, to the repository that holds it.
+        /// </summary>
+        public static IChangeContainer WithRepository(this IChangeContainer container, object repository)
+        {
+            if (container is ChangeSet cset)
+            {
+                cset.Repository = repository;
+            }
+            else if (container is Change change && change.Content is IStreamContent content)
+            {
+                content.WithRepository(repository);
+            }
+            return container;
+        }
+
+        /// <summary>
+        /// One line per change, indented by its depth, with its kind, times and content.
+        /// </summary>
+        public static String ToDebugString(this Change change, Int32 depth)
+        {
+            var result = new System.Text.StringBuilder();
+            result.Append(new String(' ', depth)).Append(change.Name).Append(" [").Append(change.Kind).Append("] ")
+                .Append(change.Incarnation?.ToString("O")).Append(' ').Append(change.ChangeTime?.ToString("O")).Append(' ').Append(change.Content);
+            foreach (var e in change.Elements)
+            {
+                result.AppendLine().Append(e.ToDebugString(depth + 1));
+            }
+            return result.ToString();
+        }
     }
 }

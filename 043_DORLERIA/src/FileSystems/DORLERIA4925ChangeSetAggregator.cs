@@ -78,7 +78,7 @@ namespace DORLERIA.FileSystems
     {
       if( ShowSQL || null != error ) // always record SQL exceptions
       {
-        var elements = new[] { db.ToDebugString(), error }.Concat( data ).ToArray();
+        var elements = new object[] { db.ToDebugString(), error }.Concat( data ).ToArray();
 
         this.Trace( true, message, elements );
       }

@@ -59,7 +59,7 @@ namespace DORLERIA.Publications
             Result.Results = results;
             // Bindings with an exception disposition count as errors even when the write itself
             // succeeded.
-            var failedbindings = Result.Results.SelectMany(r => r.Bindings).Where (b=>PublicationBindingResult.BSTATUS_EXCEPTION == b.Disposition ) ;
+            var failedbindings = Result.Results.SelectMany(r => r.Bindings).Where (b=>PublicationBindingDisposition.Failed == b.Disposition ) ;
             errors.AddRange(failedbindings.Select (b=>new ApplicationException(b.ErrorMessage??"E4531-19: detach binding failed.")));
             // Errors are only reported as a warning. The task still completes without a fault.
             if (errors.Any())

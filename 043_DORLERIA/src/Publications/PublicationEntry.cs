@@ -158,7 +158,7 @@ namespace DORLERIA.Publications
             throw new InvalidOperationException(
                "E4382-02: publication record missing.");
             }
-         object tmp = new PublicationEncoder(null).Decode(latest);
+         object tmp = new PublicationEncoder().Decode(latest);
          if (tmp is PublicationManifestHeader h)
             {
             result = h;

@@ -249,7 +249,7 @@ namespace DORLERIA.Replication
                             var record = new StreamReplicationStatus();
                             record.ReplicationTimestamp = reader.ReadDateTime(1);
                             // A null content class is read as 0.
-                            record.ContentClass = reader.ReadInt32(2, notnull: false, defaultvalue: 0);
+                            record.ContentClass = reader.ReadInt32(2, optional: true, defaultvalue: 0);
                             record.ContentKey = reader.ReadBinary(3);
                             // Column 4 holds UTF-8 bytes, not a string column.
                             record.Source = Encoding.UTF8.GetString(reader.ReadBinary(4));

@@ -384,7 +384,7 @@ namespace DORLERIA.Security
 
         private async Task<GroupCertificateCollection> ReadGroupCertificates()
         {
-            var sresult = await new Publications.SearchTask(Repository, RAC)
+            var sresult = await new DORLERIA.Publications.SearchTask(Repository, RAC)
                 .WithContentType(GroupCertificateAttachmentContentType)
                 .WithAnchor(Anchor)
                 .Start();

@@ -39,6 +39,7 @@ namespace DORLERIA.Changes
 
                     e.Change = c;
                     e.Path = cs.Path;
+                    e.Ancestors = cs.Skip(1).Select(s => s.It.Current).ToList();
                     e.DisableRecurse = false;
 
                     if (TriggerFilterBefore(e))
@@ -59,6 +60,7 @@ namespace DORLERIA.Changes
                     if (cs.Any())
                     {
                         e.Path = cs.Path;
+                        e.Ancestors = cs.Skip(1).Select(s => s.It.Current).ToList();
                         // se is the entry just popped, so its Result is the finished copy of that
                         // change.
                         e.Change = (Change)se.Result;

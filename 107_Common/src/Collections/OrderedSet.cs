@@ -72,6 +72,16 @@ namespace Common.Collections
             return true;
         }
 
+        /// <summary>
+        /// Removes every item that matches, keeping the order of the rest.
+        /// </summary>
+        /// <returns>The number of items removed.</returns>
+        public int RemoveWhere(System.Predicate<T> match)
+        {
+            _set.RemoveWhere(match);
+            return _items.RemoveAll(match);
+        }
+
         public void Clear()
         {
             _set.Clear();

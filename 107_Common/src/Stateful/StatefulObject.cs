@@ -33,7 +33,7 @@ namespace Common.Stateful
             public override string ToString() => GetType().Name;
         }
 
-        public abstract class WaitableEventBase : WaitableEvent
+        public abstract class WaitableEventBase : WaitableEventAsyncResult
         {
         }
 

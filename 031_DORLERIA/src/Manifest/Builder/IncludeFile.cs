@@ -54,7 +54,7 @@ namespace DORLERIA.Manifest.Builder
 
 		private static Change CreateElement(string name, Stream content)
 		{
-			return ChangeSetFactory.File(name, new AdHocStreamContent(content, ownership: true));
+			return ChangeSetFactory.File(name, new AdHocStreamContent(content, owner: true));
 		}
 	}
 

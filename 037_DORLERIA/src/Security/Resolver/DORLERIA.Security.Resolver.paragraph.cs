@@ -8,6 +8,7 @@ using Common;
 using Common.Collections;
 using Common.Stateful;
 
+using DORLERIA.Changes;
 using DORLERIA.Extensions;
 using DORLERIA.Interfaces;
 using DORLERIA.Publications;

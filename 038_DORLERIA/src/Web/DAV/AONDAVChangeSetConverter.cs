@@ -15,7 +15,7 @@ using Communication.Server.DAV.Factory;
 using Communication.Interfaces;
 using Communication.Interfaces.DAV;
 
-namespace DORLERIA.Web.DAV
+namespace DORLERIA.Web.DAV.Converters
 {
     /// <summary>
     /// Turns change-sets into HTML or Data.

@@ -9,7 +9,7 @@ using DORLERIA.Web.DAV.Abstract;
 using DORLERIA.Changes;
 using DORLERIA.Manifest;
 
-namespace DORLERIA.Web.DAV
+namespace DORLERIA.Web.DAV.Converters
 {
     public class AONDAVChangeSetConverter4329 : AONDAVBase
     {

@@ -1,6 +1,7 @@
 namespace DORLERIA.Web.DAV
 {
     using System.Threading.Tasks;
+    using DORLERIA.Changes;
     using DORLERIA.Collections;
     using DORLERIA.Extensions;
     using DORLERIA.Interfaces;
@@ -377,7 +378,7 @@ namespace DORLERIA.Web.DAV
             if (ok == false)
             {
                 Trace(true, "M4327-24: @QueryLock: " + davo.Path.ToPath().Quote() + " condition [" + condition + "] not satisfied:",
-                    condition.ToDebugString(0), Log.GetStackTrace()
+                    condition.ToDebugString(), Log.GetStackTrace()
                     );
             }
             return result;
@@ -678,7 +679,7 @@ namespace DORLERIA.Web.DAV
             }
             // When no bindings are found, a writeable empty locator list is used, so the stream
             // factory always gets a non-null source.
-            result = result ?? new RepositoryLocatorList(writeable: true); // fake default
+            result = result ?? new RepositoryLocatorList(); // fake default
             return result;
         }
 

@@ -61,7 +61,7 @@ namespace DORLERIA.Security.Collections
         public ICollectionProtectionKey CPK => _cpk;
         public string CollectionURI => Parameters.CollectionURI;
         public int ID { get; }
-        protected X509Certificate2 Certificate => Security?.GetX509Certificate2(duplicate: false);
+        protected X509Certificate2 Certificate => Security?.GetX509Certificate2(false);
         protected CollectionSecurityParameters Parameters { get; }
         public ParticipantCollection Participants => _pcol.Value;
         public DateTime? PublicationTime => (State as Ready)?.Status?.Publication?.PublicationTime;
@@ -562,7 +562,7 @@ namespace DORLERIA.Security.Collections
 
             // Only certificate-backed participants can receive a cryptogram. Any other context
             // aborts the whole change set.
-            if (participant.GetX509Certificate2(duplicate: false) is X509Certificate2 xcert)
+            if (participant.GetX509Certificate2(false) is X509Certificate2 xcert)
             {
                 // The key is wrapped for this participant's certificate. The CryptogramContent
                 // built above is not used by this path.
@@ -577,8 +577,8 @@ namespace DORLERIA.Security.Collections
                 // The file takes the participant's user name. TryLoadProtectionKey finds the
                 // current user's copy by that same name.
                 result = DORLERIA.ChangeSetFactory.File(
-                    name: participant.UserName,
-                    attachment: new AdHocStreamContent(ms, leaveopen: true));
+                    participant.UserName,
+                    content: new AdHocStreamContent(ms, owner: false));
             }
             else
             {
@@ -676,7 +676,7 @@ namespace DORLERIA.Security.Collections
 
             foreach (var ditem in cset.Elements)
             {
-                if ((ditem.Name.IsValidCommonName()))
+                if ((UserNameValidator.IsValidCommonName(ditem.Name)))
                 {
                     foreach (var citem in ditem.Elements)
                     {

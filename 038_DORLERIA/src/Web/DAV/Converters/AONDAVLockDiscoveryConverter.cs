@@ -38,10 +38,10 @@ namespace DORLERIA.Web.DAV.Converters {
 			work = result.CreateDAVElement(ld, "activelock") ;
 			// Every lock is reported as a write lock; scope follows IsExclusive, and owner and
 			// token are each wrapped in an href element.
-			result.CreateDAVElement(work, "locktype", (e)=>result.CreateDAVElement(e,"write")) ;
-			result.CreateDAVElement(work, "lockscope", (e)=>result.CreateDAVElement(e,lh.IsExclusive? "exclusive": "shared")) ;
-			result.CreateDAVElement(work, "owner"    , (e)=>result.CreateDAVElement(e,"href", lh.Owner)) ;
-			result.CreateDAVElement(work, "locktoken", (e)=>result.CreateDAVElement(e,"href", lh.Token)) ;
+			result.CreateDAVElement(work, "locktype", populate: (e)=>result.CreateDAVElement(e,"write")) ;
+			result.CreateDAVElement(work, "lockscope", populate: (e)=>result.CreateDAVElement(e,lh.IsExclusive? "exclusive": "shared")) ;
+			result.CreateDAVElement(work, "owner"    , populate: (e)=>result.CreateDAVElement(e,"href", lh.Owner)) ;
+			result.CreateDAVElement(work, "locktoken", populate: (e)=>result.CreateDAVElement(e,"href", lh.Token)) ;
 		}
 	}
 }
