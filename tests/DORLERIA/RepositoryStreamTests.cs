@@ -1,0 +1,33 @@
+using System.IO;
+using System.Linq;
+using DORLERIA.Repositories;
+using DORLERIA.Streams;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.DORLERIA;
+
+public class RepositoryStreamTests
+{
+    [Fact]
+    public void WritesAStreamToTheLocalRepositoryAndReadsItBackFromItsSource()
+    {
+        RepositoryManager.DefaultLocalCacheDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dorleria-cache-" + Path.GetRandomFileName())).FullName;
+        var data = Enumerable.Range(0, 300000).Select(i => (byte)(i % 251)).ToArray();
+
+        string source;
+        using (var stream = new DORLERIAStream())
+        {
+            stream.Write(data, 0, data.Length);
+            var locator = RepositoryManager.Instance.GetWriter().Write(stream.Locator);
+            Assert.True(locator.IsPersistent);
+            source = LocatorFormatter.ToSourceString(locator);
+        }
+
+        using (var stream = new DORLERIAStream(LocatorFormatter.FromSourceString(source), true))
+        using (var copy = new MemoryStream())
+        {
+            stream.CopyTo(copy);
+            Assert.Equal(data, copy.ToArray());
+        }
+    }
+}
