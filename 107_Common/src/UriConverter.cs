@@ -14,7 +14,7 @@ namespace Common
         /// <summary>
         /// a=1&amp;b=2 from the collection, names and values escaped.
         /// </summary>
-        public static string EncodeQueryString(NameValueCollection query)
+        public static string EncodeQueryString(this NameValueCollection query)
         {
             return string.Join("&", query.AllKeys.SelectMany(k => (query.GetValues(k) ?? new string[] { null })
                 .Select(v => Uri.EscapeDataString(k ?? string.Empty) + (v == null ? "" : "=" + Uri.EscapeDataString(v)))));

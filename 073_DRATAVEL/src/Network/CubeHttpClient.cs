@@ -477,7 +477,7 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
 
             string hashheader = response.GetResponseHeader("X4263-15_SHA256");
 
-            if(hashheader != null && Base32Encoding.TryGetBytes(hashheader,ref digest2))
+            if(hashheader != null && Base32Encoding.TryGetBytes(hashheader,out digest2))
             {
                 if(ByteArrayComparer.CompareS(digest1,digest2) != 0)
                 {
@@ -1384,7 +1384,7 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
 
         var content = Serializer.SerializeToArray(control);
 
-        await socket.SendAsync(new ArraySegment<byte>(content),WebSocketMessageType.Binary,endOfMessage: true,CancellationToken.None);
+        await socket.SendAsync(new ArraySegment<byte>(content),WebSocketMessageType.Binary,endofmessage: true,CancellationToken.None);
 
         var result = new CubeNotificationListener(socket) ;
  

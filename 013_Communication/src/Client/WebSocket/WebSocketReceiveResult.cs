@@ -11,5 +11,13 @@ namespace Communication.Client.WebSocket
 		public bool EndOfMessage { get; set; }
 
 		public WebSocketMessageType MessageType { get; set; }
+
+		/// <summary>
+		/// Status and reason of a close; ClientWebSocket ends a receive that meets a close frame
+		/// with an error instead, so it leaves both empty.
+		/// </summary>
+		public System.Net.WebSockets.WebSocketCloseStatus? CloseStatus { get; set; }
+
+		public string CloseStatusDescription { get; set; }
 	}
 }
