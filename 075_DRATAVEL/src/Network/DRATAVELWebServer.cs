@@ -64,6 +64,8 @@ namespace DRATAVEL.Network
 			Label = nameof(DRATAVELWebServer);
 			Address = IPAddress.Parse("127.0.0.1");
 			Port= 10017 ;
+			// Only the 5262 context can switch a connection to a web socket (CUBE_GET).
+			UseContext5262 = true;
 
 			_dispatcher = new Lazy<IWebDispatcher>(ValidateDispatcher);
 			_handler = new Lazy<DRATAVELWebHandler>(ValidateWebHandler);

@@ -26,6 +26,8 @@ internal class HttpRequest5262 : HttpRequestBase
 	public        override	int				ContentLength		{ get { return _contentlength; } }
 	public        override	Stream			InputStream			{ get { return _body; } }
 	public        override	string			ContentType			{ get { return Headers["Content-Type"]; } set { throw new NotSupportedException(); } }
+	/// <summary>The server is one application at its root; handlers map below it by path prefix.</summary>
+	public        override	string			ApplicationPath		{ get { return "/"; } }
 
 	/// <summary>
 	/// Must be built only after the header has been read, because the body streams read straight
