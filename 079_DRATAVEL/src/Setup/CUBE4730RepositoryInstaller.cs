@@ -12,6 +12,7 @@ using Common;
 using Common.Stateful;
 
 using DRATAVEL.UI.STK;
+using DRATAVEL.UI.STK.Devices;
 
 namespace DRATAVEL.Setup
 {
