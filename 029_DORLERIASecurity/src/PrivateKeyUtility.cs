@@ -7,7 +7,7 @@ namespace DORLERIA.Security
 {
     public static class PrivateKeyUtility
     {
-        public static SecurityKeyProviderInfo GetKeyInfo(object argument)
+        public static SecurityKeyProviderInfo GetKeyInfo(this object argument)
         {
             var result = new SecurityKeyProviderInfo();
 
