@@ -581,7 +581,7 @@ namespace BRIVOTEC.Consensus.Client
             {
                 // Each endpoint is bound on the adapter before its node entry is created or
                 // updated.
-                Adapter.Bind(ssed, BindAction.Publish);
+                Adapter.Bind(ssed, BindAction.Bind);
 
                 Nodes.GetNodeEntry(ssed.ServiceAddress, true).WithEndpoint(ssed);
             }
