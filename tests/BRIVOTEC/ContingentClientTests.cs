@@ -25,6 +25,8 @@ public class ContingentClientTests
     {
         public SessionHost(INetworkAdapter adapter) : base(adapter) { }
 
+        public string Error { get; set; }
+
         protected override IEnumerable<Message> OnTransact(Message message)
         {
             if (message is RelayMessage request && request.IsRequest && request.Type.Kind == MessageKind.Session)
@@ -33,7 +35,9 @@ public class ContingentClientTests
                 var response = RelayMessage.CreateResponse(request);
                 response.Type = request.Type;
                 response.Timestamp = UniqueTimeSource.GetUniqueTime();
-                CUBE4450Serializer.Instance.SerializeToStream(response.Body, new StatusResponse { UPN = status.GetType().Name + "@" + Address.ToPrintableString() });
+                CUBE4450Serializer.Instance.SerializeToStream(response.Body, Error == null
+                    ? new StatusResponse { UPN = status.GetType().Name + "@" + Address.ToPrintableString() }
+                    : new ErrorIndication { ErrorMessage = Error });
                 response.Body.Flush();
                 return new[] { response };
             }
@@ -47,18 +51,36 @@ public class ContingentClientTests
         NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
     }
 
+    private static CubeContingentClient Connect(LocalNetworkAdapter adapter, SessionHost host)
+    {
+        new ServiceResolver(adapter).Start();
+        host.ServicePublish("contingent-1");
+        return new CubeContingentClient(new ContingentClientNode(adapter, "contingent-1"), null);
+    }
+
     [Fact]
     public void StatusIsAnsweredByTheContingentNodeFoundByLookup()
     {
         using var adapter = new LocalNetworkAdapter();
-        new ServiceResolver(adapter).Start();
         var host = new SessionHost(adapter);
-        host.ServicePublish("contingent-1");
-        using var client = new CubeContingentClient(new ContingentClientNode(adapter, "contingent-1"), null);
+        using var client = Connect(adapter, host);
 
         var status = Task.Run(() => client.Status());
 
         Assert.True(status.Wait(20000));
         Assert.Equal("StatusRequest@" + host.Address.ToPrintableString(), status.Result.UPN);
+    }
+
+    [Fact]
+    public void AnErrorIndicationFailsTheStatusWithTheNodesMessage()
+    {
+        using var adapter = new LocalNetworkAdapter();
+        var host = new SessionHost(adapter) { Error = "E-1: repository closed." };
+        using var client = Connect(adapter, host);
+
+        var status = Task.Run(() => client.Status());
+
+        var error = Assert.Throws<System.AggregateException>(() => status.Wait(20000));
+        Assert.Equal("E-1: repository closed.", error.InnerException.Message);
     }
 }

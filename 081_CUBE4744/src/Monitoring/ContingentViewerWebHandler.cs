@@ -200,7 +200,7 @@ namespace CUBE4744.Monitoring
                 {
                     error = t.Exception.PruneToSignificant();
                     result.HasErrors = true;
-                    result.Items.Add(ErrorInfoBasicConverter.GetErrorInfo(error));
+                    result.Items.Add(new ErrorInfoConverter().GetErrorInfo(error));
                 }
 
                 result.Items.AddRange(operation.Results);
