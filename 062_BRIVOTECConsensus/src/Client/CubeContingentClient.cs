@@ -233,8 +233,9 @@ namespace BRIVOTEC.Consensus.Client
             var input = new StreamKeySet().WithStreamKey(streamkey);
             var output = await Head(input);
 
-            // True when the node reports at least one of the queried keys as present.
-            return output.StreamKeys.Any();
+            // HEAD reports the keys the contingent does not hold (as CUBE_HEAD does), so the key
+            // is present when it is not reported; no key reported leaves the list null.
+            return !(output.StreamKeys?.Any() ?? false);
         }
 
         public async Task<IEnumerable<byte[]>> Head(IEnumerable<byte[]> keys)
