@@ -18,11 +18,12 @@ using Xunit;
 
 namespace DRATAVELHostProgram.Tests.BRIVOTEC;
 
-public class ContingentHeadTests
+public class ContingentKeyOperationTests
 {
     /// <summary>
     /// A consensus node as the client meets it: an INSERT is answered with the key's master list
-    /// (this node alone), a QUERY for locators with a locator to this node for the keys it holds.
+    /// (this node alone), a QUERY for locators with a locator to this node for the keys it holds,
+    /// a SUBSCRIBE with its confirmation and, at once, a notification of the key.
     /// </summary>
     private class KeyHost : UserNetworkNode
     {
@@ -47,28 +48,39 @@ public class ContingentHeadTests
                         Content = new ContentLocatorSerializer().Serialize(new StorageContentLocator { Location = Address })
                     };
                     return new[] { MessageFactory.CreateQueryResponse(query, Held.Contains(Convert.ToBase64String(query.Key.Bytes)) ? new[] { locator } : null) };
+                case SubscribeMessage subscribe:
+                    return new Message[]
+                    {
+                        new SubscribeMessage { Key = subscribe.Key, Sender = Address, Recipient = subscribe.Sender, Timestamp = DateTime.UtcNow, RequestTimestamp = subscribe.Timestamp },
+                        new NotificationMessage { Key = subscribe.Key, Sender = Address, Recipient = subscribe.Sender, Timestamp = DateTime.UtcNow.AddTicks(1) }
+                    };
                 default:
                     return base.OnTransact(message);
             }
         }
     }
 
-    static ContingentHeadTests()
+    static ContingentKeyOperationTests()
     {
         NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
     }
 
     private static byte[] Key(byte b) => Enumerable.Repeat(b, 32).ToArray();
 
+    private static CubeContingentClient Connect(LocalNetworkAdapter adapter, KeyHost host)
+    {
+        new ServiceResolver(adapter).Start();
+        host.ServicePublish("contingent-2");
+        return new CubeContingentClient(new ContingentClientNode(adapter, "contingent-2"), null);
+    }
+
     [Fact]
     public void HeadReportsTheKeysTheContingentDoesNotHold()
     {
         using var adapter = new LocalNetworkAdapter();
-        new ServiceResolver(adapter).Start();
         var host = new KeyHost(adapter);
         host.Held.Add(Convert.ToBase64String(Key(1)));
-        host.ServicePublish("contingent-2");
-        using var client = new CubeContingentClient(new ContingentClientNode(adapter, "contingent-2"), null);
+        using var client = Connect(adapter, host);
 
         var missing = Task.Run(() => client.Head(new[] { Key(1), Key(2) }));
         var held = Task.Run(() => client.Head(Key(1)));
@@ -76,5 +88,19 @@ public class ContingentHeadTests
         Assert.True(missing.Wait(20000) && held.Wait(20000));
         Assert.Equal(new[] { Key(2) }, missing.Result);
         Assert.True(held.Result);
+    }
+
+    [Fact]
+    public void ASubscribedKeysNotificationReachesTheListener()
+    {
+        using var adapter = new LocalNetworkAdapter();
+        using var client = Connect(adapter, new KeyHost(adapter));
+        var notified = new TaskCompletionSource<byte[]>();
+        client.CreateNotificationListener("listener-1").Result.AnchorAttachment += (s, e) => notified.TrySetResult(e.AnchorKey);
+
+        var subscribe = Task.Run(() => client.Subscribe(new SubscribeRequest { Add = new StreamKeySet().WithStreamKey(Key(3)) }));
+
+        Assert.True(subscribe.Wait(20000) && notified.Task.Wait(20000));
+        Assert.Equal(Key(3), notified.Task.Result);
     }
 }
