@@ -18,8 +18,8 @@ namespace DRATAVELHostProgram.Tests.BRIVOTEC;
 public class ContingentClientTests
 {
     /// <summary>
-    /// A contingent node's session host as the client meets it: it publishes the contingent and
-    /// answers a session relay's STATUS request.
+    /// A contingent node's session and retention hosts as the client meets them: it publishes the
+    /// contingent, answers a session relay's STATUS request and lists an inquiry's affected keys.
     /// </summary>
     private class SessionHost : UserNetworkNode
     {
@@ -38,6 +38,21 @@ public class ContingentClientTests
                 CUBE4450Serializer.Instance.SerializeToStream(response.Body, Error == null
                     ? new StatusResponse { UPN = status.GetType().Name + "@" + Address.ToPrintableString() }
                     : new ErrorIndication { ErrorMessage = Error });
+                response.Body.Flush();
+                return new[] { response };
+            }
+
+            if (message is RelayMessage retain && retain.IsRequest && retain.Type.Kind == MessageKind.Retention)
+            {
+                var inquiry = CUBE4450Serializer.Instance.DeserializeFromStream<RetentionRequest>(retain.Body);
+                var response = RelayMessage.CreateResponse(retain);
+                response.Type = retain.Type;
+                response.Timestamp = UniqueTimeSource.GetUniqueTime();
+                CUBE4450Serializer.Instance.SerializeToStream(response.Body, new RetentionResponse
+                {
+                    Policies = new List<RetentionPolicyStatus> { new RetentionPolicyStatus { PolicyOwner = inquiry.Action.ToString() } },
+                    Results = inquiry.Affected.StreamKeys.Select(k => new RetentionResult { ItemKey = k }).ToList()
+                });
                 response.Body.Flush();
                 return new[] { response };
             }
@@ -82,5 +97,18 @@ public class ContingentClientTests
 
         var error = Assert.Throws<System.AggregateException>(() => status.Wait(20000));
         Assert.Equal("E-1: repository closed.", error.InnerException.Message);
+    }
+
+    [Fact]
+    public void ARetentionInquiryIsAnsweredWithThePoliciesAndTheKeysResults()
+    {
+        using var adapter = new LocalNetworkAdapter();
+        using var client = Connect(adapter, new SessionHost(adapter));
+
+        var retain = Task.Run(() => client.Retain(new RetentionRequest { Action = RetentionAction.Inquiry }.WithAffected(new byte[] { 4, 2 })));
+
+        Assert.True(retain.Wait(20000));
+        Assert.Equal("Inquiry", Assert.Single(retain.Result.Policies).PolicyOwner);
+        Assert.Equal(new byte[] { 4, 2 }, Assert.Single(retain.Result.Results).ItemKey);
     }
 }
