@@ -14,7 +14,7 @@ namespace Common
         /// <summary>
         /// a=1&amp;b=2 from the collection, names and values escaped.
         /// </summary>
-        public static string EncodeQueryString(NameValueCollection query)
+        public static string EncodeQueryString(this NameValueCollection query)
         {
             return string.Join("&", query.AllKeys.SelectMany(k => (query.GetValues(k) ?? new string[] { null })
                 .Select(v => Uri.EscapeDataString(k ?? string.Empty) + (v == null ? "" : "=" + Uri.EscapeDataString(v)))));
@@ -39,7 +39,7 @@ namespace Common
         /// <summary>
         /// The location with the relative path appended; a null path gives the location.
         /// </summary>
-        public static string Combine(string location, string relativepath)
+        public static string Combine(this string location, string relativepath)
         {
             return relativepath == null ? location : location.TrimEnd('/') + "/" + relativepath.TrimStart('/');
         }

@@ -536,7 +536,7 @@ namespace DORLERIA.Collections
                 // The continuation only logs; a failed auto-mount never throws into the caller.
                 Mount().ContinueWith(t =>
                 {
-                    var error = t.Exception;
+                    Exception error = t.Exception;
                     if (error != null)
                     {
                         error = error.PruneToSignificant();
@@ -565,7 +565,7 @@ namespace DORLERIA.Collections
             // SetResult throws if the ready task is already complete, so this relies on
             // InvalidateInventory creating a fresh task before each mount.
             _inventoryready.SetResult(0);
-            TriggerInventoryStatus(InventoryStatus.Available);
+            TriggerInventoryStatus(InventoryStatus.Ready);
         }
 
         /// <summary>
