@@ -154,7 +154,7 @@ namespace Communication.Server.DIGID {
             // Create pair command.
 
             var pairingcmd = new IdentityPairingCommand();
-            pairingcmd.Action = IdentityPairingActionCode.ClientSession;
+            pairingcmd.Action = IdentityPairingActionCode.sessionchallenge;
             pairingcmd.SessionKey = authdata.SessionKey;
             pairingcmd.AuthenticationData = new object[] { authdata.Commitment, authdata.Challenge };
             pairingcmd.ServiceIdentity = _serviceidentity;

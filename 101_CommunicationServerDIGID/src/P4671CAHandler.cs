@@ -445,7 +445,7 @@ namespace Communication.Server.DIGID
 
             Authority.GetAuthorityCertificate(domain, true, false);
 
-            var manifest = XmlManifestFactory.Create(ManifestKind.Domain);
+            var manifest = XmlManifestFactory.Create(ManifestKind.DomainManifest);
 
             using (var db = OpenDatabase())
             {

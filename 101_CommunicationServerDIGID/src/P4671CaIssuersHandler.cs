@@ -72,7 +72,7 @@ namespace Communication.Server.DIGID
                         break;
                     default:
                         // E5038-08: Provision the domain certificate.
-                        cert = Authority.GetAuthorityCertificate(domain, trace: true);
+                        cert = Authority.GetAuthorityCertificate(domain);
                         break;
                 }
 

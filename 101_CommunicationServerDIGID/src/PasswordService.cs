@@ -59,7 +59,7 @@ namespace Communication.Server.DIGID
 			AddDependOn(_identity);
 
 			// M5012-03: Reverse attachment of this object to the identity principal.
-			_identity.AttachObject(this, HandleAttachOption.ByReference);
+			_identity.AttachObject(this, HandleAttachOption.visible);
 		}
 
 		/// <summary>

@@ -66,5 +66,14 @@ namespace Common
             log.EventCode = null == source ? code : source.GetType().Name + "." + code;
             return log;
         }
+
+        /// <summary>
+        /// Names the event by the code alone, e.g. "DIGID.DSCA.CRL.Handler.Query.200".
+        /// </summary>
+        public static ILogMessageTemplate WithEventCode(this ILogMessageTemplate log, string code)
+        {
+            log.EventCode = code;
+            return log;
+        }
     }
 }

@@ -44,12 +44,23 @@ namespace Common
             return relativepath == null ? location : location.TrimEnd('/') + "/" + relativepath.TrimStart('/');
         }
 
-        public static Uri AddQueryParameter(Uri uri, string name, string value)
+        public static Uri AddQueryParameter(this Uri uri, string name, string value)
         {
             var builder = new UriBuilder(uri);
             var pair = Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value ?? string.Empty);
             builder.Query = string.IsNullOrEmpty(builder.Query) ? pair : builder.Query.Substring(1) + "&" + pair;
             return builder.Uri;
+        }
+
+        /// <summary>
+        /// Each name and value of the collection added to the query, in order.
+        /// </summary>
+        public static Uri AddQueryParameters(this Uri uri, NameValueCollection query)
+        {
+            foreach (var name in query.AllKeys)
+                foreach (var value in query.GetValues(name) ?? new string[] { null })
+                    uri = uri.AddQueryParameter(name, value);
+            return uri;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Communication.Server.DIGID.OCSP {
 
 		}
 
-		private Boolean ShowIO    => IsTraceEnabled(typeof(OcspIOTraceFlag));
+		private Boolean ShowIO    => ClassTrace.IsTraceEnabled(typeof(OcspIOTraceFlag));
 
 		/// <summary>
 		/// Any failure turns into a bare 400 response. The transaction is logged when it failed or

@@ -193,7 +193,7 @@ using System.Security.Cryptography.X509Certificates;
             try
 			{
                 auth = Authority;
-                ret.State = ObjectState.Available;
+                ret.State = ObjectState.ready;
 
 				var cert = auth.RootCertificate;
 				if(cert != null)
@@ -213,7 +213,7 @@ using System.Security.Cryptography.X509Certificates;
 			catch(Exception x)
 			{
 				ret.Error = x;
-                ret.State = ObjectState.Unavailable;
+                ret.State = ObjectState.unavailable;
 			}
 			return ret;
 		}

@@ -65,11 +65,11 @@ namespace Communication.Server.DIGID.Operations
 			_referrer               = new Lazy<Uri>(ValidateReferrer);
 		}
 
-		protected Boolean ShowSummary => IsTraceEnabled(typeof(OpenIdentityHostTraceFlag));
-		protected Boolean ShowIO      => IsTraceEnabled(typeof(OpenIdentityIOTraceFlag));
+		protected Boolean ShowSummary => ClassTrace.IsTraceEnabled(typeof(OpenIdentityHostTraceFlag));
+		protected Boolean ShowIO      => ClassTrace.IsTraceEnabled(typeof(OpenIdentityIOTraceFlag));
 
 		protected override Boolean ShowVerbose {
-			get { return (base.ShowVerbose || IsTraceEnabled(typeof(OpenIdentityOperationTraceFlag))); }
+			get { return (base.ShowVerbose || ClassTrace.IsTraceEnabled(typeof(OpenIdentityOperationTraceFlag))); }
 		}
 
 		private void Trace(Boolean condition, String message, params Object[] data) {

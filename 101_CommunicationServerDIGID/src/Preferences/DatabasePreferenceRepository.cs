@@ -172,9 +172,9 @@ internal class DatabasePreferenceRepository : PreferenceRepository
 
 		using (var db = OpenDatabase())
 		{
-            db.PrepareProcedure("DIGID_P_ServiceEndpointsRead")
-                . AddParameter("DomainName", domain)
-                . AddParameter("ServiceName", service);
+            db.PrepareProcedure("DIGID_P_ServiceEndpointsRead");
+            db.AddParameter("DomainName", domain);
+            db.AddParameter("ServiceName", service);
 			using(var rs = db.Command.ExecuteReader())
 			{
 				// The procedure may return several result sets; every one is read, and earlier
@@ -224,11 +224,11 @@ internal class DatabasePreferenceRepository : PreferenceRepository
 				  "  update DIGID_ACCEPTOR_INVITER_PREFERENCES    set PreferenceData = @Value, T1 = @T   where Acceptor = @Acceptor and Inviter = @Inviter and PreferenceKey = @Key"
 				: "delete DIGID_ACCEPTOR_INVITER_PREFERENCES where Acceptor = @Acceptor and Inviter = @Inviter and PreferenceKey = @Key";
 			db.PrepareSQL(sql);
-			db.AddParameter("Acceptor", acceptor)
-				.AddParameter("Inviter", inviter)
-				.AddParameter("Key", key)
-				.AddParameter("T", UniqueTimeSource.GetUniqueTime().Ticks)
-				.AddParameter("Value", value);
+			db.AddParameter("Acceptor", acceptor);
+			db.AddParameter("Inviter", inviter);
+			db.AddParameter("Key", key);
+			db.AddParameter("T", UniqueTimeSource.GetUniqueTime().Ticks);
+			db.AddParameter("Value", value);
 
 			db.Command.ExecuteNonQuery();
 		}
@@ -239,10 +239,10 @@ internal class DatabasePreferenceRepository : PreferenceRepository
 		string ret = null;
 		using (var db = new DbCommandContext(Database.GetConnection(), true))
 		{
-			db.PrepareSQL("select PreferenceData from DIGID_ACCEPTOR_INVITER_PREFERENCES where Acceptor = @Acceptor and Inviter = @Inviter and PreferenceKey = @Key")
-				.AddParameter("Acceptor", acceptor)
-				.AddParameter("Inviter", inviter)
-				.AddParameter("Key", key);
+			db.PrepareSQL("select PreferenceData from DIGID_ACCEPTOR_INVITER_PREFERENCES where Acceptor = @Acceptor and Inviter = @Inviter and PreferenceKey = @Key");
+			db.AddParameter("Acceptor", acceptor);
+			db.AddParameter("Inviter", inviter);
+			db.AddParameter("Key", key);
 
 			using(var rs = db.Command.ExecuteReader())
 			{

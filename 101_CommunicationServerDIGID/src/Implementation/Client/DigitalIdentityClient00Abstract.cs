@@ -295,7 +295,7 @@ namespace Communication.Server.DIGID.Implementation.Client
         //
         protected class Initial : StateBase
         {
-            public override CredentialStatusCode Code => CredentialStatusCode.UNDEFINED;
+            public override CredentialStatusCode Code => CredentialStatusCode.unspecified;
 
             public Initial()
             {
@@ -312,7 +312,7 @@ namespace Communication.Server.DIGID.Implementation.Client
         //
         protected class HostingPossible : StateBase
         {
-            public override CredentialStatusCode Code => CredentialStatusCode.LOOSE_SESSION;
+            public override CredentialStatusCode Code => CredentialStatusCode.passwordoractivation;
 
             public HostingPossible()
             {
@@ -338,7 +338,7 @@ namespace Communication.Server.DIGID.Implementation.Client
             public readonly object Challenge;
             public readonly IPasswordContext Context;
 
-            public override CredentialStatusCode Code => CredentialStatusCode.REQUEST_CHALLENGE;
+            public override CredentialStatusCode Code => CredentialStatusCode.passwordchallenge;
 
             public ChallengeRequested(IPasswordContext c, object challenge)
             {
@@ -365,7 +365,7 @@ namespace Communication.Server.DIGID.Implementation.Client
             /// </summary>
             public readonly ChallengeRequested Previous;
 
-            public override CredentialStatusCode Code => CredentialStatusCode.REQUEST_ACTIVATION;
+            public override CredentialStatusCode Code => CredentialStatusCode.activateconfirm;
 
             public ActivationRequested(ChallengeRequested previous)
             {
@@ -398,7 +398,7 @@ namespace Communication.Server.DIGID.Implementation.Client
         //
         protected class BindToAccount : StateWithCompletion
         {
-            public override CredentialStatusCode Code => CredentialStatusCode.BIND_TO_ACCOUNT;
+            public override CredentialStatusCode Code => CredentialStatusCode.progress;
 
             public BindToAccount(SynchronousEvent e)
                 : base(e)
@@ -420,7 +420,7 @@ namespace Communication.Server.DIGID.Implementation.Client
         {
             public readonly ErrorEvent E;
 
-            public override CredentialStatusCode Code => CredentialStatusCode.NOT_AVAILABLE;
+            public override CredentialStatusCode Code => CredentialStatusCode.unavailable;
 
             public AccountNotAvailable(ErrorEvent e)
             {
@@ -437,7 +437,7 @@ namespace Communication.Server.DIGID.Implementation.Client
         protected class Accepted : StateBase
         {
             public readonly Security.ISecurityPrincipal HostedIdentity;
-            public override CredentialStatusCode Code => CredentialStatusCode.CREDENTIAL_SUCCESS;
+            public override CredentialStatusCode Code => CredentialStatusCode.accepted;
             public Accepted(Security.ISecurityPrincipal hosted)
             {
                 HostedIdentity = hosted;

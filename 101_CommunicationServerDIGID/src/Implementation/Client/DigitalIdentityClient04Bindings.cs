@@ -84,6 +84,19 @@ namespace Communication.Server.DIGID.Implementation.Client
 
         // helpers
 
+        private void BindToAccountWork()
+        {
+            try
+            {
+                // The host acquires the requested name as a hosted identity for this client.
+                QueueEvent(new DigitalIdentityClient00Abstract.HostedIdentityEvent(RPM.AcquireHostedIdentity(RequestedName, RPM.HostIdentity)));
+            }
+            catch (Exception x)
+            {
+                QueueEvent(new DigitalIdentityClient00Abstract.ErrorEvent(x));
+            }
+        }
+
         private IPasswordManager AcquirePasswordManager()
         {
             // resolve password manager

@@ -54,7 +54,7 @@ namespace Communication.Server.DIGID.Implementation.Client
             var pairing = new IdentityPairingCommand()
             {
                 Actor = RPM.HostIdentity,
-                Action = QUASADEX.Commands.Identity.Parameters.IdentityPairingActionCode.AssignSession,
+                Action = QUASADEX.Commands.Identity.Parameters.IdentityPairingActionCode.sessioncommitment,
                 Acceptor = HostedIdentity,
                 ServiceName = ServiceName,
                 DeviceCID = DeviceCID,

@@ -421,9 +421,9 @@ namespace Communication.Server.DIGID.Implementation.Pairing {
             var uri = new Uri(ValidateRedirectURI());
             // The token goes out as the code parameter, and the handshake URI is added only when
             // present.
-            uri = Common.UriConverter.AddQueryParameter(uri, OAuthTagNames.code, pairingresult.Token);
+            uri = Common.UriConverter.AddQueryParameter(uri, nameof(OAuthTagNames.code), pairingresult.Token);
             if (pairingresult.HandshakeURI != null) {
-                uri = Common.UriConverter.AddQueryParameter(uri, OAuthTagNames.hsurl, pairingresult.HandshakeURI);
+                uri = Common.UriConverter.AddQueryParameter(uri, nameof(OAuthTagNames.hsurl), pairingresult.HandshakeURI);
             }
             return new OpenIdentityServiceRedirector {
                 URL = uri.ToString()

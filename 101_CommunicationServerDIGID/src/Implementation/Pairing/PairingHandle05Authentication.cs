@@ -253,7 +253,7 @@ namespace Communication.Server.DIGID.Implementation.Pairing
                 // PasswordRequired is the only initial status accepted. Every other code becomes
                 // an ErrorEvent and so fails the phase.
                 switch (e.R.Code) {
-                case CredentialStatusCode.PasswordRequired:
+                case CredentialStatusCode.passwordoractivation:
                     snew = new AuthenticationPassword(state,e);
                     processing = true;
                     break;
@@ -487,7 +487,7 @@ namespace Communication.Server.DIGID.Implementation.Pairing
                     Purpose = e.Purpose
                 });
                 switch (response.Code) {
-                case CredentialStatusCode.PasswordChallenge:
+                case CredentialStatusCode.passwordchallenge:
                     // The challenge data is kept in the state for later use.
                     state.SetChallenge(response.AuthenticationData);
                     break;
@@ -512,15 +512,15 @@ namespace Communication.Server.DIGID.Implementation.Pairing
                 switch (response.Code) {
                 // A repeated challenge means the password was not accepted. Only the indications
                 // are passed on, and the event still completes without an error.
-                case CredentialStatusCode.PasswordChallenge:
+                case CredentialStatusCode.passwordchallenge:
                     QueueEvent(new UserIndicationsEvent(response.UserIndications));
                     break;
-                case CredentialStatusCode.OK:
+                case CredentialStatusCode.accepted:
                     QueueEvent(new PasswordAcceptedEvent(e,response));
                     break;
                 // An InvalidToken status is reported as verification being unavailable, and not as
                 // a wrong password.
-                case CredentialStatusCode.InvalidToken:
+                case CredentialStatusCode.unavailable:
                     throw new NotSupportedException($"E2585-13: password verification unavailable.");
                 default:
                     throw new NotSupportedException($"E2110-12: unexpected status {response.Code} from remote.");
@@ -545,7 +545,7 @@ namespace Communication.Server.DIGID.Implementation.Pairing
                     Authentication = authinfo,
                 });
                 switch (response.Code) {
-                case CredentialStatusCode.OK:
+                case CredentialStatusCode.accepted:
                     QueueEvent(new TokenAcceptedEvent(e,response));
                     break;
                 default:
@@ -618,7 +618,7 @@ namespace Communication.Server.DIGID.Implementation.Pairing
                     Cryptogram = e.Argument
                 });
                 switch (response.Code) {
-                case CredentialStatusCode.OK:
+                case CredentialStatusCode.accepted:
                     ValidateAcceptorInfo(response);
                     break;
                 // A rejected confirmation is logged only. The event still completes without an
