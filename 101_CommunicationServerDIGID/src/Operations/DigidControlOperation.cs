@@ -12,6 +12,7 @@ using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Operations;
 using QUASADEX.Language;
+using QUASADEX.Extensions;
 
 using Common;
 using Common.Data;
