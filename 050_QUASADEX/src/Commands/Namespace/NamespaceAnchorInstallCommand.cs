@@ -16,7 +16,7 @@ namespace QUASADEX.Commands.Namespace
             PERMISSIONS AccessControlSpecifier . Permissions = $ .
         }
     ")]
-    public class NamespaceAnchorInstallCommand : ICommandWithResult, ICommandBase
+    public class NamespaceAnchorInstallCommand : NamespaceCommand, ICommandWithResult
     {
         public object Anchor;
 

@@ -11,7 +11,7 @@ namespace QUASADEX.Commands.Namespace
             ON CatalogSpecifier . Provider = $ .
         }
     ")]
-    public class NamespaceAnchorStatusCommand : ICommandWithResult, ICommandBase
+    public class NamespaceAnchorStatusCommand : NamespaceCommand, ICommandWithResult
     {
         public object Anchor;
 
