@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using BRIVOTEC.Components;
+using BRIVOTEC.Consensus.Client;
+using BRIVOTEC.Consensus.Data;
+using BRIVOTEC.Consensus.Factory;
+using BRIVOTEC.Consensus.Messages;
+using BRIVOTEC.Network;
+using BRIVOTEC.Network.Logical;
+using BRIVOTEC.Network.Services;
+using BRIVOTEC.Network.Sockets;
+using BRIVOTEC.Storage.Data;
+using BRIVOTEC.Storage.Serialization;
+using DRATAVEL.Data;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.BRIVOTEC;
+
+public class ContingentKeyOperationTests
+{
+    /// <summary>
+    /// A consensus node as the client meets it: an INSERT is answered with the key's master list
+    /// (this node alone), a QUERY for locators with a locator to this node for the keys it holds,
+    /// a SUBSCRIBE with its confirmation and, at once, a notification of the key.
+    /// </summary>
+    private class KeyHost : UserNetworkNode
+    {
+        public KeyHost(INetworkAdapter adapter) : base(adapter) { }
+
+        public HashSet<string> Held { get; } = new HashSet<string>();
+
+        protected override IEnumerable<Message> OnTransact(Message message)
+        {
+            switch (message)
+            {
+                case InsertRequest insert:
+                    return new[] { new MasterMessage
+                    {
+                        Key = insert.Key, Sender = Address, Recipient = insert.Sender, Timestamp = DateTime.UtcNow,
+                        List = new MasterList(insert.Key, new[] { Address }, 1, DateTime.UtcNow, null)
+                    } };
+                case QueryMessage query:
+                    var locator = new AttachResult
+                    {
+                        ContentType = "locator-4077",
+                        Content = new ContentLocatorSerializer().Serialize(new StorageContentLocator { Location = Address })
+                    };
+                    return new[] { MessageFactory.CreateQueryResponse(query, Held.Contains(Convert.ToBase64String(query.Key.Bytes)) ? new[] { locator } : null) };
+                case SubscribeMessage subscribe:
+                    return new Message[]
+                    {
+                        new SubscribeMessage { Key = subscribe.Key, Sender = Address, Recipient = subscribe.Sender, Timestamp = DateTime.UtcNow, RequestTimestamp = subscribe.Timestamp },
+                        new NotificationMessage { Key = subscribe.Key, Sender = Address, Recipient = subscribe.Sender, Timestamp = DateTime.UtcNow.AddTicks(1) }
+                    };
+                default:
+                    return base.OnTransact(message);
+            }
+        }
+    }
+
+    static ContingentKeyOperationTests()
+    {
+        NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
+    }
+
+    private static byte[] Key(byte b) => Enumerable.Repeat(b, 32).ToArray();
+
+    private static CubeContingentClient Connect(LocalNetworkAdapter adapter, KeyHost host)
+    {
+        new ServiceResolver(adapter).Start();
+        host.ServicePublish("contingent-2");
+        return new CubeContingentClient(new ContingentClientNode(adapter, "contingent-2"), null);
+    }
+
+    [Fact]
+    public void HeadReportsTheKeysTheContingentDoesNotHold()
+    {
+        using var adapter = new LocalNetworkAdapter();
+        var host = new KeyHost(adapter);
+        host.Held.Add(Convert.ToBase64String(Key(1)));
+        using var client = Connect(adapter, host);
+
+        var missing = Task.Run(() => client.Head(new[] { Key(1), Key(2) }));
+        var held = Task.Run(() => client.Head(Key(1)));
+
+        Assert.True(missing.Wait(20000) && held.Wait(20000));
+        Assert.Equal(new[] { Key(2) }, missing.Result);
+        Assert.True(held.Result);
+    }
+
+    [Fact]
+    public void ASubscribedKeysNotificationReachesTheListener()
+    {
+        using var adapter = new LocalNetworkAdapter();
+        using var client = Connect(adapter, new KeyHost(adapter));
+        var notified = new TaskCompletionSource<byte[]>();
+        client.CreateNotificationListener("listener-1").Result.AnchorAttachment += (s, e) => notified.TrySetResult(e.AnchorKey);
+
+        var subscribe = Task.Run(() => client.Subscribe(new SubscribeRequest { Add = new StreamKeySet().WithStreamKey(Key(3)) }));
+
+        Assert.True(subscribe.Wait(20000) && notified.Task.Wait(20000));
+        Assert.Equal(Key(3), notified.Task.Result);
+    }
+}
