@@ -14,7 +14,7 @@ namespace Common
         /// <summary>
         /// a=1&amp;b=2 from the collection, names and values escaped.
         /// </summary>
-        public static string EncodeQueryString(NameValueCollection query)
+        public static string EncodeQueryString(this NameValueCollection query)
         {
             return string.Join("&", query.AllKeys.SelectMany(k => (query.GetValues(k) ?? new string[] { null })
                 .Select(v => Uri.EscapeDataString(k ?? string.Empty) + (v == null ? "" : "=" + Uri.EscapeDataString(v)))));
@@ -39,17 +39,28 @@ namespace Common
         /// <summary>
         /// The location with the relative path appended; a null path gives the location.
         /// </summary>
-        public static string Combine(string location, string relativepath)
+        public static string Combine(this string location, string relativepath)
         {
             return relativepath == null ? location : location.TrimEnd('/') + "/" + relativepath.TrimStart('/');
         }
 
-        public static Uri AddQueryParameter(Uri uri, string name, string value)
+        public static Uri AddQueryParameter(this Uri uri, string name, string value)
         {
             var builder = new UriBuilder(uri);
             var pair = Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value ?? string.Empty);
             builder.Query = string.IsNullOrEmpty(builder.Query) ? pair : builder.Query.Substring(1) + "&" + pair;
             return builder.Uri;
+        }
+
+        /// <summary>
+        /// Each name and value of the collection added to the query, in order.
+        /// </summary>
+        public static Uri AddQueryParameters(this Uri uri, NameValueCollection query)
+        {
+            foreach (var name in query.AllKeys)
+                foreach (var value in query.GetValues(name) ?? new string[] { null })
+                    uri = uri.AddQueryParameter(name, value);
+            return uri;
         }
 
         /// <summary>

@@ -453,7 +453,7 @@ namespace DORLERIA.Collections
 				Workspace,
 				DORLERIAWorkspace.DefaultMountTableFileName,
 				LockDomain.Local,
-				configver: true);
+				enablenotifications: true);
 			var obj = new MountManager(fs);
 			_disposal.AddDisposal(obj);
 			return obj;
@@ -634,7 +634,7 @@ namespace DORLERIA.Collections
 		{
 			Publications.Report(
 				centry.CollectionURI,
-				(centry.IsReady || centry.IsMounting) ? PublicationEventKind.CollectionMounted : PublicationEventKind.CollectionUnMounted,
+				(centry.IsReady || centry.IsMounting) ? PublicationEventKind.Mounted : PublicationEventKind.UnMounted,
 				PublicationOperations.GetReportParameters(centry.Manifest, Security));
 		}
 
