@@ -224,7 +224,7 @@ namespace QUASADEX.Anchors
 
                 // Only detachments the provider reports as Deleted are traced; other dispositions
                 // are ignored.
-                if (result.Disposition == AttachmentDisposition.Deleted)
+                if (result.Disposition == AttachmentDisposition.Delete)
 					Trace("M3594-11: detach (" + Anchor.To7String() + ", " + key.ContentKey.To7String() + ")");
 			}
         }

@@ -43,11 +43,11 @@ namespace QUASADEX.Anchors
                     provider.Get(key, null).CopyTo(_content);
                     _content.Position = 0;
 
-                    status = AnchorStreamStatus.AlreadyPresent;
+                    status = AnchorStreamStatus.ContentPresent;
                 }
                 else
                 {
-                    status = AnchorStreamStatus.RequireNamespacing;
+                    status = AnchorStreamStatus.NotPresent;
                 }
             }
             catch (Exception x)
@@ -56,14 +56,14 @@ namespace QUASADEX.Anchors
                 // rethrown.
                 Common.Log.Warning("{0}", "E2143-07: anchor stream reader failed, pass anyway:\n" + x.ToSummaryString());
 
-                status = AnchorStreamStatus.RequireNamespacing;
+                status = AnchorStreamStatus.NotPresent;
             }
 
-            if ((status == AnchorStreamStatus.RequireNamespacing) && FeignIfNotPresent)
+            if ((status == AnchorStreamStatus.NotPresent) && FeignIfNotPresent)
             {
                 // Feign is outside the try, so its exceptions reach the caller.
                 provider.Feign(key);
-                status = AnchorStreamStatus.JustNamespaced;
+                status = AnchorStreamStatus.Feignd;
             }
 
             return status;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using QUASADEX.Commands.Identity;
+using QUASADEX.Extensions;
 using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Identity;
 using QUASADEX.Operations;

@@ -172,7 +172,7 @@ namespace QUASADEX.Security.Abstract
 				if (result.Items.OfType<Commands.Errors.ErrorInfo>().FirstOrDefault() is Commands.Errors.ErrorInfo c)
 				{
 					var m = $"E2705-14: authority connector [{this}] request failed at {Environment.MachineName}:{Process.GetCurrentProcess().Id} selector {Selector.Quote()}.";
-					var e = c.ConvertToException();
+					var e = QUASADEX.Converter.CommonConverters.ErrorInfoConverter.ConvertToException(c);
 					Log.CreateWarning().WithHeader (m).WithExceptionData (e).WithStackTrace().Submit();
 					throw (new AuthorityConnectorException (m, e));
 				}

@@ -741,9 +741,8 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 
 		private IEnumerable< Commands.NetworkEndPointDescriptor > EnumerateNetworkEndPoints()
 		{
-			var r = CurrentManifest.Items
-				.OfType< Commands.ServiceLocator >()
-				.SelectService( typeof( Commands.Identifiers.StorageServiceSpecifier ) )
+			var r = ServiceLocatorConverter
+				.SelectService( CurrentManifest.Items.OfType< Commands.ServiceLocator >(), typeof( Commands.Identifiers.StorageServiceSpecifier ) )
 				.SelectMany( e => e.EndPoints );
 
 			// Any() runs the manifest query once here and it runs again when enumerated; with no
