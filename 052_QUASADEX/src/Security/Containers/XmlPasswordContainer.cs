@@ -205,7 +205,7 @@ namespace QUASADEX.Security.Containers
 
 				using(var tec = Target.CreateContext())
 				{
-					identity = tec.ConvertToPrincipalHandle(argument,false);
+					identity = SecurityConverter.ConvertToPrincipalHandle(tec, argument, false);
 				}
 			}
 

@@ -1,3 +1,4 @@
+using Common;
 using QUASADEX.Commands;
 using QUASADEX.Security.Configuration;
 using QUASADEX.Serialization;

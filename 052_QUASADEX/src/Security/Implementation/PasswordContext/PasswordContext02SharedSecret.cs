@@ -5,6 +5,7 @@ using Common;
 
 using Security;
 using Security.Interfaces;
+using Security.Interfaces.KeyStores;
 using Security.Methods.Asymmetric;
 
 namespace                   QUASADEX.Security.Implementation.PasswordContext

@@ -6,6 +6,7 @@ using Common;
 using QUASADEX.Commands.Security;
 
 using Security;
+using Security.Interfaces.KeyStores;
 
 namespace                   QUASADEX.Security.Implementation.PasswordContext
 {
