@@ -15,7 +15,7 @@ namespace Common
         /// <param name="data">Data.</param>
         /// <param name="rowlength">Display row length.</param>
         /// <returns>Hex-dump.</returns>
-        public static string Convert(byte[] data, int rowlength=0x10)
+        public static string Convert(this byte[] data, int rowlength=0x10)
         {
             return null==data ? string.Empty :
                 Convert(data, 0, data.Length, rowlength);

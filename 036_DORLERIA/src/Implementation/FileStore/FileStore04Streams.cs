@@ -57,7 +57,7 @@ namespace DORLERIA.Implementation.FileStore
         protected override void ProcessHeader()
             {
             QUASADEXHeader header = this.Reader.Current;
-            if( header.Kind == QuasadexKind.Stream )
+            if( header.Kind == SyntaxIdentifier.Signature )
                 {
                 // The stream body is skipped during load; only its header is kept, and content is
                 // read on demand in GetWork.
@@ -173,7 +173,7 @@ namespace DORLERIA.Implementation.FileStore
                 s.Position = 0;
                 this.Trace( "write stream " + digest.To20String() + " protection [" +this.Writer.Security+ "] " + s.Length.ToString() + " bytes ..." );
 
-                this.Writer.WriteKind( QuasadexKind.Stream );
+                this.Writer.WriteKind( SyntaxIdentifier.Signature );
                 this.Writer.WriteDigest( digest );
                 var header = this.Writer.WriteContent( s );
                 this.AddStreamHeader( header );

@@ -27,7 +27,7 @@ namespace DORLERIA.Implementation.FileStore
 		public FileStore11ChangeSets()
 			: base()
 		{
-			_serializer = new XmlChangeSetSerializer(this);
+			_serializer = new XmlChangeSetSerializer(this, false);
 			_changesets = new List<ChangeSet>();
 			this.AddHandler<AppendChangeSetEvent>(ProcessAppendChangeSet);
 		}

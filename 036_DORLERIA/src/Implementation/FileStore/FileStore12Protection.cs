@@ -46,7 +46,7 @@ namespace DORLERIA.Implementation.FileStore
 		protected override void ProcessHeader()
 		{
 			// optional
-			if ((int)Reader.Current.Kind == (int)DORLERIA.Serialization.Traits.SyntaxIdentifier.KeyEnvelope)
+			if ((int)Reader.Current.Kind == (int)QUASADEX.Attributes.SyntaxIdentifier.KeyEnvelope)
 			{
 				// cryptogram if found
 				TryLoadCryptogram();

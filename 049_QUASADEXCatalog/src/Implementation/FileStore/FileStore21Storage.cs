@@ -35,5 +35,9 @@ namespace QUASADEX.Catalog.Implementation.FileStore
 		/// Always ready; the callback is never called.
 		/// </summary>
 		public bool WaitReady(Action<Exception> callback = null) { return true; }
+		/// <summary>
+		/// The file store takes no parameters; the argument is ignored.
+		/// </summary>
+		public void SetParameters(object argument) { }
 	}
 }

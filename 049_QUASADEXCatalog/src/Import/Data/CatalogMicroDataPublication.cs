@@ -111,6 +111,13 @@ namespace QUASADEX.Catalog.Import.Data {
       return k;
     }
 
+    /// <summary>
+    /// The fragment publishes its keyword choice qualifier as its only item.
+    /// </summary>
+    private IEnumerable<object> GetItems() {
+      yield return Qualifier;
+    }
+
     private IQualifier ConvertToKeywordQualifier(KeyValuePair<string, long> pair) {
       return new KeywordQualifier(pair.Value, pair.Key);
     }

@@ -15,5 +15,7 @@ namespace QUASADEX.Interfaces.Converter
         AccessControlSpecifier MakePrincipalAccessControl(IExecutionContext ec, AccessControlSpecifier acl);
 
         string ConvertToDebugString(AccessControlSpecifier acl);
+
+        Cube.Interface.AccessControl ConvertToCubeAccessControl(IExecutionContext ec, AccessControlSpecifier acl);
     }
 }

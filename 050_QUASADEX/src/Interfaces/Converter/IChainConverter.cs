@@ -5,5 +5,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IChainConverter
     {
+        IChainHandle ConvertToChainHandle(IExecutionContext ec, object argument);
     }
 }

@@ -1,3 +1,5 @@
+using QUASADEX.Commands.Catalog;
+
 namespace QUASADEX.Interfaces.Converter
 {
     /// <summary>
@@ -5,5 +7,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IContentReferenceConverter
     {
+        IQualifier ConvertToQualifier(IExecutionContext ec, object argument);
     }
 }

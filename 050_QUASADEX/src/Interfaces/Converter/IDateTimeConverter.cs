@@ -1,3 +1,5 @@
+using System;
+
 namespace QUASADEX.Interfaces.Converter
 {
     /// <summary>
@@ -5,5 +7,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IDateTimeConverter
     {
+        DateTime ConvertToDateTime(object argument, bool strict);
     }
 }

@@ -5,5 +5,12 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IDynamicUriConverter
     {
+        /// <summary>
+        /// Splits a publication locator segment into its catalog URI and publication identifier;
+        /// format is the digit base of the encoding (32 or 64).
+        /// </summary>
+        void DecodePublicationLocator(string locator, out string cataloguri, out string publicationid, int format = 32);
+
+        string BuildDynamicURIForPublication(string cataloguri, string publicationid);
     }
 }
