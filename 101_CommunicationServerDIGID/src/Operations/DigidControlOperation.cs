@@ -12,6 +12,7 @@ using QUASADEX.Interfaces;
 using QUASADEX.Interfaces.Factory;
 using QUASADEX.Operations;
 using QUASADEX.Language;
+using QUASADEX.Extensions;
 
 using Common;
 using Common.Data;
@@ -193,7 +194,7 @@ using System.Security.Cryptography.X509Certificates;
             try
 			{
                 auth = Authority;
-                ret.State = ObjectState.Available;
+                ret.State = ObjectState.ready;
 
 				var cert = auth.RootCertificate;
 				if(cert != null)
@@ -213,7 +214,7 @@ using System.Security.Cryptography.X509Certificates;
 			catch(Exception x)
 			{
 				ret.Error = x;
-                ret.State = ObjectState.Unavailable;
+                ret.State = ObjectState.unavailable;
 			}
 			return ret;
 		}
