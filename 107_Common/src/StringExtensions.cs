@@ -80,11 +80,6 @@ namespace Common
         public static byte[] ToUTF8(this string text) => Encoding.UTF8.GetBytes(text);
 
         /// <summary>
-        /// The resource identifier of a name, in braces, as in "{PublicationUntitledPublication}".
-        /// </summary>
-        public static string ToResourceIdentifier(this string name) => "{" + name + "}";
-
-        /// <summary>
         /// The SHA-256 digest of the text's UTF-8 bytes.
         /// </summary>
         public static byte[] ToSHA256(this string text) => text.ToUTF8().ToSHA256();

@@ -29,7 +29,7 @@ namespace QUASADEX.Catalog.Implementation.FileStore
 		public ObjectState GetObjectState()
 		{
 			Log.Restraint("R3564-11: TODO: FileStore21Storage.GetObjectState");
-			return ObjectState.Open;
+			return ObjectState.ready;
 		}
 		/// <summary>
 		/// Always ready; the callback is never called.

@@ -28,7 +28,7 @@ namespace QUASADEX.Catalog.Implementation.ManifestCache
 			base.OnStateChanged(sold, snew);
 			// Opening runs on the IO scheduler, not inside event processing; its outcome comes
 			// back as a queued event.
-			if (snew is Loading) Scheduler.QueueWork(OpenFileStoreWork, Priority.IO);
+			if (snew is Loading) Scheduler.QueueWork(OpenFileStoreWork, Priority.StorageRequest);
 			else if (snew is Ready) _writingwaiters.Requeue(e => QueueEvent(e));
 		}
 		/// <summary>
@@ -101,7 +101,7 @@ namespace QUASADEX.Catalog.Implementation.ManifestCache
 			var content      = e.Content;
 			// The content is stored first, and its key is then recorded in the binding that refers
 			// to it.
-			var contentkey   = _filestore.Put(content);
+			var contentkey   = _filestore.Put(content, null);
 
 			binding = new ManifestCacheBinding
 				{ 
@@ -124,7 +124,7 @@ namespace QUASADEX.Catalog.Implementation.ManifestCache
 					// An exception from construction or Connect becomes StoreUnavailableEvent,
 					// moving the cache to Unavailable.
 					_filestore = new ManifestCacheFileStore(GetLocalFilePath());
-					_filestore.Connect();
+					_filestore.Connect(null);
 					QueueEvent(new StoreOpenedEvent());
 				}
 			catch (Exception ex)
