@@ -79,6 +79,7 @@ namespace Common
 
         public static byte[] ToUTF8(this string text) => Encoding.UTF8.GetBytes(text);
 
+
         /// <summary>
         /// The SHA-256 digest of the text's UTF-8 bytes.
         /// </summary>
