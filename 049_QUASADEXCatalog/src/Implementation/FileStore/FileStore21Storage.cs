@@ -29,11 +29,15 @@ namespace QUASADEX.Catalog.Implementation.FileStore
 		public ObjectState GetObjectState()
 		{
 			Log.Restraint("R3564-11: TODO: FileStore21Storage.GetObjectState");
-			return ObjectState.Open;
+			return ObjectState.ready;
 		}
 		/// <summary>
 		/// Always ready; the callback is never called.
 		/// </summary>
 		public bool WaitReady(Action<Exception> callback = null) { return true; }
+		/// <summary>
+		/// The file store takes no parameters; the argument is ignored.
+		/// </summary>
+		public void SetParameters(object argument) { }
 	}
 }
