@@ -199,7 +199,7 @@ namespace Security.P5191
 			Trace(Verbose, $"M5191-09: ----> {q?.TypeID} ...");
 			try
 			{
-				switch (q?.TypeID)
+				switch (q?.TypeID ?? MessageType.Unspecified)
 				{
 					// Unspecified stands in for a null message, which is the client's cue to open
 					// the handshake.

@@ -46,7 +46,7 @@ namespace Security.P5191
 			return new ProtectedContent
 			{
 				Nonce = GetOptional(root, 0)?.Value,
-				Certificate = cert != null ? DecodeCertificate(cert.Nodes[0]) : null,
+				Certificate = cert != null ? DecodeCertificate(cert) : null,
 				SignatureData = GetOptional(root, 2)?.Value,
 			};
 		}

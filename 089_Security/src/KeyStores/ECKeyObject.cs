@@ -69,6 +69,12 @@ public class ECKeyObject : KeyObject
         if (_d == null && oseo is ECKeyObject other && other._d != null) _d = other._d;
     }
 
-    internal void AllowExport(bool exportable) => SetExportAllowed(exportable ? Interfaces.KeyStores.KeyExportPermission.Allowed : Interfaces.KeyStores.KeyExportPermission.NotAllowed);
+    public bool IsExportable { get; private set; }
+
+    internal void AllowExport(bool exportable)
+    {
+        SetExportAllowed(exportable ? Interfaces.KeyStores.KeyExportPermission.Allowed : Interfaces.KeyStores.KeyExportPermission.NotAllowed);
+        IsExportable = exportable;
+    }
 }
 }

@@ -35,7 +35,7 @@ public class StandardKeyStore : KeyStore, IKeyStore, IECIC, IDSASigner
     Key Temporary(KeyObject seo)
     {
         seo = MergeKeyObject(seo);
-        if (!seo.IsPersisted && !seo.IsTemporary) seo.IsTemporary = true;
+        if (seo.PersistState is KeyNotPersisted) seo.IsTemporary = true;
         return seo.GetKey();
     }
 
@@ -135,7 +135,9 @@ public class StandardKeyStore : KeyStore, IKeyStore, IECIC, IDSASigner
         using (new MethodContext(this))
         {
             var seo = Use<ECKeyObject>(key);
-            return format is GenericPrivateKey ? seo.GetRecord().PrivateKey : seo.GetKey().RawData;
+            if (!(format is GenericPrivateKey)) return seo.GetKey().RawData;
+            if (!seo.IsExportable) throw new KeyStorePermissionException("E2958-09: private key export was not allowed.");
+            return seo.GetRecord().PrivateKey;
         }
     }
 
@@ -169,7 +171,7 @@ public class StandardKeyStore : KeyStore, IKeyStore, IECIC, IDSASigner
     {
         using (new MethodContext(this))
         {
-            return Use<ECKeyObject>(key).HasPrivate;
+            return Use<ECKeyObject>(key).IsExportable;
         }
     }
 
