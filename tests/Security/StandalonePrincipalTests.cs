@@ -28,7 +28,7 @@ public class StandalonePrincipalTests
             m = sides[0].Process(m);
 
         Assert.True(client.IsReady && server.IsReady);
-        Assert.Equal("alice@example.org", ((ISecurityPrincipal)((IAuthenticationContextSession)server).SessionInfo.RemoteIdentity).Name);
+        Assert.Equal("alice@example.org", ((ISecurityPrincipal)((IAuthenticationContextSession)server).SessionInfo.RemoteIdentity).Certificate.UPN);
         Assert.Equal(client.DeriveKey(new byte[] { 1 }), server.DeriveKey(new byte[] { 1 }));
     }
 }
