@@ -699,10 +699,10 @@ namespace DORLERIA.FileSystems
 					{
 						_replications.TryGetValue(locator, out replicator);
 					}
-					ps.State = replicator != null ? replicator.GetReplicatorState() : ReplicatorState.Unknown;
+					ps.State = replicator != null ? replicator.GetReplicatorState() : ReplicatorState.Unspecified;
 					// A publication counts as enabled only while its replicator is in the Initial
 					// state. Publications with no replicator are reported as Unknown.
-					ps.IsEnabled = ps.State == ReplicatorState.Initial;
+					ps.IsEnabled = ps.State == ReplicatorState.Setup;
 				}
 			return result;
 		}
@@ -780,7 +780,7 @@ namespace DORLERIA.FileSystems
 			}
 			// Explicit URIs are merged with those of existing publications in an ordered set that
 			// drops duplicates; then only remote repositories are kept.
-			repositories.RemoveWhere(r => !r.Location.IsRemoteRepository());
+			repositories.RemoveWhere(r => !RepositoryUriValidator.IsRemoteRepository(r.Location));
 			if (repositories.Count > 0)
 			{
 				Trace(ShowVerbose, "M4376-07: synchronize " + repositories.Count + " repositories ..."

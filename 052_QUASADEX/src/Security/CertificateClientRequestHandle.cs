@@ -35,7 +35,7 @@ namespace QUASADEX.Security
         public CertificateClientRequestHandle(IExecutionTarget et, global::Security.Interfaces.ISecurityProtocolTerminal protocol)
             : base(et)
 		{
-			_state = ObjectState.Transient;
+			_state = ObjectState.pending;
 
 			this.Protocol = protocol;
 		}
@@ -68,26 +68,26 @@ namespace QUASADEX.Security
 
 			switch (state)
 			{
-			case global::Security.Interfaces.SecurityProtocolDisposition.NoOp:
+			case global::Security.Interfaces.SecurityProtocolDisposition.pending:
 				{
-					_state = ObjectState.Pending;
+					_state = ObjectState.pending;
 
 					break;
 				}
-			case global::Security.Interfaces.SecurityProtocolDisposition.Success:
+			case global::Security.Interfaces.SecurityProtocolDisposition.ready:
                 {
                     this.Remote = (PrincipalHandle)Protocol.GetResult("Remote");
                     this.NewPrincipal = (PrincipalHandle)Protocol.GetResult("NewPrincipal");
 
                     base.AddDependOn(this.NewPrincipal);
 
-                    _state = ObjectState.Active;
+                    _state = ObjectState.running;
 
                     break;
                 }
 			default:
 				{
-					_state = ObjectState.Faulted;
+					_state = ObjectState.failed;
 
 					break;
 				}

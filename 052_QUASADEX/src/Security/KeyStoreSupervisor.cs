@@ -6,6 +6,7 @@ using Common;
 using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
 using QUASADEX.Interfaces;
+using QUASADEX.Extensions;
 using QUASADEX.Security.Abstract;
 using QUASADEX.Security.Implementation.Supervisor;
 using QUASADEX.StereoTypes;
@@ -148,7 +149,7 @@ namespace QUASADEX.Security
 
                 default:
 
-                    var store = GetCollection(new KeyStoreIdentifier(locator)).Lookup(locator.Name);
+                    var store = GetCollection(new KeyStoreIdentifier(locator)).Lookup(locator.Name, true);
 
                     return ObjectFactory.CreateInstance<IKeyStoreHandle>(Target, store, locator);
             }
