@@ -135,6 +135,7 @@ public class StandardKeyStore : KeyStore, IKeyStore, IECIC, IDSASigner
         using (new MethodContext(this))
         {
             var seo = Use<ECKeyObject>(key);
+            if (format is UncompressedECPublicKey) return seo.Q.GetEncoded(false);
             if (!(format is GenericPrivateKey)) return seo.GetKey().RawData;
             if (!seo.IsExportable) throw new KeyStorePermissionException("E2958-09: private key export was not allowed.");
             return seo.GetRecord().PrivateKey;
