@@ -24,6 +24,7 @@ namespace DORLERIA.Changes
         All = any,
         Change = any,
         Element = any,
+        Original = any,
         Directory = directory,
         File = file,
         FILE = file,
