@@ -3,7 +3,6 @@ using System.Security.AccessControl;
 using System.Runtime.ConstrainedExecution;
 using System.Xml.Serialization;
 using QUASADEX;
-using QUASADEX.Handles;
 using QUASADEX.Interfaces;
 using Communication.Server.DIGID.Abstract;
 using Communication.Server.DIGID.Commands;
