@@ -7,7 +7,6 @@ using File = System.IO.File;
 using Security.Passwords;
 using System.IO;
 using Communication.Interfaces;
-using QUASADEX.Handles;
 using Newtonsoft.Json;
 using QUASADEX.Commands;
 using System.Security.Cryptography.X509Certificates;
