@@ -6,5 +6,7 @@ namespace QUASADEX.Interfaces.Converter
     public interface ICredentialConverter
     {
         ICredentialObject ConvertToCredentialObject(IExecutionContext ec, object argument);
+
+        object ConvertToAuthenticationData(IExecutionContext ec, object argument);
     }
 }

@@ -5,5 +5,6 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IHtmlConverter
     {
+        string ProduceHtmlString(IExecutionTarget target, object argument);
     }
 }

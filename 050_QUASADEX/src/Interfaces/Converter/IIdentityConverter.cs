@@ -14,6 +14,8 @@ namespace QUASADEX.Interfaces.Converter
 
         IdentitySelector ConvertToSelector(object argument);
 
+        string NormalizeQualifiedName(string name);
+
         IEnumerable<IdentitySelector> ConvertToSelectorList(IExecutionContext ec, object argument);
 
         string ConvertToCanonicalName(IdentitySelector selector);
