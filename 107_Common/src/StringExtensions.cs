@@ -68,6 +68,11 @@ namespace Common
         }
 
         /// <summary>
+        /// The name as a resource identifier, in braces, for the display to look up: {Name}.
+        /// </summary>
+        public static string ToResourceIdentifier(this string name) => "{" + name + "}";
+
+        /// <summary>
         /// Joins the items' texts with the separator; a null item gives an empty text.
         /// </summary>
         public static string ToSeparatorList<T>(this IEnumerable<T> items, string separator = ", ") => string.Join(separator, items);
