@@ -35,6 +35,11 @@ namespace DORLERIA.Security
         SecureSocketsLayer = ServerAuthentication,
 
         /// <summary>
+        /// <para>A DORLERIA repository server's certificate, as the server authentication usage.</para>
+        /// </summary>
+        DORLERIARepositoryAuthority = ServerAuthentication,
+
+        /// <summary>
         /// <para>A peer user's certificate in a shell session, as the client authentication usage.</para>
         /// </summary>
         Chat = ClientAuthentication
