@@ -1,3 +1,4 @@
+using DORLERIA.Collections;
 using DORLERIA.Collections.Data;
 using DORLERIA.Shell.Attributes;
 using DORLERIA.Shell.Data;

@@ -1,3 +1,4 @@
+using DORLERIA.FileSystems;
 using DORLERIA.Collections;
 using DORLERIA.Collections.Data;
 using DORLERIA.Interfaces;

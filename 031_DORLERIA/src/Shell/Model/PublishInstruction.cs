@@ -1,3 +1,4 @@
+using DORLERIA.Changes;
 using DORLERIA.Exceptions;
 using DORLERIA.Extensions;
 using DORLERIA.Manifest;

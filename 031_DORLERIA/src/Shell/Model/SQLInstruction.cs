@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using Common;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
+using DORLERIA.Database;
+using Common.Data;
 using SQL2DB.Client;
 using System.Text;
 

@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using Common;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
+using DORLERIA.Publications;
+using DORLERIA.Repositories;
 namespace DORLERIA.Shell.Model;
 
 /// <summary>

@@ -45,7 +45,7 @@ namespace DORLERIA.Shell.Model
             if (ic.IsWorkspaceCreated && ic.Collections is DORLERIAWorkspace workspace)
                 await workspace.Close();
 
-            ic.SetSecurity(null);
+            ic.SetSecurity((ISecurityContext)null);
 
         }
 
