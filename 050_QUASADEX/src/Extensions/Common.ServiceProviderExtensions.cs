@@ -118,7 +118,7 @@ namespace QUASADEX.Extensions {
 	using System.IO;
 	using System.Linq;
 
-	public static class INamespaceHandleExtensions {
+	public static class INamespaceHandleNamespaceExtensions {
 		
 		/// <summary>
 		/// Returns the same root with the last path segment dropped, or null when the path is
@@ -615,6 +615,10 @@ namespace QUASADEX.Extensions {
 
 		public static string ToDisplayName(this IQualifier c) {
 			return QualifierConverter.ConvertToString(c).ToSeparatorList(null);
+		}
+
+		public static IQualifier CombineURISequence(this IEnumerable<IQualifier> elements) {
+			return QualifierConverter.CombineURISequence(elements);
 		}
 	}
 }

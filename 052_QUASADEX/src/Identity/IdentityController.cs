@@ -348,7 +348,7 @@ namespace QUASADEX.Identity
             {
                 // The subject is resolved before the null check, so a null subject reaches
                 // GetPrincipal before the argument exception is thrown.
-                var resolvedprincipal = ec.GetPrincipal(subject, resolve: true);
+                var resolvedprincipal = ec.GetPrincipal(subject);
 
                 if (subject != null)
                 {
@@ -505,7 +505,7 @@ namespace QUASADEX.Identity
         {
             var spec = DomainConverter.ConvertToDomainSpecifier(ec, node.Argument);
             // Lookup here harvests resolution actions and requires a complete domain.
-            var result = DomainManager.Lookup(ec, spec, dontHarvestResolutionActions: false, dontRequireComplete: false);
+            var result = DomainManager.Lookup(ec, spec);
 
             return result;
         }

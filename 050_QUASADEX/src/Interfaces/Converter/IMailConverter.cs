@@ -1,3 +1,10 @@
+using System.Collections.Generic;
+
+using Communication.Interfaces;
+
+using QUASADEX.Commands.Mail.Elements;
+using QUASADEX.Commands.Mail;
+
 namespace QUASADEX.Interfaces.Converter
 {
     /// <summary>
@@ -5,5 +12,8 @@ namespace QUASADEX.Interfaces.Converter
     /// </summary>
     public interface IMailConverter
     {
+        IEnumerable<MailMessageReferenceElement> ExtractReferences(IMailMessage message);
+
+        MailRecipientSpecifier ConvertToRecipientSpecifier(IExecutionContext ec, object argument);
     }
 }

@@ -58,7 +58,7 @@ namespace QUASADEX.Security.Implementation.RPM
         {
             // Only a caller still in the validating state is queued, so a status that already
             // moved on is not validated again.
-            if (e.Caller.State == RPMState.CallerValidating)
+            if (e.Caller.State == ObjectState.loading)
             {
                 _callervalidation.Enqueue(e);
                 FlushCallerValidation();
@@ -78,7 +78,7 @@ namespace QUASADEX.Security.Implementation.RPM
         protected CallerStatus GetCallerStatus(ISecurityPrincipal caller)
         {
             // Must run on the event-processing side, because the caller dictionary is not locked.
-            ValidateEventProcessing(forevent: true);
+            ValidateEventProcessing(true);
 
             if (!_callers.TryGetValue(caller.KeyID, out CallerStatus callerstatus))
             {
@@ -100,7 +100,7 @@ namespace QUASADEX.Security.Implementation.RPM
         private void ValidateWork(CallerStatus caller)
         {
             // Runs on a pool thread, not the event-processing side.
-            ValidateEventProcessing(forevent: false);
+            ValidateEventProcessing(false);
 
             // An exception from acceptance becomes the caller's failed state instead of escaping
             // the task.
@@ -137,7 +137,7 @@ namespace QUASADEX.Security.Implementation.RPM
 
         private bool LookupServiceAccessPermission(IPrincipalHandle principal, string namerequested)
         {
-            var result = Target.ExecuteExtract(new ServicePermissionCheckCommand() { Caller = principal, NameRequested = namerequested });
+            var result = Target.ExecuteExtract<QUASADEX.Commands.Security.Results.ServicePermissionResult>(new ServicePermissionCheckCommand() { Caller = principal, NameRequested = namerequested });
             return (result.IsGranted);
         }
 
@@ -147,7 +147,7 @@ namespace QUASADEX.Security.Implementation.RPM
         /// </summary>
         protected override Boolean OnCheckAccess(ISecurityPrincipal argument, Boolean fordelegation, string namerequested)
         {
-            this.ValidateEventProcessing(forevent: false);
+            this.ValidateEventProcessing(false);
 
             Boolean allow;
 

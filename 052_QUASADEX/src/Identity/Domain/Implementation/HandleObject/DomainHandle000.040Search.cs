@@ -13,6 +13,7 @@ using QUASADEX.Identity.Domain.Events;
 using System.Collections.Concurrent;
 
 using QUASADEX.Interfaces;
+using QUASADEX.Interfaces.Internal;
 using QUASADEX.Interfaces.Identity;
 using QUASADEX.Interfaces.Factory;
 
@@ -287,7 +288,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject {
                     // The first address that yields a publication wins; later addresses are not
                     // contacted.
                     if (result != null) {
-                        QueueEvent<ManifestReceiveEvent>(new ManifestReceiveEvent(ManifestOrigin.Web, result, u.ToString()));
+                        QueueEvent<ManifestReceiveEvent>(new ManifestReceiveEvent(ManifestOrigin.Web, result, u.ToString(), u));
                         break;
                     }
                 }

@@ -1,5 +1,6 @@
 using QUASADEX.Exceptions;
 using QUASADEX.Identity.Domain.Events;
+using QUASADEX.Interfaces.Internal;
 using Common;
 using System;
 using System.Collections.Generic;
@@ -365,7 +366,7 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 			{
 				QueueEvent( new StorageSetEvent( parentstorage ) );
 			}
-			QueueEvent( new ManifestReceiveEvent( Interfaces.Identity.ManifestOrigin.DomainHandle, e.Handle.Manifest, storage: parentstorage ) );
+			QueueEvent( new ManifestReceiveEvent( Interfaces.Identity.ManifestOrigin.DomainHandle, e.Handle.Manifest, null, parentstorage ) );
 		}
 
 		private void ProcessStorageConnectLocator( StorageConnectLocatorEvent e )
