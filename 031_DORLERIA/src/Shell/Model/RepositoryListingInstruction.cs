@@ -178,7 +178,7 @@ namespace DORLERIA.Shell.Model
 
                 if(rm!=null)
                 {
-                    var settings = await rm.GetSettings(null);
+                    var settings = await rm.GetSettings((RepositoryQuery)null);
 
                     if(ic.WantsOutput) ic.PrintRepositorySettings(settings);
                 }
