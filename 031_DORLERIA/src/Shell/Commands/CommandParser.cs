@@ -25,8 +25,8 @@ namespace DORLERIA.Shell.Commands
 
             // Every concrete IInstruction type is included, whether or not it has a command name;
             // types without the attribute add no entries.
-            var infomodels = typeof(CommandParser).Assembly.GetTypes()
-                    .Where(t => !t.IsAbstract && typeof(IInstruction).IsAssignableFrom(t))
+            var infomodels = PartialTypeResolver.GetLoadableTypes(typeof(CommandParser).Assembly)
+                    .Where(t => !t.IsAbstract && PartialTypeResolver.IsAssignableFromLoadable(typeof(IInstruction), t))
                     .ToList();
 
             foreach (var infomodel in infomodels)
