@@ -5,12 +5,14 @@ using Xunit;
 
 namespace DRATAVELHostProgram.Tests.DORLERIA;
 
+// The shell resets the static DORLERIA configuration, which the device certificate test sets.
+[Collection("DORLERIAConfiguration")]
 public class ShellTests
 {
     [Fact]
     public async Task ParsesAndRunsTheExitCommand()
     {
-        using var shell = new DORLERIAShellProgram();
+        var shell = new DORLERIAShellProgram(); // its Dispose ends the process-wide web-socket pool
 
         var result = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "QUIT", WantOutput = true });
 
@@ -21,7 +23,7 @@ public class ShellTests
     [Fact]
     public async Task TreatsACommandNoInstructionNamesAsNoOperation()
     {
-        using var shell = new DORLERIAShellProgram();
+        var shell = new DORLERIAShellProgram(); // its Dispose ends the process-wide web-socket pool
 
         var result = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "FROBNICATE now", WantOutput = true });
 

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace DRATAVELHostProgram.Tests.Security;
 
+[Collection("DORLERIAConfiguration")]
 public class DeviceCertificateTests
 {
     [Fact]
