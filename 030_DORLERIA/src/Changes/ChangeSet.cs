@@ -68,6 +68,15 @@ namespace DORLERIA.Changes
             _elements.Add(child ?? throw new ArgumentNullException("child"));
         }
 
+        public Boolean RemoveElement(Change child)
+        {
+            if (IsFrozen)
+            {
+                throw new InvalidOperationException("E2922-05: change-set is frozen.");
+            }
+            return _elements.Remove(child);
+        }
+
         /// <summary>
         /// Freezing is one-way and freezes every element; the change set itself is returned.
         /// </summary>

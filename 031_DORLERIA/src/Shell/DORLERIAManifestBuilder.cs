@@ -510,7 +510,7 @@ namespace DORLERIA.Shell
             var filter = SelectPropertyFilter();
             // The copy to publish leaves out AccessControl and Publications, because
             // DefaultPropertyFilter rejects those two names.
-            var result = Template.Clone(filter);
+            var result = XmlManifestFactory.Clone(Template, filter);
             return result;
         }
 
@@ -1053,7 +1053,7 @@ namespace DORLERIA.Shell
                     result = PopulateMainContent(result);
                     if (Sharing != null)
                     {
-                        result.SetPermissions(Sharing.ToACL(), inherit: true);
+                        result.SetPermissions(Sharing.ToACL());
                     }
                     break;
             }
@@ -1302,7 +1302,7 @@ namespace DORLERIA.Shell
             {
                 // Permissions come from the given sharing group only; participants taken from the
                 // loaded template are not merged in at this step.
-                result.SetPermissions(sp.ToACL(), inherit: true);
+                result.SetPermissions(sp.ToACL());
                 result.AddParticipants(sp);
             }
             else
@@ -1340,7 +1340,7 @@ namespace DORLERIA.Shell
                     break;
 
                 default:
-                    result = template.CreatePublicationIdentifier();
+                    result = PublicationOperations.CreatePublicationIdentifier(template);
                     break;
             }
 
@@ -1379,7 +1379,7 @@ namespace DORLERIA.Shell
 
         private SharingGroup ValidateSharingGroup(SharingGroup argument)
         {
-            if (argument.Participants.Any(p => p.UserName.IsBuiltInGroupName()))
+            if (argument.Participants.Any(p => UserNameValidator.IsBuiltInGroupName(p.UserName)))
             {
                 Warning(condition: true, "E4963-02: sharing group contain built-in groups.");
             }
@@ -1665,7 +1665,7 @@ namespace DORLERIA.Shell
             // gets published.
             ManifestToCapture.Save(memstream);
             memstream.Position = 0;
-            result.AddElement(ChangeSetFactory.File("manifest.xml", new AdHocStreamContent(memstream, preload: true)));
+            result.AddElement(ChangeSetFactory.File("manifest.xml", new AdHocStreamContent(memstream)));
 
             //
 

@@ -162,7 +162,7 @@ namespace DORLERIA.Shell
 
 			// return response:
 
-			var result = sresult.ConvertSearchResult().ToArray();
+			var result = PublicationOperations.ConvertSearchResult(sresult).ToArray();
 
 			return result;
 		}
@@ -206,7 +206,7 @@ namespace DORLERIA.Shell
 
 				if(sresult.Publications.Any())
 				{
-					tobedetached = tobedetached.Concat(sresult.ConvertSearchResult());
+					tobedetached = tobedetached.Concat(PublicationOperations.ConvertSearchResult(sresult));
 
 					// Count() enumerates the concatenated sequence, which is enumerated again when
 					// detaching.
@@ -502,7 +502,7 @@ namespace DORLERIA.Shell
 
 			// initialize protection for channels:
 
-			var pp = actor.CreatePublicationProtection(); // use actor context for identifier & channel participants
+			var pp = DORLERIASecurityOperations.CreatePublicationProtection(actor); // use actor context for identifier & channel participants
 			
 			// Only channels that passed validation reach this point, so Security is non-null here.
 			await pp.AddParticipants(cplist.Select(cp => cp.Security!).ToArray());

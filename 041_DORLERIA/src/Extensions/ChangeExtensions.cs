@@ -177,6 +177,16 @@ namespace DORLERIA.Extensions
         }
 
         /// <summary>
+        /// Binds the change set to the first of the given repositories, the one its stream contents
+        /// are read from; with none the set keeps its own.
+        /// </summary>
+        public static ChangeSet WithRepositories(this ChangeSet cset, IEnumerable<Object> repositories)
+        {
+            var first = repositories?.FirstOrDefault();
+            return first == null ? cset : cset.WithRepository(first);
+        }
+
+        /// <summary>
         /// One line per change, indented by its depth, with its kind, times and content.
         /// </summary>
         public static String ToDebugString(this Change change, Int32 depth)

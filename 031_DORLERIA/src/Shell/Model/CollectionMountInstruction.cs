@@ -197,7 +197,7 @@ namespace DORLERIA.Shell.Model
             // A blank URI here is replaced by a newly generated random one; the non-empty original
             // is passed to Mount unchanged.
             Uri colluri = new Uri(this.CheckCollectionURI(this.CollectionURI));
-            IEnumerable<IRepositoryLocator> repositories = ic.GetRepositories(this.Repositories, all: false, calcdigest: true);
+            IEnumerable<IRepositoryLocator> repositories = ic.GetRepositories(this.Repositories);
 
             // Schemes outside the fixed list need at least one repository, unless "-b" is given.
             if (!repositories.Any() && IsRepositoryRequired(colluri))

@@ -8,6 +8,7 @@ using DORLERIA.Streams.IO.Contexts;
 using DORLERIA.Shell.Attributes;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Changes;
+using DORLERIA.Extensions;
 using DORLERIA.Replication;
 using DORLERIA.Replication.Data;
 using Common;
@@ -359,7 +360,7 @@ namespace DORLERIA.Shell.Model
             {
                 try
                 {
-					rsis = srs.Locator.ExpandLocator().ToList();
+					rsis = new LocatorEnumerator().WithLocator(srs.Locator).GetRepositoryStreams().ToList();
 
 					// Content class 1 marks the replica's streams as metadata.
 					this.AccumulateStreamInfo(sinfos, 1, rsis.Select(s => (s.StreamKey, s.Length, 1 == srs.ContentClass)));
@@ -375,7 +376,7 @@ namespace DORLERIA.Shell.Model
 		{
 			List<RepositoryStreamInfo> rsis = null;
 
-			rsis = cset.ExpandLocators().ToList();
+			rsis = new LocatorEnumerator().WithLocators(cset.ExtractStreamContents().OfType<DORLERIA4260Content>().Select(c => c.Locator)).GetRepositoryStreams().ToList();
 
 			this.AccumulateStreamInfo(sinfos, 2, rsis.Select(s => (s.StreamKey, s.Length, false)));
 		}

@@ -66,7 +66,7 @@ namespace DORLERIA.Shell.Model
             this.Check(manifest != null, "E5107-15: manifest unavailable.");
             this.Check(manifest.PublicationIdentifier != null, "E5107-16: no publication-identifier.");
             ManifestPublicationSource publicationSource = new ManifestPublicationSource(manifest, security);
-            PublicationResult[] queryResult = await DORLERIAPublisher.Query(publicationSource, certificateResolver: null, security: null);
+            PublicationResult[] queryResult = await DORLERIAPublisher.Query(publicationSource, resolver: null, actor: null);
             // Recall acts on the records the query returned, so the printed count is of recalled
             // results, not of query hits.
             PublicationResultCollection prc = await DORLERIAPublisher.Recall(queryResult, security);

@@ -86,7 +86,7 @@ namespace DORLERIA.Shell.Model
 			var monitor = ic.Collections.Repositories;
 			// The repositories are enlisted without startup so that they can be disconnected. An
 			// empty Repositories set is passed through to GetRepositories as it stands.
-			var work = ic.GetRepositories(this.Repositories, enlist:true, startup:false).Select(r => DisconnectWork(monitor, r, actor));
+			var work = ic.GetRepositories(this.Repositories).Select(r => DisconnectWork(monitor, r, actor));
 
 			await Task.WhenAll(work);
 

@@ -12,5 +12,6 @@ namespace DORLERIA.Publications.Data
         Mounted,
         UnMounted,
         Publish = Published,
+        Notify = Announcement,
     }
 }
