@@ -41,7 +41,7 @@ namespace DORLERIA.Drivers.DAV
             // Always true here, so every connect starts its own local server.
             if (hosturi == null)
             {
-                drivehost = new AONDAVWebServer(workspace, parameters.CollectionPath);
+                drivehost = new AONDAVWebServer((ICollectionManager)workspace, parameters.CollectionPath);
                 drivehost.ServerCertificate = Shell.DORLERIADriveMapper.ServerCertificate;
                 drivehost.HostName = "localhost";
                 // Fixed port, so a second concurrent WebDAV mapping on this machine would collide

@@ -11,7 +11,7 @@ namespace DORLERIA.Drivers.WinFSP
 
         public async Task<object> Connect(IWorkspace workspace, Shell.Data.DriveMappingParameters parameters)
         {
-            var manager = new WinFSPServiceManager(workspace);
+            var manager = new WinFSPServiceManager((ICollectionManager)workspace);
 
             // MountPoint is used as the drive letter.
             manager.DriveLetter = parameters.MountPoint;

@@ -10,5 +10,6 @@ namespace DORLERIA.Collections.Data
     {
         Local = 0,
         MasterRepository = 1,
+        WorldWithConsensus = MasterRepository,
     }
 }
