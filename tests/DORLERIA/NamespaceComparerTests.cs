@@ -10,7 +10,8 @@ namespace DRATAVELHostProgram.Tests.DORLERIA;
 
 public class NamespaceComparerTests
 {
-    // An item both sides hold at the same time with the same digest is left as it is.
+    // An item both sides hold at the same time with the same digest is left as it is; what only
+    // the target holds is not named.
     [Fact]
     public void YieldsTheChangesThatTurnTheTargetIntoTheSource()
     {
@@ -19,11 +20,13 @@ public class NamespaceComparerTests
         var target = new ChangeSet()
             .WithElement(new Change("docs", Template.directory)
                 .WithElement(Kept())
-                .WithElement(new Change("gone.txt", Template.file).WithContent("old")));
+                .WithElement(new Change("gone.txt", Template.file).WithContent("old"))
+                .WithElement(new Change("other.txt", Template.file).WithContent("other")));
         var source = new ChangeSet()
             .WithElement(new Change("docs", Template.directory)
                 .WithElement(Kept())
-                .WithElement(new Change("new.txt", Template.file).WithContent("new")));
+                .WithElement(new Change("new.txt", Template.file).WithContent("new"))
+                .WithElement(new Change("gone.txt", Template.delete)));
 
         var difference = new NamespaceComparer { Strategy = new UpdateNamespaceComparerStrategy() }.Difference(target, source);
 

@@ -18,9 +18,10 @@ public class NamespaceComparer
     public NamespaceComparerStrategy Strategy { get; set; } = new DefaultNamespaceComparerStrategy();
 
     /// <summary>
-    /// The changes that turn target into source, under the source's header. An item left as it is
-    /// stays in the result as a path element (kind any) without children; a directory merged
-    /// with its counterpart keeps its kind and holds the differences below it.
+    /// The changes that turn target into source, under the source's header: what only the source
+    /// holds is copied, a source tombstone deletes, and an item both hold goes by the strategy.
+    /// An item left as it is stays in the result as a path element (kind any) without children;
+    /// a directory merged with its counterpart keeps its kind and holds the differences below it.
     /// </summary>
     public ChangeSet Difference(ChangeSet target, ChangeSet source)
     {
@@ -30,23 +31,26 @@ public class NamespaceComparer
 
     private IEnumerable<Change> Compare(INamespaceNode tparent, INamespaceNode sparent, IEnumerable<Change> target, IEnumerable<Change> source)
     {
+        // What only the target holds is not named by the source and stays as it is.
         var tmap = target.Where(c => c.Kind != Template.delete).GroupBy(c => c.Name).ToDictionary(g => g.Key, g => g.Last());
         var result = new List<Change>();
 
-        foreach (var s in source.Where(c => c.Kind != Template.delete))
+        foreach (var s in source)
         {
             tmap.TryGetValue(s.Name, out var t);
-            tmap.Remove(s.Name);
-            result.Add(t == null ? s.Clone(int.MaxValue) : CompareItem(tparent, sparent, t, s));
-        }
 
-        // What only the target holds is deleted, unless the strategy turns the delete into a pass.
-        foreach (var t in tmap.Values)
-        {
-            var action = Strategy.ConvertAction(NamespaceComparerActionCode.delete, new NullNamespaceNode(), new NamespaceNode(tparent, t));
-            result.Add(action == NamespaceComparerActionCode.delete
-                ? new Change(t.Name, Template.delete)
-                : new Change(t.Name, Template.any));
+            if (s.Kind == Template.delete)
+            {
+                // A source tombstone deletes the target's item, unless the strategy turns the
+                // delete into a pass (or into nothing when the target holds no such item).
+                var tnode = t == null ? (INamespaceNode)new NullNamespaceNode() : new NamespaceNode(tparent, t);
+                var action = Strategy.ConvertAction(NamespaceComparerActionCode.delete, new NamespaceNode(sparent, s), tnode);
+                result.Add(new Change(s.Name, action == NamespaceComparerActionCode.delete ? Template.delete : Template.any));
+            }
+            else
+            {
+                result.Add(t == null ? s.Clone(int.MaxValue) : CompareItem(tparent, sparent, t, s));
+            }
         }
 
         return result;
