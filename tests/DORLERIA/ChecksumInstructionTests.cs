@@ -14,11 +14,6 @@ namespace DRATAVELHostProgram.Tests.DORLERIA;
 [Collection("DORLERIAConfiguration")]
 public class ChecksumInstructionTests
 {
-    // The shell installs the object factory from the loaded assemblies; with the program's own
-    // assembly among them, the factory keeps its implementations (e.g. the key store) for the
-    // tests that run after it.
-    public ChecksumInstructionTests() => ObjectFactorySetup.LoadOwnAssembly();
-
     // The shell's local file system is the working directory, so the folder is made below it.
     [Fact]
     public async Task ChecksumsALocalFileAndFolderThroughTheShell()

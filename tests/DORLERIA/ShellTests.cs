@@ -1,4 +1,3 @@
-using Common;
 using System.Threading.Tasks;
 using DORLERIA.Shell;
 using DORLERIA.Shell.Data;
@@ -10,11 +9,6 @@ namespace DRATAVELHostProgram.Tests.DORLERIA;
 [Collection("DORLERIAConfiguration")]
 public class ShellTests
 {
-    // The shell installs the object factory from the loaded assemblies; with the program's own
-    // assembly among them, the factory keeps its implementations (e.g. the key store) for the
-    // tests that run after it.
-    public ShellTests() => ObjectFactorySetup.LoadOwnAssembly();
-
     [Fact]
     public async Task ParsesAndRunsTheExitCommand()
     {
