@@ -271,7 +271,7 @@ namespace DORLERIA.Drivers.CUBE
                 return;
             }
 
-            if (!RepositoryNameValidator.MatchRepositoryOwnerName(name: hostname, owner: rstatus.Owner))
+            if (!RepositoryNameValidator.MatchRepositoryOwnerName(hostname: hostname, ownername: rstatus.Owner))
             {
                 // TryEnableTrustInteractive always returns false here, so any owner mismatch ends
                 // in a RepositoryConnectException.
@@ -357,7 +357,7 @@ namespace DORLERIA.Drivers.CUBE
         {
             // Unsupported parameter types throw here, before any request is sent.
             var pp = ConvertPutParameters(p);
-            var result = await Client.Put(source, parameters: pp);
+            var result = await Client.Put(source, parameter: pp);
             return result;
         }
 

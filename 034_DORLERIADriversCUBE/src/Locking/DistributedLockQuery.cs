@@ -36,13 +36,16 @@ namespace DORLERIA.Drivers.CUBE.Locking
         {
             // Reads lock entries forward in time, at most 12 per page.
             var query =
-            new QueryRequestCUBE(Parent.AnchorKey, false)
-                .WithParameters(new()
+            new QueryRequestCUBE
+            {
+                AnchorKey = Parent.AnchorKey,
+                Parameters = new()
                 {
                     ContentType = Parent.LockContentType,
                     Direction = QueryDirection.Future,
                     Fetch = 12
-                });
+                }
+            };
             return query;
         }
 

@@ -25,5 +25,11 @@ namespace DRATAVEL.Data
         public AttachmentAccessControl AccessControl;
 
         public List<RetentionParameters> Retention;
+
+        /// <summary>
+        /// A shallow copy, so one set of parameters can be sent under several anchors, each with
+        /// its own signature.
+        /// </summary>
+        public AttachParameters Clone() => (AttachParameters)MemberwiseClone();
     }
 }
