@@ -39,6 +39,7 @@ namespace DORLERIA.Security
     Confirmed = Repository,
     Authored = Repository,
     Trusted = User,
+    Self = User,
   }
 
   /// <summary>

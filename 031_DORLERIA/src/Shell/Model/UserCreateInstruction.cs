@@ -8,6 +8,8 @@ using Common;
 using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
 using Security.Interfaces.Passwords;
+using Security;
+using DORLERIA.Validation;
 
 namespace DORLERIA.Shell.Model;
 

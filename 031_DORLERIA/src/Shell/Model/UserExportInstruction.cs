@@ -8,6 +8,9 @@ using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
 using Security.Context;
 using Security.P4363;
+using Security;
+using DORLERIA.Security;
+using DORLERIA.Repositories;
 
 namespace DORLERIA.Shell.Model;
 

@@ -8,6 +8,8 @@ using DORLERIA.Shell.Abstract;
 using DORLERIA.Shell.Attributes;
 using Security.Context;
 using Security.P4363;
+using Security;
+using DORLERIA.Repositories;
 
 namespace DORLERIA.Shell.Model;
 

@@ -11,6 +11,8 @@ using DORLERIA.Shell.Attributes;
 using Security.Context;
 using Security.P4363;
 using DORLERIA.Shell.Data;
+using DORLERIA.Security;
+using DORLERIA.Configuration;
 
 namespace DORLERIA.Shell.Model;
 

@@ -1,0 +1,7 @@
+namespace DORLERIA.Security.Data
+{
+	///<summary>SecurityTransferToken - Gets/sets the code under which a credential was left for transfer.</summary>
+	public class SecurityTransferToken 
+	{
+		public string TransferCode;
+}}
