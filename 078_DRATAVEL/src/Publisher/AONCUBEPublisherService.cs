@@ -319,7 +319,7 @@ namespace DRATAVEL.Publisher
 
             this.Trace(Verbose, "M5014-14: publish " + dbgpath.Quote() + " ...");
 
-            await DORLERIAPublisher.Publish(psource, author : PublisherActor);
+            await DORLERIAPublisher.Publish(psource, signer : PublisherActor);
 
             using(var s = await mentry.ReadContent(new[]{"manifest.xml"}))
             using (var r = new StreamReader(s))

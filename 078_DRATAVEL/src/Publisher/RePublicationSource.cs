@@ -76,7 +76,7 @@ namespace DRATAVEL.Publisher
          Validator = validator;
          Repositories = repositories;
 
-         AccessControl = new PublicationACL().WithEntry(publisher.UserName, PublicationPermission.Write).WithEntry("public", PublicationPermission.Anonymous);
+         AccessControl = new PublicationACL().WithEntry(publisher.UserName, PublicationPermission.Write).WithEntry("public", PublicationPermission.None);
 
          _changeset = new Lazy<ChangeSet>(ValidateChangeSet);
          }

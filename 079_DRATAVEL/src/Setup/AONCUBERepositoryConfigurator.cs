@@ -8,6 +8,7 @@ using DORLERIA.Shell.Model;
 using DORLERIA.Manifest;
 using DRATAVEL.Setup.Actions;
 using Common;
+using Common.Shell;
 using Common.Stateful;
 using Security;
 using Security.Context;
@@ -904,11 +905,11 @@ namespace DRATAVEL.Setup
 		{
 			try
 			{
-				string certificate = RepositoryCertificate;
+				string certificate = P.RepositoryCertificate;
 
 				try
 				{
-					var credential = HostCertificateLoader.OpenCredential(certificate);
+					var credential = HostCertificateLoader.OpenCredential(Protection, certificate, WorkingDirectory);
 					Trace(Verbose, $"M4985-19: certificate {credential.UserName.Quote()} ({credential.GetCertHashString()}) found.");
 					QueueEvent(new CertificateStatusEvent(credential));
 				}
@@ -978,7 +979,7 @@ namespace DRATAVEL.Setup
 		{
 			try
 			{
-				var security = HostCertificateLoader.CreateCredential(RepositoryName, RepositoryLocation);
+				var security = HostCertificateLoader.CreateCredential(Protection, RepositoryName, RepositoryLocation);
 
 				QueueEvent(new CertificateCreatedEvent(security));
 			}
@@ -1011,7 +1012,7 @@ namespace DRATAVEL.Setup
 				{
 					case 1 /*upload*/:
 						Trace(ShowManifest, "M4993-23: validating repository manifest ...");
-						await new RepositoryManifestPublisher().WithConfigurator(this).Execute();
+						await new RepositoryManifestPublication().WithConfigurator(this).Execute();
 
 						if (P.VoucherCodeDefault != null)
 						{
@@ -1111,7 +1112,7 @@ namespace DRATAVEL.Setup
 
 				// The user-definitions manifest is published before the repository manifest.
 				var publish = new PublishInstruction().WithRepository(repository);
-				publish.Kind = ManifestKind.UserDefinitions;
+				publish.Kind = ManifestKind.User;
 				publish.DisplayName = P.RepositoryDisplayName;
 				publish.Description = P.RepositoryDescription;
 

@@ -95,6 +95,8 @@ namespace DRATAVEL.Setup.Abstract
 
 		public InteractiveConsoleHelper ConsoleHelper { get; } = new InteractiveConsoleHelper();
 
+		public AssessmentStatus Status { get; protected set; }
+
 		protected override bool Verbose => ClassTrace.IsTraceEnabled(typeof(DRATAVELConfiguratorTraceFlag));
 
 		protected override bool ShowEvents => ClassTrace.IsTraceEnabled(typeof(DRATAVELConfiguratorEventsTraceFlag));

@@ -8,6 +8,7 @@ using DORLERIA.Repositories.Data;
 using DORLERIA.Shell;
 
 using DRATAVEL.Configuration;
+using DRATAVEL.Setup.Data;
 
 using DORLERIA.Security;
 using Security.Context;
@@ -47,6 +48,11 @@ namespace DRATAVEL.Setup.Abstract
 		string ServiceDisplayName { get; }
 
 		InteractiveConsoleHelper ConsoleHelper { get; }
+
+		/// <summary>
+		/// The result of the last assessment; the menus offer their choices by it.
+		/// </summary>
+		AssessmentStatus Status { get; }
 
 		void Trace(bool condition, string message, params object[] data);
 

@@ -124,7 +124,7 @@ namespace DRATAVEL.Setup.Actions
 					}
 					// The manifest must be an entity manifest whose publication identifier equals
 					// the credential's user name.
-					if(manifest!=null && ManifestKind.EntityManifest==manifest.Template && username.Equals(manifest.PublicationIdentifier)) {
+					if(manifest!=null && ManifestKind.User==manifest.Template && username.Equals(manifest.PublicationIdentifier)) {
 						Trace(Verbose, "M5004-14: user manifest found:", manifest.ToDebugString());
 						result=true;
 						break;

@@ -74,7 +74,7 @@ namespace DRATAVEL.Setup.Actions
 				.WithRepository( this.Repository )
 				.WithPublishers( GetPublisherCatalogLocations() );
 
-			publish.Kind = ManifestKind.Peer;
+			publish.Kind = ManifestKind.Repository;
 			publish.DisplayName = P.RepositoryDisplayName;
 			publish.Description = P.RepositoryDescription;
 			publish.NetworkLocations = GetRepositoryNetworkLocations();
@@ -94,7 +94,7 @@ namespace DRATAVEL.Setup.Actions
 				.WithRepository( this.Repository )
 				.WithPublishers( GetPublisherCatalogLocations() );
 
-			publish.Kind = ManifestKind.RepositoryOwner;
+			publish.Kind = ManifestKind.User;
 			publish.DisplayName = P.RepositoryDisplayName;
 			publish.Description = P.RepositoryDescription;
 
