@@ -21,5 +21,10 @@ namespace BRIVOTEC.Security
         /// The DER public key encoding.
         /// </summary>
         PublicDER,
+        /// <summary>
+        /// The raw key encoding the X4036 authentication exchange sends; for a key object
+        /// <see cref="ISecurityProvider.Encode(object, SecurityFormat)"/> gives its public key.
+        /// </summary>
+        RawPrivate,
     }
 }

@@ -1,1 +1,1 @@
-namespace Cube.Interface.Network { [Common.PersistedEnumValuesAttribute] public enum ChannelStateCode : int { Closed = 0, Connected = 1, Commitment = 2, SetupServer = 3, SetupClient = 4, SecurityServer = 5 } }
+namespace Cube.Interface.Network { [Common.PersistedEnumValuesAttribute] public enum ChannelStateCode : int { Closed = 0, Connected = 1, Commitment = 2, SetupServer = 3, SetupClient = 4, SecurityServer = 5, SetupClientAssigned = 6, Online = 7 } }
