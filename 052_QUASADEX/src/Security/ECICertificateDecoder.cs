@@ -31,7 +31,7 @@ namespace QUASADEX.Security
                 }
                 else
                 {
-                    throw new ControllerArgumentException(this, "cannot use [" + argument + "] as a certificate.", Error.expected_certificate);
+                    throw new ControllerArgumentException(this, "cannot use [" + argument + "] as a certificate.");
                 }
             }
         }

@@ -201,7 +201,7 @@ namespace QUASADEX.Security
                     }
                     else
                     {
-                        throw new ControllerArgumentException(this, "format [" + ds.ContentType + "] is not supported.", Error.e2967_09_could_not_convert_to_content);
+                        throw new ControllerArgumentException(this, "E2967-09: format [" + ds.ContentType + "] is not supported.");
                     }
 
                     continue;
@@ -259,7 +259,7 @@ namespace QUASADEX.Security
                     return true;
                 }
 
-                throw new ControllerArgumentException(this, "unable to extract encryption key from [" + obj + "].", Error.e2338_17_expected_source_cryptogram);
+                throw new ControllerArgumentException(this, "E2338-17: unable to extract encryption key from [" + obj + "].");
             }
         }
 

@@ -27,6 +27,7 @@ public abstract class KeyStore : ContextBoundObject, IKeyStoreImplementation
      , IKeyStoreImport
      , IKeyStoreService
      , IKeyStore2
+     , IKeyStoreProvider
 {
     /// <summary>
     /// Key, label and queue access must happen under this lock; the service methods enforce it

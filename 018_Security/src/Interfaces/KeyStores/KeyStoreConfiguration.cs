@@ -17,5 +17,10 @@ namespace Security.Interfaces.KeyStores
         public virtual Type Implementation => ObjectFactory.TryGetInstanceType(typeof(IKeyStore));
 
         public virtual bool IsOperational => Implementation != null;
+
+        /// <summary>
+        /// The version of the assembly that holds the implementation; null when none is installed.
+        /// </summary>
+        public virtual Version Version => Implementation?.Assembly.GetName().Version;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using QUASADEX.Commands.Platform;
 using QUASADEX.Commands.Security;
 using QUASADEX.Diagnostics;
 using QUASADEX.Exceptions;
