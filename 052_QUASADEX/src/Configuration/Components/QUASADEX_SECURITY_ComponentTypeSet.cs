@@ -15,6 +15,7 @@ namespace QUASADEX.Configuration.Components
     using QUASADEX.Security.Containers;
     using QUASADEX.Security.Operations;
     using QUASADEX.Security.Permissions;
+    using QUASADEX.Security.Remoting;
     using QUASADEX.Security.Schema;
     using Common;
 
