@@ -32,7 +32,7 @@ namespace QUASADEX.Security
 
         public IEnumerable<Type> GetCommands()
         {
-            return new Configuration.CommandTypeSets.AuthorityCommandTypeSet().GetTypes();
+            return new QUASADEX.Configuration.CommandTypeSets.AuthorityCommandTypeSet().GetTypes();
         }
 
         protected virtual void ExecuteAuthorityBind(IExecutionContext ec, Commands.Security.AuthorityBindCommand node)

@@ -52,7 +52,7 @@ namespace QUASADEX.Security
 
         public IEnumerable<Type> GetCommands()
         {
-            CommandTypeSet cts = new SecurityCommandTypeSet();
+            ITypeSet cts = new SecurityCommandTypeSet();
             return cts.GetTypes();
         }
         #endregion

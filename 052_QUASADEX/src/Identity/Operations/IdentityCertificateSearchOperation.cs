@@ -138,7 +138,7 @@ namespace QUASADEX.Identity.Operations
             try
             {
                 // get as technology stream
-                var specifier = CatalogResultConverter.ConvertToContentSpecifier(EC, item);
+                var specifier = new QUASADEX.Commands.Content.Specifiers.BinaryContentSpecifier(item.Content, item.ContentType);
 
                 // SSI
                 if(specifier.ContentType is IGRA3CertificatePublicationContentType)

@@ -6,7 +6,7 @@ namespace QUASADEX.Security.Connectors
 {
 	internal class ExecutionTargetAuthorityConnector : QUASADEX.Security.Abstract.AuthorityConnector
 	{
-		public ExecutionTargetAuthorityConnector(IExecutionTarget local, SessionIdentifier remote) : base(local)
+		public ExecutionTargetAuthorityConnector(IExecutionTarget local, SessionIdentifier remote, AuthorityConnectorParameters p) : base(local, p)
 		{
 			_local    = local;
 			_remote   = remote;

@@ -260,10 +260,7 @@ namespace QUASADEX.Security.Operations
 			{
 				if (!Target.QualifyTrust(
 					authorityprincipal,
-					new Commands.Identifiers.IsAuthorityOf()
-					{
-						Argument = requesteddomain
-					})
+					new StereoTypes.Trust.IsAuthorityOf(requesteddomain))
 					.IsAccepted())
 				{
 					throw new TrustArgumentException("E2578-27: domain " + requesteddomain.Quote() + " principal " + authorityprincipal.Name.Quote() + " was not accepted for certificate authority.");
