@@ -49,7 +49,7 @@ namespace QUASADEX.Catalog.Operations
                 
                 foreach (var item in _tobecosigned)
                 {
-                    // One write command is sent per selected item, using the signature type User;
+                    // One write command is sent per selected item, using the default fixed-attachment signature type;
                     // results from all writes are collected in order.
                     Target.ExecuteExtract(out CatalogAttachResult result, 
                         new CatalogAttachWriteCommand
@@ -58,7 +58,7 @@ namespace QUASADEX.Catalog.Operations
                             Anchor = item.Anchor,
                             Content = item.ContentKey,
                             ContentType = item.ContentType,
-                            SignatureType = (int) AnchorSignatureType.User,
+                            SignatureType = (int) Cube.Interface.SignatureType.DefaultFixedAttachment,
                         });
                     
                     AddResults(result);

@@ -44,7 +44,7 @@ namespace QUASADEX.Anchors
 
         protected RetentionParameters Retention
         {
-            get { return new RetentionParameters() { PolicyClass = RetentionPolicyClass.Permanent }; }
+            get { return new RetentionParameters() { PolicyClass = RetentionPolicyClass.Security }; }
         }
 
         protected CRSerializer Serializer
@@ -193,7 +193,7 @@ namespace QUASADEX.Anchors
             var parameters = new AttachmentParameters()
             {
                 Retention = Retention,
-                ContentType = cryptogram.ContentType.GetMimeType(),
+                ContentType = ((ContentType)cryptogram.ContentType).GetMimeType(),
                 ContentKey = areakey,
                 Access = areacontainerreaders,
                 Index = subject.KeyID
@@ -202,7 +202,7 @@ namespace QUASADEX.Anchors
             // Postcondition: Add a tag to the anchor attachment that can only be calculated by the owner.
             // This is a signature type that uses the grantor private key and standard manifest, anchor and tag.
             
-            parameters.Signature = Grantor.GetService<IAttachmentSigner>().CalculateSignature(SignatureType.StaticAnchor, parameters, Anchor);
+            parameters.Signature = Grantor.GetService<IAttachmentSigner>().CalculateSignature(SignatureType.DefaultFixedAttachment, parameters, Anchor);
 
             // Perform the attachment directly, there is no point in performing an anchor evaluate to determine if this is the way to proceed.
             // The attachment will always complete the Dc anchor directly.

@@ -239,7 +239,7 @@ namespace QUASADEX.Anchors.Operations
             {
                 if (P.Anchor == null)
                 {
-                    using (Stream input = PopulateAnchorData().ToStream())
+                    using (Stream input = new DORLERIA.Serialization.AnchorDataSerializer().Save(PopulateAnchorData()))
                     {
                         // The key returned by Put becomes the anchor.
                         _anchor = Provider.Put(input, null);
@@ -315,7 +315,7 @@ namespace QUASADEX.Anchors.Operations
 
             foreach (byte[] target in _bindtoanchors)
             {
-                parameters.Signature = ActorRequired.GetService<Cube.Interface.Security.IAttachmentSigner>().CalculateSignature(Cube.Interface.SignatureType.Ecdsa, parameters, target);
+                parameters.Signature = ActorRequired.GetService<Cube.Interface.Security.IAttachmentSigner>().CalculateSignature(Cube.Interface.SignatureType.DefaultFixedAttachment, parameters, target);
 
                 Cube.Interface.AttachmentResult result;
 

@@ -174,7 +174,7 @@ namespace QUASADEX.Security.Operations
 			parameters.Index		= _recipient?.KeyID ?? ActorRequired.KeyID;
 			// The signature covers the parameters set above, so it must be calculated after all of
 			// them and before Attach.
-			parameters.Signature	= signer.CalculateSignature(SignatureType.Cipher, parameters, _anchor);
+			parameters.Signature	= signer.CalculateSignature(SignatureType.DefaultFixedAttachment, parameters, _anchor);
 
 			_provider.Attach(_anchor, parameters);
 
