@@ -40,9 +40,9 @@ namespace QUASADEX.Security.Principals
       // Only the default query offers an action; any other query yields none.
       if (query.IsDefault)
       {
-        yield return ActionCommandFactory
-          .CreateShowCommandResultJson("workspace query " + URI)
-          .WithPresentation(ActionCommandPresentation.EnablePage);
+        var action = ActionCommandFactory.CreateShowCommandResultJson("workspace query " + URI);
+        action.Presentation = ActionCommandPresentation.EnablePage;
+        yield return action;
       }
     }
   }
