@@ -227,6 +227,24 @@ namespace QUASADEX.Security.Operations
       }
       return result != null;
     }
+    /// <summary>
+    /// The authority this target runs for the domain of a name (an email's domain, a host name
+    /// itself; no name: the platform domain); unlike <see cref="ValidateAuthority"/> no remote
+    /// authority stands in for a missing local one.
+    /// </summary>
+    protected ILocalAuthorityHandle SelectLocalAuthority(string name)
+    {
+      var domain = name == null ? ((InternetDomainSpecifier)SelectDefaultAuthority()).Name
+          : NameValidation.ValidateEmailName(name) ? name.Split('@').Last() : name;
+      var selector = new DomainServiceSpecifier()
+      {
+        Domain = new InternetDomainSpecifier(domain),
+        Specifier = new AuthorityServiceSpecifier()
+      };
+      if (TryQueryAssetForAuthorityName(selector, out var item) && item is ILocalAuthorityHandle local)
+        return local;
+      throw new AuthorityNotFoundException("E2174-40: no authority for domain " + domain.Quote() + " runs on [" + Target + "].");
+    }
     private object ConnectServiceBinding(IServiceBinding argument)
     {
       // Only the first endpoint of the binding is used; a binding with no endpoints throws.
