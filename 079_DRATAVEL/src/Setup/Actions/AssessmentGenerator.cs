@@ -242,7 +242,7 @@ namespace DRATAVEL.Setup.Actions
 			switch(P.DatabaseProvider?.ToUpper()) {
 				case "VDB":
 					var libstat=await LibraryInstaller.Status;
-					if(libstat!=null) {
+					if(libstat?.Version!=null) {
 						Trace(Verbose, "M5006-08: database library version "+libstat.Version+" found.");
 						result=true;
 					}
