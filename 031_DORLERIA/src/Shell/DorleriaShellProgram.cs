@@ -1004,6 +1004,7 @@ namespace DORLERIA.Shell
         private void InstallationObjectFactory()
         {
             ObjectFactorySetup.LoadAssemblies();
+            ObjectFactorySetup.LoadOwnAssembly();
             ObjectFactorySetup.Install();
         }
 
