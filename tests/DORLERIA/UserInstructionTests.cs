@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using DORLERIA.Configuration;
 using DORLERIA.Shell;
@@ -39,5 +40,27 @@ public class UserInstructionTests
         var created = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "user-create a/b secret", WantOutput = true });
 
         Assert.Contains("E4525-16", created.Error?.Message);
+    }
+
+    [Fact]
+    public async Task UserCreateWritesASelfSignedCredentialWithItsKey()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "users-" + Guid.NewGuid());
+        Directory.CreateDirectory(folder);
+        DORLERIAConfiguration.Reset();
+        DORLERIAConfiguration.SecurityDirectory = folder;
+
+        var shell = new DORLERIAShellProgram(); // its Dispose ends the process-wide web-socket pool
+
+        var created = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "user-create alice secret", WantOutput = true });
+        var pfx = Path.Combine(DORLERIAConfiguration.CredentialDirectory, "alice.pfx");
+        var cert = File.Exists(pfx) ? new X509Certificate2(File.ReadAllBytes(pfx), "secret") : null;
+
+        DORLERIAConfiguration.Reset();
+
+        Assert.Null(created.Error);
+        Assert.Equal("CN=alice", cert?.Subject);
+        Assert.Equal(cert.Subject, cert.Issuer);
+        Assert.True(cert.HasPrivateKey);
     }
 }
