@@ -124,7 +124,7 @@ namespace DRATAVEL.Setup.Actions
 					}
 					// The manifest must be an entity manifest whose publication identifier equals
 					// the credential's user name.
-					if(manifest!=null && ManifestKind.EntityManifest==manifest.Template && username.Equals(manifest.PublicationIdentifier)) {
+					if(manifest!=null && ManifestKind.User==manifest.Template && username.Equals(manifest.PublicationIdentifier)) {
 						Trace(Verbose, "M5004-14: user manifest found:", manifest.ToDebugString());
 						result=true;
 						break;
@@ -242,7 +242,7 @@ namespace DRATAVEL.Setup.Actions
 			switch(P.DatabaseProvider?.ToUpper()) {
 				case "VDB":
 					var libstat=await LibraryInstaller.Status;
-					if(libstat!=null) {
+					if(libstat?.Version!=null) {
 						Trace(Verbose, "M5006-08: database library version "+libstat.Version+" found.");
 						result=true;
 					}
