@@ -46,3 +46,24 @@ public class HttpLogMessageForwarderTests
         Assert.Equal("detail", received.Result.Body.Single().Content);
     }
 }
+
+public class HttpLogMessageForwarderDisposeTests
+{
+    [Fact]
+    public void DisposeEndsWhenTheCollectorFailsWhileConnecting()
+    {
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        var port = ((IPEndPoint)silent.LocalEndpoint).Port;
+        var forwarder = new HttpLogMessageForwarder($"http://127.0.0.1:{port}/log/");
+
+        forwarder.Submit(new LogMessage(LogSeverity.Warning) { Header = "W0002-02: unsent" }, default);
+        var accepted = silent.AcceptTcpClient(); // the setup probe waits for an answer that never comes
+        var disposed = Task.Run(() => forwarder.Dispose());
+        Thread.Sleep(500);
+        accepted.Close();
+        silent.Stop();
+
+        Assert.True(disposed.Wait(TimeSpan.FromSeconds(15)));
+    }
+}

@@ -344,7 +344,8 @@ namespace Common.Logging {
                         .Submit();
                 }
 
-                SetState(new Failed());
+                // A forwarder being disposed does not retry: it finishes, releasing the Dispose waiters.
+                SetState(_wasdisposed ? new Disposing() : new Failed());
             }
         }
 
