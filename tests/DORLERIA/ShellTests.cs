@@ -30,4 +30,19 @@ public class ShellTests
         Assert.Null(result.Error);
         Assert.False(result.SessionTerminated);
     }
+    [Fact]
+    public async Task ListsAMountedLocalFolderThatHasNoManifest()
+    {
+        var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-mount-" + System.Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(folder);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "a.txt"), "hello");
+        var shell = new DORLERIAShellProgram(); // its Dispose ends the process-wide web-socket pool
+
+        await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "mount " + new System.Uri(folder) + " -f /nomanifest" });
+        var result = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "lscol", WantOutput = true });
+        await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "unmount /nomanifest" });
+
+        Assert.Null(result.Error);
+        Assert.Contains("/nomanifest", result.Content);
+    }
 }

@@ -139,7 +139,7 @@ namespace DORLERIA.Manifest
                 // whole entry.
                 var manifest = await TryReadManifest(self.ExtractChange("manifest.xml"));
 
-                this.Trace(Verbose, "M4431-05: DORLERIA manifest " + WorkspaceURI.Quote() + " populated:", manifest.ToDebugString(), cset.ToDebugString());
+                this.Trace(Verbose, "M4431-05: DORLERIA manifest " + WorkspaceURI.Quote() + " populated:", manifest?.ToDebugString(), cset.ToDebugString());
 
                 var result = new PopulateResult();
 
