@@ -15,7 +15,6 @@ namespace DORLERIA.Changes
         AttributeFile,
         Reference,
         Root,
-        BlockLocation,
         Namespace,
         Layer,
 
@@ -31,6 +30,7 @@ namespace DORLERIA.Changes
         Stream = file,
         Regular = file,
         Binary = file,
+        BlockLocation = file,
         Deleted = delete,
         Removal = delete,
         Remove = delete,
