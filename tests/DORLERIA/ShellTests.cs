@@ -30,8 +30,9 @@ public class ShellTests
         Assert.Null(result.Error);
         Assert.False(result.SessionTerminated);
     }
+    // One shell for both jobs: a second shell in the process cannot register its workspace under the same name.
     [Fact]
-    public async Task ListsAMountedLocalFolderThatHasNoManifest()
+    public async Task ListsAMountedLocalFolderWithoutManifestAndCopiesAFileInIt()
     {
         var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-mount-" + System.Guid.NewGuid().ToString("N"));
         System.IO.Directory.CreateDirectory(folder);
@@ -39,10 +40,13 @@ public class ShellTests
         var shell = new DORLERIAShellProgram(); // its Dispose ends the process-wide web-socket pool
 
         await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "mount " + new System.Uri(folder) + " -f /nomanifest" });
-        var result = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "lscol", WantOutput = true });
+        var listing = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "lscol", WantOutput = true });
+        var copy = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "copy /nomanifest/a.txt /nomanifest/b.txt", WantOutput = true });
         await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "unmount /nomanifest" });
 
-        Assert.Null(result.Error);
-        Assert.Contains("/nomanifest", result.Content);
+        Assert.Null(listing.Error);
+        Assert.Contains("/nomanifest", listing.Content);
+        Assert.Null(copy.Error);
+        Assert.Equal("hello", System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "b.txt")));
     }
 }

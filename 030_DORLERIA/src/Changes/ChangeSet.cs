@@ -61,24 +61,17 @@ namespace DORLERIA.Changes
 
         public void AddElement(Change child)
         {
-            if (IsFrozen)
-            {
-                throw new InvalidOperationException("E2922-05: change-set is frozen.");
-            }
             _elements.Add(child ?? throw new ArgumentNullException("child"));
         }
 
         public Boolean RemoveElement(Change child)
         {
-            if (IsFrozen)
-            {
-                throw new InvalidOperationException("E2922-05: change-set is frozen.");
-            }
             return _elements.Remove(child);
         }
 
         /// <summary>
-        /// Freezing is one-way and freezes every element; the change set itself is returned.
+        /// Freezing is one-way and freezes every element; the set's own list stays open, as callers add
+        /// to and remove from the sets they read. The change set itself is returned.
         /// </summary>
         public ChangeSet Freeze()
         {
@@ -156,10 +149,6 @@ namespace DORLERIA.Changes
         /// </summary>
         public void ReplaceElement(Change change)
         {
-            if (IsFrozen)
-            {
-                throw new InvalidOperationException("E2922-05: change-set is frozen.");
-            }
             _elements.RemoveAll(e => e.Name == change.Name);
             this.AddElement(change);
         }
