@@ -53,14 +53,7 @@ namespace Security
                     if (password != null)
                         parameters.ProtectionFactory = password as IProtectionFactory ?? new PlainTextPasswordDerivedKey(password.ToString());
 
-                    var ks = new KeyStoreFactory().CreateKeyStore(parameters);
-                    store = ks as IKeyStoreProvider;
-                    if (store == null)
-                    {
-                        ks.Dispose();
-                        throw new KeyStoreConfigurationException("E3318-22: key store [" + ks.GetType().FullName + "] is not a key store provider.");
-                    }
-
+                    store = (IKeyStoreProvider)new KeyStoreFactory().CreateKeyStore(parameters);
                     _stores.Add(label, store);
                 }
 
