@@ -36,8 +36,6 @@ namespace DORLERIA.Security
         /// </summary>
         public string Password { get; set; }
 
-        public override string ToString() => GetType().Name;
-
         public async Task<SecurityTransferToken> Establish()
         {
             var content = await Provider.Export(Security, new SecurityExportParameters
