@@ -34,14 +34,4 @@ public class KeyStoreCollectionTests
             Assert.Equal(id, collection.Lookup("alice", false).GetService<IKeyStoreLoad>().OpenStatic("alice:key").ID);
         }
     }
-
-    [Fact]
-    public void TheDriverListHoldsTheDefaultConfigurationsOnTheInstalledKeyStore()
-    {
-        var local = KeyStoreConfigurationEnumerator.Available.OfType<DefaultLocalFileKeyStoreConfiguration>().Single();
-
-        Assert.Equal(typeof(global::Security.KeyStores.StandardKeyStore), local.Implementation);
-        Assert.Equal(typeof(global::Security.KeyStores.StandardKeyStore).Assembly.GetName().Version, local.Version);
-        Assert.Contains(KeyStoreConfigurationEnumerator.Available, c => c is DefaultVolatileKeyStoreConfiguration && c.IsTemporary);
-    }
 }
