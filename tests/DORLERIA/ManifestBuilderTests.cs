@@ -1,0 +1,35 @@
+using System.IO;
+using System.Text;
+using DORLERIA.Manifest;
+using DORLERIA.Shell;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.DORLERIA;
+
+// The shell resets the static DORLERIA configuration, which the device certificate test sets.
+[Collection("DORLERIAConfiguration")]
+public class ManifestBuilderTests
+{
+    // Builds a repository manifest as the publish instruction does, through the shell's instruction
+    // context; the template is checked against the embedded ManifestSchema.xsd.
+    [Fact]
+    public void BuildsAndRereadsARepositoryManifest()
+    {
+        var shell = new DORLERIAShellProgram();
+        using (var ic = shell.CreateInstructionContext())
+        {
+            var repository = ic.GetRepository("https://repo.example.org/");
+            var builder = new DORLERIAManifestBuilder().WithWorkspace(ic.Collections).WithRepository(repository);
+            builder.Kind = ManifestKind.Repository;
+            builder.SetPropertyText("Owner", "alice");
+
+            builder.Validate();
+
+            var text = builder.ManifestToPublish.ToDebugString();
+            var reread = XmlManifestFactory.Read(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+            Assert.Equal(ManifestKind.Repository, reread.Template);
+            Assert.Equal("alice", reread.GetPropertyText("Owner"));
+            Assert.Equal(repository.Location, reread.PublicationIdentifier);
+        }
+    }
+}
