@@ -10,8 +10,9 @@ namespace DRATAVELHostProgram.Tests.DORLERIA;
 [Collection("DORLERIAConfiguration")]
 public class ManifestBuilderTests
 {
-    // Builds a repository manifest as the publish instruction does, through the shell's instruction
-    // context; the template is checked against the embedded ManifestSchema.xsd.
+    // Builds a repository manifest with the publish instruction's builder and the shell's repository
+    // locator; the template is checked against the embedded ManifestSchema.xsd. The builder is given
+    // no workspace: only one shell per process may register one (see ShellTests).
     [Fact]
     public void BuildsAndRereadsARepositoryManifest()
     {
@@ -19,7 +20,7 @@ public class ManifestBuilderTests
         using (var ic = shell.CreateInstructionContext())
         {
             var repository = ic.GetRepository("https://repo.example.org/");
-            var builder = new DORLERIAManifestBuilder().WithWorkspace(ic.Collections).WithRepository(repository);
+            var builder = new DORLERIAManifestBuilder().WithRepository(repository);
             builder.Kind = ManifestKind.Repository;
             builder.SetPropertyText("Owner", "alice");
 
