@@ -24,10 +24,11 @@ public class RepositorySetupTests
         };
 
         // 1 = set up; host, display name, data directory; VDB; default catalog and backup names;
-        // HTTPS; ten prompts left at their defaults; Y saves; Q leaves the main menu.
+        // HTTPS; ten prompts left at their defaults; Y saves; C, 2, 1 create the self-signed
+        // certificate; Q leaves the main menu.
         var answers = new[] { "1", "repo.example.invalid", "Test Repository", Path.Combine(directory, "data"), "1", "", "", "1" }
             .Concat(Enumerable.Repeat("", 10))
-            .Concat(new[] { "y", "q" });
+            .Concat(new[] { "y", "c", "2", "1", "q" });
 
         string output;
         using (var process = Process.Start(start))
@@ -48,6 +49,7 @@ public class RepositorySetupTests
         Assert.Equal("https", Setting("Protocols"));
         Assert.Equal("DRATAVELHOSTPROGRAM", Setting("DatabaseCatalogName"));
         Assert.True(Directory.Exists(Path.Combine(directory, "data")));
+        Assert.Equal("repo.example.invalid.pfx:plain:", Setting("RepositoryCertificate"));
         Assert.Contains("M5003-28", output);
         Directory.Delete(directory, true);
     }

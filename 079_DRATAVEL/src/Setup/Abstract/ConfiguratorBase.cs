@@ -196,9 +196,17 @@ namespace DRATAVEL.Setup.Abstract
 		}
 
 		/// <summary>
-		/// The RepositoryCertificate value that finds the credential in the certificate store.
+		/// The RepositoryCertificate value that finds the credential again: the PFX file the setup
+		/// actions saved it to ("name.pfx:plain:password", relative to the working directory), else
+		/// its hash in the certificate store.
 		/// </summary>
-		protected string GetRepositoryCertificateParameter() => "certhash:" + Credential.GetCertHashString();
+		protected string GetRepositoryCertificateParameter()
+		{
+			string password = null;
+			if (Credential is PfxSecurityCredential pfx && pfx.Parameters?.FileName is string file && pfx.Parameters.Password?.GetPlainText(out password) != false)
+				return file + ":plain:" + password;
+			return "certhash:" + Credential.GetCertHashString();
+		}
 
 		public void ReportCredential(ISecurityContext security)
 		{
