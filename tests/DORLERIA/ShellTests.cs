@@ -32,7 +32,7 @@ public class ShellTests
     }
     // One shell for both jobs: a second shell in the process cannot register its workspace under the same name.
     [Fact]
-    public async Task ListsAMountedLocalFolderWithoutManifestAndCopiesAFileInIt()
+    public async Task ListsAMountedLocalFolderWithoutManifestAndCopiesCreatesAndDeletesInIt()
     {
         var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shell-mount-" + System.Guid.NewGuid().ToString("N"));
         System.IO.Directory.CreateDirectory(folder);
@@ -42,11 +42,17 @@ public class ShellTests
         await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "mount " + new System.Uri(folder) + " -f /nomanifest" });
         var listing = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "lscol", WantOutput = true });
         var copy = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "copy /nomanifest/a.txt /nomanifest/b.txt", WantOutput = true });
+        var mkdir = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "mkdir /nomanifest/sub", WantOutput = true });
+        var delete = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "delete /nomanifest/a.txt", WantOutput = true });
         await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "unmount /nomanifest" });
 
         Assert.Null(listing.Error);
         Assert.Contains("/nomanifest", listing.Content);
         Assert.Null(copy.Error);
         Assert.Equal("hello", System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "b.txt")));
+        Assert.Null(mkdir.Error);
+        Assert.True(System.IO.Directory.Exists(System.IO.Path.Combine(folder, "sub")));
+        Assert.Null(delete.Error);
+        Assert.False(System.IO.File.Exists(System.IO.Path.Combine(folder, "a.txt")));
     }
 }

@@ -42,10 +42,7 @@ namespace DORLERIA.FileSystems
         public void Dispose()
 		{
 		}
-		public void CreateDirectory(string pathspec)
-		{
-			throw new NotImplementedException();
-		}
+		public void CreateDirectory(string pathspec) => IO.CreateDirectory(pathspec);
 		/// <summary>
 		/// Returns full paths of the files directly in pathspec, built as pathspec segments plus
 		/// each file name. Directories are left out.
@@ -59,10 +56,7 @@ namespace DORLERIA.FileSystems
 			return result.ToList();
 		}
 		public Change Stats(string pathspec) => IO.GetStats(pathspec);
-		public void Delete(string pathspec)
-		{
-			throw new NotImplementedException();
-		}
+		public void Delete(string pathspec) => IO.Write(ChangeSetFactory.CreateChangeSet().WithElement(ChangeSetFactory.Delete(pathspec)));
 		/// <summary>
 		/// An existing visible entry opens only when its content is dynamic. CreateNew on an
 		/// existing file throws. A missing file is created only in modes that allow creation.
