@@ -10,7 +10,7 @@ namespace Common
     /// <summary>
     /// Prints an object with its public fields and properties for trace output, one member a
     /// line and nested objects indented. Simple values, types marked
-    /// <see cref="ObjectDebugCompactAttribute"/>, repeated references and anything deeper than
+    /// <see cref="ObjectDebugCompactAttribute"/>, tasks (whose Result would wait), repeated references and anything deeper than
     /// <see cref="MaximumDepth"/> print by their ToString().
     /// </summary>
     public static class ObjectDebugFormatter
@@ -31,7 +31,7 @@ namespace Common
         private static bool IsSimple(object value)
             => value is null || value is string || value is Type || value.GetType().IsPrimitive || value.GetType().IsEnum
                || value is decimal || value is DateTime || value is DateTimeOffset || value is TimeSpan || value is Guid
-               || value is Uri || value is Delegate;
+               || value is Uri || value is Delegate || value is System.Threading.Tasks.Task;
 
         private static bool IsCompact(Type type)
             => type.IsDefined(typeof(ObjectDebugCompactAttribute), true);

@@ -41,6 +41,7 @@ public class ShellTests
 
         await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "mount " + new System.Uri(folder) + " -f /nomanifest" });
         var listing = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "lscol", WantOutput = true });
+        var root = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "dir /", WantOutput = true });
         var copy = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "copy /nomanifest/a.txt /nomanifest/b.txt", WantOutput = true });
         var mkdir = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "mkdir /nomanifest/sub", WantOutput = true });
         var delete = await shell.ExecuteAsync(new ShellCommandParameters { CommandText = "delete /nomanifest/a.txt", WantOutput = true });
@@ -48,6 +49,7 @@ public class ShellTests
 
         Assert.Null(listing.Error);
         Assert.Contains("/nomanifest", listing.Content);
+        Assert.Contains("nomanifest", root.Content);
         Assert.Null(copy.Error);
         Assert.Equal("hello", System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "b.txt")));
         Assert.Null(mkdir.Error);
