@@ -135,10 +135,21 @@ public static class DbProviderDetector
         }
     }
 
+    class PgSqlDriverCandidate: DriverCandidate
+    {
+        protected override (Type, Type?, Type?) GetDriverRuntimeTypes()
+        {
+            // Loads Npgsql by name (throws when it is absent); its connections run through
+            // PgSqlConnection, which gives procedure calls the SqlClient behaviour.
+            base.GetDriverRuntimeTypes();
+            return (typeof(PgSqlConnection), typeof(PgSqlSchemaHost), null);
+        }
+    }
+
     static readonly DriverCandidate[] Candidates = new DriverCandidate[] {
         new MsSqlDriverCandidate { Provider = "MSSQL", DisplayName = "Microsoft SQL Server", UseGAC = true },
         new VdbDriverCandidate { Provider = "VDB", DisplayName = "SQL2DB", AssemblyName = "sql2db.engine", ConnectionClassName = "SQL2DB.Client.VdbConnection", SchemHostClassName = "SQL2DB.Client.VdbSchemaHost", InstallerClassName = "SQL2DB.Client.VdbLibraryInstaller", MayBeInline = true },
-        new DriverCandidate { Provider = "PGSQL", DisplayName = "PostgreSQL", AssemblyName = "Npgsql", ConnectionClassName = "Npgsql.NpgsqlConnection" },
+        new PgSqlDriverCandidate { Provider = "PGSQL", DisplayName = "PostgreSQL", AssemblyName = "Npgsql", ConnectionClassName = "Npgsql.NpgsqlConnection" },
     };
 
     public static bool Verbose { get; set; }

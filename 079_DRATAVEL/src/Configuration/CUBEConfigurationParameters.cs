@@ -192,6 +192,12 @@ namespace DRATAVEL.Configuration
 				attributes.Add(new KeyValuePair<string, string>("Data Source", DataSource ?? "localhost"));
 				attributes.Add(new KeyValuePair<string, string>("Integrated Security", "true"));
 			}
+			else if ("PGSQL".Equals(provider, System.StringComparison.OrdinalIgnoreCase))
+			{
+				// DataSource holds Npgsql's own keys (Host=...;Username=...;Password=...), the
+				// catalog is its Database.
+				return "Provider=" + provider + ";" + (DataSource ?? "Host=localhost") + (DatabaseCatalogName != null ? ";Database=" + DatabaseCatalogName : "");
+			}
 			else
 			{
 				attributes.Add(new KeyValuePair<string, string>("Data Source", Path.Combine(datadirectory ?? GetDataDirectory(), DataSource ?? "Database")));

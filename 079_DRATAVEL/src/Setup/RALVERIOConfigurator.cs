@@ -355,6 +355,7 @@ namespace DRATAVEL.Setup
           public override IEnumerable<string> Options { get { 
             yield return " 1) Built-In Database Library (VDB)";
             yield return " 2) Microsoft SQL Server      (MSSQL)";
+            yield return " 3) PostgreSQL                (PGSQL)";
           } } 
           public override string GetLabel(Abstract.IConfiguratorToAction cc) { 
             // The label shows the stored provider, and blank input keeps it; with no provider
@@ -370,6 +371,10 @@ namespace DRATAVEL.Setup
                 break;
               case "2": case "mssql":
                 cc.P.DatabaseProvider="MSSQL";
+                next=new P_DatabaseCatalogName();
+                break;
+              case "3": case "pgsql":
+                cc.P.DatabaseProvider="PGSQL";
                 next=new P_DatabaseCatalogName();
                 break;
               case null:

@@ -1,0 +1,4 @@
+create function CUBE_P_AttachmentCapture()
+returns setof refcursor language plpgsql as $$
+begin
+end $$

@@ -1,0 +1,4 @@
+create function CUBE_P_ContentRead("ContentKey" bytea default null)
+returns setof refcursor language plpgsql as $$
+begin
+end $$
