@@ -28,10 +28,10 @@ namespace DRATAVEL.SQL
       IAuthorizationTicket ticket,
       RetentionAction defaultaction)
     {
-      // ToDictionary throws on a duplicate PolicyName among existing activations, and on a null
-      // name.
+      // ToDictionary throws on a duplicate PolicyName among existing activations. A status read
+      // from the database carries its owner and storage group, from which the name is built.
       Dictionary<string, RetentionStatus> existingsmap =
-        existing.ToDictionary(e => e.PolicyName);
+        existing.ToDictionary(e => e.PolicyName ?? PolicyNameConverter.BuildPolicyName(e.PolicyOwner, e.StorageGroup));
       List<RetentionParameters> aggregate =
         new List<RetentionParameters>();
 

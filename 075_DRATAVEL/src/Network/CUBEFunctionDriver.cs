@@ -267,6 +267,7 @@ namespace DRATAVEL.Network
             switch (request.ContentType)
             {
                 case AccessControlContentType:
+                    CheckAccess(fcc, PermissionLevel.Administrator);
                     var records = new AccessControlParser().WithSource(request.Content).Records;
                     var results = fcc.DA.Manifest(records);
                     fcc.DispatcherR?.InvalidateAccess(records.Select(r => r.UserName).ToArray());
@@ -318,6 +319,12 @@ namespace DRATAVEL.Network
                     CapacityRequested = root.HasAttribute("Capacity") ? long.Parse(root.GetAttribute("Capacity")) : 0,
                 };
 
+                // Vouchers are set up by an administrator; any user may redeem or inquire one.
+                if (request.Action == QuotaAction.Create || request.Action == QuotaAction.VoucherSetup)
+                {
+                    CheckAccess(fcc, PermissionLevel.Administrator);
+                }
+
                 status = fcc.DA.Quota(request).Items?.OfType<VoucherStatus>().LastOrDefault() ?? status;
             }
             catch (Exception ex)
@@ -350,7 +357,7 @@ namespace DRATAVEL.Network
         // *****************************************************************************
         #region Helpers
 
-        private static void CheckAccess(IFunctionCallContext fcc, PermissionLevel level)
+        internal static void CheckAccess(IFunctionCallContext fcc, PermissionLevel level)
         {
             if (fcc.DispatcherR != null && !fcc.DispatcherR.CheckAccess(fcc.Ticket, level))
             {

@@ -39,6 +39,8 @@ namespace DRATAVEL.Network.Host
 
         private async Task Work()
         {
+            // replication reads and writes the whole repository
+            CUBEFunctionDriver.CheckAccess(this, PermissionLevel.Administrator);
             IReplicationTarget target = ParseDestinationURI(APIRequest.Destination);
 
             ReplicationReadParameters replpar = new ReplicationReadParameters();

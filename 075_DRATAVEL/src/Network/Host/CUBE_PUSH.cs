@@ -43,6 +43,8 @@ namespace DRATAVEL.Network.Host
 
         private async Task Work()
         {
+            // replication reads and writes the whole repository
+            CUBEFunctionDriver.CheckAccess(this, PermissionLevel.Administrator);
             ReplicationWriteParameters records = await ReadSource(APIRequest.Source);
 
             var writer = new CUBE4456ReplicationWriter(this.CC.Dispatcher.GetConnection);
