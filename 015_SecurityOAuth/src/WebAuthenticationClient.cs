@@ -65,8 +65,11 @@ namespace Security.OAuth
             var certificate = context.Certificate;
             var location = Uri.Combine(Location,"AUTH");
 
-            // One HttpClient for all three steps so they can share a connection.
-            using(var client = new HttpClient()) {
+            // One HttpClient for all three steps so they can share a connection. Its server
+            // certificate check is the process's, as for the other requests (Mono's HttpClient
+            // does not ask ServicePointManager itself).
+            var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => ServicePointManager.ServerCertificateValidationCallback?.Invoke(m, c, ch, e) ?? e == System.Net.Security.SslPolicyErrors.None };
+            using(var client = new HttpClient(handler)) {
                 HttpRequestMessage request;
                 HttpResponseMessage response;
                 using(var cancel = new CancellationTokenSource()) {
@@ -75,12 +78,14 @@ namespace Security.OAuth
                         if(1 == step) {
                             request = new HttpRequestMessage(HttpMethod.Get,location);
                         }else if(2 == step) {
+                            // Mono exports no PKCS#7 (null): the certificate alone then, in the
+                            // form the server takes as well.
                             var pkcs7data = context.CertificateSet.Export(X509ContentType.Pkcs7);
-                            var contenttype = new System.Net.Http.Headers.MediaTypeHeaderValue("application/pkcs7-mime");
+                            var contenttype = new System.Net.Http.Headers.MediaTypeHeaderValue(pkcs7data != null ? "application/pkcs7-mime" : "x-application/x509-certificate");
                             var auth = Scheme+" "+context.Nonce_R1.ToBase32();
                             request = new HttpRequestMessage(HttpMethod.Post,location);
                             request.Headers.Add("Authorization",auth);
-                            request.Content = new ByteArrayContent(pkcs7data);
+                            request.Content = new ByteArrayContent(pkcs7data ?? certificate.RawData);
                             request.Content.Headers.ContentType = contenttype;
                         }else if(3 == step) {
                             var auth = Scheme+" "+(context.Verifier.ToBase32());

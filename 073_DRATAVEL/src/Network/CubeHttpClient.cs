@@ -306,6 +306,7 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
 
             // HEAD treats only 200 and 404 as answers. Any other status, including one read from
             // an error response, is an exception.
+            using(response)
             switch(response.StatusCode)
             {
                 case HttpStatusCode.OK:
@@ -476,6 +477,7 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
             response = (HttpWebResponse)wr;
 
             string hashheader = response.GetResponseHeader("X4263-15_SHA256");
+            response.Dispose();
 
             if(hashheader != null && Base32Encoding.TryGetBytes(hashheader,out digest2))
             {
@@ -1215,8 +1217,9 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
             
                     // A non-success HTTP status raises a WebException here. That skips the
                     // remaining methods and goes to the catch, so a later method is not tried
-                    // after an HTTP error.
-                    var response = (HttpWebResponse)(await request.GetResponseAsync());
+                    // after an HTTP error. The response is closed, which frees its connection
+                    // for the next request (Mono frees it no earlier).
+                    using var response = (HttpWebResponse)(await request.GetResponseAsync());
 
                     if(CheckOptionResponse(response,am,errors))
                     {

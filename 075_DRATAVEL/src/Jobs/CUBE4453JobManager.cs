@@ -125,6 +125,7 @@ namespace DRATAVEL.Jobs
             AddHandler<FetchCompleteEvent>(ProcessFetchComplete);
             AddHandler<ExecuteNextEvent>(ProcessExecuteNext);
             AddHandler<ExecuteCompleteEvent>(ProcessExecuteComplete);
+            AddHandler<ErrorEvent>(ProcessError);
 
             AddHandler<SynchronizeEvent>(ProcessSynchronize);
             AddHandler<DisposeEvent>(ProcessDispose);
@@ -254,6 +255,21 @@ namespace DRATAVEL.Jobs
             }
         }
 
+        private void ProcessError(ErrorEvent e)
+        {
+            if (State is Fetching)
+            {
+                // A failed fetch ends the round: the waiting callers get its error, and the next
+                // Synchronize fetches again.
+                _syncwaiters.Complete(e.Error);
+                SetState(_wasdisposed ? new Final() : new Idle());
+            }
+            else
+            {
+                ReportUnhandledEvent(e);
+            }
+        }
+
         private void ProcessSynchronize(SynchronizeEvent e)
         {
             var queued = false;
@@ -348,8 +364,6 @@ namespace DRATAVEL.Jobs
             catch (Exception ex)
             {
                 Warning(true, "W4453-07: CUBE job FETCH failed: " + ex.Message, ex);
-                // The ErrorEvent has no handler registered in this class, so a failed fetch leaves
-                // the manager in Fetching.
                 QueueEvent<ErrorEvent>(new ErrorEvent(ex));
             }
         }

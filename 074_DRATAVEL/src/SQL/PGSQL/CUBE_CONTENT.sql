@@ -2,7 +2,7 @@
 create table CUBE_CONTENT (
     ContentID serial primary key,
     ContentKey bytea not null unique,
-    ContentKey20 varchar(40) not null,
+    ContentKey20 varchar(40) null,
     ContentLength bigint null,
     ContainerID integer null references CUBE_CONTENT_CONTAINER(ContainerID),
     Content bytea null,

@@ -3,5 +3,30 @@ create function CUBE_P_BackupControl(
   "BackupLabel" text default null, "MediaURI" text default null, "Disposition" integer default null,
   "ErrorMessage" text default null)
 returns setof refcursor language plpgsql as $$
+declare
+  r refcursor;
 begin
+  if "Action" = 'setup' then
+    -- registers the backup of a label (its media and disposition)
+    insert into CUBE_BACKUP (BackupLabel, MediaURI, Disposition, CreatedTime, ModifiedTime)
+      values ("BackupLabel", "MediaURI", coalesce("Disposition", 0), "Timestamp", "Timestamp")
+      on conflict (BackupLabel) do update set MediaURI = excluded.MediaURI, Disposition = excluded.Disposition,
+        ModifiedTime = excluded.ModifiedTime, ErrorMessage = null;
+  end if;
+  if "Action" in ('setup', 'inquiry') then
+    -- BackupStatus (350) by name
+    open r for select 350 as "RecordType", BackupID as "BackupID", BackupLabel::text as "BackupLabel", MediaURI as "MediaURI",
+        Disposition as "Disposition", ModifiedTime as "Timestamp"
+      from CUBE_BACKUP where BackupID = "BackupID" or BackupLabel = "BackupLabel";
+    return next r;
+  elsif "Action" = 'listing' then
+    -- listing: the backup jobs' action
+    null;
+  elsif "Action" = 'report' then
+    -- report: the backup jobs' action
+    null;
+  else
+    open r for select 900, 'E4715-11: CUBE backup action ' || coalesce("Action", 'null') || ' was not supported.';
+    return next r;
+  end if;
 end $$
