@@ -127,6 +127,11 @@ internal class HttpContext5262 : HttpContextLocal, IRawSocketContext
 
 				await IO.FlushAsync();
 
+				// A body the handler left unread (a refused request) is skipped, so the next request
+				// on this connection is read from its start.
+				if (_request.InputStream.CanRead)
+					await _request.InputStream.CopyToAsync(Stream.Null);
+
 				// After a switch to raw mode, the HTTP loop pauses until the raw service calls
 				// Close, then resumes reading the next request header from the same stream.
 				if (_rsservice != null)
