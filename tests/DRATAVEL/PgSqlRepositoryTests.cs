@@ -22,7 +22,7 @@ namespace DRATAVELHostProgram.Tests.DRATAVEL;
 public sealed class PgSqlRepositoryHost : IDisposable
 {
     public static string Server => Environment.GetEnvironmentVariable("CUBE_TEST_PGSQL") ?? "Host=127.0.0.1;Username=cube;Password=cube";
-    public const int Port = 4811;
+    public int Port { get; }
     public string Catalog { get; } = "cube_pg_" + Guid.NewGuid().ToString("N").Substring(0, 12);
     public string Directory { get; } = System.IO.Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
     public string Location => "https://127.0.0.1:" + Port + "/";
@@ -30,8 +30,14 @@ public sealed class PgSqlRepositoryHost : IDisposable
     private readonly System.Text.StringBuilder _output = new System.Text.StringBuilder();
     private readonly Process _host;
 
-    public PgSqlRepositoryHost()
+    public PgSqlRepositoryHost() : this(4811)
     {
+    }
+
+    /// <summary>A second host (PULL from one repository, PUSH into another) listens on its own port.</summary>
+    internal PgSqlRepositoryHost(int port)
+    {
+        Port = port;
         Execute("postgres", "create database " + Catalog);
         DORLERIACertificateFactory.CreateCredential(new CredentialParameters { Name = "pgrepository", FileName = Path.Combine(Directory, "pgrepository.pfx"), Password = global::Security.PasswordFactory.FromPlainText("") });
 
