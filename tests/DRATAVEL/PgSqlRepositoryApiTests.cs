@@ -4,6 +4,7 @@ using DRATAVEL.Data;
 using DRATAVEL.Network;
 using DRATAVEL.Replication;
 using DRATAVEL.Security;
+using DRATAVEL.SQL;
 using Xunit;
 using ISecurityContext = global::Security.Context.ISecurityContext;
 using SignerReference = global::Security.Context.SignerReference;
@@ -214,6 +215,19 @@ public class PgSqlRepositoryApiTests
         Assert.Contains("QuotaPurchased=\"100\" CapacityPurchased=\"1000\"", redeemed);
         Assert.Contains("E4959-05", again);
         Assert.Contains("E4265-28", refused);
+    }
+
+    [Fact]
+    public void AGroupMemberRegisteredByManifestGetsTheGroupsPermissions()
+    {
+        var db = new DRATAVELDatabaseAccessor(PgSqlRepositoryHost.Connect(_host.Catalog), new AuthorizationTicket { UserName = "tester" });
+        var (user, group) = ("u" + Guid.NewGuid().ToString("N"), "group:" + Guid.NewGuid().ToString("N"));
+        _host.Execute("insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, CreatedTime) values (@p0, 3, now())", group);
+
+        var result = db.Manifest(new[] { new GroupMemberRecord { GroupURI = group, MemberName = user, RoleName = "member", Evidence = new byte[] { 1 } } }).Single();
+
+        Assert.Equal((group, user, "member"), (result.GroupURI, result.MemberName, result.RoleName));
+        Assert.Equal(new[] { PermissionLevel.Attach }, db.PermissionsRead(user).Permissions.ToArray());
     }
 
     [Fact]
