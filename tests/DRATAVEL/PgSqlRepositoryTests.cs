@@ -22,7 +22,7 @@ namespace DRATAVELHostProgram.Tests.DRATAVEL;
 public sealed class PgSqlRepositoryHost : IDisposable
 {
     public static string Server => Environment.GetEnvironmentVariable("CUBE_TEST_PGSQL") ?? "Host=127.0.0.1;Username=cube;Password=cube";
-    public const int Port = 4811;
+    public int Port { get; } = FreePort();
     public string Catalog { get; } = "cube_pg_" + Guid.NewGuid().ToString("N").Substring(0, 12);
     public string Directory { get; } = System.IO.Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
     public string Location => "https://127.0.0.1:" + Port + "/";
@@ -33,7 +33,7 @@ public sealed class PgSqlRepositoryHost : IDisposable
     public PgSqlRepositoryHost()
     {
         Execute("postgres", "create database " + Catalog);
-        DORLERIACertificateFactory.CreateCredential(new CredentialParameters { Name = "pgrepository", FileName = Path.Combine(Directory, "pgrepository.pfx"), Password = global::Security.PasswordFactory.FromPlainText("") });
+        CreateCredential("pgrepository");
 
         var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DRATAVELHostProgram.exe");
         var arguments = $"\"{program}\" -s pgrepository -p RepositoryCertificate=pgrepository.pfx:plain: -p DatabaseProvider=PGSQL"
@@ -95,11 +95,45 @@ public sealed class PgSqlRepositoryHost : IDisposable
     /// <summary>A client certificate of a new user, and the name the repository knows it by.</summary>
     public CubeHttpClient Client(string name, out string username)
     {
-        var file = Path.Combine(Directory, name + ".pfx");
-        DORLERIACertificateFactory.CreateCredential(new CredentialParameters { Name = name, FileName = file, Password = global::Security.PasswordFactory.FromPlainText("") });
-        var credential = new PfxProtectionService().OpenCredential(new X509Certificate2(file, "", X509KeyStorageFlags.Exportable));
+        var credential = new PfxProtectionService().OpenCredential(CreateCredential(name));
         username = credential.UserName;
         return new CubeHttpClient { Location = Location, Credential = credential };
+    }
+
+    /// <summary>
+    /// A self-signed credential saved as name.pfx without password; made again when Mono cannot
+    /// read its private key back (it fails now and then on an RSA key's encoding).
+    /// </summary>
+    private X509Certificate2 CreateCredential(string name)
+    {
+        var file = Path.Combine(Directory, name + ".pfx");
+        for (var attempt = 1; attempt <= 5; ++attempt)
+        {
+            DORLERIACertificateFactory.CreateCredential(new CredentialParameters { Name = name, FileName = file, Password = global::Security.PasswordFactory.FromPlainText(""), OverwriteExisting = true });
+            // read back as the host's PfxProtectionService reads it
+            var read = new X509Certificate2Collection();
+            read.Import(File.ReadAllBytes(file), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+            if (read[0].HasPrivateKey)
+                return read[0];
+        }
+        throw new InvalidOperationException(name + ".pfx: private key not readable.");
+    }
+
+    /// <summary>The first port of 4811-4819 that can be bound (a previous run's may still wait to close).</summary>
+    private static int FreePort()
+    {
+        foreach (var port in Enumerable.Range(4811, 9))
+            try
+            {
+                var probe = new System.Net.Sockets.TcpListener(IPAddress.Any, port);
+                probe.Start();
+                probe.Stop();
+                return port;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+            }
+        throw new InvalidOperationException("no free port in 4811-4819");
     }
 
     public void Dispose()
@@ -255,6 +289,19 @@ public class PgSqlRepositoryTests
 
         Assert.Equal(new[] { PermissionLevel.Read, PermissionLevel.Attach }, info.Permissions.OrderBy(p => p).ToArray());
         Assert.Equal(new[] { inner, outer, user }.OrderBy(n => n).ToArray(), info.GroupURIs.OrderBy(n => n).ToArray());
+    }
+
+    [Fact]
+    public void AFailedJobFetchEndsTheSynchronizeWaitingForIt()
+    {
+        DbProviderDetector.DetectDrivers();
+        var server = new DRATAVELWebServer { ConnectionString = "Provider=PGSQL;" + PgSqlRepositoryHost.Server + ";Database=cube_pg_missing" };
+        server.Dispatcher.JobManager.Start();
+
+        var synchronized = server.Dispatcher.JobManager.Synchronize();
+
+        Assert.True(((IAsyncResult)synchronized).AsyncWaitHandle.WaitOne(30000));
+        Assert.True(synchronized.IsFaulted);
     }
 
     [Fact]
