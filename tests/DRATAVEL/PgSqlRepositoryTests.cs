@@ -52,13 +52,18 @@ public sealed class PgSqlRepositoryHost : IDisposable
             if (e.Data == null || e.Data.Contains("M4985-24")) listening.TrySetResult(e.Data != null);
         };
         _host.BeginOutputReadLine();
-        Assert.True(listening.Task.Wait(120000) && listening.Task.Result, Output);
+        if (!(listening.Task.Wait(120000) && listening.Task.Result))
+        {
+            Dispose();
+            Assert.Fail(Output);
+        }
 
-        // The host's certificate is self-signed, as the shell accepts it after asking; the token
-        // request's HttpClient asks ServicePointManager too when it runs on HttpWebRequest.
-        AppContext.SetSwitch("System.Net.Http.UseSocketsHttpHandler", false);
+        // The host's certificate is self-signed, accepted as the shell accepts it after asking.
+        _validation = ServicePointManager.ServerCertificateValidationCallback;
         ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
     }
+
+    private readonly System.Net.Security.RemoteCertificateValidationCallback _validation;
 
     public static Func<IDbConnection> Connect(string catalog)
     {
@@ -138,6 +143,7 @@ public sealed class PgSqlRepositoryHost : IDisposable
 
     public void Dispose()
     {
+        ServicePointManager.ServerCertificateValidationCallback = _validation;
         _host.StandardInput.WriteLine();
         if (!_host.WaitForExit(20000))
             _host.Kill();
