@@ -2,11 +2,21 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using Communication.Server.DIGID;
 using Communication.Server.DIGID.Abstract;
 using Communication.Server.DIGID.Commands;
 using Communication.Server.DIGID.Conversion;
+using Communication.Server.DIGID.OCSP;
 using Communication.Server.HTTP;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Security.Interfaces.Passwords;
 using Serialization.BER;
 using Xunit;
@@ -56,8 +66,19 @@ namespace DRATAVELHostProgram.Tests.Communication
             public void DomainImportKey(string domainname, object argument) => throw new NotSupportedException();
             public void DomainRenew(string domainname) => throw new NotSupportedException();
             public byte[] CertificateRequest(CertificateRequestParameters request) => throw new NotSupportedException();
-            public CertificateStatusInfo CertificateStatus(CertificateStatusParameters query) => throw new NotSupportedException();
-            public X509Certificate2Collection CertificateSelect(string purpose, CertificateStatusParameters query) => throw new NotSupportedException();
+            /// <summary>
+            /// Serial 7 is revoked (key compromise), serial 9 unknown, any other good; the OCSP
+            /// responder is a self-signed certificate with its key.
+            /// </summary>
+            public static readonly DateTime RevocationTime = new DateTime(2026, 3, 4, 5, 6, 7, DateTimeKind.Utc);
+            public X509Certificate2 Responder;
+            public CertificateStatusInfo CertificateStatus(CertificateStatusParameters query) => query.SerialNumber.Last() switch
+            {
+                7 => new CertificateStatusInfo { Code = CertificateStatusCode.revoked, RevocationTime = RevocationTime, RevocationReason = 1 },
+                9 => new CertificateStatusInfo { Code = CertificateStatusCode.unknown },
+                _ => new CertificateStatusInfo { Code = CertificateStatusCode.good },
+            };
+            public X509Certificate2Collection CertificateSelect(string purpose, CertificateStatusParameters query) => new X509Certificate2Collection(Responder);
         }
 
         private readonly Authority _authority = new Authority();
@@ -74,6 +95,7 @@ namespace DRATAVELHostProgram.Tests.Communication
             _server = new HttpServer { Address = IPAddress.Loopback, Port = port };
             _server.AddHandlerMapping("/crl", new P4671CrlHandler { Authority = _authority });
             _server.AddHandlerMapping("/issuers", new P4671CaIssuersHandler { Authority = _authority });
+            _server.AddHandlerMapping("/ocsp", new OcspHandler { Authority = _authority });
             _server.Start();
             _base = "http://127.0.0.1:" + port;
         }
@@ -123,6 +145,49 @@ namespace DRATAVELHostProgram.Tests.Communication
             Assert.Equal((200, "application/pkix-cert"), (status, type));
             Assert.Equal(Authority.DomainCertificate, body);
             Assert.Equal(404, Get(_base + "/issuers/unknown.example.cer").Item1);
+        }
+
+        private static X509Certificate2 CreateResponder()
+        {
+            var keys = new RsaKeyPairGenerator();
+            keys.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            var pair = keys.GenerateKeyPair();
+            var generator = new X509V3CertificateGenerator();
+            generator.SetSerialNumber(BigInteger.One);
+            generator.SetIssuerDN(new X509Name("CN=ocsp.example.org"));
+            generator.SetSubjectDN(new X509Name("CN=ocsp.example.org"));
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            generator.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            generator.SetPublicKey(pair.Public);
+            var certificate = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", pair.Private));
+            var store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("responder", new AsymmetricKeyEntry(pair.Private), new[] { new X509CertificateEntry(certificate) });
+            using var pfx = new MemoryStream();
+            store.Save(pfx, "pw".ToCharArray(), new SecureRandom());
+            return new X509Certificate2(pfx.ToArray(), "pw", X509KeyStorageFlags.Exportable);
+        }
+
+        [Fact]
+        public void OcspAnswersTheStatusTheAuthorityGivesForEachSerial()
+        {
+            _authority.Responder = CreateResponder();
+            var key = _authority.Responder.GetRSAPublicKey();
+            BERNode Request(int serial) => BERNode.CreateSequence(BERNode.CreateSequence(
+                BERNode.CreateSequence(BERNode.CreateObjectIdentifier("1.3.14.3.2.26"), new BERNode(UniversalTags.NULL)),
+                BERNode.CreateOctetString(new byte[20]), BERNode.CreateOctetString(new byte[20]), BERNode.CreateSignedInteger(serial)));
+            var request = BERNode.CreateSequence(BERNode.CreateSequence(BERNode.CreateSequence(Request(7), Request(8), Request(9))));
+
+            using var client = new WebClient();
+            client.Headers["Content-Type"] = "application/ocsp-request";
+            var response = BERNode.Parse(client.UploadData(_base + "/ocsp", request.GetOuterBytes()));
+
+            Assert.Equal("application/ocsp-response", client.ResponseHeaders["Content-Type"]);
+            var basic = BERNode.Parse(response.Nodes[1].Nodes[0].Nodes[1].Value);
+            Assert.True(key.VerifyData(basic.Nodes[0].GetOuterBytes(), basic.Nodes[2].GetBitString(), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            var statuses = basic.Nodes[0].Nodes[3].Nodes.Select(r => r.Nodes[1]).ToArray();
+            Assert.Equal(new[] { UniversalTags.CS1C, UniversalTags.CS0P, UniversalTags.CS2P }, statuses.Select(n => n.Tag));
+            Assert.Equal("20260304050607Z", Encoding.ASCII.GetString(statuses[0].Nodes[0].Value));
+            Assert.Equal(1, statuses[0].Nodes[1].Nodes[0].GetInt32());
         }
 
         [Fact]

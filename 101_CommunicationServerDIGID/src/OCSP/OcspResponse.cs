@@ -138,11 +138,29 @@ namespace Communication.Server.DIGID.OCSP
         {
             var r = BERNode.CreateSequence
                 (response.Request.CertIDNode,
-                new BERNode(UniversalTags.CS0P),
+                ConvertToStatusNode(response.Status),
                 BERNode.CreateGeneralizedTime(response.ThisUpdate),
                 new BERNode(UniversalTags.CS0C)
                 .WithNode(BERNode.CreateGeneralizedTime(response.ThisUpdate.Add(Context.StatusTTL))));
             return r;
+        }
+
+        // CertStatus ::= CHOICE { good [0] IMPLICIT NULL, revoked [1] IMPLICIT RevokedInfo, unknown [2] IMPLICIT NULL }
+        // RevokedInfo ::= SEQUENCE { revocationTime GeneralizedTime, revocationReason [0] EXPLICIT CRLReason OPTIONAL }
+        private static BERNode ConvertToStatusNode(CertificateStatusInfo status)
+        {
+            switch (status.Code)
+            {
+                case CertificateStatusCode.revoked:
+                    return new BERNode(UniversalTags.CS1C)
+                        .WithNode(BERNode.CreateGeneralizedTime(status.RevocationTime))
+                        .WithNode(new BERNode(UniversalTags.CS0C)
+                            .WithNode(BERNode.CreateSignedInteger(status.RevocationReason, UniversalTags.ENUMERATED)));
+                case CertificateStatusCode.unknown:
+                    return new BERNode(UniversalTags.CS2P);
+                default:
+                    return new BERNode(UniversalTags.CS0P);
+            }
         }
     }
 }

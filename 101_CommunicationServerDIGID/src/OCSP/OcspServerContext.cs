@@ -4,6 +4,7 @@ using Common;
 using Security.X509;
 using Serialization.BER;
 using Communication.Server.DIGID.Abstract;
+using Communication.Server.DIGID.Commands;
 using Common.Logging;
 
 namespace Communication.Server.DIGID.OCSP
@@ -62,6 +63,12 @@ namespace Communication.Server.DIGID.OCSP
             var r = new SingleResponse();
             r.ThisUpdate = DateTime.UtcNow;
             r.Request = q;
+            r.Status = Authority.CertificateStatus(new CertificateStatusParameters
+            {
+                IssuerNameHashSHA1 = q.IssuerNameHash,
+                IssuerKeyHashSHA1 = q.IssuerKeyHash,
+                SerialNumber = q.SerialNumber,
+            });
             return r;
         }
     }

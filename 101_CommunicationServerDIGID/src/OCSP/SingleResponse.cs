@@ -1,5 +1,6 @@
 using System;
 using Serialization.BER;
+using Communication.Server.DIGID.Commands;
 
 namespace Communication.Server.DIGID.OCSP
 {
@@ -7,5 +8,6 @@ namespace Communication.Server.DIGID.OCSP
     {
         public Request Request;
         public DateTime ThisUpdate;
+        public CertificateStatusInfo Status;
     }
 }
