@@ -15,7 +15,8 @@ namespace DRATAVELHostProgram.Tests.Communication
 {
     /// <summary>
     /// A socket from the shared web-socket pool talks to the project's server-side web-socket
-    /// protocol, upgraded by its HTTP server on 127.0.0.1, and leaves the pool's list when closed.
+    /// protocol, upgraded by its HTTP server on 127.0.0.1 on a path, and leaves the pool's list when
+    /// closed; a server that checks the request line and the headers RFC 6455 requires accepts it.
     /// </summary>
     public class WebSocketPoolTests : IDisposable
     {
@@ -71,9 +72,9 @@ namespace DRATAVELHostProgram.Tests.Communication
             probe.Stop();
 
             _server = new HttpServer { Address = IPAddress.Loopback, Port = port, UseContext5262 = true };
-            _server.AddHandlerMapping("/", new UpperCaseEcho());
+            _server.AddHandlerMapping("/chat", new UpperCaseEcho());
             _server.Start();
-            _location = "ws://127.0.0.1:" + port + "/";
+            _location = "ws://127.0.0.1:" + port + "/chat/room?id=7";
         }
 
         public void Dispose() => _server.Dispose();
@@ -93,6 +94,41 @@ namespace DRATAVELHostProgram.Tests.Communication
 
             socket.Dispose();
             Assert.DoesNotContain(WebSocketPool.Instance.GetSocketList(), s => s.Location == _location);
+        }
+
+        [Fact]
+        public async Task UpgradeRequestCarriesPathQueryHostAndVersion()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var server = Task.Run(async () =>
+            {
+                using var client = await listener.AcceptTcpClientAsync();
+                var stream = client.GetStream();
+                var request = "";
+                var buffer = new byte[4096];
+                while (!request.EndsWith("\r\n\r\n"))
+                    request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer, 0, buffer.Length));
+                var lines = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                var key = lines.Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).FirstOrDefault(h => h[0] == "Sec-WebSocket-Key")?[1];
+                var answer = lines[0] == "GET /chat/room?id=7 HTTP/1.1" && lines.Contains("Host: 127.0.0.1:" + port) && lines.Contains("Sec-WebSocket-Version: 13")
+                    ? "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"))) + "\r\n\r\n"
+                    : "HTTP/1.1 426 Upgrade Required\r\nSec-WebSocket-Version: 13\r\n\r\n";
+                await stream.WriteAsync(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
+                return lines[0];
+            });
+            try
+            {
+                using var socket = new ClientWebSocket(new WebSocketConnectParameters { Location = "ws://127.0.0.1:" + port + "/chat/room?id=7" });
+                await socket.ConnectAsync();
+                Assert.Equal("GET /chat/room?id=7 HTTP/1.1", await server);
+                Assert.Equal(WebSocketState.Open, socket.State);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }

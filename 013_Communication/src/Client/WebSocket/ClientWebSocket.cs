@@ -695,9 +695,11 @@ namespace Communication.Client.WebSocket
             string token = null;
 
             var headers = new NameValueCollection();
+            headers["Host"] = URI.Authority;
             headers["Connection"] = "Upgrade";
             headers["Upgrade"] = "websocket";
             headers["Sec-WebSocket-Key"] = SecKey;
+            headers["Sec-WebSocket-Version"] = "13";
 
             // A configured AccessToken always wins. The factory is asked only when TLS client
             // authentication did not succeed but certificates were offered.
@@ -728,9 +730,7 @@ namespace Communication.Client.WebSocket
                 {
                     writer.NewLine = "\r\n";
 
-                    // The request target is always "/"; the path and query of Location are not
-                    // sent. No Host, Sec-WebSocket-Version or other headers are added.
-                    writer.WriteLine("GET / HTTP/1.1");
+                    writer.WriteLine("GET " + URI.PathAndQuery + " HTTP/1.1");
 
                     foreach (string key in headers.Keys)
                     {
