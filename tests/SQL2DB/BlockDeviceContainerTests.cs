@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 using SQL2DB.BlockDevices;
 
@@ -11,29 +12,34 @@ namespace DRATAVELHostProgram.Tests.SQL2DB
 	public class BlockDeviceContainerTests
 	{
 		[Fact]
-		public void WrittenBlocksAreReadBackAfterTheContainerIsOpenedAgain()
+		public void TwoFilesWrittenAreEachReadBackWholeAfterTheContainerIsOpenedAgain()
 		{
 			var path = Path.Combine(Path.GetTempPath(), "bdc-" + Guid.NewGuid().ToString("N"));
-			var data = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+			var text1 = string.Concat(Enumerable.Range(0, 500).Select(i => "row " + i + ";"));
+			var text2 = "second file";
 			try
 			{
 				using (var container = new BDCS4225(path))
 				{
-					var file = container.Open("table1.dat");
-					var stream = new BlockDeviceStream(file);
+					var data = Encoding.ASCII.GetBytes(text1);
+					var stream = new BlockDeviceStream(container.Open("table1.dat"));
 					stream.Write(data, 0, 3000);
-					stream.Write(data, 3000, 2000);
-					file.Close();
+					stream.Write(data, 3000, data.Length - 3000);
+					stream.File.Close();
+					stream = new BlockDeviceStream(container.Open("table2.dat"));
+					stream.Write(Encoding.ASCII.GetBytes(text2), 0, text2.Length);
+					stream.File.Close();
 				}
 
 				using (var container = new BDCS4225(path))
 				{
-					var file = container.Open("table1.dat");
-					var read = new byte[data.Length];
-					Assert.Equal(data.Length, new BlockDeviceStream(file).Read(read, 0, read.Length));
-					Assert.Equal(data, read);
-					Assert.Equal(data.Length, file.FileSize);
-					file.Close();
+					var file1 = container.Open("table1.dat");
+					var file2 = container.Open("table2.dat");
+					Assert.Equal(text1, new StreamReader(new BlockDeviceStream(file1), Encoding.ASCII).ReadToEnd());
+					Assert.Equal(text2, new StreamReader(new BlockDeviceStream(file2), Encoding.ASCII).ReadToEnd());
+					Assert.Equal(text1.Length, file1.FileSize);
+					file1.Close();
+					file2.Close();
 				}
 			}
 			finally

@@ -26,7 +26,7 @@ namespace SQL2DB.BlockDevices
 
         /// <summary>
         /// Segments with no block are skipped, leaving that part of the caller's buffer untouched.
-        /// Always returns the requested length.
+        /// Returns the length read up to the end of the file, 0 at or past it.
         /// </summary>
         public override int Read(IOParameters io)
         {
@@ -46,7 +46,7 @@ namespace SQL2DB.BlockDevices
                 else { /* no-op; unvisited or overwritten sparse segment */ }
             }
 
-            return io.Length;
+            return (Int32)Math.Max(0L, Math.Min(io.Length, this.FileSize - io.FileOffset));
         }
 
         public override void Write(IOParameters io)
