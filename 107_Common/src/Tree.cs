@@ -113,9 +113,9 @@ namespace Common
         }
 
         /// <summary>
-        /// The nodes with a value from the root down the path.
+        /// The existing nodes from the root down the path, values or not (the root is always one).
         /// </summary>
-        public IEnumerable<TreeResult<T>> GetResultsAlong(IEnumerable<string> path) => AllAlong(path).Where(r => r.Value != null);
+        public IEnumerable<TreeResult<T>> GetResultsAlong(IEnumerable<string> path) => AllAlong(path);
 
         /// <summary>
         /// The values from the root down the path.
@@ -127,7 +127,7 @@ namespace Common
         /// </summary>
         public void ForAllAlong(IEnumerable<string> path, Action<int, T> action)
         {
-            foreach (var r in GetResultsAlong(path))
+            foreach (var r in GetResultsAlong(path).Where(r => r.Value != null))
                 action(r.Path.Length, r.Value);
         }
 

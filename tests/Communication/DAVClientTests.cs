@@ -93,5 +93,41 @@ namespace DRATAVELHostProgram.Tests.Communication
 
             Assert.Throws<WebException>(() => client.Get("missing.txt", out _));
         }
+
+        // The connection context of the DAV server: a PUT that fails before reading its body
+        // leaves the body on the connection, and the next request on it must still get its own answer.
+        [Fact]
+        public void AnswersTheRequestAfterAFailedPutOnTheSameConnection()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new HttpServer { Address = IPAddress.Loopback, Port = port, UseContext5262 = true };
+            server.AddHandlerMapping("/", new DAVHandler4330 { NamespaceBinding = new OneFileBinding() });
+            server.Start();
+            var answer = new StringBuilder();
+
+            var body = "GET /missing.txt HTTP/1.1\r\nHost: x\r\n\r\n";
+            var requests = "PUT /new.txt HTTP/1.1\r\nHost: x\r\nContent-Length: " + body.Length + "\r\n\r\n" + body
+                + "GET /a.txt HTTP/1.1\r\nHost: x\r\n\r\n";
+            try
+            {
+                using var tcp = new TcpClient("127.0.0.1", port);
+                var stream = tcp.GetStream();
+                stream.Write(Encoding.ASCII.GetBytes(requests), 0, requests.Length);
+                stream.ReadTimeout = 5000;
+                var buffer = new byte[4096];
+                int read;
+                while (!answer.ToString().EndsWith("hello") && (read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    answer.Append(Encoding.ASCII.GetString(buffer, 0, read));
+            }
+            finally { server.Dispose(); }
+
+            var text = answer.ToString();
+            Assert.StartsWith("HTTP/1.1 500", text);
+            Assert.DoesNotContain("404", text); // the body read as a request
+            Assert.Contains("HTTP/1.1 200 OK", text);
+        }
     }
 }

@@ -82,7 +82,7 @@ namespace DORLERIA.Web.DAV.Converters
                 var propstat = CreateElement(response, "propstat");
                 var prop = CreateElement(propstat, "prop");
 
-                CreateElement(prop, "resourcetype", e.Kind.IsContainer() ? "collection" : null);
+                CreateElement(prop, "resourcetype", null, e.Kind.IsContainer() ? c => CreateElement(c, "collection") : (Action<XmlElement>)null);
                 CreateElement(prop, "creationdate", ConvertIncarnationTime(e.Incarnation));
                 CreateElement(prop, "getlastmodified", ConvertLastModifiedTime(e.ChangeTime));
   

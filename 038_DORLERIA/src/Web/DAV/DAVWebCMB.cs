@@ -135,7 +135,8 @@ namespace DORLERIA.Web.DAV
             {
                 var p = davo.RelativePath.ToArray();
                 var cs = ChangeSetFactory.CreateChangeSet();
-                cs = cs.WithElement(ChangeSetFactory.Change(p, Changes.Template.Stream));
+                // The new file is written with empty content; the local write context copies no file without one.
+                cs = cs.WithElement(ChangeSetFactory.Change(p, new ChangeRadical(Changes.Template.Stream, content: new DORLERIA.Content.AdHocStreamContent(new MemoryStream(), true))));
                 cs = davo.Projector.IO.Write(cs);
             }
             else

@@ -127,6 +127,10 @@ internal class HttpContext5262 : HttpContextLocal, IRawSocketContext
 
 				await IO.FlushAsync();
 
+				// What the handler left unread of the request's body is skipped, so the next
+				// request starts after it.
+				await _request.InputStream.CopyToAsync(Stream.Null);
+
 				// After a switch to raw mode, the HTTP loop pauses until the raw service calls
 				// Close, then resumes reading the next request header from the same stream.
 				if (_rsservice != null)
@@ -182,6 +186,20 @@ internal class HttpContext5262 : HttpContextLocal, IRawSocketContext
 			// Status is mapped from the exception; the response is still emitted afterwards by
 			// OnHandlerCompleted.
 			_response.StatusCode = HttpStatusConverter.GetExceptionHttpStatus(e);
+			// The body is the server's error page, as the other contexts write it; without one
+			// the status goes out alone.
+			try
+			{
+				if (!_response.HeadersWritten && S.ResponseFormatter is Communication.Interfaces.IHttpResponseFormatter formatter)
+				{
+					_response.ContentType = "text/html";
+					formatter.ResultToHttpResponse(_response.OutputStream, _response.Status, e);
+				}
+			}
+			catch (Exception x)
+			{
+				Trace(true, LogSeverity.Warning, "W2075-05: HTTP error page for [" + e.GetType().Name + "] failed:\n" + x.ToSummaryString(), x);
+			}
 		}
 	}
 
