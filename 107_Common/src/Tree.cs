@@ -120,7 +120,7 @@ namespace Common
         /// <summary>
         /// The values from the root down the path.
         /// </summary>
-        public IEnumerable<T> AllAlongPresent(IEnumerable<string> path) => GetResultsAlong(path).Select(r => r.Value);
+        public IEnumerable<T> AllAlongPresent(IEnumerable<string> path) => GetResultsAlong(path).Where(r => r.Value != null).Select(r => r.Value);
 
         /// <summary>
         /// Calls the action for each value from the root down the path with its depth.

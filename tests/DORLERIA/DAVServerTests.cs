@@ -29,10 +29,15 @@ public class DAVServerFixture : IDisposable
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         Base = "http://127.0.0.1:" + port;
+        DORLERIAWorkspaceManager.Clear(); // a shell of an earlier test registered its workspace under the same key
         RunResult = _shell.Run("--dav", "--port", port.ToString(), "mount", new Uri(Folder).ToString(), "-f", "/dav");
     }
 
-    public void Dispose() => _shell.Server.Dispose();
+    public void Dispose()
+    {
+        _shell.Server.Dispose();
+        DORLERIAWorkspaceManager.Clear();
+    }
 }
 
 // The shell resets the static DORLERIA configuration, which the device certificate test sets.
