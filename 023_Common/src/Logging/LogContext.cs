@@ -5,8 +5,9 @@ using System.Threading;
 
 namespace Common.Logging {
     /// <summary>
-    /// Hands each submitted message that reaches <see cref="MinimumSeverity"/> to all its
-    /// followers, in the order they were added; a follower added twice gets it once, and one that
+    /// Hands each submitted message that reaches <see cref="MinimumSeverity"/>, and each
+    /// <see cref="LogSeverity.Trace"/> message (output a caller asked for, such as a shell
+    /// command's), to all its followers, in the order they were added; a follower added twice gets it once, and one that
     /// throws is reported on standard error and skipped.
     /// </summary>
     public class LogContext {
@@ -31,7 +32,7 @@ namespace Common.Logging {
         }
 
         internal void Submit(ILogMessage message) {
-            if(message.Severity < MinimumSeverity) {
+            if(message.Severity < MinimumSeverity && message.Severity != LogSeverity.Trace) {
                 return;
             }
 

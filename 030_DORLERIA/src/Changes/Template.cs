@@ -37,7 +37,7 @@ namespace DORLERIA.Changes
         DORLERIADelete = delete,
         Create = delete,
         Attribute = attribute,
-        Folder = Root,
+        Folder = directory,
         Collection = Root,
     }
 }

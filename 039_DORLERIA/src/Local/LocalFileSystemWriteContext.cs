@@ -232,6 +232,11 @@ namespace DORLERIA.Local
                         Delete(path, c);
                         break;
 
+                    case Template.Any:
+                        // a path element above the target: an existing directory to descend into
+                        WriteRecurse(c, path.Concat(new[] { c.Name }));
+                        break;
+
                     case Template.Attribute:
                         Warning("W2744-02: native file-system driver has ignored attribute-element " + c.Name.Quote() + ".");
                         break;

@@ -134,7 +134,7 @@ namespace DORLERIA.Manifest
                 var cset = await this.Source.ReadChangeSet(this.Path);
                 // The first element of the change set is taken as the object itself; an empty set
                 // means the path does not exist.
-                var self = cset.Elements.FirstOrDefault() ?? throw new FileNotFoundException("E4496-26: object " + this.Path.ToPath().Quote() + " was not found.");
+                var self = cset?.Elements.FirstOrDefault() ?? throw new FileNotFoundException("E4496-26: object " + this.Path.ToPath().Quote() + " was not found.");
                 // A missing or unreadable manifest gives a null manifest rather than failing the
                 // whole entry.
                 var manifest = await TryReadManifest(self.ExtractChange("manifest.xml"));

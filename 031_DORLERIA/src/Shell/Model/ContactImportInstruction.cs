@@ -14,6 +14,11 @@ public class ContactImportInstruction : InstructionModelAsync
 {
     public ISecurityContext User { get; set; }
 
+    public static ContactImportInstruction Parse(IEnumerable<string> tokens)
+    {
+        return new ContactImportInstruction();
+    }
+
     public override async Task ExecuteAsync(IInstructionContext ic)
     {
         // With no User set, nothing happens.

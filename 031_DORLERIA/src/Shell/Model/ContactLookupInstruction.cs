@@ -113,6 +113,8 @@ namespace DORLERIA.Shell.Model
 		public PathSpecModel Destination { get; set; }
 		public bool DeleteAfter { get; set; }
 		public bool Overwrite { get; set; }
+		// a move's deletes in source projectors other than the destination's, written after the copy
+		readonly List<KeyValuePair<IFileSystemProjector, Changes.Change>> _sourcedeletes = new List<KeyValuePair<IFileSystemProjector, Changes.Change>> ();
 		public CopyInstruction()
 		{
 		}
@@ -216,6 +218,8 @@ namespace DORLERIA.Shell.Model
 				Trace (true, LogSeverity.Highlight, "M4520-17: copy instruction failed:", new object [] { ex, dcset.ToDebugString() });
 				throw ex.PreserveStackTrace();
 			}
+			foreach (var d in _sourcedeletes)
+				d.Key.IO.Write (ChangeSetFactory.CreateChangeSet ().WithElement (d.Value));
 		}
 		IFileSystemProjector GetDestinationProjector (IInstructionContext ic)
 		{
@@ -235,9 +239,10 @@ namespace DORLERIA.Shell.Model
 
 			return dfs;
 		}
-		static Changes.Template GetDestinationDisposition (IFileSystemProjector dfs, PathSpecModel destination)
+		Changes.Template GetDestinationDisposition (IFileSystemProjector dfs, PathSpecModel destination)
 		{
-			var info = dfs.IO.GetStats (destination.Segments);
+			// a local destination's projector is rooted at the destination itself
+			var info = dfs.IO.GetStats (destination.IsLocal ? destination.Segments.Skip (Destination.Segments.Length) : destination.Segments);
 			var disposition = info?.Kind ?? Changes.Template.Create;
 			// An existing collection root is handled like a folder, so copying into a mounted
 			// collection follows the copy-into-folder path; a missing destination reads as Create.
@@ -364,6 +369,8 @@ namespace DORLERIA.Shell.Model
 					scset = scset.WithElement (delchange);
 					delchange = null;
 				}
+				else
+					_sourcedeletes.Add (new KeyValuePair<IFileSystemProjector, Changes.Change> (sfs, delchange));
 			}
 
 			Trace (Verbose, "M4520-17: copy " + (sfs.URI + "/" + sourcepath).Quote() + " -> " + (dfs.URI + "/" + destinationpath.PathString).Quote () + " ...", 

@@ -68,7 +68,7 @@ namespace DORLERIA.Shell.Model
         {
             // Only the store projector is used, so there is no local mode here; FileMode.Create
             // truncates an existing file.
-            using (var stream = ic.GetProjector(false).OpenFile(FileName.PathString, Mode, FileAccess.ReadWrite))
+            using (var stream = ic.GetProjector(false).OpenFile(FileName.PathString, Mode, FileAccess.Write))
             {
                 stream.Write(Content.ToUTF8());
             }

@@ -95,7 +95,7 @@ public class UserExportInstruction : InstructionModelAsync
         {
             Provider   = src,
             Security   = csc,
-            Repository = Repository ?? ic.GetRepository(),
+            Repository = Repository ?? ic.GetRepository(required: true),
             Password   = Password
         };
 

@@ -79,7 +79,7 @@ public class UserImportInstruction : InstructionModelAsync
 		var tfr   = new DORLERIA.Security.P4585CubePfxTransfer
 		{
 			Provider   = ic.Protection as DORLERIA.Security.ISecurityTransfer,
-			Repository = Repository ?? ic.GetRepository(),
+			Repository = Repository ?? ic.GetRepository(required: true),
 			Password   = Password
 		};
 

@@ -243,8 +243,8 @@ namespace DORLERIA.Web.DAV
                         etag = content.OriginalDigest?.ToBase32();
                     }
                     break;
-                // A Folder is the top of a collection and is marked as root as well as collection.
-                case Changes.Template.Folder:
+                // The top of a collection is marked as root as well as collection.
+                case Changes.Template.Collection:
                     IsCollection = true;
                     IsRoot = true;
                     break;
