@@ -32,7 +32,8 @@ public class LogTests
         LogContext.Default.AddFollower(first);
 
         Log.CreateWarning().WithHeader("W0001-01: item {0} failed:", 7).WithData("detail", null).WithExceptionData(new InvalidOperationException("broken")).Submit();
-        Log.Trace("below the minimum severity");
+        Log.Create(LogSeverity.Undefined).WithHeader("below the minimum severity").Submit();
+        Log.Trace("T0001-04: output asked for"); // Trace is below Debug, yet passes
 
         var message = Assert.Single(first.Messages, m => m.Header.StartsWith("W0001-01"));
         Assert.Contains(message, second.Messages);
@@ -42,6 +43,7 @@ public class LogTests
         Assert.Contains("broken", (string)message.Body[1].Content);
         Assert.False(string.IsNullOrEmpty(message.Application));
         Assert.DoesNotContain(first.Messages, m => m.Header == "below the minimum severity");
+        Assert.Contains(second.Messages, m => m.Header == "T0001-04: output asked for");
     }
 
     [Fact]
