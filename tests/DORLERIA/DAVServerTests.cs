@@ -63,6 +63,10 @@ public class DAVServerTests : IClassFixture<DAVServerFixture>
         var root = Client("1").UploadString("/", "PROPFIND", "");
         var folder = Client("1").UploadString("/dav/", "PROPFIND", "");
         var get = Client().DownloadString("/dav/a.txt");
+        var listing = Client().DownloadString("/dav/");
+        Client().UploadString("/dav/sub/below.txt", "PUT", "below");
+        Client().UploadString("/dav/sub/inner", "MKCOL", "");
+        Client().UploadString("/dav/sub/inner", "DELETE", "");
         Client().UploadString("/dav/a.txt", "PUT", "replaced");
         Client().UploadString("/dav/made", "MKCOL", "");
         var missing = Assert.Throws<WebException>(() => Client().DownloadString("/dav/missing.txt"));
@@ -71,6 +75,9 @@ public class DAVServerTests : IClassFixture<DAVServerFixture>
         Assert.Contains("<D:href>/dav/a.txt</D:href>", folder);
         Assert.Contains("<D:href>/dav/sub</D:href>", folder);
         Assert.Equal("hello", get);
+        Assert.Contains("<a href=\"/dav/a.txt\">a.txt</a>", listing);
+        Assert.Equal("below", File.ReadAllText(Path.Combine(_dav.Folder, "sub", "below.txt")));
+        Assert.False(Directory.Exists(Path.Combine(_dav.Folder, "sub", "inner")));
         Assert.Equal("replaced", File.ReadAllText(Path.Combine(_dav.Folder, "a.txt")));
         Assert.True(Directory.Exists(Path.Combine(_dav.Folder, "made")));
         Client().UploadString("/dav/made", "DELETE", "");

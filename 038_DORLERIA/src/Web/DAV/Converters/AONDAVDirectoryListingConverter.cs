@@ -143,6 +143,7 @@ namespace DORLERIA.Web.DAV.Converters {
 
 			Stream	result = new MemoryStream() ;
 			new XmlChangeSetSerializer().Write(cs, result) ;
+			result.Position = 0 ;
 			return result ;
 		}
 
