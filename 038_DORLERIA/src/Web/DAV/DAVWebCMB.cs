@@ -135,7 +135,8 @@ namespace DORLERIA.Web.DAV
             {
                 var p = davo.RelativePath.ToArray();
                 var cs = ChangeSetFactory.CreateChangeSet();
-                cs = cs.WithElement(ChangeSetFactory.Change(p, Changes.Template.Stream));
+                // The new file is written with empty content; the local write context copies no file without one.
+                cs = cs.WithElement(ChangeSetFactory.Change(p, new ChangeRadical(Changes.Template.Stream, content: new DORLERIA.Content.AdHocStreamContent(new MemoryStream(), true))));
                 cs = davo.Projector.IO.Write(cs);
             }
             else
@@ -243,8 +244,8 @@ namespace DORLERIA.Web.DAV
                         etag = content.OriginalDigest?.ToBase32();
                     }
                     break;
-                // A Folder is the top of a collection and is marked as root as well as collection.
-                case Changes.Template.Folder:
+                // The top of a collection is marked as root as well as collection.
+                case Changes.Template.Collection:
                     IsCollection = true;
                     IsRoot = true;
                     break;
