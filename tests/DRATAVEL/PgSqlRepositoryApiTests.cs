@@ -263,7 +263,7 @@ public class PgSqlRepositoryApiTests
         await client.Retain(new RetentionRequest { Action = RetentionAction.StampPolicy, Parameters = new List<RetentionParameters> { Policy("r", RetentionAction.Activate) } }.WithAffected(stream));
 
         var pulled = (await client.Pull(new PullParameters { Destination = "output:" })).ReadResult.Records;
-        using (var second = new PgSqlRepositoryHost(4842))
+        using (var second = new PgSqlRepositoryHost())
         {
             var target = User(second, out _, PermissionLevel.Read, PermissionLevel.Administrator);
             var pushed = await target.Push(new PushRequest { Source = "input:", Records = new ReplicationWriteParameters { Records = pulled } });
