@@ -54,8 +54,9 @@ public sealed class PgSqlRepositoryHost : IDisposable
         _host.BeginOutputReadLine();
         if (!(listening.Task.Wait(120000) && listening.Task.Result))
         {
+            var output = Output;
             Dispose();
-            Assert.Fail(Output);
+            Assert.Fail(output);
         }
 
         // The host's certificate is self-signed, accepted as the shell accepts it after asking.
@@ -144,9 +145,12 @@ public sealed class PgSqlRepositoryHost : IDisposable
     public void Dispose()
     {
         ServicePointManager.ServerCertificateValidationCallback = _validation;
-        _host.StandardInput.WriteLine();
-        if (!_host.WaitForExit(20000))
-            _host.Kill();
+        if (!_host.HasExited)
+        {
+            _host.StandardInput.WriteLine();
+            if (!_host.WaitForExit(20000))
+                _host.Kill();
+        }
         NpgsqlClearPools();
         Execute("postgres", "drop database if exists " + Catalog);
         System.IO.Directory.Delete(Directory, true);
