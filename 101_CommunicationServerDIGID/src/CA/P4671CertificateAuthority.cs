@@ -583,8 +583,11 @@ namespace Communication.Server.DIGID.CA
                             // column would throw.
                             switch (disp = reader.GetInt32(0))
                             {
-                                case 1:     // R-STATUS
+                                case 1:     // R-STATUS: good, revoked (time, reason) or unknown
                                     retval.Status = reader.ReadString(1);
+                                    retval.Code = (CertificateStatusCode)Enum.Parse(typeof(CertificateStatusCode), retval.Status);
+                                    retval.RevocationTime = reader.ReadDateTime(2, true);
+                                    retval.RevocationReason = reader.ReadInt32(3, true);
                                     break;
                                 default:    // others
                                     Warning(true, "W5035-08: DIGID certificate status record " + disp + " was not used.");
@@ -1003,11 +1006,13 @@ namespace Communication.Server.DIGID.CA
             // GetValidityInterval.
             X509Certificate2 newdomaincert = factory.CreateCertificate(CAKey, duration.Item1, duration.Item2, serialnumber);
             X509Certificate2Collection exportchain = new X509Certificate2Collection();
-            exportchain.Add(newdomaincert);
             exportchain.Add(CACertificate);
+            exportchain.Add(newdomaincert);
             var passtext = P4671KeyContainerProtection.GeneratePassword();
             var container = new KeyContainer();
-            // The PFX stores the domain certificate together with the CA certificate.
+            // The PFX stores the domain certificate together with the CA certificate. Mono exports
+            // only the last certificate of a collection, so the domain certificate, whose key the
+            // container is opened for, goes last.
             container.ContainerData = exportchain.Export(X509ContentType.Pfx, passtext);
             container.KeyIdentifier = GetKeyIdentifier(newdomaincert);
             container.DomainName = domainname;

@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace Communication.Server.DIGID.CA
@@ -215,9 +216,14 @@ namespace Communication.Server.DIGID.CA
 			var encryptedcms = new EnvelopedCms();
 			encryptedcms.Decode(protectedpassword);
 
-			// Must not pass anything here!
-			// Otherwise it will fail probably on the grounds the cert is self-signed.
-			encryptedcms.Decrypt();
+			// The recipient's certificate and key are in the user's store. Mono's Decrypt() does
+			// not look there itself ("does not contain the specified recipient"), so the store's
+			// certificates are handed in; the framework searches the same store either way.
+			using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+			{
+				store.Open(OpenFlags.ReadOnly);
+				encryptedcms.Decrypt(store.Certificates);
+			}
 
 			return encryptedcms.ContentInfo.Content;
 		}
