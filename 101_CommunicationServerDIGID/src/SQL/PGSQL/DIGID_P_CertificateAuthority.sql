@@ -40,12 +40,8 @@ begin
     update DIGID_DOMAIN_CERTIFICATE set RenewRequested = 1, T1 = t where DomainName = lower("DomainName");
 
   elsif "Action" = 'allocate-serial' then
-    if "DomainName" is null or "DomainName" !~ '^[a-z0-9_-]+(\.[a-z0-9_-]+)*$' then
-      open r for select 9 as "RecordType", 'E4677-11: domain name ' || coalesce('[' || "DomainName" || ']', 'null') || ' was not accepted.' as "Message";
-    else
-      nameid := DIGID_P_NameRegister("IssuerName", "IssuerNameText", "IssuerNameHashSHA1");
-      open r for select 2 as "RecordType", DIGID_P_CertificateAllocate(nameid, 'domain-ca', "DomainName", null, null, t) as "Serial";
-    end if;
+    nameid := DIGID_P_NameRegister("IssuerName", "IssuerNameText", "IssuerNameHashSHA1");
+    open r for select 2 as "RecordType", DIGID_P_CertificateAllocate(nameid, 'domain-ca', lower("DomainName"), null, null, t) as "Serial";
     return next r;
 
   elsif "Action" in ('dsca-set', 'register') then
