@@ -20,11 +20,15 @@ begin
       from CUBE_BACKUP where BackupID = "BackupID" or BackupLabel = "BackupLabel";
     return next r;
   elsif "Action" = 'listing' then
-    -- listing: the backup jobs' action
-    null;
+    -- every registered backup (BackupStatus, 350, by name), for the backup trigger job
+    open r for select 350 as "RecordType", BackupID as "BackupID", BackupLabel::text as "BackupLabel", MediaURI as "MediaURI",
+        Disposition as "Disposition", ModifiedTime as "Timestamp"
+      from CUBE_BACKUP order by BackupID;
+    return next r;
   elsif "Action" = 'report' then
-    -- report: the backup jobs' action
-    null;
+    -- the outcome of a backup run (Completed or Failed, with its error)
+    update CUBE_BACKUP set Disposition = "Disposition", ErrorMessage = "ErrorMessage", ModifiedTime = "Timestamp"
+      where BackupID = "BackupID";
   else
     open r for select 900, 'E4715-11: CUBE backup action ' || coalesce("Action", 'null') || ' was not supported.';
     return next r;
