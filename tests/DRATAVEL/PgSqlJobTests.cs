@@ -43,8 +43,13 @@ public class PgSqlJobTests
         var client = Writer();
         var key = await Put(client, "collected " + Guid.NewGuid());
         var kept = await Put(client, "kept " + Guid.NewGuid());
-        var policy = Retain(key, kept);
-        _host.Execute("update CUBE_RETENTION set EndTime = now() at time zone 'utc' - interval '1 minute' where ItemKey = @p0", key);
+        var attached = await Put(client, "attached " + Guid.NewGuid());
+        var policy = Retain(key, kept, attached);
+        // an anchor's attachment refers to the third stream
+        _host.Execute("insert into CUBE_ANCHOR (AnchorKey, AnchorKey20, CreatedTime, ModifiedTime, RTS) values (@p0, '', now(), now(), now())", Guid.NewGuid().ToByteArray());
+        _host.Execute("insert into CUBE_ATTACHMENT (AttachmentKey, AttachmentKey20, AnchorID, ContentKey, ContentType, ContentIndex, UserName, InsertTime, UpdateTime, RTS)"
+            + " select @p0, '', max(AnchorID), @p1, '', '', 'jobs', now(), now(), now() from CUBE_ANCHOR", Guid.NewGuid().ToByteArray(), attached);
+        _host.Execute("update CUBE_RETENTION set EndTime = now() at time zone 'utc' - interval '1 minute' where ItemKey in (@p0, @p1)", key, attached);
         Schedule("PolicyCollect", policy);
 
         await client.Status();
@@ -56,6 +61,7 @@ public class PgSqlJobTests
         Assert.Equal("Cleanup", _host.Scalar("select LastEvent from CUBE_CONTENT where ContentKey = @p0", key));
         Assert.False(await client.Head(key));
         Assert.True(await client.Head(kept));
+        Assert.True(await client.Head(attached));
     }
 
     [Fact]
