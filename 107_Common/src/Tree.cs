@@ -113,21 +113,21 @@ namespace Common
         }
 
         /// <summary>
-        /// The nodes with a value from the root down the path.
+        /// The existing nodes from the root down the path, values or not (the root is always one).
         /// </summary>
-        public IEnumerable<TreeResult<T>> GetResultsAlong(IEnumerable<string> path) => AllAlong(path).Where(r => r.Value != null);
+        public IEnumerable<TreeResult<T>> GetResultsAlong(IEnumerable<string> path) => AllAlong(path);
 
         /// <summary>
         /// The values from the root down the path.
         /// </summary>
-        public IEnumerable<T> AllAlongPresent(IEnumerable<string> path) => GetResultsAlong(path).Select(r => r.Value);
+        public IEnumerable<T> AllAlongPresent(IEnumerable<string> path) => GetResultsAlong(path).Where(r => r.Value != null).Select(r => r.Value);
 
         /// <summary>
         /// Calls the action for each value from the root down the path with its depth.
         /// </summary>
         public void ForAllAlong(IEnumerable<string> path, Action<int, T> action)
         {
-            foreach (var r in GetResultsAlong(path))
+            foreach (var r in GetResultsAlong(path).Where(r => r.Value != null))
                 action(r.Path.Length, r.Value);
         }
 
