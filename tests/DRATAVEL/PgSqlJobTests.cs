@@ -97,6 +97,21 @@ public class PgSqlJobTests
     }
 
     [Fact]
+    public async Task ABackupThatCannotBeWrittenIsReportedFailed()
+    {
+        var client = Writer();
+        Retain(await Put(client, "not backed up " + Guid.NewGuid()));
+        var file = Path.Combine(_host.Directory, "missing", "failed.bup");
+        _host.Execute("insert into CUBE_BACKUP (BackupLabel, MediaURI, Disposition, CreatedTime, ModifiedTime) values ('failed', @p0, 2, now(), now())", file);
+        Schedule("BackupTriggerJob", 0);
+
+        await client.Status();
+
+        Assert.Equal((int)BackupDisposition.Failed, _host.Scalar("select Disposition from CUBE_BACKUP where BackupLabel = 'failed'"));
+        Assert.Contains("failed.bup", (string)_host.Scalar("select ErrorMessage from CUBE_BACKUP where BackupLabel = 'failed'"));
+    }
+
+    [Fact]
     public async Task AFreshHostRestoresTheRepositoryFromTheBackupFile()
     {
         var client = Writer();
@@ -110,7 +125,7 @@ public class PgSqlJobTests
         await client.Status();
 
         // a new database, the backup file and the stream store of the first host
-        using (var restored = new PgSqlRepositoryHost(PgSqlRepositoryHost.Port + 1, $"-p DatabaseBackupFileName={file} -p LocalCacheDirectory={_host.Directory}"))
+        using (var restored = new PgSqlRepositoryHost($"-p DatabaseBackupFileName={file} -p LocalCacheDirectory={_host.Directory}"))
         {
             Assert.Contains("M4726-14: CUBE storage RESTORE completed.", restored.Output);
             Assert.Equal(_host.Scalar("select ValueKey from CUBE_CONFIGURATION where ConfigurationKey = 'StorageKey'"),

@@ -25,26 +25,24 @@ public sealed class PgSqlRepositoryHost : IDisposable
     public int Port { get; } = FreePort();
     public string Catalog { get; } = "cube_pg_" + Guid.NewGuid().ToString("N").Substring(0, 12);
     public string Directory { get; } = System.IO.Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-    public string Location => "https://127.0.0.1:" + _port + "/";
+    public string Location => "https://127.0.0.1:" + Port + "/";
     public string Output => _output.ToString();
     private readonly System.Text.StringBuilder _output = new System.Text.StringBuilder();
     private readonly Process _host;
-    private readonly int _port;
 
-    public PgSqlRepositoryHost() : this(Port, "")
+    public PgSqlRepositoryHost() : this("")
     {
     }
 
-    /// <summary>A host on another port, with more parameters (-p Name=Value ...).</summary>
-    internal PgSqlRepositoryHost(int port, string parameters)
+    /// <summary>A host with more parameters (-p Name=Value ...).</summary>
+    internal PgSqlRepositoryHost(string parameters)
     {
-        _port = port;
         Execute("postgres", "create database " + Catalog);
         CreateCredential("pgrepository");
 
         var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DRATAVELHostProgram.exe");
         var arguments = $"\"{program}\" -s pgrepository -p RepositoryCertificate=pgrepository.pfx:plain: -p DatabaseProvider=PGSQL"
-            + $" -p \"DataSource={Server}\" -p DatabaseCatalogName={Catalog} -p RepositoryLocalHttpPort={port} {parameters} run";
+            + $" -p \"DataSource={Server}\" -p DatabaseCatalogName={Catalog} -p RepositoryLocalHttpPort={Port} {parameters} run";
         _host = Process.Start(new ProcessStartInfo("mono", arguments)
         {
             UseShellExecute = false,
