@@ -42,14 +42,15 @@ public class PgSqlJobTests
     {
         var client = Writer();
         var key = await Put(client, "collected " + Guid.NewGuid());
+        var key2 = await Put(client, "collected too " + Guid.NewGuid());
         var kept = await Put(client, "kept " + Guid.NewGuid());
         var attached = await Put(client, "attached " + Guid.NewGuid());
-        var policy = Retain(key, kept, attached);
+        var policy = Retain(key, key2, kept, attached);
         // an anchor's attachment refers to the third stream
         _host.Execute("insert into CUBE_ANCHOR (AnchorKey, AnchorKey20, CreatedTime, ModifiedTime, RTS) values (@p0, '', now(), now(), now())", Guid.NewGuid().ToByteArray());
         _host.Execute("insert into CUBE_ATTACHMENT (AttachmentKey, AttachmentKey20, AnchorID, ContentKey, ContentType, ContentIndex, UserName, InsertTime, UpdateTime, RTS)"
             + " select @p0, '', max(AnchorID), @p1, '', '', 'jobs', now(), now(), now() from CUBE_ANCHOR", Guid.NewGuid().ToByteArray(), attached);
-        _host.Execute("update CUBE_RETENTION set EndTime = now() at time zone 'utc' - interval '1 minute' where ItemKey in (@p0, @p1)", key, attached);
+        _host.Execute("update CUBE_RETENTION set EndTime = now() at time zone 'utc' - interval '1 minute' where ItemKey in (@p0, @p1, @p2)", key, key2, attached);
         Schedule("PolicyCollect", policy);
 
         await client.Status();
@@ -60,6 +61,7 @@ public class PgSqlJobTests
         Assert.Equal(1L, _host.Scalar("select count(*) from CUBE_RETENTION_HISTORY where ItemKey = @p0", key));
         Assert.Equal("Cleanup", _host.Scalar("select LastEvent from CUBE_CONTENT where ContentKey = @p0", key));
         Assert.False(await client.Head(key));
+        Assert.False(await client.Head(key2));
         Assert.True(await client.Head(kept));
         Assert.True(await client.Head(attached));
     }

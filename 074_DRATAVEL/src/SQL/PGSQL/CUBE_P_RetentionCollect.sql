@@ -10,8 +10,11 @@ begin
   select count(*), coalesce(sum(c.ContentLength), 0) into v_items, v_bytes
     from CUBE_RETENTION e left join CUBE_CONTENT c on c.ContentKey = e.ItemKey
     where e.PolicyID = "PolicyID" and e.EndTime <= "Timestamp";
+  -- each job due a microsecond after the one before: the manager fetches the jobs due after the
+  -- last one it started
   insert into CUBE_JOB (JobType, SubjectID, DueTime, CreatedTime)
-    select 'ContentCleanup', c.ContentID, "Timestamp", "Timestamp" from CUBE_CONTENT c
+    select 'ContentCleanup', c.ContentID, "Timestamp" + row_number() over (order by c.ContentID) * interval '1 microsecond', "Timestamp"
+    from CUBE_CONTENT c
     where c.ContainerID is not null
       and c.ContentKey in (select ItemKey from CUBE_RETENTION where PolicyID = "PolicyID" and EndTime <= "Timestamp")
       and not exists (select 1 from CUBE_RETENTION e where e.ItemKey = c.ContentKey and e.EndTime is null)
