@@ -30,14 +30,19 @@ public sealed class PgSqlRepositoryHost : IDisposable
     private readonly System.Text.StringBuilder _output = new System.Text.StringBuilder();
     private readonly Process _host;
 
-    public PgSqlRepositoryHost()
+    public PgSqlRepositoryHost() : this("")
+    {
+    }
+
+    /// <summary>A host with more parameters (-p Name=Value ...).</summary>
+    internal PgSqlRepositoryHost(string parameters)
     {
         Execute("postgres", "create database " + Catalog);
         CreateCredential("pgrepository");
 
         var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DRATAVELHostProgram.exe");
         var arguments = $"\"{program}\" -s pgrepository -p RepositoryCertificate=pgrepository.pfx:plain: -p DatabaseProvider=PGSQL"
-            + $" -p \"DataSource={Server}\" -p DatabaseCatalogName={Catalog} -p RepositoryLocalHttpPort={Port} run";
+            + $" -p \"DataSource={Server}\" -p DatabaseCatalogName={Catalog} -p RepositoryLocalHttpPort={Port} {parameters} run";
         _host = Process.Start(new ProcessStartInfo("mono", arguments)
         {
             UseShellExecute = false,
