@@ -75,7 +75,7 @@ namespace Security.OAuth
                         if(1 == step) {
                             request = new HttpRequestMessage(HttpMethod.Get,location);
                         }else if(2 == step) {
-                            var pkcs7data = context.CertificateSet.Export(X509ContentType.Pkcs7);
+                            var pkcs7data = context.CertificateSet.ExportPkcs7();
                             var contenttype = new System.Net.Http.Headers.MediaTypeHeaderValue("application/pkcs7-mime");
                             var auth = Scheme+" "+context.Nonce_R1.ToBase32();
                             request = new HttpRequestMessage(HttpMethod.Post,location);

@@ -105,9 +105,9 @@ namespace DORLERIA.Security
             var issued = await response.Content.ReadAsByteArrayAsync();
             var result = new X509Certificate2Collection();
 
-            // Keys in the response are persisted and exportable; the user's own key is attached
-            // later by the caller.
-            result.Import(issued, (string)null, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+            // The response is the PKCS#7 chain of the issued certificate; the user's own key is
+            // attached later by the caller.
+            result.ImportPkcs7(issued);
             return result;
         }
     }

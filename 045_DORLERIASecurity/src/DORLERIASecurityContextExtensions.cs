@@ -36,7 +36,7 @@ namespace DORLERIA.Security
     public static byte[] GetEncodedPkcs7(this ISecurityContext security)
     {
       // Exports the whole collection as one PKCS#7 blob.
-      return security.GetX509CertificateCollection().Export(X509ContentType.Pkcs7);
+      return security.GetX509CertificateCollection().ExportPkcs7();
     }
   }
 }

@@ -11,7 +11,10 @@ namespace DORLERIA.Security
         public static X509Certificate2Collection GetCollection(byte[] content)
         {
             var col = new X509Certificate2Collection();
-            col.Import(content, null, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+            if (X509Certificate2.GetCertContentType(content) == X509ContentType.Pkcs7)
+                col.ImportPkcs7(content);
+            else
+                col.Import(content, null, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
             return col;
         }
     }

@@ -439,13 +439,13 @@ namespace DORLERIA.Security
 
             foreach (var resource in embeds)
             {
-                // If a resource is missing, stream is null and CopyTo throws. The catch below then
-                // logs a warning and moves on, so one bad resource does not stop the rest.
-                using var stream = GetType().Assembly.GetResourceStream(resource);
+                // A missing resource throws in GetResourceStream. The catch below then logs a
+                // warning and moves on, so one bad resource does not stop the rest.
                 using var memory = new MemoryStream();
 
                 try
                 {
+                    using var stream = GetType().Assembly.GetResourceStream(resource);
                     stream.CopyTo(memory);
 
                     var cert = new X509Certificate2(memory.ToArray());

@@ -1,7 +1,21 @@
 using System.IO;
 using System.Text;
+using System.Security.Cryptography.X509Certificates;
+using DORLERIA;
+using DORLERIA.Changes;
+using DORLERIA.Extensions;
 using DORLERIA.Manifest;
+using DORLERIA.Security;
 using DORLERIA.Shell;
+using DORLERIA.Streams;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using Security.Context;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.DORLERIA;
@@ -32,5 +46,66 @@ public class ManifestBuilderTests
             Assert.Equal("alice", reread.GetPropertyText("Owner"));
             Assert.Equal(repository.Location, reread.PublicationIdentifier);
         }
+    }
+
+    // Builds a user manifest for a CA-issued author, as the shell and the setup publish one; its
+    // certificate.p7b is read back through the certificate loader the publisher and resolver use.
+    [Fact]
+    public async Task UserManifestCarriesTheAuthorsChainThatTheLoaderReadsBack()
+    {
+        var shell = new DORLERIAShellProgram();
+        using (var ic = shell.CreateInstructionContext())
+        {
+            var chain = IssueChain("bob@example.org");
+            // Queued ahead of the chain check; the root manager leaves this event's task pending.
+            _ = PfxRootCertificates.Instance.SetTrustedRoot(chain[1]);
+            var builder = new DORLERIAManifestBuilder { Kind = ManifestKind.User, Author = ic.Protection.OpenCredential(chain) };
+            builder.Validate();
+
+            // The published folder holds the change set's files, as the manifest cache reads it.
+            var self = new Change("bob", Template.directory);
+            foreach (var file in builder.ChangeSet.Elements)
+                self.AddElement(file);
+            var loaded = await ic.Collections.LoadCertificate(new BuiltManifestEntry(builder.ManifestToPublish, self));
+
+            Assert.Equal("bob@example.org", loaded.UserName);
+            Assert.Equal(chain[0].RawData, loaded.GetX509Certificate2(false).RawData);
+        }
+    }
+
+    private class BuiltManifestEntry : IManifestEntry
+    {
+        public BuiltManifestEntry(IPublicationManifest manifest, Change self) { Manifest = manifest; Self = self; }
+        public ChangeSet ChangeSet => null;
+        public string[] Path => new string[0];
+        public IServiceProvider Parent => null;
+        public IPublicationManifest Manifest { get; }
+        public Change Self { get; }
+        public IManifestSource Source => null;
+        public bool WasDiscarded => false;
+        public Task IsReady() => Task.CompletedTask;
+        public Task<Stream> ReadContent(IEnumerable<string> relativepath) => Task.FromResult(DORLERIAStreamFactory.OpenFile(Self.ExtractChange(relativepath.ToArray())));
+    }
+
+    // A user certificate (RFC 822 name as subject) issued by a CA certificate, end certificate first.
+    private static X509Certificate2Collection IssueChain(string user)
+    {
+        var keys = new RsaKeyPairGenerator();
+        keys.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+        var cakey = keys.GenerateKeyPair();
+        var userkey = keys.GenerateKeyPair();
+        X509Certificate2 Issue(string subject, AsymmetricKeyParameter key, string issuer, bool ca)
+        {
+            var g = new X509V3CertificateGenerator();
+            g.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
+            g.SetSubjectDN(new X509Name(subject));
+            g.SetIssuerDN(new X509Name(issuer));
+            g.SetNotBefore(DateTime.UtcNow.AddHours(-1));
+            g.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            g.SetPublicKey(key);
+            g.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(ca));
+            return new X509Certificate2(g.Generate(new Asn1SignatureFactory("SHA256WithRSA", cakey.Private)).GetEncoded());
+        }
+        return new X509Certificate2Collection(new[] { Issue("CN=" + user, userkey.Public, "CN=Test CA", false), Issue("CN=Test CA", cakey.Public, "CN=Test CA", true) });
     }
 }

@@ -552,7 +552,7 @@ namespace Communication.Server.DIGID.CA
             // The returned PKCS#7 bundle holds the full chain: the user certificate, domain
             // authority, CA and root.
             collection = ExportPkcs7Certificates(outcert, cacert, CACertificate, RootCertificate);
-            retval = collection.Export(X509ContentType.Pkcs7);
+            retval = collection.ExportPkcs7();
             Trace(true, "M4680-25: DIGID user certificate " + outcert.Subject.Quote() + " created:", collection.ToDebugString());
             return retval;
         }

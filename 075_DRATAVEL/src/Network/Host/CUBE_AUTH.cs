@@ -63,7 +63,7 @@ namespace DRATAVEL.Network.Host
             {
                 // consruct actx for secret and nonce management 
                 X509Certificate2Collection certcol = new X509Certificate2Collection();
-                certcol.Import(GetRequestContentBytes());
+                certcol.ImportPkcs7(GetRequestContentBytes());
                 AuthenticationContext actx = AuthenticateStart(certcol);
                 SendChallengeResponse(actx);
             }
