@@ -14,8 +14,8 @@ namespace System.Security.Cryptography.X509Certificates
 	{
 		public static byte[] ExportPkcs7(this X509Certificate2Collection collection)
 		{
-			// A DL set keeps the certificates in the collection's order (a DER set would sort them).
-			var certificates = new DLSet(collection.Cast<X509Certificate2>().Select(c => Asn1Object.FromByteArray(c.RawData)).ToArray());
+			// A BER set written in definite lengths keeps the collection's order (a DER set would sort it).
+			var certificates = new BerSet(collection.Cast<X509Certificate2>().Select(c => Asn1Object.FromByteArray(c.RawData)).ToArray());
 			var signed = new SignedData(new DerSet(), new ContentInfo(CmsObjectIdentifiers.Data, null), certificates, null, new DerSet());
 			return new ContentInfo(CmsObjectIdentifiers.SignedData, signed).GetEncoded(Asn1Encodable.DL);
 		}
