@@ -3,6 +3,7 @@ using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using DORLERIA;
 using DORLERIA.Changes;
+using DORLERIA.Collections;
 using DORLERIA.Extensions;
 using DORLERIA.Manifest;
 using DORLERIA.Security;
@@ -66,7 +67,10 @@ public class ManifestBuilderTests
             var self = new Change("bob", Template.directory);
             foreach (var file in builder.ChangeSet.Elements)
                 self.AddElement(file);
-            var loaded = await ic.Collections.LoadCertificate(new BuiltManifestEntry(builder.ManifestToPublish, self));
+            // The shell's collection manager, set up as the shell does but not registered: a
+            // process registers one shell workspace (see ShellTests).
+            var collections = new DORLERIAWorkspace { Protection = ic.Protection, Certificates = ic.Certificates };
+            var loaded = await collections.LoadCertificate(new BuiltManifestEntry(builder.ManifestToPublish, self));
 
             Assert.Equal("bob@example.org", loaded.UserName);
             Assert.Equal(chain[0].RawData, loaded.GetX509Certificate2(false).RawData);
