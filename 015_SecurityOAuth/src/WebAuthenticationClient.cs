@@ -65,8 +65,11 @@ namespace Security.OAuth
             var certificate = context.Certificate;
             var location = Uri.Combine(Location,"AUTH");
 
-            // One HttpClient for all three steps so they can share a connection.
-            using(var client = new HttpClient()) {
+            // One HttpClient for all three steps so they can share a connection. Its server
+            // certificate check is the process's, as for the other requests (Mono's HttpClient
+            // does not ask ServicePointManager itself).
+            var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => ServicePointManager.ServerCertificateValidationCallback?.Invoke(m, c, ch, e) ?? e == System.Net.Security.SslPolicyErrors.None };
+            using(var client = new HttpClient(handler)) {
                 HttpRequestMessage request;
                 HttpResponseMessage response;
                 using(var cancel = new CancellationTokenSource()) {
