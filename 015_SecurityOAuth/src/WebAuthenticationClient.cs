@@ -78,14 +78,12 @@ namespace Security.OAuth
                         if(1 == step) {
                             request = new HttpRequestMessage(HttpMethod.Get,location);
                         }else if(2 == step) {
-                            // Mono exports no PKCS#7 (null): the certificate alone then, in the
-                            // form the server takes as well.
-                            var pkcs7data = context.CertificateSet.Export(X509ContentType.Pkcs7);
-                            var contenttype = new System.Net.Http.Headers.MediaTypeHeaderValue(pkcs7data != null ? "application/pkcs7-mime" : "x-application/x509-certificate");
+                            var pkcs7data = context.CertificateSet.ExportPkcs7();
+                            var contenttype = new System.Net.Http.Headers.MediaTypeHeaderValue("application/pkcs7-mime");
                             var auth = Scheme+" "+context.Nonce_R1.ToBase32();
                             request = new HttpRequestMessage(HttpMethod.Post,location);
                             request.Headers.Add("Authorization",auth);
-                            request.Content = new ByteArrayContent(pkcs7data ?? certificate.RawData);
+                            request.Content = new ByteArrayContent(pkcs7data);
                             request.Content.Headers.ContentType = contenttype;
                         }else if(3 == step) {
                             var auth = Scheme+" "+(context.Verifier.ToBase32());
