@@ -25,7 +25,8 @@ namespace DORLERIA.Security
         public ISecurityTransfer Provider { get; set; }
 
         /// <summary>
-        /// The credential to export; it also authorizes the stream upload. An import needs none.
+        /// The credential to export; it also authorizes the stream upload. An import reads the
+        /// stream with it, anonymously without one.
         /// </summary>
         public ISecurityContext Security { get; set; }
 

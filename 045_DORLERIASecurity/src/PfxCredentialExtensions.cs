@@ -290,10 +290,11 @@ namespace DORLERIA.Security
 			foreach(var element in chain.ChainElements) {
 				result.AppendLine();
 				// The text is already interpolated and then used as a format string, so a brace in
-				// a subject or status message can make AppendFormat throw.
+				// a subject or status message can make AppendFormat throw. Mono gives no status
+				// array for an element it did not verify.
 				result.AppendFormat(
 					$"D4811-19: {element.Certificate.GetCertHashString()} {element.Certificate.Subject.PadRight(36)}" +
-					$" {element.ChainElementStatus.Select(s => $"[{s.Status}]: {s.StatusInformation.Trim()}").ToSeparatorList()}"
+					$" {(element.ChainElementStatus ?? new System.Security.Cryptography.X509Certificates.X509ChainStatus[0]).Select(s => $"[{s.Status}]: {s.StatusInformation.Trim()}").ToSeparatorList()}"
 				);
 			}
 			return result.ToString();

@@ -80,6 +80,7 @@ public class UserImportInstruction : InstructionModelAsync
 		{
 			Provider   = ic.Protection as DORLERIA.Security.ISecurityTransfer,
 			Repository = Repository ?? ic.GetRepository(required: true),
+			Security   = ic.GetSecurity(UserName, required: false),
 			Password   = Password
 		};
 
