@@ -11,9 +11,9 @@ begin
     insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, GrantedBy, CreatedTime) values ("AffectedUserName", "PermissionLevel", "UserName", "Timestamp")
       on conflict (UserName, PermissionLevel) do nothing;
     get diagnostics v_changed = row_count;
-    -- a user granted first gets its initial quota
+    -- a user granted first gets its initial quota (one known from its sign-in has none yet)
     insert into CUBE_USER (UserName, AssertedQuota, CreatedTime) values ("AffectedUserName", coalesce("InitialQuota", 0), "Timestamp")
-      on conflict (UserName) do nothing;
+      on conflict (UserName) do update set AssertedQuota = excluded.AssertedQuota where CUBE_USER.AssertedQuota = 0;
   elsif "Action" = 'revoke' then
     delete from CUBE_USER_PRIVILEGE where UserName = "AffectedUserName" and PermissionLevel = "PermissionLevel";
     get diagnostics v_changed = row_count;

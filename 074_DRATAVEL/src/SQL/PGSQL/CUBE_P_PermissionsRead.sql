@@ -11,9 +11,12 @@ begin
     return next permissions;
     return;
   end if;
-  -- PermissionRecord (192) by name: the permissions granted to this user or group
-  open permissions for select 192 as "RecordType", UserName::text as "UserName", PermissionLevel as "Permission"
-    from CUBE_USER_PRIVILEGE where UserName = "UserName" order by PermissionLevel;
+  -- PermissionRecord (192) by name: the permissions granted to this user or group; All (10)
+  -- holds each level below it
+  open permissions for select distinct 192 as "RecordType", p.UserName::text as "UserName", l.Level as "Permission"
+    from CUBE_USER_PRIVILEGE p cross join lateral (select p.PermissionLevel
+      union select generate_series(1, 9) where p.PermissionLevel = 10) l(Level)
+    where p.UserName = "UserName" order by 3;
   return next permissions;
   -- GroupMemberResult (121) by name: the groups it is a member of now; the caller reads each in turn
   open groups for select 121 as "RecordType", GroupURI::text as "GroupURI", MemberName::text as "MemberName", RoleName::text as "RoleName"

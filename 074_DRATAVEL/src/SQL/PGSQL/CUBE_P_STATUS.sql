@@ -4,6 +4,7 @@ declare
   repository refcursor;
   storage refcursor;
   session refcursor;
+  owner refcursor;
 begin
   -- RepositoryStatus (104): Location, Owner (the common name of the owner's certificate)
   open repository for select 104,
@@ -11,6 +12,12 @@ begin
     (select c.CommonName::text from CUBE_CONFIGURATION o join CUBE_CERTIFICATE c on c.CertificateID = o.ValueI
       where o.ConfigurationKey = 'RepositoryOwner');
   return next repository;
+  -- RepositoryCertificateStatus (111): Purpose, Certificate (the owner's encoded certificate)
+  open owner for select 111, 'RepositoryOwner'::text, t.Content
+    from CUBE_CONFIGURATION o join CUBE_CERTIFICATE c on c.CertificateID = o.ValueI
+      join CUBE_CONTENT t on t.ContentID = c.ContentID
+    where o.ConfigurationKey = 'RepositoryOwner';
+  return next owner;
   -- StorageStatus (106), exactly one; the key stays null until the storage is installed
   open storage for select 106 as "RecordType",
     (select ValueKey from CUBE_CONFIGURATION where ConfigurationKey = 'StorageKey') as "StorageKey",
