@@ -3,10 +3,11 @@ returns setof refcursor language plpgsql as $$
 declare
   r refcursor;
 begin
-  -- by position: record type, CertificateType, encoded certificate, UserName, KeyIdentifier
+  -- by position: record type, CertificateType, encoded certificate, UserName, KeyIdentifier; a
+  -- user is named by its certificate's common name, or that name and its key ("name/KEY")
   open r for select 110, c.CertificateType::text, k.Content, c.CommonName::text, c.KeyIdentifier::text
     from CUBE_CERTIFICATE c join CUBE_CONTENT k on k.ContentID = c.ContentID
-    where c.KeyIdentifier = "KeyIdentifier" and ("UserName" is null or c.CommonName = "UserName")
+    where c.KeyIdentifier = "KeyIdentifier" and ("UserName" is null or "UserName" in (c.CommonName, c.CommonName || '/' || c.KeyIdentifier))
     order by c.CertificateID;
   return next r;
 end $$
