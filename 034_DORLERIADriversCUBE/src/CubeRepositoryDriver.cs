@@ -630,7 +630,7 @@ namespace DORLERIA.Drivers.CUBE
 
             BuildAccessControl(inserted, argument.Readers, AccessPrivilege.Read);
             BuildAccessControl(inserted, argument.Writers, AccessPrivilege.Write);
-            BuildAccessControl(inserted, argument.Owners, AccessPrivilege.Own);
+            BuildAccessControl(inserted, argument.Owners, AccessPrivilege.Owner);
 
             // The content key is the SHA-256 digest of the content bytes.
             inserted.ContentKey = inserted.Content?.ToSHA256();

@@ -1572,6 +1572,8 @@ namespace DORLERIA.Shell
             // before writing through the root projector.
             difference = difference.PrependPath(PathBuilder.Parse(WC.RelativePath), DORLERIA.Changes.Template.All);
             difference = Projector!.IO.Write(difference);
+            foreach (var manifest in source.Elements.Select(e => e.Content).OfType<AdHocStreamContent>())
+                manifest.UnPin(this);
 
             Trace(Verbose, "M4966-11: manifest delta applied:", difference.ToDebugString());
 
@@ -1665,7 +1667,11 @@ namespace DORLERIA.Shell
             // gets published.
             ManifestToCapture.Save(memstream);
             memstream.Position = 0;
-            result.AddElement(ChangeSetFactory.File("manifest.xml", new AdHocStreamContent(memstream)));
+            // Pinned until Save has written it: the content closes its stream once its digest is
+            // read and no reader is left, before the writer reads it.
+            var manifest = new AdHocStreamContent(memstream);
+            manifest.Pin(this);
+            result.AddElement(ChangeSetFactory.File("manifest.xml", manifest));
 
             //
 

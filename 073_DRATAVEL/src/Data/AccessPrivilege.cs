@@ -12,7 +12,6 @@ namespace DRATAVEL.Data
         Create = 4,
         AddClients = 5,
         AddGroups = 6,
-        Administrator = 7,
-        Own = Owner
+        Administrator = 7
     }
 }

@@ -54,7 +54,11 @@ namespace DORLERIA.Manifest.Builder
 
 		private static Change CreateElement(string name, Stream content)
 		{
-			return ChangeSetFactory.File(name, new AdHocStreamContent(content, owner: true));
+			// Pinned for the builder's life: the publication reads it first, and the content would
+			// close its stream then, before the manifest's folder is written.
+			var result = new AdHocStreamContent(content, owner: true);
+			result.Pin(result);
+			return ChangeSetFactory.File(name, result);
 		}
 	}
 
