@@ -22,6 +22,17 @@ begin
       return next r;
       return;
     end if;
+  elsif "Action" = 'VoucherInquiry' and "VoucherCode" is null then
+    -- without a code: the affected user's own figures (the storage utilization summary)
+    open r for select 130 as "RecordType", 0 as "VoucherID", u.ActiveQuota + u.AssertedQuota as "QuotaLimit",
+        u.BSPurchased as "CapacityLimit",
+        (select coalesce(sum(QuotaPurchased), 0)::bigint from CUBE_USER_VOUCHER where UserName = v_affected) as "QuotaPurchased",
+        u.BSPurchased as "CapacityPurchased",
+        (select coalesce(sum(QuotaUsed), 0)::bigint from CUBE_USER_VOUCHER where UserName = v_affected) as "QuotaUsed",
+        u.BSUsed as "CapacityUsed"
+      from CUBE_USER u where u.UserName = v_affected;
+    return next r;
+    return;
   elsif "Action" in ('VoucherPush', 'VoucherInquiry') then
     select VoucherID, UserNameRestriction into v_voucherid, v_restriction from CUBE_VOUCHER_STATUS where VoucherCode = "VoucherCode";
     if v_voucherid is null or v_restriction <> v_affected then
