@@ -73,9 +73,10 @@ namespace Common
         public static string ToResourceIdentifier(this string name) => "{" + name + "}";
 
         /// <summary>
-        /// Joins the items' texts with the separator; a null item gives an empty text.
+        /// Joins the items' texts with the separator; a null item gives an empty text, no items
+        /// (null) no text (null), as the message spooler's filter expects.
         /// </summary>
-        public static string ToSeparatorList<T>(this IEnumerable<T> items, string separator = ", ") => string.Join(separator, items);
+        public static string ToSeparatorList<T>(this IEnumerable<T> items, string separator = ", ") => items == null ? null : string.Join(separator, items);
 
         public static byte[] ToUTF8(this string text) => Encoding.UTF8.GetBytes(text);
 

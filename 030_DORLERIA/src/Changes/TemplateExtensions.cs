@@ -9,7 +9,7 @@ namespace DORLERIA.Changes
 
         public static bool IsUserVisible(this Template kind) => kind == Template.file || kind.IsContainer();
 
-        public static bool IsUserVisible(this Change change) => change.Kind.IsUserVisible();
+        public static bool IsUserVisible(this Change change) => change != null && change.Kind.IsUserVisible();
 
         public static bool CanHaveContent(this Template kind) => kind == Template.file || kind == Template.attribute || kind == Template.AttributeFile;
 
