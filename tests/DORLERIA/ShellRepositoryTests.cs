@@ -1,27 +1,17 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using Common;
-using Common.Logging;
-using DORLERIA.Shell;
+using System.Diagnostics;
 using DRATAVELHostProgram.Tests.DRATAVEL;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.DORLERIA;
 
-// The shell run as DORLERIAShell.exe runs it, against the repository host started on PostgreSQL.
+// The shell's start (DORLERIAShell.exe, its own process with a home of its own) against the
+// repository host started on PostgreSQL.
 [Collection("PGSQL host")]
 public class ShellRepositoryTests : IDisposable
 {
-    private class CollectingFollower : ILogFollower
-    {
-        public readonly ConcurrentQueue<string> Headers = new();
-        public void Submit(ILogMessage message, LogMessageSubmitOptions options) => Headers.Enqueue(message.Header);
-    }
-
-    private static readonly CollectingFollower Output = new();
-
     private readonly PgSqlRepositoryHost _host;
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "shell-repo-" + Guid.NewGuid().ToString("N"));
     private readonly string _name = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -30,30 +20,40 @@ public class ShellRepositoryTests : IDisposable
     public ShellRepositoryTests(PgSqlRepositoryHost host)
     {
         _host = host;
-        LogContext.Default.AddFollower(Output);
-        Directory.CreateDirectory(_folder);
-        File.WriteAllText(Path.Combine(_folder, "a.txt"), "hello");
+        Directory.CreateDirectory(Path.Combine(_folder, "m"));
+        File.WriteAllText(Path.Combine(_folder, "m", "a.txt"), "hello");
         _host.Client(_name, out _username);
     }
 
-    public void Dispose()
-    {
-        Directory.Delete(_folder, true);
-    }
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    // DORLERIAShell.exe as the build leaves it, beside the host program (tests/bin/C/net48 -> bin/C/net48)
+    private static readonly string Program = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..",
+        "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "DORLERIAShell.exe"));
 
     private string Location => "https://localhost:" + _host.Port + "/";
 
-    // Runs the commands as a command file of a shell of the user (its PFX file); returns the output.
+    // Runs the commands as a command file of the user's shell (its PFX file); returns the output.
     private string Run(string user, params string[] commands)
     {
         var file = Path.Combine(_folder, Guid.NewGuid().ToString("N") + ".txt");
-        File.WriteAllLines(file, new[] { "repository-connect " + Location, "mount " + new Uri(_folder) + " -f /m" }.Concat(commands));
-        DORLERIAWorkspaceManager.Clear(); // a shell of an earlier test registered its workspace under the same key
-        var before = Output.Headers.Count;
-        var result = new DORLERIAShellProgram().Run("--promtls", "-r", Location, "-u", Path.Combine(_host.Directory, user + ".pfx"), "-f", file);
-        var output = string.Join("\n", Output.Headers.Skip(before));
-        Assert.True(0 == result, output);
-        return output;
+        File.WriteAllLines(file, new[] { "repository-connect " + Location, "mount " + new Uri(Path.Combine(_folder, "m")) + " -f /m" }.Concat(commands));
+        var program = Program;
+        var start = new ProcessStartInfo("mono", $"\"{program}\" --promtls -r {Location} -u \"{Path.Combine(_host.Directory, user + ".pfx")}\" -f \"{file}\"")
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            WorkingDirectory = _folder,
+        };
+        start.EnvironmentVariables["HOME"] = _folder; // its workspace and credentials
+        using (var shell = Process.Start(start))
+        {
+            var output = shell.StandardOutput.ReadToEndAsync();
+            if (!shell.WaitForExit(120000))
+                shell.Kill();
+            Assert.True(shell.HasExited && 0 == shell.ExitCode, output.Result);
+            return output.Result;
+        }
     }
 
     private string RunFails(string user, params string[] commands) =>
@@ -98,18 +98,10 @@ public class ShellRepositoryTests : IDisposable
     {
         Grant();
         var code = Run(_name, "user-export").Split('\n').Single(l => l.Contains("Q4586-17")).Split('"')[1];
-        var saved = Path.Combine(global::DORLERIA.Configuration.DORLERIAConfiguration.CredentialDirectory, _name + ".pfx");
-        try
-        {
-            var output = Run("pgrepository", "user-import " + code, "user-list");
+        var output = Run("pgrepository", "user-import " + code, "user-list");
 
-            Assert.Contains("M5115-14: DORLERIA import credential \"" + _username + "\" ...", output);
-            Assert.True(File.Exists(saved));
-        }
-        finally
-        {
-            File.Delete(saved);
-        }
+        Assert.Contains("M5115-14: DORLERIA import credential \"" + _username + "\" ...", output);
+        Assert.True(File.Exists(Path.Combine(_folder, ".local", "share", "QUASADEX", "Security", "PFX", _name + ".pfx")));
     }
 
     [Fact]
@@ -118,7 +110,7 @@ public class ShellRepositoryTests : IDisposable
         Grant();
         var output = Run(_name, "publish -t User /m", "ps /m", "search " + _username, "pl", "locks");
 
-        Assert.True(File.Exists(Path.Combine(_folder, "manifest.xml")));
+        Assert.True(File.Exists(Path.Combine(_folder, "m", "manifest.xml")));
         Assert.Contains("D4523-02: Published ", output);
         Assert.Matches("D5132-04: search found [1-9] result\\(s\\):", output);
         Assert.Contains("D4523-09: UserManifest ", output);
