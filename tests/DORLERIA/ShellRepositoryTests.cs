@@ -61,11 +61,13 @@ public class ShellRepositoryTests : IDisposable
 
     // The owner grants the user every permission and a quota; the owner holds them as the
     // repository's supervisor would (-p Supervisor=NAME).
-    private void Grant()
+    private void Grant() => Grant(_username);
+
+    private void Grant(string username)
     {
         _host.Execute("insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, CreatedTime) select CommonName || '/' || KeyIdentifier, 10, now()"
             + " from CUBE_CERTIFICATE where CommonName = 'pgrepository' on conflict do nothing");
-        Run("pgrepository", "rc -ga -q 1gb " + _username);
+        Run("pgrepository", "rc -ga -q 1gb " + username);
     }
 
     [Fact]
@@ -116,5 +118,25 @@ public class ShellRepositoryTests : IDisposable
         Assert.Contains("D4523-09: UserManifest ", output);
         Assert.Contains("D4740-01: user \"" + _username + "\" policy listing:", output);
         Assert.Contains("D4609-31: workspace lock status:", output);
+    }
+
+    [Fact]
+    public void ListsAMessageAnotherUserSent()
+    {
+        var sender = "s" + _name;
+        _host.Client(sender, out var sendername);
+        Grant();
+        Grant(sendername);
+        foreach (var folder in new[] { "s", "c", "inventory/messages" })
+            Directory.CreateDirectory(Path.Combine(_folder, folder));
+        File.WriteAllText(Path.Combine(_folder, "c", "text.txt"), "hi");
+        Uri Folder(string name) => new Uri(Path.Combine(_folder, name));
+
+        Run(_name, "publish -t User /m");
+        Run(sender, "mount " + Folder("s") + " -f /s", "publish -t User /s", "mount " + Folder("c") + " -f /c",
+            "publish -t Message -dd hello -p " + _username + " /c");
+        var output = Run(_name, "mount " + Folder("inventory") + " -f /@", "ml");
+
+        Assert.Contains("|SharingInvitation ", output);
     }
 }

@@ -1046,6 +1046,9 @@ namespace DORLERIA.Shell
 
                 case ManifestKind.Message: result = PopulateMessage(result); break;
 
+                // a participant's notification is published, and looked up, under an identifier
+                case ManifestKind.Notification: result = PopulatePublicationIdentifier(result); break;
+
                 case ManifestKind.Workspace:
                     result = PopulatePublicationIdentifier(result);
                     // Workspace manifests call PopulateMainContent here and again below; the
