@@ -107,7 +107,7 @@ public class ShellRepositoryTests : IDisposable
     }
 
     [Fact]
-    public void PublishesAUserManifestThenShowsAndFindsIt()
+    public void PublishesAUserManifestShowsFindsAndRecallsIt()
     {
         Grant();
         var output = Run(_name, "publish -t User /m", "ps /m", "search " + _username, "pl", "locks");
@@ -118,6 +118,11 @@ public class ShellRepositoryTests : IDisposable
         Assert.Contains("D4523-09: UserManifest ", output);
         Assert.Contains("D4740-01: user \"" + _username + "\" policy listing:", output);
         Assert.Contains("D4609-31: workspace lock status:", output);
+
+        output = Run(_name, "recall /m", "search " + _username);
+
+        Assert.Matches("U5107-19: publication recalled [1-9] record\\(s\\).", output);
+        Assert.Contains("D5132-04: search found 0 result(s):", output);
     }
 
     [Fact]

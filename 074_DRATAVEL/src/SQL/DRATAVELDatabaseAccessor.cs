@@ -355,7 +355,7 @@ namespace DRATAVEL.SQL
                 // leaves none of them committed.
                 result = AttachMain(db, now, anchorkey, attachmentkey, p, sigstat);
                 AttachAccessControl(db, attachmentkey, p.AccessControl, now);
-                // Only AttachOrStamp and AttachOrReplace map to a retention action; any other
+                // AttachOrStamp, AttachOrReplace and Detach map to a retention action; any other
                 // attach action throws here, after the attachment row was written but before
                 // commit.
                 RetentionAction retentionaction = RetentionActionFromAttachAction(p.ActionCode);
@@ -579,6 +579,10 @@ namespace DRATAVEL.SQL
                     break;
                 case AttachAction.AttachOrReplace:
                     result = RetentionAction.StampPolicy;
+                    break;
+                case AttachAction.Detach:
+                    // a detached attachment is retained no longer
+                    result = RetentionAction.Deactivate;
                     break;
                 default:
                     throw new NotSupportedException("E4452-10: CUBE method ATTACH action " + attachaction + " was not supported.");
