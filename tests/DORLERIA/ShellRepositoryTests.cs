@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Diagnostics;
+using DRATAVELHostProgram.Tests.DRATAVEL;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.DORLERIA;
+
+// The shell's start (DORLERIAShell.exe, its own process with a home of its own) against the
+// repository host started on PostgreSQL.
+[Collection("PGSQL host")]
+public class ShellRepositoryTests : IDisposable
+{
+    private readonly PgSqlRepositoryHost _host;
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "shell-repo-" + Guid.NewGuid().ToString("N"));
+    private readonly string _name = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
+    private readonly string _username;
+
+    public ShellRepositoryTests(PgSqlRepositoryHost host)
+    {
+        _host = host;
+        Directory.CreateDirectory(Path.Combine(_folder, "m"));
+        File.WriteAllText(Path.Combine(_folder, "m", "a.txt"), "hello");
+        _host.Client(_name, out _username);
+    }
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    // DORLERIAShell.exe as the build leaves it, beside the host program (tests/bin/C/net48 -> bin/C/net48)
+    private static readonly string Program = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..",
+        "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "DORLERIAShell.exe"));
+
+    private string Location => "https://localhost:" + _host.Port + "/";
+
+    // Runs the commands as a command file of the user's shell (its PFX file); returns the output.
+    private string Run(string user, params string[] commands)
+    {
+        var file = Path.Combine(_folder, Guid.NewGuid().ToString("N") + ".txt");
+        File.WriteAllLines(file, new[] { "repository-connect " + Location, "mount " + new Uri(Path.Combine(_folder, "m")) + " -f /m" }.Concat(commands));
+        var program = Program;
+        var start = new ProcessStartInfo("mono", $"\"{program}\" --promtls -r {Location} -u \"{Path.Combine(_host.Directory, user + ".pfx")}\" -f \"{file}\"")
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            WorkingDirectory = _folder,
+        };
+        start.EnvironmentVariables["HOME"] = _folder; // its workspace and credentials
+        using (var shell = Process.Start(start))
+        {
+            var output = shell.StandardOutput.ReadToEndAsync();
+            if (!shell.WaitForExit(120000))
+                shell.Kill();
+            Assert.True(shell.HasExited && 0 == shell.ExitCode, output.Result);
+            return output.Result;
+        }
+    }
+
+    private string RunFails(string user, params string[] commands) =>
+        Assert.ThrowsAny<Exception>(() => Run(user, commands)).ToString();
+
+    // The owner grants the user every permission and a quota; the owner holds them as the
+    // repository's supervisor would (-p Supervisor=NAME).
+    private void Grant() => Grant(_username);
+
+    private void Grant(string username)
+    {
+        _host.Execute("insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, CreatedTime) select CommonName || '/' || KeyIdentifier, 10, now()"
+            + " from CUBE_CERTIFICATE where CommonName = 'pgrepository' on conflict do nothing");
+        Run("pgrepository", "rc -ga -q 1gb " + username);
+    }
+
+    [Fact]
+    public void ConnectsListsAndDisconnectsTheRepository()
+    {
+        var output = Run(_name, "lr", "disconnect " + Location, "lr");
+
+        Assert.Equal(2, output.Split('\n').Count(l => l.Contains("D4807-02:") && l.Contains("localhost:" + _host.Port) && l.Contains(_username)));
+        Assert.Contains("E5167-07: repository alias \"localhost\" was not defined.", RunFails(_name, "repository-connect localhost"));
+    }
+
+    [Fact]
+    public void RepositoryControlGrantsAccessWithQuota()
+    {
+        Assert.Contains("E4265-28: CUBE access Write denied to \"" + _username + "\".", RunFails(_name, "user-export"));
+        Assert.Contains("E4937-21: quota \"1gby\" was not understood.", RunFails("pgrepository", "rc -ga -q 1gby " + _username));
+
+        Grant();
+
+        Assert.Equal(10, _host.Scalar("select PermissionLevel from CUBE_USER_PRIVILEGE where UserName = @p0", _username));
+        Assert.Equal(1000000000L, _host.Scalar("select AssertedQuota from CUBE_USER where UserName = @p0", _username));
+        Assert.Contains("|Write   |" + _username, Run(_name, "lr"));
+        var status = Run(_name, "rc");
+        Assert.Contains("S4959-02: user \"" + _username + "\" has write access on \"cube:localhost:" + _host.Port + "\".", status);
+        Assert.Matches("D5172-06: · quota +\\| +0b\\| +1.00gb", status);
+    }
+
+    [Fact]
+    public void ExportsAndImportsACredentialByItsTransferCode()
+    {
+        Grant();
+        var code = Run(_name, "user-export").Split('\n').Single(l => l.Contains("Q4586-17")).Split('"')[1];
+        var output = Run("pgrepository", "user-import " + code, "user-list");
+
+        Assert.Contains("M5115-14: DORLERIA import credential \"" + _username + "\" ...", output);
+        Assert.True(File.Exists(Path.Combine(_folder, ".local", "share", "QUASADEX", "Security", "PFX", _name + ".pfx")));
+    }
+
+    [Fact]
+    public void PublishesAUserManifestShowsFindsAndRecallsIt()
+    {
+        Grant();
+        var output = Run(_name, "publish -t User /m", "ps /m", "search " + _username, "pl", "locks");
+
+        Assert.True(File.Exists(Path.Combine(_folder, "m", "manifest.xml")));
+        Assert.Contains("D4523-02: Published ", output);
+        Assert.Matches("D5132-04: search found [1-9] result\\(s\\):", output);
+        Assert.Contains("D4523-09: UserManifest ", output);
+        Assert.Contains("D4740-01: user \"" + _username + "\" policy listing:", output);
+        Assert.Contains("D4609-31: workspace lock status:", output);
+
+        output = Run(_name, "recall /m", "search " + _username);
+
+        Assert.Matches("U5107-19: publication recalled [1-9] record\\(s\\).", output);
+        Assert.Contains("D5132-04: search found 0 result(s):", output);
+    }
+
+    [Fact]
+    public void ListsAMessageAnotherUserSent()
+    {
+        var sender = "s" + _name;
+        _host.Client(sender, out var sendername);
+        Grant();
+        Grant(sendername);
+        foreach (var folder in new[] { "s", "c", "inventory/messages" })
+            Directory.CreateDirectory(Path.Combine(_folder, folder));
+        File.WriteAllText(Path.Combine(_folder, "c", "text.txt"), "hi");
+        Uri Folder(string name) => new Uri(Path.Combine(_folder, name));
+
+        Run(_name, "publish -t User /m");
+        Run(sender, "mount " + Folder("s") + " -f /s", "publish -t User /s", "mount " + Folder("c") + " -f /c",
+            "publish -t Message -dd hello -p " + _username + " /c");
+        var output = Run(_name, "mount " + Folder("inventory") + " -f /@", "ml");
+
+        Assert.Contains("|SharingInvitation ", output);
+    }
+}
