@@ -1314,8 +1314,8 @@ namespace DRATAVEL
             else
             {
                 // On other systems the service runs in the foreground, and RunService waits on
-                // StopSignal.
-                status = ShellMain(subprogramargs.ToArray(), true);
+                // StopSignal; the service name goes on as its ServiceName property.
+                status = ShellMain(subprogramargs.Concat(new[] { "-p", "ServiceName=" + servicename }).ToArray(), true);
             }
 
             return status;

@@ -53,4 +53,29 @@ public class RepositorySetupTests
         Assert.Contains("M5003-28", output);
         Directory.Delete(directory, true);
     }
+    [Fact]
+    public void SetupEndsWhenTheAnswersRunOut()
+    {
+        var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DRATAVELHostProgram.exe");
+        var start = new ProcessStartInfo("mono", "\"" + program + "\" -d \"" + directory + "\" setup")
+        {
+            UseShellExecute = false,
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            WorkingDirectory = directory,
+        };
+
+        using (var process = Process.Start(start))
+        {
+            // 1 = set up, then the input ends at the host name prompt.
+            process.StandardInput.Write("1\n");
+            process.StandardInput.Close();
+            var output = process.StandardOutput.ReadToEndAsync();
+            Assert.True(process.WaitForExit(30000), "setup still running");
+            Assert.True(process.ExitCode == 0, output.Result);
+            Assert.Equal(2, output.Result.Split(new[] { "M5003-29" }, StringSplitOptions.None).Length - 1);
+        }
+        Directory.Delete(directory, true);
+    }
 }

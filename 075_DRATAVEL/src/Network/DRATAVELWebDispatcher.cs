@@ -102,10 +102,11 @@ namespace DRATAVEL.Network
         public ISecurityContext Security => Configuration.Certificate;
 
         /// <summary>
-        /// The host name of the repository location, or the location itself when it is no URI.
+        /// The common name of the repository credential (the configured RepositoryName, which the
+        /// host checks against it); without one, the host name of the repository location.
         /// </summary>
         public string RepositoryName
-            => Uri.TryCreate(Configuration.RepositoryLocation, UriKind.Absolute, out var uri) ? uri.Host : Configuration.RepositoryLocation;
+            => Security?.CommonName ?? (Uri.TryCreate(Configuration.RepositoryLocation, UriKind.Absolute, out var uri) ? uri.Host : Configuration.RepositoryLocation);
 
         public string[] Services => Server?.RepositoryServices ?? new string[0];
 

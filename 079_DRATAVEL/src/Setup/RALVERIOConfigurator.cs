@@ -57,14 +57,15 @@ namespace DRATAVEL.Setup
           return Options;
         }
         /// <summary>
-        /// Cancel always goes back to Assessment. Blank input falls back to DefaultOption, and the
+        /// Cancel goes back to Assessment, on the main menu it quits (so the end of the input ends
+        /// the setup). Blank input falls back to DefaultOption, and the
         /// text is trimmed and lowercased, so the case labels in subclasses must be lowercase. If
         /// both the input and the default are blank, subclasses get null, which several menus treat
         /// as their default choice.
         /// </summary>
         public override bool Assess(RALVERIOConfigurator cc, InputEvent e, out StateBase next) {
           if(e.WasCancelled) {
-            next=new Assessment();
+            next=(this is ConfigurationNotPresent || this is ConfigurationExists)? (StateBase)new Cancelled() : new Assessment();
           } else {
             string text=e.Text;
             text=(string.IsNullOrWhiteSpace(text))? DefaultOption : text;
@@ -111,7 +112,7 @@ namespace DRATAVEL.Setup
         /// </summary>
         public override bool Assess(RALVERIOConfigurator cc, InputEvent e, out StateBase next) {
           if(e.WasCancelled) {
-            next=new Assessment();
+            next=(this is ConfigurationNotPresent || this is ConfigurationExists)? (StateBase)new Cancelled() : new Assessment();
           } else {
             string text=e.Text;
             text=(string.IsNullOrWhiteSpace(text))? null : text.Trim();

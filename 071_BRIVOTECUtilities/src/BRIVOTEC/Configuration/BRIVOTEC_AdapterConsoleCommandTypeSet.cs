@@ -28,6 +28,8 @@ namespace BRIVOTEC.Configuration
             typeof(StatusInstruction),
             typeof(StatisticsInstruction),
             typeof(ConnectInstruction),
+            typeof(ConnectionListingInstruction),
+            typeof(RouteListingInstruction),
             typeof(SocketProxyInstruction),
             typeof(ProcessListInstruction),
             typeof(TraceInstruction),
