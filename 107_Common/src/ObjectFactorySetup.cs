@@ -36,11 +36,12 @@ namespace Common
         }
 
         /// <summary>
-        /// Adds the program's own assembly, which the file filter does not pass when it is an .exe.
+        /// Adds the program's own assembly, which the file filter does not pass when it is an .exe
+        /// (this one, also when a script host such as csharp is the entry assembly).
         /// </summary>
         public static void LoadOwnAssembly()
         {
-            Add(Assembly.GetEntryAssembly() ?? typeof(ObjectFactorySetup).Assembly);
+            Add(typeof(ObjectFactorySetup).Assembly);
         }
 
         /// <summary>

@@ -76,14 +76,16 @@ namespace BRIVOTEC.Converters
 			default:
 				throw new NotSupportedException();
 			}
-			//  create the signature structure
+			//  create the signature structure; P5191 carries no disposition, and the sender signs
+			//  its connector certificate as an ordinary one (NetworkAddressManager.CreateCertificate)
 			Signature sig = new Signature() {
 				TimeCreated = cred.Attributes.Timestamp,
-				Verifier = cred.Attributes.Verifier
+				Verifier = cred.Attributes.Verifier,
+				Disposition = CertificateDisposition.Ordinary
 			};
 			//  create the certificate object and attach the primary signature
 			CubeNetCertificate certificate = new CubeNetCertificate() {
-				Subject = subject, Signatures = new Signature[] { sig }
+				Subject = subject, Signatures = new Signature[] { sig }, Disposition = sig.Disposition
 			};
 			// The result holds exactly one signature and it carries no public key, so
 			// ExportToP5191 finds it again as the self signature.

@@ -46,13 +46,17 @@ namespace BRIVOTEC.Security.Implementation
             AsymmetricAlgorithm key;
             var encoded = cert.RawData;
             var keyid = CubeNetSecurityConverter.GetKeyIdentifier(cert).ToBase32();
-            // Private RSA is tried first, then private EC, then either public key, so the key
-            // object may hold no private part.
+            // Private RSA is tried first, then public RSA, then EC (Mono has no ECDsa: asking an
+            // RSA certificate for it throws), so the key object may hold no private part.
             var rsa = cert.GetRSAPrivateKey();
             if (null != rsa)
             {
                 privatekeyknown = IsPrivateKeyAvailable(rsa);
                 key = rsa;
+            }
+            else if (cert.GetRSAPublicKey() is RSA publicrsa)
+            {
+                key = publicrsa;
             }
             else
             {
@@ -64,7 +68,7 @@ namespace BRIVOTEC.Security.Implementation
                 }
                 else
                 {
-                    key = cert.GetRSAPublicKey() ?? (AsymmetricAlgorithm)cert.GetECDsaPublicKey();
+                    key = cert.GetECDsaPublicKey();
                 }
             }
             // The encoded data is the whole certificate, and the identifier comes from the

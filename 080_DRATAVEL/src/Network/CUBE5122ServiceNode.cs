@@ -564,7 +564,7 @@ namespace DRATAVEL.Network
         {
             var fcc = default(CUBE5122CallContext);
             var cticket = default(IContingentAccessTicket);
-            var authkey = request.AuthenticationData;
+            var authkey = request.Setup?.AccessToken;   // the token the client sends; the adapter sets AuthenticationData on every request
             if (authkey != null)
             {
                 lock (_tickets)

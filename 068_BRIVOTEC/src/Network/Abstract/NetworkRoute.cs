@@ -244,7 +244,7 @@ namespace BRIVOTEC.Network.Logical
             return entry;
         }
     }
-    class LocalNodeRoute : ILocalRoute
+    class LocalNodeRoute : ILocalRoute, ILogicalRouteOptions
     {
         protected INetworkAdapter Adapter { get; }
         public NetworkAddress AdapterAddress => Adapter.LocalAddress;

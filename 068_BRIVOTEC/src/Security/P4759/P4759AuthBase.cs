@@ -126,7 +126,7 @@ namespace BRIVOTEC.Security.P4759
         envel.Encrypt(crecp);
         content = envel.Encode();
 
-        var octo = Oid.FromOidValue("1.2.840.113549.1.7.3", OidGroup.All);
+        var octo = new Oid("1.2.840.113549.1.7.3");   // Mono's FromOidValue knows no envelopedData
         cinfo = new ContentInfo(octo, content);
       }
       try

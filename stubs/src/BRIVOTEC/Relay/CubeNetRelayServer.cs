@@ -1,8 +1,9 @@
 // Stand-in for the CUBE.NET relay server, which is not in this repository and cannot be had. The
-// project's own InternetNetworkAdapter is the relay: a listener on the given endpoint, an ACL that
-// grants read and write to every authenticated peer, and Start; the adapter authenticates its
-// peers, swaps routes and forwards frames between its connections. Started (README, "CRRP") by
-//   csharp -r:bin/Debug/net48/DRATAVELHostProgram.exe -e 'BRIVOTEC.Relay.CubeNetRelayServer.Run("127.0.0.1:4860");'
+// project's own InternetNetworkAdapter is the relay: a listener on the given endpoint (also its
+// public endpoint), an ACL that grants read and write to every authenticated peer, and Start; the
+// adapter authenticates its peers, swaps routes and forwards frames between its connections.
+// Started (README, "Stand-ins") from bin/Debug/net48 by
+//   csharp -r:DRATAVELHostProgram.exe -e 'BRIVOTEC.Relay.CubeNetRelayServer.Run("127.0.0.1:4860");'
 using System;
 using System.Net;
 using System.Threading;
@@ -20,6 +21,8 @@ namespace BRIVOTEC.Relay
             var relay = new InternetNetworkAdapter { Tag = "relay" };
             new CubeNetACLParser().ParseText("read,write: public").Apply(relay.ACL);
             relay.Bind(endpoint, BindAction.Bind);
+            // Its public endpoint goes to the peers, which publish their services through it.
+            relay.Bind(endpoint, BindAction.Publish);
             relay.Start();
             return relay;
         }

@@ -530,6 +530,7 @@ namespace BRIVOTEC.Network.Physical.Serialization
   public override void Write(byte[] buffer, int offset, int count)
   {
     DebugVerifier.Assert(!this.IsProcessing);
+    if (count == 0) return;   // e.g. BinaryWriter.Write("") writes no characters
 
     this.QueueEvent<WriteEvent>(new WriteEvent(buffer, offset, count, true))
         .WaitAndValidate();

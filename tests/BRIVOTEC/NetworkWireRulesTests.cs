@@ -1,0 +1,47 @@
+using BRIVOTEC.Converters;
+using BRIVOTEC.Network.Logical;
+using BRIVOTEC.Network.Logical.Data;
+using BRIVOTEC.Network.Logical.Messages;
+using BRIVOTEC.Network.Logical.Serialization;
+using BRIVOTEC.Security.Data;
+using Xunit;
+
+namespace DRATAVELHostProgram.Tests.BRIVOTEC;
+
+/// <summary>
+/// What a peer's adapter reads back of what another one wrote: connector certificates as P5191
+/// credentials and status messages in relay form.
+/// </summary>
+public class NetworkWireRulesTests
+{
+    static NetworkWireRulesTests()
+    {
+        NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
+    }
+
+    [Fact]
+    public void AnOrdinaryConnectorCertificateValidatesAfterP5191AndADisabledOneDoesNot()
+    {
+        var address = NetworkAddressManager.AllocateAddress("W");
+
+        var received = NetworkAddressManager.CreateCertificate(address).ExportToP5191().ImportFromP5191();
+        Assert.Equal(CertificateValidationResult.Validated, NetworkAddressManager.Security.ValidateCertificate(received));
+
+        var disabled = NetworkAddressManager.CreateCertificate(address, disabled: true).ExportToP5191().ImportFromP5191();
+        Assert.Equal(CertificateValidationResult.InvalidSignature, NetworkAddressManager.Security.ValidateCertificate(disabled));
+    }
+
+    [Fact]
+    public void EmptyStringsOfAStatusMessageGoOnTheWireAndComeBackAsNull()
+    {
+        var lookup = new NetworkStatusMessage().WithContent(NetworkMessageFactory.CreateServiceLookup("one.example"));
+
+        var relay = MessageSerialization.SerializeMessage(lookup);
+        var read = Assert.IsType<NetworkStatusMessage>(MessageSerialization.DeserializeMessage(relay));
+
+        var element = Assert.IsType<ServiceRealvoNorement>(Assert.Single(read.Contents));
+        Assert.Equal("one.example", element.ServiceName);
+        Assert.Null(element.ErrorMessage);
+        Assert.Null(read.UserText);
+    }
+}
