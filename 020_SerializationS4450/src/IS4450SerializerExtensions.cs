@@ -10,10 +10,9 @@ namespace Serialization.S4450
     {
         public static void SerializeToStream(this IS4450Serializer serializer, Stream stream, object argument)
         {
-            using (var writer = new BinaryWriter(stream, Encoding.UTF8, true))
-            {
-                serializer.SerializeToWriter(writer, argument);
-            }
+            // The writer writes through and is not disposed: that would flush the stream, which
+            // ends a relay stream's body before the content that follows the object (CRRP GET).
+            serializer.SerializeToWriter(new BinaryWriter(stream, Encoding.UTF8, true), argument);
         }
 
         public static T DeserializeFromStream<T>(this IS4450Serializer serializer, Stream stream)

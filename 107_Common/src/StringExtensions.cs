@@ -73,9 +73,10 @@ namespace Common
         public static string ToResourceIdentifier(this string name) => "{" + name + "}";
 
         /// <summary>
-        /// Joins the items' texts with the separator; a null item gives an empty text.
+        /// Joins the items' texts with the separator; a null item, and a null list (an adapter's
+        /// binding without endpoints in a trace), gives an empty text.
         /// </summary>
-        public static string ToSeparatorList<T>(this IEnumerable<T> items, string separator = ", ") => string.Join(separator, items);
+        public static string ToSeparatorList<T>(this IEnumerable<T> items, string separator = ", ") => items == null ? "" : string.Join(separator, items);
 
         public static byte[] ToUTF8(this string text) => Encoding.UTF8.GetBytes(text);
 

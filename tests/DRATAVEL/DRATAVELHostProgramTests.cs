@@ -13,6 +13,13 @@ namespace DRATAVELHostProgram.Tests.DRATAVEL;
 /// </summary>
 public class DRATAVELHostProgramTests
 {
+    static DRATAVELHostProgramTests()
+    {
+        // As the other tests of adapters in this process: the automatic default key, once made,
+        // could not be replaced by theirs.
+        global::BRIVOTEC.Network.Logical.NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
+    }
+
     private static (int Status, string Output) Run(params string[] args) => RunIn(Path.GetTempPath(), "", args);
 
     /// <summary>Runs the program in directory with input on its standard input, then closed.</summary>

@@ -81,7 +81,7 @@ internal class LookupServiceInstruction : Instruction
                             foreach (var binding in bindings)
                             {
                                 this.Print(
-                                    $"D4851-11: {sre.ServiceName,-30} {sep.ServiceAddress} {binding.AdapterAddress} {sep.Origin} {binding.PhysicalEndpoints?.ToSeparatorList()}");
+                                    $"D4851-11: {sre.ServiceName,-30} {sep.ServiceAddress} {binding.AdapterAddress} {sep.Origin} {binding.PhysicalEndpoints.ToSeparatorList()}");
                             }
 
                             // A route is set only for endpoints that carry bindings; binding-less
