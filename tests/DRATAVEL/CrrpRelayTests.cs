@@ -46,7 +46,12 @@ public class CrrpRelayTests
         var bin = AppDomain.CurrentDomain.BaseDirectory;
         var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
         var catalog = "cube_crrp_" + Guid.NewGuid().ToString("N").Substring(0, 12);
-        var port = 4860 + new Random().Next(10);
+        // the first port of 4860-4869 that can be bound
+        var port = Enumerable.Range(4860, 10).First(p =>
+        {
+            try { var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, p); probe.Start(); probe.Stop(); return true; }
+            catch (System.Net.Sockets.SocketException) { return false; }
+        });
         var (relayoutput, hostoutput) = (new System.Text.StringBuilder(), new System.Text.StringBuilder());
         PgSqlRepositoryHost.Execute("postgres", "create database " + catalog);
         HostCertificateLoader.CreateCredential(new PfxProtectionService(), "crrp1.example", "cube://crrp1.example/", "crrp1.example.pfx", directory);
