@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using BRIVOTEC.Relay;
 using DORLERIA.Security;
 using DRATAVEL.Security;
 using Xunit;
@@ -13,13 +12,6 @@ namespace DRATAVELHostProgram.Tests.DRATAVEL;
 /// </summary>
 public class DRATAVELHostProgramTests
 {
-    static DRATAVELHostProgramTests()
-    {
-        // As the other tests of adapters in this process: the automatic default key, once made,
-        // could not be replaced by theirs.
-        global::BRIVOTEC.Network.Logical.NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
-    }
-
     private static (int Status, string Output) Run(params string[] args) => RunIn(Path.GetTempPath(), "", args);
 
     /// <summary>Runs the program in directory with input on its standard input, then closed.</summary>
@@ -103,11 +95,19 @@ public class DRATAVELHostProgramTests
         free.Start();
         var port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
-        using var relay = CubeNetRelayServer.Start(new IPEndPoint(IPAddress.Loopback, port));
+        // the relay stand-in as the README starts it
+        using var relay = Process.Start(new ProcessStartInfo("csharp", $"-r:DRATAVELHostProgram.exe -e 'BRIVOTEC.Relay.CubeNetRelayServer.Run(\"127.0.0.1:{port}\");'")
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+        });
+        while (!(relay.StandardOutput.ReadLine() ?? "listening").Contains("listening")) { }
         var directory = Repository("one.example");
 
-        var (_, output) = RunIn(directory, $"cubenet\nconnect 127.0.0.1:{port}\nconnections\nroutes\nexit\nexit",
-            Crrp(directory, "one.example", "run", "-i"));
+        string output;
+        try { output = RunIn(directory, $"cubenet\nconnect 127.0.0.1:{port}\nconnections\nroutes\nexit\nexit", Crrp(directory, "one.example", "run", "-i")).Output; }
+        finally { relay.Kill(); }
 
         Assert.Contains("D4851-01", output);
         Assert.Contains($"127.0.0.1:{port}", output.Substring(output.IndexOf("D4851-01")));
