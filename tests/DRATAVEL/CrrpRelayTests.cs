@@ -66,6 +66,10 @@ public class CrrpRelayTests
                 var location = $"crrp:crrp1.example?r=127.0.0.1:{port}";
                 var credential = HostCertificateLoader.CreateCredential(new PfxProtectionService(), "client.example", "cube://client.example/", "client.example.pfx", directory);
                 var client = new CubeNetClient { Location = location, Credential = credential };
+                // A DORLERIA shell of another test in this process leaves its trust check of peers'
+                // keys subscribed, which would refuse the relay; as in a process of its own, the
+                // client accepts it.
+                global::BRIVOTEC.Network.Logical.NetworkAddressManager.AddressValidationHandler += AcceptPeer;
 
                 var status = await client.Status();
                 Assert.Equal(catalog, status.Items.OfType<global::DRATAVEL.Data.StorageStatus>().Single().StorageName);
@@ -85,6 +89,7 @@ public class CrrpRelayTests
             }
             finally
             {
+                global::BRIVOTEC.Network.Logical.NetworkAddressManager.AddressValidationHandler -= AcceptPeer;
                 host.StandardInput.WriteLine();
                 if (!host.WaitForExit(20000)) host.Kill();
                 relay.Kill();
@@ -94,4 +99,6 @@ public class CrrpRelayTests
             }
         }
     }
+
+    private static void AcceptPeer(object sender, global::BRIVOTEC.Network.Logical.Data.AddressValidationEventArgs args) => args.Accept();
 }
