@@ -1,7 +1,5 @@
 using System.Diagnostics;
-using DORLERIA.Security;
 using DRATAVEL.Network;
-using DRATAVEL.Security;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.DRATAVEL;
@@ -54,7 +52,7 @@ public class CrrpRelayTests
         });
         var (relayoutput, hostoutput) = (new System.Text.StringBuilder(), new System.Text.StringBuilder());
         PgSqlRepositoryHost.Execute("postgres", "create database " + catalog);
-        HostCertificateLoader.CreateCredential(new PfxProtectionService(), "crrp1.example", "cube://crrp1.example/", "crrp1.example.pfx", directory);
+        DRATAVELHostProgramTests.Credential("crrp1.example", directory);
 
         using (var relay = Start("csharp", $"-r:DRATAVELHostProgram.exe -e 'BRIVOTEC.Relay.CubeNetRelayServer.Run(\"127.0.0.1:{port}\");'", bin, "listening", relayoutput))
         using (var host = Start("mono", $"\"{Path.Combine(bin, "DRATAVELHostProgram.exe")}\" -s crrp1.example -p RepositoryCertificate=crrp1.example.pfx:plain:"
@@ -64,7 +62,7 @@ public class CrrpRelayTests
             try
             {
                 var location = $"crrp:crrp1.example?r=127.0.0.1:{port}";
-                var credential = HostCertificateLoader.CreateCredential(new PfxProtectionService(), "client.example", "cube://client.example/", "client.example.pfx", directory);
+                var credential = DRATAVELHostProgramTests.Credential("client.example", directory);
                 var client = new CubeNetClient { Location = location, Credential = credential };
                 // A DORLERIA shell of another test in this process leaves its trust check of peers'
                 // keys subscribed, which would refuse the relay; as in a process of its own, the

@@ -44,8 +44,25 @@ public class DRATAVELHostProgramTests
     private static string Repository(string name)
     {
         var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-        HostCertificateLoader.CreateCredential(new PfxProtectionService(), name, "cube://" + name + "/", name + ".pfx", directory);
+        Credential(name, directory);
         return directory;
+    }
+
+    /// <summary>
+    /// NAME.pfx in directory, without password; made again when Mono does not read its private key
+    /// back (it fails now and then on an RSA key's encoding).
+    /// </summary>
+    internal static global::Security.Context.ISecurityContext Credential(string name, string directory)
+    {
+        for (var attempt = 1; ; ++attempt)
+            try
+            {
+                return HostCertificateLoader.CreateCredential(new PfxProtectionService(), name, "cube://" + name + "/", name + ".pfx", directory);
+            }
+            catch (ApplicationException) when (attempt < 5)
+            {
+                File.Delete(Path.Combine(directory, name + ".pfx"));
+            }
     }
 
     private static string[] Crrp(string directory, string name, params string[] more)
