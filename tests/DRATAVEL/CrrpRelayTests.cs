@@ -34,6 +34,7 @@ public class CrrpRelayTests
         };
         process.BeginOutputReadLine();
         var started = seen.Task.Wait(120000) && seen.Task.Result;
+        if (!started && !process.HasExited) process.Kill();
         lock (output) Assert.True(started, output.ToString());
         return process;
     }
@@ -54,47 +55,46 @@ public class CrrpRelayTests
         PgSqlRepositoryHost.Execute("postgres", "create database " + catalog);
         DRATAVELHostProgramTests.Credential("crrp1.example", directory);
 
-        using (var relay = Start("csharp", $"-r:DRATAVELHostProgram.exe -e 'BRIVOTEC.Relay.CubeNetRelayServer.Run(\"127.0.0.1:{port}\");'", bin, "listening", relayoutput))
-        using (var host = Start("mono", $"\"{Path.Combine(bin, "DRATAVELHostProgram.exe")}\" -s crrp1.example -p RepositoryCertificate=crrp1.example.pfx:plain:"
-            + $" -p Protocols=crrp -p CubeNetRelayEndpoints=127.0.0.1:{port} -p DatabaseProvider=PGSQL -p \"DataSource={PgSqlRepositoryHost.Server}\""
-            + $" -p DatabaseCatalogName={catalog} -t network run", directory, "R5170-03: service publication completed", hostoutput))
+        var relay = Start("csharp", $"-r:DRATAVELHostProgram.exe -e 'BRIVOTEC.Relay.CubeNetRelayServer.Run(\"127.0.0.1:{port}\");'", bin, "listening", relayoutput);
+        var host = default(Process);
+        try
         {
-            try
-            {
-                var location = $"crrp:crrp1.example?r=127.0.0.1:{port}";
-                var credential = DRATAVELHostProgramTests.Credential("client.example", directory);
-                var client = new CubeNetClient { Location = location, Credential = credential };
-                // A DORLERIA shell of another test in this process leaves its trust check of peers'
-                // keys subscribed, which would refuse the relay; as in a process of its own, the
-                // client accepts it.
-                global::BRIVOTEC.Network.Logical.NetworkAddressManager.AddressValidationHandler += AcceptPeer;
+            host = Start("mono", $"\"{Path.Combine(bin, "DRATAVELHostProgram.exe")}\" -s crrp1.example -p RepositoryCertificate=crrp1.example.pfx:plain:"
+                + $" -p Protocols=crrp -p CubeNetRelayEndpoints=127.0.0.1:{port} -p DatabaseProvider=PGSQL -p \"DataSource={PgSqlRepositoryHost.Server}\""
+                + $" -p DatabaseCatalogName={catalog} -t network run", directory, "R5170-03: service publication completed", hostoutput);
+            var location = $"crrp:crrp1.example?r=127.0.0.1:{port}";
+            var credential = DRATAVELHostProgramTests.Credential("client.example", directory);
+            var client = new CubeNetClient { Location = location, Credential = credential };
+            // A DORLERIA shell of another test in this process leaves its trust check of peers'
+            // keys subscribed, which would refuse the relay; as in a process of its own, the
+            // client accepts it.
+            global::BRIVOTEC.Network.Logical.NetworkAddressManager.AddressValidationHandler += AcceptPeer;
 
-                var status = await client.Status();
-                Assert.Equal(catalog, status.Items.OfType<global::DRATAVEL.Data.StorageStatus>().Single().StorageName);
-                // P4759 gave the client a ticket: the host knows it by its certificate's name.
-                Assert.StartsWith("client.example/", status.UPN);
+            var status = await client.Status();
+            Assert.Equal(catalog, status.Items.OfType<global::DRATAVEL.Data.StorageStatus>().Single().StorageName);
+            // P4759 gave the client a ticket: the host knows it by its certificate's name.
+            Assert.StartsWith("client.example/", status.UPN);
 
-                // Without a certificate there is no ticket, and the host refuses the anonymous write.
-                var error = await Assert.ThrowsAnyAsync<Exception>(() => new CubeNetClient { Location = location }.Put(new MemoryStream(new byte[] { 1 })));
-                Assert.Contains("E4265-28: CUBE access Write denied to \"anonymous\"", error.ToString());
+            // Without a certificate there is no ticket, and the host refuses the anonymous write.
+            var error = await Assert.ThrowsAnyAsync<Exception>(() => new CubeNetClient { Location = location }.Put(new MemoryStream(new byte[] { 1 })));
+            Assert.Contains("E4265-28: CUBE access Write denied to \"anonymous\"", error.ToString());
 
-                PgSqlRepositoryHost.Execute(catalog, "insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, CreatedTime) values (@p0, 1, now()), (@p0, 2, now())", status.UPN);
-                var content = Guid.NewGuid().ToByteArray();
-                var key = await client.Put(new MemoryStream(content));
-                var read = new MemoryStream();
-                (await client.Get(key)).CopyTo(read);
-                Assert.Equal(content, read.ToArray());
-            }
-            finally
-            {
-                global::BRIVOTEC.Network.Logical.NetworkAddressManager.AddressValidationHandler -= AcceptPeer;
-                host.StandardInput.WriteLine();
-                if (!host.WaitForExit(20000)) host.Kill();
-                relay.Kill();
-                Type.GetType("Npgsql.NpgsqlConnection, Npgsql").GetMethod("ClearAllPools").Invoke(null, null);
-                PgSqlRepositoryHost.Execute("postgres", "drop database if exists " + catalog);
-                Directory.Delete(directory, true);
-            }
+            PgSqlRepositoryHost.Execute(catalog, "insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, CreatedTime) values (@p0, 1, now()), (@p0, 2, now())", status.UPN);
+            var content = Guid.NewGuid().ToByteArray();
+            var key = await client.Put(new MemoryStream(content));
+            var read = new MemoryStream();
+            (await client.Get(key)).CopyTo(read);
+            Assert.Equal(content, read.ToArray());
+        }
+        finally
+        {
+            global::BRIVOTEC.Network.Logical.NetworkAddressManager.AddressValidationHandler -= AcceptPeer;
+            host?.StandardInput.WriteLine();
+            if (host != null && !host.WaitForExit(20000)) host.Kill();
+            relay.Kill();
+            Type.GetType("Npgsql.NpgsqlConnection, Npgsql").GetMethod("ClearAllPools").Invoke(null, null);
+            PgSqlRepositoryHost.Execute("postgres", "drop database if exists " + catalog);
+            Directory.Delete(directory, true);
         }
     }
 
