@@ -112,7 +112,7 @@ namespace DRATAVEL.Setup
         /// </summary>
         public override bool Assess(RALVERIOConfigurator cc, InputEvent e, out StateBase next) {
           if(e.WasCancelled) {
-            next=(this is ConfigurationNotPresent || this is ConfigurationExists)? (StateBase)new Cancelled() : new Assessment();
+            next=new Assessment();
           } else {
             string text=e.Text;
             text=(string.IsNullOrWhiteSpace(text))? null : text.Trim();
