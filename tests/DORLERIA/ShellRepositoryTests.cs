@@ -63,11 +63,11 @@ public class ShellRepositoryTests : IDisposable
     // repository's supervisor would (-p Supervisor=NAME).
     private void Grant() => Grant(_username);
 
-    private void Grant(string username)
+    private void Grant(string username, string access = "-ga -q 1gb")
     {
         _host.Execute("insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, CreatedTime) select CommonName || '/' || KeyIdentifier, 10, now()"
             + " from CUBE_CERTIFICATE where CommonName = 'pgrepository' on conflict do nothing");
-        Run("pgrepository", "rc -ga -q 1gb " + username);
+        Run("pgrepository", "rc " + access + " " + username);
     }
 
     [Fact]
@@ -87,12 +87,20 @@ public class ShellRepositoryTests : IDisposable
 
         Grant();
 
-        Assert.Equal(10, _host.Scalar("select PermissionLevel from CUBE_USER_PRIVILEGE where UserName = @p0", _username));
+        Assert.Equal(10, _host.Scalar("select max(PermissionLevel) from CUBE_USER_PRIVILEGE where UserName = @p0", _username));
         Assert.Equal(1000000000L, _host.Scalar("select AssertedQuota from CUBE_USER where UserName = @p0", _username));
         Assert.Contains("|Write   |" + _username, Run(_name, "lr"));
         var status = Run(_name, "rc");
         Assert.Contains("S4959-02: user \"" + _username + "\" has write access on \"cube:localhost:" + _host.Port + "\".", status);
         Assert.Matches("D5172-06: · quota +\\| +0b\\| +1.00gb", status);
+    }
+
+    [Fact]
+    public void RepositoryControlGrantsReadAccess()
+    {
+        Grant(_username, "-gr");
+
+        Assert.Contains("|Read    |" + _username, Run(_name, "lr"));
     }
 
     [Fact]

@@ -128,6 +128,17 @@ public class PgSqlRepositoryApiTests
     }
 
     [Fact]
+    public async Task PutWithAPolicyRetainsTheStream()
+    {
+        var client = User(out var username, PermissionLevel.Read, PermissionLevel.Write);
+
+        var stream = await client.Put(new MemoryStream(Guid.NewGuid().ToByteArray()), new PutParameters { Retention = new List<RetentionParameters> { Policy("p") } });
+        var inquiry = await client.Retain(new RetentionRequest { Action = RetentionAction.Inquiry, Parameters = new List<RetentionParameters> { Policy("p") } }.WithAffected(stream));
+
+        Assert.Equal((username, "p", Cube.Interface.Bulk.RetentionDisposition.Active), inquiry.Results.Single().Entries.Select(e => (e.PolicyOwner, e.StorageGroup, e.RetentionDisposition)).Single());
+    }
+
+    [Fact]
     public async Task ARetentionEndsOnDeactivateAndStartsAgainOnActivate()
     {
         var client = User(out var username, PermissionLevel.Read, PermissionLevel.Write, PermissionLevel.Attach);

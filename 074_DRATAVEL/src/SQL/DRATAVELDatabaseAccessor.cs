@@ -1051,6 +1051,12 @@ namespace DRATAVEL.SQL
             {
                 switch (privilege)
                 {
+                    case AccessPrivilege.Read:
+                        yield return PermissionLevel.Read;
+                        break;
+                    case AccessPrivilege.Write:
+                        yield return PermissionLevel.Write;
+                        break;
                     case AccessPrivilege.AddClients:
                         yield return PermissionLevel.AddClients;
                         yield return PermissionLevel.AddHostedUsers;

@@ -60,7 +60,7 @@ namespace DRATAVEL.SQL
         }
         else
         {
-          if (action == RetentionAction.Activate)
+          if (action != RetentionAction.Deactivate)
           {
             requestedparams.ActionCode = action;
             aggregate.Add(requestedparams);
