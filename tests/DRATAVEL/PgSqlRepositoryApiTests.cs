@@ -285,7 +285,8 @@ public class PgSqlRepositoryApiTests
             Assert.Equal(1L, Count("select count(*) from CUBE_ANCHOR where AnchorKey = @p0"));
             Assert.Equal(1L, Count("select count(*) from CUBE_ATTACHMENT_ACCESS a join CUBE_ATTACHMENT t using (AttachmentID) join CUBE_ANCHOR n using (AnchorID) where n.AnchorKey = @p0"));
             Assert.Equal(1L, Count("select count(*) from CUBE_SIGNATURE s join CUBE_ATTACHMENT t using (AttachmentID) join CUBE_ANCHOR n using (AnchorID) where n.AnchorKey = @p0 and s.CertificateID is not null"));
-            Assert.Equal(1L, Count("select count(*) from CUBE_RETENTION e join CUBE_ATTACHMENT t on t.AttachmentKey = e.ItemKey join CUBE_ANCHOR n using (AnchorID) where n.AnchorKey = @p0"));
+            // the second attachment's under r, the first's under the user's standard policy
+            Assert.Equal(2L, Count("select count(*) from CUBE_RETENTION e join CUBE_ATTACHMENT t on t.AttachmentKey = e.ItemKey join CUBE_ANCHOR n using (AnchorID) where n.AnchorKey = @p0"));
             Assert.Equal(1L, (long)second.Scalar("select count(*) from CUBE_RETENTION e join CUBE_POLICY p using (PolicyID) where e.ItemKey = @p0 and p.PolicyOwner = @p1 and p.StorageGroup = 'r'", stream, username));
         }
     }

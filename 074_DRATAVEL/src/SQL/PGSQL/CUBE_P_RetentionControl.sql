@@ -42,7 +42,7 @@ begin
   end if;
   -- RetentionStatus (102) by position: the item's retention under the policy while it is active
   -- (19011), or when this call ended it (19012)
-  open r for select 102, p.PolicyOwner::text, nullif(p.StorageGroup, '')::text, e.PolicyDisposition, e.RetentionDisposition, e.StartTime
+  open r for select 102, p.PolicyOwner::text, p.StorageGroup::text, e.PolicyDisposition, e.RetentionDisposition, e.StartTime
     from CUBE_RETENTION e join CUBE_POLICY p on p.PolicyID = e.PolicyID
     where e.ItemKey = "ItemKey" and p.PolicyOwner = coalesce("PolicyOwner", "UserName") and p.StorageGroup = coalesce("StorageGroup", '')
       and (e.EndTime is null or ("Action" = 'Deactivate' and e.EndTime = "Timestamp"));
