@@ -606,9 +606,10 @@ namespace DORLERIA.Shell
             }
             var result = (ICollectionManager)Activator.CreateInstance(t);
             result.Protection = this.Protection;
-            if (result is DORLERIAWorkspace aw && ConnectionString != null)
+            var connectionstring = ConnectionString ?? ActualParameters.ConnectionString;
+            if (result is DORLERIAWorkspace aw && connectionstring != null)
             {
-                aw.DefaultConnectionString = this.ConnectionString;
+                aw.DefaultConnectionString = connectionstring;
             }
             result.IsAutoLoginEnabled = this.AutoLogin;
             result.Protection = this.Protection;

@@ -14,6 +14,8 @@ namespace DORLERIA.Shell.Data
 
         public string CollectionURI { get; set; }
 
+        public string ConnectionString { get; set; }
+
         public string ContainerLocation { get; set; }
 
         public List<string> DebugOption { get; set; }
