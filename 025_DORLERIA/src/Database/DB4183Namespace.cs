@@ -191,7 +191,7 @@ INamespaceWithDatabase
       var rootdir = query.CollectionName ?? "$";
       // "$" stands in when no collection name is given, because an unnamed root would not be
       // incarnated.
-      var container = ChangeSetFactory.Change(rootdir, new ChangeRadical(Template.Layer))
+      var container = ChangeSetFactory.Change(rootdir, new ChangeRadical(Template.Collection))
                           .WithElements(result?.Elements);
       result = ChangeSetFactory.CreateChangeSet()
           .WithElement(container);

@@ -246,8 +246,10 @@ namespace DORLERIA.Collections
                 fs.Options |= DORLERIA4260Options.DisableSchemaInstallation;
             }
 
+            // A mount that names no connection string (a persistent mount the inventory restores)
+            // takes the workspace's.
             string connectionString =
-                entry.Parameters.ConnectionString;
+                entry.Parameters.ConnectionString ?? (entry.Collections as DORLERIAWorkspace)?.DefaultConnectionString;
 
             // A connection string takes precedence; when one is set, localpath stays null and no
             // container file is looked up.
