@@ -17,15 +17,16 @@ begin
     on conflict (CollectionID, ItemPath) do update set Depth = excluded.Depth
     returning NameID into v_nameid;
   -- the same change (kind, incarnation and change time of the item) is stored once; a path element
-  -- (kind 1, any) stands for the item's present change
+  -- (kind 1 any, or 0 unset) stands for the item's present change, made a directory if there is none
   select ChangeID into v_id from DORLERIA_CHANGE
     where NameID = v_nameid and Kind = "Kind" and IncarnationTime = "IncarnationTime" and ChangeTime = "ChangeTime";
-  if v_id is null and 1 = "Kind" then
-    select ChangeID into v_id from DORLERIA_CHANGE where NameID = v_nameid order by ChangeTime desc, ChangeID desc limit 1;
+  if v_id is null and "Kind" in (0, 1) then
+    select ChangeID into v_id from (select ChangeID, Kind from DORLERIA_CHANGE where NameID = v_nameid
+      order by ChangeTime desc, ChangeID desc limit 1) c where c.Kind <> 4;
   end if;
   if v_id is null then
     insert into DORLERIA_CHANGE (ChangeSetID, NameID, Kind, ContainerTime, IncarnationTime, ChangeTime, ContentKey, FileSize, RTS)
-      values ("ChangeSet", v_nameid, "Kind", "ContainerTime", "IncarnationTime", "ChangeTime", "ContentKey", "FileSize", coalesce("Timestamp", localtimestamp))
+      values ("ChangeSet", v_nameid, case when "Kind" in (0, 1) then 2 else "Kind" end, "ContainerTime", "IncarnationTime", "ChangeTime", "ContentKey", "FileSize", coalesce("Timestamp", localtimestamp))
       returning ChangeID into v_id;
     v_inserted := 1;
   end if;
