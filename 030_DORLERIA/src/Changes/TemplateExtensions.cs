@@ -5,7 +5,7 @@ namespace DORLERIA.Changes
     /// </summary>
     public static class TemplateExtensions
     {
-        public static bool IsContainer(this Template kind) => kind == Template.directory || kind == Template.Root || kind == Template.Reference;
+        public static bool IsContainer(this Template kind) => kind == Template.directory || kind == Template.Root || kind == Template.Reference || kind == Template.Layer;
 
         public static bool IsUserVisible(this Template kind) => kind == Template.file || kind.IsContainer();
 

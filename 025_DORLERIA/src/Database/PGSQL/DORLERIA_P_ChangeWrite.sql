@@ -16,9 +16,13 @@ begin
     values ("CollectionID", v_path, coalesce("ContainerPath", ''), "ItemName", "Depth")
     on conflict (CollectionID, ItemPath) do update set Depth = excluded.Depth
     returning NameID into v_nameid;
-  -- the same change (kind, incarnation and change time of the item) is stored once
+  -- the same change (kind, incarnation and change time of the item) is stored once; a path element
+  -- (kind 1, any) stands for the item's present change
   select ChangeID into v_id from DORLERIA_CHANGE
     where NameID = v_nameid and Kind = "Kind" and IncarnationTime = "IncarnationTime" and ChangeTime = "ChangeTime";
+  if v_id is null and 1 = "Kind" then
+    select ChangeID into v_id from DORLERIA_CHANGE where NameID = v_nameid order by ChangeTime desc, ChangeID desc limit 1;
+  end if;
   if v_id is null then
     insert into DORLERIA_CHANGE (ChangeSetID, NameID, Kind, ContainerTime, IncarnationTime, ChangeTime, ContentKey, FileSize, RTS)
       values ("ChangeSet", v_nameid, "Kind", "ContainerTime", "IncarnationTime", "ChangeTime", "ContentKey", "FileSize", coalesce("Timestamp", localtimestamp))

@@ -5,7 +5,7 @@ returns setof refcursor language plpgsql as $$
 declare
   r refcursor;
 begin
-  -- the present change of each item under the prefix, MinDepth <= depth < MaxDepth, the prefix's
+  -- the present change of each item under the prefix, MinDepth <= depth <= MaxDepth, the prefix's
   -- first TrimLength characters (and their separator) trimmed; parents before their children
   open r for select 11, case when 0 < "TrimLength" then substr(n.ItemPath, "TrimLength" + 2) else n.ItemPath end,
       c.Kind, c.IncarnationTime, c.ChangeTime, c.ContentKey, s.RepositoryURI, s.StreamLocator, u.UserName,
@@ -22,7 +22,7 @@ begin
         where t.ContentKey = c.ContentKey order by sr.RTS desc limit 1) s on true
     where k.CollectionURI = "CollectionURI"
       and (coalesce("ItemPathPrefix", '') = '' or n.ItemPath = "ItemPathPrefix" or left(n.ItemPath, length("ItemPathPrefix") + 1) = "ItemPathPrefix" || '/')
-      and "MinDepth" <= n.Depth and n.Depth < "MaxDepth"
+      and n.Depth between "MinDepth" and "MaxDepth"
       and (0 <> "IncludeDeleted" or c.Kind <> 4)
     order by replace(n.ItemPath, '/', chr(1)) collate "C";
   return next r;

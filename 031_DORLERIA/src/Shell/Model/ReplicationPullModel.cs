@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 using DORLERIA.FileSystems;
 using DORLERIA.Shell.Abstract;
@@ -13,7 +14,7 @@ namespace DORLERIA.Shell.Model
     /// </summary>
     [CommandName("replication-pull", "pull")]
     class ReplicationPullModel
-        : ReplicationModel
+        : ReplicationInstructionModelAsync
     {
 
 
@@ -21,17 +22,16 @@ namespace DORLERIA.Shell.Model
 
         public static ReplicationPullModel Parse(IEnumerable<string> tokens)
         {
-            var free = new ReplicationPullModel();
-            // The shared parser fills this new instance from the tokens and returns it, so options
-            // are read the same way for pull and push.
-            return Parse(free, tokens);
+            return Parse<ReplicationPullModel>(tokens);
         }
 
-        protected override void Execute(IInstructionContext ic, IFileSystemReplication replication, IEnumerable<IRepositoryLocator> repos)
+        public override Task ExecuteAsync(IInstructionContext ic)
         {
+            var replication = GetEntry(ic).Replication;
             // Pulls from each repository in the order given; an empty sequence does nothing.
-            foreach(var repo in repos)
+            foreach(var repo in Repositories)
                 replication.Pull(repo);
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 using DORLERIA.FileSystems;
 using DORLERIA.Shell.Abstract;
@@ -9,7 +10,7 @@ namespace DORLERIA.Shell.Model
 
     [CommandName("replication-push", "push")]
     class ReplicationPushModel
-        : ReplicationModel
+        : ReplicationInstructionModelAsync
     {
 
 
@@ -17,16 +18,17 @@ namespace DORLERIA.Shell.Model
 
         public static ReplicationPushModel Parse(IEnumerable<string> tokens)
         {
-            var free = new ReplicationPushModel();
-            return Parse(free, tokens);
+            return Parse<ReplicationPushModel>(tokens);
         }
 
-        protected override void Execute(IInstructionContext ic, IFileSystemReplication replication, IEnumerable<IRepositoryLocator> repos)
+        public override Task ExecuteAsync(IInstructionContext ic)
         {
+            var replication = GetEntry(ic).Replication;
             // Pushes to each repository in turn; an exception from one push stops the remaining
             // ones.
-            foreach(var repo in repos)
+            foreach(var repo in Repositories)
                 replication.Push(repo);
+            return Task.CompletedTask;
         }
     }
 }
