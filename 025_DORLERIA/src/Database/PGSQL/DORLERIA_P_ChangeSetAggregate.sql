@@ -6,11 +6,13 @@ declare
   r refcursor;
 begin
   if "Action" = 'read-pending' then
-    -- change-sets after ChangeSetID, neither aggregates nor aggregated, in ascending order
+    -- change-sets after ChangeSetID, neither aggregates nor aggregated nor pulled from a repository
+    -- (an aggregate of those would go back to it as new), in ascending order
     open r for select cs.ChangeSetID, u.UserName from DORLERIA_CHANGE_SET cs
       join DORLERIA_COLLECTION k on k.CollectionID = cs.CollectionID
       join DORLERIA_USER u on u.UserID = cs.UserID
       where k.CollectionURI = "CollectionURI" and "ChangeSetID" < cs.ChangeSetID and 0 = cs.IsAggregate and cs.AggregatedBy is null
+        and cs.OriginalRepositoryID is null
       order by cs.ChangeSetID limit "LimitOfRecords";
     return next r;
   elsif "Action" = 'read-changes' then
