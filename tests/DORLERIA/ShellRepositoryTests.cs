@@ -16,6 +16,8 @@ public class ShellRepositoryTests : IDisposable
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "shell-repo-" + Guid.NewGuid().ToString("N"));
     private readonly string _name = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
     private readonly string _username;
+    private readonly System.Collections.Generic.List<string> _databases = new System.Collections.Generic.List<string>();
+    private string _database; // the shell's collection database (-p ConnectionString), when set
 
     public ShellRepositoryTests(PgSqlRepositoryHost host)
     {
@@ -25,7 +27,20 @@ public class ShellRepositoryTests : IDisposable
         _host.Client(_name, out _username);
     }
 
-    public void Dispose() => Directory.Delete(_folder, true);
+    public void Dispose()
+    {
+        Directory.Delete(_folder, true);
+        foreach (var database in _databases)
+            PgSqlRepositoryHost.Execute("postgres", "drop database if exists " + database);
+    }
+
+    // A new collection database for the shell's workspace.
+    private void NewWorkspace()
+    {
+        _database = "cube_ws_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        PgSqlRepositoryHost.Execute("postgres", "create database " + _database);
+        _databases.Add(_database);
+    }
 
     // DORLERIAShell.exe as the build leaves it, beside the host program (tests/bin/C/net48 -> bin/C/net48)
     private static readonly string Program = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..",
@@ -39,7 +54,8 @@ public class ShellRepositoryTests : IDisposable
         var file = Path.Combine(_folder, Guid.NewGuid().ToString("N") + ".txt");
         File.WriteAllLines(file, new[] { "repository-connect " + Location, "mount " + new Uri(Path.Combine(_folder, "m")) + " -f /m" }.Concat(commands));
         var program = Program;
-        var start = new ProcessStartInfo("mono", $"\"{program}\" --promtls -r {Location} -u \"{Path.Combine(_host.Directory, user + ".pfx")}\" -f \"{file}\"")
+        var connection = _database == null ? "" : $" -p \"ConnectionString=Provider=PGSQL;{PgSqlRepositoryHost.Server};Database={_database}\"";
+        var start = new ProcessStartInfo("mono", $"\"{program}\" --promtls -r {Location} -u \"{Path.Combine(_host.Directory, user + ".pfx")}\"{connection} -f \"{file}\"")
         {
             UseShellExecute = false,
             RedirectStandardOutput = true,
@@ -143,5 +159,35 @@ public class ShellRepositoryTests : IDisposable
         var output = Run(_name, "mount " + Folder("inventory") + " -f /@", "ml");
 
         Assert.Contains("|SharingInvitation ", output);
+    }
+
+    [Fact]
+    public void MountsARepositoryCollectionAndCopiesIntoIt()
+    {
+        var collection = "quasadex:collection:" + _name;
+        NewWorkspace();
+        Assert.Contains("E4265-28: CUBE access Read denied to \"" + _username + "\".", RunFails(_name, $"mount -r {Location} -c {collection} -f /c"));
+        Grant();
+
+        var output = Run(_name, $"mount -r {Location} -c {collection} -f /c", "copy /m/a.txt /c/a.txt", "ls /c", "cat /c/a.txt");
+
+        Assert.Matches("a.txt +\\|File +\\| +5\\|" + _username, output);
+        Assert.Contains("hello", output);
+    }
+
+    [Fact]
+    public void PushesACollectionAndPullsItIntoAnotherWorkspace()
+    {
+        Grant();
+        var collection = "quasadex:collection:" + _name;
+        NewWorkspace();
+        Run(_name, $"mount -r {Location} -c {collection} -f /c", "copy /m/a.txt /c/a.txt", $"push -r {Location} /c");
+        Assert.Equal(1L, _host.Scalar("select count(*) from CUBE_ANCHOR a join CUBE_ATTACHMENT t on t.AnchorID = a.AnchorID where a.AnchorKey = sha256(convert_to(@p0, 'UTF8')) and t.ContentType = 'x-application/aonrpl-4271-07-03'", collection));
+
+        NewWorkspace(); // the user's second workspace
+        var output = Run(_name, $"mount -r {Location} {collection} -f /c", $"pull -r {Location} /c", "cat /c/a.txt");
+
+        Assert.Contains("hello", output);
+        Assert.Contains("E4522-09: collection \"x\" not found.", RunFails(_name, $"push -r {Location} /x"));
     }
 }
