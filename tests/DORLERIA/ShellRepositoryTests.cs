@@ -182,12 +182,14 @@ public class ShellRepositoryTests : IDisposable
         var collection = "quasadex:collection:" + _name;
         NewWorkspace();
         Run(_name, $"mount -r {Location} -c {collection} -f /c", "copy /m/a.txt /c/a.txt", $"push -r {Location} /c");
-        Assert.Equal(1L, _host.Scalar("select count(*) from CUBE_ANCHOR a join CUBE_ATTACHMENT t on t.AnchorID = a.AnchorID where a.AnchorKey = sha256(convert_to(@p0, 'UTF8')) and t.ContentType = 'x-application/aonrpl-4271-07-03'", collection));
+        long ChangeSets() => (long)_host.Scalar("select count(*) from CUBE_ANCHOR a join CUBE_ATTACHMENT t on t.AnchorID = a.AnchorID where a.AnchorKey = sha256(convert_to(@p0, 'UTF8')) and t.ContentType = 'x-application/aonrpl-4271-07-03'", collection);
+        Assert.Equal(1L, ChangeSets());
 
         NewWorkspace(); // the user's second workspace
         var output = Run(_name, $"mount -r {Location} {collection} -f /c", $"pull -r {Location} /c", "cat /c/a.txt");
 
         Assert.Contains("hello", output);
+        Assert.Equal(1L, ChangeSets()); // what was pulled is not pushed back (the mount pushes too)
         Assert.Contains("E4522-09: collection \"x\" not found.", RunFails(_name, $"push -r {Location} /x"));
     }
 }
