@@ -40,9 +40,10 @@ namespace DORLERIA.Security
         DORLERIARepositoryAuthority = ServerAuthentication,
 
         /// <summary>
-        /// <para>A peer user's certificate in a shell session, as the client authentication usage.</para>
+        /// <para>A certificate the shell trusts (a repository's TLS certificate, a peer's key), as the
+        /// usage an explicit acceptance (SetAccept, the trust file) sets.</para>
         /// </summary>
-        Chat = ClientAuthentication
+        Chat = ServerAuthentication
     }
 
     /// <summary>
