@@ -272,6 +272,10 @@ namespace DRATAVEL.Network
                 result.PublisherActor = Security;
                 result.RepositoryURI = Configuration.RepositoryLocation;
                 result.LocalCacheDirectory = Configuration.LocalCacheDirectory;
+                // The collections sit beside the repository's tables in a server database; on VDB
+                // they stay the shell's own (credential-protected) containers.
+                if (!"VDB".Equals(_database.Value.Binding.Provider, StringComparison.OrdinalIgnoreCase))
+                    result.ConnectionString = Configuration.ConnectionString;
             }
 
             return result;

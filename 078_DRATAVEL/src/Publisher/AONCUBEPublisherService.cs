@@ -46,6 +46,8 @@ namespace DRATAVEL.Publisher
 
       public string LocalCacheDirectory { get; set; }
 
+      public string ConnectionString { get; set; }
+
       public bool EnableDiagnosticShell { get; set; }
 
 
@@ -64,6 +66,7 @@ namespace DRATAVEL.Publisher
          app.Security = PublisherActor;
          app.DefaultRepository = RepositoryManager.Lookup(RepositoryURI);
          app.IsSilent = true;
+         app.ConnectionString = ConnectionString;
          app.PromiscuousTls = ClassTrace.IsTraceEnabled(typeof(CUBEPublisherPromiscousTlsTraceFlag));
 
          app.CommandLineParameters.LocalCacheDirectory = LocalCacheDirectory;

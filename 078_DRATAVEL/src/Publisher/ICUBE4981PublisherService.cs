@@ -18,6 +18,11 @@ namespace DRATAVEL.Publisher
 
         string LocalCacheDirectory { get; set; }
 
+        /// <summary>
+        /// The database of the embedded shell's workspace collections (the shell's ConnectionString).
+        /// </summary>
+        string ConnectionString { get; set; }
+
         Task Initialize();
 
         /// <summary>
