@@ -120,13 +120,14 @@ namespace Common
             if(null!=ex)
             {
                 // Reflection wrappers are dropped and aggregates flattened, so only the meaningful
-                // exceptions appear in the output, outer ones before inner ones.
+                // exceptions appear in the output, outer ones before inner ones; an aggregate of
+                // none is its own line.
                 if(ex is TargetInvocationException)
                 {
                     foreach(var dex in Expand(ex.InnerException))
                         yield return dex;
                 }
-                else if(ex is AggregateException aggregate)
+                else if(ex is AggregateException aggregate && 0 < aggregate.InnerExceptions.Count)
                 {
                     foreach(var cex in aggregate.InnerExceptions)
                         foreach(var dex in Expand(cex))

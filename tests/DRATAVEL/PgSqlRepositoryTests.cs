@@ -34,11 +34,11 @@ public sealed class PgSqlRepositoryHost : IDisposable
     {
     }
 
-    /// <summary>A host with more parameters (-p Name=Value ...).</summary>
+    /// <summary>A host with more parameters (-p Name=Value ...; {owner} stands for the repository credential's user name).</summary>
     internal PgSqlRepositoryHost(string parameters)
     {
         Execute("postgres", "create database " + Catalog);
-        CreateCredential("pgrepository");
+        parameters = parameters.Replace("{owner}", new PfxProtectionService().OpenCredential(CreateCredential("pgrepository")).UserName);
 
         var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DRATAVELHostProgram.exe");
         var arguments = $"\"{program}\" -s pgrepository -p RepositoryCertificate=pgrepository.pfx:plain: -p DatabaseProvider=PGSQL"
