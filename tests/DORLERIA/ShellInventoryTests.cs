@@ -78,4 +78,18 @@ public class ShellInventoryTests : IDisposable
         Assert.Contains("mount-table.xml", output);
         Assert.Matches("x +\\|directory", output);
     }
+
+    [Fact]
+    public void ANotificationRaisedWithTheInventoryMountedReachesTheWorkspacesAcquirer()
+    {
+        _host.Execute("insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, CreatedTime) select CommonName || '/' || KeyIdentifier, 10, now()"
+            + " from CUBE_CERTIFICATE where CommonName = 'pgrepository' on conflict do nothing");
+        Assert.Equal(0, Run("pgrepository", "rc -ga -q 1gb " + _username).Item1);
+
+        var (code, output) = Run(_name, "notify -u i1 -c hello foo:bar", "mount", "notify -u i1 -c hello foo:bar");
+        Assert.True(0 == code, output);
+        // before the mount nothing acquires the kind, after it the inventory's acquirer does
+        Assert.Contains("M5094-13: notification acquirer for \"foo:bar\" unavailable.", output);
+        Assert.Contains("U5092-14: TODO: GetInfo(foo:bar)!", output);
+    }
 }

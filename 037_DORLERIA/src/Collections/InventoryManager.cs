@@ -719,6 +719,9 @@ namespace DORLERIA.Collections
 			NotificationDispatcher.RawEvent += OnRawEvent;
 			// Bind mailman's app-event stream ...
 			NotificationDispatcher.AppEvent += OnAppEvent;
+			// Bind the workspace's acquirer for every kind ...
+			if (NotificationAcquirer is { } acquirer)
+				NotificationDispatcher.RegisterAcquirer(acquirer, "*", unregister: false);
 			// Release the queue ...
 			_mountwaiters.Complete();
 		}
