@@ -85,6 +85,21 @@ public class PgSqlPublisherTests : IClassFixture<PgSqlPublisherHost>, IDisposabl
     }
 
     [Fact]
+    public void TheWorkspaceRecordsTheRepositoryWithItsPeopleServicePriority()
+    {
+        var name = "w" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        _host.Client(name, out var username);
+        _host.Execute("insert into CUBE_USER_PRIVILEGE (UserName, PermissionLevel, CreatedTime) values (@p0, 1, now()), (@p0, 2, now()), (@p0, 3, now())", username);
+
+        var (code, output) = Run(name, "mount", "lr -u");
+
+        Assert.True(0 == code, output);
+        // location, access, search priority 10 and feature People (1) of the people service, storage key
+        Assert.Matches($"D4981-08: cube:localhost:{_host.Port} +\\|[RW]\\| +10\\|00000001\\|[A-Z0-9]{{3}}-", output);
+        Assert.DoesNotContain("E4948-12", _host.Output); // the publisher's workspace, mounted at the host's start
+    }
+
+    [Fact]
     public async Task APublicationNothingPublishedIsNotAccepted()
     {
         var client = _host.Client("q" + Guid.NewGuid().ToString("N").Substring(0, 8), out var username);

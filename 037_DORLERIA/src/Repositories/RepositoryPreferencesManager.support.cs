@@ -335,7 +335,7 @@ namespace DORLERIA.Repositories
 			{
 				// The location is quoted for the filter expression, and the match is exact, with
 				// no canonical form applied.
-				table.RowFilter = nameof(RepositorySettings.Location) + " = " + location.Quote();
+				table.RowFilter = nameof(RepositorySettings.Location) + " = " + location.Quote(QuoteFormat.Apostrophe);
 			}
 			else
 			{
@@ -356,6 +356,7 @@ namespace DORLERIA.Repositories
 				settings.Location = lrow[nameof(settings.Location)] as string;
 				settings.StorageKey = lrow[nameof(settings.StorageKey)] as byte[];
 				settings.SearchPriority = ReadFieldInt32(lrow, key: nameof(settings.SearchPriority), optional: false);
+				settings.SearchFeatures = (RepositoryFeature) ReadFieldInt32(lrow, "Features", optional: false);
 				settings.DisplayName = lrow[nameof(settings.DisplayName)] as string;
 				if (lrow["LastServerTimestamp"] is DateTime date)
 				{

@@ -18,9 +18,9 @@ namespace DORLERIA.Repositories.Preferences
       Columns.Add("StorageKey", typeof(byte[]));
       Columns.Add("Owner", typeof(string));
       Columns.Add("LastServerTimestamp", typeof(DateTime));
-      Columns.Add("SearchPriority", typeof(int));
+      Columns.Add("SearchPriority", typeof(int)).DefaultValue = 0;
       // The value stored here is of type RepositoryFeature.
-      Columns.Add("Features", typeof(RepositoryFeature));
+      Columns.Add("Features", typeof(RepositoryFeature)).DefaultValue = RepositoryFeature.None;
       Columns.Add("TrustExplicit", typeof(bool));
       PrimaryKey = new[] { location };
     }
