@@ -96,6 +96,18 @@ public class ShellRepositoryTests : IDisposable
     }
 
     [Fact]
+    public void ListsTheRepositoryManifestItsOwnerPublished()
+    {
+        Grant();
+        Run("pgrepository", "publish -t Repository /m");
+        var output = Run(_name, "lr -p");
+
+        // STATUS's owner is the owner's user name (CN/key id), as its certificate and the manifest give it
+        Assert.Contains("$1) localhost:" + _host.Port, output); // the session's manifest: Available
+        Assert.Contains("D5072-24: repository manifest:", output);
+    }
+
+    [Fact]
     public void RepositoryControlGrantsAccessWithQuota()
     {
         Assert.Contains("E4265-28: CUBE access Write denied to \"" + _username + "\".", RunFails(_name, "user-export"));

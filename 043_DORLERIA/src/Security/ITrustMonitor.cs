@@ -34,7 +34,7 @@ namespace DORLERIA.Security
 
     // the names callers use: the relation of a publication or repository location, and of a user
     None = Unspecified,
-    Unknown = Unspecified,
+    Unknown = Generic + 1,
     Publication = Repository,
     Confirmed = Repository,
     Authored = Repository,

@@ -6,10 +6,10 @@ declare
   session refcursor;
   owner refcursor;
 begin
-  -- RepositoryStatus (104): Location, Owner (the common name of the owner's certificate)
+  -- RepositoryStatus (104): Location, Owner (the owner's user name, CN/key id)
   open repository for select 104,
     (select ValueS from CUBE_CONFIGURATION where ConfigurationKey = 'RepositoryLocation'),
-    (select c.CommonName::text from CUBE_CONFIGURATION o join CUBE_CERTIFICATE c on c.CertificateID = o.ValueI
+    (select c.CommonName || '/' || c.KeyIdentifier from CUBE_CONFIGURATION o join CUBE_CERTIFICATE c on c.CertificateID = o.ValueI
       where o.ConfigurationKey = 'RepositoryOwner');
   return next repository;
   -- RepositoryCertificateStatus (111): Purpose, Certificate (the owner's encoded certificate)
