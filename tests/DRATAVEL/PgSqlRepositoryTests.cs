@@ -199,7 +199,7 @@ public class PgSqlRepositoryTests
         var storage = response.Items.OfType<StorageStatus>().Single();
         Assert.Equal(_host.Catalog, storage.StorageName);
         Assert.Equal(32, storage.StorageKey.Length);
-        Assert.Equal("pgrepository", response.Items.OfType<RepositoryStatus>().Single().Owner);
+        Assert.Equal(_host.Scalar("select CommonName || '/' || KeyIdentifier from CUBE_CERTIFICATE where CommonName = 'pgrepository'"), response.Items.OfType<RepositoryStatus>().Single().Owner);
         Assert.Equal(username, response.Items.OfType<SessionStatus>().Single().UserName);
     }
 
