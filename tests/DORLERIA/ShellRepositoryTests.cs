@@ -167,6 +167,13 @@ public class ShellRepositoryTests : IDisposable
         var output = Run(_name, "mount " + Folder("inventory") + " -f /@", "ml");
 
         Assert.Contains("|SharingInvitation ", output);
+
+        // with the sender's inventory mounted (its workspace database) the sender resolves itself
+        // from the inventory's user manifest, published with publish -t User
+        NewWorkspace();
+        Run(sender, "mount", "publish -t User", "mount " + Folder("c") + " -f /c", "publish -t Message -p " + _username + " /c");
+        NewWorkspace();
+        Assert.Equal(2, Run(_name, "mount", "ml").Split('\n').Count(l => l.Contains("|SharingInvitation ")));
     }
 
     [Fact]

@@ -440,11 +440,12 @@ namespace DORLERIA.Messages
         }
 
         /// <summary>
-        /// Fire-and-forget: failures from AddReport are not observed by the event loop.
+        /// Fire-and-forget: failures from AddReport are not observed by the event loop (an async void
+        /// rethrew them, a dashboard disposed at the workspace's end ending the shell).
         /// </summary>
-        private async void NotifyDashboard(IDashboardManager dashboard, MessageResult[] messages)
+        private void NotifyDashboard(IDashboardManager dashboard, MessageResult[] messages)
         {
-            await Task.WhenAll(from message in messages
+            _ = Task.WhenAll(from message in messages
                                let report = ConvertToDashboardReport(message)
                                select dashboard.ReportItemUsage(report));
         }

@@ -421,8 +421,9 @@ namespace DORLERIA.Shell.Model
 
             switch (Kind)
             {
-                // Groups take no working directory; they use the author's "contacts/<user>"
+                // Groups, and users given no working directory, use the author's "contacts/<user>"
                 // directory in the "@" collection when it exists and only warn when it does not.
+                case ManifestKind.User when !isdirectorygiven:
                 case ManifestKind.Group:
                     Check(!isdirectorygiven, "E4950-02: working directory not supported.");
                     var entry = ic.Collections.OpenCollection(new[] { "@" }, false);
