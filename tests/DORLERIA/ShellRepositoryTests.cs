@@ -156,9 +156,10 @@ public class ShellRepositoryTests : IDisposable
         _host.Client(sender, out var sendername);
         Grant();
         Grant(sendername);
-        foreach (var folder in new[] { "s", "c", "inventory/messages" })
+        foreach (var folder in new[] { "s", "c", "d", "inventory/messages" })
             Directory.CreateDirectory(Path.Combine(_folder, folder));
         File.WriteAllText(Path.Combine(_folder, "c", "text.txt"), "hi");
+        File.WriteAllText(Path.Combine(_folder, "d", "text.txt"), "hi");
         Uri Folder(string name) => new Uri(Path.Combine(_folder, name));
 
         Run(_name, "publish -t User /m");
@@ -171,7 +172,7 @@ public class ShellRepositoryTests : IDisposable
         // with the sender's inventory mounted (its workspace database) the sender resolves itself
         // from the inventory's user manifest, published with publish -t User
         NewWorkspace();
-        Run(sender, "mount", "publish -t User", "mount " + Folder("c") + " -f /c", "publish -t Message -p " + _username + " /c");
+        Run(sender, "mount", "publish -t User", "mount " + Folder("d") + " -f /d", "publish -t Message -p " + _username + " /d");
         NewWorkspace();
         Assert.Equal(2, Run(_name, "mount", "ml").Split('\n').Count(l => l.Contains("|SharingInvitation ")));
     }
