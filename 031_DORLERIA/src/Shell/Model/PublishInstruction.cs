@@ -422,7 +422,7 @@ namespace DORLERIA.Shell.Model
             switch (Kind)
             {
                 // Groups, and users given no working directory, use the author's "contacts/<user>"
-                // directory in the "@" collection when it exists and only warn when it does not.
+                // directory in the "@" collection when it exists; without it a group only warns.
                 case ManifestKind.User when !isdirectorygiven:
                 case ManifestKind.Group:
                     Check(!isdirectorygiven, "E4950-02: working directory not supported.");
@@ -436,6 +436,7 @@ namespace DORLERIA.Shell.Model
                     else
                     {
                         Warning(Verbose, "M4515-12: contact directory not available.");
+                        Check(Kind == ManifestKind.Group, "E4507-06: working directory required.");
                     }
                     break;
 
