@@ -168,10 +168,9 @@ public class ShellRepositoryTests : IDisposable
         _host.Client(sender, out var sendername);
         Grant();
         Grant(sendername);
-        foreach (var folder in new[] { "s", "c", "d", "inventory/messages" })
+        foreach (var folder in new[] { "s", "c", "inventory/messages" })
             Directory.CreateDirectory(Path.Combine(_folder, folder));
         File.WriteAllText(Path.Combine(_folder, "c", "text.txt"), "hi");
-        File.WriteAllText(Path.Combine(_folder, "d", "text.txt"), "hi");
         Uri Folder(string name) => new Uri(Path.Combine(_folder, name));
 
         Run(_name, "publish -t User /m");
@@ -182,9 +181,10 @@ public class ShellRepositoryTests : IDisposable
         Assert.Contains("|SharingInvitation ", output);
 
         // with the sender's inventory mounted (its workspace database) the sender resolves itself
-        // from the inventory's user manifest, published with publish -t User
+        // from the inventory's user manifest, published with publish -t User; the message's folder
+        // holds the first publication's manifest.xml, whose identifier gives its anchor again
         NewWorkspace();
-        Run(sender, "mount", "publish -t User", "mount " + Folder("d") + " -f /d", "publish -t Message -p " + _username + " /d");
+        Run(sender, "mount", "publish -t User", "mount " + Folder("c") + " -f /c", "publish -t Message -p " + _username + " /c");
         NewWorkspace();
         Assert.Equal(2, Run(_name, "mount", "ml").Split('\n').Count(l => l.Contains("|SharingInvitation ")));
     }

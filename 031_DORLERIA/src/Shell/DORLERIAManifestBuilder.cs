@@ -1162,7 +1162,8 @@ namespace DORLERIA.Shell
             result.ClearKeywords();
 
             var implicitkeywords = new List<ManifestKeyword>();
-            var identifier = PublicationIdentifier;
+            // a manifest read from its file keeps its own identifier, and the anchor it gives
+            var identifier = PublicationIdentifier ?? result.PublicationIdentifier;
             if (default != identifier)
             {
                 implicitkeywords.Add(new ManifestKeyword { Text = identifier, IsImplicit = true, IsCaseSensitive = true });
