@@ -48,10 +48,12 @@ public class ShellRunTests
         Assert.ThrowsAny<Exception>(() => Run(commands)).ToString();
 
     [Fact]
-    public void PrintsTheOptionsAndACommandsUsage()
+    public void PrintsTheOptionsTheCommandsAndACommandsUsage()
     {
         var before = Output.Headers.Count;
         Assert.Equal(0, new DORLERIAShellProgram().Run("-?"));
+        global::DORLERIA.Shell.DORLERIAWorkspaceManager.Clear();
+        Assert.Equal(0, new DORLERIAShellProgram().Run("help"));
         global::DORLERIA.Shell.DORLERIAWorkspaceManager.Clear();
         Assert.Equal(0, new DORLERIAShellProgram().Run("help", "mv"));
         global::DORLERIA.Shell.DORLERIAWorkspaceManager.Clear();
@@ -59,6 +61,7 @@ public class ShellRunTests
 
         var output = string.Join("\n", Output.Headers.Skip(before));
         Assert.Contains("Usage: shell [options] [command ...]", output);
+        Assert.Contains("DORLERIA shell commands", output);
         Assert.Contains("M4423-01: help topic \"mv\" unavailable.", output);
         Assert.Contains("Usage: copy|move ", output);
     }

@@ -1,5 +1,6 @@
 using System.Linq;
 using QUASADEX.Commands;
+using QUASADEX.Commands.Database;
 using QUASADEX.Commands.Network;
 using QUASADEX.Commands.Security;
 using QUASADEX.Configuration.CommandTypeSets;
@@ -43,5 +44,15 @@ public class CFSLParserTests
         Assert.Equal("resolver1", Assert.IsType<LabelSyntax>(dns.Argument).Argument);
         Assert.Equal("hosts", command.Arguments[1]);
         Assert.Equal("bob", Assert.IsType<LabelSyntax>(command.UserName).Argument);
+    }
+
+    [Fact]
+    public void AStarSelectsEverything()
+    {
+        var parser = new CFSLParser(new LanguageCommandTypeSet().GetTypes().Concat(new DatabaseCommandTypeSet().GetTypes()));
+
+        var command = Assert.IsType<SelectCommand>(parser.Parse("select * from $t"));
+
+        Assert.Equal(new object[] { "*" }, command.Selectors);
     }
 }

@@ -1,12 +1,12 @@
 namespace Common.Tokens
 {
     /// <summary>
-    /// The character 'AngleBracketLeft.cs'.
+    /// The character '*'.
     /// </summary>
     public class Asterisk : Token
     {
         public Asterisk()
-            : base("AngleBracketLeft.cs")
+            : base("*")
         {
         }
     }
