@@ -440,8 +440,7 @@ namespace DORLERIA.Messages
         }
 
         /// <summary>
-        /// Fire-and-forget: failures from AddReport are not observed by the event loop (an async void
-        /// rethrew them, a dashboard disposed at the workspace's end ending the shell).
+        /// Fire-and-forget: failures from ReportItemUsage are not observed by the event loop.
         /// </summary>
         private void NotifyDashboard(IDashboardManager dashboard, MessageResult[] messages)
         {
