@@ -3,11 +3,11 @@ using System.Collections.Generic;
 
 namespace Communication.Interfaces
 {
-	/// <summary>
-	/// A mail message; its elements (body, references, attachments) are asked for by type.
-	/// </summary>
-	public interface IMailMessage
-	{
-		IEnumerable<object> GetElement(Type type, object argument);
-	}
+    /// <summary>
+    /// A mail message; its elements (body, references, attachments) are asked for by type.
+    /// </summary>
+    public interface IMailMessage
+    {
+        IEnumerable<object> GetElement(Type type, object argument);
+    }
 }

@@ -1,8 +1,7 @@
-namespace Communication.Diagnostics
-{
-    /// <summary>
-    /// Trace flags: marker types switched on by type with ClassTrace.SetTrace and read with
-    /// ClassTrace.IsTraceEnabled.
-    /// </summary>
-    public class DAVPropertyTraceFlag { }
-}
+namespace Communication.Diagnostics;
+
+/// <summary>
+/// Trace flags: marker types switched on by type with ClassTrace.SetTrace and read with
+/// ClassTrace.IsTraceEnabled.
+/// </summary>
+public class DAVPropertyTraceFlag { }

@@ -4,30 +4,31 @@ using System.Collections.Generic;
 using SQL2DB.Interfaces;
 using SQL2DB.Parser;
 
-namespace SQL2DB.Client;
-
-/// <summary>
-/// A data engine as the VDB client sees it: it is opened once, hands out logical connections,
-/// compiles statements into codelets and executes commands.
-/// </summary>
-public interface IDataEngineAdapter : IDisposable
+namespace SQL2DB.Client
 {
-	bool IsOpen { get; }
-
 	/// <summary>
-	/// When set, disposing the adapter also unmounts its files.
+	/// A data engine as the VDB client sees it: it is opened once, hands out logical connections,
+	/// compiles statements into codelets and executes commands.
 	/// </summary>
-	bool UnMountOnClose { get; set; }
+	public interface IDataEngineAdapter : IDisposable
+	{
+		bool IsOpen { get; }
 
-	void Open();
+		/// <summary>
+		/// When set, disposing the adapter also unmounts its files.
+		/// </summary>
+		bool UnMountOnClose { get; set; }
 
-	object OpenConnection();
+		void Open();
 
-	void CloseConnection(object lc);
+		object OpenConnection();
 
-	IDataEngineCodelet GetProcedureCodelet(string name);
+		void CloseConnection(object lc);
 
-	IDataEngineCodelet GenerateDynamicCode(IList<IParameterInfo> parameters, string text, SQLParserOptions options);
+		IDataEngineCodelet GetProcedureCodelet(string name);
 
-	IDataEngineResult Execute(object command, EngineExecuteOptions options);
+		IDataEngineCodelet GenerateDynamicCode(IList<IParameterInfo> parameters, string text, SQLParserOptions options);
+
+		IDataEngineResult Execute(object command, EngineExecuteOptions options);
+	}
 }

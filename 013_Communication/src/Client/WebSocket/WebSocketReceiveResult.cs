@@ -1,23 +1,23 @@
 namespace Communication.Client.WebSocket
 {
-	/// <summary>
-	/// Outcome of one receive: how many payload bytes were copied, of which message kind, and
-	/// whether they end the frame.
-	/// </summary>
-	public class WebSocketReceiveResult
-	{
-		public int Count { get; set; }
+    /// <summary>
+    /// Outcome of one receive: how many payload bytes were copied, of which message kind, and
+    /// whether they end the frame.
+    /// </summary>
+    public class WebSocketReceiveResult
+    {
+        public int Count { get; set; }
 
-		public bool EndOfMessage { get; set; }
+        public bool EndOfMessage { get; set; }
 
-		public WebSocketMessageType MessageType { get; set; }
+        public WebSocketMessageType MessageType { get; set; }
 
-		/// <summary>
-		/// Status and reason of a close; ClientWebSocket ends a receive that meets a close frame
-		/// with an error instead, so it leaves both empty.
-		/// </summary>
-		public System.Net.WebSockets.WebSocketCloseStatus? CloseStatus { get; set; }
+        /// <summary>
+        /// Status and reason of a close; ClientWebSocket ends a receive that meets a close frame
+        /// with an error instead, so it leaves both empty.
+        /// </summary>
+        public System.Net.WebSockets.WebSocketCloseStatus? CloseStatus { get; set; }
 
-		public string CloseStatusDescription { get; set; }
-	}
+        public string CloseStatusDescription { get; set; }
+    }
 }

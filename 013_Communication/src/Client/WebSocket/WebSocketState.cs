@@ -1,13 +1,13 @@
 namespace Communication.Client.WebSocket
 {
-	/// <summary>
-	/// Connection state of a client web socket.
-	/// </summary>
-	public enum WebSocketState
-	{
-		None,
-		Connecting,
-		Open,
-		Closed,
-	}
+    /// <summary>
+    /// Connection state of a client web socket.
+    /// </summary>
+    public enum WebSocketState
+    {
+        None,
+        Connecting,
+        Open,
+        Closed,
+    }
 }

@@ -1,9 +1,9 @@
 namespace QUASADEX.Catalog.Implementation.ManifestCache
 {
-    /// <summary>
-    /// Marks a manifest cache state in which entries may be written.
-    /// </summary>
-    public interface ICanWrite
-    {
-    }
+	/// <summary>
+	/// Marks a manifest cache state in which entries may be written.
+	/// </summary>
+	public interface ICanWrite
+	{
+	}
 }

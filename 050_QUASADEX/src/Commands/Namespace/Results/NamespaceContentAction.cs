@@ -1,9 +1,9 @@
 namespace QUASADEX.Commands.Namespace.Results
 {
-    /// <summary>
-    /// An action offered on the content of a namespace.
-    /// </summary>
-    public class NamespaceContentAction
-    {
-    }
+	/// <summary>
+	/// An action offered on the content of a namespace.
+	/// </summary>
+	public class NamespaceContentAction
+	{
+	}
 }

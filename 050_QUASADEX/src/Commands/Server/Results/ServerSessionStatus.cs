@@ -1,9 +1,9 @@
 namespace QUASADEX.Commands.Server.Results
 {
-    /// <summary>
-    /// Status of one server session.
-    /// </summary>
-    public class ServerSessionStatus
-    {
-    }
+	/// <summary>
+	/// Status of one server session.
+	/// </summary>
+	public class ServerSessionStatus
+	{
+	}
 }

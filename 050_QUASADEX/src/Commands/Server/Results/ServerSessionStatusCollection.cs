@@ -1,9 +1,9 @@
 namespace QUASADEX.Commands.Server.Results
 {
-    /// <summary>
-    /// Status of the sessions of a server.
-    /// </summary>
-    public class ServerSessionStatusCollection
-    {
-    }
+	/// <summary>
+	/// Status of the sessions of a server.
+	/// </summary>
+	public class ServerSessionStatusCollection
+	{
+	}
 }
