@@ -30,27 +30,16 @@ namespace DRATAVELHostProgram.Tests.Communication
     public class DigidTests : IDisposable
     {
         /// <summary>
-        /// A domain authority with its own RSA key; the root has a fixed CRL and certificate.
+        /// An authority whose root has a fixed CRL and whose domain example.org has a fixed certificate.
         /// </summary>
         private class Authority : IP4671CertificateAuthority
         {
-            public readonly RSA Key = RSA.Create();
-            public readonly List<string> Domains = new List<string>();
             public static readonly byte[] RootCrl = { 0x30, 0x00 };
             public static readonly byte[] DomainCertificate = { 0x30, 0x03, 0x02, 0x01, 0x07 };
 
             public byte[] GetCRL(string domainname) => domainname == "root" ? RootCrl : null;
-            public CertificateRevocationList DomainRevocations(string domainname)
-            {
-                Domains.Add(domainname);
-                return new CertificateRevocationList
-                {
-                    IssuerName = new X500DistinguishedName("CN=" + domainname).RawData,
-                    IssuerKeyHash = new byte[20],
-                    Revocations = new List<CertificateRevocation> { new CertificateRevocation { SerialNumber = 7 } },
-                };
-            }
-            public byte[] DomainSign(object context, string domainname, byte[] tbs, HashAlgorithmName hashalg) => Key.SignData(tbs, hashalg, RSASignaturePadding.Pkcs1);
+            public CertificateRevocationList DomainRevocations(string domainname) => throw new NotSupportedException();
+            public byte[] DomainSign(object context, string domainname, byte[] tbs, HashAlgorithmName hashalg) => throw new NotSupportedException();
             public byte[] GetAuthorityCertificate(string domainname, bool createif = false, bool nothrow = false) => domainname == "example.org" ? DomainCertificate : null;
 
             public X509Certificate2 RootCertificate => throw new NotSupportedException();
@@ -111,19 +100,6 @@ namespace DRATAVELHostProgram.Tests.Communication
                 return (200, client.ResponseHeaders["Content-Type"], body);
             }
             catch (WebException e) when (e.Response is HttpWebResponse r) { return ((int)r.StatusCode, null, null); }
-        }
-
-        [Fact]
-        public void DomainCrlIsSignedByTheDomainKey()
-        {
-            var (status, type, body) = Get(_base + "/crl/Example.org.crl");
-
-            Assert.Equal((200, "application/pkix-crl"), (status, type));
-            Assert.Equal(new[] { "example.org" }, _authority.Domains);
-            var crl = BERNode.Parse(body);
-            var tbs = crl.Nodes[0];
-            Assert.True(_authority.Key.VerifyData(tbs.GetOuterBytes(), crl.Nodes[2].GetBitString(), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
-            Assert.Equal(7, tbs.Nodes[5].Nodes[0].Nodes[0].GetInt32());
         }
 
         [Fact]

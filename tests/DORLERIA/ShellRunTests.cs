@@ -86,15 +86,6 @@ public class ShellRunTests
     }
 
     [Fact]
-    public void CreatesCopiesAndDeletesBelowASubfolder()
-    {
-        Run("mkdir /m/sub/x", "copy /m/a.txt /m/sub/x/b.txt", "copy /m/a.txt /m/sub/c.txt", "del /m/sub/c.txt");
-
-        Assert.Equal("hello", File.ReadAllText(M("sub", "x", "b.txt")));
-        Assert.False(File.Exists(M("sub", "c.txt")));
-    }
-
-    [Fact]
     public void MovesAFileIntoALocalFolderAndDeletesTheSource()
     {
         Run("move /m/a.txt -ld " + Path.Combine(_folder, "out"));

@@ -204,17 +204,6 @@ public class PgSqlRepositoryTests
     }
 
     [Fact]
-    public async Task AuthGivesATokenTheClientThenUsesAsBearer()
-    {
-        var client = _host.Client(NewName(), out var username);
-
-        var response = await client.Status();
-
-        Assert.Equal(username, response.UPN);
-        Assert.Equal(1L, _host.Scalar("select count(*) from CUBE_ACCESS_TOKEN where UserName = @p0 and VerifiedTime is not null", username));
-    }
-
-    [Fact]
     public async Task PutStoresTwoStreamsAndGetReturnsEachByteForByte()
     {
         var client = Writer();

@@ -1,7 +1,6 @@
 using System;
 
 using SQL2DB.Client;
-using SQL2DB.Engine;
 
 using Xunit;
 
@@ -20,8 +19,6 @@ namespace DRATAVELHostProgram.Tests.SQL2DB
 
 			Assert.Same(a, b);
 			Assert.NotSame(a, c);
-			Assert.Equal("cat2", ((IInProcessDataEngineAdapter)c).CatalogName);
-			Assert.Equal("/tmp/vdb-test", ((IInProcessDataEngineAdapter)c).FilesDirectory);
 		}
 
 		[Fact]

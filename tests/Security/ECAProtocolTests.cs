@@ -1,15 +1,27 @@
 using Security;
+using Security.Configuration;
 using Security.ECAP;
 using Security.Interfaces;
 using Security.Interfaces.Authorities;
 using Security.Interfaces.Authentication;
+using Security.Interfaces.KeyStores;
+using Security.KeyStores;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.Security;
 
 public class ECAProtocolTests
 {
-    static (IAuthenticationContext2 client, IAuthenticationContext2 server) Contexts(TestPrincipal client, TestPrincipal server)
+    /// <summary>
+    /// A principal of its own self-signed ECIC certificate on the standard (volatile) key store.
+    /// </summary>
+    static ISecurityPrincipal Principal(string name)
+    {
+        var store = new KeyStoreFactory().CreateKeyStore(new KeyStoreParameters(new DefaultVolatileKeyStoreConfiguration()) { Label = name });
+        return PrincipalFactory.CreateCertificatePrincipal(store, CertificateFactory.CreateSelfSignedECICertificate(store, store.CreateStatic(name), name));
+    }
+
+    static (IAuthenticationContext2 client, IAuthenticationContext2 server) Contexts(ISecurityPrincipal client, ISecurityPrincipal server)
     {
         return (new AuthenticationFactory(client).CreateClient(), new AuthenticationFactory(server).CreateServer(server));
     }
@@ -27,14 +39,14 @@ public class ECAProtocolTests
     [Fact]
     public void HandshakeAuthenticatesBothSidesUnderOneSecret()
     {
-        var (client, server) = Contexts(new TestPrincipal("alice@example.org"), new TestPrincipal("host.example.org"));
+        var (client, server) = Contexts(Principal("alice@example.org"), Principal("host.example.org"));
 
         Exchange(client, server);
 
         Assert.True(client.IsReady);
         Assert.True(server.IsReady);
-        Assert.Equal("host.example.org", ((ISecurityPrincipal)((IAuthenticationContextSession)client).SessionInfo.RemoteIdentity).Name);
-        Assert.Equal("alice@example.org", ((ISecurityPrincipal)((IAuthenticationContextSession)server).SessionInfo.RemoteIdentity).Name);
+        Assert.Equal("host.example.org", ((ISecurityPrincipal)((IAuthenticationContextSession)client).SessionInfo.RemoteIdentity).Certificate.UPN);
+        Assert.Equal("alice@example.org", ((ISecurityPrincipal)((IAuthenticationContextSession)server).SessionInfo.RemoteIdentity).Certificate.UPN);
         Assert.Equal(client.DeriveKey(new byte[] { 1 }), server.DeriveKey(new byte[] { 1 }));
     }
 
