@@ -8,7 +8,7 @@ using Security.Interfaces.Principals;
 namespace DRATAVELHostProgram.Tests.Security;
 
 /// <summary>
-/// Test helper: a principal with its own key store, since the first commit holds none. Its
+/// Test helper: a principal with its own key store, whose signatures a test can forge. Its
 /// certificate is its name and RSA public key; ephemeral keys are Diffie-Hellman values modulo
 /// 2^127-1 (Mono has no elliptic curves).
 /// </summary>
