@@ -68,6 +68,8 @@ public class DAVServerTests : IClassFixture<DAVServerFixture>
         Client().UploadString("/dav/sub/inner", "MKCOL", "");
         Client().UploadString("/dav/sub/inner", "DELETE", "");
         Client().UploadString("/dav/a.txt", "PUT", "replaced");
+        var below = Client("0").UploadString("/dav/sub/below.txt", "PROPFIND", "");
+        var relisting = Client().DownloadString("/dav/");
         Client().UploadString("/dav/made", "MKCOL", "");
         var missing = Assert.Throws<WebException>(() => Client().DownloadString("/dav/missing.txt"));
 
@@ -77,24 +79,16 @@ public class DAVServerTests : IClassFixture<DAVServerFixture>
         Assert.Equal("hello", get);
         Assert.Contains("<a href=\"/dav/a.txt\">a.txt</a>", listing);
         Assert.Equal("below", File.ReadAllText(Path.Combine(_dav.Folder, "sub", "below.txt")));
+        Assert.Contains("<D:getcontentlength>5</D:getcontentlength>", below); // not the 0 of the empty file the PUT made first
         Assert.False(Directory.Exists(Path.Combine(_dav.Folder, "sub", "inner")));
         Assert.Equal("replaced", File.ReadAllText(Path.Combine(_dav.Folder, "a.txt")));
+        Assert.Matches(@"a\.txt</a>\s*</td>\s*<td>File</td>\s*<td>8</td>", relisting); // not the 5 bytes of hello listed before
         Assert.True(Directory.Exists(Path.Combine(_dav.Folder, "made")));
         Client().UploadString("/dav/made", "DELETE", "");
         Assert.False(Directory.Exists(Path.Combine(_dav.Folder, "made")));
         var response = (HttpWebResponse)missing.Response;
         Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         Assert.Contains("<h1>404 Not Found</h1>", new StreamReader(response.GetResponseStream()).ReadToEnd());
-    }
-
-    // A new file is created with the content put, where the collection only had a file change without content to write.
-    [Fact]
-    public void PutCreatesANewFile()
-    {
-        var web = Client();
-        web.UploadString("/dav/new.txt", "PUT", "new content");
-
-        Assert.Equal("new content", File.ReadAllText(Path.Combine(_dav.Folder, "new.txt")));
     }
 
     // RFC 4918: a collection's resourcetype holds an empty collection element, a file's is empty.

@@ -48,9 +48,10 @@ namespace DORLERIA.Local
 
                 if (_contents.TryGetValue(path, out weakref))
                 {
-                    // A collected target is rebuilt in place, keeping the existing dictionary
-                    // slot.
-                    if (!weakref.TryGetTarget(out content))
+                    // A collected target, or one whose size the file no longer has (written since,
+                    // through a PUT or the shell's write), is rebuilt in place, keeping the
+                    // existing dictionary slot.
+                    if (!weakref.TryGetTarget(out content) || content.FileSize != new System.IO.FileInfo(fullpath).Length)
                     {
                         Trace(Verbose, "M4424-24: LSM " + path.Quote() + " regenerating ...");
                         // The constructor throws if the file is missing, leaving the map
