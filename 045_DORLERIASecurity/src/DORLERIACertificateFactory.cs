@@ -58,6 +58,10 @@ namespace DORLERIA.Security
             }
 
             var cert = new X509Certificate2(pkcs12, password, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+            // Mono writes a private parameter that begins with a zero byte as an INTEGER its BTLS
+            // refuses, so it drops such a key (about one in eighty): the credential is made again.
+            if (!cert.HasPrivateKey)
+                return CreateCredential(p);
             var result = new SecurityStatusResult
             {
                 CommonName = p.Name,

@@ -193,10 +193,11 @@ namespace DORLERIA.Security
                 var clone = new X509Certificate2(certificate.RawData);
                 if (certificate.HasPrivateKey)
                 {
-                    // The key is registered before GetRSAPrivateKey is read; only an RSA key is
-                    // copied, so the clone handles RSA keys only.
+                    // The key is registered, then the certificate is copied with it, a copy of
+                    // its own: Mono drops a key handed on through CopyWithPrivateKey when one of
+                    // its private parameters begins with a zero byte.
                     PrivateKeyManager.RegisterPrivateKey(certificate);
-                    clone = clone.CopyWithPrivateKey(certificate.GetRSAPrivateKey());
+                    clone = new X509Certificate2(certificate);
                 }
                 return clone;
             }

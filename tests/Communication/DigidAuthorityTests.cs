@@ -96,19 +96,29 @@ namespace DRATAVELHostProgram.Tests.Communication
             var (ca, _) = Certificate("CN=DIGID Test CA", "CN=DIGID Test Root", rootpair, true, (X509Extensions.AuthorityInfoAccess, aia));
             CA = new X509Certificate2(ca.RawData);
 
-            // As the handler operation makes it: the authority with its database.
-            Authority = new P4671CertificateAuthority { GetConnection = connect, TokenDirectory = new Uri(Directory + "/").AbsoluteUri };
-            Authority.CAImportKey(ca);
-            Authority.Initialize();
+            try
+            {
+                // As the handler operation makes it: the authority with its database.
+                Authority = new P4671CertificateAuthority { GetConnection = connect, TokenDirectory = new Uri(Directory + "/").AbsoluteUri };
+                Authority.CAImportKey(ca);
+                Authority.Initialize();
 
-            _server = new HttpServer { Address = IPAddress.Loopback, Port = port };
-            _server.AddHandlerMapping("/ca", new P4671CaHandler { Authority = Authority });
-            _server.AddHandlerMapping("/issuers", new P4671CaIssuersHandler { Authority = Authority });
-            _server.AddHandlerMapping("/crl", new P4671CrlHandler { Authority = Authority });
-            _server.AddHandlerMapping("/ocsp", new OcspHandler { Authority = Authority, Prefix = "/ocsp" });
-            _server.AddHandlerMapping("/scm", new P4653ScmHandler { Store = new P4653ServiceCredentialStore { GetConnection = connect } });
-            _server.AddHandlerMapping("/hv", new Website { Content = () => Published });
-            _server.Start();
+                _server = new HttpServer { Address = IPAddress.Loopback, Port = port };
+                _server.AddHandlerMapping("/ca", new P4671CaHandler { Authority = Authority });
+                _server.AddHandlerMapping("/issuers", new P4671CaIssuersHandler { Authority = Authority });
+                _server.AddHandlerMapping("/crl", new P4671CrlHandler { Authority = Authority });
+                _server.AddHandlerMapping("/ocsp", new OcspHandler { Authority = Authority, Prefix = "/ocsp" });
+                _server.AddHandlerMapping("/scm", new P4653ScmHandler { Store = new P4653ServiceCredentialStore { GetConnection = connect } });
+                _server.AddHandlerMapping("/hv", new Website { Content = () => Published });
+                _server.Start();
+            }
+            catch
+            {
+                // xunit disposes no fixture whose constructor throws: the root leaves the user's
+                // Trust store here.
+                Dispose();
+                throw;
+            }
         }
 
         public static Func<IDbConnection> Connect(string catalog)
@@ -171,7 +181,7 @@ namespace DRATAVELHostProgram.Tests.Communication
 
         public void Dispose()
         {
-            _server.Dispose();
+            _server?.Dispose();
             Change(StoreName.Root, store => store.Remove(Root));
             Change(StoreName.My, store => store.Remove(_token));
             _tokenkey.PersistKeyInCsp = false;

@@ -48,22 +48,9 @@ public class DRATAVELHostProgramTests
         return directory;
     }
 
-    /// <summary>
-    /// NAME.pfx in directory, without password; made again when Mono does not read its private key
-    /// back (it fails now and then on an RSA key's encoding).
-    /// </summary>
+    /// <summary>NAME.pfx in directory, without password.</summary>
     internal static global::Security.Context.ISecurityContext Credential(string name, string directory)
-    {
-        for (var attempt = 1; ; ++attempt)
-            try
-            {
-                return HostCertificateLoader.CreateCredential(new PfxProtectionService(), name, "cube://" + name + "/", name + ".pfx", directory);
-            }
-            catch (ApplicationException) when (attempt < 5)
-            {
-                File.Delete(Path.Combine(directory, name + ".pfx"));
-            }
-    }
+        => HostCertificateLoader.CreateCredential(new PfxProtectionService(), name, "cube://" + name + "/", name + ".pfx", directory);
 
     private static string[] Crrp(string directory, string name, params string[] more)
         => new[] { "-d", directory, "-s", name, "-p", "Protocols=crrp", "-p", $"RepositoryCertificate={name}.pfx:plain:", "-p", "DatabaseProvider=MSSQL" }.Concat(more).ToArray();

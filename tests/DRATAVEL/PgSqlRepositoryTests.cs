@@ -111,23 +111,15 @@ public sealed class PgSqlRepositoryHost : IDisposable
         return new CubeHttpClient { Location = Location, Credential = credential };
     }
 
-    /// <summary>
-    /// A self-signed credential saved as name.pfx without password; made again when Mono cannot
-    /// read its private key back (it fails now and then on an RSA key's encoding).
-    /// </summary>
+    /// <summary>A self-signed credential saved as name.pfx without password.</summary>
     private X509Certificate2 CreateCredential(string name)
     {
         var file = Path.Combine(Directory, name + ".pfx");
-        for (var attempt = 1; attempt <= 5; ++attempt)
-        {
-            DORLERIACertificateFactory.CreateCredential(new CredentialParameters { Name = name, FileName = file, Password = global::Security.PasswordFactory.FromPlainText(""), OverwriteExisting = true });
-            // read back as the host's PfxProtectionService reads it
-            var read = new X509Certificate2Collection();
-            read.Import(File.ReadAllBytes(file), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
-            if (read[0].HasPrivateKey)
-                return read[0];
-        }
-        throw new InvalidOperationException(name + ".pfx: private key not readable.");
+        DORLERIACertificateFactory.CreateCredential(new CredentialParameters { Name = name, FileName = file, Password = global::Security.PasswordFactory.FromPlainText("") });
+        // read back as the host's PfxProtectionService reads it
+        var read = new X509Certificate2Collection();
+        read.Import(File.ReadAllBytes(file), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+        return read[0];
     }
 
     /// <summary>The first port of 4811-4819 that can be bound (a previous run's may still wait to close).</summary>
