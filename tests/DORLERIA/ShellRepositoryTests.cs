@@ -18,6 +18,7 @@ public class ShellRepositoryTests : IDisposable
     private readonly string _username;
     private readonly System.Collections.Generic.List<string> _databases = new System.Collections.Generic.List<string>();
     private string _database; // the shell's collection database (-p ConnectionString), when set
+    private string _home; // the shell's home and its credential's folder, when another than the test's folder and the host's
 
     public ShellRepositoryTests(PgSqlRepositoryHost host)
     {
@@ -55,13 +56,13 @@ public class ShellRepositoryTests : IDisposable
         File.WriteAllLines(file, new[] { "repository-connect " + Location, "mount " + new Uri(Path.Combine(_folder, "m")) + " -f /m" }.Concat(commands));
         var program = Program;
         var connection = _database == null ? "" : $" -p \"ConnectionString=Provider=PGSQL;{PgSqlRepositoryHost.Server};Database={_database}\"";
-        var start = new ProcessStartInfo("mono", $"\"{program}\" --promtls -r {Location} -u \"{Path.Combine(_host.Directory, user + ".pfx")}\"{connection} -f \"{file}\"")
+        var start = new ProcessStartInfo("mono", $"\"{program}\" --promtls -r {Location} -u \"{Path.Combine(_home ?? _host.Directory, user + ".pfx")}\"{connection} -f \"{file}\"")
         {
             UseShellExecute = false,
             RedirectStandardOutput = true,
             WorkingDirectory = _folder,
         };
-        start.EnvironmentVariables["HOME"] = _folder; // its workspace and credentials
+        start.EnvironmentVariables["HOME"] = _home ?? _folder; // its workspace and credentials
         using (var shell = Process.Start(start))
         {
             var output = shell.StandardOutput.ReadToEndAsync();
@@ -219,5 +220,12 @@ public class ShellRepositoryTests : IDisposable
         Assert.Contains("hello", output);
         Assert.Equal(1L, ChangeSets()); // what was pulled is not pushed back (the mount pushes too)
         Assert.Contains("E4522-09: collection \"x\" not found.", RunFails(_name, $"push -r {Location} /x"));
+
+        // the user's workspace in a home of her own (another machine, its credential copied there):
+        // its stream cache holds neither the collection's key nor its content, both are downloaded as her
+        NewWorkspace();
+        _home = Directory.CreateDirectory(Path.Combine(_folder, "home")).FullName;
+        File.Copy(Path.Combine(_host.Directory, _name + ".pfx"), Path.Combine(_home, _name + ".pfx"));
+        Assert.Contains("hello", Run(_name, $"mount -r {Location} {collection} -f /c", "cat /c/a.txt"));
     }
 }

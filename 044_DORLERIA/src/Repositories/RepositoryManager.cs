@@ -51,6 +51,11 @@ namespace DORLERIA.Repositories
       public string LocalCacheDirectory => _localdirectory.Value;
 
       /// <summary>
+      /// The user streams are downloaded as: the workspace's, which sets it (null: anonymous).
+      /// </summary>
+      public ISecurityContext DefaultSecurity { get; set; }
+
+      /// <summary>
       /// Returns or sets the default local cache directory which can be used process wide.
       /// </summary>
       /// <value></value>

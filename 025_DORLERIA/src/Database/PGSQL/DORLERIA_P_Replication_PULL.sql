@@ -14,7 +14,8 @@ begin
   select coalesce("LastRTS", (select LastReplicatedRTS from DORLERIA_REPLICATION
       where CollectionID = v_collectionid and RepositoryID = v_repositoryid)) into v_lastrts;
   -- the streams of the collection's change-sets in write order, but not those of change-sets the
-  -- repository itself brought, nor, with aggregation, those an aggregate absorbed
+  -- repository itself brought, nor, with aggregation, those an aggregate absorbed (but the contents
+  -- the aggregate registered again)
   open r for select 1, s.RTS, s.ContentClass, t.ContentKey, l.StreamLocator, cs.ChangeSetIdentifier, cs.ChangeSetTime, u.UserName
     from DORLERIA_STREAM_REPOSITORY s
       join DORLERIA_CONTENT t on t.ContentID = s.ContentID
@@ -23,7 +24,7 @@ begin
       join DORLERIA_USER u on u.UserID = cs.UserID
     where s.CollectionID = v_collectionid and (v_lastrts is null or v_lastrts < s.RTS)
       and cs.OriginalRepositoryID is distinct from v_repositoryid
-      and ("UseAggregate" = 0 or cs.AggregatedBy is null)
+      and ("UseAggregate" = 0 or cs.AggregatedBy is null or 1 = s.IsAggregated)
     order by s.RTS
     limit "RecordCountLimit";
   return next r;

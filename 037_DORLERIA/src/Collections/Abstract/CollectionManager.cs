@@ -754,6 +754,7 @@ namespace DORLERIA.Collections.Abstract
         }
         else Trace(Verbose||ShowSecurity,LogSeverity.Debug,"M4525-08: using anonymous security.");
         _defaultsecurity=security;
+        RepositoryManager.Instance.DefaultSecurity=security;
         QueueEvent<DefaultSecurityEvent>(new DefaultSecurityEvent());
       }
     }

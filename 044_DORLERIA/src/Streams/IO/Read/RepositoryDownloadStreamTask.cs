@@ -51,7 +51,7 @@ namespace DORLERIA.Streams.IO.Read
 
             try
             {
-                Repository.GetRepositoryService(out IStreamRepositoryAsync repository);
+                Repository.GetRepositoryService(out IStreamRepositoryAsync repository, Manager.DefaultSecurity);
                 content = await repository.Get(StreamKey);
                 Trace(Verbose, "M5016-10: stream " + StreamKey.To20String() + " downloaded from " + Repository.Location + ".");
             }
