@@ -175,7 +175,13 @@ namespace DRATAVELHostProgram.Tests.Communication
             using (var stream = new MemoryStream())
             {
                 pfx.Save(stream, "pw".ToCharArray(), Random);
-                return (new X509Certificate2(stream.ToArray(), "pw", X509KeyStorageFlags.Exportable), pair);
+                var made = new X509Certificate2(stream.ToArray(), "pw", X509KeyStorageFlags.Exportable);
+                // Mono loses a key one of whose private parameters begins with a zero byte where it
+                // writes the key itself (the CA's PFX container, the token's key in the user's
+                // store): such a key is made again.
+                if (!new X509Certificate2(made.Export(X509ContentType.Pfx, "pw"), "pw").HasPrivateKey)
+                    return Certificate(subject, issuer, issuerpair, ca, extensions);
+                return (made, pair);
             }
         }
 

@@ -150,8 +150,13 @@ namespace DRATAVEL.Setup
 			}
 			else {
 				Trace(true, LogSeverity.Debug, "M5013-17: RSA key-pair generating ...");
-				rsa=RSA.Create(NumberOfBits);
-				rsa.ExportParameters(true);
+				// Mono drops a key one of whose private parameters begins with a zero byte when a
+				// certificate takes it, so the issued certificate would come back without it: such a
+				// key is made again.
+				do {
+					rsa=RSA.Create(NumberOfBits);
+					rsa.ExportParameters(true);
+				} while(!new CertificateRequest("CN="+HostName, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1)).HasPrivateKey);
 				ncheck=true;
 
 				Trace(true, LogSeverity.Debug, "M5013-17: RSA key-pair created:", rsa.GetKeyInfo().ToDebugString());

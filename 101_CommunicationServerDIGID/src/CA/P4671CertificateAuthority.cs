@@ -1005,6 +1005,10 @@ namespace Communication.Server.DIGID.CA
             // The domain authority is signed by the CA key and limited to the CA's validity by
             // GetValidityInterval.
             X509Certificate2 newdomaincert = factory.CreateCertificate(CAKey, duration.Item1, duration.Item2, serialnumber);
+            // Mono drops a key one of whose private parameters begins with a zero byte, so the
+            // certificate comes back without it: the domain key is made again, for the same serial.
+            while (!newdomaincert.HasPrivateKey)
+                newdomaincert = new P4671DomainAuthorityFactory(domainname, ServicesHostName).CreateCertificate(CAKey, duration.Item1, duration.Item2, serialnumber);
             X509Certificate2Collection exportchain = new X509Certificate2Collection();
             exportchain.Add(CACertificate);
             exportchain.Add(newdomaincert);
