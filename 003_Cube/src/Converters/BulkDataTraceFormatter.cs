@@ -52,7 +52,7 @@ public static class BulkDataTraceFormatter
              TimeToString(r.UpdateTime),
              (object)r.Retentions?.Records?.Length??"(no retentions)");
          result.AppendLine();
-         if ( r.Retentions!=null) ToBuffer(result, r.Retentions.Records,$"{prefix}    ");
+         if ( r.Retentions?.Records!=null) ToBuffer(result, r.Retentions.Records,$"{prefix}    ");
          if ( r.Signatures!=null) ToBuffer(result, r.Signatures,$"{prefix}    ");
      }
      return result.ToString();
