@@ -25,6 +25,7 @@ namespace Cube.Converters
          * -------------------------------------------------------------------*/
         public EndPoint ParseEndPoint(string url)
         {
+            HostName = null; IP = null; Port = 0;
 
             // Initialize must run before Parse because it splits the URL into the parts Parse
             // reads.
