@@ -264,9 +264,9 @@ namespace Cube.Database
       {
          var s = new StringBuilder();
          s.Append("acl:");
-         // Names come out in sorted order, so each name's position matches the index that
-         // AssignIndexes gave it.
-         foreach ( var name in _names.Keys )
+         // Names come out in index order, so each name's position matches the index that
+         // it was given.
+         foreach ( var name in _strings.OrderBy( e => e.Key ).Select( e => e.Value ) )
          {
             s.Append(" ");
             s.Append(name);
