@@ -14,7 +14,7 @@ namespace Cube.Interface
         /// Initializes a copy the other.
         /// </summary>
         /// <param name="other">Instance to copy.</param>
-        public PutParameters(PutParameters other) { Retention = other.Retention; }
+        public PutParameters(PutParameters other) { Retention = other.Retention; RetentionInfos = other.RetentionInfos; UseConsolidate = other.UseConsolidate; }
 
         /// <summary>
         /// Initializes a copy of Cube Retention Policy given.
