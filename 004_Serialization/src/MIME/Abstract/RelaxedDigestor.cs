@@ -49,7 +49,7 @@ namespace Serialization.MIME.Abstract
 				// Every whitespace run in a value becomes a single space.
 				val = (new Regex(@"\s+")).Replace(val, m => " ");
 
-				line = header.Name.ToLower() + ":" + val;
+				line = header.Name.ToLowerInvariant() + ":" + val;
 				// The signature header is written without a trailing CRLF.
 				if (!(header is DkimSignatureHeader)) {
 					line += "\r\n";
