@@ -18,7 +18,8 @@ namespace Serialization.MIME.Abstract
 		{
 			foreach (IMimeHeader header in headers) {
 				// Headers are hashed as "Name: Value" CRLF, in UTF-8 and without any changes.
-				byte[] detail = Encoding.UTF8.GetBytes(header.Name + ": " + header.Value + "\r\n");
+				// The signature header is written without a trailing CRLF.
+				byte[] detail = Encoding.UTF8.GetBytes(header.Name + ": " + header.Value + (header is DkimSignatureHeader ? "" : "\r\n"));
 				base.WriteToBeDigested(detail, 0, detail.Length);
 			}
 		}
