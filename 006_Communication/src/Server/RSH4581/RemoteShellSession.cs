@@ -29,6 +29,7 @@ namespace Communication.Server.RSH4581
         private bool _reading;
         private bool _executing;
         private bool _sending;
+        private bool _closing;
 
         private NetworkStream IO { get; }
 
@@ -258,12 +259,10 @@ namespace Communication.Server.RSH4581
 
                     if (e.SessionTerminated)
                     {
-                        QueueEvent(new CloseEvent());
+                        _closing = true;
                     }
-                    else
-                    {
-                        ResultQueueFlush();
-                    }
+
+                    ResultQueueFlush();
 
                     break;
 
@@ -302,6 +301,10 @@ namespace Communication.Server.RSH4581
                 case Running s:
                     _sending = false;
                     ResultQueueFlush();
+                    if (_closing && !_sending)
+                    {
+                        QueueEvent(new CloseEvent());
+                    }
                     break;
 
                 default:
