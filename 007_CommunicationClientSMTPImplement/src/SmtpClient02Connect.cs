@@ -113,7 +113,7 @@ namespace Communication.Client.SMTP.Implementation
         {
             IPAddress ipa;
             var complete = false;
-            while (!complete && (_nextaddress < _dnsentry.AddressList.Length))
+            while (!complete && _dnsentry != null && (_nextaddress < _dnsentry.AddressList.Length))
             {
                 ipa = _dnsentry.AddressList[_nextaddress++];
                 if (ipa.AddressFamily == AddressFamily.InterNetwork)
@@ -126,7 +126,7 @@ namespace Communication.Client.SMTP.Implementation
             }
             if (!complete)
             {
-                QueueEvent(new ErrorEvent(new SmtpClientException($"E2251-35: SMTP client unable to connect to any of the DNS addresses.")));
+                QueueEvent(new ErrorEvent(new SmtpClientException($"E2251-35: SMTP client unable to connect to any of the DNS addresses.", _connecterror)));
             }
         }
 
@@ -238,7 +238,7 @@ namespace Communication.Client.SMTP.Implementation
                 _activestream = _networkstream;
                 return true;
             }
-            catch (Exception ex) { QueueEvent(new ErrorEvent(ex)); return false; }
+            catch (Exception ex) { _connecterror = ex; return false; }
         }
 
         private void SecurityBegin()
@@ -307,6 +307,7 @@ namespace Communication.Client.SMTP.Implementation
         private Stream _activestream;
         private IPHostEntry _dnsentry;
         private int _nextaddress;
+        private Exception _connecterror;
 
         private class ResolveCompleteEvent : AsyncResultEvent
         {
