@@ -211,7 +211,7 @@ namespace DORLERIA.Notifications
 			
 			var result = (await Task.WhenAll(entries
 				.Select(e => e.Acquirer.GetInfo(args))))
-				.SelectMany(e => e)
+				.SelectMany(e => e ?? Empty<INotificationInfo>())
 				.ToArray();
 
 			return result;
@@ -236,6 +236,18 @@ namespace DORLERIA.Notifications
 			lock (this._syncroot)
 				{
 				AcquirerEntry entry;
+
+				if (e.Unregister)
+					{
+					if (_acquirers.TryGetValue(e.Acquirer, out entry))
+						{
+						_rxindex.Remove(entry.Index);
+						_acquirers.Remove(e.Acquirer);
+
+						BuildAcquirerMap();
+						}
+					return;
+					}
 
 				// Registering the same acquirer again keeps its index and only updates the filter.
 				if (!_acquirers.TryGetValue(e.Acquirer, out entry))
@@ -310,6 +322,7 @@ namespace DORLERIA.Notifications
 							Trace(true, $"M5094-07: acquisition tasks completed.");
 							e.Complete(t.Exception); 
 							});					
+					isAsync = true;
 					}
 				else if (ShouldUseDefaultInfo(kind))
 					QueueEvent(new AcquiredEvent(e, new BasicNotificationInfo(e.Parameters)));
@@ -323,8 +336,8 @@ namespace DORLERIA.Notifications
 				error = ex;
 				}
 
-			// isAsync is never set, so e is also completed here immediately, before the
-			// acquisition continuation runs.
+			// When acquisition is pending, isAsync is set and the continuation completes e
+			// instead.
 			if (!isAsync)
 				e.Complete(error);
 
@@ -456,10 +469,10 @@ namespace DORLERIA.Notifications
 			if (!System.Threading.Monitor.IsEntered(this._syncroot))
 				throw new InvalidOperationException("E5116-03: lock required.");
 
-			// With no entries or all filters null this becomes "^()$", which matches only an empty
-			// kind. Example: filters "mail:*" (index 1) and "chat:?" (index 2) give
-			// ^((?<Q1>mail:.*)|(?<Q2>chat:.))$.
-			this._acquirermap = new Regex("^(" + this._acquirers.Values.Select(MakeRegex).OfType<string>().ToSeparatorList("|") + ")$");
+			// With no entries or all filters null this becomes "^", which matches any kind but sets
+			// no Q group. Example: filters "mail:*" (index 1) and "chat:?" (index 2) give
+			// ^(?:(?=(?<Q1>mail:.*)$)|)(?:(?=(?<Q2>chat:.)$)|).
+			this._acquirermap = new Regex("^" + string.Concat(this._acquirers.Values.Select(MakeRegex).OfType<string>().Select(s => "(?:(?=" + s + "$)|)")));
 			
 			Trace(this.Verbose, "M5094-06: BuildAcquirerMap with " + _acquirers.Count + " entries:", this._acquirermap.ToString());
 			}
