@@ -4,7 +4,8 @@ using System.Text;
 
 namespace Common.Data;
 /// <summary>
-/// Wraps one command, and optionally its connection. Dispose rolls back any transaction still open.
+/// Wraps one command, and optionally its connection. Dispose rolls back any transaction still open
+/// on a command this context disposes.
 /// </summary>
 public class DbCommandContext: IDisposable
 {
@@ -90,13 +91,17 @@ public class DbCommandContext: IDisposable
 
             // Runs before the command is disposed so that an uncommitted transaction is rolled
             // back while the connection is still usable.
-            RollbackTransaction();
+            try {
+                if (_closecommandondispose)
+                    RollbackTransaction();
+            }
+            finally {
+                if (_closecommandondispose)
+                    _cmd?.Dispose();
 
-            if (_closecommandondispose)
-                _cmd?.Dispose();
-
-            if (_closeconnectionondispose)
-                _c?.Dispose();
+                if (_closeconnectionondispose)
+                    _c?.Dispose();
+            }
         }
     }
 
