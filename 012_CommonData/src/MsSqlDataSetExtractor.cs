@@ -25,18 +25,19 @@ namespace Common.Data
                 var schema = conn.GetSchema("Tables");
                 var tables = schema.Rows.Cast<DataRow>()
                                     .Where(r => string.Equals(r["TABLE_TYPE"].ToString(), "BASE TABLE", StringComparison.OrdinalIgnoreCase))
-                                    .Select(r => (string)r["TABLE_NAME"])
-                                    .Where(t => filter.IsMatch(t))
-                                    .OrderBy(name => name)
+                                    .Select(r => new { Schema = (string)r["TABLE_SCHEMA"], Name = (string)r["TABLE_NAME"] })
+                                    .Where(t => filter.IsMatch(t.Name))
+                                    .OrderBy(t => t.Name).ThenBy(t => t.Schema)
                                     .ToList();
 
-                foreach (var tableName in tables)
+                foreach (var entry in tables)
                 {
+                    var tableName = entry.Name;
                     // Doubling "]" keeps a table name containing a bracket inside the quoted
                     // identifier.
-                    using (var adapter = new SqlDataAdapter($"SELECT * FROM [{tableName.Replace("]", "]]")}]", conn))
+                    using (var adapter = new SqlDataAdapter($"SELECT * FROM [{entry.Schema.Replace("]", "]]")}].[{tableName.Replace("]", "]]")}]", conn))
                     {
-                        var table = new DataTable(tableName);
+                        var table = tables.Count(x => x.Name == tableName) > 1 ? new DataTable(tableName, entry.Schema) : new DataTable(tableName);
                         adapter.Fill(table);
                         dataset.Tables.Add(table);
                     }
