@@ -9,12 +9,12 @@ namespace Common.Data;
 public class SqlRecordMappingFactory
 {
     /// <summary>
-    /// Mappings are cached by the column names and types from startindex on. Queries with the same
-    /// columns share one array, whatever recordtype is passed.
+    /// Mappings are cached by recordtype and by the column names and types from startindex on.
+    /// Queries with the same columns share one array per recordtype.
     /// </summary>
     public static Mapping[] GetRecordMapping(IDataReader reader, System.Type recordtype, int startindex = 1)
     {
-        string fieldsetkey = GetFieldSetKey(reader, startindex);
+        string fieldsetkey = recordtype.AssemblyQualifiedName + "|" + GetFieldSetKey(reader, startindex);
         Mapping[] mappings;
 
         lock (_cache)
