@@ -257,9 +257,12 @@ namespace Common.Data
                 .WithData(sql).Submit();
 
               // run upgrade script..
-              Host.InstallUpgradeScript(sql);
+              if (!CheckOnly)
+                Host.InstallUpgradeScript(sql);
 
               UpdateComponentVersion(tpx, sobj);
+              elements.updatecount++;
+              _changecount++;
             }
             else
             {
