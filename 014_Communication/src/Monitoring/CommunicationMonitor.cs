@@ -38,7 +38,11 @@ namespace Communication.Monitoring
         {
             var args = new CommunicationMonitorEventArgs(eventcode, protocol, endpoint, actor);
             var entry = Instance.GetEntry(args);
-            var result = entry.Report(args.Code, error);
+            bool result;
+            lock (entry)
+            {
+                result = entry.Report(args.Code, error);
+            }
 
             // ShowVerbose is constant false, so this log call never runs.
             if (ShowVerbose)
@@ -90,16 +94,19 @@ namespace Communication.Monitoring
 
         private static CommunicationMonitorStatus ConvertStatus(Entry entry)
         {
-            CommunicationMonitorStatus result = new CommunicationMonitorStatus
+            lock (entry)
             {
-                Protocol = entry.Protocol,
-                Location = entry.Location,
-                IsFailed = entry.IsFailed,
-                Error = entry.Errors.CombineToOne(),
-                Actor = entry.Actor,
-            };
+                CommunicationMonitorStatus result = new CommunicationMonitorStatus
+                {
+                    Protocol = entry.Protocol,
+                    Location = entry.Location,
+                    IsFailed = entry.IsFailed,
+                    Error = entry.Errors.CombineToOne(),
+                    Actor = entry.Actor,
+                };
 
-            return result;
+                return result;
+            }
         }
 
         // -------------------------------------------------------------
