@@ -3,6 +3,7 @@ using Common.Stateful;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Security.OAuth
@@ -194,15 +195,15 @@ namespace Security.OAuth
             {
                 Request = request;
                 _client = new Lazy<WebAuthenticationClient>(()=>new WebAuthenticationClient(URI));
-                _credential = new Lazy<Object>(ValidateCredential);
+                _credential = new Lazy<Object>(ValidateCredential,LazyThreadSafetyMode.PublicationOnly);
                 _waiters = new WaitableEventQueue<AcquireTokenEvent>();
             }
 
             public String ToDebugString() => "("+UserName+"|"+URI+")";
 
             /// <summary>
-            /// Runs once through the Lazy; if it throws, the Lazy caches that exception and every
-            /// later access rethrows it.
+            /// Runs through the Lazy until it succeeds; if it throws, the exception is not cached and
+            /// the next access calls it again.
             /// </summary>
             private Object ValidateCredential()
             {
