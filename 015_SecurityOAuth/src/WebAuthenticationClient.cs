@@ -114,6 +114,9 @@ namespace Security.OAuth
                                 context.Verifier = secret.ToSHA256();
                             }
                         }else if(3 == step) {
+                            if(!response.IsSuccessStatusCode) {
+                                CheckStatus(response.StatusCode,HttpStatusCode.OK);
+                            }
                             using(var s = await response.Content.ReadAsStreamAsync()) {
                                 token = new WebAuthenticationSerializer().DeserializeToken(s);
                             }
