@@ -70,7 +70,7 @@ namespace DORLERIA.Changes
                     reader.MoveToContent();
                     if (reader.NodeType == XmlNodeType.Element)
                     {
-                        // Child elements with other names are not consumed here.
+                        // Child elements with other names are skipped.
                         if (reader.LocalName == "head")
                         {
                             Head h = new Head();
@@ -88,6 +88,8 @@ namespace DORLERIA.Changes
                             reader.Skip();
                             heads.Add(h);
                         }
+                        else
+                            reader.Skip();
                     }
                     else
                         break;
