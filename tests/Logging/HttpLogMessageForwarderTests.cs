@@ -66,4 +66,26 @@ public class HttpLogMessageForwarderDisposeTests
 
         Assert.True(disposed.Wait(TimeSpan.FromSeconds(15)));
     }
+
+    [Fact]
+    public void DisposeEndsWhenTheCollectorAnswersWhileConnecting()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://localhost:{port}/log/");
+        listener.Start();
+        var forwarder = new HttpLogMessageForwarder();
+
+        forwarder.Connect($"http://localhost:{port}/log/");
+        var setup = listener.GetContext(); // the setup probe, answered only after Dispose began
+        var disposed = Task.Run(() => forwarder.Dispose());
+        Thread.Sleep(500);
+        setup.Response.Close();
+
+        Assert.True(disposed.Wait(TimeSpan.FromSeconds(15)));
+    }
 }

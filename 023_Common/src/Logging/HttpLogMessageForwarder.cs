@@ -171,6 +171,7 @@ namespace Common.Logging {
                 async Task connect() {
                     var request = CreateRequest("setup");
                     var response = (HttpWebResponse)await request.GetResponseAsync();
+                    response.Close();
                 }
 
                 // The continuation runs off the state machine thread, so the outcome is posted
@@ -204,7 +205,7 @@ namespace Common.Logging {
 
                 // Messages that arrived while connecting go out after the usual delay.
                 if(_submitqueue.Count == 0) {
-                    SetState(new Connected());
+                    SetState(_wasdisposed ? (StateBase)new Disposing() : new Connected());
                 }
                 else {
                     SetState(new Delay());
@@ -271,6 +272,8 @@ namespace Common.Logging {
                         // failing request.
                         throw ex.PreserveStackTrace();
                     }
+
+                    response.Close();
 
                     // The count sent is returned so exactly those messages are removed, even if
                     // more were queued in between.
