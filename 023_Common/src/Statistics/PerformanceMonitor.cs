@@ -32,7 +32,7 @@ namespace Common.Statistics {
                 if(0 < pdata.Count) {
                     // Weighted running mean, e.g. average 2s over 3 events plus 1 event of 6s
                     // gives (2*3+6*1)/4 = 3s.
-                    status.AverageDuration = (status.AverageDuration * status.Count + pdata.Duration * pdata.Count) / (status.Count + pdata.Count);
+                    status.AverageDuration = (status.AverageDuration * status.Count + pdata.Duration) / (status.Count + pdata.Count);
                 }
 
                     // update total duration spent in event
