@@ -60,6 +60,7 @@ namespace DORLERIA.Database
         /// </summary>
         public ChangeSet Read(DbCommandContext db, string colluri, ReadOptions query)
         {
+            query = query ?? new ReadOptions();
             var qp = TranslateQuery(query);
 
             // We build the result in pieces, starting with an empty ChangeSet.
