@@ -70,5 +70,19 @@ namespace DRATAVELHostProgram.Tests.Communication
             listener.Stop();
             Assert.Equal(new[] { "CAPA", "USER u", "PASS p", "STAT", "UIDL", "RETR 1", "DELE 1", "QUIT" }, served.Result);
         }
+
+        [Fact]
+        public void CloseReturnsAfterRefusedConnect()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var client = new Pop3Client { HostName = "127.0.0.1", Port = port, UserName = "u", Password = "p" };
+            Assert.ThrowsAny<System.Exception>(() => client.Connect());
+            Assert.True(Task.Run(() => client.Close()).Wait(10000));
+            Assert.True(Task.Run(() => client.Close()).Wait(10000));
+        }
     }
 }

@@ -243,12 +243,23 @@ namespace Communication.Client.POP3
 
 		private void ProcessQuit(Pop3Client00Abstract.QuitEvent e)
 		{
-			// Quit waiters are completed only by Cleanup on reaching Final; if the client is busy,
-			// the waiter stays queued until some later transition closes the session.
+			// Quit waiters are completed by Cleanup on reaching Final, or at once when already
+			// final; a client never connected or failed has no session to quit and goes to Final;
+			// if the client is busy, the waiter stays queued until some later transition closes
+			// the session.
+			if (State is Pop3Client00Abstract.Final)
+			{
+				e.Complete(null);
+				return;
+			}
 			_closewaiters.Enqueue(e);
 			if (State is Pop3Client00Abstract.Ready)
 			{
 				SetState(new Pop3Client00Abstract.Quitting());
+			}
+			else if ((State is Pop3Client00Abstract.Initial) || (State is Pop3Client00Abstract.Failed))
+			{
+				SetState(new Pop3Client00Abstract.Final());
 			}
 		}
 
