@@ -415,6 +415,7 @@ namespace Communication.Client.POP3.Implementation
         }
 
         protected class SecurityChangedEvent
+            : Pop3ClientEvent
         { }
 
         protected class ConnectionClosedEvent
