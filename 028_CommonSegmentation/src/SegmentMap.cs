@@ -332,6 +332,11 @@ public class SegmentMap<T> : ISegmentMap<T>
       )
       {
       }
+      else if (limit <= current.Offset)
+      {
+        // current starts at or past the limit: the rest is one blank piece
+        break;
+      }
       else if (offset < next.Offset)
       {
         if (offset < current.Offset)

@@ -47,5 +47,16 @@ namespace DRATAVELHostProgram.Tests.SQL2DB
 				File.Delete(path);
 			}
 		}
+
+		[Fact]
+		public void ReadBeforeTheFirstBlockCoversOnlyTheRequestedRange()
+		{
+			var map = new BlockDeviceSegmentMap();
+			map.Write(100, 10, 1, null);
+
+			var piece = Assert.Single(map.Read(0, 10));
+			Assert.Equal(0, piece.FileOffset);
+			Assert.Equal(10, piece.Length);
+		}
 	}
 }
