@@ -111,7 +111,7 @@ namespace DORLERIA.Security.Abstract
 
     protected HttpClient CreateHttpClient()
     {
-      var result = new HttpClient(HttpHandler);
+      var result = new HttpClient(HttpHandler, false);
 
       // Without a token the request is still sent, but only after a warning is logged.
       if (!String.IsNullOrWhiteSpace(AccessToken))
