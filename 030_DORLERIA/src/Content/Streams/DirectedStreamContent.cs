@@ -38,9 +38,9 @@ namespace DORLERIA.Content.Streams
 
         /// <summary>
         /// Returns a snapshot copy, so callers can enumerate while registration changes the map.
-        /// This read takes no lock.
+        /// This read takes the lock.
         /// </summary>
-        public IEnumerable<IStreamContent> Items => _repositorymap.Values.ToList();
+        public IEnumerable<IStreamContent> Items => GetUndirectedContents();
 
         public DORLERIA.Streams.IPendingWrite PendingWrite { get; set; }
  
