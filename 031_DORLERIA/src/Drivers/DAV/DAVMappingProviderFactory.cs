@@ -2,6 +2,8 @@ using Common;
 using DORLERIA.Shell;
 using DORLERIA.Web.DAV;
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 
 namespace DORLERIA.Drivers.DAV
@@ -44,16 +46,35 @@ namespace DORLERIA.Drivers.DAV
                 drivehost = new AONDAVWebServer((ICollectionManager)workspace, parameters.CollectionPath);
                 drivehost.ServerCertificate = Shell.DORLERIADriveMapper.ServerCertificate;
                 drivehost.HostName = "localhost";
-                // Fixed port, so a second concurrent WebDAV mapping on this machine would collide
-                // with the first.
-                drivehost.Port = 4444;
+                // Free loopback port, so concurrent WebDAV mappings on this machine do not collide.
+                drivehost.Port = FreePort();
                 drivehost.Start();
                 hosturi = drivehost.Location;
             }
 
-            await ConnectScript(drive, hosturi);
+            int exitCode = await ConnectScript(drive, hosturi);
+
+            if (exitCode != 0)
+            {
+                drivehost?.Dispose();
+                throw new InvalidOperationException("net use failed for " + drive.Quote() + " with exit code " + exitCode);
+            }
 
             return new Handle(drivehost, drive);
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                return ((IPEndPoint)listener.LocalEndpoint).Port;
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         /// <summary>
