@@ -86,6 +86,7 @@ namespace DORLERIA.Shell
 
             Trace(Verbose, "M5265-13: repository " + canonicallocation.Quote() + " found " + psr.Publications?.Length + " publications ...");
 
+            if (psr.Publications != null)
             foreach (var record in psr.Publications)
             {
                 //
