@@ -1320,8 +1320,11 @@ namespace DORLERIA.Shell
         private IPublicationManifestTemplate PopulateSharingManifest(IPublicationManifestTemplate result)
         {
             result = PopulatePublicationIdentifier(result);
-            // This writes CollectionURI even when it is null, appending to what is there.
-            result.SetPropertyText("CollectionURI", CollectionURI, true);
+            // CollectionURI is written only when set, replacing what is there.
+            if (CollectionURI != null)
+            {
+                result.SetPropertyText("CollectionURI", CollectionURI, append: false);
+            }
             // The anchor is the SHA-256 of the identifier text that was just set, so it always
             // follows the current identifier.
             result.AddAnchor(result.GetPropertyText("PublicationIdentifier").ToSHA256());
