@@ -332,7 +332,7 @@ namespace DORLERIA.Shell
 				// Each participant's notification is itself published through Publish, so its own
 				// audit capture and superseding run inside that call; the announcements are also
 				// kept here so CapturePublication can link them.
-				context.AddNotifications(await SendSharingNotifications(source, resolver, pubman));
+				context.AddNotifications(await SendSharingNotifications(source, resolver, pubman, signer));
 			}
 
 			// send about notification:
@@ -419,7 +419,7 @@ namespace DORLERIA.Shell
 			return result;
 		}
 
-		private static async Task<AnnouncementResult> SendNotification(IPublicationSource source, SharingParticipant sp, ICertificateResolver? resolver, IPublicationManager? pubman)
+		private static async Task<AnnouncementResult> SendNotification(IPublicationSource source, SharingParticipant sp, ICertificateResolver? resolver, IPublicationManager? pubman, ISecurityContext? signer)
 		{
 			// prepare notification:
 
@@ -429,7 +429,7 @@ namespace DORLERIA.Shell
 
 			// publish:
 
-			var presult = await Publish(notification, resolver, pubman: pubman);
+			var presult = await Publish(notification, resolver, signer: signer, pubman: pubman);
 
 			// prepare response:
 
@@ -444,7 +444,7 @@ namespace DORLERIA.Shell
 			return result;
 		}
 
-		private static async Task<AnnouncementResult[]> SendSharingNotifications(IPublicationSource source, ICertificateResolver? resolver, IPublicationManager? pubman)
+		private static async Task<AnnouncementResult[]> SendSharingNotifications(IPublicationSource source, ICertificateResolver? resolver, IPublicationManager? pubman, ISecurityContext? signer)
 		{
 			// select participants:
 
@@ -452,7 +452,7 @@ namespace DORLERIA.Shell
 
 			// get notification tasks:
 
-			var result = await Task.WhenAll(splist.Select(p => SendNotification(source, p, resolver, pubman)));
+			var result = await Task.WhenAll(splist.Select(p => SendNotification(source, p, resolver, pubman, signer)));
 
 			// return response:
 
