@@ -141,6 +141,7 @@ namespace DORLERIA.Shell.Drivers.WinFSP
             }
             else if (snew is Stopped)
             {
+                _startwaiters.Complete(new InvalidOperationException("FSP service terminated before it was running."));
                 _stopwaiters.Complete();
             }
             else if (snew is Final)
@@ -167,14 +168,14 @@ namespace DORLERIA.Shell.Drivers.WinFSP
             if (State is Starting || State is Running)
             {
                 this.SetState(new Stopping());
-                // This waiter goes into the stop queue, but the switch to Final right after
-                // completes it with ObjectDisposedException without waiting for the worker to end.
+                // This waiter goes into the stop queue and is completed once the worker has ended;
+                // the switch to Final follows then.
                 enqueued = _stopwaiters.Enqueue(e);
             }
 
             // terminate
 
-            if (!(State is Final))
+            if (!enqueued && !(State is Final))
             {
                 this.SetState(new Final());
             }
@@ -273,7 +274,14 @@ namespace DORLERIA.Shell.Drivers.WinFSP
         {
             // enter state triggers completion
 
+            bool pending = _disposed && !(State is Final);
+
             this.SetState(new Stopped());
+
+            if (pending)
+            {
+                this.SetState(new Final());
+            }
         }
 
         private void BackgroundWorker()
