@@ -352,7 +352,10 @@ public static class InstructionContextExtensions
         foreach (var rs in rlist)
         {
             ic.Print(string.Format("  D4522-05: {0}|{1}", rs.Publications?.Count, rs.CollectionURI));
-            ic.PrintPublisherStatus(rs.Publications);
+            if (rs.Publications is not null)
+            {
+                ic.PrintPublisherStatus(rs.Publications);
+            }
         }
     }
     /// <summary>
