@@ -113,7 +113,7 @@ namespace DORLERIA.Shell.Mapping
                 ObjectDisposedException error = new ObjectDisposedException("DriveMapping");
 
                 _startwaiters.Complete(error);
-                _stopwaiters.Complete(error);
+                _stopwaiters.Complete();
 
                 // Only reached from Final, so base resources are released exactly once, after
                 // every waiter has been completed.
@@ -214,7 +214,7 @@ namespace DORLERIA.Shell.Mapping
                     return;
                 }
 
-                if (State is NotMapped)
+                if ((State is NotMapped) || ((State is Failed) && _wasdisposed))
                 {
                     if (_wasdisposed)
                     {
