@@ -43,9 +43,14 @@ public partial class ArchiveInstruction : InstructionModelAsync
             switch(P)
             {
                 case Params.N:
-                    // Words not starting with "-" in state N are ignored, so input paths are never
-                    // added to Inputs here.
-                    if(s.StartsWith("-"))
+                    // Words not starting with "-" in state N are input paths and are added to
+                    // Inputs here; a preceding "-l" marks the path local, as for the output.
+                    if(!s.StartsWith("-"))
+                    {
+                        (inst.Inputs ??= new List<PathSpecModel>()).Add(new PathSpecModel(s, local));
+                        local = default;
+                    }
+                    else
                     {
                         switch(s)
                         {
@@ -64,8 +69,8 @@ public partial class ArchiveInstruction : InstructionModelAsync
                     break;
                 case Params.O:
                     inst.Output = new PathSpecModel(s, local);
-                    // The "-l" flag applies only to the next output path and is cleared once that
-                    // path is consumed.
+                    // The "-l" flag applies only to the next path and is cleared once that path is
+                    // consumed.
                     local = default;
                     P = Params.N;
                     break;
