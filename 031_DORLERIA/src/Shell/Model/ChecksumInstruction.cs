@@ -159,8 +159,8 @@ namespace DORLERIA.Shell.Model
 
         private ChecksumResult ChecksumFile(IFileSystemProjector fs, string rpath)
         {
-            // OpenOrCreate with ReadWrite is used even though the stream is only read.
-            using (Stream fstream = fs.OpenFile(rpath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+            // The file is opened for reading only, since the stream is only read.
+            using (Stream fstream = fs.OpenFile(rpath, FileMode.Open, FileAccess.Read))
             {
                 return ChecksumStream(fstream);
             }
