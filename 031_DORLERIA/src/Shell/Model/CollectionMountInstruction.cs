@@ -196,7 +196,8 @@ namespace DORLERIA.Shell.Model
 
             // A blank URI here is replaced by a newly generated random one; the non-empty original
             // is passed to Mount unchanged.
-            Uri colluri = new Uri(this.CheckCollectionURI(this.CollectionURI));
+            this.CollectionURI = this.CheckCollectionURI(this.CollectionURI);
+            Uri colluri = new Uri(this.CollectionURI);
             IEnumerable<IRepositoryLocator> repositories = ic.GetRepositories(this.Repositories);
 
             // Schemes outside the fixed list need at least one repository, unless "-b" is given.
