@@ -110,6 +110,7 @@ namespace DORLERIA.Shell.Model
 
 				Trace(true, $"M5146-10: apply group security:", sg.ToDebugString());
 				await group.Mapper.Apply(sg);
+				group.Status = await ((DORLERIAGroupSecurityMapper)group.Mapper).GetStatus();
 			}
 
 			this.PrintGroupStatus(ic, group);
