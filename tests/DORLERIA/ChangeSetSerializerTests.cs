@@ -29,4 +29,19 @@ public class ChangeSetSerializerTests
         Assert.Equal("hello", ((TextContent)read.Elements.Last().Content).Text);
         Assert.Contains("quasadex:dorleria", cset.ToXml());
     }
+
+    [Fact]
+    public void ReadsANestedChangeBackWithTheSetsAuthor()
+    {
+        var cset = ChangeSetFactory.CreateChangeSet().WithAuthor("alice")
+            .WithElement(ChangeSetFactory.Directory("docs").WithAuthor("alice")
+                .WithElement(ChangeSetFactory.File("a.txt").WithAuthor("alice")));
+
+        var serializer = new XmlChangeSetSerializer();
+        var stream = new MemoryStream();
+        serializer.Write(cset, stream);
+        var read = serializer.Read(stream);
+
+        Assert.Equal("alice", read.Elements.Single().Elements.Single().R.Author);
+    }
 }

@@ -73,11 +73,12 @@ namespace DORLERIA.Serialization
       }
 
       /// <summary>
-      /// Author is not carried into nested contexts; only the top-level context holds it.
+      /// Author is carried into nested contexts from the top-level context.
       /// </summary>
       public ReadContext(ReadContext parent, Change change)
       {
         Version = parent.Version;
+        Author = parent.Author;
         Parent = change;
         ChangeTime = change.ChangeTime;
       }
