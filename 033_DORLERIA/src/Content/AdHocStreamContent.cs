@@ -59,8 +59,9 @@ namespace DORLERIA.Content
 
         protected override void CloseStream()
         {
-            // The stream is closed whatever the owner flag says.
-            _stream?.Close();
+            // The stream is closed only when ownership was transferred.
+            if (_owner)
+                _stream?.Close();
             _stream = null;
         }
     }
