@@ -30,7 +30,8 @@ namespace DORLERIA.Converters
                 // The prefix is only stripped when the URI is rooted and starts with the working
                 // directory. With working directory "/data" and URI "/data/a/b.txt", RelativePath
                 // becomes "a/b.txt".
-                if (workingdirectory != null && isfirst && seg.StartsWith(workingdirectory))
+                if (workingdirectory != null && isfirst && seg.StartsWith(workingdirectory)
+                    && (seg.Length == workingdirectory.Length || seg[workingdirectory.Length] == '/' || workingdirectory.EndsWith("/")))
                 { seg = seg.Substring(workingdirectory.Length).TrimStart('/'); InWorkingDirectory = true; }
                 else InWorkingDirectory = !isfirst;
                 RelativePath = seg; FileName = Path.GetFileName(seg);
