@@ -82,7 +82,7 @@ namespace DORLERIA.Drivers.CUBE
 
         private void InvalidateListener()
         {
-            if (_listener?.IsValueCreated == true)
+            if (_listener?.IsValueCreated == true && _listener.Value.IsCompleted)
                 _listener.Value.Dispose();
 
             _listener = new Lazy<Task<INotificationListener>>(ValidateListener);
@@ -216,6 +216,7 @@ namespace DORLERIA.Drivers.CUBE
                 if (!_wasdisposed)
                 {
                     Warning(Verbose, $"M4558-07: listener closed, trigger reconnect ...");
+                    InvalidateListener();
                     Reconnect();
                 }
                 else
