@@ -308,7 +308,7 @@ namespace DORLERIA.Drivers.CUBE
             => Client.Head(digest, parameter).Result;
 
         public byte[] Put(Stream stream, object? parameter = null)
-            => Client.Put(stream).Result;
+            => Client.Put(stream, parameter: ConvertPutParameters(parameter)).Result;
 
         async Task<Stream?> IStreamRepositoryAsync.Get(byte[] streamkey, object? parameters)
         {
