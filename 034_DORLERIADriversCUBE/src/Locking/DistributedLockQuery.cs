@@ -65,6 +65,7 @@ namespace DORLERIA.Drivers.CUBE.Locking
             var now = DateTime.UtcNow;
             var granted = false;
             var index = 0;
+            var more = false;
 
             var query = BuildQueryRequest();
 
@@ -76,8 +77,10 @@ namespace DORLERIA.Drivers.CUBE.Locking
 
                 var response = await Client.Query(query);
 
+                more = false;
                 foreach (var ares in response.Attachments!)
                 {
+                    more = true;
                     after = ares.InsertTime;
 
                     // Entries older than MaximumLockLifeTime seconds relative to the start of the
@@ -101,7 +104,7 @@ namespace DORLERIA.Drivers.CUBE.Locking
                         break;
                     }
                 }
-            } while (!(granted || incompatible));
+            } while (!(granted || incompatible) && more);
             return granted;
         }
     }
