@@ -162,7 +162,7 @@ namespace DORLERIA.Drivers.CUBE.Locking
 			}
 			else if (snew is Inquiry)
 			{
-				InquiryRequest().ContinueWith((Task<bool> t) => QueueEvent(new InquiryCompleteEvent(t.Exception, t.Result)));
+				InquiryRequest().ContinueWith((Task<bool> t) => QueueEvent(new InquiryCompleteEvent(t.Exception, t.Status == TaskStatus.RanToCompletion && t.Result)));
 			}
 			else if (snew is Failed)
 			{
