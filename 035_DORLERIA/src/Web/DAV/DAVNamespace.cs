@@ -148,8 +148,8 @@ namespace DORLERIA.Web.DAV
                         var name = query.Path.LastOrDefault();
                         if (null != name)
                         {
-                            // A null result means the GET failed for any reason, which is taken to
-                            // mean a folder rather than a missing item.
+                            // A null result means the server refused the GET as it does for a
+                            // folder; any other failed GET throws.
                             var content = OpenRelative(query.Path);
                             if (null != content)
                             {
@@ -229,8 +229,13 @@ namespace DORLERIA.Web.DAV
             }
             catch (Exception badThing)
             {
-                // Errors are swallowed here, so Read reports a folder instead of failing.
+                // A GET refused with 403, 405 or 501, as servers answer it on a collection, is
+                // taken to mean a folder; other errors are logged here and passed on to the caller.
                 Trace("OpenRelative(" + serverPathname + ") -> error: " + badThing.Message);
+                ms.Dispose();
+                var status = ((badThing as WebException)?.Response as HttpWebResponse)?.StatusCode;
+                if (!(status == HttpStatusCode.Forbidden || status == HttpStatusCode.MethodNotAllowed || status == HttpStatusCode.NotImplemented))
+                    throw;
             }
 
             return content;
