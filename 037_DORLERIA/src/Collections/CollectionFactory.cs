@@ -216,12 +216,9 @@ namespace DORLERIA.Collections
         /// <returns>Returns created file system projector.</returns>
         private IFileSystemProjector CreateProjectFileSystemProjector(Uri uri)
         {
-            // The path is resolved against the process working directory, not the configured
-            // project directory that TranslateProjectPath uses.
-            var currdir = Directory.GetCurrentDirectory();
-            // Segments are joined with no separator because each segment already ends with its own
-            // slash, e.g. "/", "a/", "b" gives "/a/b".
-            var path = Path.Combine(currdir, uri.Segments.ToSeparatorList(""));
+            // The path is resolved by TranslateProjectPath against the configured project
+            // directory, the same way the collection entry was resolved.
+            var path = TranslateProjectPath(uri).LocalPath;
 
             return CreateLocalFileSystemProjector(new Uri(path));
         } // private IFileSystemProjector CreateProjectFileSystemProjector(...Uri uri)
