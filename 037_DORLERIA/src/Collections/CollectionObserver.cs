@@ -119,8 +119,8 @@ namespace DORLERIA.Collections
                 // not affect this round.
                 var tasks = e.Entry.GetHandlers()
                     .Select(h => h(e.Entry.Path)).ToList();
-                // With no handlers, Complete is never called, so the entry's pending trigger is
-                // not cleared and later changes to that path queue no new events.
+                // With no handlers, the event is completed at once so the entry's pending trigger
+                // is cleared and later changes to that path queue new events.
                 if (0 < tasks.Count)
                 {
                     // Complete runs after all handlers finish, passing any aggregated handler
@@ -128,10 +128,15 @@ namespace DORLERIA.Collections
                     Task.WhenAll(tasks).ContinueWith((t) =>
                         e.Complete(t.Exception));
                 }
+                else
+                {
+                    e.Complete(null);
+                }
             }
             catch (Exception x)
             {
                 Warning(true, "W4606-07: notification processing error.", x);
+                e.Complete(x);
             }
         }
 
