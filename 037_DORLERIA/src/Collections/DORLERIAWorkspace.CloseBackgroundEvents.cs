@@ -72,7 +72,14 @@ namespace DORLERIA.Collections
         {
             Exception error = null;
             // Listeners hear of the close before any extension or the inventory shuts down.
-            TriggerWorkspaceClosed();
+            try
+            {
+                TriggerWorkspaceClosed();
+            }
+            catch (Exception failed)
+            {
+                error = failed.PruneToSignificant();
+            }
             try
             {
                 CloseExtensions();
