@@ -299,6 +299,10 @@ namespace DORLERIA.Collections
                 {
                     Warning(true, $"E4351-03: inventory collection was not found, ignored.");
                 }
+                else
+                {
+                    MountTableUpdate(inventory, entry);
+                }
             }
             if (entry.IsDefaultApplication)
             {
@@ -374,7 +378,7 @@ namespace DORLERIA.Collections
             bool enqueued = false;
             // The waiter is queued before entering Closing, so it is already registered before the
             // close thread starts.
-            if (State is Ready)
+            if (State is Ready && !(State is Closing))
             {
                 enqueued = EnqueueClose(e);
                 SetState(new Closing());
