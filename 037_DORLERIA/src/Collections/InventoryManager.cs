@@ -267,6 +267,8 @@ namespace DORLERIA.Collections
 
 		readonly OrderedSet<string> _unmountlist;
 
+		bool _closepending;
+
 		DisposalContext _disposal;
 
 		/// <summary>
@@ -687,11 +689,16 @@ namespace DORLERIA.Collections
 			else if (snew is Unavailable unavail)
 			{
 				Warning(displaystate: true, "W4441-10: DORLERIA workspace inventory unavailable.");
+				_closepending = false;
 				// Every mount caller queued while mounting is completed with the failure.
 				_mountwaiters.Complete(unavail.Error);
 			}
 			else if (snew is Closing closing)
 			{ // Start close ...
+				NotificationDispatcher.RawEvent -= OnRawEvent;
+				NotificationDispatcher.AppEvent -= OnAppEvent;
+				if (_notificationacquire.IsValueCreated && NotificationAcquirer is { } acquirer)
+					NotificationDispatcher.UnRegisterAcquirer(acquirer);
 				// The returned task is not awaited. Close completion is signalled by CloseWork
 				// queuing CloseCompleteEvent.
 				CloseWork(closing.Previous.Entry);
@@ -700,6 +707,7 @@ namespace DORLERIA.Collections
 			{ // Completed close ...
 				// Close waiters are released both when a close returns to Initial and when a
 				// disposal ends in Final.
+				_closepending = false;
 				_closewaiters.Complete();
 			}
 		}
@@ -732,8 +740,8 @@ namespace DORLERIA.Collections
 		void OnInventoryMountCompleted(Task<ICollectionManagerEntry> task)
 		{ // Mount termination: report mount completion ...
 			// A faulted task carries an AggregateException. A canceled task has no Exception, so
-			// task.Result would throw inside this continuation and no event would be queued.
-			var error = task.Exception;
+			// it is reported as a TaskCanceledException.
+			var error = task.Exception ?? (task.IsCanceled ? new TaskCanceledException(task) : default(Exception));
 			if (error != default)
 			{ // Report mount failure ...
 				QueueEvent(new ErrorEvent(error));
@@ -807,7 +815,12 @@ namespace DORLERIA.Collections
 		{
 			if (State is Mounting)
 			{ // Complete mount ...
-				SetState(new Available(e.Entry));
+				var available = new Available(e.Entry);
+				SetState(available);
+				if (_closepending)
+				{
+					SetState(new Closing(available));
+				}
 			}
 			else
 			{
@@ -844,7 +857,7 @@ namespace DORLERIA.Collections
 			{
 				if (e.Info.ShouldCapture)
 				{
-					Notifications.Update(e.Info);
+					Notifications?.Update(e.Info);
 				}
 			}
 			else if (State is Initial)
@@ -874,9 +887,14 @@ namespace DORLERIA.Collections
 				}
 				else if (State is Mounting)
 				{ // Queue waiter event ...
-					// A close requested while mounting waits in the close queue. Nothing here
-					// moves from Mounting to Closing, so the waiter is released only when the
+					// A close requested while mounting waits in the close queue. A successful
+					// mount then moves on to Closing, and the waiter is released when the
 					// state returns to Initial or Final.
+					queued = _closewaiters.Enqueue(e);
+					_closepending = true;
+				}
+				else if (State is Closing)
+				{ // Queue waiter event ...
 					queued = _closewaiters.Enqueue(e);
 				}
 				else
