@@ -147,8 +147,15 @@ namespace DORLERIA.Collections.Locking
 			    {
 				    if ( State is Acquired oa )
 				    {
-					    _escalating.Enqueue(handle);
-					    SetState(new Escalating(oa));
+					    // An acquisition that already escalated holds the distributed lock, so the
+					    // grant is signalled at once.
+					    if ( oa.Deescalate != null )
+						    SignalHandle(handle, true);
+					    else
+					    {
+						    _escalating.Enqueue(handle);
+						    SetState(new Escalating(oa));
+					    }
 				    }
 				    else if ( State is Escalating )
 				    {
@@ -197,15 +204,30 @@ namespace DORLERIA.Collections.Locking
 	    {
 		    if ( State is Acquired oa )
 				ReleaseOne(oa, e.Handle);
+		    else if ( RemoveWaiter(e.Handle) )
+				SignalHandle(e.Handle, false);
 		    else
 				ReportUnhandledEvent(e);
 	    }
 	    ///**********************************************************************/
 		private void ProcessError(ErrorEvent e)
 	    {
+		    // An error during escalation cancels the parked handles and resumes the previous
+		    // acquisition, so later releases are still handled; the cancelled handles leave the
+		    // active set, so the path does not stay locked by them.
+		    if ( State is Escalating esc )
+		    {
+			    SetState(esc.Previous);
+			    while ( 0 < _escalating.Count )
+			    {
+				    var handle = _escalating.Dequeue();
+				    SignalHandle(handle, false);
+				    ReleaseOne(esc.Previous, handle);
+			    }
+		    }
 		    // Errors after the first are ignored, so the first failure is the one kept in the
 		    // Failed state.
-		    if ( !(State is Failed) )
+		    else if ( !(State is Failed) )
 		    {
 			    Warning(true, $"E5127-01: ### FATAL ### lock entry error in state [{State}]:", e.Error);
 					SetState(new Failed(e.Error));
@@ -266,6 +288,7 @@ namespace DORLERIA.Collections.Locking
 		    IEnumerable<ILockHandle> handles;
 
 		    lock ( _syncroot )
+		    lock ( _tokenmap )
 		    {
 			    if ( token == null )
 			    {
@@ -342,6 +365,18 @@ namespace DORLERIA.Collections.Locking
 		}
 
 		///**********************************************************************/
+		private bool RemoveWaiter(LockHandle handle)
+	    {
+		    // A request cancelled while the entry escalates or de-escalates leaves the queue too.
+		    bool removed;
+		    lock ( _syncroot )
+			    removed = _waiters.Remove(handle);
+		    if ( removed )
+			    lock ( _tokenmap )
+				    _tokenmap.Remove(handle.Token);
+		    return removed;
+	    }
+		///**********************************************************************/
 		private bool RemoveActive(LockHandle handle)
 	    {
 		    lock ( _syncroot )
@@ -350,6 +385,9 @@ namespace DORLERIA.Collections.Locking
 	    ///**********************************************************************/
 		private void ReleaseOne(Acquired acquired, LockHandle handle)
 	    {
+		    lock ( _tokenmap )
+			    _tokenmap.Remove(handle.Token);
+
 		    if ( RemoveActive(handle) )
 		    {
 			    // With one handle fewer, any remaining holders are shared, since an exclusive
@@ -971,7 +1009,16 @@ namespace DORLERIA.Collections.Locking
 		///**********************************************************************/
 		public Task<ILockHandle> GetHandle() => _handle.Start();
 		///**********************************************************************/
-		public void Cancel() => _handle.Release();
+		public void Cancel()
+		{
+			if ( _handle.WasAcquired )
+				_handle.Release();
+			else
+			{
+				_handle.Signal(false);
+				_handle.Entry.Release(_handle);
+			}
+		}
 
 		#endregion
 		///**********************************************************************/
