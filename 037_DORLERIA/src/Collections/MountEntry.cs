@@ -147,6 +147,9 @@ namespace DORLERIA.Collections
 
 		void ProcessReportMountResult(ReportMountResultEvent e)
 		{
+			Exception failure=null;
+			try
+				{
 			var result=e.Parameters;
 			Check(CollectionURI==result.CollectionURI);
 			Trace(Verbose,LogSeverity.Information,"M4940-03: MM collection "+result.CollectionURI+" mount result:",ObjectDebugFormatter.ToDebugString(e.Parameters));
@@ -160,6 +163,9 @@ namespace DORLERIA.Collections
 				SetState(new Mounted());
 				}
 			else if (e.Error is Exception error) { SetState(new Failed(error)); }
+				}
+			catch (Exception x) { failure=x; this.Warning(true,"W4934-07: mount result processing error: "+x.Message,x); }
+			e.Complete(failure);
 			}
 
 		MountState GetMountState()
