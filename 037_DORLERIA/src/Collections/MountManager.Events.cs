@@ -112,8 +112,10 @@ namespace DORLERIA.Collections
 
 		bool ReadRecords(ReadRecordsEvent e)
 		{
-			// Runs on the manager's event queue; queries read _entries without taking its lock.
-			e.Result=_entries.Values.Where(r => MatchQuery(r,e.Parameters)).Select(ConvertEntry).ToArray();
+			// Runs on the manager's event queue; queries read a copy of _entries taken under its lock.
+			MountEntry[] snapshot;
+			lock (_entries) { snapshot=_entries.Values.ToArray(); }
+			e.Result=snapshot.Where(r => MatchQuery(r,e.Parameters)).Select(ConvertEntry).ToArray();
 			return true;
 			}
 
