@@ -41,7 +41,14 @@ namespace DORLERIA.Collections
                             // logged, so one bad line never aborts the whole load.
                             if (temp != null)
                             {
-                                result.LoadRecord(temp);
+                                try
+                                {
+                                    result.LoadRecord(temp);
+                                }
+                                catch (ArgumentException e)
+                                {
+                                    Log.CreateWarning().WithHeader("W4372-15: DORLERIA mount table parsing error ignored: " + e.Message).WithExceptionData(e).Submit();
+                                }
                             }
                         }
                     }
