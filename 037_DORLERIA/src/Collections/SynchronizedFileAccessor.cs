@@ -138,6 +138,9 @@ namespace DORLERIA.Collections
                 // Every queued open request completes once the file is open, so concurrent shared
                 // opens share one handle and one stream.
                 this._openwaiters.Complete();
+
+                // Close requests that arrived while opening are queued again and now start the close.
+                this._closewaiters.Requeue(e => QueueEvent(e));
             }
             
             //
@@ -305,13 +308,17 @@ namespace DORLERIA.Collections
                 // close work can release them.
                 SetState(new Closing(opened.E));
             }
-            else if (State is Closing)
+            else if (State is Closing || State is Opening)
             {
                 queued = _closewaiters.Enqueue(e);
             }
             else if ((State is Initial) || (State is Failed) || (State is Closed))
             {
-                // Event has no effect, allow it to complete.
+                // Nothing to close; a disposed accessor goes to its final state, then the event completes.
+                if (this.WasDisposed)
+                {
+                    SetState(new Final());
+                }
             }
             else
             {
