@@ -42,7 +42,23 @@ namespace DORLERIA.FileSystems
 
             if (null != binding.SchemaHostType)
             {
-                var sir = GetEntry(binding).InstallResult;
+                var entry = GetEntry(binding);
+                SqlSchemaInstallerResult sir;
+                try
+                {
+                    sir = entry.InstallResult;
+                }
+                catch
+                {
+                    lock (_installmap)
+                    {
+                        if (_installmap.TryGetValue(binding.ConnectionString, out var current) && ReferenceEquals(current, entry))
+                        {
+                            _installmap.Remove(binding.ConnectionString);
+                        }
+                    }
+                    throw;
+                }
 
                 retval = true;
             }
