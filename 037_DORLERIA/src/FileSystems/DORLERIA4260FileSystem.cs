@@ -759,7 +759,7 @@ namespace DORLERIA.FileSystems
 		public Task PullAsync(IRepositoryLocator repository)
 		{
 			ReplicationPullEvent e = QueueEvent(new ReplicationPullEvent(repository));
-			return Task.Factory.FromAsync(e, u => { });
+			return Task.Factory.FromAsync(e, u => { e.WaitAndValidate(); });
 		}
 
 		public async Task SynchronizeAsync(IEnumerable<string> uris, bool allowcreate = false)
