@@ -398,6 +398,7 @@ namespace DORLERIA.Messages
             {
                 this.Trace(true, $"M4606-38: capture {e.Messages.Length} message(s) in state [{this.State}] ...");
 
+                var inserted = new List<MessageResult>();
                 foreach (var m in e.Messages)
                 {
                     // The row is written to Publications every time, but a notice is raised only
@@ -406,11 +407,14 @@ namespace DORLERIA.Messages
                     this.DS.Publications.InsertMessage(m);
                     if (this.Messages.InsertMessage(m))
                     {
-                        // Each NotifyEvent carries the whole capture batch. Every message in the
-                        // batch is notified once for each row that was newly inserted.
-                        var e2 = new NotifyEvent(e);
-                        this.QueueEvent(e2);
+                        // Newly inserted messages are collected and notified once, after the loop.
+                        inserted.Add(m);
                     }
+                }
+                if (0 < inserted.Count)
+                {
+                    var e2 = new NotifyEvent(new CaptureEvent(inserted.ToArray()));
+                    this.QueueEvent(e2);
                 }
                 this.Trace(true, $"M4531-04: now {Messages.Rows.Count} message(s) in spooler.", ObjectDebugFormatter.ToDebugString(e.Messages));
                 // Queued once per non-empty batch, after all inserts. An empty batch changes
@@ -694,12 +698,12 @@ namespace DORLERIA.Messages
                                 // Each name in the semicolon-separated value is matched against
                                 // either Recipient or SignerUserName, and the names are ORed. For
                                 // example, "a;b" yields four equality terms joined by OR. The
-                                // clause carries no parentheses of its own, so it sits unwrapped
-                                // among the AND-joined filters.
-                                filters.Add(
+                                // clause is wrapped in parentheses, so it stays intact among the
+                                // AND-joined filters.
+                                filters.Add("(" +
                                     filter.Value.Split(';')
                                     .Select(s => "Recipient = " + s.Quote() + " OR SignerUserName = " + s.Quote())
-                                    .ToSeparatorList(" OR "));
+                                    .ToSeparatorList(" OR ") + ")");
                                 break;
                             default:
                                 throw new ArgumentException("E4607-01: message reading filter property " + filter.Property.Quote() + " was not suported.");
