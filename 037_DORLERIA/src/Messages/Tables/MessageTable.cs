@@ -98,7 +98,7 @@ namespace DORLERIA.Messages.Tables
             m.ContentKey = (byte[]) row[0];                     // ContentKey
             m.PublicationKey = (byte[])row[1];                  // PublicationKey
             m.PublicationTime = (System.DateTime)row[2];           // PublicationTime
-            m.SignerUserName = (string)row[3];                     // Signer
+            m.SignerUserName = row[3] as string;                     // Signer
 
             m.Recipient = row[4] as string;                     // Recipient
             m.DisplayName = row[5] as string;                   // DisplayName
