@@ -94,7 +94,7 @@ namespace DORLERIA.Repositories
     private class GetStatusEvent : StatefulObject.WaitableEventTaskBase<RepositorySessionStatus>
     {
       #region Fields/properties
-      public bool NoCache { get; }
+      public bool NoCache { get; set; }
       #endregion
 
       #region Constructor
@@ -356,7 +356,7 @@ namespace DORLERIA.Repositories
           noenqueue = _readywaiters.Enqueue(e); // Step 1. API call is placed on a waitable queue.
         else if (State is Ready r)
         {
-          if (r.IsExpired)
+          if (e.NoCache || r.IsExpired)
           {
             SetState(new StatusInquiry());
             noenqueue = _readywaiters.Enqueue(e); // Step 1. API call is placed on a waitable queue.
@@ -391,7 +391,10 @@ namespace DORLERIA.Repositories
         error = x;
       }
       // An event that was queued is completed later by SucceedWaiters or FailWaiters. Any other
-      // event is completed here, with or without an error.
+      // event is completed here, with or without an error. A queued event is answered by the
+      // inquiry it waits for, so it asks for no further one when it is queued again in Ready.
+      if (noenqueue)
+        e.NoCache = false;
       if (!noenqueue)
         e.Complete(error);
     }
@@ -459,8 +462,13 @@ namespace DORLERIA.Repositories
     {
       if (IsEnabled != e.IsEnabled)
       {
+        IsEnabled = e.IsEnabled;
+        // A pending inquiry already ends in Ready now that IsEnabled is set again.
         if (e.IsEnabled)
-          SetState(new StatusInquiry());
+        {
+          if (!(State is Inquiry))
+            SetState(new StatusInquiry());
+        }
         else
         {
           // A pending inquiry is not interrupted. Its completion handler sees IsEnabled and moves
