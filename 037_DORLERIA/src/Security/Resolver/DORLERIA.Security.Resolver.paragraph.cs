@@ -272,7 +272,12 @@ namespace DORLERIA.Security.Resolver
 		{
 			ReportContextEvent e = null;
 
-			IRepositoryLocator[] repositories = await GetSearchRepositories();
+			IRepositoryLocator[] repositories;
+			try { repositories = await GetSearchRepositories(); }
+			catch (Exception ex) {
+				Journal(LogSeverity.Error, $"E4510-16: search repositories lookup error [{ex.GetType().Name}]: {ex.Message}", ex);
+				QueueEvent(new ReportContextEvent(ex)); return;
+			}
 
 			// Repositories are tried in order and the first one that yields a result wins. A
 			// failing repository is warned about and skipped.
@@ -305,6 +310,7 @@ namespace DORLERIA.Security.Resolver
 			object fromcredentials = _security?.GetAttribute("original-repository");
 			IRepositoryLocator fromattribute = (fromcredentials as IRepositoryLocator);
 			if (fromattribute is not null) result.Add(fromattribute);
+			result.AddRange(SearchRepositories);
 			
 			var rpm = this.Collections.TryGetService<IRepositoryPreferences>();
 			// The default repository is used only when no preferences service is registered.
@@ -419,7 +425,7 @@ namespace DORLERIA.Security.Resolver
 				Check(result is not null, $"E4514-15: certificate {username.Quote()} loading unsuccessful.");
 				Check(result.UserName == username, "E4512-22: username mismatch.");
 			}
-			catch (Exception ex) { Warning(true, $"W4512-17: certificate {username.Quote()} from manifest-entry failed.", ex); }
+			catch (Exception ex) { result = null; Warning(true, $"W4512-17: certificate {username.Quote()} from manifest-entry failed.", ex); }
 			return result;
 		}
 	}
