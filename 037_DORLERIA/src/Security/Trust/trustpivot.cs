@@ -41,7 +41,8 @@ internal class TrustPivot {
   }
 
   private void InvalidateCurrent(TrustPidInfo? info = null) {
-    // Only replaces the lazy wrapper. The info argument is not used.
+    // Clears the cached info and replaces the lazy wrapper. The info argument is not used.
+    _current = null;
     _completion = new(this.ValidateCurrent);
   }
 
@@ -76,6 +77,7 @@ internal class TrustPivot {
       var currenttime = _current?.PublicationTime ?? default;
       if (currenttime <= info.PublicationTime) {
         _current = info;
+        _completion = new(this.ValidateCurrent);
         result = true;
       }
     }
