@@ -73,7 +73,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
 
    /// <summary>
    /// The only state in which user handlers run directly; WasModified stays set until a Saving
-   /// state replaces this instance, since a new Ready starts clear.
+   /// state replaces this instance, since a new Ready starts clear unless edits arrived during the save.
    /// </summary>
    protected class Ready :StateBase, IStateWithDataSet
    {
@@ -94,6 +94,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
    protected class Saving :StateBase, IStateWithDataSet
    {
       public bool IsDisposing { get; }
+      public bool WasModified { get; set; }
       public D    DataSet     { get; }
 
       public Saving(Ready previous, bool disposing)
@@ -412,8 +413,13 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
       {
          ValidateWork();                        /* may raise events */
       }
-      else if (State is Ready)
+      else if (State is Ready ready)
       {
+         if (ready.WasModified)
+         {
+            Scheduler.SetTimeout("auto-save", AutoSaveTimeout, () => QueueEvent(new SaveEvent()));
+         }
+
          // Requests queued while loading or saving are replayed once the dataset is ready again.
          _pending.Requeue(e => QueueEvent(e));  /* may suspend on handling */
       }
@@ -470,8 +476,8 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
       }
       else if (sold is Ready)
       {
-         // Leaving Ready for any reason drops the pending auto-save; a Synchronizing round trip
-         // therefore loses the timer while WasModified stays true.
+         // Leaving Ready for any reason drops the pending auto-save; re-entering a modified Ready
+         // restarts it.
          Scheduler.CancelTimeout("auto-save");
       }
    }
@@ -528,6 +534,14 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
             Scheduler.SetTimeout("auto-save", AutoSaveTimeout, () => QueueEvent(new SaveEvent()));
          }
       }
+      else if (State is Synchronizing sync)
+      {
+         sync.Previous.WasModified = true;
+      }
+      else if (State is Saving saving)
+      {
+         saving.WasModified = true;
+      }
       else
       {
          ReportUnhandledEvent(e);
@@ -556,7 +570,14 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
    {
       if (State is Synchronizing sync)
       {
-         SetState(sync.Previous);               /* may raise events */
+         if (WasDisposed && sync.Previous.WasModified)
+         {
+            SetState(new Saving(sync.Previous, disposing: true));      /* may raise events */
+         }
+         else
+         {
+            SetState(sync.Previous);               /* may raise events */
+         }
       }
       else
       {
@@ -607,7 +628,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
       {
          if (!WasDisposed)
          {
-            SetState(new Ready(saving.DataSet));      /* may raise events */
+            SetState(new Ready(saving.DataSet) { WasModified = saving.WasModified });      /* may raise events */
          }
          else
          {
@@ -637,6 +658,10 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
       {
          enqueued = _disposers.Enqueue(e);
          SetState(new Saving(ready, disposing: true));      /* may raise events */
+      }
+      else if (State is Synchronizing sync && sync.Previous.WasModified)
+      {
+         enqueued = _disposers.Enqueue(e);
       }
       else if (!(State is Final))
       {
@@ -678,7 +703,7 @@ public abstract class DataSetMapper<D> :StatefulObject where D :DataSet
             SetState(new Loading());
          }
 
-         if (State is Loading || State is Saving)
+         if (State is Loading || State is Saving || State is Validating || State is Synchronizing)
          {
             enqueued = _pending.Enqueue(e);
          }
