@@ -295,15 +295,16 @@ namespace DORLERIA.Web.DAV.Converters
                 writer.WriteStartElement("response");
 
                 var baseuri = BaseURI;
+                var eprefix = prefix;
 
                 if (depth == 0)
                 {
-                    prefix = new string[0];
+                    eprefix = new string[0];
                 }
                 else
                 {
-                    prefix = prefix.Concat(new[] { e.Name }).ToArray();
-                    baseuri = PathBuilder.CombineURL(baseuri, prefix.ToPath());
+                    eprefix = prefix.Concat(new[] { e.Name }).ToArray();
+                    baseuri = PathBuilder.CombineURL(baseuri, eprefix.ToPath());
                 }
 
                 writer.WriteElementString("href", baseuri);
@@ -336,7 +337,7 @@ namespace DORLERIA.Web.DAV.Converters
 
                 writer.WriteEndElement();
 
-                if (cc) WriteElementsRecurse(writer, e, 1+depth, prefix);
+                if (cc) WriteElementsRecurse(writer, e, 1+depth, eprefix);
             }
         }
 
