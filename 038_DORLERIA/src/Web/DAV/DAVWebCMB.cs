@@ -542,12 +542,11 @@ namespace DORLERIA.Web.DAV
                         }
                         else
                         {
-                            // The file is opened for read and write with OpenOrCreate, matching
-                            // how the stream binding opens it for writing.
+                            // The existing file is opened for reading only.
                             using (var source = davo.Projector.OpenFile(
                                 davo.RelativePath.ToPath(),
-                                FileMode.OpenOrCreate,
-                                FileAccess.ReadWrite
+                                FileMode.Open,
+                                FileAccess.Read
                                 ))
                             {
                                 source.CopyTo(destination);
