@@ -37,9 +37,9 @@ namespace DORLERIA.Local
 
         public LocalStreamContent GetContent(string fullpath)
         {
-            // Keys are lower-cased, so paths differing only by case map to one entry, created from
-            // the first spelling seen.
-            var path = fullpath.ToLowerInvariant();
+            // Keys are the path as given, so paths differing only by case map to separate
+            // entries.
+            var path = fullpath;
 
             LocalStreamContent content;
             lock (_contents)
