@@ -232,6 +232,7 @@ namespace DORLERIA.Manifest
         private void InvalidateKeywords()
         {
             this._keywords = new Lazy<ManifestKeywordList>(this.ValidateKeywords);
+            this._anchors = new Lazy<byte [] []>(() => this.ValidateAnchors().ToArray());
         }
 
         /// <summary>
@@ -748,14 +749,15 @@ namespace DORLERIA.Manifest
                 }
                 container.AppendChild(pee);
             }
+            this._publications = new Lazy<PublicationResult []>(() => this.ReadPublications("m:Publications/m:Publication").ToArray());
         }
 
 
         public void SetKeywords(IEnumerable<ManifestKeyword> keywords)
         {
-            // Clearing the cached list forces modified on any non-empty input in AddKeywords,
-            // which then rewrites the container from the cache.
-            this._keywords.Value.Clear();
+            // Removing the Keywords element first leaves no keywords for an empty input, and any
+            // non-empty input makes AddKeywords rewrite the container from the cache.
+            this.ClearKeywords();
             this.AddKeywords(keywords);
         }
         public void SetKeywords(params string[] keywords)
@@ -801,6 +803,7 @@ namespace DORLERIA.Manifest
                 var ae = this.CreateElement("Anchor", this.DocumentElement.NamespaceURI);
                 ae.InnerText = anchorblob;
                 container.AppendChild(ae);
+                this._anchors = new Lazy<byte [] []>(() => this.ValidateAnchors().ToArray());
             }
         }
         public void SetPublishers(IEnumerable<string> locations)
@@ -906,6 +909,7 @@ namespace DORLERIA.Manifest
             var pe = this.GetParticipant(sp);
             // Role is rewritten on existing participants too, so adding again updates the role.
             pe.SetAttribute("Role", sp.Role.ToString());
+            this._participants = new Lazy<SharingParticipant []>(() => this.ReadParticipants("m:Participants").ToArray());
         }
 
         public void AddParticipants(SharingGroup sgroup)
@@ -930,6 +934,7 @@ namespace DORLERIA.Manifest
                     // Remove element
                     container.RemoveChild(pe);
                     removed = true;
+                    this._participants = new Lazy<SharingParticipant []>(() => this.ReadParticipants("m:Participants").ToArray());
                 }
             }
             return (removed);
@@ -951,6 +956,7 @@ namespace DORLERIA.Manifest
                         element.SetAttribute("Location", service.Location);
                     container.AppendChild(element);
                 }
+                this._services = new Lazy<ServiceDescriptor []>(() => this.ReadServiceDescriptors("m:Services/m:Service").ToArray());
             }
         }
 
@@ -960,6 +966,7 @@ namespace DORLERIA.Manifest
             container.WriteAttributeString("PublisherName", info.PublisherName, writenull: false);
             container.WriteAttributeDateTime("PublicationTime", info.PublicationTime);
             container.WriteAttributeInt32("Version", info.Version);
+            this._publisherinfo = new Lazy<PublisherInfo>(() => ReadPublisherInfo("m:PublisherInfo"));
         }
         #endregion
         #region Manipulation helper methods
