@@ -33,7 +33,7 @@ namespace DORLERIA.Publications
             this._contentrules = new System.Lazy<WildcardRule[]>(ValidateContentRules);
         }
 
-        public List<TransformationRule> Items { get; }
+        public List<TransformationRule> Items => this._items;
 
         protected IEnumerable<WildcardRule> ContentRules => this._contentrules.Value;
 
