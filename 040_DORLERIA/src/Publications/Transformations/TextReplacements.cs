@@ -22,13 +22,15 @@ namespace DORLERIA.Publications.Transformations
         public override async Task Transform(ITransformationContext context, Stream source, Stream destination)
         {
             // The whole file is read into memory, so this only fits text files of modest size.
-            using (var reader = new System.IO.StreamReader(source, Encoding.UTF8))
+            using (var reader = new System.IO.StreamReader(source, new UTF8Encoding(false)))
             {
                 using (var buffer = new MemoryStream())
                 {
-                    using (var writer = new System.IO.StreamWriter(buffer, Encoding.UTF8))
+                    var input = reader.ReadToEnd();
+                    // A byte order mark is written only where the source had one: the reader
+                    // reports it as an encoding that writes it.
+                    using (var writer = new System.IO.StreamWriter(buffer, reader.CurrentEncoding))
                     {
-                        var input = reader.ReadToEnd();
                         var output = this.ApplyReplacements(context, input);
 
                         writer.Write(output);
