@@ -77,11 +77,12 @@ namespace DORLERIA.Content.Streams
 
                 case StaticStreamContent staticc:
 
-                    // Static content is not pinned here. It is entered into the map only when it
-                    // already has a selected repository.
+                    // Static content is pinned as current, like the dynamic case. It is entered
+                    // into the map only when it already has a selected repository.
                     ValidateAndCaptureDigest(staticc);
                     CaptureRepositoryBinding(staticc);
                     _current = staticc;
+                    _current.Pin(this);
                     break;
 
                 default:
@@ -247,6 +248,7 @@ namespace DORLERIA.Content.Streams
                 }
 
                 _current = candidate;
+                _current.Pin(this);
                 this.Trace("selected [" + _current + "].");
             }
         }

@@ -46,12 +46,13 @@ public sealed class DirectedStreamContent : StreamContentBase, IDirectedStreamCo
                 break;
 
 
-            // Static content is bound to its repository but not pinned here, unlike the dynamic
+            // Static content is bound to its repository and pinned as current, like the dynamic
             // case.
             case StaticStreamContent c:
                 ValidateAndCaptureDigest(c);
                 CaptureRepositoryBinding(c);
                 _current = c;
+                _current.Pin(this);
                 break;
             
             default:
@@ -180,13 +181,16 @@ public sealed class DirectedStreamContent : StreamContentBase, IDirectedStreamCo
     }
 
     /// <summary>
-    /// Unlike GetUndirectedContents, this copy is taken without the lock.
+    /// Like GetUndirectedContents, this copy is taken under the lock.
     /// </summary>
     public IEnumerable<IStreamContent> Items
     {
         get
         {
-            return _repositorymap.Values.ToList();
+            lock (_lockobj)
+            {
+                return _repositorymap.Values.ToList();
+            }
         }
     }
 
@@ -249,6 +253,7 @@ public sealed class DirectedStreamContent : StreamContentBase, IDirectedStreamCo
             }
 
             _current = tobe;
+            _current.Pin(this);
             
             Trace($"selected [{_current}].");
         }
