@@ -44,8 +44,10 @@ lock(_lockobj) {
 public void RemoveNotificationListener(object handle, NamespaceEventHandler handler) {
 	var observer = (NamespacePathObserver)handle;
 	lock(_lockobj) {
-		// Only exact-path observers are looked up here.
+		// Both exact-path and subtree observers are looked up here.
 		var h = _observers.Get(observer.Path);
+		if(h != observer)
+			h = _treeobservers.Get(observer.Path);
 		if(h == observer) {
 			observer.Handler -= handler;
 			if(observer.IsEmpty) 
@@ -67,6 +69,12 @@ internal override void TriggerNotifications(WriteContext root) {
 				// The ancestor at the observer's depth gives the change for the observed path; for
 				// a path of 3 and depth 1 it is two levels up.
 				var nwc = wc.GetAncestor(pathcount-depth);		// the output change ancestor
+				if(nwc.OutputChange != null) {
+					if(observer.Queue(nwc.OutputChange))
+						triggerlist.Add(observer); }});
+			_observers.ForAllAlong(path,(int depth, NamespacePathObserver observer)=>{
+				if(depth != pathcount) return;
+				var nwc = wc.GetAncestor(pathcount-depth);
 				if(nwc.OutputChange != null) {
 					if(observer.Queue(nwc.OutputChange))
 						triggerlist.Add(observer); }});
