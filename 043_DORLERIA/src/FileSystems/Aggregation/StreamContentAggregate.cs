@@ -73,6 +73,11 @@ namespace DORLERIA.FileSystems.Aggregation
 
     public void Dispose()
     {
+      foreach( var container in this._containerlist )
+      {
+        ( container as IDisposable )?.Dispose();
+      }
+      this._containerlist.Clear();
     }
 
     /// <summary>
