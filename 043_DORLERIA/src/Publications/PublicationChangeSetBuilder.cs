@@ -31,7 +31,7 @@ namespace DORLERIA.Publications
          this._contents = new List<Change>();
          this._filenames = new HashSet<string>();
 
-         // Creates the lazy result; it is built on the first Result access and not rebuilt after
+         // Creates the lazy result; it is built on the first Result access and rebuilt after
          // later additions.
          InvalidateResult();
          }
@@ -102,6 +102,7 @@ namespace DORLERIA.Publications
             {
             this._contents.Add(c);
             result = true;
+            InvalidateResult();
             }
          else
             {
