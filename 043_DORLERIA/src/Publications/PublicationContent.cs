@@ -66,7 +66,8 @@ namespace DORLERIA.Publications
                using (PublicationContentStream source = new PublicationContentStream(this, locator))
                   {
                   await source.CopyToAsync(buffer);
-                  // The buffer is passed on without resetting its Position after the copy.
+                  // The buffer's Position is reset after the copy before it is passed on.
+                  buffer.Position = 0;
                   result = new XmlChangeSetSerializer().Read(buffer);
                   }
                }
