@@ -152,7 +152,11 @@ namespace DORLERIA.Publications
          PublicationManifestHeader result;
 
          // Throws if no records exist, for example when Header is read before any AddRecord.
-         PublicationRecord latest = this._records.Values.LastOrDefault();
+         PublicationRecord latest;
+         lock (this._records)
+            {
+            latest = this._records.Values.LastOrDefault();
+            }
          if (latest == null)
             {
             throw new InvalidOperationException(
