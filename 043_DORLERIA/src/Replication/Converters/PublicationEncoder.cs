@@ -121,9 +121,8 @@ namespace DORLERIA.Replication.Converters
                 }
             }
 
-            // When a fixed Protection is set, it is applied again after the envelope step, and
-            // also to content that had no envelope.
-            if (null != this.Protection)
+            // When a fixed Protection is set, it is also applied to content that had no envelope.
+            if (null != this.Protection && !(deserializedobject is ProtectedPublication))
             {
                 decodebuffer = this.Protection.UnProtect(decodebuffer);
             }
