@@ -256,7 +256,11 @@ namespace DORLERIA.Replication
             else if (snew is Working w)    ActionStart(w.Trigger);
             else if (snew is Failed f)     OnEnterFailed(f);
             else if (snew is UnBinding u)  UnBindWork(u.Trigger, false);
-            else if (snew is Closed)  _closewaiters.Complete(null);
+            else if (snew is Closed)
+            {
+                _closewaiters.Complete(null);
+                if (WasDisposeRequested) QueueEvent(new DisposedEvent());
+            }
             else if (snew is Final)
             {
                 // Close waiters are completed here too, so closes queued during disposal do not
@@ -271,6 +275,7 @@ namespace DORLERIA.Replication
             // Close requests come before pending actions. They are queued again as events, so
             // ProcessClose runs again in Ready and starts the final push.
             if (WasCloseRequested) _closewaiters.Requeue(e => QueueEvent(e));
+            else if (WasDisposeRequested) QueueEvent(new CloseEvent());
             else if (0 < _pendingactions.Count) QueueEvent(new ScheduleEvent());
             else ApplyNotification();
         }
@@ -285,6 +290,9 @@ namespace DORLERIA.Replication
 
             // Queued actions fail with the same error that moved the replicator into Failed.
             _pendingactions.Complete(failed.Error);
+
+            if (WasCloseRequested) _closewaiters.Requeue(e => QueueEvent(e));
+            else if (WasDisposeRequested) QueueEvent(new CloseEvent());
         }
 
         private void OnEnterFinal()
