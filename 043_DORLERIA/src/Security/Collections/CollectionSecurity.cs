@@ -312,6 +312,7 @@ namespace DORLERIA.Security.Collections
                 {
                     case Searching _:
                     case Creating _:
+                    case Updating _:
                         // If the event is queued, completion waits for the state machine. If
                         // Enqueue refuses it, the event completes right away.
                         completenow = !_acquirewaiters.Enqueue(e);
@@ -521,7 +522,14 @@ namespace DORLERIA.Security.Collections
         {
             // The outcome is not checked. Failure or NotFound just returns whatever keys have been
             // registered so far, possibly none.
-            await AcquireProtectionKey(allowcreate: false);
+            try
+            {
+                await AcquireProtectionKey(allowcreate: false);
+            }
+            catch (Exception)
+            {
+                // Keys registered so far are returned below.
+            }
 
             var result = new CollectionProtectionKeySet();
             lock (_cpkmap)
