@@ -236,7 +236,9 @@ namespace DORLERIA.Security.Publications
                     {
                     if (!this._available.Contains(e.Parameters))
                         {
+                        var started = this._pushpending.Contains(e.Parameters);
                         this._pushpending.Add(e.Parameters);
+                        if (!started) PushToRepository(e.Parameters);
                         done = this._availablewaiters.Enqueue(e);
                         }
                     else
@@ -423,6 +425,7 @@ namespace DORLERIA.Security.Publications
                     this._keyorigin = e;
                     this._keymat = e.KeyMaterial;
                     this.Trace(Verbose, "M4999-20: protection-key " + this.KeyIdentifier + " available.");
+                    this._pullpending.Complete(null);
                     SetState(new Available());
                     }
                 else
