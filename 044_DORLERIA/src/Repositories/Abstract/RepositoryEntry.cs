@@ -141,10 +141,10 @@ namespace DORLERIA.Repositories.Abstract
         public virtual Task<T> GetProperty<T>(ISecurityContext security, string propname)
         {
             var entry = Manager.GetPropertyEntry(typeof(T), propname);
-            // This cast runs only when the task completes successfully. A faulted or cancelled
-            // source leaves the returned task cancelled.
+            // The cast runs when the source task completes. A faulted or cancelled source
+            // passes its original exception on to the returned task.
             var result = entry.GetInstance(this, security)
-                .ContinueWith(t => (T)t.Result, TaskContinuationOptions.OnlyOnRanToCompletion);
+                .ContinueWith(t => (T)t.GetAwaiter().GetResult());
             return result;
         }
         #endregion
