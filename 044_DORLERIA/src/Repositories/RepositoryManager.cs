@@ -150,7 +150,9 @@ namespace DORLERIA.Repositories
          {
             // Aliases resolve only to entries already created here, so an alias works only after
             // its full host name has been looked up once (or re-looked up after Clear).
-            if (!_aliases.TryGetValue(uri, out var result)) throw new ApplicationException("E5167-07: repository alias " + uri.Quote() + " was not defined.");
+            RepositoryEntry result;
+            lock (_repositories)
+               if (!_aliases.TryGetValue(uri, out result)) throw new ApplicationException("E5167-07: repository alias " + uri.Quote() + " was not defined.");
 
             return result;
          }
@@ -214,7 +216,7 @@ namespace DORLERIA.Repositories
                _repositories.Add(hostname, result);
 
                // The alias dictionary is written under the _repositories lock, not a lock of its
-               // own; the alias read above happens without holding it.
+               // own; the alias read above holds it as well.
                RegisterAlias(result);
 
                Trace(Verbose, "M4380-01: repository " + hostname.Quote() + " added.", new { result.Location, Info = result.GetType().Name }.ToDebugString());
