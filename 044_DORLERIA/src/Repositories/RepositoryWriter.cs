@@ -300,9 +300,10 @@ namespace DORLERIA.Repositories
             Stream sectionstream;
             RepositoryWriteTask result;
 
-            // A stream shorter than the fragment limit is written as a single task. A stream at or
+            // A section shorter than the fragment limit is written as a single task. A section at or
             // above the limit is split into fragments.
-            if (segment.StreamLength < MaximumFragmentLength)
+            long writelength = segment.Format == SegmentFormat.Section ? segment.ContentLength : section.Length;
+            if (writelength < MaximumFragmentLength)
             {
                 if (segment.Format == SegmentFormat.Section)
                 {
@@ -347,6 +348,7 @@ namespace DORLERIA.Repositories
                 // A Section-format segment replaces the caller's section with its own content
                 // range.
                 section = new StreamSection(segment.ContentOffset, segment.ContentLength);
+                segmentoffset = segment.ContentOffset;
             }
 
             offset = section.Offset;

@@ -306,7 +306,8 @@ namespace DORLERIA.Repositories
 			RepositoryWriteTask task;
 
 			// 4367-17: Don't require a stream till the task executes ...
-			if (segment.StreamLength < MaximumFragmentLength)
+			long writelength = segment.Format == SegmentFormat.LocatorData ? segment.ContentLength : section.Length;
+			if (writelength < MaximumFragmentLength)
 			{				
 				Stream stream;
 
@@ -361,6 +362,7 @@ namespace DORLERIA.Repositories
 				// 4397-48: In this case the meaningful stream-section is a record/content within the segment,
 				// not the segment itself, which is just a welpacking...
 				section = new StreamSection(segment.ContentOffset, segment.ContentLength);
+				segmentoffset = segment.ContentOffset;
 			}
 
 			ofs = section.Offset;
