@@ -473,6 +473,8 @@ namespace DORLERIA.Streams.Caching
       Exception error = null;
       try
       {
+        if (State is Installing)
+          throw new InvalidOperationException($"cannot unload stream while in state [{State?.ToString()}].");
         // The path is derived again from the digest rather than read from the cached
         // LocalFileName; both give the same path.
         var filename = Parent.DeriveCacheFileName(StreamKey);
