@@ -69,15 +69,19 @@ namespace DORLERIA.Streams.Caching
       // known only once the copy ends.
       var temporaryfilename = GetTemporaryFile();
       byte[] digest;
-      using (var destination = new FileStream(temporaryfilename, FileMode.Create))
-      {
-        using (var digeststream = new SHA256DigestWriteStream(destination))
+      try {
+        using (var destination = new FileStream(temporaryfilename, FileMode.Create))
         {
-          stream.CopyTo(digeststream);
-          digest = digeststream.GetDigest();
+          using (var digeststream = new SHA256DigestWriteStream(destination))
+          {
+            stream.CopyTo(digeststream);
+            digest = digeststream.GetDigest();
+          }
         }
+        InstallFile(digest, temporaryfilename);
+      } finally {
+        File.Delete(temporaryfilename);
       }
-      InstallFile(digest, temporaryfilename);
       return digest;
     }
     public CacheInstallResult InstallFile(byte[] streamkey, string filename)
