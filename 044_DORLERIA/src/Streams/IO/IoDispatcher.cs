@@ -178,7 +178,14 @@ namespace DORLERIA.Streams.IO
 
                 Trace(ShowQueue,$"M4496-11: ----- QUEUE [{next}] ...");
                 // Begin runs on a pool thread so the event handler is not blocked by the write.
-                Task.Factory.StartNew(next.Begin);
+                Task.Factory.StartNew(() => {
+                    try {
+                        next.Begin();
+                    }
+                    catch (Exception ex) {
+                        next.SetComplete(ex);
+                    }
+                });
             }
         }
     }
