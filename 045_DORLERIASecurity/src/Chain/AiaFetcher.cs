@@ -43,7 +43,7 @@ namespace DORLERIA.Security.Chain
                 {
                     try
                     {
-                        X509Certificate2 issuer = this.DownloadIssuerCertificate(location).Result;
+                        X509Certificate2 issuer = this.DownloadIssuerCertificate(location, policy.UrlRetrievalTimeout).Result;
 
                         if (issuer is not null)
                         {
@@ -70,13 +70,20 @@ namespace DORLERIA.Security.Chain
 
         public async Task<X509Certificate2> DownloadIssuerCertificate(string location)
         {
+            return await DownloadIssuerCertificate(location, TimeSpan.Zero).ConfigureAwait(false);
+        }
+
+        private async Task<X509Certificate2> DownloadIssuerCertificate(string location, TimeSpan timeout)
+        {
             using (var client = new HttpClient())
             {
-                var response = await client.GetAsync(location);
+                if (timeout > TimeSpan.Zero) client.Timeout = timeout;
+
+                var response = await client.GetAsync(location).ConfigureAwait(false);
 
                 response.EnsureSuccessStatusCode();
 
-                byte[] content = await response.Content.ReadAsByteArrayAsync();
+                byte[] content = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
 
                 return new X509Certificate2(content);
             }
