@@ -10,7 +10,7 @@ namespace DORLERIA.Security.Chain
         public RevocationMode RevocationMode { get; set; } = RevocationMode.Online;
         public TimeSpan UrlRetrievalTimeout { get; set; } = TimeSpan.FromSeconds(5);
         public DateTime ValidationTime { get; set; } = DateTime.UtcNow;
-        public List<X509Certificate2> CustomTrustAnchors { get; }
-        public List<Oid> ApplicationPolicies { get; }
+        public List<X509Certificate2> CustomTrustAnchors { get; } = new List<X509Certificate2>();
+        public List<Oid> ApplicationPolicies { get; } = new List<Oid>();
     }
 }
