@@ -386,6 +386,9 @@ namespace DORLERIA.Security
           }
         }
 
+        if (!result)
+          User.SetSecurity(User.Security);
+
         return result;
       }
 
@@ -449,6 +452,7 @@ namespace DORLERIA.Security
           lock (_syncroot)
           {
             User = user;
+            Error = null;
           }
         }
         catch (Exception ex)
@@ -511,7 +515,15 @@ namespace DORLERIA.Security
         if (running)
         {
           _factorypending = true;
-          factory.Invoke().ContinueWith(OnFactoryComplete);
+          try
+          {
+            factory.Invoke().ContinueWith(OnFactoryComplete);
+          }
+          catch (Exception ex)
+          {
+            _factorypending = false;
+            SetFailed(ex);
+          }
         }
 
         return running;
@@ -598,7 +610,7 @@ namespace DORLERIA.Security
         // through the event handlers.
         _factorypending = false;
 
-        var error = t.Exception;
+        Exception error = t.IsCanceled ? new TaskCanceledException(t) : (Exception)t.Exception;
         if (error != null)
         {
           // queue to suspending task ...
