@@ -405,10 +405,9 @@ namespace DORLERIA.Security
                             var foundusername = cert.ExtractUserName();
                             // Store matching on subject name is by substring, so each hit is kept
                             // only if its extracted user name equals the requested name exactly.
-                            // In a thumbprint-only search the username is null or empty, and a
-                            // certificate is kept only when its extracted user name compares equal
-                            // to that value.
-                            if (username == foundusername)
+                            // In a thumbprint-only search the username is null or empty, and every
+                            // certificate found is kept.
+                            if (string.IsNullOrEmpty(username) || username == foundusername)
                                 selcertcol.Add(cert);
                         }
                     }

@@ -1,5 +1,7 @@
+using System.Security.Cryptography.X509Certificates;
 using DORLERIA.Security;
 using DRATAVEL.Security;
+using Security.Context;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.DRATAVEL;
@@ -17,6 +19,33 @@ public class HostCertificateLoaderTests
         Assert.True(security.HasPrivateKey);
         Assert.True(File.Exists(Path.Combine(directory, "repo1.pfx")));
         Directory.Delete(directory, true);
+    }
+
+    [Fact]
+    public void AStoredCertificateOpensByItsCertificateHashAlone()
+    {
+        var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        var certificate = HostCertificateLoader.CreateCredential(new PfxProtectionService(), "repo2", "cube://repo2.example.invalid/", "repo2.pfx", directory).GetX509Certificate2(false);
+        using (var store = new X509Store("MY", StoreLocation.CurrentUser))
+        {
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(new X509Certificate2(certificate.RawData));
+        }
+        try
+        {
+            var security = HostCertificateLoader.OpenCredential(new PfxProtectionService(), "x509-certhash:" + certificate.GetCertHashString());
+
+            Assert.Equal(certificate.GetCertHashString(), security.GetX509Certificate2(false).GetCertHashString());
+        }
+        finally
+        {
+            using (var store = new X509Store("MY", StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(new X509Certificate2(certificate.RawData));
+            }
+            Directory.Delete(directory, true);
+        }
     }
 
     /// <summary>
