@@ -276,6 +276,7 @@ namespace DORLERIA.Security
                     }
                     else if (State is Ready)
                     {
+                        _map.Clear();
                         SetState(new Loading());
                     }
 
@@ -305,9 +306,31 @@ namespace DORLERIA.Security
 
         private void ProcessSetTrustedRoot(SetTrustedRootEvent e)
         {
-            // Unlike the read handlers, this does not check the state. A root set before loading
-            // ends sits in _map beside the loaded ones.
-            RegisterCertificate(e.Parameters, $"(custom)");
+            // A root set while loading is held until loading ends, then sits in _map beside the
+            // loaded ones.
+            var queued = false;
+            Exception exx = null;
+
+            try
+            {
+                if (State is Loading)
+                {
+                    queued = _waiters.Enqueue(e);
+                }
+                else
+                {
+                    RegisterCertificate(e.Parameters, $"(custom)");
+                }
+            }
+            catch (Exception ex)
+            {
+                exx = ex;
+            }
+
+            if (!queued)
+            {
+                e.Complete(exx);
+            }
         }
 
 

@@ -58,7 +58,7 @@ public class ManifestBuilderTests
         using (var ic = shell.CreateInstructionContext())
         {
             var chain = IssueChain("bob@example.org");
-            // Queued ahead of the chain check; the root manager leaves this event's task pending.
+            // Queued ahead of the chain check.
             _ = PfxRootCertificates.Instance.SetTrustedRoot(chain[1]);
             var builder = new DORLERIAManifestBuilder { Kind = ManifestKind.User, Author = ic.Protection.OpenCredential(chain) };
             builder.Validate();
