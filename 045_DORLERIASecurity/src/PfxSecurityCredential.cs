@@ -307,7 +307,7 @@ namespace DORLERIA.Security
             bool result = false;
             if (givenpassword is IPasswordKeyHandle gph)
             {
-                result = Password.ComparePassword(gph);
+                result = null != Password && Password.ComparePassword(gph);
             }
             else
             {
