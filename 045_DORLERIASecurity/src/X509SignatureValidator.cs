@@ -52,9 +52,19 @@ namespace DORLERIA.Security
                 cert_n2 = cert_n.Nodes[2].GetBitString(),
                 cert_n0 = cert_n.Nodes[0].GetOuterBytes();
 
-            using (RSA rsaPublicKey = issuer.GetRSAPublicKey())
+            if (cert.SignatureAlgorithm.Value.StartsWith("1.2.840.10045.", StringComparison.Ordinal))
             {
-                good = rsaPublicKey.VerifyData(cert_n0, cert_n2, hashAlgorithmName, RSASignaturePadding.Pkcs1);
+                using (ECDsa ecPublicKey = issuer.GetECDsaPublicKey())
+                {
+                    good = ecPublicKey.VerifyData(cert_n0, DerToP1363(cert_n2, (ecPublicKey.KeySize + 7) / 8), hashAlgorithmName);
+                }
+            }
+            else
+            {
+                using (RSA rsaPublicKey = issuer.GetRSAPublicKey())
+                {
+                    good = rsaPublicKey.VerifyData(cert_n0, cert_n2, hashAlgorithmName, RSASignaturePadding.Pkcs1);
+                }
             }
 
 
@@ -65,6 +75,23 @@ namespace DORLERIA.Security
             });
 
             return good;
+        }
+
+        private static byte[] DerToP1363(byte[] der, int fieldSize)
+        {
+            byte[] result = new byte[2 * fieldSize];
+            int pos = 2 + ((der[1] & 0x80) != 0 ? der[1] & 0x7F : 0);
+            for (int i = 0; i < 2; i++)
+            {
+                pos++;
+                int len = der[pos++];
+                if (len == 0x81) len = der[pos++];
+                int skip = 0;
+                while (len - skip > fieldSize && der[pos + skip] == 0) skip++;
+                Buffer.BlockCopy(der, pos + skip, result, (i + 1) * fieldSize - (len - skip), len - skip);
+                pos += len;
+            }
+            return result;
         }
 
     }
