@@ -143,9 +143,9 @@ namespace DORLERIA.Repositories.Abstract
 			// produce the output...
 			PropertyEntry entry = Manager.GetPropertyEntry(typeof(T), propname, false);
 			
-			// The cast runs only after successful completion; a faulted or cancelled property task
-			// leaves the returned continuation cancelled instead of passing the original error on.
-			_result = entry.GetInstance(this, security).ContinueWith(t => (T) t.Result, TaskContinuationOptions.OnlyOnRanToCompletion );
+			// The cast runs after completion; a faulted property task passes its original
+			// error on to the returned continuation.
+			_result = entry.GetInstance(this, security).ContinueWith(t => (T) t.GetAwaiter().GetResult());
 
 			return _result;
 		}
