@@ -284,7 +284,7 @@ namespace DORLERIA.Repositories
 					// NOTE: the length of section may be different from bufseg's content-length, due to the segment-map
 					// calculus of file and stream offsets; thus we want the original 'contentoffset', and the new
 					// 'section.Length' as the requested length ...
-					Check(section.Length == bufseg.ContentLength);
+					Check(section.Length <= bufseg.ContentLength);
 					stream = CacheStreamManager.Instance.Allocate(bufseg.Buffer, contentoffset, section.Length);
 				}
 
