@@ -203,7 +203,7 @@ public abstract class Synchronizer01State : Synchronizer00Abstract, IDisposable
 
         lock (_lockobj)
         {
-            if (_csids.Contains(cset.ID)) // in-memory suppression of duplicate changesets.
+            if (!_csids.Add(cset.ID)) // in-memory suppression of duplicate changesets.
             {
                 return null;
             }
