@@ -98,6 +98,7 @@ public abstract class Synchronizer02Pull : Synchronizer01State
         catch (Exception e)
         {
             this.QueueEvent(new ErrorEvent(e));
+            this.QueueEvent(new PullCompletedEvent());
         }
     }
 
