@@ -207,9 +207,10 @@ namespace DORLERIA.Namespaces
 
                 // Filters by string prefix. The root prefix is empty and matches every entry, and
                 // the strict length test leaves out the prefix entry itself.
+                var filter = path.Length == 0 || prefix.EndsWith("/") ? prefix : prefix + "/";
                 var candidates = this.Archive
                     .Entries
-                    .Where(e => IsPrefixOf(prefix, e.FullName));
+                    .Where(e => IsPrefixOf(filter, e.FullName));
 
                 foreach (var entry in candidates)
                 {
