@@ -101,10 +101,25 @@ namespace QUASADEX.Catalog.Implementation.ChainHandle
          {
             // Checks the chain again before each extend so a new block is not appended onto a
             // chain that has changed.
-            ValidateChain();
             var e = _pendingwrites.Dequeue();
-            SetState(new ExtendRequestState(e));
-            ExtendChain(e);
+            try
+            {
+               ValidateChain();
+               SetState(new ExtendRequestState(e));
+               ExtendChain(e);
+            }
+            catch (Exception x)
+            {
+               e.Complete(x);
+               if (State is ExtendRequestState)
+               {
+                  SetState(new SynchronizedState());
+               }
+               else
+               {
+                  QueueEvent(new ExtendFlushEvent());
+               }
+            }
          }
       }
    }
