@@ -51,12 +51,12 @@ namespace QUASADEX.Catalog.Implementation.ManifestCache
 		/// <summary>
 		/// Completing with null releases every WaitReady caller parked while the store was loading.
 		/// </summary>
-		protected virtual void OnStateChanged(ManifestCacheState sold, ManifestCacheState snew) { if (snew is Ready) _readywaiters.Complete(null); }
+		protected virtual void OnStateChanged(ManifestCacheState sold, ManifestCacheState snew) { if (snew is Ready) _readywaiters.Complete(null); else if (snew is Unavailable u) _readywaiters.Complete(u.Error); }
 		/// <summary>
 		/// A wait also starts loading, so the first caller drives Initial to Loading rather than
 		/// waiting forever.
 		/// </summary>
-		private void ProcessWaitReady(WaitReadyEvent e) { InitializeStore(); if (State is Ready) e.Complete(null); else _readywaiters.Enqueue(e); }
+		private void ProcessWaitReady(WaitReadyEvent e) { InitializeStore(); if (State is Ready) e.Complete(null); else if (State is Unavailable u) e.Complete(u.Error); else _readywaiters.Enqueue(e); }
 		/// <summary>
 		/// The first failure is kept; later failures do not replace the recorded error.
 		/// </summary>
