@@ -66,7 +66,7 @@ namespace QUASADEX.Catalog.Implementation.ManifestCache
 		protected override void OnResetManifestCache()
 		{
 			base.OnResetManifestCache();
-			_entries.Clear();
+			lock (_entries) _entries.Clear();
 		}
 
 		/// <summary>
@@ -92,7 +92,8 @@ namespace QUASADEX.Catalog.Implementation.ManifestCache
 		{
 			// Entries created by a lookup but never written have no binding and are left out of
 			// the listing.
-			return new ManifestCacheCollectionResult { Items = (from e in _entries.Values where e.Binding != null select ConvertCacheItem(e)).ToArray() };
+			lock (_entries)
+				return new ManifestCacheCollectionResult { Items = (from e in _entries.Values where e.Binding != null select ConvertCacheItem(e)).ToArray() };
 		}
 		private ManifestCacheItemResult ConvertCacheItem(IManifestCacheEntry argument)
 		{
