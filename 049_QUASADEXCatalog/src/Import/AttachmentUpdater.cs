@@ -92,8 +92,10 @@ namespace QUASADEX.Catalog.Import {
                         // already exists.
                         if (Context.Force || !Read()) {
                             Write();
-                            Trace("writing " + Anchor.To7String() + " attach " + ContentKey.To7String() + " [" + ContentType.ToString().PadRight(30) + "] " + Qualifier.ToDebugString(), LogSeverity.Debug);
-                            result = true;
+                            if (Error == null) {
+                                Trace("writing " + Anchor.To7String() + " attach " + ContentKey.To7String() + " [" + ContentType.ToString().PadRight(30) + "] " + Qualifier.ToDebugString(), LogSeverity.Debug);
+                                result = true;
+                            }
                         }
                         else {
                             Trace("already");
@@ -155,6 +157,7 @@ namespace QUASADEX.Catalog.Import {
                 WasUpdated = true;
             }
             catch(Exception error) {
+                Error = error;
                 Warning("E2915-06: attachment updater error: " + error.Message);
             }
         }
