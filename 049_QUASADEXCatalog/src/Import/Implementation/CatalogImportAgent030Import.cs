@@ -139,7 +139,18 @@ namespace QUASADEX.Catalog.Import.Implementation
                 Stream source = StreamConverter.ConvertToStream(this.EC, e.Node);
                 // The handler result is copied into a list first, so every publication is
                 // enumerated before any of its events is queued.
-                List<ICatalogImportPublication> publist = new List<ICatalogImportPublication>(e.Handler.Import(source, e.ContentType, e.Path));
+                List<ICatalogImportPublication> publist = null;
+                try
+                {
+                    publist = new List<ICatalogImportPublication>(e.Handler.Import(source, e.ContentType, e.Path));
+                }
+                finally
+                {
+                    // A resource publication keeps the source as its content, read when it is
+                    // written; any other source is closed with this work's disposal context.
+                    if (publist == null || !publist.OfType<Data.CatalogResourcePublication>().Any())
+                        disposables.AddDisposal(source);
+                }
                 foreach (ICatalogImportPublication pub in publist)
                 {
                     this.QueueEvent(new ImportPublicationEvent(e, pub));
