@@ -160,6 +160,12 @@ namespace QUASADEX.Catalog.Import.Implementation
 		{
 			TraceReferences("M2638-04: catalog import has " + _tree.Count + " link-reference buckets ...");
 			base.ResolveReferences();
+			List<Bucket> buckets;
+			lock(_tree)
+				buckets = _tree.Values.ToList();
+			foreach(Bucket b in buckets)
+				if(!b.HasTarget)
+					IsReferencePresentInCatalog(b);
 			List<ICatalogImportLinkValidation> xs;
 			lock(_validators)
 				xs = _validators.ToList();
