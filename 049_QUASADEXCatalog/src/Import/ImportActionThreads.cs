@@ -44,6 +44,10 @@ namespace QUASADEX.Catalog.Import
 
         private void ProcessEnqueueAction(EnqueueActionEvent e)
         {
+            lock (_syncroot)
+            {
+                _queuedcount--;
+            }
             _pendingactions.Enqueue(e.Action);
             TriggerActions();
         }
@@ -62,13 +66,14 @@ namespace QUASADEX.Catalog.Import
                 // it only once.
                 if (_workingactions.Add(ia))
                 {
-                    Task t = new Task(() => RunAction(ia));
+                    ImportAction current = ia;
+                    Task t = new Task(() => RunAction(current));
 
                     // The continuation runs whether the task faulted or not and posts the outcome
                     // back to the machine, so bookkeeping stays on the event thread; i.Exception
                     // is null on success.
                     t.ContinueWith(i => 
-                        _machine.QueueEvent(new ActionResultEvent(ia, i.Exception)));
+                        _machine.QueueEvent(new ActionResultEvent(current, i.Exception)));
 
                     t.Start();
                 }
@@ -79,14 +84,17 @@ namespace QUASADEX.Catalog.Import
         }
         private void CheckComplete()
         {
-            // If we are working or waiting, we are incomplete:
-            if(_workingactions.Any() || _pendingactions.Any())
+            lock (_syncroot)
             {
-                _completed.Reset();
-            }
-            else // Any threads waiting, for completion can resume:
-            {
-                _completed.Set();
+                // If we are working or waiting, we are incomplete:
+                if(_workingactions.Any() || _pendingactions.Any() || _queuedcount > 0)
+                {
+                    _completed.Reset();
+                }
+                else // Any threads waiting, for completion can resume:
+                {
+                    _completed.Set();
+                }
             }
         }
         private void ProcessActionResult(ActionResultEvent e)
@@ -134,6 +142,11 @@ namespace QUASADEX.Catalog.Import
         /// </summary>
         public void Queue(ImportAction action)
         {
+            lock (_syncroot)
+            {
+                _queuedcount++;
+                _completed.Reset();
+            }
             _machine.QueueEvent(new EnqueueActionEvent(action));
         }
 
@@ -154,6 +167,7 @@ namespace QUASADEX.Catalog.Import
         private readonly EventStateMachine<Object, Object> _machine;
 
         private readonly Object _syncroot = new Object();
+        private int _queuedcount;
         private readonly int _threshold;
     }
 }
