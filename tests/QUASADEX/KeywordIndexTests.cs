@@ -40,4 +40,20 @@ public class KeywordIndexTests
         Assert.Equal(2, index.Search("beta").Count());
         Assert.Empty(index.Search("gamma"));
     }
+
+    [Fact]
+    public void KeywordsDifferingOnlyInCaseShareOneEntry()
+    {
+        var alpha = new IndexedPublication { Items = new object[] { new PublicationKeyElement("p1") } };
+        var beta = new IndexedPublication { Items = new object[] { new PublicationKeyElement("p2") } };
+        var encoded = new KeywordIndexGenerator().WithIndex(new Dictionary<string, IKeywordPublications>
+        {
+            ["Tag"] = new KeywordPublications { Publications = new[] { alpha } },
+            ["tag"] = new KeywordPublications { Publications = new[] { beta, alpha } },
+        }).Encode();
+
+        var index = new KeywordIndexParser().WithCatalogContainer(new CatalogResultItem()).Load(encoded.Data);
+
+        Assert.Equal(2, index.Search("TAG").Count());
+    }
 }

@@ -89,7 +89,7 @@ namespace QUASADEX.Catalog.Keywords
             //
             // Generate the sorted list of keywords.
             //
-            var mapping = new SortedList<byte[], IKeywordPublications>(comparer: new ByteArrayComparer());
+            var mapping = new SortedList<byte[], List<IKeywordPublications>>(comparer: new ByteArrayComparer());
             // Maps a publication to its offset in the publications section, so a publication
             // shared by several keywords is stored only once.
             var eattrib = new Dictionary<IPublicationIndexInformation, long>();
@@ -99,9 +99,14 @@ namespace QUASADEX.Catalog.Keywords
                 // Lowercasing before hashing is what makes lookups case-insensitive. The parser
                 // must hash search words the same way.
                 var bostr = x.Key.ToLowerInvariant().ToSHA256();
-                // SortedList.Add throws on a duplicate digest, for example "Tag" and "tag" both
-                // present in Items.
-                mapping.Add(bostr, x.Value);
+                // Keys with the same digest, for example "Tag" and "tag" both present in Items,
+                // share one entry.
+                if (!mapping.TryGetValue(bostr, out var group))
+                {
+                    group = new List<IKeywordPublications>();
+                    mapping.Add(bostr, group);
+                }
+                group.Add(x.Value);
             }
             //
             // Create the scratch streams...
@@ -115,7 +120,7 @@ namespace QUASADEX.Catalog.Keywords
                 foreach (var entry in mapping)
                 {
                     //
-                    var plist = entry.Value.Publications.ToArray();
+                    var plist = entry.Value.SelectMany(p => p.Publications).Distinct().ToArray();
                     //
                     // Add the index entry...
                     //
