@@ -56,4 +56,19 @@ public class KeywordIndexTests
 
         Assert.Equal(2, index.Search("TAG").Count());
     }
+
+    [Fact]
+    public void ParserLoadingASecondIndexReadsItsOwnPublications()
+    {
+        byte[] Encode(string keyword, string key) => new KeywordIndexGenerator().WithIndex(new Dictionary<string, IKeywordPublications>
+        {
+            [keyword] = new KeywordPublications { Publications = new[] { new IndexedPublication { Items = new object[] { new PublicationKeyElement(key) } } } },
+        }).Encode().Data;
+        var parser = new KeywordIndexParser().WithCatalogContainer(new CatalogResultItem());
+        parser.Load(Encode("first", "p1"));
+
+        var found = Assert.Single(parser.Load(Encode("second", "p2")).Search("second"));
+
+        Assert.Equal("p2".ToSHA256(), found.PublicationKey.Data);
+    }
 }

@@ -26,9 +26,8 @@ namespace QUASADEX.Catalog.Keywords
         #region - - - - - - - Declarations - - - - - - -
 
         /// <summary>
-        /// Cache of descriptors by absolute stream offset, shared by all keywords. It also persists
-        /// across Load calls on the same parser, which is only correct if every Load reads
-        /// identical bytes at those offsets.
+        /// Cache of descriptors by absolute stream offset, shared by all keywords. It is cleared
+        /// at the start of each Load call, so it only holds descriptors of the current index.
         /// </summary>
         private readonly Dictionary<long, PublicationDescriptor> _publications;
 
@@ -105,6 +104,7 @@ namespace QUASADEX.Catalog.Keywords
         {
             // Seeking is required because ReadMap jumps between sections.
             if (!stream.CanSeek) throw new ArgumentException("E3404-03: keyword index requires seekable stream.");
+            _publications.Clear();
             //
             var header = ReadIndexHeader(stream);
             var entries = ReadIndexEntries(stream, header);
