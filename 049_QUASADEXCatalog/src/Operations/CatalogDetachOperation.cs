@@ -193,6 +193,9 @@ namespace QUASADEX.Catalog.Operations
 
             var query = new AttachmentQuery();
 
+            // records already queued whose insert time equals the current bound
+            int seen = 0;
+
             // loop pages ...
 
             while (true)
@@ -201,7 +204,11 @@ namespace QUASADEX.Catalog.Operations
 
                 var recordset = base.Provider.Query(anchor, query);
 
-                // Paging stops only when the provider returns an empty page.
+                var bound = query.NotAfter;
+                int skip = seen;
+                bool added = false;
+
+                // Paging stops when the provider returns an empty page or a page with no new records.
                 if (!recordset.Any())
                 {
                     break;
@@ -211,11 +218,24 @@ namespace QUASADEX.Catalog.Operations
 
                 foreach (var item in recordset)
                 {
+                    if (0 < skip && object.Equals(item.InsertTime, bound))
+                    {
+                        skip--;
+                        continue;
+                    }
+
                     _queue.Enqueue(new AttachmentIdentifier(item));
+                    added = true;
+                    seen = object.Equals(item.InsertTime, query.NotAfter) ? seen + 1 : 1;
 
                     // After a page, NotAfter holds the insert time of its last record, which sets
                     // the bound for the next query.
                     query.NotAfter = item.InsertTime;
+                }
+
+                if (!added)
+                {
+                    break;
                 }
             }
         }
