@@ -129,7 +129,14 @@ namespace QUASADEX.Catalog.Operations
                 {
                     Log.Highlight("M2948-23: received notify {0} ...", u.To7String());
 
-                    signal.Set();
+                    try
+                    {
+                        signal.Set();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The wait has already ended; nothing is waiting for this notification.
+                    }
                 });
 
                 // Seconds are turned into milliseconds and cut to an int; for example 2.5 gives
@@ -141,8 +148,8 @@ namespace QUASADEX.Catalog.Operations
             }
             finally
             {
-                // The subscription is never removed, so a late notification may call Set on an
-                // event that is already disposed.
+                // The subscription is never removed, so a late notification may reach the callback
+                // after the event is disposed; the callback ignores that case.
                 signal.Dispose();
             }
 
