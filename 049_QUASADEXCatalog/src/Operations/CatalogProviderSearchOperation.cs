@@ -94,11 +94,12 @@ namespace QUASADEX.Catalog.Operations
 						Journal.Write("Result", item);
 						results.Add(item);
 
-						// This break leaves only the current anchor's loop. Later anchors still
-						// run, and each one can add at most one more item, because n has already
-						// reached the limit.
+						// This break leaves the current anchor's loop; the check after it stops
+						// the remaining anchors once n has reached the limit.
 						if (++n >= ResultCountLimit) break;
 					}
+
+					if (n >= ResultCountLimit) break;
 				}
 
 				m = m.WithHeader("M2639-06: catalog provider search ...");
