@@ -192,13 +192,16 @@ namespace QUASADEX.Catalog.Search.Implementation.SearchObject
 			}
 			
 			/// <summary>
-			/// Key is the 8 bytes of UpdateTime.Ticks from BitConverter (machine byte order),
-			/// followed by the publication key bytes. With 2 ticks and key {9}, a little-endian
-			/// machine gives 02 00 00 00 00 00 00 00 09.
+			/// Key is the 8 bytes of UpdateTime.Ticks in big-endian order,
+			/// followed by the publication key bytes. With 2 ticks and key {9}, any
+			/// machine gives 00 00 00 00 00 00 00 02 09.
 			/// </summary>
 			private byte[] ValidateSortKey()
 			{
-				return BitConverter.GetBytes(UpdateTime.Ticks).Concat(PublicationKey.Data);
+				var ticks = BitConverter.GetBytes(UpdateTime.Ticks);
+				if (BitConverter.IsLittleEndian)
+					Array.Reverse(ticks);
+				return ticks.Concat(PublicationKey.Data);
 			}
 
 			private readonly Lazy<byte[]> _sortkey;
