@@ -87,9 +87,13 @@ namespace QUASADEX.Catalog.Search.Implementation.Spooler
       }
       catch (Exception ex)
       {
-        // A failing source is logged but its key stays pending, so completion is never signalled
+        // A failing source is logged and its key is still satisfied, so completion is signalled
         // for it.
         Warning("W2227-09: failed to process result items:\n" + ex.ToSummaryString());
+        if (SatisfySearchKey(sobj.SearchKey))
+        {
+          QueueEvent(new CompletedEvent());
+        }
       }
     }
 
