@@ -154,7 +154,7 @@ namespace QUASADEX.Commands.Catalog
         |
             TO CatalogSpecifier . Storage = $ .
         |
-            AS IdentitySpecifier . Signer = $ .
+            AS IdentitySpecifier . Actor = $ .
         |
             PERMISSION 
             [
@@ -539,7 +539,7 @@ namespace QUASADEX.Commands.Catalog
                 )
             |
                 CONTENT 
-                general-string
+                general-string . AddAcceptContentKey(MakeString($)) .
             )
         |
             FORWARD . Direction = MakeString($) .
@@ -602,6 +602,16 @@ namespace QUASADEX.Commands.Catalog
 				AcceptSigners = new List<object>();
 				}
 			AcceptSigners.Add(argument);
+			}
+
+
+		private void AddAcceptContentKey(object argument)
+			{
+			if( AcceptContentKeys == null )
+				{
+				AcceptContentKeys = new List<object>();
+				}
+			AcceptContentKeys.Add(argument);
 			}
 		}
 
