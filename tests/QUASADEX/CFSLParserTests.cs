@@ -1,6 +1,7 @@
 using System.Linq;
 using QUASADEX.Commands;
 using QUASADEX.Commands.Database;
+using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Network;
 using QUASADEX.Commands.Security;
 using QUASADEX.Configuration.CommandTypeSets;
@@ -44,6 +45,16 @@ public class CFSLParserTests
         Assert.Equal("resolver1", Assert.IsType<LabelSyntax>(dns.Argument).Argument);
         Assert.Equal("hosts", command.Arguments[1]);
         Assert.Equal("bob", Assert.IsType<LabelSyntax>(command.UserName).Argument);
+    }
+
+    [Fact]
+    public void IdentityAcquireStoresTheHostingIdentityOfItsAsClause()
+    {
+        var parser = new CFSLParser(new LanguageCommandTypeSet().GetTypes().Concat(new BasicCommandTypeSet().GetTypes()).Concat(new IdentityCommandTypeSet().GetTypes()));
+
+        var command = Assert.IsType<IdentityAcquireCommand>(parser.Parse("identity acquire 'bob' as $h"));
+
+        Assert.Equal("h", Assert.IsType<AssetIdentifier>(Assert.IsType<IdentitySpecifier>(command.HostingIdentity).Argument).Key);
     }
 
     [Fact]

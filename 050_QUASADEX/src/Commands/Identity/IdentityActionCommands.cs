@@ -18,7 +18,7 @@ namespace QUASADEX.Commands.Identity
    [SyntaxSpecification(@"
         general-string . RequestedName = $ .
         {
-            AS IdentitySpecifier . HostIdentity = $ .
+            AS IdentitySpecifier . HostingIdentity = $ .
         |
             BY identifier-with-suffix . Authentication = Translate($) .
         }
@@ -29,7 +29,7 @@ namespace QUASADEX.Commands.Identity
    , ICommandWithResult
    {
       /// <summary>
-      /// The grammar assigns HostIdentity, which this class does not declare under that name.
+      /// The grammar assigns HostingIdentity from the AS clause.
       /// </summary>
       public Object
       HostingIdentity;
