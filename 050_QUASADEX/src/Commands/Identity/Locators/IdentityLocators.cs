@@ -24,7 +24,7 @@ namespace QUASADEX.Commands.Identity.Locators
     [SyntaxSpecification(@"
         LabelSyntax . Name = $ .
         {
-            ON CatalogSpecifier . Store = $ .
+            ON CatalogSpecifier . Storage = $ .
         }
     ")]
     public class CubeIdentityLocator : IdentityLocator
