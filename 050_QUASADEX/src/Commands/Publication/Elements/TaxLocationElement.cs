@@ -7,7 +7,7 @@ namespace QUASADEX.Commands.Publication.Elements
     /// Location.
     /// </summary>
     [SyntaxSpecification(@"
-        LabelSyntax . TagNumber = $ .
+        LabelSyntax . TaxNumber = $ .
         AT PostalLocationElement . Location = $ .
     ")]
     public class TaxLocationElement : PostalLocationElement
