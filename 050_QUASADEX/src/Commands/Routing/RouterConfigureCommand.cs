@@ -19,7 +19,7 @@ namespace QUASADEX.Commands.Routing
         |
             LEVEL RouterLevel . Level = $ .
         |
-            BROADCAST . Broadcast = 1 .
+            BROADCAST . IsBroadcast = 1 .
         }
     ")]
 	public class RouterConfigureCommand : RouterCommand, ICommandWithResult
@@ -73,7 +73,7 @@ namespace QUASADEX.Commands.Routing
 		public RouterLevel Level;
 
 		/// <summary>
-		/// The BROADCAST clause assigns to Broadcast, not to this field.
+		/// The BROADCAST clause assigns to this field.
 		/// </summary>
 		public bool IsBroadcast;
 
