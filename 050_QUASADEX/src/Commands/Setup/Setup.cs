@@ -40,7 +40,7 @@ namespace QUASADEX.Commands.Setup
         )
 
         {
-            WITH CATALOG CatalogSpecifier . Catalog = $ .
+            WITH CATALOG CatalogSpecifier . DefaultCatalog = $ .
         |
             TO NamespacePathSpecifier . Location = $ .
         |
@@ -56,7 +56,7 @@ namespace QUASADEX.Commands.Setup
   public class SetupInstallCommand : SetupCommand, ICommandWithResult
   {
     /// <summary>
-    /// No clause in the syntax sets this field; WITH CATALOG writes to Catalog.
+    /// The WITH CATALOG clause sets this field.
     /// </summary>
     public object DefaultCatalog; // MULTI; CatalogSpecifier or Storage LocatorSyntax
     public object Package;
