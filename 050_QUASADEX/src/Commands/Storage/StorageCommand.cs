@@ -190,6 +190,9 @@ namespace QUASADEX.Commands.Storage
         typeof( QUASADEX.Commands.Storage.Locators.Streams.CompressedStreamLocator ),
         typeof( QUASADEX.Commands.Storage.Locators.Streams.SectionStreamLocator ),
         typeof( QUASADEX.Commands.Storage.Locators.Streams.CombinationStreamLocator ),
+        typeof( QUASADEX.Commands.Storage.Locators.Streams.NamespaceStreamLocator ),
+        typeof( QUASADEX.Commands.Storage.Locators.Streams.PackageStreamLocator ),
+        typeof( QUASADEX.Commands.Storage.Locators.Streams.EmptyStreamLocator ),
       };
     }
   }
