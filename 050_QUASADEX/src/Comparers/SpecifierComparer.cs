@@ -59,9 +59,9 @@ namespace QUASADEX.Comparers {
                 return service.ID.GetHashCode();
             }
             if (argument is DomainServiceSpecifier domainService) {
-                // Adds the hash of the nested Specifier. Equals compares only Domain, so
-                // specifiers that Equals treats as equal may hash differently.
-                return domainService.Domain.GetHashCode() + GetHashCode(domainService.Specifier);
+                // Hashes only Domain, through this comparer as Equals compares it; a null Domain
+                // hashes to 0.
+                return domainService.Domain == null ? 0 : GetHashCode(domainService.Domain);
             }
             if (argument is TextContentSpecifier tcs) {
                 return tcs.Text.GetHashCode();
