@@ -13,6 +13,6 @@ namespace QUASADEX.ContentTypes.Image
    /// </summary>
    [MimeType("image/svg+xml"), FileExtension(".svg")] public class SvgImageContentType : ImageContentType, IVectorImageContentType {}
    [MimeType("image/gif"), FileExtension(".gif")] public class GifImageContentType : ImageContentType {}
-   [MimeType("image/eps"), FileExtension(".ep2")] public class EpsImageContentType : ImageContentType {}
+   [MimeType("image/eps"), FileExtension(".eps")] public class EpsImageContentType : ImageContentType {}
    [MimeType("image/x-icon"), FileExtension(".ico")] public class IconImageContentType : ImageContentType  {}
 }
