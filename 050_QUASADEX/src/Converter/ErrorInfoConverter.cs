@@ -133,7 +133,7 @@ namespace QUASADEX.Converter
 				extype = Type.GetType(e.TypeName);
 			}
 
-			if (extype != (Type)null)
+			if (extype != (Type)null && typeof(Exception).IsAssignableFrom(extype))
 			{
 				try
 				{
