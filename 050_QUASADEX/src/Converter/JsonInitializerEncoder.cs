@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Web;
 using System.Linq;
+using System.Globalization;
 
 using Common;
 
@@ -45,6 +46,44 @@ namespace QUASADEX.Converter
                 else if (argument is int || argument is long)
                 {
                     writer.Append(argument.ToString());
+                }
+
+                else if (argument is bool)
+                {
+                    writer.Append((bool)argument ? "true" : "false");
+                }
+
+                else if (argument is double)
+                {
+                    writer.Append(((double)argument).ToString("R", CultureInfo.InvariantCulture));
+                }
+
+                else if (argument is decimal)
+                {
+                    writer.Append(((decimal)argument).ToString(CultureInfo.InvariantCulture));
+                }
+
+                else if (argument is Enum)
+                {
+                    writer.Append(((Enum)argument).ToString("D"));
+                }
+
+                else if (argument is DateTime)
+                {
+                    writer.Append(((DateTime)argument).ToString("o", CultureInfo.InvariantCulture).CQuote());
+                }
+
+                else if (argument is System.Collections.IEnumerable)
+                {
+                    writer.Append("[");
+                    bool first = true;
+                    foreach (var item in (System.Collections.IEnumerable)argument)
+                    {
+                        if (first) first = false;
+                        else writer.Append(",");
+                        EncodeRecurse(writer, item);
+                    }
+                    writer.Append("]");
                 }
 
                 else if (argument != null)
