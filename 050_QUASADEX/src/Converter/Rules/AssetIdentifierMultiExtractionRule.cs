@@ -30,8 +30,8 @@ namespace QUASADEX.Converter.Rules
 			result = null;
 			HashSet<Type> limit = null;
 
-			// The break leaves only the inner loop, so a later type overwrites the result; the
-			// last type with a match wins.
+			// The inner break stops at the first match for a type and the outer loop then stops; the
+			// first type with a match wins.
 			foreach (Type type in _types)
 			{
 				foreach (object _asset in assets)
@@ -49,6 +49,11 @@ namespace QUASADEX.Converter.Rules
 						limit = limit ?? new HashSet<Type>();
 						limit.Add(atype);
 					}
+				}
+
+				if (result != null)
+				{
+					break;
 				}
 			}
 
