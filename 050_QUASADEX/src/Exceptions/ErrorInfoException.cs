@@ -43,13 +43,14 @@ namespace QUASADEX.Exceptions
         public ErrorInfoException( ErrorInfo error, IEnumerable<Exception> inner )
             : base( error.Message, inner )
         {
-            // Only the message of the given error is kept here; the error object itself is not
-            // stored.
+            // The given error is kept as Info; its children arrive as the inner exceptions, so
+            // Errors stays empty and GetErrorInfo does not record them twice.
             Errors = new ErrorInfo[] { };
+            Info = error;
         }
 
         /// <summary>
-        /// Set only by the ErrorInfo-only constructor; all other constructors leave it null.
+        /// Set only by the constructors taking an ErrorInfo; all other constructors leave it null.
         /// </summary>
         public ErrorInfo Info;
 
