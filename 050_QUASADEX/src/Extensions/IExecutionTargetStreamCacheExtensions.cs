@@ -33,12 +33,12 @@ namespace QUASADEX.Extensions
     public static Stream CreateCacheStream(
       this IExecutionTarget et, object requestor, bool unprotected, long sizehint = 0, bool persist = false )
     {
-      // The unprotected argument is assigned to ProtectionRequired exactly as given; the parameter
+      // The unprotected argument is negated into ProtectionRequired; the parameter
       // name is the opposite of the property name.
       return et.CreateCacheStream(
         requestor, new StorageCacheStreamParameters
         {
-          EstimatedSize = sizehint, ProtectionRequired = unprotected, PhysicallyBacked = persist
+          EstimatedSize = sizehint, ProtectionRequired = !unprotected, PhysicallyBacked = persist
         }
       );
     }
