@@ -24,8 +24,8 @@ namespace QUASADEX.Language.Commands
     {
         void AddArgument(object argument)
         {
-            // Union removes duplicates, so returning the same object twice keeps only one copy.
-            Arguments = Arguments.Union(new[] { argument }).ToArray();
+            // Concat keeps duplicates, so returning the same object twice keeps both copies.
+            Arguments = Arguments.Concat(new[] { argument }).ToArray();
         }
 
         /// <summary>
