@@ -11,6 +11,7 @@ namespace QUASADEX.Language.Converters
 
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Reflection;
     using System.Text.RegularExpressions;
@@ -161,8 +162,8 @@ namespace QUASADEX.Language.Converters
             }
             else
             {
-                // double.Parse uses the current culture, so the decimal separator depends on it.
-                return double.Parse(value);
+                // double.Parse uses the invariant culture, so the decimal separator is always a point.
+                return double.Parse(value, CultureInfo.InvariantCulture);
             }
         }
     }
