@@ -29,10 +29,10 @@ namespace QUASADEX.Storage
         public        object                    Value         { get; private set; }
         /// <summary>
         /// True when any context in the current chain, not only the innermost, is an encryption
-        /// modifier value.
+        /// modifier.
         /// </summary>
-        public static bool                      IsEncryption  { get { if ( GetContexts().Any ( c => c.Value is EncryptionStorageContextModifier   ) ) return true; return false; } }
-        public static bool                      IsCompression { get { if ( GetContexts().Any ( c => c.Value is CompressionStorageContextModifier  ) ) return true; return false; } }
+        public static bool                      IsEncryption  { get { if ( GetContexts().Any ( c => c is EncryptionStorageContextModifier   ) ) return true; return false; } }
+        public static bool                      IsCompression { get { if ( GetContexts().Any ( c => c is CompressionStorageContextModifier  ) ) return true; return false; } }
 
         static StorageCallContext()
         {
@@ -117,7 +117,7 @@ namespace QUASADEX.Storage
         }
     }
 
-    public abstract class StorageContextModifier
+    public abstract class StorageContextModifier : StorageCallContext
     {
         protected StorageContextModifier()
         {
