@@ -9,7 +9,7 @@ namespace QUASADEX.Trust
         /// <summary>
         /// A null authority is stored as it stands; a warning is logged for missing evidence.
         /// </summary>
-        public SubordinatePrincipalStatement(IIdentityReference authority) : base(null)
+        public SubordinatePrincipalStatement(IIdentityReference authority) : base(authority)
         {
             this.AuthorityReference = authority;
         }
