@@ -78,7 +78,7 @@ namespace QUASADEX.Anchors.Attachments
 					// The owner always keeps access. Under Authorize all others start as not kept,
 					// so only the recipients passed to Apply keep access. Under any other action
 					// everyone starts as kept.
-					if (entry.Index.Equals(Context.Owner.KeyID))
+					if (String.Equals(entry.Index, Context.Owner.KeyID, StringComparison.InvariantCultureIgnoreCase))
 					{
 						entry.Keep = true;
 					}
