@@ -80,7 +80,7 @@ namespace QUASADEX.Anchors.Operations
         {
             // Reading AnchorKey first may create the anchor through AnchorSecuritySetupOperation
             // before anything is opened.
-            ISecurityHandle security = Manager.OpenSecurityAnchor(AnchorKey, ActorRequired, Storage, Node.Create);
+            ISecurityHandle security = Manager.OpenSecurityAnchor(AnchorKey, ActorRequired, Storage, Create);
 
             // Grant is applied before revoke.
             if (Node.Grant != null) security.SetAccessControl(Node.Grant, AccessControlAction.Grant);
