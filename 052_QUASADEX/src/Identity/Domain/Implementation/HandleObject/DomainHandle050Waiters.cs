@@ -97,11 +97,11 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 		}
 		protected void CompleteReadyWaiters()
 		{
-			// Waiters are not removed from the set here, so later calls may complete the same
-			// event again.
-			foreach (var wr in _readywaiters)
+			// Completed waiters are removed from the set here, so later calls do not complete the
+			// same event again.
+			foreach (var wr in _readywaiters.ToList())
 			{
-				CompleteInTerminalState(wr);
+				if (CompleteInTerminalState(wr)) { _readywaiters.Remove(wr); }
 			}
 		}
 		protected sealed override void OnEnterReady()
