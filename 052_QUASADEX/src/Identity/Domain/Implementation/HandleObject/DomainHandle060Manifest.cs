@@ -162,9 +162,10 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
 		}
 		private void ProcessManifestRequestedEvent(ManifestRequestedEvent e)
 		{
-			// Only the first request starts the search and arms the 10-second manifest timeout.
+			// Only the first request, or one after the manifest became unavailable, starts the
+			// search and arms the 10-second manifest timeout.
 			// Later requests while a search is active are reported as unhandled.
-			if (MState == null)
+			if (MState == null || MState is ManifestUnavailable)
 			{
 				SetManifestState(new Pending());
 				Scheduler.SetTimeout("manifest-timeout", 10.0, () => QueueEvent(new ManifestTimeoutEvent()));
