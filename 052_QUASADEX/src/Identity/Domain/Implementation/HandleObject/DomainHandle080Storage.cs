@@ -146,6 +146,9 @@ namespace QUASADEX.Identity.Domain.Implementation.HandleObject
                 else if (State is Failed failure)
                     throw failure.Error;
 
+                else if (State is Final)
+                    throw new InvalidOperationException("E2490-10: domain terminated.");
+
                 // Otherwise, shelve the request and it will be completed once the corresponding event arrives.
                 else
                 {
