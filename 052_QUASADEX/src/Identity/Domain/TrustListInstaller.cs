@@ -113,9 +113,9 @@ namespace QUASADEX.Identity.Domain
                 Target.ExecuteExtract(qualCommand, out result);										// same invocation as the TrustListManifestHandler uses.	
                 }
 
-            // Only an explicit reject stops the install; any other statement lets the trust list
-            // be imported.
-            if (result is RejectStatement)
+            // Only an explicit accept lets the trust list be imported; any other statement stops
+            // the install.
+            if (!(result is AcceptStatement))
             { 
                 // if the trust-list signer rejects the publication as un-authorized then reject the incoming trust list.
                 string msg = $"E2162-11: trust-list installer has not accepted publication [{pr}], because none of the signers ({pr.GetSignerNames().ToSeparatorList()}) was accepted as a trust-list signer.";
