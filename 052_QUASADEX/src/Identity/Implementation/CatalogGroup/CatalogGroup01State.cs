@@ -235,9 +235,17 @@ namespace QUASADEX.Identity.Implementation.CatalogGroup
                     case Ready p:
                         if (p.Modified)
                         {
-                            SetState(StartPublishing(p.Table));
-                            _waiters.Enqueue(e);
-                            queued = true;
+                            var next = StartPublishing(p.Table);
+                            SetState(next);
+                            if (next is Failed failed)
+                            {
+                                error = failed.Error;
+                            }
+                            else
+                            {
+                                _waiters.Enqueue(e);
+                                queued = true;
+                            }
                         }
                         else
                         { 
