@@ -95,7 +95,14 @@ namespace QUASADEX.Identity.Implementation.CatalogGroup
 		{
 			// HashSet.Add returns false for a signer already present, so the trace line appears
 			// only for new signers.
-			if (_signers.Add(signer))
+			bool added;
+
+			lock (_signers)
+			{
+				added = _signers.Add(signer);
+			}
+
+			if (added)
 				Trace(@"manifest signer " + signer.QualifiedName.Quote() + @" was added.");
 		}
 
