@@ -140,6 +140,7 @@ namespace QUASADEX.Identity.Manager
                     _subscribers.Add(name, entry);
                 }
 
+                RemoveContext(entry);
                 entry.Context = context;
                 // Duration is in seconds from now, e.g. 300 gives an expiry five minutes ahead.
                 // The caller-supplied code replaces any generated one.
@@ -154,7 +155,7 @@ namespace QUASADEX.Identity.Manager
 #pragma warning disable CS8714
 
                 // A null context is not indexed, so ValidateActivationCode cannot find this entry
-                // by context. Earlier context keys for this entry stay in place.
+                // by context. An earlier context key for this entry is removed above.
                 if (context != null)
                 {
                     _contexts[entry.Context] = entry;
@@ -186,6 +187,7 @@ namespace QUASADEX.Identity.Manager
                     {
                         // we lazy delete.
                         _subscribers.Remove(name);
+                        RemoveContext(entry);
 
                         context = null;
                     }
@@ -251,6 +253,14 @@ namespace QUASADEX.Identity.Manager
         private static string NormalizeName(string name)
         {
             return name.ToLower().Trim();
+        }
+
+        private void RemoveContext(Entry entry)
+        {
+            if (entry.Context != null && _contexts.TryGetValue(entry.Context, out Entry indexed) && indexed == entry)
+            {
+                _contexts.Remove(entry.Context);
+            }
         }
 
         #endregion
