@@ -225,7 +225,7 @@ namespace QUASADEX.Identity.Operations
             // parameters
             var uri = "quasadex:group:anchor:" + rawAnchor.ToBase32();
 
-            Catalog.WaitReady();
+            Catalog?.WaitReady();
 
             var parameters = new CatalopelmeTorarameters
             {
