@@ -198,7 +198,10 @@ namespace QUASADEX.Identity.Operations
             else
             {
                 // ensure proper group name [NOTE] most probably just based of the sad
-                _hostingprincipal = Target.ResolveIdentity(sad.Realm);
+                if (P.HostingIdentity == null)
+                {
+                    _hostingprincipal = Target.ResolveIdentity(sad.Realm);
+                }
 
                 Warning($"R2161-58: TODO: [IdentityAcquireOperation] validate SAD signature realm {sad.Realm.Quote()}.");
             }
