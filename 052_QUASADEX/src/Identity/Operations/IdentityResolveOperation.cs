@@ -120,7 +120,7 @@ namespace QUASADEX.Identity.Operations
             try
             {
 
-                ValidateArgument();
+                _ = Argument;
                 ValidateScope();
                 InitializeSearch();
                 ValidateActor();
