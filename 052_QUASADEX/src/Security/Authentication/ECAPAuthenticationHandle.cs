@@ -21,10 +21,10 @@ namespace QUASADEX.Security.Authentication
 
 		/// <summary>
 		/// When the handle is built only from a session key, _ac stays null until AcquireContext
-		/// runs, and these getters throw before that.
+		/// runs, and these getters acquire it on first use.
 		/// </summary>
-		public override String AuthenticatedName => _ac.GetRemote()?.Name;
-		public override ISecurityPrincipal AuthenticatedIdentity => _ac.GetRemote();
+		public override String AuthenticatedName => ((IAuthenticationContext2) AcquireContext()).GetRemote()?.Name;
+		public override ISecurityPrincipal AuthenticatedIdentity => ((IAuthenticationContext2) AcquireContext()).GetRemote();
 		public override Boolean IsParentRequired => false;
 		public override String SessionKey { get; }
 
