@@ -169,15 +169,13 @@ namespace QUASADEX.Security
 
         public AuthenticationMethodCollection Inquiry(IExecutionContext ec, AuthenticationMethodInquiryCommand inquiry)
         {
-            // A null inquiry domain stays null, and MakeDomainKey turns it into the key "*".
+            // A null inquiry domain stays null, and MakeCollectionKey files it under "all".
             DomainSpecifier domspec = inquiry.Domain == null ? null : DomainConverter.ConvertToDomainSpecifier(ec, inquiry.Domain);
             PopulateDomain(domspec);
 
-            // The lookup below uses this canonical domain name. RegisterMethod stores under
-            // MakeCollectionKey, which has the form
-            // "quasadex:authentication:<domain|all>:group:<group|$common>", so a lookup succeeds only
-            // where those two formats yield the same string.
-            string domkey = MakeDomainKey(ec, domspec);
+            // The lookup below uses the same MakeCollectionKey form that RegisterMethod stores under,
+            // "quasadex:authentication:<domain|all>:group:<group|$common>", with the inquired group.
+            string domkey = MakeCollectionKey(domspec, inquiry.Group);
 
             var collection = new AuthenticationMethodCollection();
 
