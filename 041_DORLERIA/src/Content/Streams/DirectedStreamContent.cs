@@ -181,18 +181,9 @@ public sealed class DirectedStreamContent : StreamContentBase, IDirectedStreamCo
     }
 
     /// <summary>
-    /// Like GetUndirectedContents, this copy is taken under the lock.
+    /// The copy GetUndirectedContents takes under the lock.
     /// </summary>
-    public IEnumerable<IStreamContent> Items
-    {
-        get
-        {
-            lock (_lockobj)
-            {
-                return _repositorymap.Values.ToList();
-            }
-        }
-    }
+    public IEnumerable<IStreamContent> Items => GetUndirectedContents();
 
     public IEnumerable<IStreamContent> GetUndirectedContents()
     {
