@@ -236,9 +236,7 @@ namespace DORLERIA.Security.Publications
                     {
                     if (!this._available.Contains(e.Parameters))
                         {
-                        var started = this._pushpending.Contains(e.Parameters);
-                        this._pushpending.Add(e.Parameters);
-                        if (!started) PushToRepository(e.Parameters);
+                        if (this._pushpending.Add(e.Parameters)) PushToRepository(e.Parameters);
                         done = this._availablewaiters.Enqueue(e);
                         }
                     else
