@@ -187,14 +187,9 @@ namespace DORLERIA.Manifest
                 .ToArray());
             this._services = new Lazy<ServiceDescriptor []>(() => this.ReadServiceDescriptors("m:Services/m:Service")
                 .ToArray());
-            this._participants = new Lazy<SharingParticipant []>(() =>
-                this.ReadParticipants("m:Participants")
-                .ToArray());
+            this.InvalidateParticipants();
             this._description = new Lazy<string>(() => this.ReadString("m:Description"));
             this._commonname = new Lazy<string>(() => this.ReadString("m:CommonName"));
-            // ToArray forces the whole enumeration on first access, so an unsupported keyword
-            // child element throws from the Anchors property, not later during enumeration.
-            this._anchors = new Lazy<byte [] []>(() => this.ValidateAnchors().ToArray());
             // Configure namespace manager for plain XPATH
             this._nm = new Lazy<XmlNamespaceManager>(this.ValidateNamespaceManager);
             this._author = new Lazy<string>(() => this.ReadString("m:Author"));
@@ -232,7 +227,20 @@ namespace DORLERIA.Manifest
         private void InvalidateKeywords()
         {
             this._keywords = new Lazy<ManifestKeywordList>(this.ValidateKeywords);
+            // Keywords also count as anchors.
+            this.InvalidateAnchors();
+        }
+        private void InvalidateAnchors()
+        {
+            // ToArray forces the whole enumeration on first access, so an unsupported keyword
+            // child element throws from the Anchors property, not later during enumeration.
             this._anchors = new Lazy<byte [] []>(() => this.ValidateAnchors().ToArray());
+        }
+        private void InvalidateParticipants()
+        {
+            this._participants = new Lazy<SharingParticipant []>(() =>
+                this.ReadParticipants("m:Participants")
+                .ToArray());
         }
 
         /// <summary>
@@ -803,7 +811,7 @@ namespace DORLERIA.Manifest
                 var ae = this.CreateElement("Anchor", this.DocumentElement.NamespaceURI);
                 ae.InnerText = anchorblob;
                 container.AppendChild(ae);
-                this._anchors = new Lazy<byte [] []>(() => this.ValidateAnchors().ToArray());
+                this.InvalidateAnchors();
             }
         }
         public void SetPublishers(IEnumerable<string> locations)
@@ -909,7 +917,7 @@ namespace DORLERIA.Manifest
             var pe = this.GetParticipant(sp);
             // Role is rewritten on existing participants too, so adding again updates the role.
             pe.SetAttribute("Role", sp.Role.ToString());
-            this._participants = new Lazy<SharingParticipant []>(() => this.ReadParticipants("m:Participants").ToArray());
+            this.InvalidateParticipants();
         }
 
         public void AddParticipants(SharingGroup sgroup)
@@ -934,7 +942,7 @@ namespace DORLERIA.Manifest
                     // Remove element
                     container.RemoveChild(pe);
                     removed = true;
-                    this._participants = new Lazy<SharingParticipant []>(() => this.ReadParticipants("m:Participants").ToArray());
+                    this.InvalidateParticipants();
                 }
             }
             return (removed);
