@@ -290,11 +290,6 @@ namespace QUASADEX.Security
             return new[] { "quasadex:authentication", domain == null ? "all" : domain.Name, "group", group ?? "$common" }.ToSeparatorList(":");
         }
 
-        private string MakeDomainKey(IExecutionContext ec, DomainSpecifier domain)
-        {
-            return domain == null ? "*" : DomainConverter.ConvertToCanonicalName(ec, domain);
-        }
-
         private AuthenticationMethodDescriptor ValidateAuthenticationDescriptor(IExecutionContext ec, AuthenticationMethodDescriptor descriptor)
         {
             if (descriptor.MethodSpecifier == null)
