@@ -29,7 +29,7 @@ namespace QUASADEX.Security.Authority
 		private readonly IDatabaseHandle _db;
 		/// <summary>
 		/// Lazy values let the registration run outside the lock, and it runs at most once for each
-		/// authority.
+		/// authority until it succeeds.
 		/// </summary>
 		private readonly Dictionary<IAuthorityHandle, Lazy<Int32>> _idmap;
 
@@ -139,9 +139,22 @@ namespace QUASADEX.Security.Authority
 					_idmap.Add (authority, r);
 				}
 			}
-			// If the registration throws, the Lazy keeps that exception and rethrows it on every
-			// later call for the same authority.
-			return r.Value;
+			// If the registration throws, the entry is removed so that a later call for the same
+			// authority runs the registration again.
+			try
+			{
+				return r.Value;
+			}
+			catch
+			{
+				lock (_idmap)
+				{
+					Lazy<Int32> current;
+					if (_idmap.TryGetValue (authority, out current) && current == r)
+						_idmap.Remove (authority);
+				}
+				throw;
+			}
 		}
 
 		/// <summary>
