@@ -538,6 +538,14 @@ namespace QUASADEX.Security.Containers
 
 			}
 
+			if(modified)
+			{
+				lock(_containermap)
+				{
+					_containermap.Clear();
+				}
+			}
+
 			return modified;
 		}
 
