@@ -80,6 +80,9 @@ namespace QUASADEX.Security.Credentials
 			{
 				var created = State as Created;
 
+				if (created == null && State is Loaded)
+					created = new Created(UserName, ValidationData);
+
 				if (created != null)
 					EncodeContent(created);
 
