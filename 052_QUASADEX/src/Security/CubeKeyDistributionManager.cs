@@ -212,6 +212,25 @@ namespace QUASADEX.Security
 
 					if (_dict.TryGetValue(keyid, out status))
 					{
+						// a stored entry of another principal met here carries a newly created key: replace it.
+						if (status.Present && keyid != _owner.KeyID)
+						{
+							Cube.Interface.AttachmentIdentifier i = new Cube.Interface.AttachmentIdentifier();
+
+							i.AnchorKey = _key;
+							i.ContentKey = status.ContentKey;
+							i.ContentType = status.ContentType;
+							i.Index = status.KeyID;
+
+							Trace("DETACH keyid {0}", status.KeyID);
+
+							_provider.Detach(i);
+
+							status.Present = false;
+							status.Principal = recipient;
+							status.ContentKey = _provider.Put(StreamConverter.ConvertToStream(ec, ecr.Data, false));
+						}
+
 						status.Set = true;
 					}
 					else
