@@ -151,7 +151,7 @@ namespace QUASADEX.Security
                 // Wildcard fallback is off because "*" is already in the list explicitly.
                 if (TryGetCollection(d, out trust, false))
                 {
-                    result = trust.Qualify(caller, new KeyStoreManagerIntent(), null);
+                    result = trust.Qualify(caller, intent ?? new KeyStoreManagerIntent(), null);
                     // The first accepting collection wins. Otherwise the last collection consulted
                     // decides, or IndifferentStatement stays when no collection exists; either way
                     // the method returns false.
