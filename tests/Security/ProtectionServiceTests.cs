@@ -66,4 +66,24 @@ public class ProtectionServiceTests
         reader.CopyTo(Stream.Null);
         Assert.Equal(digest.GetDigest(), reader.GetDigest());
     }
+
+    sealed class OneByteReadStream : MemoryStream
+    {
+        public OneByteReadStream(byte[] data) : base(data) { }
+        public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 1));
+    }
+
+    [Fact]
+    public void StreamEncryptionDecryptsFromAStreamThatReadsOneByteAtATime()
+    {
+        var key = new byte[32];
+        var context = new global::QUASADEX.Security.Type2StreamEncryptionContext(key);
+        var plain = "stream encryption content".ToUTF8();
+
+        var cipher = (MemoryStream)context.Encrypt(new MemoryStream(plain));
+        var result = new MemoryStream();
+        context.Decrypt(new OneByteReadStream(cipher.ToArray())).CopyTo(result);
+
+        Assert.Equal(plain, result.ToArray());
+    }
 }

@@ -56,9 +56,21 @@ namespace QUASADEX.Security
 		protected virtual byte[] ReadIV(Stream s)
 			{
 			byte[] iv = new byte[BlockSize];
-			// A single Read may return fewer bytes than the block size; this return value is not
-			// checked.
-			s.Read(iv, 0, iv.Length);
+			// A single Read may return fewer bytes than the block size, so reads repeat until the
+			// IV is full or the stream ends.
+			int read = 0;
+
+			while (read < iv.Length)
+				{
+				int n = s.Read(iv, read, iv.Length - read);
+
+				if (n <= 0)
+					{
+					break;
+					}
+
+				read += n;
+				}
 
 			return iv;
 			}
