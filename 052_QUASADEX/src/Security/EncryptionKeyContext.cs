@@ -244,7 +244,11 @@ namespace QUASADEX.Security
                 if (obj is IKeyCryptogram)
                 {
                     IKeyCryptogram kr = (IKeyCryptogram)obj;
-                    Key ek = kse.DecryptKey(Owner.GetPublicKey(), kr.ParameterC, kr.ParameterR);
+                    Key ek = kse.DecryptKey(Owner.GetPublicKey(), kr.ParameterR, kr.ParameterC);
+                    if (ek == null)
+                    {
+                        return false;
+                    }
                     // Same comparison as above, made only when the cryptogram carries a key check.
                     byte[] c = CalculateKeyCheck(ek);
                     if (kr.KeyCheck != null)
@@ -360,10 +364,10 @@ namespace QUASADEX.Security
 
             ec.KeyCheck = CalculateKeyCheck(_secretkey);
 
-            byte[] c, r;
-            Owner.GetService<global::Security.Interfaces.KeyStores.IKeyStoreEncryption>().EncryptKey(_secretkey, recipient, out c, out r);
-            tpl.ParameterR = c;
-            tpl.ParameterC = r;
+            byte[] r, c;
+            Owner.GetService<global::Security.Interfaces.KeyStores.IKeyStoreEncryption>().EncryptKey(_secretkey, recipient, out r, out c);
+            tpl.ParameterR = r;
+            tpl.ParameterC = c;
             tpl.KeyCheck = ec.KeyCheck;
 
             // assign the content from the serialized cryptogram
