@@ -85,8 +85,8 @@ namespace QUASADEX.Security
 			ISecurityPrincipal device;
 			ServiceLocator servicelocator;
 
-			// The requested name falls back to the locator name when none was given explicitly.
-			requestedname = locator.NameRequested ?? ExpressionConverter.ConvertToString(EC, locator.Name);
+			// The requested name starts as the locator name; an explicit one replaces it below.
+			requestedname = ExpressionConverter.ConvertToString(EC, locator.Name);
 
 			servicelocator = locator.Services == null ? null : ServiceLocatorConverter.SelectService(locator.Services, typeof(IdentityServiceSpecifier)).FirstOrDefault();
 
@@ -127,7 +127,7 @@ namespace QUASADEX.Security
 
 				device = Target.ExecuteExtract<ISecurityPrincipal>(load);
 
-				// The loaded certificate's UPN must equal the requested name, so the lookup cannot
+				// The loaded certificate's UPN must equal the locator name, so the lookup cannot
 				// hand back another identity.
 				if (requestedname != device.Certificate.UPN)
 					{
