@@ -44,8 +44,12 @@ namespace QUASADEX.Security.Implementation.AuthenticationManager
 			CredentialEntry entry = e.Entry;
 			try
 			{
-				bool replaced = _usermap.ContainsKey(entry.UserName);
-				_usermap[entry.UserName] = new MappedCacheEntry(entry);
+				CacheEntry old;
+				bool replaced = _usermap.TryGetValue(entry.UserName, out old);
+				MappedCacheEntry mapped = new MappedCacheEntry(entry);
+				old?.CompleteWaiters(mapped);
+				_usermap[entry.UserName] = mapped;
+				old?.Discard();
 				Log.Information("M2244-23: {0}", "username " + entry.UserName.Quote() + " " + (replaced ? "replaced" : "added") + " mapping to [" + entry.Identity + "].");
 			}
 			catch (Exception ex)
@@ -60,10 +64,9 @@ namespace QUASADEX.Security.Implementation.AuthenticationManager
 			Exception error	= null;
 			CacheEntry ce;
 			bool defer		= false;
-			// With a requestor, the probe key has ":" plus the requestor URI appended. The new
-			// entry is stored under the bare user name, so a requestor-qualified probe misses the
-			// stored entry and starts a fresh lookup each time.
-			string username	= e.UserName + (e.Requestor == null ? null : ":" + e.Requestor.URI);
+			// The probe key is the bare user name, the same key under which new entries are
+			// stored.
+			string username	= e.UserName;
 			try
 			{
 				// Entries that are missing or expired are discarded and replaced by a pending
@@ -93,7 +96,7 @@ namespace QUASADEX.Security.Implementation.AuthenticationManager
 		private void ProcessCredentialLoaded(CredentialLoadedEvent e)
 		{
 			CacheEntry ce;
-			if (_usermap.TryGetValue(e.Entry.UserName, out ce))
+			if (_usermap.TryGetValue(e.Entry.UserName, out ce) && !(ce is MappedCacheEntry))
 			{
 				ActiveCacheEntry active = new ResolvedCacheEntry(e.Entry);
 				ce.CompleteWaiters(active);
@@ -110,7 +113,7 @@ namespace QUASADEX.Security.Implementation.AuthenticationManager
 		private void ProcessCredentialFailed(CredentialFailedEvent e)
 		{
 			CacheEntry ce;
-			if (_usermap.TryGetValue(e.UserName, out ce))
+			if (_usermap.TryGetValue(e.UserName, out ce) && !(ce is MappedCacheEntry))
 			{
 				ce.CompleteWaiters(e.Error);
 				_usermap.Remove(e.UserName);
