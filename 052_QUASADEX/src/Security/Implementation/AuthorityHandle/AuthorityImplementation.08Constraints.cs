@@ -34,7 +34,8 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
             try
             {
                 // Runs on the event loop, while issue tasks read the list from other threads.
-                _endpoints.Add(e.EP);
+                lock (_endpoints)
+                    _endpoints.Add(e.EP);
             }
             catch (Exception exception)
             {
@@ -56,6 +57,7 @@ namespace QUASADEX.Security.Implementation.AuthorityHandle
         {
             // The context is held open while the endpoints are converted to URIs.
             using (IExecutionContext context = Target.CreateContext())
+                lock (_endpoints)
                 foreach (var each in _endpoints)
                 {
                     var service = new ServiceEndPointConstraint();
