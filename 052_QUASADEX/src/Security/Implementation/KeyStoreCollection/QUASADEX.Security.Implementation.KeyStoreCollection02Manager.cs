@@ -81,8 +81,9 @@ namespace QUASADEX.Security.Implementation.KeyStoreCollection
 		{
 			// Disconnect in any other state is ignored without a warning, so repeated disconnects
 			// are harmless.
-			if (this.State is Initial || this.State is Connected)
+			if (this.State is Initial || this.State is Connected || this.State is Acquiring)
 			{
+				this.FailAcquisitionWaiters(new InvalidOperationException("collection was disconnected while acquiring the manager."));
 				this.SetState(new Disconnecting());
 			}
 		}
