@@ -66,7 +66,7 @@ namespace QUASADEX.Security
 
         public override string ToString() => GetType().Name + "(" + new []{Store.GetType().Name, ID.ToString(), Locator.Name }.ToSeparatorList() + ")";
 
-        protected override object BuildDisplayName() => Locator != null ? "KeyStoreHandle(" + Locator.Kind.GetType().Name + ", " + Locator.Name + ")" : ToString();
+        protected override object BuildDisplayName() => Locator != null ? "KeyStoreHandle(" + Locator.Kind?.GetType().Name + ", " + Locator.Name + ")" : ToString();
 
         public override StereoType GetKind() => new KeyStoreStereoType();
 
