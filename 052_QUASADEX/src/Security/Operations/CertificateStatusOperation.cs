@@ -161,7 +161,7 @@ namespace QUASADEX.Security.Operations
 		private void PopulateResult()
 		{
 			// A status of any other type is reported as unavailable.
-			_result.Status = Principal?.Status as CertificateStatus ?? new CertificateStatusUnavailable();
+			_result.Status = _principal?.Status as CertificateStatus ?? new CertificateStatusUnavailable();
 			if (_certificate != null)
 			{
 				_result.Items.Add(_certificate);
@@ -170,7 +170,7 @@ namespace QUASADEX.Security.Operations
 
 		private void RefreshPrincipal()
 		{
-			Principal?.Refresh(QUASADEX.Interfaces.PrincipalRefreshOption.CertificateStatus);
+			_principal?.Refresh(QUASADEX.Interfaces.PrincipalRefreshOption.CertificateStatus);
 		}
 
 		private void ShowFreshness()
