@@ -274,11 +274,14 @@ namespace QUASADEX.Security.Operations
         recipients.Add( r );
       }
 
-      // With no recipients Encrypt is skipped, so the encoded envelope is not encrypted to anyone.
-      if ( recipients.Count > 0 )
+      // With no recipients the envelope could not be encrypted to anyone, so the write is refused.
+      if ( recipients.Count == 0 )
       {
-        envelopes.Encrypt( recipients );
+        throw
+          new ArgumentException( "password write with CMS protection requires a certificate argument." );
       }
+
+      envelopes.Encrypt( recipients );
 
       return new System.IO.MemoryStream( envelopes.Encode() );
     } // CmsProtect ()
