@@ -208,6 +208,16 @@ namespace QUASADEX.Security.Principals
                     // SetDomainHandle returns false on the repeat and does not throw.
                     SetDomainHandle(e.Domain);
                 }
+                else
+                {
+                    // no domain could be looked up: leave the pending lookup state, so released
+                    // waiters do not wait again, and release the queued waiters
+                    if (DState is DomainLookup)
+                    {
+                        SetDomainState(new NoDomain());
+                    }
+                    SatisfyWaiters(all: true);
+                }
             }
             catch (Exception exi)
             {
