@@ -111,7 +111,7 @@ namespace QUASADEX.Security
 
 			if (entry != null)
 				{
-				e.Result = entry.CheckPermission(e.Service, e.Requestor, e.Scopes);
+				e.Result = entry.CheckPermission(e.Service, e.Requestor, e.Scopes) ? (object)true : null;
 				}
 
 
