@@ -325,7 +325,7 @@ namespace QUASADEX.Trust
 		{
 			Subject					match;
 			IEnumerable<SubjectPermission>	result;
-			lock (SyncRoot)
+			lock (_subjects)
 			{
 				if (_subjects.TryGetValue(subject.KeyID,out match))
 				{
@@ -569,7 +569,7 @@ namespace QUASADEX.Trust
 					case PrincipalSubjectStatement s	: argument = s.Principal; break;
 					case string str					:
 						if (NameValidation.ValidateBase32Identifier(str))	argument = new KeyIdentifier(str);
-						else if	(NameValidation.ValidateEmailName(str))	result = new QualifiedNameSubject(this,str);
+						else if	(NameValidation.ValidateEmailName(str))	result = ConvertToQualifiedNameSubject(str);
 						else throw new ControllerConversionException(this, argument, typeof(Subject), 775);
 						break;
 					default							: throw new ArgumentException("E2391-02: trust subject argument ["+argument+"] was not supported.");
@@ -600,7 +600,7 @@ namespace QUASADEX.Trust
 		private Subject ConvertToKeyIdentifierSubject(KeyIdentifier id)
 		{
 			Subject s;
-			// _subjects is locked on itself here, but SyncRoot guards it in InquireSubjectKey.
+			// _subjects is locked on itself here and wherever else it is read or written.
 			lock (_subjects)
 			{
 				if (!_subjects.TryGetValue(id.ID,out s))
