@@ -1,3 +1,4 @@
+using QUASADEX.Attributes;
 using QUASADEX.Commands.Security;
 using QUASADEX.Serialization;
 using QUASADEX.Exceptions;
@@ -35,5 +36,21 @@ public class CRSerializerTests
         var bytes = new CRSerializer(new[] { typeof(EncryptionKeyDescriptor) }).SerializeToByteArray(new EncryptionKeyDescriptor { KeyID = "k1" });
 
         Assert.Throws<CRSerializationBinderException>(() => new CRSerializer(new[] { typeof(AuthorityCertificateRequestCommand) }).DeserializeFromByteArray(bytes));
+    }
+
+    [SerializationSyntax((SyntaxIdentifier)987654)]
+    public class CounterRecord
+    {
+        [SerializationSyntax(1L)] public int Count { get; set; } = 5;
+    }
+
+    [Fact]
+    public void MemberSetToItsTypeDefaultReadsBackAsDefault()
+    {
+        var serializer = new CRSerializer(new[] { typeof(CounterRecord) });
+
+        var read = Assert.IsType<CounterRecord>(serializer.DeserializeFromByteArray(serializer.SerializeToByteArray(new CounterRecord { Count = 0 })));
+
+        Assert.Equal(0, read.Count);
     }
 }

@@ -5,7 +5,7 @@ using QUASADEX.RuntimeTypes;
 namespace QUASADEX.Serialization.Binary
 {
     /// <summary>
-    /// Writes each non-default element as its tag followed by the value, in tag order, then the end
+    /// Writes each non-null element as its tag followed by the value, in tag order, then the end
     /// tag 0.
     /// </summary>
     static class CRSerializationWriter
@@ -15,9 +15,9 @@ namespace QUASADEX.Serialization.Binary
             foreach (var e in desc.Elements)
             {
                 var v = e.GetValue(o);
-                // Null and default values are omitted; on reading they keep whatever the
-                // constructor set, which may differ from the default.
-                if (IsNullOrDefaultValue(v)) continue;
+                // Null values are omitted; on reading they keep whatever the
+                // constructor set, which may differ from null. Default values are written.
+                if (v == null) continue;
                 var type = v.GetType();
                 if (type != e.ElementType)
                 {
@@ -39,8 +39,7 @@ namespace QUASADEX.Serialization.Binary
             if (o == null) return true;
             if (o.GetType().IsValueType)
             {
-                // Compared with a fresh boxed default, e.g. 0 for int or Guid.Empty, so such
-                // values are never written.
+                // Compared with a fresh boxed default, e.g. 0 for int or Guid.Empty.
                 var dv = Activator.CreateInstance(o.GetType());
                 return o.Equals(dv);
             }
