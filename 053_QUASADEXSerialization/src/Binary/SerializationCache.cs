@@ -150,7 +150,7 @@ namespace QUASADEX.Serialization.Binary
         /// </summary>
         public SerializationDescriptor GetDescriptor(Attributes.SyntaxIdentifier id)
         {
-            lock (_lockobj)
+            lock (_map)
             {
                 SerializationDescriptor descr;
                 _idmap.TryGetValue(id, out descr);
@@ -161,7 +161,7 @@ namespace QUASADEX.Serialization.Binary
         private TypeEntry GetTypeEntry(Type type)
         {
             TypeEntry te;
-            // Locks _map, while GetDescriptor(id) reads _idmap under _lockobj.
+            // Locks _map, which GetDescriptor(id) also locks to read _idmap.
             lock (_map)
             {
                 if (!_map.TryGetValue(type, out te))
