@@ -251,7 +251,7 @@ namespace QUASADEX.Serialization
         protected virtual void WriteDouble(double dvalue)
         {
             this.WriteStartPlatform("double");
-            Writer.WriteString(dvalue.ToString());
+            Writer.WriteString(dvalue.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Writer.WriteEndElement();
         }
 
@@ -315,7 +315,7 @@ namespace QUASADEX.Serialization
 
             if (argument is Exception e)
             {
-                argument = ErrorInfoConverter.GetErrorInfo(e);
+                this.WriteRecurse(ErrorInfoConverter.GetErrorInfo(e));
                 return;
             }
             else if (argument is IEnumerable ocol)
