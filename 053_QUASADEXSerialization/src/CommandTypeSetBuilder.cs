@@ -110,7 +110,7 @@ namespace QUASADEX.Serialization
             // Each successful update bumps the version by one.
             result.Version = desc.Version + 1;
             // Old types first, then new ones in input order, which fixes the descriptor order.
-            foreach (var n in old.Types.Concat(news))
+            foreach (var n in old.Types.Concat(news.Distinct()))
             {
                 if (n.IsAbstract)
                     continue;
