@@ -229,6 +229,16 @@ namespace QUASADEX.Serialization
                 // one block is subtracted.
                 operation.SetSecurity(header.Security, header.IV, header.ContentOffset - (QUASADEXHeader.BlockSize));
                 byte[] buffer = operation.ReadBytes(header.ContentLength);
+                if (header.Compressed)
+                {
+                    var memorystream = new MemoryStream();
+                    using (var gzip = new GZipStream(new MemoryStream(buffer), CompressionMode.Decompress))
+                    {
+                        gzip.CopyTo(memorystream);
+                    }
+                    memorystream.Position = 0;
+                    return memorystream;
+                }
                 return new MemoryStream(buffer);
             }
         }
