@@ -214,6 +214,8 @@ namespace QUASADEX.Serialization
         public QUASADEXHeader WriteContentEnd()
         {
             // Ending without any writes still emits a record with empty content.
+            if (_content != null)
+                _content.Position = 0;
             return EncodeContent(_content ?? new MemoryStream());
         }
 
@@ -525,7 +527,10 @@ namespace QUASADEX.Serialization
             // A new header is created only when entering the Header family from outside it;
             // HeaderStart to HeaderKind keeps the same header.
             if (!(oldstate is Header) && (State is Header))
+            {
                 _current = new QUASADEXHeader();
+                _content = null;
+            }
 
             if (State is Writing)
                 _content = new MemoryStream();

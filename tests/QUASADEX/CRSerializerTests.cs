@@ -53,4 +53,22 @@ public class CRSerializerTests
 
         Assert.Equal(0, read.Count);
     }
+
+    [Fact]
+    public void CompressedBufferedRecordReadsBackItsContent()
+    {
+        var payload = new byte[1000];
+        for (int i = 0; i < payload.Length; i++) payload[i] = (byte)(i % 7);
+        var stream = new System.IO.MemoryStream();
+        var writer = new QUASADEXWriter(stream).WithCompression();
+        writer.WriteKind(global::QUASADEX.Attributes.SyntaxIdentifier.Signature);
+        writer.WriteBuffer(payload);
+        writer.WriteContentEnd();
+
+        stream.Position = 0;
+        var reader = new QUASADEXReader(stream);
+        Assert.NotNull(reader.ReadHeader());
+        Assert.True(reader.Current.Compressed);
+        Assert.Equal(payload, reader.ReadBuffer(payload.Length));
+    }
 }
