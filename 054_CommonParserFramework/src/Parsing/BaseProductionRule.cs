@@ -76,7 +76,7 @@ namespace Common.ParserFramework.Parsing
                     var type = SyntaxType.Types.First();
                     if (stack.Result == null)
                     {
-                        if (type.IsAssignableFrom(stack.Argument.GetType()))
+                        if (stack.Argument != null && type.IsAssignableFrom(stack.Argument.GetType()))
                         {
                             stack.Result = stack.Argument;
                         }
