@@ -138,10 +138,11 @@ namespace Common.ParserFramework.Parsing
         }
 
         /// <summary>
-        /// Get is called before Count is tested, so an empty stack is reached first through Get.
+        /// Count is tested before Get is called, so an empty stack returns false.
         /// </summary>
         public override bool IsAtStop()
         {
+            if (Count != 1) return false;
             var test = Get<StackEntry>(0);
             return Count == 1 && test.S == _stop;
         }
