@@ -215,12 +215,13 @@ namespace Common.ParserFramework.Parsing
         }
 
         /// <summary>
-        /// Uses the unordered list, so the first matching transition in insertion order wins, not
-        /// the one with the best priority.
+        /// Searches the transitions in priority order, so the matching transition with the best
+        /// priority wins.
         /// </summary>
         public ITransition? GetNext(Token token)
         {
             var candidate = this._transitions
+                .OrderBy(t => t.Priority)
                 .Where(t => t.Head.Match(token))
                 .FirstOrDefault();
 
