@@ -92,7 +92,7 @@ class PersistedTransition : ITransition
 
 	bool MatchNonTerminal(object la)
 	{
-		return Predicate.IsAssignableFrom(la.GetType());
+		return la != null && Predicate.IsAssignableFrom(la.GetType());
 	}
 
 	/// <summary>

@@ -21,7 +21,7 @@ namespace Common.ParserFramework.Parsing.Transitions
 
         public override bool Match(object la)
         {
-            return (_external.ClassType.IsAssignableFrom(la.GetType()));
+            return (la != null && _external.ClassType.IsAssignableFrom(la.GetType()));
         }
     }
 }
