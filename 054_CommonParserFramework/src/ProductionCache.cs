@@ -200,15 +200,15 @@ namespace Common.ParserFramework
 						}
 					}
 
-					// A full pass with no success is reported on every later pass as well, and the
-					// loop only stops when items is empty, so it keeps going as long as the same
-					// types keep failing.
+					// A full pass with no success is reported once and ends the loop, since
+					// another pass would fail on the same types again.
 					if (items.Count == tempretry.Count)
 					{
 						Log.CreateWarning()
 							.WithHeader("E2172-19: failed to parse productions: "
 								+ items.Select(e => e.Name).ToSeparatorList(null) + ".")
 							.Submit();
+						break;
 					}
 				}
 			}
