@@ -92,6 +92,7 @@ namespace Common.ParserFramework
         public object Parse(string text)
         {
             object ret;
+            lock (this._lockobj)
             try
             {
                 // The tokenizer is kept in a field only for the duration of the call because
@@ -112,6 +113,7 @@ namespace Common.ParserFramework
         public object Parse(string text, out IEnumerable<Token> tokens)
         {
             object ret;
+            lock (this._lockobj)
             try
             {
                 _tokenizer = this.CreateTokenReader();
