@@ -100,7 +100,7 @@ namespace Common.X509
 					// A newline goes between entries, never before the first one or after the
 					// last.
 					if(0 < s.Length) s.AppendLine();
-					s.AppendFormat($"D4811-79: "
+					s.Append($"D4811-79: "
 						+ cert.GetCertHashString() + " "
 						+ (cert.HasPrivateKey ? "*" : "-") + " "
 						+ cert.Subject.PadRight(36));
@@ -211,10 +211,11 @@ namespace Common.X509
 		public static byte[] EncodeECPublicKeyParameters(ECParameters argument)
 		{
 			BERNode root;
-			// The curve OID is always prime256v1, whatever curve the parameters actually carry.
+			// The curve OID is taken from the parameters; prime256v1 is used when they carry none.
+			var curveoid = argument.Curve.Oid?.Value;
 			var ncoder = BERNode.CreateSequence(
 				BERNode.CreateObjectIdentifier(idEC),
-				BERNode.CreateObjectIdentifier(prime256v1));
+				BERNode.CreateObjectIdentifier(string.IsNullOrEmpty(curveoid) ? prime256v1 : ObjectIdentifier.Parse(curveoid)));
 			var binenc = BERNode.CreateBitString(
 				new byte[] { 4 }.Concat(argument.Q.X).Concat(argument.Q.Y));
 			root = BERNode.CreateSequence(ncoder, binenc);
