@@ -54,6 +54,20 @@ namespace Communication.Client.DNS
     /// <returns>Set of service records for requested service in this domain.</returns>
     public IEnumerable<DnsServiceRecord> GetServiceRecords(string domain, string servicename, string protocol) => StandaloneResolver.GetServiceRecords(domain, servicename, protocol);
 
-    private StandaloneDnsResolver CreateStandaloneResolver() => new StandaloneDnsResolver();
+    private StandaloneDnsResolver CreateStandaloneResolver()
+    {
+      var resolver = new StandaloneDnsResolver();
+      if (ServerAddress != null)
+      {
+        resolver.ServerAddress = ServerAddress;
+      }
+
+      if (ServerPort != 0)
+      {
+        resolver.ServerPort = ServerPort;
+      }
+
+      return resolver;
+    }
   }
 }
