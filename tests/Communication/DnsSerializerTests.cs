@@ -52,5 +52,13 @@ namespace DRATAVELHostProgram.Tests.Communication
             var question = decoded.Questions.Single();
             Assert.Equal(("example.org", DnsType.MX, DnsClass.INET), (question.Name, question.Type, question.Class));
         }
+
+        [Fact]
+        public void AnIPv6LiteralUriHostResolvesToItsAddress()
+        {
+            var host = new System.Uri("http://[::1]:8080/x").Host;
+
+            Assert.Equal(new[] { System.Net.IPAddress.IPv6Loopback }, global::Communication.Client.DNS.HostsFileEmulator.ResolveHostName(host));
+        }
     }
 }

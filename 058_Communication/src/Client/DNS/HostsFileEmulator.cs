@@ -68,8 +68,10 @@ namespace Communication.Client.DNS
     /// <returns>Zero or more IP addresses found.</returns>
     public static IEnumerable<IPAddress> ResolveHostName(string hostandport, out bool wasmapped)
     {
-      // Anything after the first colon is dropped, e.g. "host:8080" gives "host".
-      string hostname = hostandport.Split(':').First(); // generalization
+      // Anything after the first colon is dropped, e.g. "host:8080" gives "host"; IPv6 literals are kept whole.
+      string hostname = IPAddress.TryParse(hostandport, out IPAddress literal) && literal.AddressFamily == AddressFamily.InterNetworkV6
+        ? literal.ToString()
+        : hostandport.Split(':').First(); // generalization
       var result = new List<IPAddress>();
       IEnumerable<IPAddress> addresses;
       IDnsResolver resolver = null;
