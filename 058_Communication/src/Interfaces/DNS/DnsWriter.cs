@@ -36,6 +36,10 @@ namespace Communication.Interfaces.DNS {
       flags |= ((int)opcode & 0x0f) << 11;
       // The rcode is OR-ed without masking, so it must fit the low four bits.
       flags |= (int)rcode;
+      if (authoritative)
+        flags |= 0x0400;
+      if (truncated)
+        flags |= 0x0200;
       if (recurserequested)
         flags |= 0x0100;
       if (recurseavailable)
