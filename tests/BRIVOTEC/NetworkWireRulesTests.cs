@@ -44,4 +44,16 @@ public class NetworkWireRulesTests
         Assert.Null(element.ErrorMessage);
         Assert.Null(read.UserText);
     }
+
+    [Fact]
+    public void AFailedAuthenticationSessionCanStartAuthenticationAgain()
+    {
+        var session = new global::BRIVOTEC.Components.Security.AuthenticationSession(null, NetworkAddressManager.AllocateAddress("A"), NetworkAddressManager.AllocateAddress("B"));
+        session.BeginAuthRequest();
+        session.Report(new System.Exception("refused"));
+        Assert.True(session.IsFailed);
+
+        Assert.NotNull(session.BeginAuthRequest());
+        Assert.False(session.IsFailed);
+    }
 }

@@ -110,7 +110,7 @@ namespace BRIVOTEC.Components.Security
       public AuthenticationMessage CreateRequest(INetworkNode origin, NetworkAddress destination)
       {
         // Creating here means the first request for a pair starts a fresh session.
-        // BeginAuthRequest throws if the session is already Pending or Failed.
+        // BeginAuthRequest throws if the session is already Pending.
         var session = AcquireSession(origin.Address, destination, true);
         return session.BeginAuthRequest();
       }

@@ -143,9 +143,9 @@ namespace BRIVOTEC.Components.Security
 
         lock(_syncroot)
         {
-          // Only Initial and Ready may start authentication. A second request while Pending, or
-          // any request after Failed, throws.
-          if (State is Initial)
+          // Only Initial, Failed and Ready may start authentication. A second request while
+          // Pending throws.
+          if (State is Initial || State is Failed)
           {
             SetState(new Pending());
           }
