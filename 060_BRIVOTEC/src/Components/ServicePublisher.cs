@@ -63,6 +63,7 @@ namespace BRIVOTEC.Components
             AddHandler<PublishEvent>(ProcessPublish);
             AddHandler<PublishCompleteEvent>(ProcessPublishComplete);
             AddHandler<DisposeEvent>(ProcessDispose);
+            AddHandler<RevokeEvent>(ProcessRevoke);
         }
 
         public UserNetworkNode Node { get; }
@@ -191,6 +192,15 @@ namespace BRIVOTEC.Components
                 {
                     SetState(new Final());
                 }
+            }
+            else ReportUnhandledEvent(e);
+        }
+
+        private void ProcessRevoke(RevokeEvent e)
+        {
+            if (State is Published)
+            {
+                SetState(new Revoking());
             }
             else ReportUnhandledEvent(e);
         }
