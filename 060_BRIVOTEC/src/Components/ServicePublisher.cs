@@ -121,6 +121,7 @@ namespace BRIVOTEC.Components
             else if (State is Final)
             {
                 _disposewaiters.Complete(null);
+                Node.Adapter.RoutingChange -= OnAdapterRoutingChange;
                 // Base disposal happens only here, after the service has been withdrawn.
                 base.Dispose(true);
             }

@@ -181,6 +181,8 @@ public abstract class SocketProxyBase : StatefulObject, INetworkNode, IDisposabl
         // Blocks until the DisposeEvent completes. From Ready this means waiting through Stopping
         // until Final.
         QueueEvent(new DisposeEvent()).WaitAndValidate();
+        Adapter.Tick -= OnAdapterTick;
+        Adapter.RoutingChange -= OnAdapterRoutingChange;
         base.Dispose(disposing);
     }
     protected virtual void OnTick(TickEvent e) { }
