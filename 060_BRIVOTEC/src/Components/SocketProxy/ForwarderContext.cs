@@ -136,9 +136,9 @@ namespace BRIVOTEC.Components.SocketProxy
         /// <returns>IEnumerable&lt;System.Object&gt;.</returns>
         public override IEnumerable<object> GetRelayStreams()
         {
-            if (this.RelayInput is RelayStream input)
+            if (this.Incoming?.Body is RelayStream input)
                 yield return input;
-            if (this.RelayOutput is RelayStream output)
+            if (this.Outgoing?.Body is RelayStream output)
                 yield return output;
         }
         /// <summary>
@@ -341,10 +341,15 @@ namespace BRIVOTEC.Components.SocketProxy
                 this._relayread = null;
                 count = this.RelayInput.EndRead(e.AR);
                 this.Trace(this.ShowIO, $"R4053-18: PROXY R---> 0x{count:X4}");
-                // The count is passed through unchecked, so a zero-length relay read becomes a
-                // zero-length socket write that is followed by another relay read.
-                this.QueueEvent(new SocketWriteStartEvent(this, buffer, count));
-                buffer = null;
+                // A zero-length relay read means the relay stream has ended, so it is treated as
+                // a closed connection instead of becoming a socket write.
+                if (count > 0)
+                {
+                    this.QueueEvent(new SocketWriteStartEvent(this, buffer, count));
+                    buffer = null;
+                }
+                else
+                    throw new ConnectionClosedException("W4053-16: relay connection closed.");
             }
             catch (Exception error)
             {
