@@ -379,7 +379,10 @@ namespace BRIVOTEC.Components.SocketProxy
                 Trace(ShowIO, $"M3971-19: STUB session {key.Quote()} create ...");
 
                 context = new StubContext(this, key, relay);
-                _relaymap.Add(key, context);
+                lock (_relaymap)
+                {
+                    _relaymap.Add(key, context);
+                }
             }
             else
             {
