@@ -204,7 +204,15 @@ namespace BRIVOTEC.Components.SocketProxy
             this.Trace(this.ShowIO, $"M3976-55: PROXY <---S 0x{count:X4}");
             // The buffer is passed as the async state so the completion can release it; until then
             // it must not be released or reused.
-            this._sendar = this.SocketStream.BeginWrite(e.Buffer, 0, count, ar => this.QueueEvent(new SocketWriteCompleteEvent(this, ar)), e.Buffer);
+            try
+            {
+                this._sendar = this.SocketStream.BeginWrite(e.Buffer, 0, count, ar => this.QueueEvent(new SocketWriteCompleteEvent(this, ar)), e.Buffer);
+            }
+            catch (Exception error)
+            {
+                this.BP.Release(e.Buffer);
+                this.QueueEvent(new SocketErrorEvent(this, error));
+            }
         }
         /// <summary>
         /// Handles this context page-send (BeginWrite) asynchronous results.

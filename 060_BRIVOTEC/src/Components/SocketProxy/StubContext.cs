@@ -212,8 +212,17 @@ namespace BRIVOTEC.Components.SocketProxy
 
             Trace(ShowIO, $"R3972-03: STUB <---S 0x{bytes:X4}");
 
-            _sendar = SocketStream.BeginWrite(e.Buffer, 0, bytes,
-                (ar) => QueueEvent(new SocketWriteCompleteEvent(this, ar)), e.Buffer);
+            try
+            {
+                _sendar = SocketStream.BeginWrite(e.Buffer, 0, bytes,
+                    (ar) => QueueEvent(new SocketWriteCompleteEvent(this, ar)), e.Buffer);
+            }
+            catch (Exception error)
+            {
+                BP.Release(e.Buffer);
+
+                QueueEvent(new SocketErrorEvent(this, error));
+            }
         }
 
         public override void SocketWriteComplete(SocketWriteCompleteEvent e)
