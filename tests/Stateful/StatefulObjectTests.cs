@@ -35,6 +35,17 @@ public class StatefulObjectTests
         Assert.IsType<StatefulStream.Final>(echo.State);
     }
 
+    [Fact]
+    public async Task EchoStreamDisposeEndsAPendingReadAsEndOfStream()
+    {
+        var echo = new EchoStream();
+        var read = echo.ReadAsync(new byte[8], 0, 8);
+        echo.Dispose();
+
+        Assert.Same(read, await Task.WhenAny(read, Task.Delay(5000)));
+        Assert.Equal(0, await read);
+    }
+
     private class KeypadDevice : IStkDevice
     {
         public event StkKeyInputEventHandler KeyInput;

@@ -134,6 +134,14 @@ namespace BRIVOTEC.Infrastructure
         {
             if (!(State is Final))
             {
+                ReadEvent pending = _readar;
+                _readar = null;
+                if (pending != null)
+                {
+                    // A read still waiting at dispose ends as end of stream.
+                    pending.Result = 0;
+                    CompleteWaitableEvent(pending, null);
+                }
                 SetState(new Final());
             }
             else
@@ -200,7 +208,7 @@ namespace BRIVOTEC.Infrastructure
             ReadEvent e = new ReadEvent(buffer, offset, count, true);
             e.AsyncState = state;
             e.IsAsynchronous = true;
-            e.OnComplete += (sender, args) => { callback(e); };
+            e.OnComplete += (sender, args) => { callback?.Invoke(e); };
             QueueEvent(e);
             return e;
         }
@@ -240,7 +248,7 @@ namespace BRIVOTEC.Infrastructure
             WriteEvent e = new WriteEvent(buffer, offset, count, true);
             e.AsyncState = state;
             e.IsAsynchronous = true;
-            e.OnComplete += (sender, args) => { callback(e); };
+            e.OnComplete += (sender, args) => { callback?.Invoke(e); };
             QueueEvent(e);
             return e;
         }
