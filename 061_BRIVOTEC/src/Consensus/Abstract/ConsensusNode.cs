@@ -1266,6 +1266,8 @@ namespace BRIVOTEC.Consensus.Abstract
             + e.Result.NumberOfRecords + " record(s):",
             ObjectDebugFormatter.ToDebugString(e.Result));
       }
+
+      e.Complete(error);
     }  //  ReplicationComplete()
 
     void ReplicationFlush()
