@@ -36,6 +36,7 @@ namespace BRIVOTEC.Consensus
 		public static HashSet<int> GetCliqueRelaxed(SparseMatrix<int> graph)
 		{
 			HashSet<int> mx = null;
+			int mxCount = 0;
 			foreach (HashSet<int> item in from c in GetCliques(graph)
 				orderby c.Count descending
 				select c)
@@ -43,8 +44,9 @@ namespace BRIVOTEC.Consensus
 				if (mx == null)
 				{
 					mx = item;
+					mxCount = item.Count;
 				}
-				else if (item.Count == mx.Count)
+				else if (item.Count == mxCount)
 				{
 					mx = new HashSet<int>(mx.Union(item));
 				}
