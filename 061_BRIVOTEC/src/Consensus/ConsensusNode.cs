@@ -222,6 +222,7 @@ namespace BRIVOTEC.Consensus
 		bool _isdisabled;
 		bool _showio;
 		bool _wasassessmentscheduled;
+		bool _isreplicating;
 
 		public string Tag => _sequence.ToString();
 
@@ -740,6 +741,7 @@ namespace BRIVOTEC.Consensus
 		private void ProcessReplicationComplete(ReplicationCompleteEvent e)
 		{
 			ReplicationComplete(e.Trigger, e.Error);
+			_isreplicating = false;
 			ReplicationFlush();
 		}
 
@@ -1757,8 +1759,9 @@ namespace BRIVOTEC.Consensus
 		/// </summary>
 		private void ReplicationFlush()
 		{
-			if(0 < _replqueue.Count) {
+			if(!_isreplicating && 0 < _replqueue.Count) {
 				var e = _replqueue.Dequeue();
+				_isreplicating = true;
 				ReplicationWork(e);
 			}
 		}

@@ -695,6 +695,7 @@ namespace BRIVOTEC.Consensus.Abstract
       )
     {
       ReplicationComplete(e.Trigger, e.Error);
+      _isreplicating = false;
       ReplicationFlush();
     }  //  ProcessReplicationComplete()
     #endregion  //  EVENT-HANDLERS
@@ -1272,14 +1273,14 @@ namespace BRIVOTEC.Consensus.Abstract
 
     void ReplicationFlush()
     {
-      // At most one replication is started per call. The next one starts only when
-      // ProcessReplicationComplete runs for the previous one, or when another replication is
-      // queued.
-      if (0 < _replqueue.Count)
+      // Only one replication runs at a time. The next one starts only when
+      // ProcessReplicationComplete runs for the previous one.
+      if (!_isreplicating && 0 < _replqueue.Count)
       {
         ReplicationEvent e;
 
         e = _replqueue.Dequeue();
+        _isreplicating = true;
 
         try
         {
@@ -1411,6 +1412,7 @@ namespace BRIVOTEC.Consensus.Abstract
 
     private readonly Lazy<ICertificateStore> _certificatestore;
     private readonly WaitableEventQueue<ReplicationEvent> _replqueue;
+    private bool _isreplicating;
     private readonly Lazy<IContingentNodeMonitor> _self;
     private readonly Lazy<ContingentMonitor> _monitor;
     private readonly Lazy<Certificate> _instancecert;
