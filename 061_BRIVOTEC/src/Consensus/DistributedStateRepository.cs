@@ -57,7 +57,7 @@ namespace BRIVOTEC.Consensus
 				// Log it for audit purposes.
 				Database.LooseMasterList(Node.Address,key);
 				// Remove it from our inventory.
-				_table.Remove(key);
+				lock ( _table ) _table.Remove(key);
 			}
 		}
 
