@@ -686,6 +686,7 @@ namespace BRIVOTEC.Consensus
             else if (snew is Failed)
             {
                 this.Trace(true, LogSeverity.Error, "E5249-08: CUBE node entered FAILED state.");
+                this.AdapterTickControl(true);
             }
             else if (this.State is StatefulObject.Final)
             {
@@ -826,9 +827,11 @@ namespace BRIVOTEC.Consensus
             this.AssessContingentStatus();
 
             // Injection starts only from SetupPublish and only on an accepted publish; a rejected
-            // publish leaves the node in SetupPublish.
+            // publish moves the node to Failed, from which the publish is retried.
             if (this.State is SetupPublish && this.IsServicePublished)
                 this.StartInjection();
+            else if (this.State is SetupPublish)
+                this.QueueEvent(new ErrorEvent(e.Error ?? new InvalidOperationException("service publish was not accepted.")));
 
             // During shutdown the revoke response is what lets the base shutdown continue;
             // ShutdownWork here only sends the revoke request.
