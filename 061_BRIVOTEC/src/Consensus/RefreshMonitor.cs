@@ -147,10 +147,11 @@ namespace BRIVOTEC.Consensus
             }
 
             // The interval is clamped to 0.1 to 5 seconds; for example, 2 seconds at a rate of 1.5
-            // gives ceil(3.0) = 3 keys.
+            // gives ceil(3.0) = 3 keys, then capped to what the limit leaves beside the pending keys.
             var count = (int)Math.Ceiling(dt * RefreshRate);
+            count = Math.Min(count, RefreshLimit - _pending.Count);
 
-            // Nothing is handed out if the pending keys plus this batch would exceed the limit.
+            // With the cap the pending keys plus this batch never exceed the limit.
             if(_pending.Count + count <= RefreshLimit)
             {
                 // The oldest-checked entries go first; entries that have never been checked carry
