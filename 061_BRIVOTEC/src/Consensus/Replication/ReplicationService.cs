@@ -494,25 +494,36 @@ namespace BRIVOTEC.Consensus.Replication
             ReplicationReadResult rr
             )
         {
-            RelayStream body =
-                response.Body;
-            using (MemoryStream buffer = new MemoryStream())
+            try
             {
-                ReplicationFrameSerializer.SerializeResult(
-                    cr,
-                    buffer
+                RelayStream body =
+                    response.Body;
+                using (MemoryStream buffer = new MemoryStream())
+                {
+                    ReplicationFrameSerializer.SerializeResult(
+                        cr,
+                        buffer
+                        );
+                    SerializeToStream(
+                        buffer,
+                        rr
+                        );
+                    buffer.Position =
+                        0;
+                    await buffer.CopyToAsync(
+                        body
+                        );
+                    await body.FlushAsync();
+                    return;
+                }
+            }
+            catch (Exception fault)
+            {
+                this.Warning(
+                    true,
+                    "@SendResponseBody failed: " + fault.Message,
+                    fault
                     );
-                SerializeToStream(
-                    buffer,
-                    rr
-                    );
-                buffer.Position =
-                    0;
-                await buffer.CopyToAsync(
-                    body
-                    );
-                await body.FlushAsync();
-                return;
             }
         }
 
