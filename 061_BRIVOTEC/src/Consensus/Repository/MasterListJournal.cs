@@ -116,6 +116,7 @@ namespace BRIVOTEC.Consensus.Repository
 			{
 				_lists.Add(ml.Sequence, ml);
 				InvalidateIsComplete();
+				_lastml = new Lazy<MasterList>(ValidateLastML);
 				result = true;
 			}
 			return result;
