@@ -163,9 +163,9 @@ namespace BRIVOTEC.Contingent
                     SetState(new CacheLookup());
                 }
 
-                // Requests are parked only in CacheLookup; one arriving during Retrieval falls
-                // through to the exception below.
-                if (State is CacheLookup) {
+                // Requests are parked in CacheLookup and Retrieval; any other state without a
+                // manifest falls through to the exception below.
+                if (State is CacheLookup || State is Retrieval) {
                     enqueued = _manifestwaiters.Enqueue(e);
                 }
                 else
