@@ -262,7 +262,7 @@ namespace BRIVOTEC.Contingent
 				//
 				if (Monitor.CS.LookupCertificate(Subject, Monitor.LocalAddress.Certificate.Subject) == null)
 				{
-					result = Monitor.ShouldAcceptPublicKey(Monitor.LocalAddress.PublicKey);
+					result = Monitor.ShouldAcceptPublicKey(Address.PublicKey);
 				}
 			}
 
@@ -428,17 +428,20 @@ namespace BRIVOTEC.Contingent
 
 		public void ConnectStart()
 		{
-			// An Unreachable node may also restart connecting here, even though Unreachable sorts
-			// after Connecting.
-			if (NodeState < ContingentNodeState.Connecting || IsUnreachable)
+			lock (_syncroot)
 			{
-				if (IsLocal)
+				// An Unreachable node may also restart connecting here, even though Unreachable sorts
+				// after Connecting.
+				if (NodeState < ContingentNodeState.Connecting || IsUnreachable)
 				{
-					SetState(new Connected());
-				}
-				else
-				{
-					SetState(new Connecting());
+					if (IsLocal)
+					{
+						SetState(new Connected());
+					}
+					else
+					{
+						SetState(new Connecting());
+					}
 				}
 			}
 		}
