@@ -90,6 +90,7 @@ namespace BRIVOTEC.Consensus.Client
 
 		public void JoinNetwork( string contingent, INetworkAdapter adapter, params string[] endpoints )
 		{
+			contingent = NormalizeContingentName(contingent);
 			var entry = GetEntry(contingent);
 			foreach (var s in endpoints)
 				entry.Bind(adapter, s);
@@ -112,6 +113,7 @@ namespace BRIVOTEC.Consensus.Client
 
 		public IContingentViewer GetViewer( string contingent )
 		{
+			contingent = NormalizeContingentName(contingent);
 			return GetEntry(contingent)
 						.Viewer;
 		}
