@@ -85,6 +85,13 @@ namespace BRIVOTEC.Consensus.Client.Operations.Abstract
 
 		private void OnEnterWorking()
 			{
+			// Every address is added before any request goes out, so a fast reply always finds
+			// its entry to remove and the count cannot reach zero early.
+			lock (_pending)
+				{
+				_pending.UnionWith(Recipients);
+				}
+
 			foreach (NetworkAddress addr in Recipients)
 				{
 				RelayMessage operation		= new RelayMessage(null);
@@ -95,10 +102,6 @@ namespace BRIVOTEC.Consensus.Client.Operations.Abstract
 				header.Action				= Action;
 				ControlFrameSerializer.Serialize(operation.Body,header);
 				operation.Body.Flush();
-
-				// Each address is added before its request goes out, so a fast reply always finds
-				// its entry to remove.
-				_pending.Add(addr);
 
 				Send(operation);
 				}
