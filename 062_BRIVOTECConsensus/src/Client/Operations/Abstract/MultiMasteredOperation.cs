@@ -128,8 +128,11 @@ namespace BRIVOTEC.Consensus.Client.Operations.Abstract
 
 		protected virtual void OnCompleted()
 			{
-			if (!(State is Succeeded))
-				SetState(new Succeeded());
+			lock (_syncroot)
+				{
+				if (!(State is Succeeded))
+					SetState(new Succeeded());
+				}
 			}
 
 		private class Working: StateBase
