@@ -226,7 +226,7 @@ PutOperation : MasteredOperation
 
 		// A destination stops being a candidate once its Request is set, so re-entering this state
 		// never sends to it twice.
-		var destinations = Destinations.Where((PutDestination e)=>e.IsCandidate).ToArray();
+		var destinations = Destinations.Where((PutDestination e)=>e.IsCandidate).Take(copies).ToArray();
 
 		if(!destinations.Any())
 			{
@@ -358,7 +358,8 @@ PutOperation : MasteredOperation
 		
 		// Proceeds only when every pending destination has completed; any single error fails the
 		// whole put with all errors aggregated.
-		if(_cispend.All((KeyValuePair<DateTime,PutDestination> e)=>(e.Value.IsTransferCompleted)))
+		lock(_cispend)
+		if(State is SendContent && _cispend.All((KeyValuePair<DateTime,PutDestination> e)=>(e.Value.IsTransferCompleted)))
 			{
 			checks = true;
 			
