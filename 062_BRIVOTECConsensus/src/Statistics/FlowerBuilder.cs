@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -150,7 +151,7 @@ namespace BRIVOTEC.Consensus.Statistics
                 s.WriteStartElement( "g" );
                 // The petal group is placed on the inner circle and rotated, so bars run along
                 // local x outward from the ring.
-                s.WriteAttributeString( "transform", " translate(" + x1.ToString( ) + ", " + y1.ToString( ) + ") rotate(" + with2( Rad2Deg( gamma ) ) + ")" );
+                s.WriteAttributeString( "transform", " translate(" + with2( x1 ) + ", " + with2( y1 ) + ") rotate(" + with2( Rad2Deg( gamma ) ) + ")" );
 
                 if( drawlimits )
                 {
@@ -224,8 +225,8 @@ namespace BRIVOTEC.Consensus.Statistics
 
             s.WriteEndElement( );
 
-            // Uses the current culture, so a comma decimal separator would appear in attributes.
-            string with2( double value ) { return value.ToString( ); }
+            // Uses the invariant culture, so attributes always carry a point decimal separator.
+            string with2( double value ) { return value.ToString( CultureInfo.InvariantCulture ); }
 
             static double Rad2Deg( double daxis ) => 180 * daxis / Math.PI;
         }
