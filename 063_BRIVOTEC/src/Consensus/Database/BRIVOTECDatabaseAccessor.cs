@@ -260,10 +260,9 @@ namespace BRIVOTEC.Consensus.Database
                         RecordIdentifier rec_id = (RecordIdentifier)reader.GetInt32(0);
                         if (RecordIdentifier.MasterListRecord == rec_id)
                         {
-                            // The buffer is fixed at 4096 bytes and GetBytes fills at most that
-                            // many, so longer stored content is cut short before deserializing.
-                            var content = new Byte[4096];
-                            reader.GetBytes(1, 0, content, 0, content.Length);
+                            // The whole stored content is read at its own length before
+                            // deserializing.
+                            var content = reader.ReadBinary(1);
                             var masterlist = new MasterListSerializer().Deserialize(content);
                             registerml(masterlist);
                         }
