@@ -199,6 +199,10 @@ namespace BRIVOTEC.MIF.Client
             {
                 Parent.EnableSource(this, false);
             }
+            else if (sold is Connecting)
+            {
+                _startwaiters.Complete(null);
+            }
         }
 
         /// <summary>
