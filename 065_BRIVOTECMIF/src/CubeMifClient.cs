@@ -119,6 +119,7 @@ namespace BRIVOTEC.MIF
             bool result = false;
             if (_pendingrequests.TryGetValue(message.RequestTimestamp, out ReadEvent e))
             {
+                _pendingrequests.Remove(message.RequestTimestamp);
                 e.Response = message;
                 // Decoding may await stream copies, so it runs off the event loop; completion goes
                 // straight to the waiting tasks.
@@ -302,7 +303,9 @@ namespace BRIVOTEC.MIF
             foreach (var read in _pendingrequests.Where(u => (u.Key.AddSeconds(5) < now)).Select(u => u.Value).ToList())
             {
                 _pendingrequests.Remove(read.Request.Timestamp);
-                read.Complete(new TimeoutException("E4062-10: timeout waiting for MIF response."));
+                var timeout = new TimeoutException("E4062-10: timeout waiting for MIF response.");
+                read.Complete(timeout);
+                read.Trigger?.Complete(timeout);
             }
             // Repeats the lookup every 10 seconds, so sources added or removed on the network are
             // picked up.
@@ -390,7 +393,10 @@ namespace BRIVOTEC.MIF
                         result = false;
                         break;
                     default:
-                        if (_sourcekeys.TryGetValue(name, out SourceEntry entry))
+                        SourceEntry entry;
+                        bool found;
+                        lock (_sourcekeys) { found = _sourcekeys.TryGetValue(name, out entry); }
+                        if (found)
                         {
                             result = ReadRequestToSource(e, entry, analyzer.CreateNestedQuery());
                         }
