@@ -207,7 +207,7 @@ namespace BRIVOTEC.MIF.Abstract
         /// </summary>
         private void ProcessStart(StartEvent e)
         {
-            var complete = false;
+            var complete = true;
             Exception e0 = null;
 
             try
@@ -231,8 +231,9 @@ namespace BRIVOTEC.MIF.Abstract
                 e0 = ex;
             }
 
-            // The event is completed here only when the waiter queue reports it could not hold it;
-            // otherwise completion comes later from OnEnterState.
+            // The event is completed here when the service is already Running, when starting fails
+            // with an error, or when the waiter queue newly holds it; an event it held already is
+            // completed later from OnEnterState.
             if (complete)
             {
                 e.Complete(e0);
