@@ -571,11 +571,11 @@ internal class MessageContext : BRIVOTEC.Network.Abstract.IMessageContext, IDisp
 					}
 
 				// Incoming messages carry authentication data and are validated against it;
-				// outgoing ones get it created here, so a remote message without data breaks the
-				// assertion.
-				if(this.Message.AuthenticationData != null)
+				// outgoing ones get it created here, so a remote message without data is
+				// rejected.
+				if(this.Message.AuthenticationData != null || IsFromRemote == true)
 					{
-					// Validate the authentication data; discard the message if not valid.
+					// Validate the authentication data; discard the message if not valid or missing.
 					AuthenticationDataFomatter.ValidateMessageAuthenticationData(Session, this.Message);
 					}
 				else
