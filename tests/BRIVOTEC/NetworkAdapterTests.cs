@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Exceptions;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Network.Logical.Data;
+using BRIVOTEC.Network.Logical.Messages;
 using BRIVOTEC.Network.Sockets;
 using Xunit;
 
@@ -18,6 +22,13 @@ public class NetworkAdapterTests
         {
             yield break;
         }
+    }
+
+    private class FailingNode : INetworkNode
+    {
+        public NetworkAddress Address { get; } = NetworkAddressManager.AllocateAddress("F");
+
+        public IEnumerable<Message> Transact(Message message) => throw new InvalidOperationException("T-1");
     }
 
     static NetworkAdapterTests()
@@ -39,5 +50,22 @@ public class NetworkAdapterTests
 
         adapter.Bind(node, BindAction.Unbind);
         Assert.False(adapter.IsLocalAddress(node.Address));
+    }
+
+    [Fact]
+    public void AContextThatFailsAtItsNodeLeavesTheActiveContextsOnceDiscarded()
+    {
+        using var adapter = new LocalNetworkAdapter();
+        var sender = new Node();
+        var failing = new FailingNode();
+        adapter.Bind(sender, BindAction.Bind);
+        adapter.Bind(failing, BindAction.Bind);
+
+        adapter.Dispatch(new NetworkStatusMessage { Sender = sender.Address, Recipient = failing.Address });
+
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (adapter.ActiveContexts.Any() && DateTime.UtcNow < deadline)
+            Thread.Sleep(50);
+        Assert.Empty(adapter.ActiveContexts);
     }
 }

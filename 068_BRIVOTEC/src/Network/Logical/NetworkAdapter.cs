@@ -292,7 +292,7 @@ private void ProcessSecurity(SecurityEvent e)
     }
     e.Complete(x);
 }
-private void ProcessDiscard(DiscardEvent e) => ContextDiscard(e.Context);
+private void ProcessDiscard(DiscardEvent e) { ContextDiscard(e.Context); ContextClose(e.Context); }
 private void ProcessDispatch(DispatchEvent e) => ProcessContext(ContextCreate(e.Message, e.Source));
 private void ProcessContext(MessageContext context)
 {
@@ -375,7 +375,7 @@ private void ProcessTick(TickEvent e)
     }
     finally
     {
-        ScheduleTick(true);
+        if (State is Ready) ScheduleTick(true);
     }
 }
 private void ProcessStop(StopEvent e)
