@@ -3,6 +3,8 @@ using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Network.Logical.Data;
 using BRIVOTEC.Network.Logical.Messages;
 using BRIVOTEC.Network.Logical.Serialization;
+using BRIVOTEC.Network.Physical;
+using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Security.Data;
 using Xunit;
 
@@ -55,5 +57,24 @@ public class NetworkWireRulesTests
 
         Assert.NotNull(session.BeginAuthRequest());
         Assert.False(session.IsFailed);
+    }
+
+    [Fact]
+    public void AWholeFrameWithAnUnknownControlElementIsSkippedAndTheNextFrameIsRead()
+    {
+        var stream = new System.IO.MemoryStream();
+        using (var writer = new NetworkFrameWriter(stream, true))
+        {
+            writer.WriteBitmap(FrameBitmap.ControlData);
+            writer.WriteBuffer(new byte[] { 0xEE, 0xEE });
+        }
+        FrameSerializer.WriteFrame(new FrameHeader { SCN = 5, Data = new byte[] { 1, 2, 3 }, DataLength = 3 }, stream);
+        stream.Position = 0;
+
+        Assert.Null(FrameSerializer.ReadFrame(stream));
+        var next = FrameSerializer.ReadFrame(stream);
+        Assert.NotNull(next);
+        Assert.Equal(5, next.SCN);
+        Assert.Equal(new byte[] { 1, 2, 3 }, next.Data);
     }
 }

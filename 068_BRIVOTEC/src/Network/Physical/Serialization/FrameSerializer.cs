@@ -27,6 +27,7 @@ namespace BRIVOTEC.Network.Physical.Serialization
             var streamposition = source.Position;
 
             FrameHeader frame = null;
+            var framecomplete = false;
             try
             {
                 // At end of stream nothing is read and null is returned, the same result as a
@@ -50,22 +51,27 @@ namespace BRIVOTEC.Network.Physical.Serialization
                         if (0 != (bitmap & FrameBitmap.Flags))
                             frame.Flags = (FrameFlags)reader.ReadByte();
 
+                        Byte[] controldata = null;
                         if (0 != (bitmap & FrameBitmap.ControlData))
-                            frame.ControlElements = DeserializeControlElements(reader.ReadBuffer()).ToList();
+                            controldata = reader.ReadBuffer();
 
                         if (0 != (bitmap & FrameBitmap.Data))
                         {
                             frame.Data = reader.ReadBuffer();
                             frame.DataLength = frame.Data.Length;
                         }
+
+                        framecomplete = true;
+                        if (controldata != null)
+                            frame.ControlElements = DeserializeControlElements(controldata).ToList();
                     }
                 }
             }
             catch (Exception e)
             {
                 // An incomplete or corrupted frame or an unsupported element does happen from time to time.
-                // When it happens, reset the stream to where the frame reading started and continue with
-                // other processing as if the faulty frame never occurred.
+                // When the frame is incomplete, reset the stream to where the frame reading started; when
+                // it was read whole but is faulty, leave it consumed so the next frame can be read.
                 if (IsExceptionExpected(e) == false)
                 {
                     // Truncation is routine while a frame is still arriving and is not logged; any
@@ -78,7 +84,8 @@ namespace BRIVOTEC.Network.Physical.Serialization
 
                 // A null return together with the rewound position lets the caller retry once more
                 // bytes arrive.
-                source.Position = streamposition;
+                if (framecomplete == false)
+                    source.Position = streamposition;
                 frame = null;
             }
 

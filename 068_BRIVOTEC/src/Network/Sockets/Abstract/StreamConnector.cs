@@ -165,10 +165,12 @@ namespace BRIVOTEC.Network.Sockets.Abstract
             while (true)
             {
                 // ReadFrame returns null when the remaining bytes do not yet make a whole frame;
-                // those bytes stay for the next read.
+                // those bytes stay for the next read. A whole but faulty frame is consumed and
+                // also returns null, so reading goes on with the frames after it.
+                var position = _inputbuffer.Position;
                 var e = FrameSerializer.ReadFrame(_inputbuffer);   // Process and capture frames
-                if (e == null) break;
-                FrameReceive(e);
+                if (e == null && _inputbuffer.Position == position) break;
+                if (e != null) FrameReceive(e);
             }
 
             TruncateLeft(_inputbuffer);                            // Remove used bytes, compact
