@@ -511,7 +511,7 @@ namespace BRIVOTEC.Network.Physical.Serialization
     ReadEvent e = new ReadEvent(buffer, offset, count, true)
             { AsyncState = state, IsAsynchronous = true };
 
-    e.OnComplete += (sender, args) => callback(e);
+    e.OnComplete += (sender, args) => callback?.Invoke(e);
     this.QueueEvent<ReadEvent>(e);
     return e;
   }
@@ -543,7 +543,7 @@ namespace BRIVOTEC.Network.Physical.Serialization
     WriteEvent e = new WriteEvent(buffer, offset, count, true)
                 { AsyncState = state, IsAsynchronous = true };
 
-    e.OnComplete += (sender, args) => callback(e);
+    e.OnComplete += (sender, args) => callback?.Invoke(e);
 
     this.QueueEvent<WriteEvent>(e);
     return e;
