@@ -70,15 +70,16 @@ namespace BRIVOTEC.Network.Services.Resolver.Abstract
 				{
 					throw new ApplicationException("E5098-01: service resolver element missing.");
 				}
-				if (sre.StatusCode != ServiceResolverStatusCode.Successful)
+				// A lookup that the remote resolver answers with ServiceNotFound is a valid answer,
+				// not a failed forward.
+				if (sre.StatusCode != ServiceResolverStatusCode.Successful && sre.StatusCode != ServiceResolverStatusCode.ServiceNotFound)
 				{
 					throw new ApplicationException("E5098-02: service resolver action not successful (" + sre.StatusCode.ToString() + ").");
 				}
 			}
 			catch (Exception e)
 			{
-				// The error is only logged; the context still completes without recording it as
-				// its Error.
+				// The error is logged and the context completes with it recorded as its Error.
 				error = error ?? e;
 			}
 			finally
@@ -92,7 +93,14 @@ namespace BRIVOTEC.Network.Services.Resolver.Abstract
 				}
 			}
 			// Runs on success and failure alike, so a bad reply never leaves the parent waiting.
-			SetComplete();
+			if (error != null)
+			{
+				SetComplete(error);
+			}
+			else
+			{
+				SetComplete();
+			}
 		}
 
 		public void SetFailed(Exception error)
