@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Common;
 using BRIVOTEC.Network.Services.Resolver.Abstract;
 using BRIVOTEC.Network.Logical.Messages;
@@ -50,7 +51,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 			// their Hop reads this request.
 			Items.AddRange(elements.Select(e => e.WithParent(this)));
 
-			_response = new Lazy<NetworkStatusMessage>(ValidateResponse);
+			_response = new Lazy<NetworkStatusMessage>(ValidateResponse, LazyThreadSafetyMode.PublicationOnly);
 		}
 
 		/// <summary>
