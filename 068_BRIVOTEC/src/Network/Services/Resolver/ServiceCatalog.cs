@@ -167,7 +167,10 @@ namespace BRIVOTEC.Network.Services.Resolver
                     {
                         // Only the service entry is dropped here. Adapter entries stay in their
                         // map and can still be found by other services.
-                        _services.Remove(endpoint.ServiceAddress);
+                        lock (_services)
+                        {
+                            _services.Remove(endpoint.ServiceAddress);
+                        }
                         result.Forwards.AddRange(service.GetAdapterEntries(ServiceAdapterState.Initial));
                     }
 
