@@ -24,9 +24,9 @@ namespace BRIVOTEC.Network.Services.Resolver
 		/// </summary>
 		public IEnumerable<NetworkAddress> AdapterAddresses
 		{
-			// Returns the live key collection without taking the lock; enumerating it during a
-			// concurrent AddAdapter can throw.
-			get { return _adapters.Keys; }
+			// Returns a snapshot of the keys taken under the lock, so enumeration is safe during a
+			// concurrent AddAdapter.
+			get { lock (_adapters) { return _adapters.Keys.ToList(); } }
 		}
 
 		/// <summary>
