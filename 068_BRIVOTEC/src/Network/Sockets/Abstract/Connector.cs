@@ -91,6 +91,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
 		{
 			public RelayMessage Message {get;}
 			public OutgoingLogicalChannel Channel {get; set;}
+			public bool StartSent {get; set;}
 			public MessageSendEvent(RelayMessage message) {Message = message;}
 		}
 		protected class MessageReceiveEvent : StateEvent
@@ -314,6 +315,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
 		protected virtual bool OnResetOutgoing()
 		{
 			LocalAdapterData = null;
+			_setuprtfin = false;
 			RQ_OUT.Reset();
 			RQ_IN.Reset();
 			return true;
@@ -723,8 +725,9 @@ namespace BRIVOTEC.Network.Sockets.Abstract
 			{
 				//	allocate a channel (if one was not already allocated)
 				if (e.Channel == null) 
-				{
 					e.Channel = Channels.AllocateOutgoing(e);
+				if (!e.StartSent)
+				{
 					// The first frame of a message opens the channel with the Start flag and
 					// carries the message header as a control element.
 					frame.Flags |= FrameFlags.Start;
@@ -743,6 +746,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
 					if (e.Channel.ReadData(frame))
 					{
 						FrameSend(frame);
+						e.StartSent = true;
 						// Clearing the reference skips the cleanup below, so the buffer of a frame
 						// that was sent is not released here.
 						frame = null;
