@@ -33,7 +33,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
         }
 
         public override string ToString() =>
-            GetType().Name + "(" + Context.Adapter.ID + ", " + SCN + "," + RCN + ",0x" + BytesReceived.ToString("X4") + ",0x" + BufferAvailable.ToString("X4") + "," + (IsOutgoing ? "O" : "I") + ")";
+            GetType().Name + "(" + Context.Adapter?.ID + ", " + SCN + "," + RCN + ",0x" + BytesReceived.ToString("X4") + ",0x" + BufferAvailable.ToString("X4") + "," + (IsOutgoing ? "O" : "I") + ")";
 
         /// <summary>
         /// Calls are removed at compile time unless VERBOSE is defined, so the message argument is
