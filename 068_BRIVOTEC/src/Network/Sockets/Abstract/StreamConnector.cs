@@ -201,6 +201,7 @@ namespace BRIVOTEC.Network.Sockets.Abstract
             catch (Exception e)
             {
                 QueueEvent(new ErrorEvent(e));
+                QueueEvent(new WriteCompleteEvent(0));
             }
         }
 
