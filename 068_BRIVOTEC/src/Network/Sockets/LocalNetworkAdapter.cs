@@ -61,14 +61,14 @@ namespace BRIVOTEC.Network.Sockets
         public sealed override IEnumerable<IConnector> Connections => GetConnectors();
 
         /// <summary>
-        /// Returns the live dictionary view, not a copy; the lock covers only fetching it, so
-        /// callers enumerating it can race with connectors being added or removed.
+        /// Returns a copy taken under the lock, so callers can enumerate it while connectors are
+        /// added or removed.
         /// </summary>
         private IEnumerable<IConnector> GetConnectors()
         {
             lock(SyncRoot)
             {
-                return _connectors.Values;
+                return _connectors.Values.ToArray();
             }
         }
         protected override IConnectionManager CM => _connectionmanager.Value;
@@ -383,7 +383,7 @@ namespace BRIVOTEC.Network.Sockets
                 else if (connector.IsConnected)
                 {
                      // remove pending state
-                    _pendingconnectors.Remove(connector);
+                    ConnectorSetPending(connector,ispending:false);
                 }
             }
         }
@@ -504,8 +504,24 @@ namespace BRIVOTEC.Network.Sockets
         private void Accept(Listener listener,TcpClient c)
         {
             string      key = "tcp:"+c.Client.RemoteEndPoint;
+            bool        used = false;
 
-            ConnectorInstall(key,()=>CreateIncomingConnector(c,listener.IsProtected));
+            try
+            {
+                ConnectorInstall(key,()=>
+                {
+                    IConnector n = CreateIncomingConnector(c,listener.IsProtected);
+                    used = true;
+                    return n;
+                });
+            }
+            finally
+            {
+                if(!used)
+                {
+                    c.Close();
+                }
+            }
         }
         private string GetEndPointKey(IPEndPoint ep)=>("tcp:"+ep.ToString());
 
