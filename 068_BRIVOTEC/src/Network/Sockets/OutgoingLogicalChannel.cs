@@ -72,11 +72,11 @@ namespace BRIVOTEC.Network.Sockets
             }
             if(0<body.DataAvailable)
             {
-                // The pooled buffer may be longer than maxcount, and the whole buffer length is
+                // The pooled buffer may be longer than maxcount, so only maxcount bytes are
                 // passed to the read.
                 byte[]  buffer = BufferPool.Instance.Allocate(maxcount,"U4045-07");
 
-                readcount = body.NetworkRead(buffer,0,buffer.Length);
+                readcount = body.NetworkRead(buffer,0,maxcount);
                 if(0<readcount)
                 {
                     frame.Flags |= FrameFlags.Data;
