@@ -13,7 +13,7 @@ namespace BRIVOTEC
 
         /// <summary>
         /// The returned task completes only when the adapter raises its first routing change; a
-        /// second change would call SetResult again on an already completed source and throw.
+        /// later change leaves the already completed task as it is.
         /// </summary>
         public Task<INetworkAdapter> GetAdapter (string location)
         {
@@ -27,7 +27,7 @@ namespace BRIVOTEC
             sdif.Bind(hostep, BindAction.Connect);
             sdif.RoutingChange += (sender, args) => {
                 Trace(true, Common.LogSeverity.Highlight, "M4867-08: routing change !!");
-                signal.SetResult(sdif);
+                signal.TrySetResult(sdif);
             };
             sdif.Start();
             return signal.Task;
