@@ -186,9 +186,10 @@ namespace BRIVOTEC.Security
 
             try
             {
-                // This throws in HostPending, Ready or Failed, so a waiter on a responder session
-                // or a finished session gets an InvalidOperationException.
-                InitiateClient();
+                // Only a session still in Initial is started as a client; waiters on responder or
+                // finished sessions are handled by the state below.
+                if (State is Initial)
+                    InitiateClient();
 
                 switch (State)
                 {
