@@ -358,6 +358,8 @@ namespace BRIVOTEC.Security.P4759
         value.Secret = DecodeNode(root, ref index);
         value.AccessTicket = DecodeNode(root, ref index, 1);
         value.AccessToken = DecodeNode(root, ref index, 2);
+        if (index < root.Nodes.Count && root.Nodes[index].Tag.Number == 3 && 0 < root.Nodes[index].Nodes.Count)
+          value.TokenTTL = root.Nodes[index++].Nodes[0].GetInt32();
 
         result = value as T;
       }
