@@ -159,9 +159,9 @@ namespace BRIVOTEC.Security.Abstract
                 Initialize();
                 // Only the empty-to-non-empty change raises DataAvailable, so each batch is
                 // signalled once.
-                wasempty = 0 == _writebuffer.Length;
                 lock (_writebuffer)
                 {
+                    wasempty = 0 == _writebuffer.Length;
                     _writebuffer.Seek(0, SeekOrigin.End);
                     _writebuffer.Write(e.Buffer, e.Offset, e.Count);
                 }
@@ -417,12 +417,22 @@ namespace BRIVOTEC.Security.Abstract
                 {
                     // Decrypted bytes are appended, so data not yet read is kept.
                     _readbuffer.Seek(0, SeekOrigin.End);
+                    var start = _readbuffer.Length;
                     var pkey = ProtectionAlgorithm.Key;
                     var iv = ValidateIV(partialstream.ReadBuffer(BlockByteSize));
                     using (var decryptor = ProtectionAlgorithm.CreateDecryptor(pkey, iv))
                     using (var cryptostream = new CryptoStream(partialstream, decryptor, CryptoStreamMode.Read, true))
                     {
-                        cryptostream.CopyTo(_readbuffer);
+                        try
+                        {
+                            cryptostream.CopyTo(_readbuffer);
+                        }
+                        catch
+                        {
+                            // A message that fails to decrypt leaves no partial plaintext behind.
+                            _readbuffer.SetLength(start);
+                            throw;
+                        }
                     }
                 }
             }
