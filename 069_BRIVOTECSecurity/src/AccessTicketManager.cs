@@ -14,7 +14,7 @@ namespace BRIVOTEC.Security
         /// The RSA and EC OIDs are matched against cert.GetKeyAlgorithm() to choose the signing and
         /// verification path. Keys of any other algorithm get a NotSupportedException.
         /// </summary>
-        public static readonly ObjectIdentifier RSA = ObjectIdentifier.Parse("1 2 840 113549 1 1 1");
+        public static readonly ObjectIdentifier RSA = ObjectIdentifier.Parse("1.2.840.113549.1.1.1");
         public static readonly ObjectIdentifier EC = ObjectIdentifier.Parse("1.2.840.10045.2.1");
 
         /// <summary>
