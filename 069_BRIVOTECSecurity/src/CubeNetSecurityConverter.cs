@@ -47,6 +47,7 @@ namespace BRIVOTEC.Security
             if(3 == node.Nodes.Count)
             {
                 node = node.Nodes[0].Nodes[6];
+                spki = node.GetOuterBytes();
             }
             DebugVerifier.Assert(2 == node.Nodes.Count);
             DebugVerifier.Assert(node.Nodes[0].Nodes[0].Tag == UniversalTags.OBJECT_IDENTIFIER);
