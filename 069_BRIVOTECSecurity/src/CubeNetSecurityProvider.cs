@@ -212,7 +212,7 @@ namespace BRIVOTEC.Security
             {
                 // CredentialTryLoad returns null on any read or import failure, so a corrupt pfx
                 // ends in the E5168-14 exception.
-                var pfxfilecert = CredentialTryLoad(DefaultPfxFileName);
+                var pfxfilecert = CredentialTryLoad(System.IO.Path.Combine(SecurityDirectory, DefaultPfxFileName));
 
                 if (pfxfilecert != null)
                 {
