@@ -68,7 +68,9 @@ namespace BRIVOTEC.Security
             var content = CubeNetSignatureFormatter.EncodeCertificateTBS(tbs, subject.NetworkName, signature.Disposition, signature.TimeCreated, contingent);
             // A missing signer key means the certificate is self-signed by the subject key.
             var pubkey = signature.PublicKey ?? subject.PublicKey;
-            var verifies = Verify(pubkey, content, signature.Verifier);
+            // The certificate may not claim more than the signature grants; a merged certificate
+            // (SubjectEntry.GetCertificate) leaves its disposition at NONE.
+            var verifies = disposition <= signature.Disposition && Verify(pubkey, content, signature.Verifier);
 
             if (!verifies)
             {
