@@ -388,6 +388,7 @@ namespace BRIVOTEC.Utilities
                     {
                         break;
                     }
+                    result = 0;
                 }
             }
             Console.WriteLine();
