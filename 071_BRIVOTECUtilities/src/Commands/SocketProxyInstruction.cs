@@ -104,9 +104,9 @@ namespace BRIVOTEC.Utilities.Commands
                 else if (2 == state)
                 {
                     result.RemoteDestination = argument;
-                    // Returning to state 0 makes the next argument be read as a command word, so
-                    // anything after the destination is only checked against "stub".
-                    state = 0;
+                    // Returning to state 1 lets positional arguments and options follow the
+                    // destination.
+                    state = 1;
                 }
             }
 
