@@ -225,6 +225,12 @@ namespace BRIVOTEC.Utilities
 
                 e.Count = IO.EndRead(e.AR);
 
+                if (e.Count == 0)
+                {
+                    this.BP.Release(wbuffer);
+                    throw new EndOfStreamException("Connection closed by the remote side.");
+                }
+
                 // _buffer holds what was sent. The echoed bytes are compared with the sent bytes
                 // starting at _checkpos.
                 _buffer.Position = _checkpos;
