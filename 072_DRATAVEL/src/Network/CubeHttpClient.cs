@@ -371,6 +371,7 @@ namespace DRATAVEL.Network
 						throw wex.PreserveStackTrace();
 				}
 
+				using( response )
 				switch( response.StatusCode )
 				{
 					case HttpStatusCode.OK:
@@ -493,7 +494,8 @@ namespace DRATAVEL.Network
 					sdigest = digeststream.GetDigest();
 				}
 
-				var response = (HttpWebResponse)await request.GetResponseAsync();
+				using( var response = (HttpWebResponse)await request.GetResponseAsync() )
+				{
 				// The upload is accepted only when the server returns a SHA-256 digest header that
 				// matches the digest computed while sending; a missing or unreadable header is
 				// also treated as an error.
@@ -511,6 +513,7 @@ namespace DRATAVEL.Network
 					Common.Log.Create( Common.LogSeverity.Trace ).WithHeader( "M5052-05: PUT " + DigestFormatter.To20String(rdigest) + " OK" ).Submit();
 
 				result = rdigest;
+				}
 			}
 			catch( Exception ex )
 			{
@@ -962,7 +965,17 @@ namespace DRATAVEL.Network
 							break;
                         }
 
-						var response = (HttpWebResponse)await request.GetResponseAsync();
+						HttpWebResponse response;
+						try
+						{
+							response = (HttpWebResponse)await request.GetResponseAsync();
+						}
+						catch( WebException owex ) when( owex.Status == WebExceptionStatus.ProtocolError )
+						{
+							errors.Add( TranslateException( owex, "OPTIONS" ) );
+							continue;
+						}
+						using( response )
 						if( CheckOptionResponse(response, am, errors) )
 						{
 							successful = true;
@@ -976,7 +989,17 @@ namespace DRATAVEL.Network
 				catch( Exception ex )
 				{
 					error = ex.PruneToSignificant();
-					Warning(ShowConnect || ShowWarnings, "E4911-07: CUBE client " + Location.Quote() + " connection failed [" + error.GetType().Name + "]:", "UserName: " + (this.UserName ?? "(not specified)"), ClientCertificates?.ToDebugString(), error );
+					string username = null;
+					object certs = null;
+					try
+					{
+						username = this.UserName;
+						certs = ClientCertificates?.ToDebugString();
+					}
+					catch( Exception )
+					{
+					}
+					Warning(ShowConnect || ShowWarnings, "E4911-07: CUBE client " + Location.Quote() + " connection failed [" + error.GetType().Name + "]:", "UserName: " + (username ?? "(not specified)"), certs, error );
 				}
 
 				// Only one retry, and only for a TLS secure-channel failure, after a 500 ms delay;
@@ -1323,7 +1346,16 @@ namespace DRATAVEL.Network
 				}
 				else if( State is Failed f)
 				{
-					error = f.Error;
+					// a failure older than 5 seconds should not prevent
+					// another connect attempt.
+					if( f.TimeEntered.AddSeconds(5) < DateTime.UtcNow )
+					{
+						SetState(new Connecting());
+
+						queued = _connectwaiters.Enqueue(e);
+					}
+					else
+						error = f.Error;
 				}
 				else
 					throw new InvalidOperationException("E5137-07: can not transact in state [" + State + "].");
@@ -1349,6 +1381,9 @@ namespace DRATAVEL.Network
 			}
 			if( !string.IsNullOrWhiteSpace(urisuffix ) )
 				uri = new Uri( uri, urisuffix );
+
+			if( _sauth == AuthStatus.AccessToken )
+				await GetAccessToken();
 
 			var result = await AllocateRequest(uri.ToString(), method);
 			result.Method = method;

@@ -1215,12 +1215,24 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
                             break;
                     }
             
-                    // A non-success HTTP status raises a WebException here. That skips the
-                    // remaining methods and goes to the catch, so a later method is not tried
-                    // after an HTTP error. The response is closed, which frees its connection
-                    // for the next request (Mono frees it no earlier).
-                    using var response = (HttpWebResponse)(await request.GetResponseAsync());
+                    // A non-success HTTP status is recorded and the next method is tried. The
+                    // response is closed, which frees its connection for the next request (Mono
+                    // frees it no earlier).
+                    HttpWebResponse response;
 
+                    try
+                    {
+                        response = (HttpWebResponse)(await request.GetResponseAsync());
+                    }
+
+                    catch(WebException owex) when(owex.Status == WebExceptionStatus.ProtocolError)
+                    {
+                        errors.Add(TranslateException(owex,"OPTIONS"));
+
+                        continue;
+                    }
+
+                    using(response)
                     if(CheckOptionResponse(response,am,errors))
                     {
                         successful = true;
@@ -1242,7 +1254,22 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
             {
                 error = ex.PruneToSignificant();
 
-                Warning((ShowConnect || ShowWarnings),"E4911-07: CUBE client " + Location.Quote() + " connection failed [" + error.GetType().Name + "]:","UserName: " + (UserName ?? "(not specified)"),ClientCertificates?.ToDebugString(),error);
+                // An unsupported credential makes UserName and ClientCertificates rethrow; this
+                // async void method must not throw from here.
+                string username = null;
+                object certs = null;
+
+                try
+                {
+                    username = UserName;
+                    certs = ClientCertificates?.ToDebugString();
+                }
+
+                catch(Exception)
+                {
+                }
+
+                Warning((ShowConnect || ShowWarnings),"E4911-07: CUBE client " + Location.Quote() + " connection failed [" + error.GetType().Name + "]:","UserName: " + (username ?? "(not specified)"),certs,error);
 
                 if(ex is WebException webex && webex.Response is HttpWebResponse newerror)
                 {
@@ -1545,7 +1572,7 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
 
     /// <summary>
     /// When Running there is nothing to wait for, so the event is completed straight away with a
-    /// null error. Unlike allocation, a Failed state does not restart connecting here.
+    /// null error. As for allocation, a Failed state older than 5 s restarts connecting.
     /// </summary>
     private void ProcessConnectWait(ConnectWaitEvent e)
     {
@@ -1567,7 +1594,18 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
 
             else if(State is Failed failed)
             {
-                error = failed.Error;
+                // As for requests, a failure older than 5 s starts another connect attempt.
+                if(failed.TimeEntered.AddSeconds(5) < DateTime.UtcNow)
+                {
+                    SetState(new Connecting());
+
+                    enqueued = _connectwaiters.Enqueue(e);
+                }
+
+                else
+                {
+                    error = failed.Error;
+                }
             }
 
             else
@@ -1603,6 +1641,12 @@ public class CubeHttpClient : StatefulObject, ICUBE4365Client, IDisposable, ICub
         if(string.IsNullOrWhiteSpace(urisuffix) == false)
         {
             uri = new Uri(uri,urisuffix);
+        }
+
+        // Renews an expired access token before the pooled request copies it.
+        if(_sauth == AuthStatus.AccessToken)
+        {
+            await GetAccessToken();
         }
 
         var result = await AllocateRequest(uri.ToString(),method);
