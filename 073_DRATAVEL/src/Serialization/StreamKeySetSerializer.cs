@@ -57,7 +57,7 @@ namespace DRATAVEL.Serialization
 
             for( int offset = 0; ( result.StreamKeys.Count < count ); )
             {
-                int read = stream.Read( buffer, offset, buffer.Length - offset );
+                int read = stream.Read( buffer, offset, (int)Math.Min( buffer.Length - offset, (long)( count - result.StreamKeys.Count ) * KeyLength - offset ) );
 
                 if( 0 == read )
                 {
