@@ -33,4 +33,15 @@ public class RetentionAggregatorTests
 
         Assert.Equal(new[] { ("alice:", RetentionAction.Activate) }, changes.Select(c => (c.PolicyName, c.ActionCode)));
     }
+
+    [Fact]
+    public void ARowWithoutActionGetsTheDefaultAction()
+    {
+        var existing = new[] { new RetentionStatus { PolicyName = "alice:A" } };
+        var requested = new[] { new RetentionParameters { PolicyName = "A" } };
+
+        var changes = RetentionAggregator.Aggregate(existing, requested, Alice, RetentionAction.Deactivate).ToArray();
+
+        Assert.Equal(new[] { ("alice:A", RetentionAction.Deactivate) }, changes.Select(c => (c.PolicyName, c.ActionCode)));
+    }
 }

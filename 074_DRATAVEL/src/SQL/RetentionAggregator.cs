@@ -35,8 +35,9 @@ namespace DRATAVEL.SQL
       List<RetentionParameters> aggregate =
         new List<RetentionParameters>();
 
-      // Add standards in case lacking
-      requested = ValidateParameters(requested, ticket, RetentionAction.Activate);
+      // Add standards in case lacking: with no request the user's standard policy is activated;
+      // requested rows without an action get the default action.
+      requested = ValidateParameters(requested, ticket, requested != null && requested.Any() ? defaultaction : RetentionAction.Activate);
 
       // Only state changes are emitted: a deactivation for a policy that exists, or an activation
       // for one that does not. For example, existing {A}, requested A:Activate, B:Activate,
