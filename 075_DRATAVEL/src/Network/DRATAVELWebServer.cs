@@ -26,7 +26,7 @@ namespace DRATAVEL.Network
 		readonly Lazy<ISecurityContext> _security;
 
 		/// <summary>
-		/// Never filled by SetSupervisorNames, which hands names straight to the dispatcher, so the
+		/// Filled by SetSupervisorAccess and handed to the dispatcher when it is built, so the
 		/// SupervisorNames getter reads this set as it stands.
 		/// </summary>
 		readonly HashSet<string> _supervisornames = new HashSet<string>() ;
@@ -107,6 +107,10 @@ namespace DRATAVEL.Network
 
 			d.Configuration.LocalWebApplicationDirectory = LocalWebApplicationDirectory;
 			d.Configuration.ActiveBackupMediaURL = ActiveBackupMediaURL;
+			if( _supervisornames.Any() )
+			{
+				((IWebDispatcher)d).SetSupervisorAccess(_supervisornames.ToArray());
+			}
 			return d;
 		}
 
@@ -209,9 +213,14 @@ namespace DRATAVEL.Network
 
 		public void SetSupervisorAccess( IEnumerable<string> names )
 		{
-			// Reading Dispatcher forces its creation, so setting supervisors also installs the
-			// certificate and resolves Security.
-			Dispatcher.SetSupervisorAccess(names);
+			// Names are kept until the dispatcher is built, so setting supervisors does not
+			// install the certificate or resolve Security early.
+			var list = names.ToArray();
+			_supervisornames.UnionWith(list);
+			if( _dispatcher.IsValueCreated )
+			{
+				Dispatcher.SetSupervisorAccess(list);
+			}
 		}
 
 		public void SetSupervisorNames( string argument )
