@@ -62,7 +62,7 @@ namespace DRATAVEL.Network.Host
             return (false); // we are async
         }
 
-        private void OnPutCompleted(Task<PutResponse> task)
+        private async void OnPutCompleted(Task<PutResponse> task)
         {
             Exception exception = null;
             try
@@ -76,7 +76,7 @@ namespace DRATAVEL.Network.Host
                     this.Response.AddHeader("X4263-15_SHA256", sha256.ToBase32());
 
                     // defer until finishes with resource
-                    Dispatcher.JobManager.Synchronize();
+                    await Dispatcher.JobManager.Synchronize();
                 }
             }
             catch (Exception ex) { exception = ex; }
