@@ -117,7 +117,7 @@ namespace DRATAVEL.Network.WS
         void INotificationReceiver.ForwardNotification(byte[] anchorkey)
         {
             var response = new NotificationIndication { AnchorKey = anchorkey };
-            QueueEvent(new ResponseEvent(response));
+            QueueEvent(new ResponseEvent(response, true));
         }
 
         /* ----------------------------------------------------------------- */
@@ -236,7 +236,7 @@ namespace DRATAVEL.Network.WS
             {
                 // The only place a finished dispatch is recorded, so every WorkDispatch must end
                 // in exactly one ResponseEvent.
-                _isworking = false;
+                if (!e.IsNotification) _isworking = false;
                 _responsequeue.Enqueue(e);
                 // Responses are flushed before the next request starts, so queued answers are not
                 // held back behind new work.
@@ -252,6 +252,7 @@ namespace DRATAVEL.Network.WS
         /* ----------------------------------------------------------------- */
         private void ProcessSendFlush(FlushEvent e)
         {
+            _issending = false;
             FlushResponseQueue();
         }
 
@@ -390,9 +391,8 @@ namespace DRATAVEL.Network.WS
                     Serializer.SerializeToStream(buffer, response);
                     buffer.Position = 0;
                     buffer.CopyToAsync(Protocol).ContinueWith(t => {
-                        // The flag is cleared on the pool thread, and the FlushEvent that follows
-                        // sends the next queued response.
-                        _issending = false;
+                        // The flag is cleared on the event thread by the FlushEvent that follows,
+                        // which sends the next queued response.
                         Protocol.Flush();
                         buffer.Dispose();
                         if (t.Exception != null) QueueEvent(new ErrorEvent(t.Exception));
@@ -459,7 +459,8 @@ namespace DRATAVEL.Network.WS
         private class ResponseEvent : WaitableEventBase
         {
             public object Response { get; }
-            public ResponseEvent(object result) { Response = result; }
+            public bool IsNotification { get; }
+            public ResponseEvent(object result, bool isnotification = false) { Response = result; IsNotification = isnotification; }
         }
 
         /* ----------------------------------------------------------------- */
