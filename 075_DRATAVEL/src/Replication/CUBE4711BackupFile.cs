@@ -545,7 +545,7 @@ namespace DRATAVEL.Replication
 			_openwaiters.Complete(error, null);
 			_writewaiters.Complete(error, null);
 
-			_frames.Clear();
+			_frames?.Clear();
 			base.Dispose(true);
 		}
 
@@ -987,15 +987,16 @@ namespace DRATAVEL.Replication
 				using (Stream xfs = File.Open(FileName, FileMode.Append))
 				using (BinaryWriter writer = new BinaryWriter(xfs, Encoding.UTF8, leaveOpen: true))
 				{
-					// The append stream is positioned at the end, so Length is both the frame
-					// start and the test for an empty file; only an empty file gets the tag and
-					// file header, written once before the first frame.
+					// The append stream is positioned at the end, so Length is the test for an
+					// empty file; only an empty file gets the tag and file header, written once
+					// before the first frame, which then starts after them.
 					var position = xfs.Length;
 					nfi.PositionStart = xfs.Length;
 					if (0 == position)
 					{
 						// we are about to start file
 						WriteFileHeader(writer, nfi.Header);
+						nfi.PositionStart = xfs.Length;
 					}
 					// write header record(s)
 					foreach (var record in fs.HeaderRecords)
@@ -1134,7 +1135,12 @@ namespace DRATAVEL.Replication
 		private ReplicationWriteParameters ReadWork(ReplicationReadParameters parameters)
 		{
 			var RET = new ReplicationWriteParameters();
-			var frames = _frames.GetFrames(parameters.RTSAfter, parameters.RTSBefore);
+			var frames = _frames.GetFrames(parameters.RTSAfter, parameters.RTSBefore).ToList();
+			if (0 == frames.Count)
+			{
+				RET.Records = new List<ReplicationRecord>();
+				return RET;
+			}
 			// The read range spans from the start of the first selected frame to the limit of the
 			// last one; frames are sorted by their AfterRTS, so any frames between them in the
 			// file are included as one contiguous byte range.
