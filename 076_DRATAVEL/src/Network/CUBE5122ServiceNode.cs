@@ -74,7 +74,7 @@ namespace DRATAVEL.Network
             public void ForwardNotification(byte[] anchorkey)
             {
                 bool signal = false;
-                lock (SyncRoot)
+                lock (PendingAnchors)
                     if (PendingAnchors.Add(anchorkey) && 1 == PendingAnchors.Count)
                         signal = true;
                 if (signal)
@@ -420,10 +420,16 @@ namespace DRATAVEL.Network
         private void SendNotificationMessages(NotificationCallback cb)
         {
             // Every registered address of the user receives the same set of pending anchors.
+            OrderedSet<byte[]> anchors = new OrderedSet<byte[]>(ByteArrayComparer.Instance);
+            lock (cb.PendingAnchors)
+            {
+                foreach (byte[] anchor in cb.PendingAnchors) anchors.Add(anchor);
+                cb.PendingAnchors.Clear();
+            }
             foreach (NetworkAddress addr in cb.NetworkAddresses)
             {
                 NotificationAdvise advise = new NotificationAdvise();
-                advise.AnchorSet = new StreamKeySet().WithStreamKeys(cb.PendingAnchors);
+                advise.AnchorSet = new StreamKeySet().WithStreamKeys(anchors);
                 RelayMessage message = new RelayMessage();
                 message.Recipient = addr; message.Sender = Address;
                 Serializer.SerializeToStream(message.Body, advise);
