@@ -262,10 +262,12 @@ namespace DRATAVEL.Network
 
 		public async Task<SubscribeResponse> Subscribe(SubscribeRequest request = null)
 		{
+			request = request ?? new SubscribeRequest();
 			CubeNetNotificationListener listener = await NotificationListener;
 			SubscribeResponse response = await TransactAPI<SubscribeRequest, SubscribeResponse>("SUBSCRIBE", request);
 			CUBE5122ClientNode obj = (CUBE5122ClientNode)(await Node);
-			obj.RegisterNotificationListener(listener, request.Add);
+			if (null != request.Add)
+				obj.RegisterNotificationListener(listener, request.Add);
 			return response;
 		}
 
@@ -311,7 +313,19 @@ namespace DRATAVEL.Network
 
 		private async Task<R> TransactAPI<Q, R>(string method, Q input, TransactParameters p = null)
 		{
-			await Ticket;
+			Lazy<Task<IContingentAccessTicket>> ticket = _ticket;
+			try
+			{
+				await ticket.Value;
+			}
+			catch
+			{
+				if (_ticket == ticket)
+				{
+					InvalidateAccessTicket();
+				}
+				throw;
+			}
 			INetworkClientNode node = await Node;
 			R result = await TransactAPI<Q, R>(node, method, input, p);
 			return result;
