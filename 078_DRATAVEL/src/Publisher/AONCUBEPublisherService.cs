@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Threading.Tasks;
 using Common;
 using Common.Diagnostics;
@@ -36,9 +37,23 @@ namespace DRATAVEL.Publisher
    {
    public class AONCUBEPublisherService:StatefulObject, ICUBE4981PublisherService,IDisposable
       {
-      private readonly System.Lazy<Task<DORLERIAShellProgram>> _application;
+      private System.Lazy<Task<DORLERIAShellProgram>> _application;
 
-      protected Task<DORLERIAShellProgram> Application => _application.Value;
+      protected Task<DORLERIAShellProgram> Application => GetApplication();
+
+      private Task<DORLERIAShellProgram> GetApplication()
+         {
+         var lazy = _application;
+         var task = lazy.Value;
+
+         if (task.IsFaulted || task.IsCanceled)
+            {
+            Interlocked.CompareExchange(ref _application, new Lazy<Task<DORLERIAShellProgram>>(ValidateApplication), lazy);
+            task = _application.Value;
+            }
+
+         return task;
+         }
 
       public ISecurityContext PublisherActor { get; set; }
 
