@@ -116,7 +116,7 @@ namespace DRATAVEL.Setup
 			location = Path.ChangeExtension(location, ".exe");
 
 			arguments.Add("-v");
-			arguments.Add("-c " + GetConfigurationFileName());
+			arguments.Add("-c \"" + GetConfigurationFileName() + "\"");
 			arguments.Add("run");
 
 			runner.FileName = location;
@@ -470,6 +470,7 @@ namespace DRATAVEL.Setup
 							break;
 
 						case "2":
+							InputCompleted.Clear();
 							DoTheNextThing();
 							break;
 
