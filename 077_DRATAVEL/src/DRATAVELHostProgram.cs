@@ -1591,7 +1591,7 @@ namespace DRATAVEL
             // and configuration file, so the service resolves the same paths later. A relative -c
             // is resolved against that working directory.
             string servicecommandline =
-                  path
+                  this.QuoteForCommandLine(path)
                 + (" --raas --service " + this.ServiceName)
                 + " -v -d " + this.QuoteForCommandLine(this.WorkingDirectory);
 

@@ -1570,7 +1570,7 @@ namespace DRATAVEL {
 			}
 
 			// The service always runs with -v.
-			var commandline = location + " --raas --service " + this.ServiceName + " -v -d " + QuoteForCommandLine(this.WorkingDirectory);
+			var commandline = QuoteForCommandLine(location) + " --raas --service " + this.ServiceName + " -v -d " + QuoteForCommandLine(this.WorkingDirectory);
 
 			string configfile;
 

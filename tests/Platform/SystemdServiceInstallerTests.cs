@@ -26,6 +26,14 @@ public class SystemdServiceInstallerTests
     }
 
     [Fact]
+    public void AQuotedProgramPathWithSpacesIsStartedThroughTheRuntime()
+    {
+        var text = new SystemdServiceInstaller(Path.GetTempPath(), "true").GetUnitText("\"/opt/my cuho/host.exe\" --raas --service cuho", "cuho", null);
+
+        Assert.Contains("ExecStart=" + System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName + " \"/opt/my cuho/host.exe\" --raas --service cuho\n", text);
+    }
+
+    [Fact]
     public void FailingServiceManagerStopsInstallAndReportsNotRunning()
     {
         var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;

@@ -64,7 +64,7 @@ namespace DRATAVEL.Setup
 				ep=Path.ChangeExtension(ep, ".exe");
 			}
 
-			var cmdline=ep+" --raas --service "+QuoteForCommandLine(servicename)+" -d "+QuoteForCommandLine(workingdirectory);
+			var cmdline=QuoteForCommandLine(ep)+" --raas --service "+QuoteForCommandLine(servicename)+" -d "+QuoteForCommandLine(workingdirectory);
 			if(configfile!=null) {
 				cmdline=cmdline+" -c "+QuoteForCommandLine(configfile);
 			}

@@ -37,7 +37,7 @@ namespace Platform.Services
         /// </summary>
         public string GetUnitText(string commandline, string servicename, string displayname)
         {
-            var program = commandline.Split(' ')[0];
+            var program = commandline.StartsWith("\"") ? commandline.Split('"')[1] : commandline.Split(' ')[0];
             var runtime = Type.GetType("Mono.Runtime") != null && program.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)
                 ? Process.GetCurrentProcess().MainModule.FileName + " "
                 : null;
