@@ -887,7 +887,7 @@ namespace DRATAVEL.Setup
           public override bool Assess(RALVERIOConfigurator cc, InputEvent e, out StateBase next) {
             if(e.WasCancelled) {
               next=new CertificateMenu();
-            } else if(Regex.IsMatch(e.Text,@"[0-9A-Fa-f]+")) {
+            } else if(Regex.IsMatch(e.Text,@"^[0-9A-Fa-f]+$")) {
               this.CertHashString = e.Text;
               next=this.Next(this);
             } else {
