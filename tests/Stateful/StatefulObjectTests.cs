@@ -84,6 +84,30 @@ public class StatefulObjectTests
         Assert.Contains("E4730-05", missing.Message);
     }
 
+    private class BrokenDevice : IStkDevice
+    {
+        public event StkKeyInputEventHandler KeyInput { add { } remove { } }
+
+        public async Task Display(string text, string header, int options = 0)
+        {
+            await Task.Yield();
+            throw new InvalidOperationException("no console");
+        }
+    }
+
+    [Fact]
+    public async Task StkExecutiveFailsTheShowWhenTheDeviceCannotDisplay()
+    {
+        var flow = new StkFlow();
+        flow.LoadXml("<flow><screen id='menu' header='Menu'><select><option value='a'>Alpha</option></select></screen></flow>");
+        var stk = new StkExecutive(new BrokenDevice(), flow);
+
+        var shown = stk.Show("menu");
+        Assert.Same(shown, await Task.WhenAny(shown, Task.Delay(10000)));
+        var error = await Assert.ThrowsAsync<ApplicationException>(() => shown);
+        Assert.Contains("E4730-08", error.Message);
+    }
+
     [Fact]
     public async Task WaitableEventQueueCompletesEveryParkedEventWithItsResult()
     {

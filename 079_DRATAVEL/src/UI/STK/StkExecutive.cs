@@ -124,7 +124,18 @@ namespace DRATAVEL.UI.STK
 
 				// Runs the display on another task so the state machine keeps taking key events
 				// meanwhile.
-				Task.Factory.StartNew (() => Device.Display (screen.Body, screen.Header, options));
+				Task.Factory.StartNew (async () =>
+				{
+					try
+					{
+						await Device.Display (screen.Body, screen.Header, options);
+					}
+					catch (Exception ex)
+					{
+						Warning (true, $"W4734-05: failed to apply screen {screen.Name.Quote()}:{ex.Message}", ex);
+						QueueEvent (new ErrorEvent (ex));
+					}
+				});
 
 				#pragma warning restore CS4014
 			}
