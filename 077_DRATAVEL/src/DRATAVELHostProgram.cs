@@ -1468,7 +1468,7 @@ namespace DRATAVEL
         }
 
         /// <summary>
-        /// Without a console, ReadLine throws or returns at once. In the throwing case the process
+        /// Without a console, ReadLine throws or returns null at once. In either case the process
         /// waits on Ctrl+C instead.
         /// </summary>
         private void RunInteractive()
@@ -1495,7 +1495,7 @@ namespace DRATAVEL
                 try
                 {
                     this.Print("M4985-24: server started, press ENTER-key to terminate ...");
-                    Console.ReadLine();
+                    if (null == Console.ReadLine()) anonymous = true;
                 }
                 catch (Exception ex)
                 {

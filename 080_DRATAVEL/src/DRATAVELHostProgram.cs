@@ -1449,7 +1449,7 @@ namespace DRATAVEL {
 		}
 
 		/// <summary>
-		/// Without a usable console, ReadLine throws, and the method then waits for Ctrl+C instead
+		/// Without a usable console, ReadLine throws or returns null, and the method then waits for Ctrl+C instead
 		/// of exiting right away.
 		/// </summary>
 		private void RunInteractive()
@@ -1474,7 +1474,7 @@ namespace DRATAVEL {
 				try
 				{
 					Print("M4985-24: server started, press ENTER-key to terminate ...");
-					Console.ReadLine();
+					if (null == Console.ReadLine()) ttyunavailable = true;
 				}
 				catch (Exception ex)
 				{
