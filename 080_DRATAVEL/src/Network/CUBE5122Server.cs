@@ -173,6 +173,7 @@ namespace DRATAVEL.Network
             else if (snew is Final)
             {
                 this._startupwaiters.Complete(new ObjectDisposedException(nameof(CUBE5122Server)));
+                this._pendingconnects.Complete(new ObjectDisposedException(nameof(CUBE5122Server)));
                 this._disposewaiters.Complete();
                 // Calls Dispose again once the state is Final, which then returns immediately at
                 // the Final check.
@@ -265,7 +266,7 @@ namespace DRATAVEL.Network
             {
                 if (this.State is Initial || this.State is Starting)
                 {
-                    this._pendingconnects.Enqueue(e);
+                    queued = this._pendingconnects.Enqueue(e);
                 }
                 else if (this.State is Running)
                 {
@@ -275,8 +276,7 @@ namespace DRATAVEL.Network
             }
             catch (Exception ex) { error = ex; }
 
-            // queued always stays false here, so every connect event completes as soon as it is
-            // handled, before the bind is attempted.
+            // A queued connect event completes once its bind has been attempted.
             if (!queued) e.Complete(error);
         }
 
@@ -347,7 +347,7 @@ namespace DRATAVEL.Network
 
                     // A failed bind is logged and the loop continues, so one bad relay does not
                     // stop the start.
-                    try { this.Adapter.Bind(econnect.Argument, BindAction.Connect); }
+                    try { this.Adapter.Bind(econnect.Argument, BindAction.Connect); econnect.Complete(); }
                     catch (Exception ex) when (ex != null)
                     {
                         this.Warning(true, $"W5123-05: adapter bind { econnect.Argument } error:", ex);
@@ -375,6 +375,7 @@ namespace DRATAVEL.Network
             }
             catch (Exception ex) when (ex != null)
             {
+                connects.Complete(ex);
                 this.QueueEvent(new ErrorEvent(ex));
             }
         }
