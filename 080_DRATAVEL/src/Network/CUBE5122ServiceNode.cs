@@ -336,12 +336,23 @@ namespace DRATAVEL.Network
             public OrderedSet<NetworkAddress> NetworkAddresses { get; } = new OrderedSet<NetworkAddress>();
 
             /// <summary>
-            /// Anchors are deduplicated by content. The set is read when notices are sent and is
-            /// not emptied in the code shown.
+            /// Anchors are deduplicated by content. The set is taken and emptied when notices are
+            /// sent.
             /// </summary>
             public OrderedSet<byte[]> PendingAnchors { get; } = new OrderedSet<byte[]>(ByteArrayComparer.Instance);
 
             private readonly object SyncRoot = new object();
+
+            public OrderedSet<byte[]> TakePendingAnchors()
+            {
+                var anchors = new OrderedSet<byte[]>(ByteArrayComparer.Instance);
+                lock (SyncRoot)
+                {
+                    foreach (var anchor in PendingAnchors) anchors.Add(anchor);
+                    PendingAnchors.Clear();
+                }
+                return anchors;
+            }
 
             public NotificationCallback(CUBE5122ServiceNode parent, string username, string instance)
             {
@@ -530,11 +541,12 @@ namespace DRATAVEL.Network
         private void SendNotificationMessages(NotificationCallback cb)
         {
             // Create notification advise from all pending notifications.
+            var anchors = cb.TakePendingAnchors();
             foreach (var sadr in cb.NetworkAddresses)
             {
                 var notification = new NotificationAdvise
                 {
-                    AnchorSet = new StreamKeySet().WithStreamKeys(cb.PendingAnchors)
+                    AnchorSet = new StreamKeySet().WithStreamKeys(anchors)
                 };
 
                 // Construct individual message(s) per recipient...
