@@ -68,8 +68,9 @@ namespace CUBE4744
 
         public void JoinNetwork(string contingent, INetworkAdapter adapter, params string[] endpoints)
         {
-            // Name is not normalized here, unlike OpenContingent and GetClient, so a differently
-            // cased name makes a separate entry.
+            // Name is normalized here, as in OpenContingent and GetClient, so a differently
+            // cased name finds the same entry.
+            contingent = NormalizeContingentName(contingent);
             var entry = GetEntry(contingent);
             // Each endpoint rebinds the same adapter; with no endpoints, Bind is never called and
             // the adapter is not recorded.
@@ -92,6 +93,7 @@ namespace CUBE4744
 
         public IContingentViewer GetViewer(string contingent)
         {
+            contingent = NormalizeContingentName(contingent);
             return GetEntry(contingent).Viewer;
         }
 
@@ -146,9 +148,18 @@ namespace CUBE4744
                         entries.Add(GetEntry(name));
                 }
                 Trace(true, "M4778-02: loading manifests ...");
-                // Any manifest that fails to load faults this task, and with it WasCacheLoaded for
-                // good.
-                await Task.WhenAll(entries.Select(e => e.Manifest));
+                // A manifest that fails to load is logged and does not fault this task.
+                await Task.WhenAll(entries.Select(async e =>
+                {
+                    try
+                    {
+                        await e.Manifest;
+                    }
+                    catch (Exception ex)
+                    {
+                        Warning(true, "manifest failed to load: " + ex.Message);
+                    }
+                }));
             }
             else
                 Warning(true, "W4778-03: CUBE contingent cache directory not available.");
