@@ -123,8 +123,8 @@ namespace CUBE4744.Drivers
 		}
 
 		/// <summary>
-		/// The whole content is buffered in memory; the returned stream is left positioned at its
-		/// end after the write.
+		/// The whole content is buffered in memory; the returned stream is rewound to its
+		/// start after the write.
 		/// </summary>
 		public async Task<Stream> Get(byte[] streamkey, object parameter = null)
 		{
@@ -136,6 +136,7 @@ namespace CUBE4744.Drivers
 				get.Content = result;
 				await this.Node.Execute(get);
 			}
+			result.Position = 0;
 			return result;
 		}
 
