@@ -42,11 +42,18 @@ namespace CUBE4744.Monitoring
 
             status.Destination = Address;
 
-            await Parent.Viewer.Execute(status);
+            try
+            {
+                await Parent.Viewer.Execute(status);
 
-            var result = status.Responses.FirstOrDefault();
+                var result = status.Responses.FirstOrDefault();
 
-            return result;
+                return result;
+            }
+            finally
+            {
+                InvalidateStatus();
+            }
         }
     }
 }
