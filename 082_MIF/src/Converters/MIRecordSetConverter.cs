@@ -32,6 +32,8 @@ namespace MIF.Converters
 				{
 					Path = argument.Path,
 					Flags = argument.Flags,
+					TotalCount = argument.TotalCount,
+					Offset = argument.Offset,
 					Items = new List<object>()
 				};
 				// The cloned columns have no accessor, so the result can travel without the CLR
