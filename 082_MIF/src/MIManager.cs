@@ -210,7 +210,13 @@ namespace MIF
                     default:
                         // Any first segment other than "Sources" is looked up as a source key; an
                         // unknown name throws, which ProcessQuery turns into a failed completion.
-                        if (_sources.TryGetValue(name, out var entry))
+                        SourceEntry entry;
+                        bool found;
+
+                        lock (_syncroot)
+                            found = _sources.TryGetValue(name, out entry);
+
+                        if (found)
                         {
                             // The source query runs asynchronously, so this method returns true
                             // before the event completes; QueryComplete finishes it.
