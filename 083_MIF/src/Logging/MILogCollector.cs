@@ -20,6 +20,11 @@ namespace MIF.Logging
 		/// </summary>
 		private readonly List<ILogMessage> _messages;
 
+		/// <summary>
+		/// Running count of submitted messages. Written under the lock on _messages.
+		/// </summary>
+		private int _submittedCount;
+
 		protected static MIManager Manager { get { return MIManager.Instance; } }
 		protected int MessageCountLimit { get { return 1000; } }
 
@@ -169,10 +174,9 @@ namespace MIF.Logging
 		{
 			lock (_messages)
 			{
-				// Sequence is the number of messages stored before this one. Once the cap is
-				// reached, every new message gets MessageCountLimit minus one, so Sequence is
-				// unique only until the list is full.
-				message.Sequence = _messages.Count;
+				// Sequence is the number of messages submitted before this one, so it stays
+				// unique after the cap is reached.
+				message.Sequence = _submittedCount++;
 				_messages.Insert(0, message);
 				// The oldest messages are dropped from the end until at most MessageCountLimit
 				// remain.
