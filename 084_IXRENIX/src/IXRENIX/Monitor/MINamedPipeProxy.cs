@@ -198,7 +198,9 @@ namespace IXRENIX.Monitor
 			{
 				if (e.Pipe.IsConnected)
 				{
+					_pipe?.Dispose();
 					_pipe = e.Pipe;
+					_readbuffer.SetLength(0);
 					SetState(new Connecting());
 				}
 				else
