@@ -220,9 +220,9 @@ namespace MIF.Monitor
             // ignored.
             if (_populating.Remove(d)) // Check that this is a destination populate complete.
             {
-                // Ready is set on the first completion while Populating, even if other
-                // destinations are still in _populating.
-                if (State is Populating) // See if this is the last populate complete event.
+                // Ready is set while Populating only once no destinations remain in
+                // _populating.
+                if (State is Populating && _populating.Count == 0) // See if this is the last populate complete event.
                 {
                     SetState(new Ready()); // All destinations are fetched and it's ready to service queries.
                 }
