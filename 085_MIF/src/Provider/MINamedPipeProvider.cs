@@ -256,6 +256,7 @@ namespace MIF.Provider
 			catch(Exception exc)
 				{
 				Warning("W4093-06: MIF pipe server error [" + exc.GetType().Name + "]: " + exc.Message, exc);
+				QueueEvent(new PipeInitiateEvent());
 				}
 			finally
 				{
