@@ -254,9 +254,9 @@ namespace Security.Authentication
                 _state = snew;
                 if (_state == State.completed)
                 {
-                    // Reading SessionID here throws if it is still null, as when SetProtocol
+                    // SessionID may still be null here, as when SetProtocol
                     // completes an accepted protocol.
-                    Trace("completed session " + SessionID.To7String() + (IsDevice ? " device" : null) + (IsDelegated ? " delegate " + Interactor?.Name.Quote() : null) + ".");
+                    Trace("completed session " + SessionID?.To7String() + (IsDevice ? " device" : null) + (IsDelegated ? " delegate " + Interactor?.Name.Quote() : null) + ".");
                 }
                 InvalidateSessionInfo();
             }
