@@ -151,7 +151,7 @@ namespace Security.ECAP
         {
             // Issue also returns a completion value through the out parameter. The subscriber
             // needs it, together with its alpha key, to install the certificate.
-            ICertificate ic = GetService<IPrincipalAuthority>().Issue(this, SN.Name, Alpha, out byte[] completion);
+            ICertificate ic = GetService<IPrincipalAuthority>().Issue(this, SubscriberName, Alpha, out byte[] completion);
 
             Message r = Construct(typeof(Status), new CertificateIssueReason(), new IssuedCertificateElement(ic.GetBytes()),
                 new ImplicitCertificateCompletionValue() { RawData = completion });
