@@ -397,6 +397,7 @@ internal class ECICertificate2: IECICertificateTemplate, IECICertificate, ICerti
                         .WithHeader("root key {0} is not trusted by [{1}].", certificateKey.ID.ToBase32(), sp)
                         .Submit();
                 }
+                throw new CertificateTrustException($"root key {certificateKey.ID.ToBase32()} is not trusted by [{sp}].");
             }
 
         } else {
