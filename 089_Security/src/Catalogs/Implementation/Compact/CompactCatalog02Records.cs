@@ -183,7 +183,7 @@ namespace Security.Catalogs.Implementation.Compact
 
         /// <summary>
         /// If the catalog is busy with a stream, the update is parked with the commit waiters. It
-        /// is still completed right away, before it is applied.
+        /// is completed when the requeued update is handled.
         /// </summary>
         private void ProcessUpdate(UpdateEvent e)
         {
@@ -195,6 +195,10 @@ namespace Security.Catalogs.Implementation.Compact
                 if (this.BeginModify(e))
                 {
                     this.Update(e);
+                }
+                else
+                {
+                    queued = true;
                 }
             }
             catch (Exception ex)
@@ -210,6 +214,7 @@ namespace Security.Catalogs.Implementation.Compact
 
         private void ProcessDelete(DeleteEvent e)
         {
+            bool queued = false;
             Exception completer = null;
 
             try
@@ -218,12 +223,19 @@ namespace Security.Catalogs.Implementation.Compact
                 {
                     this.Delete(e);
                 }
+                else
+                {
+                    queued = true;
+                }
             }
             catch (Exception ex)
             {
                 completer = ex;
             }
-            e.Complete(completer);
+            if (!queued)
+            {
+                e.Complete(completer);
+            }
         }
 
         /// <summary>
