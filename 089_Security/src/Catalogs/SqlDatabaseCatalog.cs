@@ -68,9 +68,17 @@ namespace Security.Catalogs
                             // Column 0 holds the key id as Base32 text, and column 1 holds the
                             // serialized record.
                             var keyid = Base32Encoding.GetBytes(reader.GetString(0));
-                            var entry = MakeEntry(keyid);
-                            entry.State = new LoadedKeyState();
-                            entry.Data = reader.ReadBinary(1, false);
+                            var data = reader.ReadBinary(1, false);
+                            lock (_syncroot)
+                            {
+                                var pending = MakeEntry(keyid);
+                                if (!(pending.State is ModifiedKeyState))
+                                {
+                                    pending.State = new LoadedKeyState();
+                                    pending.Data = data;
+                                }
+                            }
+                            var entry = new KeyEntry(keyid) { Data = data };
 
                             try
                             {
@@ -130,6 +138,7 @@ namespace Security.Catalogs
                 var entry = MakeEntry(keyid);
                 entry.State = new DeleteKeyState();
                 entry.Disposition = KeyDisposition.None;
+                entry.Data = null;
             }
         }
 

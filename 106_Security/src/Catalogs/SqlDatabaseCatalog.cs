@@ -106,9 +106,17 @@ namespace Security.Catalogs
 					{
 						// Key IDs are stored as Base32 text and decoded back to bytes.
 						byte[] bytes = Base32Encoding.GetBytes(dataReader.GetString(0));
-						KeyEntry keyEntry = MakeEntry(bytes);
-						keyEntry.State = new LoadedKeyState();
-						keyEntry.Data = dataReader.ReadBinary(1);
+						byte[] data = dataReader.ReadBinary(1);
+						lock (_syncroot)
+						{
+							KeyEntry pending = MakeEntry(bytes);
+							if (!(pending.State is ModifiedKeyState))
+							{
+								pending.State = new LoadedKeyState();
+								pending.Data = data;
+							}
+						}
+						KeyEntry keyEntry = new KeyEntry(bytes) { Data = data };
 						try
 						{
 							list.Add(ParseRecord(keyEntry));
@@ -159,6 +167,7 @@ namespace Security.Catalogs
 				KeyEntry keyEntry = MakeEntry(keyid);
 				keyEntry.State = new DeleteKeyState();
 				keyEntry.Disposition = KeyDisposition.None;
+				keyEntry.Data = null;
 			}
 		}
 
