@@ -241,13 +241,15 @@ public abstract class KeyObject
         if (_qualifiers.Add(qualifier)) SetModified();
     }
     /// <summary>
-    /// Unlike AddQualifier, a removal does not mark the key as modified, so nothing is queued for
+    /// Like AddQualifier, a removal marks the key as modified, so the change is queued for
     /// the catalog.
     /// </summary>
     public bool RemoveQualifier(string qualifier)
     {
         ValidateCanPersist();
-        return _qualifiers.Remove(qualifier);
+        var removed = _qualifiers.Remove(qualifier);
+        if (removed) SetModified();
+        return removed;
     }
 
     // additional dynamic storage attributes
