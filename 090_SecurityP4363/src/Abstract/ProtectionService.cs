@@ -274,12 +274,14 @@ namespace Security.P4363.Abstract {
             byte[] retval;
             using (var ic = handle.CreateEncryptor(iv))
             using (var op = new MemoryStream()) {
-                using (var cs = new CryptoStream(op, ic, CryptoStreamMode.Write)) {
-                    op.Write(iv);
-                    cs.Write(plaintext);
+                op.Write(iv);
+                if (plaintext != null) {
+                    using (var cs = new CryptoStream(op, ic, CryptoStreamMode.Write)) {
+                        cs.Write(plaintext);
+                    }
                 }
 
-                Trace(ShowVerbose, $@"M4248-08: [{handle}] {plaintext.Length} bytes enciphered.");
+                Trace(ShowVerbose, $@"M4248-08: [{handle}] {plaintext?.Length ?? 0} bytes enciphered.");
                 retval = op.ToArray();
             }
             return retval;
