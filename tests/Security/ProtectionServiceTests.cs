@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using Common;
+using Security.Algorithms.GHASH;
 using Security.P4363;
 using Security.Streams;
 using Xunit;
@@ -85,5 +86,23 @@ public class ProtectionServiceTests
         context.Decrypt(new OneByteReadStream(cipher.ToArray())).CopyTo(result);
 
         Assert.Equal(plain, result.ToArray());
+    }
+
+    [Fact]
+    public void GhashTagDoesNotDependOnHowTheContentIsSplitIntoWrites()
+    {
+        var h = new byte[16];
+        h[0] = 0x66;
+        h[15] = 0x2E;
+        var data = Enumerable.Range(0, 40).Select(i => (byte)i).ToArray();
+
+        var whole = GHASHFactory.Create(h);
+        whole.Write(data);
+        var split = GHASHFactory.Create(h);
+        split.Write(data, 0, 5);
+        split.Write(data, 5, 30);
+        split.Write(data, 35, 5);
+
+        Assert.Equal(whole.ComputeTag(null), split.ComputeTag(null));
     }
 }

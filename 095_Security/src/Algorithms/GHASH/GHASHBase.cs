@@ -16,19 +16,21 @@ namespace Security.Algorithms.GHASH
 
         GF128Element _a;
         Int32 _blockcount;
+        byte[] _pending = new byte[16];
+        int _pendingcount;
         protected Int64 _contentlength;
 
 
         public abstract GF128Element H { get; }
 
-        public GF128Element Accumulator => _a;
+        public GF128Element Accumulator { get { FlushPending(); return _a; } }
         public int BlockSize => 16;
         public int BlockCount => _blockcount;
         /// <summary>
         /// Counts real bytes, not padded blocks.
         /// </summary>
         public Int64 ContentLength => _contentlength;
-        public byte[] Value => _a.Value;
+        public byte[] Value { get { FlushPending(); return _a.Value; } }
 
 
         public void Write(byte[] data)
@@ -59,25 +61,50 @@ namespace Security.Algorithms.GHASH
         protected void Initialize()
         {
             _a = new GF128Element();  
+            _pendingcount = 0;
         }
 
 
         protected void AccumulateDataSection(byte[] data, int offset, int count)
         {
 
-            int o, n = count, z = this.BlockSize;
+            int o = 0, n = count, z = this.BlockSize;
 
-            // Whole 16-byte blocks first, then a last partial block padded with zeros.
-            for (o = 0; (o + z) <= n; o += z)
+            // Top up a partial block left by an earlier call, then whole 16-byte blocks.
+            if (_pendingcount > 0)
             {
-                Accumulate(new GF128Element(data, offset + o));
+                int k = Math.Min(z - _pendingcount, n);
+                Buffer.BlockCopy(data, offset, _pending, _pendingcount, k);
+                _pendingcount += k;
+                o = k;
+                if (_pendingcount == z)
+                {
+                    _pendingcount = 0;
+                    AccumulateBlock(new GF128Element((byte[])_pending.Clone(), 0));
+                }
             }
 
-            // Padding happens on every call, so the tag depends on how the data was split into
-            // writes; ProtectStream and UnProtectStream feed chunks of different sizes.
+            for (; (o + z) <= n; o += z)
+            {
+                AccumulateBlock(new GF128Element(data, offset + o));
+            }
+
+            // A trailing partial block is kept until more data arrives or the hash is read,
+            // and only then padded with zeros, so the result does not depend on write sizes.
             if (o < n)
             {
-                Accumulate(new GF128Element(data, offset + o, n - o));
+                Buffer.BlockCopy(data, offset + o, _pending, 0, n - o);
+                _pendingcount = n - o;
+            }
+        }
+
+        protected void FlushPending()
+        {
+            if (_pendingcount > 0)
+            {
+                int k = _pendingcount;
+                _pendingcount = 0;
+                AccumulateBlock(new GF128Element((byte[])_pending.Clone(), 0, k));
             }
         }
 
@@ -100,6 +127,12 @@ namespace Security.Algorithms.GHASH
         /// accumulate a block into the GHASH buffer here.
         /// </summary>
         protected void Accumulate(GF128Element c)
+        {
+            FlushPending();
+            AccumulateBlock(c);
+        }
+
+        private void AccumulateBlock(GF128Element c)
         {
             _a.Add(c).Multiply(H);
             _blockcount++;

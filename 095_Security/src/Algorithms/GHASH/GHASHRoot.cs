@@ -36,6 +36,8 @@ namespace Security.Algorithms.GHASH
             data = data ?? new byte[0];
 
             AccumulateDataSection(data, 0, data.Length);
+            // Authenticated data is padded on its own, apart from the content that follows.
+            FlushPending();
 
             // Only the length of the last call is kept, so authenticated data is meant to be
             // written once, before any content.
