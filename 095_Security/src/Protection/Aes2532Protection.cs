@@ -146,17 +146,15 @@ namespace Security.Protection
         {
             int offset;
             bool equal = true;
+            int diff = 0;
 
             offset = buffer.Length - this.TagSize;
 
             for (int index = 0; index < this.TagSize; index++)
             {
-                if (buffer[offset + index] != ctag[index])
-                {
-                    equal = false;
-                    break;
-                }
+                diff |= buffer[offset + index] ^ ctag[index];
             }
+            equal = diff == 0;
 
             if (!equal)
             {
