@@ -166,21 +166,21 @@ namespace Security.Protection
 			byte[] iv = new byte[IVLength];
 			stream.Read(iv, 0, iv.Length);
 			var actualmac = this.CreateMAC();
-			var decrypt = this._aes.CreateDecryptor(this._key, iv);
-			var plainstream = new MemoryStream();
-
-			ProtectionBuffer decbuffer = new ProtectionBuffer(BufferSize);
 
 			long encsize = streamsize - this.IVLength - this.MACLength;
-			while (encsize > 0)
+			long encstart = stream.Position;
+			byte[] chunk = new byte[BufferSize];
+			for (long remaining = encsize; remaining > 0; )
 			{
-				decbuffer.Read(stream, encsize)
-					.MAC(actualmac)
-					.Transform(decrypt)
-					.Write(plainstream);
-				encsize -= decbuffer.BytesAvailable;
+				int n = stream.Read(chunk, 0, (int)Math.Min(chunk.Length, remaining));
+				if (n <= 0)
+				{
+					break;
+				}
+				actualmac.TransformBlock(chunk, 0, n, null, 0);
+				remaining -= n;
 			}
-			decbuffer.MAC(actualmac).Transform(decrypt).Write(plainstream);
+			actualmac.TransformFinalBlock(chunk, 0, 0);
 
 			byte[] actualmacvalue = actualmac.Hash;
 			byte[] expectedmacvalue = new byte[MACLength];
@@ -190,6 +190,23 @@ namespace Security.Protection
 			{
 				throw new Exception("MAC error.");
 			}
+
+			stream.Position = encstart;
+			var decrypt = this._aes.CreateDecryptor(this._key, iv);
+			var plainstream = new MemoryStream();
+			var cs = new CryptoStream(plainstream, decrypt, CryptoStreamMode.Write);
+
+			for (long remaining = encsize; remaining > 0; )
+			{
+				int n = stream.Read(chunk, 0, (int)Math.Min(chunk.Length, remaining));
+				if (n <= 0)
+				{
+					break;
+				}
+				cs.Write(chunk, 0, n);
+				remaining -= n;
+			}
+			cs.FlushFinalBlock();
 
 			plainstream.Position = 0;
 			return plainstream;
