@@ -61,6 +61,7 @@ namespace Security.Protection
 			{
 				this._keymat = GetKeyFromArgument(argument);
 				this._encrypt = this._aes.CreateEncryptor(this._keymat, new byte[BlockSize]);
+				this._decrypt = null;
 				this._h = EncryptBlock(new byte[BlockSize]);
 
 				if (argument is ISymmetricKeyStaticIV ivargument)
