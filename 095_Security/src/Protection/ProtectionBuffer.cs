@@ -65,7 +65,13 @@ namespace Security.Protection
 			this.SetState(State.read);
 			int buffersize = this.BufferSize;
 			int limit = Math.Min(maxcount > 0 ? ((int)maxcount) : buffersize, buffersize);
-			this.BytesAvailable = stream.Read(this.Data, 0, limit);
+			int read = 0;
+			int count;
+			while (read < limit && (count = stream.Read(this.Data, read, limit - read)) > 0)
+			{
+				read += count;
+			}
+			this.BytesAvailable = read;
 			if (maxcount != 0 && limit != this.BytesAvailable)
 			{
 				throw new Exception($"unable to read the requested number of bytes from the stream.");
