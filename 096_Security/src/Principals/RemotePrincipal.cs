@@ -87,8 +87,8 @@ public class RemotePrincipal : ISecurityPrincipal, IServiceProvider, ISecurityPr
         => throw new NotImplementedException();
 
     /// <summary>
-    /// Only the Initial state triggers opening. After a failed Open the state stays Opening, so
-    /// later calls do not retry and the certificate stays null.
+    /// Only the Initial state triggers opening. After a failed Open the state returns to Initial,
+    /// so a later call tries again.
     /// </summary>
     void ValidateConnection () {
         if (this._state is Initial) 
@@ -119,7 +119,12 @@ public class RemotePrincipal : ISecurityPrincipal, IServiceProvider, ISecurityPr
         Trace("state {0} -> {1}",this._state,snew);
         this._state = snew;
         if (this._state is Opening) {
-            this.Open();
+            try {
+                this.Open();
+            } catch {
+                this._state = new Initial();
+                throw;
+            }
         }
     }
 

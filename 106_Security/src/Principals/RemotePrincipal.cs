@@ -145,8 +145,8 @@ namespace Security.Principals
         }
 
         /// <summary>
-        /// Only the Initial state opens; a failed open leaves the state at Opening, so later calls
-        /// do not retry and the certificate stays null.
+        /// Only the Initial state opens; a failed open returns the state to Initial, so a later
+        /// call tries again.
         /// </summary>
         private void ValidateConnection()
         {
@@ -185,7 +185,17 @@ namespace Security.Principals
 
             // Setting Opening runs Open synchronously, which in turn sets Opened.
             if (_state is Opening)
-                Open();
+            {
+                try
+                {
+                    Open();
+                }
+                catch
+                {
+                    _state = new Initial();
+                    throw;
+                }
+            }
         }
 
         public ISecurityProtocolTerminal CreateClient()
