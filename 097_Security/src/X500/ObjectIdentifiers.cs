@@ -68,7 +68,7 @@ namespace Security.X500
         /// <summary>
         /// Like the other curve, this names a curve and is never a key or signature algorithm.
         /// </summary>
-        public static readonly ObjectIdentifier secp224r1 = ObjectIdentifier.Parse("1.3.132.0.15");
+        public static readonly ObjectIdentifier secp224r1 = ObjectIdentifier.Parse("1.3.132.0.33");
         // algorithm parameters.
         public static readonly ObjectIdentifier AES = ObjectIdentifier.Parse("2.16.840.1.101.3.4.1");
     }

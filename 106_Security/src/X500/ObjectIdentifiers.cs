@@ -73,7 +73,7 @@ namespace Security.X500
 
 		public static readonly ObjectIdentifier ECPrime256v1 = ObjectIdentifier.Parse("1.2.840.10045.3.1.7");
 		
-		public static readonly ObjectIdentifier secp224r1 = ObjectIdentifier.Parse("1.3.132.0.15");
+		public static readonly ObjectIdentifier secp224r1 = ObjectIdentifier.Parse("1.3.132.0.33");
 
 		public static readonly ObjectIdentifier AES = ObjectIdentifier.Parse("2.16.840.1.101.3.4.1");
 	}
