@@ -51,4 +51,11 @@ public class BERTests
 
         Assert.Throws<BERException>(() => BERNode.Parse(new byte[] { 0x30, 0x05, 0x02, 0x01 }));
     }
+
+    [Fact]
+    public void NegativeIntegersAreEncodedInTheFewestBytes()
+    {
+        Assert.Equal(new byte[] { 0xFF }, BERNode.CreateSignedInteger(-1).Value);
+        Assert.Equal(new byte[] { 0xFE, 0xD4 }, BERNode.CreateSignedInteger(-300).Value);
+    }
 }

@@ -230,15 +230,15 @@ namespace Serialization.BER
             int i;
             const int len = 9;
             var buffer = new byte[len];
-            // The loop stops once lval reaches 0, so -1 never gets there; this relies on the
-            // arithmetic right shift keeping negative values negative.
-            for (i = buffer.Length; 0 < i && lval != 0; lval >>= 8)
+            // The loop stops once lval reaches 0 or -1; this relies on the arithmetic right
+            // shift keeping negative values negative.
+            for (i = buffer.Length; 0 < i && lval != 0 && lval != -1; lval >>= 8)
             {
                 buffer[--i] = (byte)lval;
             }
 
-            // Zero writes no bytes in the loop, so it is encoded as a single 00.
-            if (i == buffer.Length) buffer[--i] = 0x00;
+            // Zero and -1 write no bytes in the loop, so they are encoded as a single 00 or FF.
+            if (i == buffer.Length) buffer[--i] = (byte)lval;
 
             var signbit = (lval < 0);
             var msb = buffer[i] & 0x80;
