@@ -58,8 +58,8 @@ namespace Communication.Interfaces.DAV
 
 		public static bool Validate(string key)
 		{
-			// Accepts only "quasadex:" followed by exactly 52 uppercase letters or digits.
-			var expr = new Regex("^quasadex\\:[A-Z0-9]{52}$");
+			// Accepts only "quasadex:", optionally followed by "dav-lock:", then exactly 52 uppercase letters or digits.
+			var expr = new Regex("^quasadex\\:(dav-lock\\:)?[A-Z0-9]{52}$");
 			return expr.IsMatch(key); 
 		}
 	}
