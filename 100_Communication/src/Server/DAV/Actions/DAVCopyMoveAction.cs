@@ -8,7 +8,7 @@ using Interfaces;
 
 /// <summary>
 /// Shared COPY/MOVE logic. The destination comes from the absolute Destination URL, and overwriting
-/// needs "Overwrite: T".
+/// needs "Overwrite: T" or no Overwrite header.
 /// </summary>
 internal abstract class DAVCopyMoveAction: DAVAction
 {
@@ -35,9 +35,9 @@ internal abstract class DAVCopyMoveAction: DAVAction
     {
         var ret = false;
         var overwrite = Request.Headers["Overwrite"];
-        // Any value except T, in any case, means no overwrite, so a missing header also forbids
+        // Any value except T, in any case, means no overwrite; a missing header allows
         // replacing a target.
-        overwrite = string.IsNullOrWhiteSpace(overwrite) ? default : overwrite.Trim();
+        overwrite = string.IsNullOrWhiteSpace(overwrite) ? "T" : overwrite.Trim();
         overwrite = overwrite?.ToLower();
         ret = "t" == overwrite;
         Trace(true, "M4329-20: using [Overwrite] " + ret.ToString() + ".");
@@ -52,10 +52,9 @@ internal abstract class DAVCopyMoveAction: DAVAction
             throw new ArgumentException("E4329-07: malformed destination header.");
         }
 
-        // Drops the query string, then unescapes twice, so %2520 ends up as a space; a literal '%'
-        // sequence in a name is decoded twice as well.
+        // Drops the query string, then unescapes once, so %2520 ends up as %20; a literal '%'
+        // sequence in a name is decoded once as well.
         var log = uri.AbsoluteUri.Split('?').FirstOrDefault();
-        log = Uri.UnescapeDataString(log);
         log = Uri.UnescapeDataString(log);
 
         // Uses the same Unicode normalization as the request path so both paths compare alike.
