@@ -125,7 +125,7 @@ namespace DRATAVELHostProgram.Tests.Communication
             finally { server.Dispose(); }
 
             var text = answer.ToString();
-            Assert.StartsWith("HTTP/1.1 500", text);
+            Assert.StartsWith("HTTP/1.1 412", text); // the lock check refuses before the file is created
             Assert.DoesNotContain("404", text); // the body read as a request
             Assert.Contains("HTTP/1.1 200 OK", text);
         }

@@ -26,15 +26,17 @@ namespace Communication.Server.DAV.Actions
                 // existing file keeps the default status.
                 if (!info.IsExisting)
                 {
+                    // check preconditions and locks before creating
+
+                    CheckPreconditionsAndLocks(info, true);
                     info = this.FileSystem.CreateFile(info);
                     Response.StatusCode = 201;
                 }
                 else if (info.IsCollection)
                     throw new DAVException(405, "M4423-06: object is a collection.");
-
-                // check preconditions and locks before writing
-
-                CheckPreconditionsAndLocks(info, true);
+                else
+                    // check preconditions and locks before writing
+                    CheckPreconditionsAndLocks(info, true);
 
                 // get a (possibly locked-secured) stream binding and write
 
