@@ -91,6 +91,19 @@ public class DAVServerTests : IClassFixture<DAVServerFixture>
         Assert.Contains("<h1>404 Not Found</h1>", new StreamReader(response.GetResponseStream()).ReadToEnd());
     }
 
+    // RFC 4918: a Timeout header may list Infinite first and a count above int range, as Windows sends it.
+    [Fact]
+    public void LocksAFileForATimeoutListWithInfinite()
+    {
+        var client = Client("0");
+        client.Headers["Timeout"] = "Infinite, Second-4100000000";
+
+        var answer = client.UploadString("/dav/a.txt", "LOCK",
+            "<?xml version=\"1.0\"?><D:lockinfo xmlns:D=\"DAV:\"><D:lockscope><D:exclusive/></D:lockscope><D:locktype><D:write/></D:locktype><D:owner>t</D:owner></D:lockinfo>");
+
+        Assert.Contains("lockdiscovery", answer);
+    }
+
     // RFC 4918: a collection's resourcetype holds an empty collection element, a file's is empty.
     [Fact]
     public void PropFindMarksFoldersWithTheCollectionElement()

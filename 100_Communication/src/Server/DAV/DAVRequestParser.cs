@@ -143,20 +143,31 @@ namespace Communication.Server.DAV
             {
                 value = value.ToLower();
                 long ticks;
-                // Only "Second-n" is accepted; "Infinite" or a list of timeouts throws.
-                if (value.StartsWith("second-"))
+                // The first "Second-n" entry of the list is used; "Infinite" entries are skipped,
+                // leaving the default timeout when no "Second-n" entry is given.
+                foreach (var part in value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    // int.Parse throws on a non-numeric or over-range count; e.g. "Second-3600"
-                    // gives 3600 * 10,000,000 ticks, one hour.
-                    ticks = int.Parse(value.Substring(7));
-                    ticks *= TimeSpan.TicksPerSecond;
-                }
-                else
-                {
+                    var entry = part.Trim();
+                    if (entry == "infinite")
+                    {
+                        continue;
+                    }
+                    var digits = entry.StartsWith("second-") ? entry.Substring(7).Trim() : string.Empty;
+                    if (digits.Length > 0 && digits.All(c => c >= '0' && c <= '9'))
+                    {
+                        // Counts above int range are capped at int.MaxValue seconds; e.g. "Second-3600"
+                        // gives 3600 * 10,000,000 ticks, one hour.
+                        long seconds;
+                        if (!long.TryParse(digits, out seconds) || seconds > int.MaxValue)
+                        {
+                            seconds = int.MaxValue;
+                        }
+                        ticks = seconds * TimeSpan.TicksPerSecond;
+                        result = new TimeSpan(ticks);
+                        break;
+                    }
                     throw new NotSupportedException("E4330-08: @ParseTimeout format " + value.Quote() + " not supported.");
                 }
-
-                result = new TimeSpan(ticks);
             }
             return result;
         }
