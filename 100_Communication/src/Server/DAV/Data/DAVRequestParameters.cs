@@ -15,7 +15,7 @@ public class DAVRequestParameters
 {
     public int Depth { get; internal set; }
 
-    public string Destination { get; private set; }
+    public string Destination { get; internal set; }
 
     public DAVXmlDocument Document { get; internal set; }
 
