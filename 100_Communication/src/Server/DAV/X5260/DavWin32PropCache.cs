@@ -247,7 +247,8 @@ namespace Communication.Server.DAV.X5260
                                 case ("creationdate"):
                                     // DateTime.Parse throws on an unparseable creationdate,
                                     // aborting the whole response population.
-                                    var creationdate = DateTime.Parse(element.InnerText.Trim());
+                                    var creationdate = DateTime.Parse(element.InnerText.Trim(), null,
+                                        System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal);
                                     if (Properties.Win32CreationTime is DateTime creation)
                                     {
                                         // The server's earlier creation date wins and is saved
