@@ -168,7 +168,7 @@ namespace Communication.Server.DIGID.CA
 				u => RepositoryUriValidator.NormalizeRepositoryURI(u)));
 
 			// Check if any of them are not associated with the domain of the certificate.
-			var extras = uriset.Where(r => !IssuerInfo.RepositoryURIs.Contains(r)).ToArray();
+			var extras = uriset.Where(r => !(IssuerInfo?.RepositoryURIs?.Contains(r) ?? false)).ToArray();
 			if (extras.Length != 0) Trace(true, LogSeverity.Warning,
 					$"W4996-11: certificate uses repositories not associated with domain, allowed:", extras.ToSeparatorList("\n"));
 									
