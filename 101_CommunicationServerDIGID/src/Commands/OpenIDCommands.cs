@@ -73,10 +73,10 @@ namespace Communication.Server.DIGID.Commands
     }
 
     /// <summary>
-    /// This class does not derive from OpenIdentityActivationMethod, so it cannot be put in an
+    /// This class derives from OpenIdentityActivationMethod, so it can be put in an
     /// Activation list.
     /// </summary>
-    public class OpenIdentityMessageCodeActivationMethod
+    public class OpenIdentityMessageCodeActivationMethod : OpenIdentityActivationMethod
     {
         public OpenIdentityMessageCodeActivationMethod() { }
     }
