@@ -46,6 +46,8 @@ namespace Communication.Server.DIGID.Implementation.Client
             }
             else
             {
+                e.E.Complete(new InvalidOperationException("E2163-26: cannot verify token in state [" + State + "]."));
+
                 ReportUnhandledEvent(e);
             }
         }
