@@ -233,7 +233,7 @@ namespace Communication.Server.DIGID.Implementation.Pairing {
                 nvc.Add("state", this.UserState);
             }
             if (nvc.Count > 0) {
-                value = value + "?" + Common.UriConverter.EncodeQueryString(nvc);
+                value = value + (value.Contains("?") ? "&" : "?") + Common.UriConverter.EncodeQueryString(nvc);
             }
             return value;
         }
