@@ -233,13 +233,17 @@ namespace Communication.Server.DIGID.Implementation.Pairing
             // next state, completes the trigger. Both checks run on the same transition, so a
             // state change from one AuthenticationStarting to another would do both.
             if (snew is AuthenticationStarting starting) new Task(()=>InitiateAuthenticationWork(starting)).Start();
-            if (sold is AuthenticationStarting) CompleteAuthentication((AuthenticationStarting)sold);
+            if (sold is AuthenticationStarting) {
+                if (snew is AuthenticationPassword) ((AuthenticationStarting)sold).Errors.Clear();
+                CompleteAuthentication((AuthenticationStarting)sold);
+            }
         }
 
         private void CompleteAuthentication(AuthenticationStarting state)
         {
             // An empty error list completes the trigger successfully. Any recorded error,
-            // including a connection error for one endpoint, makes it fail.
+            // including a connection error for one endpoint, makes it fail. Errors are cleared
+            // before this when the phase reaches the password state.
             Exception e = !state.Errors.Any() ? null :
                 new AggregateException("E2108-13: hosted identity authentication failed.",state.Errors);
             state.Trigger.Complete(e);
@@ -410,9 +414,8 @@ namespace Communication.Server.DIGID.Implementation.Pairing
             QUASADEX.Interfaces.IPrincipalHandle opened;
             using (var context = Target.CreateContext(QUASADEX.Interfaces.ExecutionOptions.Setup))
                 Target.ExecuteExtract(out opened, new IdentityOpenCommand { Locator = local });
-            // A local identity is handed on as a connected host using this handle's own target, so
-            // it goes through the same credential-open path as a remote host.
-            QueueEvent(new RemoteHostConnectedEvent(Target));
+            // The opened local principal is handed on so the handle can ready itself directly.
+            QueueEvent(new LocalIdentityEvent(opened));
         }
 
         private void OpenRemoteIdentity(AuthenticationStarting snew, QUASADEX.Commands.Identity.IdentityLocator locator)
