@@ -117,7 +117,7 @@ namespace Communication.Server.DIGID.OCSP {
 		private Request ParseRequest(BERNode req) {
 			var        aresult = new Request();
 		var          certid  = req.Nodes[0];
-			   aresult.HashAlgorithm = certid.Nodes[0].GetObjectIdentifier().ToString();
+			   aresult.HashAlgorithm = certid.Nodes[0].Nodes[0].GetObjectIdentifier().ToString();
 			   aresult.IssuerNameHash = certid.Nodes[1].Value;
 			   aresult.IssuerKeyHash  = certid.Nodes[2].Value;
 			   // These are raw content bytes, and the serial is not read as an integer.
