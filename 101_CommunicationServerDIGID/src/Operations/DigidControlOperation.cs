@@ -373,8 +373,11 @@ using System.Security.Cryptography.X509Certificates;
 				}
 			}
 
-			db.PrepareSQL(sb.ToString());
-			db.Command.ExecuteNonQuery();
+			if (sb.Length > 0)
+			{
+				db.PrepareSQL(sb.ToString());
+				db.Command.ExecuteNonQuery();
+			}
 		}
 
 		private void RootCrlImport()
