@@ -225,7 +225,7 @@ namespace Communication.Server.DIGID.Operations
 		private IOpenIdentityPairingHandle ValidatePairingHandle() {
 			// A new or reset session acquires a handle from the manager, while otherwise the
 			// pairing id must resolve to an existing handle or the request is rejected.
-			return Node.PairingID == 0 || IsReset ? _referrer == null ? throw new ArgumentException("E2263-09: OPENID pairing referrer required.") : Manager.AcquirePairingHandle(SID, IsReset, Referrer, Parameters) : ((ObjectReferenceConverter.FromObjectReference(this.EC, Node.PairingID) as IOpenIdentityPairingHandle) ?? throw new ArgumentException("E2110-06: OPENID pairing identifier was not accepted."));
+			return Node.PairingID == 0 || IsReset ? Referrer == null ? throw new ArgumentException("E2263-09: OPENID pairing referrer required.") : Manager.AcquirePairingHandle(SID, IsReset, Referrer, Parameters) : ((ObjectReferenceConverter.FromObjectReference(this.EC, Node.PairingID) as IOpenIdentityPairingHandle) ?? throw new ArgumentException("E2110-06: OPENID pairing identifier was not accepted."));
 		}
 
 		private IPreferenceRepository ValidatePreferenceRepository() {
