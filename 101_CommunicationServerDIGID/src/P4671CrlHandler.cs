@@ -154,9 +154,9 @@ namespace Communication.Server.DIGID
         }
 
 
-        // E5027-52: Explain our signature algorithm as SHA1-with-RSA.
-        private const string SignatureAlgorithm = "1.2.840.113549.1.1.5";
-		private static readonly System.Security.Cryptography.HashAlgorithmName HashAlgorithm = System.Security.Cryptography.HashAlgorithmName.SHA1;
+        // E5027-52: Explain our signature algorithm as SHA256-with-RSA.
+        private const string SignatureAlgorithm = "1.2.840.113549.1.1.11";
+		private static readonly System.Security.Cryptography.HashAlgorithmName HashAlgorithm = System.Security.Cryptography.HashAlgorithmName.SHA256;
 		
         /// <summary>
         /// Encodes and signs the DER for CRL that we have.
@@ -175,7 +175,7 @@ namespace Communication.Server.DIGID
 	        var serial = BERNode.CreateSignedInteger(1);
 	        
 	        // E5027-53: Create a signature algorithm blob.
-	        // E5027-52: Say the signature algorithm is SHA1-with-RSA.
+	        // E5027-52: Say the signature algorithm is SHA256-with-RSA.
 	        // NOTE: This CRL is signed by the issuer.
 	        var signalg = BERNode.CreateSequence(new BERNode[]
 	        {

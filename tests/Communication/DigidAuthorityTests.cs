@@ -289,7 +289,7 @@ namespace DRATAVELHostProgram.Tests.Communication
 
             var tbs = crl.Nodes[0];
             using (var rsa = domain.GetRSAPublicKey())
-                Assert.True(rsa.VerifyData(tbs.GetOuterBytes(), crl.Nodes[2].GetBitString(), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
+                Assert.True(rsa.VerifyData(tbs.GetOuterBytes(), crl.Nodes[2].GetBitString(), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
             var serials = tbs.Nodes[5].Nodes.Select(r => r.Nodes[0].GetInt32()).ToArray();
             Assert.Contains(Serial(revoked), serials);
             Assert.DoesNotContain(Serial(kept), serials);
