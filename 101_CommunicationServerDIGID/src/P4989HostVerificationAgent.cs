@@ -47,6 +47,7 @@ namespace Communication.Server.DIGID
 			var builder = new UriBuilder(this.ServiceURL);
 			
 			builder.Scheme = "http";
+			if (this.ServiceURL.IsDefaultPort) builder.Port = -1;
 			
 			var url = builder.Uri;
 			
