@@ -242,7 +242,8 @@ namespace Communication.Server.DIGID
 			// else see if it is a url
 			if(panel is UrlContentSpecifier)
 			{
-				var sh = (panel as UrlContentSpecifier).URL as string;
+				var url = (panel as UrlContentSpecifier).URL;
+				var sh = (url as Uri)?.OriginalString ?? url as string;
 				
 				if(null != sh)
 				{
