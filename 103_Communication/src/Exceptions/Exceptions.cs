@@ -93,7 +93,7 @@ namespace Communication.Exceptions
     public class WebSessionAuthenticationException : AggregateException
     {
         public WebSessionAuthenticationException(string message, Exception[] inner = null) : 
-            base(message, inner)
+            base(message, inner ?? new Exception[0])
         {
 
         }
