@@ -2,6 +2,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using System.Web;
 using Communication.Server.HTTP;
 using Xunit;
@@ -76,6 +77,15 @@ namespace DRATAVELHostProgram.Tests.Communication
             var answer = new StreamReader(io).ReadToEnd();
             Assert.StartsWith("HTTP/1.1 200 OK\r\n", answer);
             Assert.EndsWith("\r\n\r\nPOST /echo/c abcde", answer);
+        }
+
+        // An exception that reports status 500 itself must not keep the status loop from ending.
+        [Fact]
+        public void GivesStatus500OfAnExceptionThatReportsIt()
+        {
+            var status = Task.Run(() => HttpStatusConverter.GetExceptionHttpStatus(new global::Communication.Server.DAV.DAVException(500, "failed")));
+            Assert.True(status.Wait(5000));
+            Assert.Equal(500, status.Result);
         }
     }
 }

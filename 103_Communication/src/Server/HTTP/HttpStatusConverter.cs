@@ -20,8 +20,7 @@ namespace Communication.Server.HTTP
                     status = 404;
                 else if ((error is System.IO.FileNotFoundException)||(error is System.IO.DirectoryNotFoundException))
                     status = 404;
-                else
-                    error = error.InnerException;
+                error = error.InnerException;
             }
             return status; 
         }
