@@ -183,10 +183,8 @@ namespace DORLERIA.Manifest
             this._collectionuri = new Lazy<string>(() => this.ReadString("m:CollectionURI"));
             this._maincontenturi = new Lazy<string>(() => this.ReadString("m:MainContentURI"));
             this._transformations = new Lazy<TransformationRules>(() => this.ReadTransformations("m:Transformations"));
-            this._publications = new Lazy<PublicationResult []>(() => this.ReadPublications("m:Publications/m:Publication")
-                .ToArray());
-            this._services = new Lazy<ServiceDescriptor []>(() => this.ReadServiceDescriptors("m:Services/m:Service")
-                .ToArray());
+            this.InvalidatePublications();
+            this.InvalidateServices();
             this.InvalidateParticipants();
             this._description = new Lazy<string>(() => this.ReadString("m:Description"));
             this._commonname = new Lazy<string>(() => this.ReadString("m:CommonName"));
@@ -196,7 +194,7 @@ namespace DORLERIA.Manifest
             this._publicationidentifier = new Lazy<string>(this.ValidatePublicationIdentifier);
             this._collectiontemplate = new Lazy<ManifestKind>(() => this.ReadManifestKind("m:CollectionTemplate"));
             this._publicationdate = new Lazy<DateTime>(() => this.ReadDateTime("m:PublicationDate", optional: true));
-            this._publisherinfo = new Lazy<PublisherInfo>(() => ReadPublisherInfo("m:PublisherInfo"));
+            this.InvalidatePublisherInfo();
             // Invalidate complex values
             this.InvalidateRepositories();
             this.InvalidatePublishers();
@@ -241,6 +239,20 @@ namespace DORLERIA.Manifest
             this._participants = new Lazy<SharingParticipant []>(() =>
                 this.ReadParticipants("m:Participants")
                 .ToArray());
+        }
+        private void InvalidatePublications()
+        {
+            this._publications = new Lazy<PublicationResult []>(() => this.ReadPublications("m:Publications/m:Publication")
+                .ToArray());
+        }
+        private void InvalidateServices()
+        {
+            this._services = new Lazy<ServiceDescriptor []>(() => this.ReadServiceDescriptors("m:Services/m:Service")
+                .ToArray());
+        }
+        private void InvalidatePublisherInfo()
+        {
+            this._publisherinfo = new Lazy<PublisherInfo>(() => ReadPublisherInfo("m:PublisherInfo"));
         }
 
         /// <summary>
@@ -757,7 +769,7 @@ namespace DORLERIA.Manifest
                 }
                 container.AppendChild(pee);
             }
-            this._publications = new Lazy<PublicationResult []>(() => this.ReadPublications("m:Publications/m:Publication").ToArray());
+            this.InvalidatePublications();
         }
 
 
@@ -964,7 +976,7 @@ namespace DORLERIA.Manifest
                         element.SetAttribute("Location", service.Location);
                     container.AppendChild(element);
                 }
-                this._services = new Lazy<ServiceDescriptor []>(() => this.ReadServiceDescriptors("m:Services/m:Service").ToArray());
+                this.InvalidateServices();
             }
         }
 
@@ -974,7 +986,7 @@ namespace DORLERIA.Manifest
             container.WriteAttributeString("PublisherName", info.PublisherName, writenull: false);
             container.WriteAttributeDateTime("PublicationTime", info.PublicationTime);
             container.WriteAttributeInt32("Version", info.Version);
-            this._publisherinfo = new Lazy<PublisherInfo>(() => ReadPublisherInfo("m:PublisherInfo"));
+            this.InvalidatePublisherInfo();
         }
         #endregion
         #region Manipulation helper methods
