@@ -233,21 +233,15 @@ namespace DORLERIA.Notifications
 
 		private void ProcessRegisterAcquirer(RegisterAcquirerEvent e)
 			{
+			if (e.Unregister)
+				{
+				RemoveAcquirer(e.Acquirer);
+				return;
+				}
+
 			lock (this._syncroot)
 				{
 				AcquirerEntry entry;
-
-				if (e.Unregister)
-					{
-					if (_acquirers.TryGetValue(e.Acquirer, out entry))
-						{
-						_rxindex.Remove(entry.Index);
-						_acquirers.Remove(e.Acquirer);
-
-						BuildAcquirerMap();
-						}
-					return;
-					}
 
 				// Registering the same acquirer again keeps its index and only updates the filter.
 				if (!_acquirers.TryGetValue(e.Acquirer, out entry))
@@ -269,15 +263,20 @@ namespace DORLERIA.Notifications
 
 		private void ProcessUnRegisterAcquirer(UnRegisterAcquirerEvent e)
 			{
+			RemoveAcquirer(e.Acquirer);
+			}
+
+		private void RemoveAcquirer(INotificationAcquirer acquirer)
+			{
 			lock (this._syncroot)
 				{
 				AcquirerEntry entry;
 
 				// Unregistering an unknown acquirer does nothing.
-				if (_acquirers.TryGetValue(e.Acquirer, out entry))
+				if (_acquirers.TryGetValue(acquirer, out entry))
 					{
 					_rxindex.Remove(entry.Index);
-					_acquirers.Remove(e.Acquirer);
+					_acquirers.Remove(acquirer);
 
 					BuildAcquirerMap();
 					}
