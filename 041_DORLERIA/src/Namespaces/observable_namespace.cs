@@ -72,12 +72,10 @@ internal override void TriggerNotifications(WriteContext root) {
 				if(nwc.OutputChange != null) {
 					if(observer.Queue(nwc.OutputChange))
 						triggerlist.Add(observer); }});
-			_observers.ForAllAlong(path,(int depth, NamespacePathObserver observer)=>{
-				if(depth != pathcount) return;
-				var nwc = wc.GetAncestor(pathcount-depth);
-				if(nwc.OutputChange != null) {
-					if(observer.Queue(nwc.OutputChange))
-						triggerlist.Add(observer); }});
+			// An exact-path observer gets the change of the path itself.
+			var exact = _observers.Get(path);
+			if(exact != null && wc.OutputChange != null && exact.Queue(wc.OutputChange))
+				triggerlist.Add(exact);
 			}}
 	foreach(var o in triggerlist)
 		o.Trigger(); }}
