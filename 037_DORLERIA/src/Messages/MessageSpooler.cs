@@ -413,7 +413,7 @@ namespace DORLERIA.Messages
                 }
                 if (0 < inserted.Count)
                 {
-                    var e2 = new NotifyEvent(new CaptureEvent(inserted.ToArray()));
+                    var e2 = new NotifyEvent(inserted.ToArray());
                     this.QueueEvent(e2);
                 }
                 this.Trace(true, $"M4531-04: now {Messages.Rows.Count} message(s) in spooler.", ObjectDebugFormatter.ToDebugString(e.Messages));
@@ -425,21 +425,21 @@ namespace DORLERIA.Messages
 
         private class NotifyEvent : EventBase
         {
-            public CaptureEvent Trigger;
+            public MessageResult[] Messages;
 
-            public NotifyEvent(CaptureEvent e)
+            public NotifyEvent(MessageResult[] messages)
             {
-                this.Trigger = e;
+                this.Messages = messages;
             }
         }
 
         private void ProcessNotify(NotifyEvent e)
         {
-            this.NotifyDispatcher(e.Trigger.Messages);
+            this.NotifyDispatcher(e.Messages);
 
             if (this.Collections.TryGetService<IDashboardManager>(out var dashboard))
             {
-                this.NotifyDashboard(dashboard, e.Trigger.Messages);
+                this.NotifyDashboard(dashboard, e.Messages);
             }
         }
 
