@@ -415,8 +415,7 @@ namespace DORLERIA.Collections.Locking
 		    {
 			    // A handle not in the active set is still waiting, or timed out, so it is removed
 			    // from the queue and its waiter is cancelled.
-			    lock ( _syncroot )
-				    _waiters.Remove(handle);
+			    RemoveWaiter(handle);
 
 			    SignalHandle(handle, false);
 		    }
