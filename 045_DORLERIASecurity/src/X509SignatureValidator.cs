@@ -79,17 +79,13 @@ namespace DORLERIA.Security
 
         private static byte[] DerToP1363(byte[] der, int fieldSize)
         {
+            // The DER sequence holds r and s; each goes right-aligned into its half of the result.
+            var sig = BERNode.Parse(der);
             byte[] result = new byte[2 * fieldSize];
-            int pos = 2 + ((der[1] & 0x80) != 0 ? der[1] & 0x7F : 0);
             for (int i = 0; i < 2; i++)
             {
-                pos++;
-                int len = der[pos++];
-                if (len == 0x81) len = der[pos++];
-                int skip = 0;
-                while (len - skip > fieldSize && der[pos + skip] == 0) skip++;
-                Buffer.BlockCopy(der, pos + skip, result, (i + 1) * fieldSize - (len - skip), len - skip);
-                pos += len;
+                var digits = sig.Nodes[i].GetUnsignedInteger();
+                Buffer.BlockCopy(digits, 0, result, (i + 1) * fieldSize - digits.Length, digits.Length);
             }
             return result;
         }
