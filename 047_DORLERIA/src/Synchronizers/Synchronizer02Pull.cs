@@ -91,15 +91,14 @@ public abstract class Synchronizer02Pull : Synchronizer01State
         try
         {
             PullSourceChanges();
-            // Completion and failures both go through the event queue, so state changes stay on
-            // the event loop.
-            this.QueueEvent(new PullCompletedEvent());
         }
         catch (Exception e)
         {
             this.QueueEvent(new ErrorEvent(e));
-            this.QueueEvent(new PullCompletedEvent());
         }
+        // Completion and failures both go through the event queue, so state changes stay on
+        // the event loop; the pull completes either way.
+        this.QueueEvent(new PullCompletedEvent());
     }
 
     private void PullSourceChanges()

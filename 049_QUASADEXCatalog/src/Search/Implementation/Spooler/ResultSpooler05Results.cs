@@ -77,23 +77,19 @@ namespace QUASADEX.Catalog.Search.Implementation.Spooler
         {
           CaptureCatalogItem(sobj, item);
         }
-
-        // Completion is signalled only after this search's items are captured, so the last result
-        // is never lost.
-        if (SatisfySearchKey(sobj.SearchKey))
-        {
-          QueueEvent(new CompletedEvent());
-        }
       }
       catch (Exception ex)
       {
-        // A failing source is logged and its key is still satisfied, so completion is signalled
-        // for it.
+        // A failing source is logged and its key is still satisfied below, so completion is
+        // signalled for it.
         Warning("W2227-09: failed to process result items:\n" + ex.ToSummaryString());
-        if (SatisfySearchKey(sobj.SearchKey))
-        {
-          QueueEvent(new CompletedEvent());
-        }
+      }
+
+      // Completion is signalled only after this search's items are captured, so the last result
+      // is never lost.
+      if (SatisfySearchKey(sobj.SearchKey))
+      {
+        QueueEvent(new CompletedEvent());
       }
     }
 
