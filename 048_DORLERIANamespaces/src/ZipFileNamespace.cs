@@ -183,9 +183,6 @@ namespace DORLERIA.Namespaces
                             var change = ChangeSetFactory.Directory(path.Last());
                             container.AddElement(change);
                             container = change;
-                            // Adds the slash so the prefix filter matches only entries inside the
-                            // directory, not siblings such as "a/bc".
-                            prefix += "/";
                         }
                         // Check for plain file
                         else
@@ -205,8 +202,9 @@ namespace DORLERIA.Namespaces
 
                 var tree = new Tree<ZipArchiveEntry>();
 
-                // Filters by string prefix. The root prefix is empty and matches every entry, and
-                // the strict length test leaves out the prefix entry itself.
+                // Filters by string prefix. The root prefix is empty and matches every entry; any
+                // other gets a trailing slash, so only entries inside the directory match, not
+                // siblings such as "a/bc". The strict length test leaves out the prefix entry itself.
                 var filter = path.Length == 0 || prefix.EndsWith("/") ? prefix : prefix + "/";
                 var candidates = this.Archive
                     .Entries
