@@ -235,17 +235,11 @@ namespace QUASADEX.Identity.Implementation.CatalogGroup
                     case Ready p:
                         if (p.Modified)
                         {
-                            var next = StartPublishing(p.Table);
-                            SetState(next);
-                            if (next is Failed failed)
-                            {
-                                error = failed.Error;
-                            }
-                            else
-                            {
-                                _waiters.Enqueue(e);
-                                queued = true;
-                            }
+                            // Queued before the state changes, so a publication that fails at once
+                            // completes it with the other waiters.
+                            _waiters.Enqueue(e);
+                            queued = true;
+                            SetState(StartPublishing(p.Table));
                         }
                         else
                         { 
