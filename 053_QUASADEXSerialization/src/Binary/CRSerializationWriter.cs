@@ -33,17 +33,5 @@ namespace QUASADEX.Serialization.Binary
 
             writer.WriteNumber(0);
         }
-
-        static private bool IsNullOrDefaultValue(object o)
-        {
-            if (o == null) return true;
-            if (o.GetType().IsValueType)
-            {
-                // Compared with a fresh boxed default, e.g. 0 for int or Guid.Empty.
-                var dv = Activator.CreateInstance(o.GetType());
-                return o.Equals(dv);
-            }
-            return false;
-        }
     }
 }

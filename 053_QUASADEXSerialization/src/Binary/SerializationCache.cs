@@ -18,7 +18,6 @@ namespace QUASADEX.Serialization.Binary
     {
         public static SerializationCache Instance => _instance;
 
-        private object _lockobj = new object();
         private readonly Dictionary<Type, TypeEntry> _map = new Dictionary<Type, TypeEntry>();
         private readonly Dictionary<Attributes.SyntaxIdentifier, SerializationDescriptor> _idmap = new Dictionary<Attributes.SyntaxIdentifier, SerializationDescriptor>();
         private readonly Dictionary<Guid, SerializationDescriptor> _guidmap = new Dictionary<Guid, SerializationDescriptor>();
