@@ -229,18 +229,22 @@ namespace QUASADEX.Serialization
                 // one block is subtracted.
                 operation.SetSecurity(header.Security, header.IV, header.ContentOffset - (QUASADEXHeader.BlockSize));
                 byte[] buffer = operation.ReadBytes(header.ContentLength);
-                if (header.Compressed)
-                {
-                    var memorystream = new MemoryStream();
-                    using (var gzip = new GZipStream(new MemoryStream(buffer), CompressionMode.Decompress))
-                    {
-                        gzip.CopyTo(memorystream);
-                    }
-                    memorystream.Position = 0;
-                    return memorystream;
-                }
-                return new MemoryStream(buffer);
+                return header.Compressed ? Inflate(new MemoryStream(buffer)) : new MemoryStream(buffer);
             }
+        }
+
+        /// <summary>
+        /// Inflates compressed content into a new stream positioned at its start.
+        /// </summary>
+        private static MemoryStream Inflate(Stream content)
+        {
+            var memorystream = new MemoryStream();
+            using (var gzip = new GZipStream(content, CompressionMode.Decompress))
+            {
+                gzip.CopyTo(memorystream);
+            }
+            memorystream.Position = 0;
+            return memorystream;
         }
 
 
@@ -332,20 +336,7 @@ namespace QUASADEX.Serialization
                 {
                     throw new Exception("failed to read desired content.");
                 }
-                if (_current.Compressed)
-                {
-                    var memorystream = new MemoryStream();
-                    using (var gzip = new GZipStream(content, CompressionMode.Decompress))
-                    {
-                        gzip.CopyTo(memorystream);
-                    }
-                    memorystream.Position = 0;
-                    _content = memorystream;
-                }
-                else
-                {
-                    _content = content;
-                }
+                _content = _current.Compressed ? Inflate(content) : content;
                 // Padding and digest are consumed so the digest is available after the content is
                 // loaded.
                 read.ReadBytes(_current.PaddingLength);
