@@ -144,7 +144,7 @@ namespace Common.ParserFramework.Parsing
         {
             if (Count != 1) return false;
             var test = Get<StackEntry>(0);
-            return Count == 1 && test.S == _stop;
+            return test.S == _stop;
         }
 
         /// <summary>
