@@ -151,17 +151,13 @@ namespace BRIVOTEC.Consensus
             var count = (int)Math.Ceiling(dt * RefreshRate);
             count = Math.Min(count, RefreshLimit - _pending.Count);
 
-            // With the cap the pending keys plus this batch never exceed the limit.
-            if(_pending.Count + count <= RefreshLimit)
+            // The oldest-checked entries go first; entries that have never been checked carry
+            // the default timestamp and sort ahead of all others.
+            foreach(var entry in _entries.Values.OrderBy(e => e.LastCheckedTS).Take(count))
             {
-                // The oldest-checked entries go first; entries that have never been checked carry
-                // the default timestamp and sort ahead of all others.
-                foreach(var entry in _entries.Values.OrderBy(e => e.LastCheckedTS).Take(count))
-                {
-                    entry.UpdateLastChecked();
-                    _pending.Add(entry);
-                    yield return entry.Key;
-                }
+                entry.UpdateLastChecked();
+                _pending.Add(entry);
+                yield return entry.Key;
             }
 
             // Because this is an iterator, the trigger time is only updated once the caller has
