@@ -93,14 +93,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Abstract
 				}
 			}
 			// Runs on success and failure alike, so a bad reply never leaves the parent waiting.
-			if (error != null)
-			{
-				SetComplete(error);
-			}
-			else
-			{
-				SetComplete();
-			}
+			SetComplete(error);
 		}
 
 		public void SetFailed(Exception error)
