@@ -170,16 +170,25 @@ namespace Security.Protection
 			long encsize = streamsize - this.IVLength - this.MACLength;
 			long encstart = stream.Position;
 			byte[] chunk = new byte[BufferSize];
-			for (long remaining = encsize; remaining > 0; )
+
+			// The ciphertext is read twice from its start, chunk by chunk: once for the MAC, then,
+			// only when that matches, for decryption.
+			void ReadEnciphered(Action<int> consume)
 			{
-				int n = stream.Read(chunk, 0, (int)Math.Min(chunk.Length, remaining));
-				if (n <= 0)
+				stream.Position = encstart;
+				for (long remaining = encsize; remaining > 0; )
 				{
-					break;
+					int n = stream.Read(chunk, 0, (int)Math.Min(chunk.Length, remaining));
+					if (n <= 0)
+					{
+						break;
+					}
+					consume(n);
+					remaining -= n;
 				}
-				actualmac.TransformBlock(chunk, 0, n, null, 0);
-				remaining -= n;
 			}
+
+			ReadEnciphered(n => actualmac.TransformBlock(chunk, 0, n, null, 0));
 			actualmac.TransformFinalBlock(chunk, 0, 0);
 
 			byte[] actualmacvalue = actualmac.Hash;
@@ -191,21 +200,11 @@ namespace Security.Protection
 				throw new Exception("MAC error.");
 			}
 
-			stream.Position = encstart;
 			var decrypt = this._aes.CreateDecryptor(this._key, iv);
 			var plainstream = new MemoryStream();
 			var cs = new CryptoStream(plainstream, decrypt, CryptoStreamMode.Write);
 
-			for (long remaining = encsize; remaining > 0; )
-			{
-				int n = stream.Read(chunk, 0, (int)Math.Min(chunk.Length, remaining));
-				if (n <= 0)
-				{
-					break;
-				}
-				cs.Write(chunk, 0, n);
-				remaining -= n;
-			}
+			ReadEnciphered(n => cs.Write(chunk, 0, n));
 			cs.FlushFinalBlock();
 
 			plainstream.Position = 0;
