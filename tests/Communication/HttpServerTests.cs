@@ -31,6 +31,15 @@ namespace DRATAVELHostProgram.Tests.Communication
             }
         }
 
+        /// <summary>
+        /// Fails as a lock wait does: a status-carrying exception around the error that caused it.
+        /// </summary>
+        private class LockedHandler : global::Communication.Interfaces.IHttpHandler
+        {
+            public void ProcessRequest(HttpContextBase context)
+                => throw new global::Communication.Server.DAV.DAVException(423, "locked", new TimeoutException("timeout"));
+        }
+
         public HttpServerTests()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -40,11 +49,34 @@ namespace DRATAVELHostProgram.Tests.Communication
 
             _server = new HttpServer { Address = IPAddress.Loopback, Port = port };
             _server.AddHandlerMapping("/echo", new EchoHandler());
+            _server.AddHandlerMapping("/locked", new LockedHandler());
             _server.Start();
             _base = "http://127.0.0.1:" + port;
         }
 
         public void Dispose() => _server.Dispose();
+
+        /// <summary>
+        /// Sends the raw request and reads until the answer ends as given, the peer closes or five
+        /// seconds pass.
+        /// </summary>
+        private static string Exchange(int port, string request, string end)
+        {
+            var answer = new StringBuilder();
+            using var tcp = new TcpClient("127.0.0.1", port);
+            var io = tcp.GetStream();
+            io.Write(Encoding.ASCII.GetBytes(request), 0, request.Length);
+            io.ReadTimeout = 5000;
+            var buffer = new byte[4096];
+            int read;
+            try
+            {
+                while (!answer.ToString().EndsWith(end) && (read = io.Read(buffer, 0, buffer.Length)) > 0)
+                    answer.Append(Encoding.ASCII.GetString(buffer, 0, read));
+            }
+            catch (IOException) { }
+            return answer.ToString();
+        }
 
         private static (int, string) Send(WebClient client, Func<WebClient, string> call)
         {
@@ -77,6 +109,14 @@ namespace DRATAVELHostProgram.Tests.Communication
             var answer = new StreamReader(io).ReadToEnd();
             Assert.StartsWith("HTTP/1.1 200 OK\r\n", answer);
             Assert.EndsWith("\r\n\r\nPOST /echo/c abcde", answer);
+        }
+
+        // The status an outer exception carries wins over the error it wraps.
+        [Fact]
+        public void AnswersWithTheStatusOfTheWrappingException()
+        {
+            using var client = new WebClient();
+            Assert.Equal((423, null), Send(client, c => c.DownloadString(_base + "/locked")));
         }
 
         // An exception that reports status 500 itself must not keep the status loop from ending.

@@ -35,12 +35,13 @@ protected override void OnStateChanged(IoState sold,IoState snew) { base.OnState
 }//OnStateChanged
 
 /// <summary>
-/// Calling with false does not clear a running timer. It only skips arming a new one.
+/// Calling with false clears a running timer and arms no new one.
 /// </summary>
 protected override void EnableIdleTimer(bool enable) {
   if (enable && !HttpContextLocal.DisabledConnectionIdleTimeout) {
     SetContextTimer(HttpContextLocal.ConnectionIdleTimeoutLong);
-  }}//EnableIdleTimer
+  }
+  else if (!enable) { ClearContextTimer(); }}//EnableIdleTimer
 
 ////////////////////////////////////////////////////////////////////////////////////////
 // OBJECT TIMERS
@@ -109,7 +110,7 @@ private void EmitErrorResponse(Int32 status,Exception error=null) {
 protected void EmitErrorResponse(Exception error) { 
   var ex = error;
 	// The innermost exception found here is not used further. The status is taken from the outer
-	// error.
+	// error; the converter walks its inner exceptions itself, so a status an outer one carries wins.
 	while(ex != null && ex.InnerException != null) { ex = ex.InnerException; }
 	var status = HttpStatusConverter.GetExceptionHttpStatus(error); 
 	EmitErrorResponse(status,error);
