@@ -40,6 +40,20 @@ namespace DRATAVELHostProgram.Tests.Communication
                 => throw new global::Communication.Server.DAV.DAVException(423, "locked", new TimeoutException("timeout"));
         }
 
+        /// <summary>
+        /// Sets a session cookie for a parent domain, over TLS only, expiring at 2030-01-01 UTC given
+        /// in local time.
+        /// </summary>
+        private class CookieHandler : global::Communication.Interfaces.IHttpHandler
+        {
+            public void ProcessRequest(HttpContextBase context)
+            {
+                var expires = new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
+                context.Response.SetCookie(new HttpCookie("id", "7") { Domain = "example.org", Expires = expires, Secure = true, HttpOnly = true });
+                context.Response.Write("ok");
+            }
+        }
+
         public HttpServerTests()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -50,6 +64,7 @@ namespace DRATAVELHostProgram.Tests.Communication
             _server = new HttpServer { Address = IPAddress.Loopback, Port = port };
             _server.AddHandlerMapping("/echo", new EchoHandler());
             _server.AddHandlerMapping("/locked", new LockedHandler());
+            _server.AddHandlerMapping("/cookie", new CookieHandler());
             _server.Start();
             _base = "http://127.0.0.1:" + port;
         }
@@ -117,6 +132,13 @@ namespace DRATAVELHostProgram.Tests.Communication
         {
             using var client = new WebClient();
             Assert.Equal((423, null), Send(client, c => c.DownloadString(_base + "/locked")));
+        }
+
+        [Fact]
+        public void WritesExpiryInUtcDomainAndSecureOfACookie()
+        {
+            var answer = Exchange(_server.Port, "GET /cookie HTTP/1.1\r\nHost: x\r\nConnection: close\r\n\r\n", "ok");
+            Assert.Contains("\r\nSet-Cookie: id=7; Expires=Tue, 01 Jan 2030 00:00:00 GMT; Domain=example.org; Path=/; Secure; HttpOnly\r\n", answer);
         }
 
         // An exception that reports status 500 itself must not keep the status loop from ending.

@@ -64,12 +64,22 @@ namespace Communication.Server.HTTP.Implementation.Response
                     {
                         // The "r" format gives the RFC 1123 form, such as "Tue, 01 Jan 2030
                         // 00:00:00 GMT"; MinValue means no expiry, so the attribute is left out.
-                        s.AppendFormat("; Expires={0}", c.Expires.ToString("r"));
+                        s.AppendFormat("; Expires={0}", c.Expires.ToUniversalTime().ToString("r"));
+                    }
+
+                    if (!string.IsNullOrEmpty(c.Domain))
+                    {
+                        s.AppendFormat("; Domain={0}", c.Domain);
                     }
 
                     if (!string.IsNullOrEmpty(c.Path))
                     {
                         s.AppendFormat("; Path={0}", c.Path);
+                    }
+
+                    if (c.Secure)
+                    {
+                        s.Append("; Secure");
                     }
 
                     if (c.HttpOnly)
