@@ -290,7 +290,7 @@ namespace Communication.Server.HTTP.WebSockets
             SocketRequest.AsyncState = state;
             SocketRequest.OnComplete += ((sender, args) =>
             {
-                callback(SocketRequest);
+                callback?.Invoke(SocketRequest);
             });
             SocketRequest = QueueEvent(SocketRequest);
             return SocketRequest;
@@ -337,7 +337,7 @@ namespace Communication.Server.HTTP.WebSockets
             SocketRequest.AsyncState = state;
             SocketRequest.OnComplete += ((sender, args) =>
             {
-                callback(SocketRequest);
+                callback?.Invoke(SocketRequest);
             });
             SocketRequest = QueueEvent(SocketRequest);
             return SocketRequest;
@@ -400,6 +400,19 @@ namespace Communication.Server.HTTP.WebSockets
         {
             // Clear the timer to remove reference to this object.
             Context.ClearTimeout(this);
+            // No frame arrives any more: a pending read ends with what it has, a frame wait
+            // without a frame.
+            if (_pread != null)
+            {
+                ClientReadEvent pending = _pread;
+                _pread = null;
+                DeferredCompletionWorker.Instance.QueueWork(() => pending.Complete());
+            }
+            _framewaiters.Requeue(u =>
+            {
+                u.Result = new WebSocketFrameInfo();
+                u.Complete(null);
+            });
             base.OnEnterFinal();
         }
 
@@ -425,6 +438,8 @@ namespace Communication.Server.HTTP.WebSockets
 
                 if (BR.IsFrameComplete)
                     suspend = TrySatisfyRead();
+                else if (State is Final)
+                    _pread = null;
                 else
                 {
                     ReadSocketStart();
@@ -530,6 +545,8 @@ namespace Communication.Server.HTTP.WebSockets
                     frame.PayloadLength = BR.CurrentFrame.PayloadLength;
                     e.Result = frame;
                 }
+                else if (State is Final)
+                    e.Result = new WebSocketFrameInfo();
                 else
                 {
                     ReadSocketStart();
@@ -567,9 +584,11 @@ namespace Communication.Server.HTTP.WebSockets
                 // Closing before any I/O goes straight to Final; a repeated close while Closing is
                 // ignored.
                 case Initial initial:
+                    SendClose(e.Payload);
                     SetState(new Final());
                     break;
                 case Running running:
+                    SendClose(e.Payload);
                     SetState(new Closing());
                     break;
                 case Closing q:
@@ -752,9 +771,9 @@ namespace Communication.Server.HTTP.WebSockets
                 e.CurrentOffset += read;
                 e.Remaining -= read;
                 e.Result += read;
-                // The read completes after copying when the frame is final; otherwise it keeps
-                // collecting from later frames.
-                satisfy = frame_final;
+                // The read completes after copying when the frame is final or the buffer is full;
+                // otherwise it keeps collecting from later frames.
+                satisfy = frame_final || e.Remaining == 0;
             }
 
             // Check for the indication that the frame has ended.
@@ -800,6 +819,20 @@ namespace Communication.Server.HTTP.WebSockets
             WriteSocket(new ArraySegment<byte>(pong), null);
 
             SchedulePingTimer();
+        }
+
+        private void SendClose(byte[] payload)
+        {
+            if (payload == null)
+                return;
+
+            // A control frame carries at most 125 payload bytes.
+            int length = Math.Min(payload.Length, 125);
+            var frame = (new byte[] {
+                0x88, (byte)length }
+                ).Concat(payload);
+
+            WriteSocket(new ArraySegment<byte>(frame, 0, 2 + length), null);
         }
 
         private void SendPing()
