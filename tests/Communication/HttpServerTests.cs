@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using Communication.Server.HTTP;
+using Communication.Server.HTTP.Abstract;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.Communication
@@ -54,6 +55,40 @@ namespace DRATAVELHostProgram.Tests.Communication
             }
         }
 
+        /// <summary>
+        /// Runs asynchronously, as the context that can switch to raw mode requires, and answers
+        /// "ok"; "/raw/switch" also hands the connection to this raw service, which gives it back at
+        /// once.
+        /// </summary>
+        private class RawHandler : global::Communication.Interfaces.IHttpAsyncHandler, IRawSocketService
+        {
+            public int Starts;
+
+            public event EventHandler Closed;
+
+            public bool IsReusable => true;
+
+            public void EndProcessRequest(IAsyncResult result) { }
+
+            public IAsyncResult BeginProcessRequest(HttpContextBase context, AsyncCallback cb, object extraData)
+            {
+                if (context.Request.Path == "/raw/switch")
+                    ((IRawSocketContext)context).SwitchToRawMode(this, null);
+                context.Response.Write("ok");
+                var done = Task.FromResult(0);
+                cb?.Invoke(done);
+                return done;
+            }
+
+            public void Start(IRawSocketContext context, object rsparam)
+            {
+                Interlocked.Increment(ref Starts);
+                context.Close();
+            }
+
+            public void Stop(IRawSocketContext context) => Closed?.Invoke(this, EventArgs.Empty);
+        }
+
         public HttpServerTests()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -70,6 +105,19 @@ namespace DRATAVELHostProgram.Tests.Communication
         }
 
         public void Dispose() => _server.Dispose();
+
+        private static HttpServer Serve5262(RawHandler handler)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            var server = new HttpServer { Address = IPAddress.Loopback, Port = port, UseContext5262 = true };
+            server.AddHandlerMapping("/raw", handler);
+            server.Start();
+            return server;
+        }
 
         /// <summary>
         /// Sends the raw request and reads until the answer ends as given, the peer closes or five
@@ -139,6 +187,44 @@ namespace DRATAVELHostProgram.Tests.Communication
         {
             var answer = Exchange(_server.Port, "GET /cookie HTTP/1.1\r\nHost: x\r\nConnection: close\r\n\r\n", "ok");
             Assert.Contains("\r\nSet-Cookie: id=7; Expires=Tue, 01 Jan 2030 00:00:00 GMT; Domain=example.org; Path=/; Secure; HttpOnly\r\n", answer);
+        }
+
+        // Once the raw service gives the connection back, later requests on it stay plain HTTP.
+        [Fact]
+        public void StartsTheRawServiceOnlyForTheRequestThatSwitched()
+        {
+            var handler = new RawHandler();
+            var server = Serve5262(handler);
+            try
+            {
+                using var tcp = new TcpClient("127.0.0.1", server.Port);
+                var io = tcp.GetStream();
+                io.ReadTimeout = 5000;
+                var buffer = new byte[4096];
+                foreach (var path in new[] { "/raw/switch", "/raw/a", "/raw/b" })
+                {
+                    var request = "GET " + path + " HTTP/1.1\r\nHost: x\r\n\r\n";
+                    io.Write(Encoding.ASCII.GetBytes(request), 0, request.Length);
+                    var answer = "";
+                    while (!answer.EndsWith("ok"))
+                    {
+                        var read = io.Read(buffer, 0, buffer.Length);
+                        Assert.True(read > 0);
+                        answer += Encoding.ASCII.GetString(buffer, 0, read);
+                    }
+                }
+                Assert.Equal(1, handler.Starts);
+            }
+            finally { server.Dispose(); }
+        }
+
+        // A client already gone when its connection is taken up ends its context without an error
+        // escaping the context's loop.
+        [Fact]
+        public void EndsTheContextOfAClientGoneBeforeItsStreamIsTaken()
+        {
+            var context = new global::Communication.Server.HTTP.X5262.HttpContext5262(_server, new global::Communication.Server.HTTP.Implementation.HttpServerClientInfo("gone"), new TcpClient());
+            context.Start();
         }
 
         // An exception that reports status 500 itself must not keep the status loop from ending.

@@ -138,6 +138,7 @@ internal class HttpContext5262 : HttpContextLocal, IRawSocketContext
 					_rawserviceclosed	= new TaskCompletionSource<int>();
 					_rsservice.Start(this, _rsparam);
 					await _rawserviceclosed.Task;
+					_rsservice			= null;
 				}
 			}
 		}
@@ -151,7 +152,7 @@ internal class HttpContext5262 : HttpContextLocal, IRawSocketContext
 		{
 			// Closing the stream and disposing the client here makes IsConnected false for any raw
 			// service that still holds the context.
-			_io.Close();
+			_io?.Close();
 			_io = null;
 			Client.Dispose();
 			Info.ReportContext(this, HttpServerClientEvent.Closed);
