@@ -58,7 +58,7 @@ namespace DRATAVELHostProgram.Tests.Communication
         /// <summary>
         /// Runs asynchronously, as the context that can switch to raw mode requires, and answers
         /// "ok"; "/raw/switch" also hands the connection to this raw service, which gives it back at
-        /// once.
+        /// once, and "/raw/chunked" answers "hello" unbuffered.
         /// </summary>
         private class RawHandler : global::Communication.Interfaces.IHttpAsyncHandler, IRawSocketService
         {
@@ -72,9 +72,17 @@ namespace DRATAVELHostProgram.Tests.Communication
 
             public IAsyncResult BeginProcessRequest(HttpContextBase context, AsyncCallback cb, object extraData)
             {
-                if (context.Request.Path == "/raw/switch")
-                    ((IRawSocketContext)context).SwitchToRawMode(this, null);
-                context.Response.Write("ok");
+                if (context.Request.Path == "/raw/chunked")
+                {
+                    context.Response.BufferOutput = false;
+                    context.Response.Write("hello");
+                }
+                else
+                {
+                    if (context.Request.Path == "/raw/switch")
+                        ((IRawSocketContext)context).SwitchToRawMode(this, null);
+                    context.Response.Write("ok");
+                }
                 var done = Task.FromResult(0);
                 cb?.Invoke(done);
                 return done;
@@ -187,6 +195,20 @@ namespace DRATAVELHostProgram.Tests.Communication
         {
             var answer = Exchange(_server.Port, "GET /cookie HTTP/1.1\r\nHost: x\r\nConnection: close\r\n\r\n", "ok");
             Assert.Contains("\r\nSet-Cookie: id=7; Expires=Tue, 01 Jan 2030 00:00:00 GMT; Domain=example.org; Path=/; Secure; HttpOnly\r\n", answer);
+        }
+
+        // Unbuffered writes go out as chunks, as the header announces, ended by the zero-length chunk.
+        [Fact]
+        public void SendsUnbufferedWritesAsChunks()
+        {
+            var server = Serve5262(new RawHandler());
+            try
+            {
+                var answer = Exchange(server.Port, "GET /raw/chunked HTTP/1.1\r\nHost: x\r\n\r\n", "\r\n0\r\n\r\n");
+                Assert.Contains("\r\nTransfer-Encoding: chunked\r\n", answer);
+                Assert.EndsWith("\r\n\r\n5\r\nhello\r\n0\r\n\r\n", answer);
+            }
+            finally { server.Dispose(); }
         }
 
         // Once the raw service gives the connection back, later requests on it stay plain HTTP.

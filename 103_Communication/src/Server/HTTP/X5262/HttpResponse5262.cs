@@ -143,9 +143,9 @@ internal class HttpResponse5262 : HttpResponseBase
 		{
 			EnsureHeadersWritten();
 
-			// Unbuffered Write goes straight to the connection without chunk framing, though the
-			// headers announce chunked encoding.
-			C.IO.Write(bytes);
+			// Unbuffered Write goes through the shared chunked stream, matching the chunked
+			// encoding the headers announce.
+			OutputStream.Write(bytes);
 		}
 	}
 
