@@ -197,7 +197,7 @@ namespace Communication.Server.HTTP
 		cookie.Secure = true;
 		response.SetCookie( cookie );
 
-		var query = request.QueryString;
+		var query = new NameValueCollection( request.QueryString );
 		query.Add( VerificationParameter1, VerificationValue1 );
 
 		Redirect( query );
@@ -254,7 +254,7 @@ namespace Communication.Server.HTTP
 
 		AllocateSessionDirect();
 
-		var query = request.QueryString;
+		var query = new NameValueCollection( request.QueryString );
 		query.Remove( VerificationParameter1 );
 
 		Redirect( query );
