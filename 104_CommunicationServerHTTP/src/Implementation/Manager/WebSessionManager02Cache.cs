@@ -145,7 +145,10 @@ namespace Communication.Server.HTTP.Implementation.Manager
 			// add is idempotent per id.
 			if (!_map.TryGetValue(id, out add))
 			{
-				_map.Add(id, session);
+				lock (_map)
+				{
+					_map.Add(id, session);
+				}
 
 				this.TraceSessionCache("M2189-21: session " + DigestFormatter.To7String(id) + " [" + session + "] was added.");
 
@@ -168,7 +171,10 @@ namespace Communication.Server.HTTP.Implementation.Manager
 			// replacement.
 			if (_map.TryGetValue(id, out remove) && session == remove)
 			{
-				_map.Remove(id);
+				lock (_map)
+				{
+					_map.Remove(id);
+				}
 				this.OnSessionRemoved(session);
 
 				session.Unload();
