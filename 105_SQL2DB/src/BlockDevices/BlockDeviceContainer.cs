@@ -893,9 +893,12 @@ namespace SQL2DB.BlockDevices
 
         private void ProtectionWork(ProtectionEvent e)
         {
-            bool redo = ProtectionApply(e);
             // Protection that changes existing data can only take effect through a rewrite.
-            // ProtectionApply returns true in that case, and consolidation is then queued.
+            // Without consolidation the first key is refused before it is applied.
+            if (false == IsProtected && false == IsConsolidationEnabled) throw new InvalidOperationException("E4245-07: container protection requires consolidation, which is disabled.");
+            bool redo = ProtectionApply(e);
+            // ProtectionApply returns true when the data must be rewritten, and consolidation is
+            // then queued.
             if (redo) QueueEvent(new ConsolidateBeginEvent());
         }
         private bool ProtectionApply(ProtectionEvent e)
