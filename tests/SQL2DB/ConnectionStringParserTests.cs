@@ -1,5 +1,7 @@
 using System;
 
+using Security.P4363;
+
 using SQL2DB.Client;
 
 using Xunit;
@@ -28,6 +30,18 @@ namespace DRATAVELHostProgram.Tests.SQL2DB
 
 			Assert.Throws<NotSupportedException>(() => parser.ParseConnectionString("Server=;Data Source=/tmp/vdb-test"));
 			Assert.Throws<ArgumentException>(() => parser.ParseConnectionString("Initial Catalog=cat1"));
+		}
+
+		[Fact]
+		public void AdapterIsCreatedOnceTheMissingCredentialIsAdded()
+		{
+			var parser = new ConnectionStringParser();
+			var cs = "Data Source=/tmp/vdb-test;Security=password;KeyID=POOLKEY2";
+
+			Assert.Throws<ArgumentException>(() => parser.ParseConnectionString(cs));
+			ProtectionManager.Instance.GetService("password").AddCredential(new PasswordCredential { KeyIdentifier = "POOLKEY2", Password = "secret" });
+
+			Assert.NotNull(parser.ParseConnectionString(cs));
 		}
 	}
 }

@@ -92,7 +92,22 @@ namespace SQL2DB.Client
 				}
 			}
 
-			return entry.Adapter;
+			try
+			{
+				return entry.Adapter;
+			}
+			catch
+			{
+				lock (_adaptermap)
+				{
+					AdapterEntry current;
+					if (_adaptermap.TryGetValue(key, out current) && ReferenceEquals(current, entry))
+					{
+						_adaptermap.Remove(key);
+					}
+				}
+				throw;
+			}
 		}
 
 		public void ReleaseAdapter(IDataEngineAdapter adapter)
