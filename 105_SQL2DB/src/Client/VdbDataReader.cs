@@ -69,8 +69,11 @@ namespace SQL2DB.Client {
         }
 
         public DataTable GetSchemaTable() {
-            if (_itset.Current != null) {
-                return new VdbSchemaTable(_itset.Current);
+            if (!IsClosed) {
+                InitializeResultIterator();
+            }
+            if (this.CurrentSet != null) {
+                return new VdbSchemaTable(this.CurrentSet);
             }
             else {
                 throw new Exception("no current recordset.");
@@ -121,10 +124,12 @@ namespace SQL2DB.Client {
         }
 
         /// <summary>
-        /// Only drops the iterators; _closed and IsClosed are not set here, so FieldCount and
-        /// RecordsAffected still call the initializer afterwards.
+        /// Drops the iterators and marks the reader closed, so FieldCount and RecordsAffected no
+        /// longer call the initializer afterwards.
         /// </summary>
         public void Close() {
+            _closed = true;
+            IsClosed = true;
             _itset = null;
             _itrecord = null;
             _rset = null;
