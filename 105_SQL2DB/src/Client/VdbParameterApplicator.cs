@@ -36,7 +36,7 @@ namespace SQL2DB.Client {
 
             }
             else if (parm.DefaultValue != null) {
-               ins = new LoadNull();
+               ins = InstructionFactory.CreateParameterLoadInstruction(parm.DefaultValue);
             }
             else {
                throw new ParameterRequiredException("E4222-05: procedure requires parameter " + name.Quote() + ".");
