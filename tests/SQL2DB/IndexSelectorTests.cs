@@ -55,6 +55,31 @@ namespace DRATAVELHostProgram.Tests.SQL2DB
 			Assert.IsType<NestedIteration>(Assert.IsType<Sorting>(PlanOrderedBy(SortOrder.Descending)).PreviousStep);
 		}
 
+		[Fact]
+		public void OrderingTheIndexCannotDeliverIsSorted()
+		{
+			// SELECT * FROM A a ORDER BY a.X + 1
+			var a = new Alias("a", new Table(new Index("PK_A", "ID"), new Index("IX_X", "X")));
+			var computed = new OrderingExpression(new[] { new OrderingValue(new Sum(a.Column("X"), new Literal(1)), SortOrder.Ascending) });
+			Assert.IsType<Sorting>(new IndexSelector4197().WithTables(new[] { a }).WithOrdering(computed).Plan);
+
+			// SELECT * FROM A a JOIN B b ON a.BID = b.ID WHERE a.X > 3 ORDER BY b.ID
+			a = new Alias("a", new Table(new Index("PK_A", "ID"), new Index("IX_X", "X")));
+			var b = new Alias("b", new Table(new Index("PK_B", "ID")));
+			var join = new BinaryRelation(a.Column("BID"), b.Column("ID"), new CompareEqualOperator());
+			var range = new BinaryRelation(a.Column("X"), new Literal(3), new CompareGreaterOperator());
+			var inner = new OrderingExpression(new[] { new OrderingValue(b.Column("ID"), SortOrder.Ascending) });
+			var plan = new IndexSelector4197().WithTables(new[] { a, b }).WithCondition(join).WithCondition(range).WithOrdering(inner).Plan;
+			Assert.Same(a, Assert.IsType<NestedIteration>(Assert.IsType<Sorting>(plan).PreviousStep).Entries.First().Table);
+		}
+
+		private class Sum : Bucket
+		{
+			private readonly Bucket _lhs, _rhs;
+			public Sum(Bucket lhs, Bucket rhs) { _lhs = lhs; _rhs = rhs; }
+			public override string ToString() => _lhs + " + " + _rhs;
+		}
+
 		private class Literal : Bucket
 		{
 			private readonly object _value;

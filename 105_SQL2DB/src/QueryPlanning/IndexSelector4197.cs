@@ -46,7 +46,7 @@ internal class IndexSelector4197
 	/// columns will have been removed from the 
 	/// ordering.
 	/// </summary>
-	protected bool IsSortingRequired => 0 < this.OrderingColumns.Count;
+	protected bool IsSortingRequired => 0 < this.OrderingColumns.Count || (_ordering != null && _ordering.Cast<OrderingValue>().Any(v => v.Expression is not IQueryColumn));
 
 	public Plan Plan => _plan.Value;
 
@@ -309,9 +309,12 @@ internal class IndexSelector4197
 			// and the rest are carried to later levels.
 			selectediteration.ApplicableConditions = GetSelectedConditions(ref condition, selectedpivot);
 
-			// remove sorted columns for pivot from ordering
+			// remove sorted columns for the outermost pivot from ordering
 
-			this.OrderingColumns.RemoveMatches(selectedtable, selectedindex, selectedpivot is not null ? selectedpivot.Direction : CursorDirection.Forward);
+			if (todo.Count + 1 == Tables.Length)
+			{
+				this.OrderingColumns.RemoveMatches(selectedtable, selectedindex, selectedpivot is not null ? selectedpivot.Direction : CursorDirection.Forward);
+			}
 		}
 
 		iter.RemainingConditions = condition;
