@@ -14,8 +14,13 @@ namespace Security
 			if (Verbose)
 			{
 				// HashSet.Add returns false for a repeat, so each distinct message is logged once
-				// per process; the set only grows and is not locked against concurrent callers.
-				if (_already.Add(message))
+				// per process; the set only grows, and access to it is serialized with a lock.
+				bool added;
+				lock (_already)
+				{
+					added = _already.Add(message);
+				}
+				if (added)
 				{
 					Log.Network("{0}", message);
 				}

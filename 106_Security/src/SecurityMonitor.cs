@@ -22,8 +22,13 @@ namespace Security
             {
                 // Each distinct message is logged once per process and then remembered for good,
                 // so varied messages make the set grow without bound. HashSet is not thread-safe,
-                // so concurrent callers share it unguarded.
-                if (_already.Add(message))
+                // so access to it is serialized with a lock.
+                bool added;
+                lock (_already)
+                {
+                    added = _already.Add(message);
+                }
+                if (added)
                 {
                     Log.Network("{0}", message);
                 }
