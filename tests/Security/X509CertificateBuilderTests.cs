@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Security.X509;
 using Serialization.BER;
 using Xunit;
@@ -23,5 +24,28 @@ public class X509CertificateBuilderTests
         var root = BERNode.Parse(loaded.GetBytes());
         var key = (RSA)loaded.Native.PublicKey.Key;
         Assert.True(key.VerifyData(root.Nodes[0].GetOuterBytes(), root.Nodes[2].GetBitString(), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+    }
+
+    [Fact]
+    public void VersionOneCertificateLoadsWithItsKey()
+    {
+        // an openssl self-signed certificate without the optional version field
+        var encoded = Convert.FromBase64String("MIIBtjCCAR8CFEpKBVwhwCIKAPVhhV2KozyZE7N5MA0GCSqGSIb3DQEBCwUAMBkxFzAVBgNVBAMMDnYxLmV4YW1wbGUub3JnMCAXDTI2MTIxNDE4MjEzMFoYDzIxMjYxMTIwMTgyMTMwWjAZMRcwFQYDVQQDDA52MS5leGFtcGxlLm9yZzCBnzANBgkqhkiG9w0BAQEFAAOBjQAwgYkCgYEA9sYN1EAcjMwcN1Xph2JMkdmW+IAUocdap7F1rN7PLu7jcbJBqEXyu3jvgdsTVGvwmiSGaJxlNu9IexWNQt3eUxtlpT4bxTLruxPUS6kpshjhXbUm6JkXVAsHSqbAi4Y4ylydnASi2f+LkrcK5KTbatiiq2XeQGspcWKy5fKuNAMCAwEAATANBgkqhkiG9w0BAQsFAAOBgQCbNOXSNT/h6YkyaEtaOZXHbaZXlPJgeCPFlnc34KMlzBzzeFXtjef3xNK4cZhwkAtPSxRAIF0tg1HtFhD2IsaHHFE8vZOGrIhZ3FAgzzmLUSGFfrbEcAUo7JUNU58mqMr9HQPt2ak4EVuzcsuU2slq8ZZz3G8OP6J8T4gfjMfibQ==");
+
+        var loaded = (X50XCertificate)new X509CertificateBuilder().Load(encoded);
+
+        Assert.Equal("v1.example.org", loaded.Name);
+        Assert.Equal(BERNode.Parse(encoded).Nodes[0].Nodes[5].GetOuterBytes(), loaded.KeyInfo.ToNode().GetOuterBytes());
+    }
+
+    [Fact]
+    public void PasswordProtectedContainerLoadsItsCertificate()
+    {
+        var created = new X509CertificateBuilder { UPN = "pfx.example.org" }.Create();
+
+        var loaded = new CapiCertificate(created.Native.Export(X509ContentType.Pfx, "secret"), "secret");
+
+        Assert.Equal("pfx.example.org", loaded.Name);
+        Assert.Equal(SHA256.Create().ComputeHash(created.Native.RawData), loaded.CertificateID);
     }
 }

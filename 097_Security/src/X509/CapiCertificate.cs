@@ -84,10 +84,11 @@ namespace Security.X509
 
 		public CapiCertificate(byte[] rawdata, string password)
 		{
-			// create the certificate
+			// create the certificate; the bytes may be a password-protected container, so the ID
+			// and parsing use the DER bytes of the loaded certificate
 			_cert = new X509Certificate2(rawdata, password);
-			_certid = rawdata.ToSHA256();
-			Initialize(rawdata);
+			_certid = _cert.RawData.ToSHA256();
+			Initialize(_cert.RawData);
 		}
 
 		private void Trace(string format, params object[] args)
@@ -114,11 +115,13 @@ namespace Security.X509
 			BERNode root = BERNode.Parse(rawdata);
 			BERNode inner = root.Nodes[0];
 
-			if (inner.Nodes.Count < 7) {
+			// a v1 certificate has no optional version field [0], so it has six elements and the
+			// public key info is at index 5; otherwise it is at index 6
+			if (inner.Nodes.Count < 6) {
 				throw new CertificateFormatException("E2553-01: CAPI missing [PublicKeyInfo] in X.509 certificate data.");
 			}
 
-			KeyInfo = PublicKeyInfo.Load(inner.Nodes[6]);
+			KeyInfo = PublicKeyInfo.Load(inner.Nodes[inner.Nodes.Count == 6 ? 5 : 6]);
 			SerialNumber = _cert.GetSerialNumber();
 
 			// set the principal name

@@ -51,12 +51,11 @@ namespace Security.X509
 		}
 		public CapiCertificate(byte[] rawdata, string password)
 		{
-			// The ID is the hash of the bytes passed in, which may be a password-protected
-			// container rather than the certificate itself. Initialize then parses the same bytes
-			// as a certificate.
+			// The bytes passed in may be a password-protected container, so the ID and parsing
+			// use the DER bytes of the loaded certificate.
 			_cert = new X509Certificate2(rawdata, password);
-			_certid = rawdata.ToSHA256();
-			Initialize(rawdata);
+			_certid = _cert.RawData.ToSHA256();
+			Initialize(_cert.RawData);
 		}
 		void Trace(string format, params object[] args)
 		{
@@ -77,14 +76,14 @@ namespace Security.X509
 			_iselfsigned = ByteArrayComparer.CompareS(subject, issuer) == 0;
 			BERNode r = BERNode.Parse(rawdata);
 			BERNode s = r.Nodes[0];
-			// The code looks for at least seven elements in TBSCertificate and reads index 6 as
-			// the public key info. That position holds only when the optional version field [0] is
-			// present, as in v3 certificates.
-			if (s.Nodes.Count < 7)
+			// The code looks for at least six elements in TBSCertificate. Without the optional
+			// version field [0] (a v1 certificate has exactly six), the public key info is at
+			// index 5; otherwise it is at index 6.
+			if (s.Nodes.Count < 6)
 			{
 				throw new CertificateFormatException("E2553-01: CAPI missing [PublicKeyInfo] in X.509 certificate data.");
 			}
-			KeyInfo = PublicKeyInfo.Load(s.Nodes[6]);
+			KeyInfo = PublicKeyInfo.Load(s.Nodes[s.Nodes.Count == 6 ? 5 : 6]);
 			SerialNumber = _cert.GetSerialNumber();
 			_name = Converters.DistinguishedNameConverter.ConvertToPrincipalName(Subject);
 			X509ExtensionEnumerator xiter = _cert.Extensions.GetEnumerator();
