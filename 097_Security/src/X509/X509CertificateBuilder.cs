@@ -116,9 +116,9 @@ namespace Security.X509
             san.Names.Add(new GeneralName(GeneralNameKind.dNSName, UPN));
             tobe.Extensions.Add(san);
 
-            // An EKU extension is emitted only when callers supply OIDs; IsServer alone adds
-            // nothing.
-            if (ExtendedKeyUsage.Any())
+            // An EKU extension is emitted when callers supply OIDs or IsServer asks for
+            // server authentication.
+            if (ExtendedKeyUsage.Any() || IsServer)
             {
                 var eku = new ExtendedKeyUsageExtension();
 

@@ -165,7 +165,7 @@ namespace Security.X509
             // For server based certificates we need to setup some extended
             // usage types.
             //
-            if (ExtendedKeyUsage.Any())
+            if (ExtendedKeyUsage.Any() || IsServer)
             {
                 var eku = new ExtendedKeyUsageExtension();
                 eku.AddRange(ExtendedKeyUsage);
