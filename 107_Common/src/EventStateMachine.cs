@@ -125,14 +125,13 @@ namespace Common {
                         .WithHeader($"W4055-20: machine [{this}] was disposed, event [{e}] discarded.")
                         .WithStackTrace()
                         .Submit();
-                        if(e is WaitableEvent we)
-                            we.Complete(new System.ObjectDisposedException($"E4707-15: machine [{this}] disposed.", (Exception)null));
-                        return;
                     }
+                    if(e is WaitableEvent we)
+                        we.Complete(new System.ObjectDisposedException($"E4707-15: machine [{this}] disposed.", (Exception)null));
+                    return;
                 }
-                // The disposed check runs before the lock is taken; once disposed, only a waitable
-                // event reported under warnings is completed, and otherwise the event is still
-                // queued but never processed because the loop below stops on the disposed flag.
+                // The disposed check runs before the lock is taken; once disposed, a waitable
+                // event is completed with an error and the event is discarded.
                 Monitor.Enter(_syncroot);
                 locked = true;
                 _queue.Enqueue(e);
@@ -176,8 +175,18 @@ namespace Common {
             }
             finally
             {
-                // Runs when a handler or dispose check throws while the lock is held; the
-                // processing flag is then left set.
+                // Runs when a handler or dispose check throws; the processing flag is then
+                // cleared so a later call can resume processing the queue.
+                if (processing)
+                {
+                    if (!locked)
+                    {
+                        Monitor.Enter(_syncroot);
+                        locked = true;
+                    }
+                    _processing = false;
+                    _threadid = 0;
+                }
                 if (locked) Monitor.Exit(_syncroot);
             }
             // Called outside the lock, and only by the thread that drained the queue to empty.
