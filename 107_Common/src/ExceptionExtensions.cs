@@ -105,8 +105,8 @@ namespace Common
                 // extype needs a public constructor taking a single string.
                 errors.Add((Exception)System.Activator.CreateInstance(extype, new object[]{match.Value}));
             }
-            // With a null error and no matches the list is empty and First throws.
-            error = 1 < errors.Count ? new AggregateException(errors) : errors.First();
+            // With a null error and no matches the list is empty and null is returned.
+            error = 1 < errors.Count ? new AggregateException(errors) : errors.FirstOrDefault();
             return error;
         }
 
