@@ -62,7 +62,7 @@ namespace Common
                 shift += 7;
             }
             while(!test);
-            if(sign)
+            if(sign && shift < 64)
             {
                 // Fills every bit above the decoded ones with 1s; at a shift of 64 or more the C#
                 // shift count wraps, so a 10-byte negative is left as is.
