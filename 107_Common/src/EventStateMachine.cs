@@ -175,8 +175,8 @@ namespace Common {
             }
             finally
             {
-                // Runs when a handler or dispose check throws; the processing flag is then
-                // cleared so a later call can resume processing the queue.
+                // processing is still set when a handler threw or the loop stopped on dispose; the
+                // flag is then cleared so a later call can resume processing the queue.
                 if (processing)
                 {
                     if (!locked)
