@@ -135,7 +135,7 @@ namespace Common.ParserFramework.Parsing {
 
                 var token = last as Token;
                 if (token != null)
-                    result = (Token) token;
+                    result = token;
                 else {
                     var entry = last as StackEntry;
                     if (entry != null)

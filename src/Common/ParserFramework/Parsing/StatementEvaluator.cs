@@ -323,24 +323,24 @@ namespace Common.ParserFramework.Parsing {
             if (type == typeof(Common.Tokens.Token)) {
                 return token;
             } else if (type == typeof(string)) {
-                return ((Token)token).Value;
+                return token.Value;
             } else if (type == typeof(int)) {
                 if (token is DecimalInteger) {
-                    return int.Parse(((Token)token).Value);
+                    return int.Parse(token.Value);
                 } else {
                     throw new NotImplementedException("Unable to coerce token " + token + " type [" + type.Name + "].");
                 }
             } else if (type == typeof(long)) {
                 if (token is DecimalInteger) {
-                    return long.Parse(((Token)token).Value);
+                    return long.Parse(token.Value);
                 } else {
                     throw new NotImplementedException("Unable to coerce token " + token + " type [" + type.Name + "].");
                 }
             } else if (type == typeof(bool)) {
                 if (token is DecimalInteger) {
-                    if (((Token)token).Value == "0")
+                    if (token.Value == "0")
                         return false;
-                    if (((Token)token).Value == "1")
+                    if (token.Value == "1")
                         return true;
                     throw new ArgumentException("token '" + token + "' is not acceptable as a boolean value.");
                 } else {
