@@ -33,7 +33,7 @@ namespace SQL2DB.BlockDevices {
          }
          //memcpy
          if (IntPtr.Zero != io.BufferPtr) {
-            Marshal.Copy(rdbuf, 0, (IntPtr)io.BufferPtr + io.BufferOffset, len);
+            Marshal.Copy(rdbuf, 0, io.BufferPtr + io.BufferOffset, len);
          }
          else {
             Array.Copy(rdbuf, 0, io.Buffer, io.BufferOffset, len);
@@ -46,7 +46,7 @@ namespace SQL2DB.BlockDevices {
       /// <param name="io">The buffer section to zero.</param>
       public static void Zero(IOParameters io) {
          if(IntPtr.Zero != io.BufferPtr) {
-            NativeMemoryHelper.VdbMemoryZero((IntPtr)io.BufferPtr + io.BufferOffset, io.Length);
+            NativeMemoryHelper.VdbMemoryZero(io.BufferPtr + io.BufferOffset, io.Length);
          }
          else {
             Array.Clear(io.Buffer, io.BufferOffset, io.Length);
