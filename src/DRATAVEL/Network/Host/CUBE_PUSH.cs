@@ -8,7 +8,6 @@ using DRATAVEL.Data;
 using DRATAVEL.Network.Abstract;
 using DRATAVEL.Replication;
 using DRATAVEL.Replication.Targets;
-using DRATAVEL.Security;
 
 namespace DRATAVEL.Network.Host
 {
@@ -48,8 +47,8 @@ namespace DRATAVEL.Network.Host
             ReplicationWriteParameters records = await ReadSource(APIRequest.Source);
 
             var writer = new CUBE4456ReplicationWriter(this.CC.Dispatcher.GetConnection);
-            writer.CertificateCache = (IRepositoryCertificateCache)Dispatcher.Server.CCM;
-            writer.ContentToCache = content => ((DORLERIA.IStreamRepository)LSR).Put(new MemoryStream(content));
+            writer.CertificateCache = Dispatcher.Server.CCM;
+            writer.ContentToCache = content => LSR.Put(new MemoryStream(content));
             writer.Write(records);
 
             this.Trace(true, "M4738-09: PUSH wrote " + (records.Records?.Count ?? 0) + " record(s).");
@@ -84,7 +83,7 @@ namespace DRATAVEL.Network.Host
 
         private Task<byte[]> PutContent(Stream content)
         {
-            return Task.FromResult(((DORLERIA.IStreamRepository)LSR).Put(content));
+            return Task.FromResult(LSR.Put(content));
         }
     }
 }
