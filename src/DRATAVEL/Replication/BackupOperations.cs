@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using DORLERIA;
 
 using DRATAVEL.Network.Abstract;
-using DRATAVEL.Security;
 
 namespace DRATAVEL.Replication
 {
@@ -38,7 +37,7 @@ namespace DRATAVEL.Replication
             var records = await bup.GetRecords(null);
 
             var writer = new CUBE4456ReplicationWriter(connectionfactory);
-            writer.CertificateCache = ccm as IRepositoryCertificateCache;
+            writer.CertificateCache = ccm;
             writer.Write(records);
         }
 
