@@ -305,7 +305,7 @@ namespace DRATAVEL.Network
 
             if (_notifications.IsValueCreated)
             {
-                ((IDisposable)_notifications.Value).Dispose();
+                _notifications.Value.Dispose();
             }
 
             if (_publisher.IsValueCreated && _publisher.Value is IDisposable publisher)

@@ -109,7 +109,7 @@ namespace DRATAVEL.Network
 			d.Configuration.ActiveBackupMediaURL = ActiveBackupMediaURL;
 			if( _supervisornames.Any() )
 			{
-				((IWebDispatcher)d).SetSupervisorAccess(_supervisornames.ToArray());
+				d.SetSupervisorAccess(_supervisornames.ToArray());
 			}
 			return d;
 		}
