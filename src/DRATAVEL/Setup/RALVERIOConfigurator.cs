@@ -65,7 +65,7 @@ namespace DRATAVEL.Setup
         /// </summary>
         public override bool Assess(RALVERIOConfigurator cc, InputEvent e, out StateBase next) {
           if(e.WasCancelled) {
-            next=(this is ConfigurationNotPresent || this is ConfigurationExists)? (StateBase)new Cancelled() : new Assessment();
+            next=(this is ConfigurationNotPresent || this is ConfigurationExists)? new Cancelled() : new Assessment();
           } else {
             string text=e.Text;
             text=(string.IsNullOrWhiteSpace(text))? DefaultOption : text;
