@@ -1184,7 +1184,7 @@ namespace BRIVOTEC.Consensus
 						IsNodeSigner = Manifest.IsAcceptableNodeSigner(address.PublicKey)
 					};
 
-					Trace(true, s.IsNodeSigner ? LogSeverity.Information : LogSeverity.Information,
+					Trace(true, LogSeverity.Information,
 							"R5218-02: CUBE contingent " + ContingentName + " node "
 							+ address.ToPrintableString() + " public key "
 							+ address.PublicKey?.KeyIdentifier?.To7String()
