@@ -353,7 +353,7 @@ namespace BRIVOTEC.MIF
             var address = e.Address ?? Adapter.LocalAddress;
             var result = new RelayMessage
             {
-                Type = new MessageType(129),
+                Type = new MessageType(MessageKind.ManagementInformation),
                 Timestamp = TimestampFactory.GetNextTimestamp(),
                 Recipient = address,
                 Sender = Address,

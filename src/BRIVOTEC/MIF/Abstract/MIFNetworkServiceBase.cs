@@ -542,7 +542,7 @@ namespace BRIVOTEC.MIF.Abstract
             {
                 // Relay messages are taken only for relay type 129; any other message is taken
                 // only when it answers a request this service still has pending.
-                selected = relay.Type.TypeID == 129;
+                selected = relay.Type.Kind == MessageKind.ManagementInformation;
             }
             else
             {

@@ -22,7 +22,7 @@ namespace BRIVOTEC.Consensus.Client.Operations
 {
 	public class AuthOperation : Operation, IAuthenticationProtocolHost, ICertificateKeyMap
 	{
-		static readonly MessageType MT = new MessageType(85);
+		static readonly MessageType MT = new MessageType(MessageKind.Authentication);
 
 		protected static readonly byte[] NoData = new byte[ 0 ];
 

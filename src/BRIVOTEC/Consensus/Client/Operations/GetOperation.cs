@@ -101,7 +101,7 @@ namespace BRIVOTEC.Consensus.Client.Operations
 		void GetInitiate( StorageContentLocator locator )
 		{
 			var request = new RelayMessage();
-			request.Type = new MessageType(83);
+			request.Type = new MessageType(BRIVOTEC.Network.MessageKind.Storage);
 			request.Timestamp = BRIVOTEC.Security.TimestampFactory.GetNextTimestamp();
 			request.Recipient = locator.Location;
 

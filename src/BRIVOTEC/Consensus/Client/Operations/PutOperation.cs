@@ -239,7 +239,7 @@ PutOperation : MasteredOperation
 			foreach(var pd in destinations)
 				{
 				var put = new RelayMessage(body:null);
-				put.Type = new MessageType(83);
+				put.Type = new MessageType(BRIVOTEC.Network.MessageKind.Storage);
 				put.Timestamp = TimestampFactory.GetNextTimestamp();
 				put.Recipient = pd.Address;
 				var storepar = new PutRelayParameters();

@@ -95,7 +95,7 @@ namespace BRIVOTEC.Consensus.Client.Operations.Abstract
 			foreach (NetworkAddress addr in Recipients)
 				{
 				RelayMessage operation		= new RelayMessage(null);
-				operation.Type				= new MessageType(87);
+				operation.Type				= new MessageType(BRIVOTEC.Network.MessageKind.Control);
 				operation.Recipient			= addr;
 
 				ControlRequestHeader header	= new ControlRequestHeader();
