@@ -170,7 +170,7 @@ namespace DRATAVEL.Network
                 }
                 // Reported after the status check, so only endpoints that passed it count as
                 // successful connections.
-                if (CommunicationMonitor.Report(0, "cube", epuri))
+                if (CommunicationMonitor.Report(CommunicationMonitorEventCode.Success, "cube", epuri))
                 {
                     Trace(Verbose, LogSeverity.Notice, "M5166-20: repository " + hostname.Quote()  + " connected via " + epuri.Quote() + ".");
                 }
@@ -178,7 +178,7 @@ namespace DRATAVEL.Network
             catch (Exception ex)
             {
                 ex = ex.PruneToSignificant();
-                if (CommunicationMonitor.Report((CommunicationMonitorEventCode)530, "cube", epuri, null, ex))
+                if (CommunicationMonitor.Report(CommunicationMonitorEventCode.ConnectionFailed, "cube", epuri, null, ex))
                 {
                     Trace(true, LogSeverity.Warning, "W5166-11: repository " + epuri.Quote() + " connect unsuccessful:", ex);
                 }
