@@ -89,17 +89,17 @@ namespace BRIVOTEC.Security
 
             while (null != (line = reader.ReadLine())) {
                 if (line.StartsWith("#")) continue;
-                var l1 = SplitList(line, ';');
-                foreach (var l2 in l1) {
-                    var l3 = l2.Split(new[] { ':' }, 2, options);
+                var entries = SplitList(line, ';');
+                foreach (var entry in entries) {
+                    var sides = entry.Split(new[] { ':' }, 2, options);
                     // Entries without a colon or with an empty side are ignored silently.
-                    if (l3.Length < 2) continue;
-                    var l4 = SplitList(l3[0], ',');
-                    var al = SplitList(l3[1], ',');
-                    foreach (var p in l4.Select(e => new Permission(e))) {
+                    if (sides.Length < 2) continue;
+                    var permissionnames = SplitList(sides[0], ',');
+                    var selectornames = SplitList(sides[1], ',');
+                    foreach (var p in permissionnames.Select(e => new Permission(e))) {
                         // Each permission gets its own parsed selectors; an unsupported selector
                         // throws and stops parsing.
-                        p.Selectors.AddRange(al.Select(e => CredentialSelectorFactory.ParseSelector(e)));
+                        p.Selectors.AddRange(selectornames.Select(e => CredentialSelectorFactory.ParseSelector(e)));
                         _permissions.Add(p);
                     }
                 }
