@@ -400,25 +400,25 @@ namespace BRIVOTEC.Security
                 {
                     fromkey = cnpki;
                 }
-                else if (argument is string _arg0)
+                else if (argument is string filename)
                 {
                     // A file yields an X509Certificate2, which is handled on the next pass.
-                    argument = LoadFile(_arg0, parameters);
+                    argument = LoadFile(filename, parameters);
                 }
-                else if (argument is byte[] _arg1)
+                else if (argument is byte[] binary)
                 {
                     // A binary yields either a loaded key or a decoded public key, which is
                     // resolved on the next pass.
-                    argument = LoadBinary(_arg1);
+                    argument = LoadBinary(binary);
                 }
-                else if (argument is System.Security.Cryptography.X509Certificates.X509Certificate2 _arg2)
+                else if (argument is System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
                 {
-                    fromkey = LoadPublicKey(_arg2);
+                    fromkey = LoadPublicKey(certificate);
                 }
                 // For this provider Asymmetric only.
-                else if (argument is System.Security.Cryptography.AsymmetricAlgorithm _arg3)
+                else if (argument is System.Security.Cryptography.AsymmetricAlgorithm key)
                 {
-                    fromkey = LoadPublicKey(_arg3);
+                    fromkey = LoadPublicKey(key);
                 }
                 else 
                 {
