@@ -217,7 +217,7 @@ namespace BRIVOTEC.Consensus
             public ServicePublishResultEvent(ServiceRealvoNorement sre)
             {
                 this.SRE        = sre;
-                // Successful is true only for an Accept status; the exception constructor leaves
+                // Successful is true only for a Successful status; the exception constructor leaves
                 // it false.
                 this.Successful = SRE.StatusCode == ServiceResolverStatusCode.Successful;
             }

@@ -168,7 +168,7 @@ namespace BRIVOTEC.Contingent
 		}
 
 		/// <summary>
-		/// A timed-out FAILED guard gets a fresh connect attempt; any other timed-out state is
+		/// A timed-out Unreachable guard gets a fresh connect attempt; any other timed-out state is
 		/// reported failed and dropped from this pass.
 		/// </summary>
 		private void FailTimeouted()
@@ -234,8 +234,8 @@ namespace BRIVOTEC.Contingent
 
 		private void StartMeshing()
 		{
-			// Unreachable guards do not block meshing, but only guards between ServiceRequested
-			// and OPERATIONAL count toward the minimum, which the manifest fixes at three.
+			// Unreachable guards do not block meshing, but only guards between Certified
+			// and Operational count toward the minimum, which the manifest fixes at three.
 			if (this.Indexes.All(IsReadyForMeshing) == true)
 			{
 				if (this.Node.Manifest.MinimumNumberOfNodes <= this.Indexes.Count(IsCountedforMeshing))
@@ -292,7 +292,7 @@ namespace BRIVOTEC.Contingent
 		{
 			ContingentGuardState LSR = this.SSVS[index];
 
-			// RECOVERING is excluded so a recovery already under way does not satisfy readiness
+			// Recovering is excluded so a recovery already under way does not satisfy readiness
 			// again.
 			return (LSR.LS >= ContingentNodeState.Meshed && LSR.LS != ContingentNodeState.Recovering && LSR.IsMember) || LSR.IsUnreachable == true;
 		}

@@ -26,7 +26,7 @@ namespace BRIVOTEC.Converters
 		{
 			//  get the public key object from the network certificate
 			CubeNetPublicKeyInfo pkinfo = netcert.Subject.PublicKey;
-			// The KEY format carries its material in KeyCertificate; every other format exposes
+			// The X509EncodedCertificate format carries its material in KeyCertificate; every other format exposes
 			// KeyObject, so the P5191 factory receives whichever object holds the key.
 			Object pkobj = (pkinfo.Format != CubeNetKeyFormat.X509EncodedCertificate) ? pkinfo.KeyObject : pkinfo.KeyCertificate;
 			//  identify the first signature without a public key (this is the self certificate signature)

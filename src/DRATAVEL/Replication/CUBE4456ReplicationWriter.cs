@@ -269,7 +269,7 @@ namespace DRATAVEL.Replication
 
         private void WriteContent(DbCommandContext db, ContentReplicationRecord content)
         {
-            // The DDNCA flag decides where the bytes go. When it is set the content is passed to
+            // The ContentIncluded flag decides where the bytes go. When it is set the content is passed to
             // the database in the report below; when it is clear the bytes go only to the local
             // cache and the report carries a null Content.
             var mustreplicate = (content.Disposition & ContentRecordDisposition.ContentIncluded) != 0;

@@ -72,7 +72,7 @@ namespace MIF.Serialization
             {
                 column.CellTemplate = descriptor.CellTemplate;
                 // Default visibility maps to no flag; only hidden-by-default adds
-                // NoDefaultVisibility.
+                // Hidden.
                 column.Flags |= descriptor.IsVisibleByDefault ? 0 : MIColumnFlags.Hidden;
                 column.TextAlign = descriptor.TextAlign;
                 column.LabelRID = descriptor.Label;

@@ -411,7 +411,7 @@ namespace BRIVOTEC.Components.SocketProxy
             ServiceRealvoNorement sre = nes.Contents.OfType<ServiceRealvoNorement>().FirstOrDefault();
             if (sre != null)
             {
-                // Any status other than Success becomes a lookup error, whose handling depends on
+                // Any status other than Successful becomes a lookup error, whose handling depends on
                 // the current state.
                 if (!(sre.StatusCode == ServiceResolverStatusCode.Successful))
                     this.QueueEvent(new ServiceLookupErrorEvent(sre));

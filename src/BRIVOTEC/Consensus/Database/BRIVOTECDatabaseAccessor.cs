@@ -203,8 +203,8 @@ namespace BRIVOTEC.Consensus.Database
                 {
                     db.AddParameter("KeyIdentifier", keyinfo.KeyIdentifier);
 
-                    // An SPKI-formatted key is converted by CubeNetSecurityConverter before
-                    // storage; a RAW key is stored as it stands.
+                    // A key in X509EncodedCertificate format is converted by CubeNetSecurityConverter
+                    // before storage; a SubjectPublicKey key is stored as it stands.
                     if (keyinfo.Format == CubeNetKeyFormat.X509EncodedCertificate)
                         db.AddParameter("PublicKeyInfo", CubeNetSecurityConverter.GetSubjectPublicKeyInfo(keyinfo.KeyCertificate.RawData));
                     else

@@ -154,7 +154,7 @@ namespace BRIVOTEC.Network.Services
             netcert = Security.LoadCertificate(netcert);
 
             var result = Security.ValidateCertificate(netcert);
-            // Any result other than Valid throws AuthenticationException and nothing is
+            // Any result other than Validated throws AuthenticationException and nothing is
             // registered.
             Check(result == CertificateValidationResult.Validated, "E4074-10: bad signature.");
 

@@ -56,7 +56,7 @@ namespace DRATAVEL.Setup.Abstract
 		{
 			if (condition == true)
 			{
-				// The short form always logs at Detail severity.
+				// The short form always logs at Verbose severity.
 				Trace(true, LogSeverity.Verbose, message, data);
 			}
 		}
