@@ -41,7 +41,7 @@ public class NetworkWireRulesTests
         var relay = MessageSerialization.SerializeMessage(lookup);
         var read = Assert.IsType<NetworkStatusMessage>(MessageSerialization.DeserializeMessage(relay));
 
-        var element = Assert.IsType<ServiceRealvoNorement>(Assert.Single(read.Contents));
+        var element = Assert.IsType<ServiceResolverElement>(Assert.Single(read.Contents));
         Assert.Equal("one.example", element.ServiceName);
         Assert.Null(element.ErrorMessage);
         Assert.Null(read.UserText);

@@ -160,7 +160,7 @@ namespace BRIVOTEC.Components
             // Exactly one content element is expected. Zero or several elements fail the check
             // with an ApplicationException.
             Check("Contents", response.Contents != null && 1 == response.Contents.Count);
-            var element = response.Contents[0] as ServiceRealvoNorement;
+            var element = response.Contents[0] as ServiceResolverElement;
             Check("Element", element != null);
 
             if (element.StatusCode != ServiceResolverStatusCode.Successful)
@@ -197,7 +197,7 @@ namespace BRIVOTEC.Components
             var message = await QueueEvent(new TransactionEvent(request)).Task;	
             var response = ReceiveNetworkStatus(message);
             Check("Contents", response.Contents != null && 1 == response.Contents.Count);
-            var element = response.Contents[0] as ServiceRealvoNorement;
+            var element = response.Contents[0] as ServiceResolverElement;
             Check("Element", element != null);
             if (element.StatusCode != ServiceResolverStatusCode.Successful)
             {
@@ -603,7 +603,7 @@ namespace BRIVOTEC.Components
 
             return result;
         }
-        protected virtual void OnServicePublished(ServiceRealvoNorement element) { }
+        protected virtual void OnServicePublished(ServiceResolverElement element) { }
         protected virtual void OnMessageBeforeToNetwork(Message message, bool inline)
         {
             TraceIO(message, true, inline ? $"M4069-19" :  $"M4069-17");
@@ -645,7 +645,7 @@ namespace BRIVOTEC.Components
 
             if (elements is not null)
             {
-                foreach (var element in elements.OfType<ServiceRealvoNorement>())
+                foreach (var element in elements.OfType<ServiceResolverElement>())
                 {
                     var seps = element.Endpoints;
 

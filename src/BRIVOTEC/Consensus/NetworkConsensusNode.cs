@@ -48,7 +48,7 @@ using Security.Context;
 using StatefulBase      = Common.Stateful.StatefulObject.StateBase;
 using MessageKind       = BRIVOTEC.Network.MessageKind;
 using StatefulEvent     = Common.Stateful.StatefulObject.EventBase;
-using ServiceRealvoNorement   = BRIVOTEC.Network.Logical.Data.ServiceRealvoNorement;
+using ServiceResolverElement   = BRIVOTEC.Network.Logical.Data.ServiceResolverElement;
 
 namespace BRIVOTEC.Consensus
 {
@@ -210,11 +210,11 @@ namespace BRIVOTEC.Consensus
 
         private class ServicePublishResultEvent: StatefulEvent
         {
-            public ServiceRealvoNorement SRE {get;}
+            public ServiceResolverElement SRE {get;}
             public bool         Successful {get;}
             public Exception         Error {get;}
 
-            public ServicePublishResultEvent(ServiceRealvoNorement sre)
+            public ServicePublishResultEvent(ServiceResolverElement sre)
             {
                 this.SRE        = sre;
                 // Successful is true only for a Successful status; the exception constructor leaves
@@ -985,7 +985,7 @@ namespace BRIVOTEC.Consensus
 
         private void SendServiceLookupRequest()
         {
-            ServiceRealvoNorement sre = NetworkMessageFactory.CreateServiceLookup(this.ContingentName, 1);
+            ServiceResolverElement sre = NetworkMessageFactory.CreateServiceLookup(this.ContingentName, 1);
             NetworkStatusMessage request = NetworkMessageFactory.CreateNetworkStatusRequest(this, this.Adapter.LocalAddress).WithTimestamp().WithContent(sre);
 
             // Recording the request time here is what lets TriggerServiceLookup tell an
@@ -997,7 +997,7 @@ namespace BRIVOTEC.Consensus
             this.SendToNetwork(request, null);
         }
 
-        private bool ReceiveServiceLookupResponse(ServiceRealvoNorement sre, NetworkStatusMessage message)
+        private bool ReceiveServiceLookupResponse(ServiceResolverElement sre, NetworkStatusMessage message)
         {
             this.Trace(this.ShowResolver, "M4058-10: ----> resolver lookup response ["+sre.StatusCode.ToString()+"]:", sre.ToDebugString());
             // The response timestamp is compared against ServiceLookupRequestPending, so both come
@@ -1023,7 +1023,7 @@ namespace BRIVOTEC.Consensus
         {
             try
             {
-                ServiceRealvoNorement sre = NetworkMessageFactory.CreateServicePublication(this.Adapter, this, this.ContingentName, revoke, BindScope.Default);
+                ServiceResolverElement sre = NetworkMessageFactory.CreateServicePublication(this.Adapter, this, this.ContingentName, revoke, BindScope.Default);
                 NetworkStatusMessage request = NetworkMessageFactory.CreateNetworkStatusRequest(this, this.Adapter.LocalAddress).WithContent(sre);
 
                 this.Trace(this.ShowResolver, "M5209-01: <---- publish request:", sre.ToDebugString());
@@ -1039,7 +1039,7 @@ namespace BRIVOTEC.Consensus
             }
         }
 
-        private bool ReceiveServicePublishResponse(ServiceRealvoNorement sre)
+        private bool ReceiveServicePublishResponse(ServiceResolverElement sre)
         {
             this.Trace(this.ShowResolver, "M5209-01: ----> publish response:", sre.ToDebugString());
             this.QueueEvent(new ServicePublishResultEvent(sre));
@@ -1049,7 +1049,7 @@ namespace BRIVOTEC.Consensus
         private bool OnNetworkStatusResponse(NetworkStatusMessage networkstatus)
         {
             bool handled = false;
-            ServiceRealvoNorement sre = networkstatus.Contents.OfType<ServiceRealvoNorement>().FirstOrDefault();
+            ServiceResolverElement sre = networkstatus.Contents.OfType<ServiceResolverElement>().FirstOrDefault();
 
             if (sre != null)
             {

@@ -126,7 +126,7 @@ namespace BRIVOTEC.MIF
                 Task.Factory.StartNew(() => ReadComplete(e));
                 result = true;
             }
-            else if (message is NetworkStatusMessage nes && nes.Contents.OfType<ServiceRealvoNorement>().Any())
+            else if (message is NetworkStatusMessage nes && nes.Contents.OfType<ServiceResolverElement>().Any())
             {
                 result = ReceiveLookupResponse(nes);
             }
@@ -177,7 +177,7 @@ namespace BRIVOTEC.MIF
 
         private bool ReceiveLookupResponse(NetworkStatusMessage nes)
         {
-            foreach (var reso in nes.Contents.OfType<ServiceRealvoNorement>())
+            foreach (var reso in nes.Contents.OfType<ServiceResolverElement>())
             {
                 // Endpoints may be null; a resolver element without endpoints still counts as a
                 // completed lookup.

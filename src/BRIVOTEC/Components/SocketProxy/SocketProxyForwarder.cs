@@ -393,7 +393,7 @@ namespace BRIVOTEC.Components.SocketProxy
         /// </summary>
         private void PublicationLookup()
         {
-            ServiceRealvoNorement sre = NetworkMessageFactory.CreateServiceLookup(this.ServiceName, 1);
+            ServiceResolverElement sre = NetworkMessageFactory.CreateServiceLookup(this.ServiceName, 1);
             // The attempt time is recorded when the request is sent, so the refresh timer in
             // OnTick counts from the send rather than from the reply.
             this.LookupLastAttempted = DateTime.UtcNow;
@@ -408,7 +408,7 @@ namespace BRIVOTEC.Components.SocketProxy
         protected override bool ReceiveNetworkStatusResponse(NetworkStatusMessage nes)
         {
             bool result = false;
-            ServiceRealvoNorement sre = nes.Contents.OfType<ServiceRealvoNorement>().FirstOrDefault();
+            ServiceResolverElement sre = nes.Contents.OfType<ServiceResolverElement>().FirstOrDefault();
             if (sre != null)
             {
                 // Any status other than Successful becomes a lookup error, whose handling depends on
@@ -444,8 +444,8 @@ namespace BRIVOTEC.Components.SocketProxy
         /// Accepts the _network-address_ from the first endpoint of the resolver response.
         /// </summary>
         /// <param name="sre"></param>
-        /// <returns>True if the <see cref="ServiceRealvoNorement"/> contained endpoint replies.</returns>
-        private bool LookupAccept(ServiceRealvoNorement sre)
+        /// <returns>True if the <see cref="ServiceResolverElement"/> contained endpoint replies.</returns>
+        private bool LookupAccept(ServiceResolverElement sre)
         {
             bool result;
             // Only the first endpoint is used; any further endpoints are ignored.
@@ -543,12 +543,12 @@ namespace BRIVOTEC.Components.SocketProxy
             /// <summary>
             /// Gets the service resolver element containing the response (transmitted from the service-resolver service).
             /// </summary>
-            public ServiceRealvoNorement SRE { get; }
+            public ServiceResolverElement SRE { get; }
             /// <summary>
             /// Initializes a new instance of the <see cref="ServiceLookupErrorEvent"/> class.
             /// </summary>
-            /// <param name="sre">The <see cref="ServiceRealvoNorement"/> received in response from the service-resolver service.</param>
-            public ServiceLookupErrorEvent(ServiceRealvoNorement sre)
+            /// <param name="sre">The <see cref="ServiceResolverElement"/> received in response from the service-resolver service.</param>
+            public ServiceLookupErrorEvent(ServiceResolverElement sre)
             {
                 this.SRE = sre;
             }

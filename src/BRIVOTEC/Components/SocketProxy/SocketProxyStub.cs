@@ -291,7 +291,7 @@ namespace BRIVOTEC.Components.SocketProxy
         {
             var handled = false;
 
-            var value = nes.Contents.OfType<ServiceRealvoNorement>().FirstOrDefault();
+            var value = nes.Contents.OfType<ServiceResolverElement>().FirstOrDefault();
 
             if (value is object)
             {

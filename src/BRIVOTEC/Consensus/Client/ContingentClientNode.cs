@@ -104,9 +104,9 @@ namespace BRIVOTEC.Consensus.Client
 
         protected class ServiceLookupResultEvent : StatefulObject.EventBase
         {
-            public ServiceRealvoNorement SRE { get; }
+            public ServiceResolverElement SRE { get; }
 
-            public ServiceLookupResultEvent(ServiceRealvoNorement sre)
+            public ServiceLookupResultEvent(ServiceResolverElement sre)
             {
                 SRE = sre;
             }
@@ -401,9 +401,9 @@ namespace BRIVOTEC.Consensus.Client
 
             if (message is NetworkStatusMessage statusMessage)
             {
-                // Only a status response that carries a ServiceRealvoNorement counts as a lookup
+                // Only a status response that carries a ServiceResolverElement counts as a lookup
                 // result. Other status messages go to the base handler.
-                if (statusMessage.IsResponse && statusMessage.Contents.OfType<ServiceRealvoNorement>().FirstOrDefault() is ServiceRealvoNorement ssle)
+                if (statusMessage.IsResponse && statusMessage.Contents.OfType<ServiceResolverElement>().FirstOrDefault() is ServiceResolverElement ssle)
                 {
                     QueueEvent(new ServiceLookupResultEvent(ssle));
                     handled = true;

@@ -439,7 +439,7 @@ namespace BRIVOTEC.MIF.Abstract
 
             // A missing resolver element and a non-zero status both count as publication failures;
             // only status 0 counts as success.
-            var sr = response.Contents.OfType<ServiceRealvoNorement>().FirstOrDefault();
+            var sr = response.Contents.OfType<ServiceResolverElement>().FirstOrDefault();
             Exception error;
 
             if (sr is null)

@@ -20,7 +20,7 @@ namespace BRIVOTEC.Network.Abstract
 		/// <summary>
 		/// Adds or updates catalog data from a resolver element and reports the outcome.
 		/// </summary>
-		CatalogResult Write(ServiceRealvoNorement element);
+		CatalogResult Write(ServiceResolverElement element);
 		/// <summary>
 		/// Null when the service name is unknown to the catalog.
 		/// </summary>

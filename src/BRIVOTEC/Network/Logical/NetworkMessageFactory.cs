@@ -104,9 +104,9 @@ namespace BRIVOTEC.Network.Logical
 		/// <summary>
 		/// M4131-03: create lookup name resolution packet.
 		/// </summary>
-		public static ServiceRealvoNorement CreateServiceLookup(string servicename, int depth = 1)
+		public static ServiceResolverElement CreateServiceLookup(string servicename, int depth = 1)
 		{
-			ServiceRealvoNorement lookup = new ServiceRealvoNorement();
+			ServiceResolverElement lookup = new ServiceResolverElement();
 			lookup.Action = ServiceResolverAction.Lookup;
 			lookup.ServiceName = servicename;
 			// Depth 1 by default limits how far the lookup is forwarded; callers raise it
@@ -118,7 +118,7 @@ namespace BRIVOTEC.Network.Logical
 		/// <summary>
 		/// M4131-03: create name resolution publication packet.
 		/// </summary>
-		public static ServiceRealvoNorement CreateServicePublication(INetworkAdapter adapter, INetworkNode sender, string servicename, bool revoke = false, BindScope scope = BindScope.Default)
+		public static ServiceResolverElement CreateServicePublication(INetworkAdapter adapter, INetworkNode sender, string servicename, bool revoke = false, BindScope scope = BindScope.Default)
 		{
 			List<AdapterData> adapters = adapter.GetAdapterBindings(scope).ToList();
 
@@ -130,7 +130,7 @@ namespace BRIVOTEC.Network.Logical
 			}
 
 			// pub<netname,<local-address,4>>
-			ServiceRealvoNorement publish = new ServiceRealvoNorement();
+			ServiceResolverElement publish = new ServiceResolverElement();
 			publish.ServiceName = servicename;
 			publish.Action = revoke ? ServiceResolverAction.Revoke : ServiceResolverAction.Publication;
 			// Local publications get depth 0 so they are not forwarded beyond this node.
@@ -148,7 +148,7 @@ namespace BRIVOTEC.Network.Logical
 		/// </summary>
 		public static NetworkStatusMessage CreateServiceResolverRequest(INetworkAdapter adapter, INetworkNode sender, string servicename, ServiceResolverAction action = ServiceResolverAction.Lookup)
 		{
-			ServiceRealvoNorement element = new ServiceRealvoNorement();
+			ServiceResolverElement element = new ServiceResolverElement();
 			element.Action = action;
 			element.ServiceName = servicename;
 

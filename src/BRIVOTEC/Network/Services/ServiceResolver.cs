@@ -192,7 +192,7 @@ namespace BRIVOTEC.Network.Services
         /// <exception cref="NotSupportedException" />
         private void ReceiveRequest(NetworkStatusMessage request)
         {
-            List<ServiceRealvoNorement> argslist = new List<ServiceRealvoNorement>();
+            List<ServiceResolverElement> argslist = new List<ServiceResolverElement>();
 
             TraceIO("M5067-03: sr-Q>", request);
 
@@ -206,7 +206,7 @@ namespace BRIVOTEC.Network.Services
             {
                 switch (arg)
                 {
-                    case ServiceRealvoNorement element:
+                    case ServiceResolverElement element:
                         argslist.Add(element);
                         break;
                     default:
@@ -444,7 +444,7 @@ namespace BRIVOTEC.Network.Services
                 {
                     switch (arg)
                     {
-                        case ServiceRealvoNorement element:
+                        case ServiceResolverElement element:
                             if (AccessActionCheck(sendercert, element.Action))
                             {
                                 grants.Add(element.Action);
@@ -534,7 +534,7 @@ namespace BRIVOTEC.Network.Services
 
         private void Publication(ElementContext context)
         {
-            ServiceRealvoNorement request = context.Request;
+            ServiceResolverElement request = context.Request;
             ServiceResolverStatusCode status = ServiceResolverStatusCode.Successful;
 
             if (request.Endpoints != null)
@@ -573,7 +573,7 @@ namespace BRIVOTEC.Network.Services
 
         private void Revocation(ElementContext context)
         {
-            ServiceRealvoNorement request = context.Request;
+            ServiceResolverElement request = context.Request;
             ServiceResolverStatusCode status = ServiceResolverStatusCode.Successful;
 
             // Unlike publication, a null endpoint list still counts as successful here, because
@@ -600,7 +600,7 @@ namespace BRIVOTEC.Network.Services
 
         private void Lookup(ElementContext context)
         {
-            ServiceRealvoNorement request = context.Request;
+            ServiceResolverElement request = context.Request;
             ServiceResolverStatusCode status = ServiceResolverStatusCode.Successful;
 
             Exception error = null;

@@ -67,7 +67,7 @@ internal class LookupServiceInstruction : Instruction
 
         if (response is NetworkStatusMessage nesr)
         {
-            foreach (var sre in nesr.Contents.OfType<ServiceRealvoNorement>())
+            foreach (var sre in nesr.Contents.OfType<ServiceResolverElement>())
             {
                 // A null or empty endpoint list is reported as unresolved with the status and
                 // error.

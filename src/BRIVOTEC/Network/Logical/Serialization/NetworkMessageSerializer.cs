@@ -31,9 +31,9 @@ namespace BRIVOTEC.Network.Logical.Serialization
 					{
 						switch (element)
 						{
-							case ServiceRealvoNorement sre:
+							case ServiceResolverElement sre:
 								writer.Write(ServiceResolverElement);
-								SerializeServiceRealvoNorement(writer, sre);
+								SerializeServiceResolverElement(writer, sre);
 								break;
 							default:
 								throw new NotSupportedException("E4781-01: network status element [" + element?.GetType().Name + "] was not supported.");
@@ -70,7 +70,7 @@ namespace BRIVOTEC.Network.Logical.Serialization
 						{
 							throw new InvalidDataException("E4781-03: network status element tag " + tag + " was not valid.");
 						}
-						nes.WithContent(DeserializeServiceRealvoNorement(reader));
+						nes.WithContent(DeserializeServiceResolverElement(reader));
 					}
 					nes.UserText = NullIfEmpty(reader.ReadString());
 					return nes;
@@ -93,7 +93,7 @@ namespace BRIVOTEC.Network.Logical.Serialization
 			}
 		}
 
-		public void SerializeServiceRealvoNorement(MessageWriter writer, ServiceRealvoNorement sre)
+		public void SerializeServiceResolverElement(MessageWriter writer, ServiceResolverElement sre)
 		{
 			var endpoints = sre.Endpoints ?? new List<ServiceEndpointDescriptor>();
 			writer.Write((byte)sre.Action);
@@ -108,9 +108,9 @@ namespace BRIVOTEC.Network.Logical.Serialization
 			}
 		}
 
-		public ServiceRealvoNorement DeserializeServiceRealvoNorement(MessageReader reader)
+		public ServiceResolverElement DeserializeServiceResolverElement(MessageReader reader)
 		{
-			var sre = new ServiceRealvoNorement
+			var sre = new ServiceResolverElement
 			{
 				Action = (ServiceResolverAction)reader.ReadByte(),
 				ServiceName = NullIfEmpty(reader.ReadString()),

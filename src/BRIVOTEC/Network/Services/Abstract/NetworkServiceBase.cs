@@ -163,7 +163,7 @@ namespace BRIVOTEC.Network.Services.Abstract
 		/// <param name="revoke">true to revoke publication of the specified service; false to publish.</param>
 		protected virtual NetworkStatusMessage CreateServicePublishRequest(string servicename, bool revoke = false, BindScope scope = BindScope.Default)
 		{
-			ServiceRealvoNorement sre = NetworkMessageFactory.CreateServicePublication(Adapter, this, servicename, revoke, scope);
+			ServiceResolverElement sre = NetworkMessageFactory.CreateServicePublication(Adapter, this, servicename, revoke, scope);
 
 			NetworkStatusMessage publish = new()
 			{

@@ -117,7 +117,7 @@ namespace BRIVOTEC.Network.Services.Resolver
         /// </summary>
         /// <param name="element">Associated service resolver element.</param>
         /// <returns>Catalog operation outcome.</returns>
-        public CatalogResult Write(ServiceRealvoNorement element)
+        public CatalogResult Write(ServiceResolverElement element)
         {
             #region preconditions
 

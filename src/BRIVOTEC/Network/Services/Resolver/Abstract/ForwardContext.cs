@@ -64,7 +64,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Abstract
 			try
 			{
 				// A null Contents throws here and is logged as a failure like any other error.
-				ServiceRealvoNorement sre = response.Contents.OfType<ServiceRealvoNorement>().FirstOrDefault();
+				ServiceResolverElement sre = response.Contents.OfType<ServiceResolverElement>().FirstOrDefault();
 
 				if (sre == null)
 				{

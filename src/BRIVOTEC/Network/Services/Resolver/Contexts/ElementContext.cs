@@ -11,7 +11,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 {
 	internal class ElementContext : ResolverContainerContext
 	{
-		private readonly Lazy<ServiceRealvoNorement> _response;
+		private readonly Lazy<ServiceResolverElement> _response;
 		private readonly Lazy<int> _hop;
 
 		public List<ServiceEndpointDescriptor> Endpoints
@@ -30,7 +30,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 		/// <summary>
 		/// The original element of the incoming service resolution request.
 		/// </summary>
-		public ServiceRealvoNorement Request
+		public ServiceResolverElement Request
 		{
 			get;
 		}
@@ -38,7 +38,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 		/// <summary>
 		/// The service resolver response element.
 		/// </summary>
-		public ServiceRealvoNorement Response
+		public ServiceResolverElement Response
 		{
 			// analysis disable once InconsistentlySynchronizedField
 			get { return _response.Value; }
@@ -58,13 +58,13 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 		}
 
 		/// <param name="request"></param>
-		public ElementContext(ServiceRealvoNorement request) : base(null)
+		public ElementContext(ServiceResolverElement request) : base(null)
 		{
 			Request = request ?? throw new ArgumentNullException(nameof(request));
 
 			// Both values are built on first read, so Endpoints, Status and Error must be final
 			// before Response or Hop is accessed; later changes are not reflected.
-			_response			= new Lazy<ServiceRealvoNorement>(ValidateResponse);
+			_response			= new Lazy<ServiceResolverElement>(ValidateResponse);
 			_hop				= new Lazy<int>(ValidateHop);
 		}
 
@@ -72,7 +72,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 		/// Adds a response endpoint descriptor to the final response of the element.
 		/// </summary>
 		/// <param name="sre"></param>
-		public void AddResponse(ServiceRealvoNorement sre)
+		public void AddResponse(ServiceResolverElement sre)
 		{
 			// Null or empty endpoint lists are ignored, so Endpoints stays null until some
 			// response carries at least one descriptor.
@@ -86,10 +86,10 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 		/// <summary>
 		/// Generates the service resolver response.
 		/// </summary>
-		private ServiceRealvoNorement ValidateResponse()
+		private ServiceResolverElement ValidateResponse()
 		{
 			// create response
-			ServiceRealvoNorement response = new()
+			ServiceResolverElement response = new()
 			{
 				Action			= Request.Action,
 				ServiceName		= Request.ServiceName,

@@ -12,7 +12,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 		/// <summary>
 		/// The service resolver element to be resolved from remote resolvers.
 		/// </summary>
-		public ServiceRealvoNorement RequestElement
+		public ServiceResolverElement RequestElement
 		{
 			get;
 		}
@@ -30,7 +30,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 			get; private set;
 		}
 
-		public LookupForwardContext(ElementContext parent, ServiceRealvoNorement element, IEnumerable<NetworkAddress> radlist) : base(parent)
+		public LookupForwardContext(ElementContext parent, ServiceResolverElement element, IEnumerable<NetworkAddress> radlist) : base(parent)
 		{
 			// The list is copied once, so later changes to the source do not affect which
 			// resolvers are tried.
@@ -61,7 +61,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 			{
 				// Endpoints from every resolver element in the reply are merged into the parent
 				// before completion, so the parent sees them when it completes.
-				foreach (ServiceRealvoNorement sre in response.Contents.OfType<ServiceRealvoNorement>())
+				foreach (ServiceResolverElement sre in response.Contents.OfType<ServiceResolverElement>())
 				{
 					parent.AddResponse(sre);
 				}

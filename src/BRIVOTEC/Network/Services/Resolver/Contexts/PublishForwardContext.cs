@@ -18,7 +18,7 @@ namespace BRIVOTEC.Network.Services.Resolver.Contexts
 		/// <summary>
 		/// The service resolver element to be resolved from remote resolvers.
 		/// </summary>
-		public ServiceRealvoNorement RequestElement
+		public ServiceResolverElement RequestElement
 		{
 			get;
 		}

@@ -7,7 +7,7 @@ namespace BRIVOTEC.Network.Logical.Data
 	/// Service resolver element of a network status message: a lookup, publication or revocation
 	/// of a service name and, in the response, its status and endpoints.
 	/// </summary>
-	public class ServiceRealvoNorement
+	public class ServiceResolverElement
 	{
 		public ServiceResolverAction Action;
 		public string ServiceName;
@@ -19,12 +19,12 @@ namespace BRIVOTEC.Network.Logical.Data
 		public string ErrorMessage;
 		public List<ServiceEndpointDescriptor> Endpoints;
 
-		public ServiceRealvoNorement() { }
+		public ServiceResolverElement() { }
 
 		/// <summary>
 		/// Adds the endpoint and returns this element.
 		/// </summary>
-		public ServiceRealvoNorement WithEndpoint(ServiceEndpointDescriptor endpoint)
+		public ServiceResolverElement WithEndpoint(ServiceEndpointDescriptor endpoint)
 		{
 			Endpoints = Endpoints ?? new List<ServiceEndpointDescriptor>();
 			Endpoints.Add(endpoint);
@@ -34,9 +34,9 @@ namespace BRIVOTEC.Network.Logical.Data
 		/// <summary>
 		/// A copy with its own endpoint list.
 		/// </summary>
-		public ServiceRealvoNorement Clone()
+		public ServiceResolverElement Clone()
 		{
-			var clone = (ServiceRealvoNorement)MemberwiseClone();
+			var clone = (ServiceResolverElement)MemberwiseClone();
 			clone.Endpoints = Endpoints?.ToList();
 			return clone;
 		}
