@@ -18,7 +18,7 @@ namespace Security.Reason
     ///   name does not match a all or part of an X.509 certificate issued to the subscriber.
     /// </summary>
 
-    [Security.Serialization.BERProtocolSerializationAttribute ((Security.SecuritySerializationIdentifier) 18)]
+    [Security.Serialization.BERProtocolSerializationAttribute (Security.SecuritySerializationIdentifier.InvalidSubscriberNameReason)]
 
     public class InvalidSubscriberNameReason : SecurityReason
     {
@@ -33,7 +33,7 @@ namespace Security.Reason
     ///   as the maximum allowed to consume the record.
     /// </summary>
 
-    [Security.Serialization.BERProtocolSerializationAttribute ((Security.SecuritySerializationIdentifier) 19)]
+    [Security.Serialization.BERProtocolSerializationAttribute (Security.SecuritySerializationIdentifier.ActivationCodeRequiredReason)]
 
     public class ActivationCodeRequiredReason : SecurityReason
     {
@@ -48,7 +48,7 @@ namespace Security.Reason
     ///   client to submit a certificate signing request.
     /// </summary>
 
-    [Security.Serialization.BERProtocolSerializationAttribute ((Security.SecuritySerializationIdentifier) 23)]
+    [Security.Serialization.BERProtocolSerializationAttribute (Security.SecuritySerializationIdentifier.CertificateIssueReason)]
 
     public class CertificateIssueReason : SecurityReason
     {
@@ -62,7 +62,7 @@ namespace Security.Reason
     ///  attempt.
     /// </summary>
 
-    [Security.Serialization.BERProtocolSerializationAttribute ((Security.SecuritySerializationIdentifier) 27)]
+    [Security.Serialization.BERProtocolSerializationAttribute (Security.SecuritySerializationIdentifier.InvalidCredentialReason)]
 
     public class InvalidCredentialReason : SecurityReason
     {
