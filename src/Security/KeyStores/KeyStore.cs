@@ -104,8 +104,8 @@ public abstract class KeyStore : ContextBoundObject, IKeyStoreImplementation
                 built.Append(seo.HasPrivate ? "P" : " ");
                 built.Append(seo.IsTrusted ? "T" : " ");
                 built.Append(seo.IsPersisted ? "S" : " ");
-                bool shraed = seo.HasAttribute(1);
-                built.Append(shraed ? "C" : " ");
+                bool hascertificate = seo.HasAttribute((int)KeyAttribute.Certificate);
+                built.Append(hascertificate ? "C" : " ");
 
                 built.Append(" - ");
 
@@ -333,7 +333,7 @@ public abstract class KeyStore : ContextBoundObject, IKeyStoreImplementation
         info.IsTrusted = seo.IsTrusted;
         info.IsPersisted = seo.IsPersisted;
         // Shared is read from attribute kind 3, while ToDebugString marks kind 1 with "C".
-        info.IsShared = seo.HasAttribute(3);
+        info.IsShared = seo.HasAttribute((int)KeyAttribute.SharedSecret);
         return info;
     }
 
