@@ -89,14 +89,14 @@ namespace Security.Methods
 
             var ms = new MemoryStream(data);
 
-            var x1 = (SecuritySerializationIdentifier)ms.ReadVarInteger();
-            if (x1 != SecuritySerializationIdentifier.KeyCryptogram)
+            var cgramtype = (SecuritySerializationIdentifier)ms.ReadVarInteger();
+            if (cgramtype != SecuritySerializationIdentifier.KeyCryptogram)
             {
                 throw new ArgumentException("E2250-12: cryptogram syntax mismatch.");
             }
 
             // The method id is read but never checked.
-            var x2 = ms.ReadVarInteger();
+            var methodid = ms.ReadVarInteger();
 
             var xkc = ms.ReadVarBuffer();
             var xiv = ms.ReadVarBuffer();
