@@ -99,11 +99,11 @@ namespace Communication.Server.DIGID.Abstract
 		/// </summary>
 		protected string ExtractContentType(HttpRequestBase q)
 		{
-			string v1 = null;
-			string v2 = q.ContentType;
-			if(v2 != null)
-				v1 = v2.Split(';').FirstOrDefault();
-			return v1;
+			string contenttype = null;
+			string header = q.ContentType;
+			if(header != null)
+				contenttype = header.Split(';').FirstOrDefault();
+			return contenttype;
 		}
 
 	}
