@@ -20,14 +20,14 @@ namespace Security.Tickets
             var u = ticket.Unique ?? throw new ArgumentException("Error E2043-09: ticket is missing unique element.");
             var r = ticket.Realm ?? throw new ArgumentException("Error E2043-10: ticket is missing realm element.");
             var s = new MemoryStream();
-            var r2 = new TicketSerializer();
+            var serializer = new TicketSerializer();
             s.Write(ticket.Unique);
             s.WriteString(ticket.Realm);
             // A null AuthenticatedNames array throws here, unlike Unique and Realm, which get
             // their own errors.
             foreach (var n in ticket.AuthenticatedNames)
             {
-                s.Write(r2.Serialize(n));
+                s.Write(serializer.Serialize(n));
             }
             return s.ToArray();
         }
