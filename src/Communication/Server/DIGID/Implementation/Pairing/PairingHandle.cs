@@ -347,17 +347,17 @@ namespace Communication.Server.DIGID.Implementation.Pairing {
                 var req = new QUASADEX.Commands.Security.Credentials.CredentialSessionCommitmentRequest {
                     ServiceIdentifier = this.Inviter.Identifier
                 };
-                var r1 = this.OpenCredential(state, req);
+                var response = this.OpenCredential(state, req);
 
                 // Exactly one pairing result is expected among the indications; zero or several
                 // throws and the commitment fails.
-                var df = r1.UserIndications.OfType<IdentityPairingSessionResult>().TheOneAndOnly();
-                _pairingresult = df;
+                var pairingresult = response.UserIndications.OfType<IdentityPairingSessionResult>().TheOneAndOnly();
+                _pairingresult = pairingresult;
 
-                var c2 = ConvertPairingResult(df);
+                var redirector = ConvertPairingResult(pairingresult);
                 // Results go back through queued events so status and completion are handled on
                 // the state machine, not on the worker task.
-                QueueEvent(new UserIndicationsEvent(new object[] { c2 }));
+                QueueEvent(new UserIndicationsEvent(new object[] { redirector }));
             }
             catch (Exception ex) {
                 Common.Log.CreateWarning()
