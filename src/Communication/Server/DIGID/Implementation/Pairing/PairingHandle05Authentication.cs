@@ -300,10 +300,10 @@ namespace Communication.Server.DIGID.Implementation.Pairing
                 this.Errors = new List<Exception>();
             }
             public OpenIdentityPrincipalInfo Info { get {
-                    var temp = new OpenIdentityPrincipalInfo();
+                    var info = new OpenIdentityPrincipalInfo();
                     // The "as" cast gives a null Identifier when the locator name is not a string.
-                    temp.Identifier = Locator.Name as string;
-                    return temp; } }
+                    info.Identifier = Locator.Name as string;
+                    return info; } }
         }
 
         /// <summary>
