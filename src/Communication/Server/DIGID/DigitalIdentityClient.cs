@@ -75,8 +75,7 @@ namespace Communication.Server.DIGID
 
             // Forward transport to state machine
             //
-            var rVal = this.ExchangeAuthenticationData(data);
-            return rVal;
+            return this.ExchangeAuthenticationData(data);
         }
 
         /// <summary>

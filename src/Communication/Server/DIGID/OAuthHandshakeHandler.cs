@@ -244,8 +244,7 @@ namespace Communication.Server.DIGID {
                 Warning(true, "E4668-05: unable to extract domain name from [" + selector + "].");
                 d = ".";
             }
-            var lepl = prefrep.GetServiceEndPoints(d, service);
-            return lepl;
+            return prefrep.GetServiceEndPoints(d, service);
         }
 
         ///<summary>New service endpoint.</summary>

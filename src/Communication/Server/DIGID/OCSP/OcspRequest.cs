@@ -66,8 +66,7 @@ namespace Communication.Server.DIGID.OCSP {
 		}
 
 		private BERNode ValidateTbsRequest() {
-			var r = Node.Nodes[0];
-			return r;
+			return Node.Nodes[0];
 		}
 
 		private IEnumerable<Request> ValidateRequests() {

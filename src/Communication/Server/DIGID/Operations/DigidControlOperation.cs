@@ -118,8 +118,7 @@ using System.Security.Cryptography.X509Certificates;
         private Security.Interfaces.Passwords.IPasswordHandle ValidatePassword()
         {
             var vraw = base.ExpressionConverter.ConvertToString(EC, Node.Password);
-            var ret = PasswordFactory.FromPlainText(vraw);
-            return ret;
+            return PasswordFactory.FromPlainText(vraw);
         }
 
         /// <summary>

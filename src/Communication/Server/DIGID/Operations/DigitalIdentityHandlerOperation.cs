@@ -72,8 +72,7 @@ internal class DigitalIdentityHandlerOperation : StandardOperation
 			{
 				return null;
 			}
-			var ret = SecurityConverter.ConvertToKeyStoreContainerHandle(EC, _collection, null, null);
-			return ret;
+			return SecurityConverter.ConvertToKeyStoreContainerHandle(EC, _collection, null, null);
 		}
 		catch(Exception x)
 		{
@@ -90,8 +89,7 @@ internal class DigitalIdentityHandlerOperation : StandardOperation
 			{
 				return null;
 			}
-			var ret = SecurityConverter.ConvertToPrincipalHandle(EC, _manageridentity, false, null);
-			return ret;
+			return SecurityConverter.ConvertToPrincipalHandle(EC, _manageridentity, false, null);
 		}
 		catch(Exception x)
 		{
