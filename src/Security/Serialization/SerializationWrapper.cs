@@ -67,8 +67,7 @@ namespace Security.Serialization
 			// can return no reply. Non-null input must be a byte array or the cast throws.
 			object t = m == null ? null : Serializer.Deserialize((byte[]) m);
 			object r = Terminal.Process(t);
-			object u = r == null ? null : Serializer.Serialize(r);
-			return u;
+			return r == null ? null : Serializer.Serialize(r);
 		}
 
 		/// <summary>

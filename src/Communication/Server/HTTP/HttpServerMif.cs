@@ -84,20 +84,17 @@ namespace Communication.Server.HTTP
 
         private MIRecordSet GetConnectionsRS()
         {
-            MIRecordSet rs = MIRecordSetFactory.Create("Connections", this.GetSessions().OfType<HttpContextLocal>().Select(x => ConvertContextToMI(x)));
-            return rs;
+            return MIRecordSetFactory.Create("Connections", this.GetSessions().OfType<HttpContextLocal>().Select(x => ConvertContextToMI(x)));
         }
 
         private MIRecordSet GetVirtualDirectoriesRS()
         {
-            MIRecordSet rs = MIRecordSetFactory.Create("VirtualDirectory", this.GetRoutingEntries().Select(x => ConvertRoutingEntry(x)));
-            return rs;
+            return MIRecordSetFactory.Create("VirtualDirectory", this.GetRoutingEntries().Select(x => ConvertRoutingEntry(x)));
         }
 
         private MIRecordSet GetServerRS()
         {
-            var rs = MIRecordSetFactory.CreateSelf<HttpServerMI>(GetServerMI());
-            return rs;
+            return MIRecordSetFactory.CreateSelf<HttpServerMI>(GetServerMI());
         }
 
         private HttpServerMI GetServerMI()

@@ -139,8 +139,7 @@ public class DAVContextFactory: DAVObjectBase
         if (ifs != null)
         {
             var parser = new DAVConditionParser();
-            var conds = parser.Parse(ifs);
-            return conds;
+            return parser.Parse(ifs);
         }
         else
         {
