@@ -4,9 +4,6 @@ using Communication.Interfaces.DAV;
 using Communication.Server.DAV;
 using Communication.Server.DAV.Data;
 
-using obj = System.Object;
-using http = System.Int32;
-
 namespace Communication.Interfaces
 {
     /// <summary>
@@ -37,7 +34,7 @@ namespace Communication.Interfaces
         /// </summary>
         DAVLockToken Lock(IDAVObject info, DAVLockSpec spec, TimeSpan? timeout = null);
         void Unlock(IDAVObject info, string key);
-        obj QueryLock(IDAVObject info, IDAVCondition c);
+        object QueryLock(IDAVObject info, IDAVCondition c);
         /// <summary>
         /// PUT passes the action's AcquiredLock as lockhandle.
         /// </summary>

@@ -5,8 +5,6 @@ using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using Common;
 
-using token_t = System.String;
-
 namespace Communication.Interfaces.DAV
 {
 	public class DAVLockToken : ILockToken
@@ -33,7 +31,7 @@ namespace Communication.Interfaces.DAV
 
         // build a representative for a lock token by "name"
 
-		public DAVLockToken(DAVLockSpec spec, token_t token, object handle)
+		public DAVLockToken(DAVLockSpec spec, string token, object handle)
         {
 			Spec = spec;
 			Key = token;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Communication.Server.DAV;
 using Communication.Server.DAV.Data;
 
-using operation = System.String;
-
 namespace Communication.Interfaces.DAV
 {
 	/// <summary>

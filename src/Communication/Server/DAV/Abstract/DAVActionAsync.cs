@@ -3,8 +3,6 @@ using System.Web;
 using Common;
 using Communication.Interfaces;
 
-using host_name = System.String;
-
 namespace Communication.Server.DAV.Abstract
 {
     /// <summary>

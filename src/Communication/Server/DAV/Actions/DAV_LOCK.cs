@@ -8,9 +8,6 @@ using Communication.Interfaces.DAV;
 using System.Security.Cryptography;
 using Communication.Server.DAV.Abstract;
 
-using MethodName = System.String;
-using FSPath = System.String;
-
 namespace Communication.Server.DAV.Actions
 {
     /// <summary>

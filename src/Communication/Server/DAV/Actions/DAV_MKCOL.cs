@@ -5,8 +5,6 @@ using System.IO;
 using Common;
 using Communication.Interfaces;
 
-using operation = System.String;
-
 namespace Communication.Server.DAV.Actions
 {
     internal class DAV_MKCOL : DAVAction

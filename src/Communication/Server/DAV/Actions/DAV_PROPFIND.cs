@@ -7,7 +7,6 @@ using DavDialect = Communication.Server.DAV.Data.DAVPropFindParameters;
 using Communication.Interfaces.DAV;
 using Communication.Server.DAV.Data;
 
-using first_arg = System.Boolean;
 using Communication.Server.DAV.Actions;
 
 namespace Communication.Server.DAV.Actions

@@ -6,8 +6,6 @@ using Communication.Interfaces;
 using Communication.Interfaces.DAV;
 using Communication.Server.DAV.Data;
 
-using prop_name = System.String;
-
 namespace Communication.Server.DAV.Actions
 {
     internal class DAV_PROPPATCH : DAVAction

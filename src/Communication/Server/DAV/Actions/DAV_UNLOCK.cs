@@ -3,8 +3,6 @@ using Common;
 using Communication.Interfaces;
 using Communication.Interfaces.DAV;
 
-using Token = System.String;
-
 namespace Communication.Server.DAV.Actions
 {
     internal class DAV_UNLOCK : DAVAction
@@ -20,7 +18,7 @@ namespace Communication.Server.DAV.Actions
             {
                 TraceIO("UNLOCK", false, Parameters.ToDebugString(), Parameters.LockToken);
 
-                Token key = Parameters.LockToken;
+                string key = Parameters.LockToken;
 
                 // Without a Lock-Token header the request is refused with 403 before the binding
                 // is called.
