@@ -1,4 +1,3 @@
-using UPN=System.String;
 using Serialization;
 using Security.ECIC;
 
