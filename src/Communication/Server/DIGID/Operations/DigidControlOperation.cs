@@ -19,8 +19,6 @@ using Common.Data;
 
 using Commands = Communication.Server.DIGID.Commands;
 using DIGID = Communication.Server.DIGID.Exceptions;
-using fwk = Common;
-using core = QUASADEX;
 using Security;
 using Security.X509;
 using Security.Interfaces.Passwords;
