@@ -26,7 +26,7 @@ namespace Communication.Server.DIGID.Implementation.Client
             {
                 if (ShowSummary)
                 {
-                    LogMessageExtensions.WithHeader(Log.CreateDebug().WithSeverity((LogSeverity)250), "{0}", "M2705-12: DIGID client [" + aa.HostedIdentity + "] accepted (" + aa.Code + ").").Submit();
+                    LogMessageExtensions.WithHeader(Log.CreateDebug().WithSeverity(LogSeverity.Verbose), "{0}", "M2705-12: DIGID client [" + aa.HostedIdentity + "] accepted (" + aa.Code + ").").Submit();
                 }
             }
             else if (snew is DigitalIdentityClient00Abstract.AccountNotAvailable na)
@@ -35,7 +35,7 @@ namespace Communication.Server.DIGID.Implementation.Client
                 {
                     // Assumes AccountNotAvailable always carries an error event with a non-null
                     // Error.
-                    LogMessageExtensions.WithHeader(Log.CreateDebug().WithSeverity((LogSeverity)400), "{0}", "M2705-13: DIGID client was NOT accepted (" + na.Code + "):\n" + na.E.Error.ToSummaryString()).Submit();
+                    LogMessageExtensions.WithHeader(Log.CreateDebug().WithSeverity(LogSeverity.Warning), "{0}", "M2705-13: DIGID client was NOT accepted (" + na.Code + "):\n" + na.E.Error.ToSummaryString()).Submit();
                 }
             }
 
