@@ -53,7 +53,7 @@ public class KeyStoreFactory
                 if (ks is IKeyStoreInitializeProtection initprotection)
                 {
                     var initframe = "quasadex:protection:UBMUOMZH2XOQNCX24EIN3LMEHHIEDTTP".ToUTF8();
-                    var protection = factory.CreateProtocolProtection(initframe, null) as ISecurityProtocolProtection;
+                    var protection = factory.CreateProtocolProtection(initframe, null);
                     initprotection.SetProtection(protection);
                 }
                 else
@@ -65,7 +65,7 @@ public class KeyStoreFactory
             // storage with catalog is optional
             if (storage is not null)
             {
-                var catalog = storage.OpenCatalog(new CatalogOpenParameters(ksp)) as ICatalog;
+                var catalog = storage.OpenCatalog(new CatalogOpenParameters(ksp));
                 // Outer stream protection is applied only when the catalog supports it, a factory
                 // exists and the parameters enable it.
                 if (catalog is ICatalogProtection acp && factory is not null && ksp.EnableOuterProtection)

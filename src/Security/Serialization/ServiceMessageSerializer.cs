@@ -109,7 +109,7 @@ namespace Security.Serialization
             {
                 // Only long is written as an integer; int, short and other numeric types fall
                 // through to the unsupported error.
-                writer.WriteInt64((long)(long)element);
+                writer.WriteInt64((long)element);
             }
             else if(element is Key)
             {

@@ -1316,7 +1316,7 @@ namespace Communication.Server.DIGID.CA
             var now = new DateTime(tsnow.Year, tsnow.Month, tsnow.Day, 0, 0, 0, DateTimeKind.Utc);
             var since = now;
             // The default span is ten years, and it never extends past the issuer's NotAfter.
-            var until = now.AddYears((int)(duration ?? 10));
+            var until = now.AddYears(duration ?? 10);
             if (issuercert != null)
             {
                 // A subordinate certificate must not start before its issuer's NotBefore;

@@ -202,7 +202,7 @@ namespace Communication.Server.DIGID.Operations
 				if (Node.ServerIdentification != null) {
 					    result = Node.ServerIdentification;
 				} else {
-					   var sid = Parameters["client_id"] as String;
+					   var sid = Parameters["client_id"];
 					if (sid != null && !String.IsNullOrEmpty(sid)) {
 						    result = sid;
 					} else if (null != Referrer) {
