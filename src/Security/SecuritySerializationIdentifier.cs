@@ -2,7 +2,7 @@ namespace Security
 {
     /// <summary>
     /// These values are BER tags on the wire. Never renumber or reuse a value; add new ones at the
-    /// end only. The numbers are gapless from 0 to 54. Changing a value breaks compatibility with
+    /// end only. The numbers are gapless from 0 to 55. Changing a value breaks compatibility with
     /// data that has already been serialized.
     /// </summary>
     public enum SecuritySerializationIdentifier
