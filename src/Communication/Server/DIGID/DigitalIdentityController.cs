@@ -88,9 +88,7 @@ namespace Communication.Server.DIGID
         {
             var managingprincipal = SecurityConverter.ConvertToPrincipalHandle(ec, node.PasswordManagerIdentity, false);
             var managerscontainer = SecurityConverter.ConvertToKeyStoreContainerHandle(ec, node.Collection);
-            var rVal = new PasswordService(managingprincipal, managerscontainer);
-
-            return rVal;
+            return new PasswordService(managingprincipal, managerscontainer);
         }
 
         protected virtual Object ExecutePreferenceRepositoryCreate(IExecutionContext ec, PreferenceRepositoryCreateCommand node) 

@@ -17,9 +17,7 @@ namespace Communication.Server.DIGID
 		/// </summary>
 		public Security.Interfaces.Authentication.IAuthenticationSession Initialize(IExecutionTarget target, AuthenticationMethodDescriptor descriptor)
 		{
-			var rVal = new DigitalIdentityClient(target);
-
-			return rVal;
+			return new DigitalIdentityClient(target);
 		}
 	}
 }
