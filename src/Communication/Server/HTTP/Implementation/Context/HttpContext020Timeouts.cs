@@ -108,10 +108,8 @@ private void EmitErrorResponse(Int32 status,Exception error=null) {
 }//EmitErrorResponse
 
 protected void EmitErrorResponse(Exception error) { 
-  var ex = error;
-	// The innermost exception found here is not used further. The status is taken from the outer
-	// error; the converter walks its inner exceptions itself, so a status an outer one carries wins.
-	while(ex != null && ex.InnerException != null) { ex = ex.InnerException; }
+	// The status is taken from the outer error; the converter walks its inner exceptions itself,
+	// so a status an outer one carries wins.
 	var status = HttpStatusConverter.GetExceptionHttpStatus(error); 
 	EmitErrorResponse(status,error);
 }//EmitErrorResponse
