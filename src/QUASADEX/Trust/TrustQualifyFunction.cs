@@ -209,10 +209,10 @@ namespace QUASADEX.Trust
                 if (Verbose)
                 {
                     Log.CreateDebug().WithSeverity(result is AcceptStatement
-                            ? (LogSeverity) 250
+                            ? LogSeverity.Verbose
                             : result is RejectStatement
-                                ? (LogSeverity) 400
-                                : (LogSeverity) 100)
+                                ? LogSeverity.Warning
+                                : LogSeverity.Trace)
                         .WithHeader("{0}", ((Padding + "===== " + state).PadRight(32) + " " + Sequence.ToString("D6") + " " +
                             result.GetType().Name.PadRight(20) + " " + intent.ToString().PadRight(40) + " " +
                             Collection.URI?.PadRight(40) + " " + subject)).Submit();
