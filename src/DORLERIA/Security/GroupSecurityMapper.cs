@@ -570,8 +570,8 @@ namespace DORLERIA.Security
 
         private bool IsGroupAdministrator(GroupCertificateEntry certificate)
         {
-            // Role values of 90 or higher count as administrator.
-            return (int)certificate.Role >= 90;
+            // Administrator and the roles above it count as administrator.
+            return certificate.Role >= SharingRole.Administrator;
         }
     }
 }
