@@ -186,7 +186,7 @@ namespace DORLERIA.Contacts
             {
                 this.ManifestEntry = mentry;
                 // The whole security context is kept, not only its certificate.
-                this.Credential = security as ISecurityContext; // not just the certificate
+                this.Credential = security; // not just the certificate
             }
         }
 

@@ -139,7 +139,7 @@ public class DORLERIADatabaseWriter:
         // written without a stream row.
         if (repo != null)
         { if (repo.Location != ".")
-          { this.Warning(this.ShowWarnings, "W5016-13: @WriteChange non-default repository "+ (repo as IRepository)?.Location +".");
+          { this.Warning(this.ShowWarnings, "W5016-13: @WriteChange non-default repository "+ repo.Location +".");
           }
           // The content class is always 0 here; serialized change-sets are registered elsewhere
           // with their own class.

@@ -606,7 +606,7 @@ namespace DORLERIA.Manifest
         private void ReportValidationEvent(object sender, ValidationEventArgs e)
         {
             string location = null;
-            var xsee = e.Exception as XmlSchemaException;
+            var xsee = e.Exception;
             // Every event is recorded, warnings included, so any schema warning makes
             // ValidateSchema report failure.
             this._validationerrors.Add(e.Exception);

@@ -962,7 +962,7 @@ namespace DORLERIA.Replication
             if (!(BindResult?.IsWritable ?? false))
             {
                 throw new RepositoryAccessException("E5175-19: repository " + 
-                    ((string)Repository.Location).Quote() + " is read-only.");
+                    Repository.Location.Quote() + " is read-only.");
             }
         }
 

@@ -591,7 +591,7 @@ namespace DORLERIA.Shell
             {
                 FileStatus file;
 
-                if (((file = TryOpenFile(path)) != null) && (default != (IFileSystemProjector?)(file.Projector)))
+                if (((file = TryOpenFile(path)) != null) && (default != file.Projector))
                 {
                     content = file.Projector.OpenFile(file.RelativePath!, mode, access);
                 }

@@ -756,7 +756,7 @@ namespace DORLERIA.Security.Collections
         private async Task<ChangeSet> GenerateChangeSet()
         {
             // Define the CSET.
-            var result = DORLERIA.ChangeSetFactory.CreateChangeSet() as ChangeSet;
+            var result = DORLERIA.ChangeSetFactory.CreateChangeSet();
             var cryptograms = await Participants.GetCryptogramFiles(GenerateParticipantCryptogram);
 
             result = result.WithElements(cryptograms);

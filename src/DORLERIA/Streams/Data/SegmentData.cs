@@ -52,7 +52,7 @@ namespace DORLERIA.Streams.Data
 
       Format = segment.Format;
       // An absent Protection maps to ProtectionMethod.None.
-      Protection = (Data.ProtectionMethod)(segment.Protection?.Method ?? Data.ProtectionMethod.None);
+      Protection = segment.Protection?.Method ?? Data.ProtectionMethod.None;
       Compression = segment.Compression;
 
       // Stores the absolute content offset, so the offset within the segment is folded in here.
