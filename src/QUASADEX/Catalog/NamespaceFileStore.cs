@@ -99,7 +99,7 @@ namespace QUASADEX.Catalog
             // The key must be created before it is duplicated and written. Otherwise the stored
             // cryptogram would not match the key in use.
             cryptogram.Create();
-            var p1675 = cryptogram.Duplicate(null, new QUASADEX.ContentTypes.Security.KeyExchange1675ContentType()) as QUASADEX.Commands.Security.EncryptionCryptogram;
+            var p1675 = cryptogram.Duplicate(null, new QUASADEX.ContentTypes.Security.KeyExchange1675ContentType());
             WriteObject(p1675);
             var fac = Common.ObjectFactory.GetService<global::Security.Interfaces.Protection.IKeyStreamFactory>();
             fac.SetKey(cryptogram);

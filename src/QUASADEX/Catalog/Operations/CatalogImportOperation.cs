@@ -135,9 +135,7 @@ namespace QUASADEX.Catalog.Operations
         /// <returns></returns>
         private IEnumerable<INamespaceHandle> ValidateSources()
         {
-            // Sources must be a List<object>, and it is null unless WithSources was called, so
-            // without it this line throws before the empty check.
-            var namespaces = ((List<object>)Node.Sources).Select(e => base.NamespaceResolver.ResolveNamespace(EC, e, false)).ToList();
+            var namespaces = Node.Sources.Select(e => base.NamespaceResolver.ResolveNamespace(EC, e, false)).ToList();
 
             if (!namespaces.Any())
             {
@@ -219,9 +217,9 @@ namespace QUASADEX.Catalog.Operations
         public ICatalogImportOperation WithSources(IEnumerable<object> sources)
         {
             // Sources are appended, so repeated calls build up the list.
-            this.Node.Sources = (List<object>)this.Node.Sources ?? new List<object>();
+            this.Node.Sources = this.Node.Sources ?? new List<object>();
 
-            ((List<object>)this.Node.Sources).AddRange(sources);
+            this.Node.Sources.AddRange(sources);
 
             return this;
         }

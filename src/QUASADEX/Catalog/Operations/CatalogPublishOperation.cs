@@ -120,7 +120,7 @@ namespace QUASADEX.Catalog.Operations
 			// Each descriptor item is converted before serialization; the serialized bytes become
 			// the attached content.
 			var p = new PublicationDescriptor(r.Items.Select(
-				e => (object)PublicationConverter.ConvertToPublicationItem(EC, e)
+				e => PublicationConverter.ConvertToPublicationItem(EC, e)
 			));
             var c = new BinaryContentSpecifier();
 

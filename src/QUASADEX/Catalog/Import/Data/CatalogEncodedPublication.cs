@@ -44,11 +44,7 @@ namespace QUASADEX.Catalog.Import.Data {
 
     public IPublicationRecord Record { get; }
 
-    /// <summary>
-    /// Assumes the descriptor's item collection is a List; another type throws
-    /// InvalidCastException.
-    /// </summary>
-    public override IEnumerable<object> Items => (List<object>)Descriptor.Items;
+    public override IEnumerable<object> Items => Descriptor.Items;
 
     public override string ToString() {
       return GetType().Name + $"({_cepid}, {Original})" ;

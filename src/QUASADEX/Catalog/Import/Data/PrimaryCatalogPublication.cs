@@ -46,7 +46,7 @@ namespace QUASADEX.Catalog.Import.Data {
 
     public override ContentType ContentType => _contenttype;
 
-    public override IEnumerable<object> Items => (List<object>)_pd.Items;
+    public override IEnumerable<object> Items => _pd.Items;
 
     public override PublicationDescriptor Descriptor => _pd;
 
