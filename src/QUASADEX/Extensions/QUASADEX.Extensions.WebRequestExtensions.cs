@@ -16,7 +16,7 @@ namespace QUASADEX.Extensions
             {
                 items.Add($"{key}: {headers[(string)key]}");
             }
-            return items.ToSeparatorList("\n") as string;
+            return items.ToSeparatorList("\n");
         }
     }
 }

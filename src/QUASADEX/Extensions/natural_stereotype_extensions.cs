@@ -541,7 +541,7 @@ namespace QUASADEX.Extensions {
             query = new ContentTypeQueryCommand();
             query.Argument = desc;
 
-            var tuple = (object[])et.ExecuteExtract<object[]>(query);
+            var tuple = et.ExecuteExtract<object[]>(query);
             var response = (object[])et.Execute(query);
             // The first match wins. It is either a ContentType instance or a ContentType subtype,
             // which is created with its parameterless constructor. When nothing matches, the

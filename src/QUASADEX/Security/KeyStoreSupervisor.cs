@@ -195,7 +195,7 @@ namespace QUASADEX.Security
 
             q.Argument = locator.Location;
 
-            var collection = ((object[])Target.GetAssetSharingManager().QueryObject(q, Target)).OfType<IKeyStoreContainerHandle>().FirstOrDefault();
+            var collection = Target.GetAssetSharingManager().QueryObject(q, Target).OfType<IKeyStoreContainerHandle>().FirstOrDefault();
 
             if (collection == null)
             {

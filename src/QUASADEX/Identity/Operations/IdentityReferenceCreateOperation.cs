@@ -38,9 +38,7 @@ namespace QUASADEX.Identity.Operations
         public Object Execute()
         {
 
-            // The cast assumes Arguments holds a List<object>; any other collection type throws
-            // InvalidCastException here.
-            foreach (var argument in (List<object>)Node.Arguments)
+            foreach (var argument in Node.Arguments)
             {
                 Results.Add(ConvertToIdentityReference(argument));
             }

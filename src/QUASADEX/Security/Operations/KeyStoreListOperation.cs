@@ -95,10 +95,9 @@ namespace QUASADEX.Security.Operations
 		{
 			int count = 0;
 
-			// KindsRequested must be a List of objects; the cast throws for any other type. Kinds
-			// are matched without regard to case, but the original text is kept for the
+			// Kinds are matched without regard to case, but the original text is kept for the
 			// descriptor.
-			foreach (Object obj in (List<Object>)Node.KindsRequested)
+			foreach (Object obj in Node.KindsRequested)
 			{
 				string text = ExpressionConverter.ConvertToString(EC, obj);
 				string lower = text.ToLower();
