@@ -54,9 +54,8 @@ public class ShellRepositoryTests : IDisposable
     {
         var file = Path.Combine(_folder, Guid.NewGuid().ToString("N") + ".txt");
         File.WriteAllLines(file, new[] { "repository-connect " + Location, "mount " + new Uri(Path.Combine(_folder, "m")) + " -f /m" }.Concat(commands));
-        var program = Program;
         var connection = _database == null ? "" : $" -p \"ConnectionString=Provider=PGSQL;{PgSqlRepositoryHost.Server};Database={_database}\"";
-        var start = new ProcessStartInfo("mono", $"\"{program}\" --promtls -r {Location} -u \"{Path.Combine(_home ?? _host.Directory, user + ".pfx")}\"{connection} -f \"{file}\"")
+        var start = new ProcessStartInfo("mono", $"\"{Program}\" --promtls -r {Location} -u \"{Path.Combine(_home ?? _host.Directory, user + ".pfx")}\"{connection} -f \"{file}\"")
         {
             UseShellExecute = false,
             RedirectStandardOutput = true,
