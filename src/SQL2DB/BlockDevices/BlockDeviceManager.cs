@@ -15,7 +15,6 @@ namespace SQL2DB.BlockDevices
     using System.Reflection;
     using System.Diagnostics;
     using System.Runtime.InteropServices;
-    using Interop;
     using Security.P4363;
     using System.Collections.Generic;
     using Common.Buffering;

@@ -1,7 +1,6 @@
 using Security;
 using Security.Configuration;
 using System.Linq;
-using Security;
 
 namespace Security.Interfaces
 {

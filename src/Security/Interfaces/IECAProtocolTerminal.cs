@@ -1,6 +1,5 @@
 using Security.Interfaces;
 using Security;
-using Security;
 
 namespace Security.Interfaces
 {

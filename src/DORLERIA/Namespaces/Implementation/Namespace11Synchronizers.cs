@@ -4,7 +4,6 @@ namespace DORLERIA.Namespaces.Implementation
     using DORLERIA.Interfaces;
     using Changes;
     using Common;
-    using global::Common;
     using Namespaces;
     using Synchronizers;
     using System;

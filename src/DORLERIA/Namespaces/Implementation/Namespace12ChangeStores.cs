@@ -3,7 +3,6 @@ namespace DORLERIA.Namespaces.Implementation
     using DORLERIA.Extensions;
     using Changes;
     using Common;
-    using global::Common;
     using Interfaces;
     using Namespaces;
     using System;

@@ -1,6 +1,5 @@
 using Common;
 using QUASADEX.Attributes;
-using QUASADEX.Attributes;
 using QUASADEX.ContentTypes.Abstract;
 
 namespace QUASADEX.ContentTypes.Text

@@ -16,7 +16,6 @@ using QUASADEX.Security.Abstract;
 
 using Common;
 
-using global::Common;
 
 namespace QUASADEX.Security.Operations
 {

@@ -13,7 +13,6 @@ using QUASADEX.Trust.Scopes;
 
 using Common;
 
-using global::Common;
 
 namespace QUASADEX.Security.Operations
 {
