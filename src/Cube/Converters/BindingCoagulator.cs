@@ -95,9 +95,9 @@ namespace Cube.Converters
             foreach (var item in _bindings)
             { bool available = Condition(item);
                int index = available ? 0 : 1;
-         // Unavailable groups get flag 0x8000; available groups get no flags at all, even if their
-         // inputs had flags set.
-         StorageBindingFlags flags = available ? (StorageBindingFlags)0 : (StorageBindingFlags)0x8000; // <-- unavailable is 0x8000
+         // Unavailable groups get the Unavailable flag; available groups get no flags at all, even if
+         // their inputs had flags set.
+         StorageBindingFlags flags = available ? StorageBindingFlags.None : StorageBindingFlags.Unavailable;
 
                temps[index] = temps[index] ?? new BindingTemplate(flags);
                temps[index].AddLocations(item.Locations);
