@@ -878,7 +878,7 @@ namespace QUASADEX.Extensions {
             et.ExecuteExtract<QUASADEX.Commands.Security.Results.ServicePermissionResult>(
                 out result,
                  new ServicePermissionCheckCommand() { Caller = caller, 
-                    NameRequested = spec.Subject, Origin = origin }.WithScopes(spec.Scopes)
+                    NameRequested = spec.Subject, ServiceName = spec.Service, Origin = origin }.WithScopes(spec.Scopes)
                 );
             // Reads IsGranted directly, so a null result throws instead of returning false.
             return result.IsGranted;
