@@ -101,6 +101,7 @@ namespace QUASADEX.Security.Remoting
 
 		protected override void ValidateHostIdentityTrusted(string domain, ISecurityPrincipal host, string namerequested)
 		{
+			base.ValidateHostIdentityTrusted(domain, host, namerequested);
 		}
 	}
 }
