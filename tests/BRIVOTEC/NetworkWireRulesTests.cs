@@ -34,6 +34,25 @@ public class NetworkWireRulesTests
     }
 
     [Fact]
+    public void AConnectorCertificateWhoseCredentialIsRejectedIsNotKeptForItsAddress()
+    {
+        var certificate = NetworkAddressManager.CreateCertificate(NetworkAddressManager.GetRandomNetworkName("R"), System.Security.Cryptography.RSA.Create(2048));
+        var manager = new AddressManager(NetworkAddressManager.Security);
+        AddressValidationEventHandler reject = (sender, args) => args.Reject();
+        NetworkAddressManager.AddressValidationHandler += reject;
+        try
+        {
+            Assert.Throws<System.ApplicationException>(() => manager.Register(certificate));
+        }
+        finally
+        {
+            NetworkAddressManager.AddressValidationHandler -= reject;
+        }
+
+        Assert.Null(Assert.Single(manager.Addresses).Certificate);
+    }
+
+    [Fact]
     public void EmptyStringsOfAStatusMessageGoOnTheWireAndComeBackAsNull()
     {
         var lookup = new NetworkStatusMessage().WithContent(NetworkMessageFactory.CreateServiceLookup("one.example"));

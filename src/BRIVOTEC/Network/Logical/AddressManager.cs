@@ -95,6 +95,9 @@ namespace BRIVOTEC.Network.Logical
         }
         public void AddCertificate(Security.Data.CubeNetCertificate certificate)
         {
+            // The certificate's subject also sets the name and key, and this step throws if that
+            // credential is not trusted, before the certificate is queued.
+            Assign(certificate.Subject.NetworkName, certificate.Subject.PublicKey);
             lock (SyncRoot)
             {
                 _assignedcertificates.Add(certificate);
@@ -102,9 +105,6 @@ namespace BRIVOTEC.Network.Logical
                 // the reset.
                 InvalidateCertificate();
             }
-            // The certificate's subject also sets the name and key, and this step throws if that
-            // credential is not trusted.
-            Assign(certificate.Subject.NetworkName, certificate.Subject.PublicKey);
         }
     }
     public class AddressManager : IAddressManager, IServiceProvider
