@@ -199,7 +199,8 @@ namespace DRATAVEL.Publisher
             this.Trace(true, "M5265-07: publication certificate " + actor.UserName.Quote() + " found:", 
                                 actor.ToDebugString());
 
-            if(actor.IsSelfSigned)
+            //only a publisher in promiscuous (development) mode trusts an author's self-signed certificate unverified
+            if(actor.IsSelfSigned && app.PromiscuousTls)
                {
                this.Trace(true, "M5265-09: DEVEL: accept self signed certificate " + actor.GetCertHash()?.ToString() + " for " + request.ManifestKind + " ...");
 
