@@ -101,7 +101,7 @@ namespace DRATAVEL.Network
                 ticket = CreateAnonymousTicket();
             }
 
-            IFunctionCallContext fcc = new CUBE5122CallContext(Server.Dispatcher) { };
+            IFunctionCallContext fcc = new CUBE5122CallContext(Server.Dispatcher, ticket) { };
             return fcc;
         }
 
