@@ -98,5 +98,23 @@ public class CrrpRelayTests
         }
     }
 
+    [Fact]
+    public void TheRepositoryDriversClientWithoutAProtectionServiceAcceptsNoHostCertificate()
+    {
+        var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        try
+        {
+            var host = global::Security.Context.SecurityContextExtensions.GetX509Certificate2(DRATAVELHostProgramTests.Credential("crrp2.example", directory));
+            // a security context without the protection service (here none): nothing can check the host
+            var client = (CubeNetClient)global::DORLERIA.Drivers.CUBE.CubeClientFactory.CreateClient("crrp:crrp2.example?r=127.0.0.1:4860", null, false, null);
+
+            Assert.False(client.Validate(host, "consensus-member"));
+        }
+        finally
+        {
+            Directory.Delete(directory, true);
+        }
+    }
+
     private static void AcceptPeer(object sender, global::BRIVOTEC.Network.Logical.Data.AddressValidationEventArgs args) => args.Accept();
 }

@@ -115,13 +115,13 @@ namespace DORLERIA.Drivers.CUBE
             }
             else
             {
-                // Warning; validation is not properly protected  
+                // Without a protection service nothing can verify the host, so it is not accepted.
                 client.CertificateValidator = c =>
                 {
                     Log.CreateRestraint()
-                        .WithHeader($"R5171-01: protection service unavailable, certificate {c.ToPrintableString()} validation skipped.")
+                        .WithHeader($"R5171-01: protection service unavailable, certificate {c.ToPrintableString()} not accepted.")
                         .Submit();
-                    return true;
+                    return false;
                 };
             }
 
