@@ -52,6 +52,20 @@ public class ProtectionServiceTests
     }
 
     [Fact]
+    public void Aes3056CryptogramWithADamagedPayloadIsRefused()
+    {
+        var protection = new global::Security.Protection.Aes3056Protection();
+        protection.SetKey(new byte[16]);
+        var plain = "row one, row two, row three, and the row after them".ToUTF8();
+        var cipher = protection.Protect(plain);
+        Assert.Equal(plain, protection.UnProtect(cipher));
+
+        // One byte of the first payload block changed on its way, far from the last two blocks.
+        cipher[16] ^= 1;
+        Assert.Throws<global::Security.Exceptions.ProtectionException>(() => protection.UnProtect(cipher));
+    }
+
+    [Fact]
     public void DigestStreamHashesWhatPassesThrough()
     {
         var data = "content of a stream".ToUTF8();

@@ -166,7 +166,7 @@ namespace Security.Protection
             byte[] result;
             var iv = _iv ?? this.GenerateRandomIV();
 
-            var sha = this.DeriveSecretIV(iv);
+            var sha = this.ComputeAuthenticationTag(this.DeriveSecretIV(iv), plain);
 
             using (var stor = new MemoryStream() as Stream)
             {
@@ -195,7 +195,7 @@ namespace Security.Protection
         {
             // 1. validate cryptogram
             var iv = enciphered.Extract(0, 0x10);
-            var sha = DeriveSecretIV(iv);
+            var secret = DeriveSecretIV(iv);
             byte[] result;
 
             using (var stor = new MemoryStream() as Stream)
@@ -215,7 +215,7 @@ namespace Security.Protection
                 (stor as MemoryStream).SetLength(stor.Length - 16);
 
                 // validate hash
-                if (ByteArrayComparer.CompareS(sha, cta) != 0)
+                if (ByteArrayComparer.CompareS(ComputeAuthenticationTag(secret, (stor as MemoryStream).ToArray()), cta) != 0)
                 {
                     throw new ProtectionException("E3056-01: protection authentication-tag mismatch.");
                 }
@@ -229,6 +229,15 @@ namespace Security.Protection
         private byte[] DeriveSecretIV(byte[] iv0)
         {
             return EncryptBlock(iv0);
+        }
+
+        private byte[] ComputeAuthenticationTag(byte[] secret, byte[] plain)
+        {
+            // keyed hash of the payload under E(KEY,IV), so a changed payload changes the tag
+            using (var hmac = new HMACSHA256(secret))
+            {
+                return hmac.ComputeHash(plain).Extract(0, 0x10);
+            }
         }
 
         #endregion Methods
