@@ -166,6 +166,41 @@ namespace DRATAVELHostProgram.Tests.Communication
             Assert.Equal(1, statuses[0].Nodes[1].Nodes[0].GetInt32());
         }
 
+        /// <summary>
+        /// The execution target of the pairing manager: it numbers the handles and runs no command.
+        /// </summary>
+        private sealed class HandleTarget : global::QUASADEX.Interfaces.IExecutionTargetHandles
+        {
+            private long _handles;
+            public long GetHandle(object value) => ++_handles;
+            public void ReleaseHandle(object value) { }
+            public object GetObject(global::QUASADEX.IExecutionContext ec, long handle) => throw new NotSupportedException();
+            public void ReportHandleWasShutdown(object value) { }
+            public object[] EnumerateHandles(global::QUASADEX.IExecutionContext ec, Type iffilter = null) => new object[0];
+            public object Execute(object command, global::QUASADEX.Interfaces.ExecutionOptions options = null) => throw new NotSupportedException();
+            public bool IsTerminated => false;
+            public global::QUASADEX.SessionIdentifier TargetIdentifier => global::QUASADEX.SessionIdentifier.Zero;
+            public string URI => "quasadex:test";
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void PairingRedirectsOnlyToTheInvitingHost()
+        {
+            var manager = new OpenIdentityPairingManager(new HandleTarget());
+            var referrer = new Uri("http://localhost:8080/app");
+
+            var own = manager.AcquirePairingHandle("localhost", false, referrer,
+                new System.Collections.Specialized.NameValueCollection { ["redirect_uri"] = "http://localhost:8080/app/done" });
+            Assert.Equal("http://localhost:8080/app/done", own.Inviter.RedirectURL);
+            Assert.Equal("http://localhost:8080/app", own.Inviter.CancelURL);
+
+            var other = manager.AcquirePairingHandle("localhost", true, referrer,
+                new System.Collections.Specialized.NameValueCollection { ["redirect_uri"] = "https://example.org/done", ["cancel_uri"] = "https://example.org/" });
+            Assert.Equal("https://localhost/token", other.Inviter.RedirectURL);
+            Assert.Equal("https://localhost/", other.Inviter.CancelURL);
+        }
+
         [Fact]
         public void CurvePointRoundTripsThroughItsTextForm()
         {

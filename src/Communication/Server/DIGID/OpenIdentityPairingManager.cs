@@ -65,14 +65,14 @@ namespace Communication.Server.DIGID
 
             string val;
             if ((val = parameters["redirect_uri"]) != null)
-                inviter.RedirectURL = val;
+                inviter.RedirectURL = ValidateInviterAddress(val, inviter.RedirectURL);
             else
-                inviter.RedirectURL = referrer.ToString();
+                inviter.RedirectURL = ValidateInviterAddress(referrer.ToString(), inviter.RedirectURL);
 
             if ((val = parameters["cancel_uri"]) != null)
-                inviter.CancelURL = val;
+                inviter.CancelURL = ValidateInviterAddress(val, inviter.CancelURL);
             else
-                inviter.CancelURL = referrer.ToString();
+                inviter.CancelURL = ValidateInviterAddress(referrer.ToString(), inviter.CancelURL);
 
             sid = inviter.Identifier;
 
@@ -105,6 +105,12 @@ namespace Communication.Server.DIGID
                 new { pairing.ServiceName, pairing.DeviceCID, pairing.Inviter, pairing.Acceptor }.ToDebugString()
                 );
             return pairing;
+        }
+
+        ///<summary>The address if it lies on the inviter's own host, else the inviter's own address.</summary>
+        private static string ValidateInviterAddress(string address, string own)
+        {
+            return Uri.TryCreate(address, UriKind.Absolute, out var uri) && Uri.TryCreate(own, UriKind.Absolute, out var site) && uri.Host == site.Host ? address : own;
         }
     }
 }
