@@ -227,4 +227,27 @@ public class ShellRepositoryTests : IDisposable
         File.Copy(Path.Combine(_host.Directory, _name + ".pfx"), Path.Combine(_home, _name + ".pfx"));
         Assert.Contains("hello", Run(_name, $"mount -r {Location} {collection} -f /c", "cat /c/a.txt"));
     }
+
+    [Fact]
+    public void PushesToThePublicOnlyWhileTheCollectionManifestGrantsIt()
+    {
+        Grant();
+        var collection = "quasadex:collection:" + _name;
+        NewWorkspace();
+        foreach (var (folder, acl) in new[] { ("p", "<read>public</read>"), ("q", "") })
+        {
+            Directory.CreateDirectory(Path.Combine(_folder, "m", folder));
+            File.WriteAllText(Path.Combine(_folder, "m", folder, "manifest.xml"),
+                "<SharedFolder xmlns=\"quasadex:schema:manifest\"><AccessControl>" + acl + "</AccessControl></SharedFolder>");
+        }
+
+        // the second manifest takes the grant back: what is pushed after it is no longer the public's
+        Run(_name, $"mount -r {Location} -c {collection} -f /c", "copy /m/p/manifest.xml /c/manifest.xml", $"push -r {Location} /c",
+            "copy -ox /m/q/manifest.xml /c/manifest.xml", "copy /m/a.txt /c/a.txt", $"push -r {Location} /c");
+        long ChangeSets(string reader) => (long)_host.Scalar("select count(*) from CUBE_ANCHOR a join CUBE_ATTACHMENT t on t.AnchorID = a.AnchorID join CUBE_ATTACHMENT_ACCESS x on x.AttachmentID = t.AttachmentID"
+            + " where a.AnchorKey = sha256(convert_to(@p0, 'UTF8')) and t.ContentType = 'x-application/aonrpl-4271-07-03' and x.UserName = @p1", collection, reader);
+
+        Assert.Equal(2L, ChangeSets(collection));
+        Assert.Equal(1L, ChangeSets("public"));
+    }
 }

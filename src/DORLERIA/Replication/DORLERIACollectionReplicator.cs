@@ -419,8 +419,8 @@ namespace DORLERIA.Replication
             // The manifest is replaced on every event, whatever the current state.
             _publicationmanifest = e.Parameters;
 
-            // Public access is only ever switched on here. A later manifest without the grant
-            // leaves IsPublic true.
+            // Public access follows the newest manifest: a later manifest without the grant
+            // switches it off again.
             if (Manifest?.AccessControl?.IsPermissionGranted(
                 "public", PublicationPermission.Any) == true)
             {
@@ -432,6 +432,7 @@ namespace DORLERIA.Replication
                     _ispublic = true;
                 }
             }
+            else _ispublic = false;
         }
 
         private void ProcessClose(CloseEvent e)
