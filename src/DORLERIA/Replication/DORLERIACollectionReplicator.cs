@@ -433,6 +433,8 @@ namespace DORLERIA.Replication
                 }
             }
             else _ispublic = false;
+
+            e.Complete();
         }
 
         private void ProcessClose(CloseEvent e)
