@@ -213,14 +213,13 @@ namespace Security.Protection
                 (stor as MemoryStream).Read(cta, 0, 16);
 
                 (stor as MemoryStream).SetLength(stor.Length - 16);
+                result = (stor as MemoryStream).ToArray();
 
                 // validate hash
-                if (ByteArrayComparer.CompareS(ComputeAuthenticationTag(secret, (stor as MemoryStream).ToArray()), cta) != 0)
+                if (ByteArrayComparer.CompareS(ComputeAuthenticationTag(secret, result), cta) != 0)
                 {
                     throw new ProtectionException("E3056-01: protection authentication-tag mismatch.");
                 }
-
-                result = (stor as MemoryStream).ToArray();
             }
 
             return result;
