@@ -1,5 +1,9 @@
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using DRATAVEL.Data;
+using DRATAVEL.Jobs;
 using DRATAVEL.Network;
+using DRATAVEL.Network.Abstract;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.DRATAVEL;
@@ -80,6 +84,34 @@ public class PgSqlJobTests
         Assert.Equal(2, _host.Scalar("select Disposition from CUBE_JOB where JobType = 'ContentCleanup' and SubjectID = @p0", content));
         Assert.Contains("E4918-13", (string)_host.Scalar("select ErrorMessage from CUBE_JOB_HISTORY where JobType = 'ContentCleanup' and SubjectID = @p0", content));
         Assert.True(await client.Head(key));
+    }
+
+    /// <summary>A dispatcher whose database connection waits for the gate, then fails.</summary>
+    private class GatedDispatcher : RealProxy
+    {
+        public readonly ManualResetEventSlim Gate = new ManualResetEventSlim();
+
+        public GatedDispatcher() : base(typeof(IWebDispatcher)) { }
+
+        public override IMessage Invoke(IMessage msg)
+        {
+            Gate.Wait();
+            return new ReturnMessage(new InvalidOperationException("no database"), (IMethodCallMessage)msg);
+        }
+    }
+
+    [Fact]
+    public void DisposeWaitsForTheFetchUnderWay()
+    {
+        var dispatcher = new GatedDispatcher();
+        var manager = new CUBE4453JobManager((IWebDispatcher)dispatcher.GetTransparentProxy());
+        manager.Start();
+
+        var disposed = Task.Run(() => manager.Dispose());
+
+        Assert.False(disposed.Wait(500));
+        dispatcher.Gate.Set();
+        Assert.True(disposed.Wait(10000));
     }
 
     [Fact]

@@ -320,8 +320,7 @@ namespace DRATAVEL.Jobs
                 queued = _disposewaiters.Enqueue(e);
                 _wasdisposed = true;
             }
-
-            if (!(State is Final))
+            else if (!(State is Final))
             {
                 SetState(new Final());
             }
