@@ -1,3 +1,4 @@
+using System.Data;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using DRATAVEL.Data;
@@ -86,17 +87,20 @@ public class PgSqlJobTests
         Assert.True(await client.Head(key));
     }
 
-    /// <summary>A dispatcher whose database connection waits for the gate, then fails.</summary>
+    /// <summary>A dispatcher whose database connection waits for the gate, then is the given one or fails.</summary>
     private class GatedDispatcher : RealProxy
     {
         public readonly ManualResetEventSlim Gate = new ManualResetEventSlim();
+        private readonly Func<IDbConnection> _connect;
 
-        public GatedDispatcher() : base(typeof(IWebDispatcher)) { }
+        public GatedDispatcher(Func<IDbConnection> connect = null) : base(typeof(IWebDispatcher)) => _connect = connect;
 
         public override IMessage Invoke(IMessage msg)
         {
+            var call = (IMethodCallMessage)msg;
             Gate.Wait();
-            return new ReturnMessage(new InvalidOperationException("no database"), (IMethodCallMessage)msg);
+            return _connect == null ? new ReturnMessage(new InvalidOperationException("no database"), call)
+                : new ReturnMessage(_connect(), null, 0, call.LogicalCallContext, call);
         }
     }
 
@@ -112,6 +116,22 @@ public class PgSqlJobTests
         Assert.False(disposed.Wait(500));
         dispatcher.Gate.Set();
         Assert.True(disposed.Wait(10000));
+    }
+
+    [Fact]
+    public void ASynchronizeWaitingWhenTheManagerIsDisposedFails()
+    {
+        var dispatcher = new GatedDispatcher(PgSqlRepositoryHost.Connect(_host.Catalog));
+        var manager = new CUBE4453JobManager((IWebDispatcher)dispatcher.GetTransparentProxy());
+        manager.Start();
+        var synchronized = manager.Synchronize();
+
+        var disposed = Task.Run(() => manager.Dispose());
+        dispatcher.Gate.Set();
+
+        Assert.True(disposed.Wait(10000));
+        Assert.True(((IAsyncResult)synchronized).AsyncWaitHandle.WaitOne(10000));
+        Assert.True(synchronized.IsFaulted);
     }
 
     [Fact]

@@ -156,7 +156,8 @@ namespace DRATAVEL.Jobs
             else if (snew is Final)
             {
                 // Dispose waiters are released before base disposal so the blocking Wait in
-                // Dispose can return.
+                // Dispose can return; Synchronize callers still parked fail as in Final.
+                _syncwaiters.Complete(new InvalidOperationException($"E4454-03: cannot synchronize in state [{snew}]."));
                 _disposewaiters.Complete(null);
                 base.Dispose(true);
             }
