@@ -148,21 +148,23 @@ namespace BRIVOTEC.Security
         }
 
         /// <summary>
-        /// Runs outside any lock. Registrations running at the same time could reach the key map
-        /// together.
+        /// Runs under the key map's lock, which lookups by key identifier take as well.
         /// </summary>
         void RegisterCertificateKey(SubjectEntry entry, CubeNetCertificate certificate)
         {
             var key = certificate.Subject.PublicKey.KeyIdentifier;
 
-            if (!_keymap.TryGetValue(key, out var entries))
+            lock(_keymap)
             {
-                entries = new HashSet<SubjectEntry>();
+                if (!_keymap.TryGetValue(key, out var entries))
+                {
+                    entries = new HashSet<SubjectEntry>();
 
-                _keymap.Add(key, entries);
+                    _keymap.Add(key, entries);
+                }
+
+                entries.Add(entry);
             }
-
-            entries.Add(entry);
         }
 
 
@@ -261,22 +263,25 @@ namespace BRIVOTEC.Security
         {
             Subject                 result = null;
 
-            if(_keymap.TryGetValue(keyid, out var entries))
+            lock(_keymap)
             {
-                if (name == null)
+                if(_keymap.TryGetValue(keyid, out var entries))
                 {
-                    if (1 < entries.Count)
+                    if (name == null)
                     {
-                        throw new InvalidOperationException("E4765-03: multiple subject entries exist for given key-identifier.");
+                        if (1 < entries.Count)
+                        {
+                            throw new InvalidOperationException("E4765-03: multiple subject entries exist for given key-identifier.");
+                        }
+                        else
+                        {
+                            result           = entries.First().Certificate.Subject;
+                        }
                     }
                     else
                     {
-                        result           = entries.First().Certificate.Subject;
+                        result           = entries.Where(e => e.Subject.NetworkName == name)?.FirstOrDefault()?.Subject;
                     }
-                }
-                else
-                {
-                    result           = entries.Where(e => e.Subject.NetworkName == name)?.FirstOrDefault()?.Subject;
                 }
             }
 
