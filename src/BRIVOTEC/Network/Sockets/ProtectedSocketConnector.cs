@@ -293,6 +293,18 @@ namespace BRIVOTEC.Network.Sockets
                 /// Notify the adapter (which updates the connection table).
                 /// 
                 LinkStart();
+
+                /// 
+                /// Frames that arrived with the last authentication frame are still buffered.
+                /// 
+                try
+                {
+                    ReadDisassemble();
+                }
+                catch (Exception ex)
+                {
+                    QueueEvent<ErrorEvent>(new ErrorEvent(ex));
+                }
             }
             else
             {
