@@ -101,11 +101,12 @@ namespace BRIVOTEC.Contingent
 
 			string s1 = null;
 
+			this.Indexes = Enumerable.Range(0, this.Guards.Length).ToList();
+
 			foreach (int stage in Enumerable.Range(1, 7))
 			{
-				// Indexes and snapshots are rebuilt at the start of every stage, so removals made
-				// by one stage do not carry into the next.
-				this.Indexes = Enumerable.Range(0, this.Guards.Length).ToList();
+				// Snapshots are rebuilt at the start of every stage; Indexes is built once, so
+				// removals made by one stage carry into the next.
 				this.SSVS = this.Guards.Select(g => g.SSV).ToArray();
 
 				// Keeps only the state matrix from before the first stage.
