@@ -19,7 +19,7 @@ namespace BRIVOTEC.Network.Physical.Connections
     /// Every reported connector must have this as its remote address.
     /// </summary>
     public NetworkAddress                   Address {get;}            // Used as an identity key.
-    public IEnumerable<IConnector>          Connectors => _connectors;
+    public IEnumerable<IConnector>          Connectors { get { lock (_connectors) { return _connectors.ToList(); } } }
 
     public bool                             IsAvailable => (SelectedConnector != null);
     public IConnector                       SelectedConnector {get; private set;}
