@@ -100,8 +100,8 @@ namespace BRIVOTEC.Consensus
                     // change a vector that was already returned.
                     _vector = new RoutingVector(_version, _keys.Count, _weights.ToArray());
                 }
+                return _vector;
             }
-            return _vector;
         }
 
         private int GetCount()
