@@ -1,6 +1,8 @@
 using Common;
 using Common.ParserFramework;
 using Common.ParserFramework.Exceptions;
+using Common.Tokenization;
+using Common.Tokenization.RuleSets;
 using QUASADEX.Language;
 using Xunit;
 
@@ -24,6 +26,15 @@ public class TestCredentialOpenCommand : TestCredentialCommand
 ")]
 [CommandSelectionPriority(9)]
 public class TestCredentialCreateStaticCommand : TestCredentialCommand
+{
+    public string Name;
+}
+
+[SyntaxSpecification(@"
+    general-string . Name = $ .
+")]
+[SyntaxTokenizer(typeof(CFSLRuleSet))]
+public class TestCredentialReadCommand
 {
     public string Name;
 }
@@ -66,5 +77,16 @@ public class SyntaxParserTests
     {
         Assert.Throws<SyntaxParsingException>(() => CreateCredentialParser().Parse("test credential open k = 1"));
         Assert.Throws<ClassSelectionException>(() => CreateCredentialParser().Parse("bogus k"));
+    }
+
+    [Fact]
+    public void ParsesTokensReadBeforehandForAClassWithItsOwnTokenizer()
+    {
+        var cache = new ProductionCache();
+        cache.LoadTypes(typeof(TestCredentialReadCommand));
+
+        var tokens = new TokenReader().Read("test credential read k");
+
+        Assert.Equal("k", Assert.IsType<TestCredentialReadCommand>(new SyntaxParser(cache, typeof(TestCredentialReadCommand)).Parse(tokens)).Name);
     }
 }

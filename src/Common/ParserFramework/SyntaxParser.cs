@@ -201,13 +201,13 @@ namespace Common.ParserFramework
             stack.Result = result;
 
             SyntaxTokenizerAttribute attribute = type.GetCustomAttribute<SyntaxTokenizerAttribute>();
-            if (attribute != null)
+            // Only a parse started from text can switch rules; on the token-stream overload
+            // _tokenizer is null and the tokens given are parsed as read.
+            if (attribute != null && _tokenizer != null)
             {
                 this.Trace("use tokenizer rules [{0}] ...", attribute.RuleType);
                 TokenizerRuleCollection rules = (TokenizerRuleCollection) Activator.CreateInstance(attribute.RuleType);
 
-                // This requires a parse started from text; on the token-stream overload _tokenizer
-                // is null.
                 _tokenizer.PushRuleSet(rules, LookAhead);
                 stack.TokenizerRuleSet = rules;
 
