@@ -1,5 +1,6 @@
 using System.Linq;
 using QUASADEX.Commands;
+using QUASADEX.Commands.Catalog;
 using QUASADEX.Commands.Database;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Network;
@@ -65,5 +66,15 @@ public class CFSLParserTests
         var command = Assert.IsType<SelectCommand>(parser.Parse("select * from $t"));
 
         Assert.Equal(new object[] { "*" }, command.Selectors);
+    }
+
+    [Fact]
+    public void AnAttachmentLocatorKeepsTheCatalogOfItsOnClause()
+    {
+        var parser = new CFSLParser(new LanguageCommandTypeSet().GetTypes().Concat(new BasicCommandTypeSet().GetTypes()).Concat(new ContentReferenceTypeSet().GetTypes()));
+
+        var locator = Assert.IsType<AttachmentLocator>(parser.Parse("attachment locator on $c"));
+
+        Assert.Equal("c", Assert.IsType<AssetIdentifier>(Assert.IsType<CatalogSpecifier>(locator.Storage).Argument).Key);
     }
 }

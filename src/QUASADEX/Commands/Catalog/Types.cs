@@ -79,7 +79,7 @@ namespace QUASADEX.Commands.Catalog
 	public class AttachmentLocator
 		{
 		[SerializationSyntax(1)]
-		public StorageLocator Storage;
+		public object Storage;
 		[SerializationSyntax(2)]
 		public IQualifier Qualifier;
 		}
