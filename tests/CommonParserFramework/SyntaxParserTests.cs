@@ -3,6 +3,7 @@ using Common.ParserFramework;
 using Common.ParserFramework.Exceptions;
 using Common.Tokenization;
 using Common.Tokenization.RuleSets;
+using Common.Tokens;
 using QUASADEX.Language;
 using Xunit;
 
@@ -28,6 +29,14 @@ public class TestCredentialOpenCommand : TestCredentialCommand
 public class TestCredentialCreateStaticCommand : TestCredentialCommand
 {
     public string Name;
+}
+
+[SyntaxSpecification(@"
+    general-string . Names = 1, 2 .
+")]
+public class TestCredentialPairCommand
+{
+    public object[] Names;
 }
 
 [SyntaxSpecification(@"
@@ -77,6 +86,17 @@ public class SyntaxParserTests
     {
         Assert.Throws<SyntaxParsingException>(() => CreateCredentialParser().Parse("test credential open k = 1"));
         Assert.Throws<ClassSelectionException>(() => CreateCredentialParser().Parse("bogus k"));
+    }
+
+    [Fact]
+    public void AnAssignmentTakesTheWholeListAfterIt()
+    {
+        var cache = new ProductionCache();
+        cache.LoadTypes(typeof(TestCredentialPairCommand));
+
+        var pair = Assert.IsType<TestCredentialPairCommand>(new SyntaxParser(cache, typeof(TestCredentialPairCommand)).Parse("test credential pair k"));
+
+        Assert.Equal(new[] { "1", "2" }, pair.Names.Select(n => ((Token)n).Value));
     }
 
     [Fact]

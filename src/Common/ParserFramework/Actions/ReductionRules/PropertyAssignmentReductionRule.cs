@@ -14,8 +14,9 @@ namespace Common.ParserFramework.Actions.ReductionRules {
 
 		public override bool Apply(ReductionStack s, object la) {
 			// Priority 45 puts this before ExpressionReductionRule at 50, so the assignment forms
-			// before the expression alone becomes a statement.
-			if (s.MatchRight(Pattern)) {
+			// before the expression alone becomes a statement; it waits while a following "+" or
+			// "," can still extend the expression.
+			if (!(la is PlusSign || la is CommaSeparator) && s.MatchRight(Pattern)) {
 				var left = s.Get<Identifier>(ThreeBack);
 				var right = s.Get<Expression>(Back);
 				s.Replace(3, new PropertyAssignment(left, right));
