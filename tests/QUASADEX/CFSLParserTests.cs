@@ -5,9 +5,11 @@ using QUASADEX.Commands.Database;
 using QUASADEX.Commands.Identity;
 using QUASADEX.Commands.Network;
 using QUASADEX.Commands.Security;
+using QUASADEX.Commands.Trust;
 using QUASADEX.Configuration.CommandTypeSets;
 using QUASADEX.Language;
 using QUASADEX.Language.Syntax;
+using QUASADEX.StereoTypes.Trust;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.QUASADEX;
@@ -76,5 +78,15 @@ public class CFSLParserTests
         var locator = Assert.IsType<AttachmentLocator>(parser.Parse("attachment locator on $c"));
 
         Assert.Equal("c", Assert.IsType<AssetIdentifier>(Assert.IsType<CatalogSpecifier>(locator.Storage).Argument).Key);
+    }
+
+    [Fact]
+    public void TheTrustCommandsTakeATrustImport()
+    {
+        var parser = new CFSLParser(new LanguageCommandTypeSet().GetTypes().Concat(new BasicCommandTypeSet().GetTypes()).Concat(new TrustCommandTypeSet().GetTypes()).Concat(new[] { typeof(KeyTrustElement), typeof(Persona) }));
+
+        var command = Assert.IsType<TrustImportCommand>(parser.Parse("trust import persona to 'k'"));
+
+        Assert.Equal(new object[] { "k" }, Assert.IsType<KeyTrustElement>(Assert.Single(command.Elements)).KeyIdentifiers);
     }
 }

@@ -14,5 +14,6 @@ public class TrustCommandTypeSet : ITypeSet
     yield return typeof(TrustInquiryCommand);
     yield return typeof(TrustServiceGrantQueryCommand);
     yield return typeof(TrustGetCommand);
+    yield return typeof(TrustImportCommand);
   }
 }
