@@ -104,8 +104,11 @@ namespace DORLERIA.Shell
             }
         }
 
-        private void ProcessDispose(DisposeEvent e) =>
-                base.Dispose(true);
+        private void ProcessDispose(DisposeEvent e)
+        {
+            base.Dispose(true);
+            e.Complete();
+        }
 
         /// <summary>
         /// The first start moves Initial to Starting, which launches the worker; later starts while
