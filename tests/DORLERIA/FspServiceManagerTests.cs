@@ -1,5 +1,7 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
+using Common.Stateful;
 using DORLERIA.Shell;
 using Xunit;
 
@@ -13,5 +15,16 @@ public class FspServiceManagerTests
         var manager = new FspServiceManager(null);
 
         Assert.True(Task.Run(manager.Dispose).Wait(TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
+    public void LeavesStartingOnceItsWorkerHasEnded()
+    {
+        var manager = new FspServiceManager(null);
+
+        manager.Start(); // no FSP driver here, so the worker ends at once
+
+        Assert.True(SpinWait.SpinUntil(() => manager.State is StatefulObject.Final, TimeSpan.FromSeconds(10)));
+        manager.Dispose();
     }
 }

@@ -34,6 +34,7 @@ namespace DORLERIA.Shell
             _thread = new Thread(BackgroundWorker) { IsBackground = true };
             AddHandler<StartEvent>(ProcessStart);
             AddHandler<DisposeEvent>(ProcessDispose);
+            AddHandler<ServiceTerminatedEvent>(ProcessServiceTerminated);
         }
 
         protected bool Verbose => Common.ClassTrace.IsTraceEnabled(typeof(Diagnostics.AONFSPVerboseTraceFlag));
@@ -106,6 +107,7 @@ namespace DORLERIA.Shell
 
         private void ProcessDispose(DisposeEvent e)
         {
+            _startwaiters.Complete(new System.ObjectDisposedException(nameof(FspServiceManager)));
             base.Dispose(true);
             e.Complete();
         }
@@ -147,6 +149,16 @@ namespace DORLERIA.Shell
                 e.Complete(error);
                 return;
             }
+        }
+
+        /// <summary>
+        /// The worker has ended: its start waiters are released with an error and the manager
+        /// leaves Starting, so a later start fails instead of waiting for a worker that is gone.
+        /// </summary>
+        private void ProcessServiceTerminated(ServiceTerminatedEvent e)
+        {
+            _startwaiters.Complete(new System.InvalidOperationException("E4645-25: FSP service terminated before it was running."));
+            SetState(new Final());
         }
 
         private void BackgroundWorker()
