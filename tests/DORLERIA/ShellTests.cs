@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using DORLERIA.Shell;
 using DORLERIA.Shell.Data;
+using DORLERIA.Shell.Model;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.DORLERIA;
@@ -56,5 +57,14 @@ public class ShellTests
         Assert.True(System.IO.Directory.Exists(System.IO.Path.Combine(folder, "sub")));
         Assert.Null(delete.Error);
         Assert.False(System.IO.File.Exists(System.IO.Path.Combine(folder, "a.txt")));
+    }
+
+    [Fact]
+    public void TheContainerOfALocalPathIsLocal()
+    {
+        var container = PathSpecModel.GetContainer(new PathSpecModel("out/a.txt", true));
+
+        Assert.True(container.IsLocal);
+        Assert.Equal("out", container.PathString);
     }
 }

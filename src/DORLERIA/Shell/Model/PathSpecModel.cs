@@ -61,8 +61,8 @@ namespace DORLERIA.Shell.Model
         {
             var count = source.Segments.Length;
 
-            // The container is always a store path; a path with no segments is returned unchanged.
-            return count > 0 ? FromPath(source.Segments.Take(count - 1), false) : source;
+            // The container keeps the path's locality; a path with no segments is returned unchanged.
+            return count > 0 ? FromPath(source.Segments.Take(count - 1), source.IsLocal) : source;
         }
 
         public static PathSpecModel Combine(
