@@ -96,8 +96,6 @@ namespace QUASADEX.Catalog.Operations
 				if (ValidateResultItem(item))
 				{
 					AddToBeSigned(item);
-					// Stops at the first accepted item, so at most one item is co-signed per run.
-					break;
 				}
 				else 
 					Log.Warning("W2328-23: catalog result [" + item + "] was not accepted.");
