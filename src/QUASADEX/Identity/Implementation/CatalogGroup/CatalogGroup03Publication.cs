@@ -142,6 +142,7 @@ namespace QUASADEX.Identity.Implementation.CatalogGroup
                 else
                 {
                     AddManifestSigner(Owner);
+                    pd.Items.Add(new PublicationIdentityElement(Owner.GetIdentityReference()).WithRole(new PublisherRole()));
                 }
                 pd.Items.Add(new GroupMemberDescriptor { Identity = Owner.GetIdentityReference() }.WithRole("group-owner"));
             }
