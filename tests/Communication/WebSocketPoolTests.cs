@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -79,6 +80,13 @@ namespace DRATAVELHostProgram.Tests.Communication
 
         public void Dispose() => _server.Dispose();
 
+        private class TrustingClientWebSocket : ClientWebSocket
+        {
+            public TrustingClientWebSocket(WebSocketConnectParameters parameters) : base(parameters) { }
+
+            protected override RemoteCertificateValidationCallback CertificateValidator => (sender, certificate, chain, errors) => true;
+        }
+
         [Fact]
         public async Task PooledSocketExchangesFramesWithServer()
         {
@@ -124,6 +132,70 @@ namespace DRATAVELHostProgram.Tests.Communication
                 await socket.ConnectAsync();
                 Assert.Equal("GET /chat/room?id=7 HTTP/1.1", await server);
                 Assert.Equal(WebSocketState.Open, socket.State);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Frames sent over TLS while a large one is still being written wait for it and follow it.
+        /// </summary>
+        [Fact]
+        public async Task FramesSentWhileAnotherIsWrittenFollowItWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var server = Task.Run(async () =>
+            {
+                var stream = new SslStream((await listener.AcceptTcpClientAsync()).GetStream());
+                await stream.AuthenticateAsServerAsync(DigidAuthorityHost.Certificate("CN=127.0.0.1", null, null, false).Item1);
+                var request = "";
+                var buffer = new byte[4096];
+                while (!request.EndsWith("\r\n\r\n"))
+                    request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer, 0, buffer.Length));
+                var key = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).First(h => h[0] == "Sec-WebSocket-Key")[1];
+                var answer = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"))) + "\r\n\r\n";
+                await stream.WriteAsync(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
+                return stream;
+            });
+            try
+            {
+                using var socket = new TrustingClientWebSocket(new WebSocketConnectParameters { Location = "wss://127.0.0.1:" + port + "/chat" });
+                await socket.ConnectAsync();
+                using var stream = await server;
+                var cancel = CancellationToken.None;
+                // The peer reads nothing yet, so the large frame is still being written when the others are sent.
+                var large = socket.SendAsync(new ArraySegment<byte>(Enumerable.Repeat((byte)'a', 4 << 20).ToArray()), WebSocketMessageType.Binary, true, cancel);
+                await Task.Delay(200);
+                var small = new[] { "b", "c", "d" }.Select(t => socket.SendAsync(new ArraySegment<byte>(Encoding.ASCII.GetBytes(t)), WebSocketMessageType.Binary, true, cancel)).ToArray();
+                await Task.Delay(200);
+
+                byte[] Read(int count)
+                {
+                    var data = new byte[count];
+                    for (int n = 0, r; n < count; n += r)
+                        if ((r = stream.Read(data, n, count - n)) == 0) throw new EndOfStreamException();
+                    return data;
+                }
+                string ReadFrame()
+                {
+                    var head = Read(2);
+                    for (; head[0] == 0x8A; head = Read(2)) Read(4); // the client's empty keep-alive pongs
+                    long length = head[1] & 127;
+                    if (length == 126) length = Read(2).Aggregate(0L, (l, b) => l << 8 | b);
+                    else if (length == 127) length = Read(8).Aggregate(0L, (l, b) => l << 8 | b);
+                    var mask = Read(4);
+                    var payload = Read((int)length);
+                    for (int i = 0; i < payload.Length; i++) payload[i] ^= mask[i % 4];
+                    return payload.Length + ":" + new string(payload.Distinct().Select(b => (char)b).ToArray());
+                }
+                Assert.Equal((4 << 20) + ":a", ReadFrame());
+                await Task.WhenAll(small.Append(large));
+
+                Assert.Equal(new[] { "1:b", "1:c", "1:d" }, new[] { ReadFrame(), ReadFrame(), ReadFrame() });
             }
             finally
             {

@@ -150,6 +150,11 @@ namespace Communication.Client.WebSocket
 		/// </summary>
         private readonly Queue<Frame> _sendqueue;
 
+		/// <summary>
+		/// Set while a SendFlush runs; guarded by the lock on _sendqueue.
+		/// </summary>
+        private bool _sending;
+
         /// <summary>
         /// Parsed URI of line #1 ...
         /// </summary>
@@ -1012,9 +1017,10 @@ namespace Communication.Client.WebSocket
 
             lock (_sendqueue)
             {
-                // Only the caller that finds the queue empty starts SendFlush; other callers just
+                // Only the caller that finds no SendFlush running starts one; other callers just
                 // enqueue, so writes go out one at a time.
-                frun = _sendqueue.Count == 0;
+                frun = !_sending;
+                _sending = true;
                 _sendqueue.Enqueue(frame);
             }
 
@@ -1037,6 +1043,10 @@ namespace Communication.Client.WebSocket
                 if (0 < _sendqueue.Count)
                 {
                     result = _sendqueue.Dequeue();
+                }
+                else
+                {
+                    _sending = false;
                 }
             }
 
