@@ -60,5 +60,31 @@ namespace DRATAVELHostProgram.Tests.Communication
 
             Assert.Equal(new[] { System.Net.IPAddress.IPv6Loopback }, global::Communication.Client.DNS.HostsFileEmulator.ResolveHostName(host));
         }
+
+        /// <summary>
+        /// A name without MX records still has its A record looked up by the server afterwards.
+        /// </summary>
+        [Fact]
+        public void AnEmptyAnswerForOneTypeLeavesTheOtherTypesOfTheNameToTheServer()
+        {
+            using var server = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0));
+            server.Client.ReceiveTimeout = 5000;
+            _ = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    System.Net.IPEndPoint from = null;
+                    var query = server.Receive(ref from);
+                    var a = query[query.Length - 3] == 1;
+                    var reply = query.Concat(a ? new byte[] { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 192, 0, 2, 7 } : new byte[0]).ToArray();
+                    reply[2] = 0x81; reply[3] = 0x80; reply[7] = (byte)(a ? 1 : 0);
+                    server.Send(reply, reply.Length, from);
+                }
+            });
+            var resolver = new global::Communication.Client.DNS.StandaloneDnsResolver { ServerAddress = System.Net.IPAddress.Loopback, ServerPort = ((System.Net.IPEndPoint)server.Client.LocalEndPoint).Port };
+
+            Assert.Empty(resolver.GetMailExchangerNames("nomx.example.org"));
+            Assert.Equal(new object[] { System.Net.IPAddress.Parse("192.0.2.7") }, resolver.GetHostAddresses("nomx.example.org"));
+        }
     }
 }

@@ -52,8 +52,8 @@ namespace Communication.Client.DNS
 		public override DnsResponse Transact(DnsRequest request)
 		{
 			DnsResponse response = null;
-			// On a cache miss the remote answer is stored. A response with no answers stores a
-			// not-found marker for the question name.
+			// On a cache miss the remote answer is stored. A response saying the name does not
+			// exist stores a not-found marker for the question name.
 			if (EnableCache == false || TryStatisfyFromCache(request, out response) == false)
 			{
 				response = TransactRemote(request);

@@ -17,8 +17,9 @@ namespace Communication.Client.DNS.Implementation.Resolver
 		}
 
 		/// <summary>
-		/// A response with no answers caches a DnsNotFoundItem under its first question, so later
-		/// lookups return an empty response without going to the network.
+		/// A response that says its first question's name does not exist caches a DnsNotFoundItem
+		/// under that name, so later lookups of any type return an empty response without going to
+		/// the network.
 		/// </summary>
 		protected void AddToCache(DnsResponse result)
 		{
@@ -34,7 +35,7 @@ namespace Communication.Client.DNS.Implementation.Resolver
 				else
 				{
 					var q = result.Questions.FirstOrDefault();
-					if (q != null)
+					if (q != null && result.Code == ResponseCode.NameError)
 					{
 						Cache.AddEntry(q.Name, (object)new DnsNotFoundItem());
 					}
