@@ -16,9 +16,8 @@ namespace Serialization.MIME.Transforms
 			// come back as the bytes actually consumed and written, always equal.
 			while (icx < icount && ocx < ocount) {
 				byte c = ibuffer[i0 + icx];
-				// Bytes above 126, including DEL, are rejected even if the seven-bit test would
-				// let them through.
-				if (126 < c || !MimeCharacterSets.IsSevenBitCharacter(c)) {
+				// RFC 2045 8bit data: any octet but NUL.
+				if (c == 0) {
 					throw new MimeCharacterSetException("[" + this + "] unexpected character " + c.ToString("X2") + ".");
 				}
 				obuffer[o0 + ocx++] = c;
