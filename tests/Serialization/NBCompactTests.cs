@@ -48,4 +48,16 @@ public class NBCompactTests
         Assert.Equal("repository", deserializer.TranslateString(read.NameIndex));
         Assert.Equal(digest, deserializer.TranslateDigest(read.DigestIndex));
     }
+
+    [Fact]
+    public void RetentionReportTypeMapReadsAnItemValuation()
+    {
+        var stream = new MemoryStream();
+        new NBCompactSerializer(stream).WriteRecord(new Cube.Interface.Retention.SURItemValuation { D = 4, Valuation = 2 });
+
+        stream.Position = 0;
+        var read = (Cube.Interface.Retention.SURItemValuation)new NBCompactDeserializer(new Cube.Interface.Retention.RetentionReportTypeSet().GetTypeMap(), stream).Load().Single();
+
+        Assert.Equal((4, 2), (read.D, read.Valuation));
+    }
 }

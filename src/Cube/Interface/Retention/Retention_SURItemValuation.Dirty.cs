@@ -3,8 +3,7 @@ using System;
 namespace Cube.Interface.Retention
 {
     /// <summary>
-    /// Item valuation record with tag 27. RetentionReportTypeSet does not list this type, so its
-    /// map does not resolve tag 27.
+    /// Item valuation record with tag 27; its type is listed in RetentionReportTypeSet.
     /// </summary>
     public class SURItemValuation : SURRecord
     {

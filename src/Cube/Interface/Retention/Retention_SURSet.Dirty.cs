@@ -41,6 +41,7 @@ namespace Cube.Interface.Retention
             yield return typeof(SURReportFooter);
             yield return typeof(SURReceiptHeader);
             yield return typeof(SURPolicyValuation);
+            yield return typeof(SURItemValuation);
             yield return typeof(SURReceiptTrailer);
             yield return typeof(SURReceiptFooter);
         }
