@@ -42,7 +42,7 @@ namespace DRATAVELHostProgram.Tests.Communication
                 context.Response.StatusCode = 101;
                 context.Response.AddHeader("Connection", "Upgrade");
                 context.Response.AddHeader("Upgrade", "websocket");
-                context.Response.AddHeader("Sec-WebSocket-Accept", Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"))));
+                context.Response.AddHeader("Sec-WebSocket-Accept", Accept(key));
                 ((IRawSocketContext)context).SwitchToRawMode(this, null);
                 var done = Task.FromResult(0);
                 cb?.Invoke(done);
@@ -79,6 +79,9 @@ namespace DRATAVELHostProgram.Tests.Communication
         }
 
         public void Dispose() => _server.Dispose();
+
+        /// <summary>The Sec-WebSocket-Accept value RFC 6455 derives from the client's key.</summary>
+        private static string Accept(string key) => Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
 
         private class TrustingClientWebSocket : ClientWebSocket
         {
@@ -121,7 +124,7 @@ namespace DRATAVELHostProgram.Tests.Communication
                 var lines = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 var key = lines.Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).FirstOrDefault(h => h[0] == "Sec-WebSocket-Key")?[1];
                 var answer = lines[0] == "GET /chat/room?id=7 HTTP/1.1" && lines.Contains("Host: 127.0.0.1:" + port) && lines.Contains("Sec-WebSocket-Version: 13")
-                    ? "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"))) + "\r\n\r\n"
+                    ? "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Accept(key) + "\r\n\r\n"
                     : "HTTP/1.1 426 Upgrade Required\r\nSec-WebSocket-Version: 13\r\n\r\n";
                 await stream.WriteAsync(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
                 return lines[0];
@@ -157,7 +160,7 @@ namespace DRATAVELHostProgram.Tests.Communication
                 while (!request.EndsWith("\r\n\r\n"))
                     request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer, 0, buffer.Length));
                 var key = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).First(h => h[0] == "Sec-WebSocket-Key")[1];
-                var answer = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"))) + "\r\n\r\n";
+                var answer = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Accept(key) + "\r\n\r\n";
                 await stream.WriteAsync(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
                 return stream;
             });
