@@ -578,9 +578,8 @@ namespace DRATAVEL.Setup
             // The start of validity is cut back to midnight of the current day. This avoids a
             // notBefore just after the moment of use. For example, a call at 14:30 gives 00:00 on
             // that day.
-            now = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
-            // The DateTime built above has Unspecified kind, so ToUniversalTime treats it as local
-            // time and shifts it by the machine's offset.
+            now = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0, DateTimeKind.Utc);
+            // The DateTime built above has Utc kind, so ToUniversalTime leaves it unchanged.
             now = now.ToUniversalTime();
 
             //- scheduled to be valid from ...
