@@ -30,4 +30,19 @@ public class RepositoryStreamTests
             Assert.Equal(data, copy.ToArray());
         }
     }
+
+    [Fact]
+    public void SetLengthOnAReadOnlyStreamIsRefusedAndKeepsTheContent()
+    {
+        using (var source = new DORLERIAStream())
+        {
+            source.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            using (var stream = new DORLERIAStream(source.Locator, true))
+            {
+                Assert.ThrowsAny<Exception>(() => stream.SetLength(1));
+                Assert.Equal(3, stream.Length);
+                Assert.False(stream.WasModified);
+            }
+        }
+    }
 }

@@ -460,6 +460,8 @@ namespace DORLERIA.Streams
             {
                 EnsureWriting();
 
+                Check(CanWrite, "E4253-06: stream is read-only.");
+
                 // Length is whatever the map keeps after truncating at the argument; no zero fill
                 // is added here.
                 SegmentMap.Truncate(0, e.Argument);
