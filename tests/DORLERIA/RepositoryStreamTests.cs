@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using DORLERIA.Repositories;
 using DORLERIA.Streams;
+using DORLERIA.Streams.IO.Contexts;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.DORLERIA;
@@ -43,6 +44,21 @@ public class RepositoryStreamTests
                 Assert.Equal(3, stream.Length);
                 Assert.False(stream.WasModified);
             }
+        }
+    }
+
+    [Fact]
+    public void WritesAnEmptyLocatorThroughASegmentMapWrite()
+    {
+        RepositoryManager.DefaultLocalCacheDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dorleria-cache-" + Path.GetRandomFileName())).FullName;
+        var key = System.Security.Cryptography.SHA256.Create().ComputeHash(new byte[0]);
+        var empty = new LocatorBuilder().WithContentKey(key).WithContentLength(0).Result;
+
+        using (new RepositoryWriteContext("test", true))
+        {
+            var locator = RepositoryManager.Instance.GetWriter().Write(empty);
+            Assert.True(locator.IsPersistent);
+            Assert.Equal(0, locator.ContentLength);
         }
     }
 }

@@ -105,10 +105,10 @@ namespace DORLERIA.Repositories
 			}
 
 			Trace(ShowIO, "M4258-19: R-WRITE [" + locator?.ToString() + "] plan execute ...", 
-				locator.ToDebugString(), plan.ToDebugString(0));
+				locator.ToDebugString(), plan?.ToDebugString(0));
 
 			// 4161-01: Write the stream into elements in the repository ...
-			var writeresult = await plan.Start();
+			var writeresult = plan == null ? new RepositoryWriteResult() : await plan.Start();
 
 			Trace(ShowIO, "M4258-19: R-WRITE [" + locator?.ToString() + "] segments:",
 				writeresult.Segments.ToDebugString());
@@ -234,7 +234,7 @@ namespace DORLERIA.Repositories
 				}
 			}
 
-			Trace(ShowPlan, "M4298-14: R-WRITE plan built:", task.ToDebugString(0));
+			Trace(ShowPlan, "M4298-14: R-WRITE plan built:", task?.ToDebugString(0));
 			
 			return task;
 		}
@@ -417,7 +417,7 @@ namespace DORLERIA.Repositories
 			// 4298-44: Supply the segment-map for the underlying locator ...
 			RepositoryWriteTask task = BuildSegmentPlan(lseg.Locator.Read(segmentoffset, length));
 			
-			Trace(ShowPlan, "M4298-15: R-WRITE copy [" + lseg + "] ...", ObjectDebugFormatter.ToDebugString(section), task.ToDebugString(0));
+			Trace(ShowPlan, "M4298-15: R-WRITE copy [" + lseg + "] ...", ObjectDebugFormatter.ToDebugString(section), task?.ToDebugString(0));
 
 			return task;
 		}
