@@ -32,4 +32,28 @@ public class LocalFileSystemNamespaceTests
             Directory.Delete(root, true);
         }
     }
+
+    [Fact]
+    public void KeepsNoDigestOfAFileReplacedWhileItWasHashed()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        File.WriteAllText(path, "old");
+        File.SetLastWriteTimeUtc(path, System.DateTime.UtcNow.AddDays(-1));
+        try
+        {
+            var content = new LocalStreamContent(path);
+            using (content.GetContent())
+            {
+                File.Delete(path);
+                File.WriteAllText(path, "new");
+                content.CalculateDigest();
+            }
+
+            Assert.NotEqual(content.OriginalDigest, new LocalStreamContent(path).OriginalDigest);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
 }

@@ -10,6 +10,7 @@ namespace DORLERIA.Local
         private readonly string _path;
         private Stream _stream;
         private LocalStateData _lsd;
+        private DateTime _openedwritetime;
 
         public DateTime Incarnation => File.GetCreationTimeUtc(_path);
         public DateTime ChangeTime => File.GetLastWriteTimeUtc(_path);
@@ -63,6 +64,7 @@ namespace DORLERIA.Local
             // Opens lazily and reuses one stream until CloseStream disposes it.
             if (_stream == null)
             {
+                _openedwritetime = File.GetLastWriteTimeUtc(_path);
                 _stream = File.OpenRead(_path);
                 Trace("FS+++ [" + State + "] " + _path);
             }
@@ -95,10 +97,9 @@ namespace DORLERIA.Local
             // set the digest for the content
             base.SetDigest(e);
 
-            var fi = new FileInfo(_path);
-            // Stores the digest under the write time read now, pairing it with the file state it
-            // was computed from.
-            LocalStateCache.Instance.Update(_path, fi.LastWriteTimeUtc, e.Digest);
+            // Stores the digest under the write time read when the stream was opened, so a file
+            // changed while it was hashed does not pair the old digest with its new write time.
+            LocalStateCache.Instance.Update(_path, _openedwritetime, e.Digest);
         }
 
         protected override bool ShouldCountReader(MultiplexReadStream reader) => true;
