@@ -3,6 +3,7 @@ using Security;
 using Security.Configuration;
 using Security.Exceptions;
 using Security.Interfaces.KeyStores;
+using Security.KeyStores;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.Security;
@@ -32,6 +33,20 @@ public class KeyStoreCollectionTests
         {
             Assert.Throws<KeyStoreLabelException>(() => collection.Lookup("bob", false));
             Assert.Equal(id, collection.Lookup("alice", false).GetService<IKeyStoreLoad>().OpenStatic("alice:key").ID);
+        }
+    }
+
+    [Fact]
+    public void ANestedMethodContextTranslatesAKeyOfItsStore()
+    {
+        var store = new KeyStoreFactory().CreateKeyStore(new KeyStoreParameters(new DefaultVolatileKeyStoreConfiguration()) { Label = "nested" });
+        var key = store.CreateStatic("nested:key");
+
+        using (new MethodContext((KeyStore)store))
+        using (var nested = new MethodContext((KeyStore)store))
+        {
+            nested.TranslateKey(key, out ECKeyObject seo);
+            Assert.Equal(key.ID, seo.GetKey().ID);
         }
     }
 }

@@ -18,11 +18,11 @@ public class MethodContext : IDisposable
 
     public MethodContext(KeyStore store)
     {
-        // Nested contexts on the same thread do nothing, so only the outermost one takes the lock
-        // and flushes the queue on dispose.
+        // Nested contexts on the same thread only keep the store for their key calls; only the
+        // outermost one takes the lock and flushes the queue on dispose.
+        _store = store;
         if (_current.Value is not null) return;
 
-        _store = store;
         Monitor.Enter(_store.SyncRoot);
         _entered = true;
         _current.Value = this;
