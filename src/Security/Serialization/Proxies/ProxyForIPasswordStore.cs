@@ -101,11 +101,12 @@ public class ProxyForIPasswordStore : KeyStoreServiceClientProxy, Security.Inter
         return rsp.Get<bool> ();
     }
     /// <summary>
-    /// Only ph1 is placed in the request; c is not sent.
+    /// Argument order is c, ph1.
     /// </summary>
     public Key ComputePasswordVerificationKey (Key c, byte[] ph1)
     {
         ServiceRequest req = this.CreateRequest(typeof(Security.Interfaces.KeyStores.IPasswordStore),"ComputePasswordVerificationKey");
+        req.Set((object)c);
         req.Set((object)ph1);
         ServiceResponse rsp = this.Transact(req);
         return rsp.Get<Key>();
