@@ -135,9 +135,9 @@ namespace Security.X509
 				var appOID = ObjectIdentifier.Parse(ext.Oid.Value);
 
 				var appext = ExtensionFactory.Load(appOID, ext.Critical, ext.RawData);
-				appext.DisplayName = ext.Oid.FriendlyName;
 
 				if (appext != null) {
+					appext.DisplayName = ext.Oid.FriendlyName;
 					Extensions.Add(appext);
 				}
 
