@@ -49,6 +49,27 @@ namespace DRATAVELHostProgram.Tests.SQL2DB
 		}
 
 		[Fact]
+		public void AWriterThatFlushesTheStreamOnDisposeWritesItsText()
+		{
+			var path = Path.Combine(Path.GetTempPath(), "bdc-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				using (var container = new BDCS4225(path))
+				{
+					var file = container.Open("table1.dat");
+					using (var writer = new StreamWriter(new BlockDeviceStream(file), Encoding.ASCII))
+						writer.Write("row 1;");
+					Assert.Equal("row 1;", new StreamReader(new BlockDeviceStream(file), Encoding.ASCII).ReadToEnd());
+					file.Close();
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
 		public void ReadBeforeTheFirstBlockCoversOnlyTheRequestedRange()
 		{
 			var map = new BlockDeviceSegmentMap();

@@ -46,9 +46,11 @@ namespace SQL2DB.BlockDevices
             this.File = (file ?? throw new ArgumentNullException("file"));
         }
 
+        /// <summary>
+        /// Each write is passed straight to the file, so nothing is held here to flush.
+        /// </summary>
         public override void Flush()
         {
-            throw new NotSupportedException();
         }
 
         public override int Read(byte[] buffer, int offset, int count)
