@@ -33,7 +33,8 @@ namespace Security.X500
         }
 
         /// <summary>
-        /// Returns null for unknown or wrongly cased names, since the dictionary uses ordinal
+        /// A dotted OID, as GetName gives for an attribute without a name, is read back as such;
+        /// returns null for other unknown or wrongly cased names, since the dictionary uses ordinal
         /// matching.
         /// </summary>
         public static ObjectIdentifier GetOID(string name)
@@ -42,6 +43,10 @@ namespace Security.X500
             if (_nameToOid.TryGetValue(name, out s))
             {
                 return s;
+            }
+            if (name.Length > 0 && char.IsDigit(name[0]))
+            {
+                return ObjectIdentifier.Parse(name);
             }
             return null;
         }
