@@ -143,6 +143,47 @@ namespace DRATAVELHostProgram.Tests.Communication
         }
 
         /// <summary>
+        /// A frame sent while the upgrade answer is awaited goes out once the socket opens.
+        /// </summary>
+        [Fact]
+        public async Task FrameSentWhileConnectingGoesOutOnOpen()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            try
+            {
+                using var socket = new ClientWebSocket(new WebSocketConnectParameters { Location = "ws://127.0.0.1:" + port + "/chat" });
+                var connect = socket.ConnectAsync();
+                using var client = await listener.AcceptTcpClientAsync();
+                client.ReceiveTimeout = 5000;
+                var stream = client.GetStream();
+                var request = "";
+                var buffer = new byte[4096];
+                while (!request.EndsWith("\r\n\r\n"))
+                    request += Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                Assert.Equal(WebSocketState.Connecting, socket.State);
+                var send = socket.SendAsync(new ArraySegment<byte>(Encoding.ASCII.GetBytes("early")), WebSocketMessageType.Binary, true, CancellationToken.None);
+
+                var key = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).First(h => h[0] == "Sec-WebSocket-Key")[1];
+                var answer = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Accept(key) + "\r\n\r\n");
+                stream.Write(answer, 0, answer.Length);
+                await connect;
+
+                // Binary final frame, masked, five octets: 2 header, 4 mask, 5 payload.
+                var frame = new byte[11];
+                for (int n = 0, r; n < frame.Length; n += r)
+                    if ((r = stream.Read(frame, n, frame.Length - n)) == 0) throw new EndOfStreamException();
+                Assert.Equal("early", new string(Enumerable.Range(0, 5).Select(i => (char)(frame[6 + i] ^ frame[2 + i % 4])).ToArray()));
+                await send;
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
         /// Frames sent over TLS while a large one is still being written wait for it and follow it.
         /// </summary>
         [Fact]

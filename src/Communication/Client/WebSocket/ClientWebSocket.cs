@@ -339,6 +339,18 @@ namespace Communication.Client.WebSocket
 
         private void OnEnterOpen()
         {
+            // Frames queued while Connecting found no SendFlush able to send them; start one now.
+            bool frun;
+            lock (_sendqueue)
+            {
+                frun = !_sending;
+                _sending = true;
+            }
+            if (frun)
+            {
+                SendFlush();
+            }
+
             if (ShowSummary)
             {
                 Log.Create(LogSeverity.Information)
@@ -551,7 +563,7 @@ namespace Communication.Client.WebSocket
 			try
             {
                 // Connecting also passes this check, so frames can be queued before the handshake
-                // finishes; SendFlush transmits nothing until the state is Open.
+                // finishes; SendFlush transmits nothing until the state is Open, and they go out then.
                 CheckConnected();
 
 				// Create a data frame item, enqueue, and wait for an event ...
@@ -1040,7 +1052,8 @@ namespace Communication.Client.WebSocket
 
             lock (_sendqueue)
             {
-                if (0 < _sendqueue.Count)
+                // Nothing is sent before the state is Open; OnEnterOpen then starts SendFlush again.
+                if (0 < _sendqueue.Count && State == WebSocketState.Open)
                 {
                     result = _sendqueue.Dequeue();
                 }
@@ -1058,7 +1071,7 @@ namespace Communication.Client.WebSocket
         /// </summary>
         private async void SendFlush()
         {
-            while (State == WebSocketState.Open)
+            while (true)
             {
                 Frame frame = SendDequeue();
                 if (frame != null)
