@@ -184,6 +184,33 @@ namespace DRATAVELHostProgram.Tests.Communication
         }
 
         /// <summary>
+        /// A frame still queued when the socket is closed fails instead of waiting forever.
+        /// </summary>
+        [Fact]
+        public async Task FrameQueuedWhenClosedFails()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            try
+            {
+                var socket = new ClientWebSocket(new WebSocketConnectParameters { Location = "ws://127.0.0.1:" + port + "/chat" });
+                var connect = socket.ConnectAsync();
+                using var client = await listener.AcceptTcpClientAsync();
+                var send = socket.SendAsync(new ArraySegment<byte>(Encoding.ASCII.GetBytes("late")), WebSocketMessageType.Binary, true, CancellationToken.None);
+
+                socket.Dispose();
+
+                Assert.Same(send, await Task.WhenAny(send, Task.Delay(5000)));
+                await Assert.ThrowsAsync<WebSocketException>(() => send);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
         /// Frames sent over TLS while a large one is still being written wait for it and follow it.
         /// </summary>
         [Fact]

@@ -326,8 +326,13 @@ namespace Communication.Client.WebSocket
 
                     case WebSocketState.Closed:
                         {
-                            // Final state when a connection is terminated.
+                            // Final state when a connection is terminated. Frames still queued
+                            // fail, so their senders do not wait forever.
 
+                            foreach (var frame in _sendqueue.ToArray())
+                            {
+                                frame.SetFailed(new WebSocketException("E4557-03: web-socket client is closed."));
+                            }
                             _sendqueue.Clear();
 
                             OnEnterClosed();
