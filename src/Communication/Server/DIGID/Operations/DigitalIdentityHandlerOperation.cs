@@ -37,7 +37,8 @@ internal class DigitalIdentityHandlerOperation : StandardOperation
 
     /// <summary>
     /// Builds the handler. A password service is attached only when both a manager principal and a
-    /// key store collection are given; otherwise the service is null.
+    /// key store collection are given; otherwise the service is null. The service carries the
+    /// activation sender, if one is given.
     /// </summary>
     public DigitalIdentityHandler Execute()
     {
@@ -52,7 +53,7 @@ internal class DigitalIdentityHandlerOperation : StandardOperation
 			collection = ValidateKeyStoreCollection();
 			if(manager != null && collection != null)
 			{
-				service = new PasswordService(manager, collection);
+				service = new PasswordService(manager, collection) { ActivationSender = _activationsender };
 			}
 			ret = new DigitalIdentityHandler(Target, service);
 		}
