@@ -35,9 +35,9 @@ namespace Communication.Server.FrontendProxy.Implementation
                 case "tcp":
                     return new FpTcpFactory();
 
-                // The "udp" value also gives the TCP factory.
+                // No UDP listener exists, so the "udp" value is refused rather than given a TCP one.
                 case "udp":
-                    return new FpTcpFactory();
+                    throw new NotSupportedException($"E2491-18: FP proxy [{this}] has no UDP listener; protocol argument {argument.Quote()} was not accepted.");
 
                 default:
                     throw new NotSupportedException($"E2491-18: FP proxy [{this}] protocol argument {argument.Quote()} was not accepted.");
