@@ -1,5 +1,8 @@
 using Common;
 using Common.ParserFramework;
+using Common.ParserFramework.Actions;
+using Common.ParserFramework.Actions.Expressions;
+using Common.ParserFramework.Actions.Statements;
 using Common.ParserFramework.Exceptions;
 using Common.Tokenization;
 using Common.Tokenization.RuleSets;
@@ -97,6 +100,14 @@ public class SyntaxParserTests
         var pair = Assert.IsType<TestCredentialPairCommand>(new SyntaxParser(cache, typeof(TestCredentialPairCommand)).Parse("test credential pair k"));
 
         Assert.Equal(new[] { "1", "2" }, pair.Names.Select(n => ((Token)n).Value));
+    }
+
+    [Fact]
+    public void AListsLastValueTakesTheConcatenationAfterIt()
+    {
+        var assignment = Assert.IsType<PropertyAssignment>(new RuleActionParser().Parse(new TokenReader().Read("Names = 1, 2 + 3")));
+
+        Assert.IsType<Concat>(Assert.IsType<ValueList>(assignment.Value).Values.Last());
     }
 
     [Fact]

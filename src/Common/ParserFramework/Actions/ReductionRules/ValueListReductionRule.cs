@@ -11,7 +11,8 @@ namespace Common.ParserFramework.Actions.ReductionRules {
 		};
 
 		public override bool Apply(ReductionStack s, object la) {
-			if (s.MatchRight(Pattern)) {
+			// Waits while a following "+" can still extend the last value.
+			if (!(la is PlusSign) && s.MatchRight(Pattern)) {
 				var left = s.Get<Expression>(ThreeBack);
 				var right = s.Get<Expression>(Back);
 				// Existing lists grow in place, so "a, b, c" becomes one three-value list, not
