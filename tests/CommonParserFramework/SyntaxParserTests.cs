@@ -3,7 +3,9 @@ using Common.ParserFramework;
 using Common.ParserFramework.Actions;
 using Common.ParserFramework.Actions.Expressions;
 using Common.ParserFramework.Actions.Statements;
+using Common.ParserFramework.Abstract;
 using Common.ParserFramework.Exceptions;
+using Common.ParserFramework.Persisted;
 using Common.Tokenization;
 using Common.Tokenization.RuleSets;
 using Common.Tokens;
@@ -108,6 +110,15 @@ public class SyntaxParserTests
         var assignment = Assert.IsType<PropertyAssignment>(new RuleActionParser().Parse(new TokenReader().Read("Names = 1, 2 + 3")));
 
         Assert.IsType<Concat>(Assert.IsType<ValueList>(assignment.Value).Values.Last());
+    }
+
+    [Fact]
+    public void ALoadedTerminalTransitionWithAValueMatchesOnlyItsTokenKind()
+    {
+        var transition = new PersistedTransition(TransitionKind.Terminal, null, TokenKind.Identifier, "open");
+
+        Assert.True(transition.Match(new Identifier("open")));
+        Assert.False(transition.Match(new GeneralString("open")));
     }
 
     [Fact]

@@ -96,8 +96,7 @@ class PersistedTransition : ITransition
 	}
 
 	/// <summary>
-	/// When Value is set, only a case-insensitive text match counts, and the type test result is
-	/// replaced.
+	/// When Value is set, the token must also match it as text, case-insensitively.
 	/// </summary>
 	bool MatchTerminal(object la)
 	{
@@ -106,7 +105,7 @@ class PersistedTransition : ITransition
 		if (la is Token tt)
 		{
 			result = Predicate.IsAssignableFrom(tt.GetType());
-			if (null != Value)
+			if (result && null != Value)
 			{
 				result = string.Compare(Value, tt.Value, true) == 0;
 			}
