@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using BRIVOTEC.Components;
 using Common;
 using BRIVOTEC.Consensus.Client;
+using BRIVOTEC.Contingent;
+using BRIVOTEC.Exceptions;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Network.Physical;
@@ -110,5 +113,17 @@ public class ContingentClientTests
         Assert.True(retain.Wait(20000));
         Assert.Equal("Inquiry", Assert.Single(retain.Result.Policies).PolicyOwner);
         Assert.Equal(new byte[] { 4, 2 }, Assert.Single(retain.Result.Results).ItemKey);
+    }
+
+    [Fact]
+    public async Task AManifestLookupAfterAFailedOneTriesAgain()
+    {
+        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        ContingentManifestCache.Instance.SearchPath.Add(dir);
+
+        await Assert.ThrowsAsync<ManifestNotFoundException>(() => ContingentManifestCache.Instance.LookupContingent("retried.contingent.example"));
+        File.WriteAllText(Path.Combine(dir, "retried.contingent.example.xml"), "<Contingent/>");
+
+        Assert.NotNull(await ContingentManifestCache.Instance.LookupContingent("retried.contingent.example"));
     }
 }

@@ -26,7 +26,7 @@ namespace BRIVOTEC.Contingent
 
         /// <summary>
         /// Each read queues a new request; the task completes once the entry reaches Ready or
-        /// Failed, or immediately if it is already Ready.
+        /// Failed, or immediately if it is already Ready. A read after Failed tries again.
         /// </summary>
         public Task<IContingentManifest> Manifest =>
             ((WaitableEventTask<IContingentManifest>)QueueEvent(new GetManifestEvent())).Task;
@@ -158,8 +158,8 @@ namespace BRIVOTEC.Contingent
 
             try {
                 // The first request starts the lookup, so nothing is loaded until a manifest is
-                // asked for.
-                if (State is Initial) {
+                // asked for; the first request after a failure starts it again.
+                if (State is Initial || State is Failed) {
                     SetState(new CacheLookup());
                 }
 
