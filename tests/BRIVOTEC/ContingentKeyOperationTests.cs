@@ -1,14 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using BRIVOTEC.Components;
 using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Data;
 using BRIVOTEC.Consensus.Factory;
 using BRIVOTEC.Consensus.Messages;
+using BRIVOTEC.Consensus.Replication;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical;
+using BRIVOTEC.Network.Physical;
+using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Network.Services;
 using BRIVOTEC.Network.Sockets;
 using BRIVOTEC.Storage.Data;
@@ -60,6 +64,17 @@ public class ContingentKeyOperationTests
         }
     }
 
+    private class PullObserver : PullReplicationObserver
+    {
+        public PullObserver() : base(null) { }
+
+        protected override NetworkAddress Destination => null;
+
+        protected override string KindName => "TestPull";
+
+        public void Receive(RelayMessage response) => OnReceiveResponse(response);
+    }
+
     static ContingentKeyOperationTests()
     {
         NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
@@ -102,5 +117,18 @@ public class ContingentKeyOperationTests
 
         Assert.True(subscribe.Wait(20000) && notified.Task.Wait(20000));
         Assert.Equal(Key(3), notified.Task.Result);
+    }
+
+    [Fact]
+    public void AMalformedPullReplicationResponseFailsTheRun()
+    {
+        var body = new RelayStream();
+        body.Write(new byte[] { 0 }, 0, 1);
+        body.Flush();
+        var observer = new PullObserver();
+
+        observer.Receive(new RelayMessage(body));
+
+        Assert.True(SpinWait.SpinUntil(() => observer.State.ToString() == "Failed", 20000));
     }
 }

@@ -127,64 +127,75 @@ namespace BRIVOTEC.Consensus.Replication
             RelayMessage message
             )
         {
-            ConsensusReplicationResult
-                cr;
-            using (MemoryStream buffer = new MemoryStream())
+            try
             {
-                await message.Body.CopyToAsync(
-                    buffer
-                    );
-                buffer.Position = 0;
-                cr = ReplicationFrameSerializer.DeserializeResult(
-                    buffer
-                    );
-                this.Trace(
-                    this.Verbose,
-                    "M4755-17: CUBE replication PULL key " + this.Key.To7String() + " ----> [" + cr.RID + "] " +
-                    "receiving " + cr.NumberOfRecords + " record(s)  ...",
-                    cr.ToDebugString()
-                    );
-                this.LastRID =
-                    cr.RID;
-                this.Result.RID =
-                    cr.RID;
-                if (0 < cr.NumberOfRecords)
+                ConsensusReplicationResult
+                    cr;
+                using (MemoryStream buffer = new MemoryStream())
                 {
-                    ReplicationReadResult
-                        rr =
-                        this.DeserializeFromStream(
-                            buffer,
-                            cr.NumberOfRecords
-                            );
-                    ReplicationWriteParameters
-                        wp =
-                        new ReplicationWriteParameters();
-                    wp.Records =
-                        rr.Records;
+                    await message.Body.CopyToAsync(
+                        buffer
+                        );
+                    buffer.Position = 0;
+                    cr = ReplicationFrameSerializer.DeserializeResult(
+                        buffer
+                        );
                     this.Trace(
                         this.Verbose,
-                        LogSeverity.Information,
-                        "M5210-10: CUBE replication PULL import " + wp.Records.Count() + " record(s) ...",
-                        wp.ToDebugString()
+                        "M4755-17: CUBE replication PULL key " + this.Key.To7String() + " ----> [" + cr.RID + "] " +
+                        "receiving " + cr.NumberOfRecords + " record(s)  ...",
+                        cr.ToDebugString()
                         );
-                    this.Context.Replication.GetReplicationWriter().Write(
-                        wp
-                        );
-                    this.Result.NumberOfRecords +=
-                        rr.Records.Count();
-                    this.SendReplicationRequest();
+                    this.LastRID =
+                        cr.RID;
+                    this.Result.RID =
+                        cr.RID;
+                    if (0 < cr.NumberOfRecords)
+                    {
+                        ReplicationReadResult
+                            rr =
+                            this.DeserializeFromStream(
+                                buffer,
+                                cr.NumberOfRecords
+                                );
+                        ReplicationWriteParameters
+                            wp =
+                            new ReplicationWriteParameters();
+                        wp.Records =
+                            rr.Records;
+                        this.Trace(
+                            this.Verbose,
+                            LogSeverity.Information,
+                            "M5210-10: CUBE replication PULL import " + wp.Records.Count() + " record(s) ...",
+                            wp.ToDebugString()
+                            );
+                        this.Context.Replication.GetReplicationWriter().Write(
+                            wp
+                            );
+                        this.Result.NumberOfRecords +=
+                            rr.Records.Count();
+                        this.SendReplicationRequest();
+                    }
+                    else
+                    {
+                        Trace(
+                            Verbose,
+                            "M4755-02: CUBE replication PULL procedure completed.",
+                            this.Result.ToDebugString()
+                            );
+                        this.QueueEvent(
+                            new CompleteEvent()
+                            );
+                    }
                 }
-                else
-                {
-                    Trace(
-                        Verbose,
-                        "M4755-02: CUBE replication PULL procedure completed.",
-                        this.Result.ToDebugString()
-                        );
-                    this.QueueEvent(
-                        new CompleteEvent()
-                        );
-                }
+            }
+            catch (Exception fault)
+            {
+                this.QueueEvent(
+                    new ErrorEvent(
+                        fault
+                        )
+                    );
             }
         }
 
