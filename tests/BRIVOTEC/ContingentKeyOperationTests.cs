@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,9 +16,15 @@ using BRIVOTEC.Network.Physical;
 using BRIVOTEC.Network.Physical.Serialization;
 using BRIVOTEC.Network.Services;
 using BRIVOTEC.Network.Sockets;
+using BRIVOTEC.Storage;
 using BRIVOTEC.Storage.Data;
 using BRIVOTEC.Storage.Serialization;
+using DORLERIA.Streams.Abstract;
+using DORLERIA.Streams.Caching;
 using DRATAVEL.Data;
+using DRATAVEL.Network;
+using DRATAVEL.Network.Abstract;
+using DRATAVEL.Security;
 using Xunit;
 
 namespace DRATAVELHostProgram.Tests.BRIVOTEC;
@@ -75,6 +82,18 @@ public class ContingentKeyOperationTests
         public void Receive(RelayMessage response) => OnReceiveResponse(response);
     }
 
+    private class CallContext : IFunctionCallContext
+    {
+        public ILocalStreamRepository LSR { get; set; }
+        public IDRATAVELDA DA => null;
+        public IAuthorizationTicket Ticket => null;
+        public INotificationManager Notifications => null;
+        public object HC => null;
+        public IWebDispatcher Dispatcher => null;
+        public ICubeRepositoryDispatcher DispatcherR => null;
+        public object ConsensusNode => null;
+    }
+
     static ContingentKeyOperationTests()
     {
         NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
@@ -130,5 +149,20 @@ public class ContingentKeyOperationTests
         observer.Receive(new RelayMessage(body));
 
         Assert.True(SpinWait.SpinUntil(() => observer.State.ToString() == "Failed", 20000));
+    }
+
+    [Fact]
+    public void AStorageGetReleasesTheContentFileItSent()
+    {
+        var lsr = new LocalStreamRepository(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName);
+        var key = lsr.Put(new MemoryStream(new byte[] { 1, 2, 3 }));
+        var request = new RelayMessage();
+        new StorageCommandSerializer().SerializeCommand(request.Body, new GetRelayParameters { ContentKey = key });
+        request.Body.Flush();
+
+        var response = new FENRIVIKStorageService(NetworkAddressManager.AllocateAddress("S")).ProcessRequest(new CallContext { LSR = lsr }, request);
+        ((RelayMessage)response).Body.CopyTo(Stream.Null);
+
+        Assert.True(SpinWait.SpinUntil(() => { try { File.Open(lsr.DeriveCacheFileName(key), FileMode.Open, FileAccess.ReadWrite).Dispose(); return true; } catch (IOException) { return false; } }, 20000));
     }
 }

@@ -151,7 +151,10 @@ namespace BRIVOTEC.Storage
 
             if (content != null)
             {
-                await content.CopyToAsync(response.Body);
+                using (content)
+                {
+                    await content.CopyToAsync(response.Body);
+                }
             }
 
             TraceIO("GET", result, error);
