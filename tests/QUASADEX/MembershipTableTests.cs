@@ -20,4 +20,13 @@ public class MembershipTableTests
         Assert.False(table.IsMember(new IdentityReference { QualifiedName = "carol.example" }));
         Assert.Equal(GroupMemberReferenceKind.KeyIdentifier, table.GetMembers(null).Members[0].Kind);
     }
+
+    [Fact]
+    public void RoleGivenToAnIdentityNotYetAddedMakesItAMemberWithThatRole()
+    {
+        var table = new MembershipTable();
+        table.AddRole(new IdentityReference { QualifiedName = "dave.example" }, "reader");
+
+        Assert.True(table.IsMember(new IdentityReference { QualifiedName = "dave.example" }, "reader"));
+    }
 }

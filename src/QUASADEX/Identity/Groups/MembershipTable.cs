@@ -73,7 +73,7 @@ namespace QUASADEX.Identity.Groups
 		public void AddRole(IIdentityReference identifier, String role)
 		{
 			using (new LockHolder(this, true))
-				_modified = GetMemberEntry(identifier, false).Roles.Add(role);
+				_modified = GetMemberEntry(identifier, true).Roles.Add(role);
 		}
 
 		public GroupMemberCollection GetMembers(Object argument)
