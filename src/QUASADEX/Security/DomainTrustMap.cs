@@ -173,8 +173,9 @@ namespace QUASADEX.Security
             lock (SyncRoot)
             {
                 // Materialized inside the lock. ConvertTrustCollectionToGrantResults is lazy, so
-                // without AddRange here the enumeration would run after the lock is released.
-                results.AddRange(_map.SelectMany(e => ConvertTrustCollectionToGrantResults(e.Key, e.Value)));
+                // without AddRange here the enumeration would run after the lock is released. A null
+                // domain reports every domain; otherwise only the named one, lower-cased like the keys.
+                results.AddRange(_map.Where(e => domain == null || e.Key == domain.ToLower()).SelectMany(e => ConvertTrustCollectionToGrantResults(e.Key, e.Value)));
             }
 
             IEnumerable<GrantResult> list = results;
