@@ -32,8 +32,6 @@ namespace QUASADEX.Catalog.Operations
         
         private readonly Queue<AttachmentIdentifier> _queue;
 
-        private object _catalog;
-
         /// <summary>
         /// Always return true.
         /// </summary>
@@ -164,7 +162,7 @@ namespace QUASADEX.Catalog.Operations
         /// <returns></returns>
         public CatalogDetachOperation WithCatalog(object argument)
         {
-            _catalog = argument;
+            SetSource(argument);
 
             return this;
         }
