@@ -17,7 +17,7 @@ public class CatalogAttachSignatureOperationTests
     /// <summary>
     /// Answers every call of the interface T through one function of the method name and arguments.
     /// </summary>
-    private sealed class Fake<T> : RealProxy
+    internal sealed class Fake<T> : RealProxy
     {
         private readonly Func<string, object[], object> _answer;
 

@@ -182,12 +182,12 @@ namespace QUASADEX.Identity.Implementation.CatalogGroup
         }
 
         /// <summary>
-        /// Modified only when a version has been loaded, meaning not the default time, and the
-        /// table is newer than it.
+        /// Modified only in Ready, once a table change has marked it, until a commit or refresh
+        /// publishes the change: the flag CommitChanges and Refresh go by.
         /// </summary>
         protected bool GetIsModified()
         {
-            return default(System.DateTime) < CurrentVersion && CurrentVersion < Table.LastModified;
+            return (State as Ready)?.Modified == true;
         }
     }
 }
