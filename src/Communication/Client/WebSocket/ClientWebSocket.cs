@@ -345,16 +345,7 @@ namespace Communication.Client.WebSocket
         private void OnEnterOpen()
         {
             // Frames queued while Connecting found no SendFlush able to send them; start one now.
-            bool frun;
-            lock (_sendqueue)
-            {
-                frun = !_sending;
-                _sending = true;
-            }
-            if (frun)
-            {
-                SendFlush();
-            }
+            SendStart();
 
             if (ShowSummary)
             {
@@ -1030,15 +1021,26 @@ namespace Communication.Client.WebSocket
 		/// <param name="frame"></param>
 		private void SendEnqueue(Frame frame)
         {
+            lock (_sendqueue)
+            {
+                _sendqueue.Enqueue(frame);
+            }
+
+            SendStart();
+        }
+
+        /// <summary>
+        /// Starts a SendFlush unless one is running; only the caller that finds none running starts
+        /// one, so writes go out one at a time.
+        /// </summary>
+        private void SendStart()
+        {
             bool frun;
 
             lock (_sendqueue)
             {
-                // Only the caller that finds no SendFlush running starts one; other callers just
-                // enqueue, so writes go out one at a time.
                 frun = !_sending;
                 _sending = true;
-                _sendqueue.Enqueue(frame);
             }
 
             if (frun)
