@@ -145,7 +145,7 @@ namespace DORLERIA.Streams.IO {
 
         protected virtual void Dispose(bool disposing)
         {
-            // Locking the task set orders disposal against TaskReport, so the Closed report is
+            // Locking the task set orders disposal against TaskReport, so the Disposed report is
             // issued before any later Completed report.
             lock (_tasks){
                 if (!_wasdisposed){
@@ -156,7 +156,7 @@ namespace DORLERIA.Streams.IO {
 
                     Trace(Verbose,$"M4304-05: disposing with {_tasks.Count} tasks.");
 
-                    // With no open tasks the context reports Completed at once; otherwise Closed,
+                    // With no open tasks the context reports Completed at once; otherwise Disposed,
                     // and Completed follows when the last task reports.
                     IoContextMonitor.Report(this,
                         _tasks.Count == 0
