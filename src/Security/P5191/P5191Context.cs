@@ -19,7 +19,7 @@ namespace Security.P5191
 	/// </summary>
 	internal sealed class P5191Context : StatefulObject, IP5191Context
 	{
-		public Exception Error { get; }
+		public Exception Error => (State as Failed)?.Error;
 		public bool IsCompleted => (State is Completed);
 		public P5191CredentialProvider LocalCredential { get; }
 		/// <summary>
