@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Security.X509;
+using Security.X509.Extensions;
 using Serialization.BER;
 using Xunit;
 
@@ -47,5 +48,17 @@ public class X509CertificateBuilderTests
 
         Assert.Equal("pfx.example.org", loaded.Name);
         Assert.Equal(SHA256.Create().ComputeHash(created.Native.RawData), loaded.CertificateID);
+    }
+
+    [Fact]
+    public void SubjectAlternativeNameReadFromACertificateEncodesItsNamesAgain()
+    {
+        var loaded = (X50XCertificate)new X509CertificateBuilder().Load(new X509CertificateBuilder { UPN = "san.example.org" }.Create().GetBytes());
+        var raw = loaded.Extensions.First(e => e.ID.ToString() == "2.5.29.17").RawData;
+
+        var san = new SubjectAlternativeNameExtension { RawData = raw };
+
+        Assert.Equal("san.example.org", san.Names.Single().ToString());
+        Assert.Equal(raw, san.RawData);
     }
 }

@@ -20,5 +20,11 @@ namespace Security.X509.Extensions
 			this.Node = BERNode.CreateSequence();
 			this.Node.Nodes.AddRange(this.Names.Select(e => e.ToNode()));
 		}
+
+		protected override void ReadNode()
+		{
+			this.Names.Clear();
+			this.Names.AddRange(this.Node.Nodes.Select(n => new GeneralName(n)));
+		}
 	}
 }

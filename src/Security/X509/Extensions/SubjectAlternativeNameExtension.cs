@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 namespace Security.X509.Extensions
 {
-    /// <summary>
-    /// Write-only: no ReadNode, so parsing leaves Names empty.
-    /// </summary>
     class SubjectAlternativeNameExtension : EncodedExtension
     {
         public override ObjectIdentifier ID =>
@@ -18,6 +15,12 @@ namespace Security.X509.Extensions
         {
             Node = BERNode.CreateSequence();
             Node.Nodes.AddRange(Names.Select(n => n.ToNode()));
+        }
+
+        protected override void ReadNode()
+        {
+            Names.Clear();
+            Names.AddRange(Node.Nodes.Select(n => new GeneralName(n)));
         }
 
     }
