@@ -610,7 +610,7 @@ namespace DRATAVEL.Setup
          {
             store.Open(OpenFlags.ReadWrite);
 
-            store.Add(CertificateJustCreated);
+            store.Add(new X509Certificate2(CertificateJustCreated.Export(X509ContentType.Pfx), (string)null, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet));
             
             // The SHA-1 thumbprint as a hex string identifies the entry in the store.
             return CertificateJustCreated.GetCertHashString();
