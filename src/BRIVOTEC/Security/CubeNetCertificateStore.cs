@@ -73,8 +73,8 @@ namespace BRIVOTEC.Security
         }
 
         /// <summary>
-        /// True only when the issuer has a signature recorded on the subject's entry. Addresses
-        /// without a subject always give false.
+        /// True only when the issuer's signature recorded on the subject's entry is an accept vote.
+        /// Addresses without a subject always give false.
         /// </summary>
         public bool Contains(NetworkAddress issuer, NetworkAddress subject)
         {
@@ -82,14 +82,11 @@ namespace BRIVOTEC.Security
 
             if (issuer.HasSubject && subject.HasSubject)
             {
-                var cert = LookupCertificate((Subject)subject, (Subject)issuer);
-
-                if (cert != null)
+                if (GetEntry((Subject)subject, false)?.GetSignerEntry((Subject)issuer) is SignerEntry se)
                 {
-                    // Any certificate returned by LookupCertificate is newly built with the
-                    // default disposition, so this test does not read the disposition stored for
-                    // the signer.
-                    result = cert.Disposition == CertificateDisposition.Accept;
+                    // The vote stored for the signer; a certificate built by LookupCertificate
+                    // carries only the default disposition.
+                    result = se.IsActive;
                 }
             }
 
