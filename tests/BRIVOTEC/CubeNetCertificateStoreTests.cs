@@ -31,4 +31,14 @@ public class CubeNetCertificateStoreTests
         Assert.True(Signed(issuer, subject, CertificateDisposition.Accept).Contains(issuer, subject));
         Assert.False(Signed(issuer, subject, CertificateDisposition.Disabled).Contains(issuer, subject));
     }
+
+    [Fact]
+    public void PeerCertificatesCarryTheSignersStoredVote()
+    {
+        var issuer = NetworkAddressManager.ComputeAddress(null, RSA.Create(2048));
+        var subject = NetworkAddressManager.AllocateAddress("S");
+
+        var peer = Assert.Single(Signed(issuer, subject, CertificateDisposition.Disabled).GetPeerCertificates(issuer));
+        Assert.Equal(CertificateDisposition.Disabled, peer.Disposition);
+    }
 }

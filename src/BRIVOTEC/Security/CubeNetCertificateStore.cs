@@ -220,11 +220,10 @@ namespace BRIVOTEC.Security
 
                     if(entry.GetSignerEntry(signer) is SignerEntry se)
                     {
-                        // Every certificate here is marked Accept, even when the signer's recorded
-                        // vote was a reject.
+                        // Each certificate carries the signer's recorded vote.
                         var cert             = new CubeNetCertificate();
 
-                        cert.Disposition     = CertificateDisposition.Accept;
+                        cert.Disposition     = se.Disposition;
                         cert.Subject         = entry.Subject;
                         cert.Signatures      = new[] { se.Signature };
 
