@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Exceptions;
 using BRIVOTEC.Network.Logical;
@@ -67,5 +70,42 @@ public class NetworkAdapterTests
         while (adapter.ActiveContexts.Any() && DateTime.UtcNow < deadline)
             Thread.Sleep(50);
         Assert.Empty(adapter.ActiveContexts);
+    }
+
+    [Fact]
+    public void AnOutgoingConnectionDroppedMidFrameAuthenticatesWhenItReconnects()
+    {
+        using var server = new InternetNetworkAdapter();
+        using var client = new InternetNetworkAdapter();
+        var listen = new TcpListener(IPAddress.Loopback, 0);
+        listen.Start();
+        var port = ((IPEndPoint)listen.LocalEndpoint).Port;
+        listen.Stop();
+        server.Bind(new IPEndPoint(IPAddress.Loopback, port), BindAction.Bind);
+
+        // The first connection gets half a frame header and is closed; the reconnect is passed on
+        // to the server.
+        var front = new TcpListener(IPAddress.Loopback, 0);
+        front.Start();
+        Task.Run(() =>
+        {
+            using (var first = front.AcceptTcpClient())
+            {
+                first.GetStream().Read(new byte[4096], 0, 4096);
+                first.GetStream().Write(new byte[] { 0x10, 0x00 }, 0, 2);
+            }
+            var second = front.AcceptTcpClient();
+            var back = new TcpClient();
+            back.Connect(IPAddress.Loopback, port);
+            second.GetStream().CopyToAsync(back.GetStream());
+            back.GetStream().CopyToAsync(second.GetStream());
+        });
+        client.Bind(new IPEndPoint(IPAddress.Loopback, ((IPEndPoint)front.LocalEndpoint).Port), BindAction.Connect);
+
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (!client.Connections.Any(c => c.IsConnected) && DateTime.UtcNow < deadline)
+            Thread.Sleep(100);
+        front.Stop();
+        Assert.Contains(client.Connections, c => c.IsConnected);
     }
 }

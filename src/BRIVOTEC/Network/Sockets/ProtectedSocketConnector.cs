@@ -169,6 +169,9 @@ namespace BRIVOTEC.Network.Sockets
             _pio = new Lazy<ProtectedStream>(ValidatePIO);
             _rawio = new Lazy<Stream>(ValidateRawIO);
 
+            _readbuffer.SetLength(0);
+            WriteBufferReset();
+
             Trace(ShowSecurity, "M4049-15: connection invalidated.");
         }
 
