@@ -5,11 +5,14 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BRIVOTEC.Components;
+using BRIVOTEC.Consensus.Abstract;
 using BRIVOTEC.Consensus.Client;
 using BRIVOTEC.Consensus.Data;
+using BRIVOTEC.Consensus.Database.Abstract;
 using BRIVOTEC.Consensus.Factory;
 using BRIVOTEC.Consensus.Messages;
 using BRIVOTEC.Consensus.Replication;
+using BRIVOTEC.Consensus.Serialization;
 using BRIVOTEC.Network;
 using BRIVOTEC.Network.Logical;
 using BRIVOTEC.Network.Physical;
@@ -73,13 +76,24 @@ public class ContingentKeyOperationTests
 
     private class PullObserver : PullReplicationObserver
     {
-        public PullObserver() : base(null) { }
+        public PullObserver(IReplicationContext context = null) : base(context) { }
 
         protected override NetworkAddress Destination => null;
 
         protected override string KindName => "TestPull";
 
         public void Receive(RelayMessage response) => OnReceiveResponse(response);
+    }
+
+    private class PullContext : IReplicationContext
+    {
+        public IBRIVOTECDA Database => null;
+        public DateTime LMA => default;
+        public DateTime LMM => default;
+        public NetworkAddress LocalAddress => null;
+        public MasterList MasterList { get; } = new MasterList(ConsensusKeyFactory.CreateRandom(), new NetworkAddress[0], 1, DateTime.UtcNow, null);
+        public IReplicationService Replication => null;
+        public void Send(Message message) { }
     }
 
     private class CallContext : IFunctionCallContext
@@ -145,6 +159,19 @@ public class ContingentKeyOperationTests
         body.Write(new byte[] { 0 }, 0, 1);
         body.Flush();
         var observer = new PullObserver();
+
+        observer.Receive(new RelayMessage(body));
+
+        Assert.True(SpinWait.SpinUntil(() => observer.State.ToString() == "Failed", 20000));
+    }
+
+    [Fact]
+    public void APullReplicationReplyWithAFailureStatusFailsTheRun()
+    {
+        var body = new RelayStream();
+        ReplicationFrameSerializer.SerializeResult(new ConsensusReplicationResult { Status = 1 }, body);
+        body.Flush();
+        var observer = new PullObserver(new PullContext());
 
         observer.Receive(new RelayMessage(body));
 

@@ -146,6 +146,11 @@ namespace BRIVOTEC.Consensus.Replication
                         "receiving " + cr.NumberOfRecords + " record(s)  ...",
                         cr.ToDebugString()
                         );
+                    this.Check(
+                        ConsensusReplicationResult.StatusType.Success ==
+                        cr.Status,
+                        null
+                        );
                     this.LastRID =
                         cr.RID;
                     this.Result.RID =
