@@ -108,6 +108,27 @@ public class ContingentKeyOperationTests
         public object ConsensusNode => null;
     }
 
+    /// <summary>
+    /// A stream store whose ReadFile waits for the gate, so a test can end the response first,
+    /// and tells when the content is open.
+    /// </summary>
+    private class GatedRepository : LocalStreamRepository, ILocalStreamRepository
+    {
+        public GatedRepository(string root) : base(root) { }
+
+        public ManualResetEventSlim Gate { get; } = new ManualResetEventSlim();
+
+        public ManualResetEventSlim Opened { get; } = new ManualResetEventSlim();
+
+        public new Stream ReadFile(byte[] streamkey)
+        {
+            Gate.Wait();
+            var stream = base.ReadFile(streamkey);
+            Opened.Set();
+            return stream;
+        }
+    }
+
     static ContingentKeyOperationTests()
     {
         NetworkAddressManager.Security.SetDefaultKey(System.Security.Cryptography.RSA.Create(2048));
@@ -190,6 +211,23 @@ public class ContingentKeyOperationTests
         var response = new FENRIVIKStorageService(NetworkAddressManager.AllocateAddress("S")).ProcessRequest(new CallContext { LSR = lsr }, request);
         ((RelayMessage)response).Body.CopyTo(Stream.Null);
 
+        Assert.True(SpinWait.SpinUntil(() => { try { File.Open(lsr.DeriveCacheFileName(key), FileMode.Open, FileAccess.ReadWrite).Dispose(); return true; } catch (IOException) { return false; } }, 20000));
+    }
+
+    [Fact]
+    public void AStorageGetWhoseRequesterIsGoneReleasesTheContentFile()
+    {
+        var lsr = new GatedRepository(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName);
+        var key = lsr.Put(new MemoryStream(new byte[] { 1, 2, 3 }));
+        var request = new RelayMessage();
+        new StorageCommandSerializer().SerializeCommand(request.Body, new GetRelayParameters { ContentKey = key });
+        request.Body.Flush();
+
+        var response = new FENRIVIKStorageService(NetworkAddressManager.AllocateAddress("S")).ProcessRequest(new CallContext { LSR = lsr }, request);
+        ((RelayMessage)response).Body.Dispose();
+        lsr.Gate.Set();
+
+        Assert.True(lsr.Opened.Wait(20000));
         Assert.True(SpinWait.SpinUntil(() => { try { File.Open(lsr.DeriveCacheFileName(key), FileMode.Open, FileAccess.ReadWrite).Dispose(); return true; } catch (IOException) { return false; } }, 20000));
     }
 }

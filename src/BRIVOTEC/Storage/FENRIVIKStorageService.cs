@@ -117,8 +117,8 @@ namespace BRIVOTEC.Storage
         }
 
         /// <summary>
-        /// An async void method, so any exception thrown after the catch block (while writing,
-        /// copying or flushing) is not observed through a task.
+        /// An async void method, so nothing observes it through a task: an error while writing or
+        /// copying (the requester gone) is caught and logged here, and the response still ends.
         /// </summary>
         async void GET_Work(DRATAVEL.Network.Abstract.IFunctionCallContext fcc, RelayMessage response, GetRequest getrequest)
         {
@@ -147,14 +147,23 @@ namespace BRIVOTEC.Storage
             }
 
 
-            CommandSerializer.SerializeResult(response.Body, result);
-
-            if (content != null)
+            try
             {
-                using (content)
+                CommandSerializer.SerializeResult(response.Body, result);
+
+                if (content != null)
                 {
-                    await content.CopyToAsync(response.Body);
+                    using (content)
+                    {
+                        await content.CopyToAsync(response.Body);
+                    }
                 }
+            }
+            catch (Exception x)
+            {
+                content?.Dispose();
+                error = x.PruneToSignificant();
+                Warning(true, $"W4753-15: CUBE storage GET error: {error.Message}", error);
             }
 
             TraceIO("GET", result, error);
