@@ -864,9 +864,9 @@ namespace DRATAVEL.Replication
 		private void LoadContentStream(ContentStreamRecord csrecord, BinaryReader r)
 		{
 			Check(null != this.ContentSink, "E5130-05: CUBE content sink required to restore content.");
-			// The content length is checked against a fixed limit of 1024 * 1024 bytes before any
-			// bytes are handed to the sink.
-			Check(csrecord.ContentLength <= 1024 * 1024, "E5133-02: content-length 16M exceeded.");
+			// The content length is checked against a fixed limit of 16 * 1024 * 1024 bytes before
+			// any bytes are handed to the sink.
+			Check(csrecord.ContentLength <= 16 * 1024 * 1024, "E5133-02: content-length 16M exceeded.");
 			var position = r.BaseStream.Position;
 			byte[] key;
 			using (var partial = new PartialReadStream(r.BaseStream, csrecord.ContentLength))
