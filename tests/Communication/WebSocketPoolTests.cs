@@ -211,6 +211,46 @@ namespace DRATAVELHostProgram.Tests.Communication
         }
 
         /// <summary>
+        /// A close frame from the server ends the receive with a Close result and closes the socket.
+        /// </summary>
+        [Fact]
+        public async Task CloseFrameFromServerGivesCloseResult()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var server = Task.Run(async () =>
+            {
+                var client = await listener.AcceptTcpClientAsync();
+                var stream = client.GetStream();
+                var request = "";
+                var buffer = new byte[4096];
+                while (!request.EndsWith("\r\n\r\n"))
+                    request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer, 0, buffer.Length));
+                var key = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).First(h => h[0] == "Sec-WebSocket-Key")[1];
+                var answer = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Accept(key) + "\r\n\r\n");
+                await stream.WriteAsync(answer, 0, answer.Length);
+                return client;
+            });
+            try
+            {
+                using var socket = new ClientWebSocket(new WebSocketConnectParameters { Location = "ws://127.0.0.1:" + port + "/chat" });
+                await socket.ConnectAsync();
+                using var client = await server;
+                // Close, final, unmasked, status 1000.
+                client.GetStream().Write(new byte[] { 0x88, 2, 0x03, 0xE8 }, 0, 4);
+
+                var result = await socket.ReceiveAsync(new ArraySegment<byte>(new byte[64]), CancellationToken.None);
+                Assert.Equal(WebSocketMessageType.Close, result.MessageType);
+                Assert.Equal(WebSocketState.Closed, socket.State);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
         /// Frames sent over TLS while a large one is still being written wait for it and follow it.
         /// </summary>
         [Fact]

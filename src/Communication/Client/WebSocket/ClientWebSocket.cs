@@ -654,10 +654,12 @@ namespace Communication.Client.WebSocket
 								// Client wants to disconnect so always accept a close request
 								// as final; complete pending operations first though.
 								Warning(ShowLowIO, "W4556-13: WS close received.");
-								// Closed runs Cleanup, which disposes ReadBuffer, so the Read that
-								// follows fails and surfaces through the catch.
+								// Closed runs Cleanup, which disposes ReadBuffer, so the close result
+								// returns here, before any Read.
 								SetState(WebSocketState.Closed);
-								break;
+								result.MessageType = WebSocketMessageType.Close;
+								result.EndOfMessage = true;
+								return result;
 							}
 
 						default:

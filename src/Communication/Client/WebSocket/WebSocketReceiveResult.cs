@@ -13,8 +13,8 @@ namespace Communication.Client.WebSocket
         public WebSocketMessageType MessageType { get; set; }
 
         /// <summary>
-        /// Status and reason of a close; ClientWebSocket ends a receive that meets a close frame
-        /// with an error instead, so it leaves both empty.
+        /// Status and reason of a close; ClientWebSocket answers a close frame with MessageType
+        /// Close and does not read its payload, so it leaves both empty.
         /// </summary>
         public System.Net.WebSockets.WebSocketCloseStatus? CloseStatus { get; set; }
 
