@@ -249,6 +249,33 @@ namespace DRATAVELHostProgram.Tests.Communication
             context.Start();
         }
 
+        /// <summary>
+        /// Is disposed while its start is being processed, so the dispose is processed in Starting.
+        /// </summary>
+        private class DisposedWhileStarting : HttpServer
+        {
+            protected override void OnBeforeStart()
+            {
+                base.OnBeforeStart();
+                Dispose();
+            }
+        }
+
+        // A dispose processed while Starting releases the start's caller and closes the listener.
+        [Fact]
+        public void DisposeWhileStartingEndsTheStartAndClosesTheListener()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            var start = Task.Run(() => new DisposedWhileStarting { Address = IPAddress.Loopback, Port = port }.Start());
+            Assert.True(((IAsyncResult)start).AsyncWaitHandle.WaitOne(5000));
+            Assert.IsType<ObjectDisposedException>(start.Exception.InnerException);
+            Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, port));
+        }
+
         // An exception that reports status 500 itself must not keep the status loop from ending.
         [Fact]
         public void GivesStatus500OfAnExceptionThatReportsIt()

@@ -16,7 +16,7 @@ namespace Communication.Server.HTTP.Implementation.Server
 		private IPEndPoint _ep;
 		private TcpListener _listener;
 		/// <summary>
-		/// Start callers wait here until the server reaches Running, PortWait or Failed.
+		/// Start callers wait here until the server reaches Running, PortWait, Failed or Final.
 		/// </summary>
 		private readonly Common.WaitableEventQueue<StartEvent> _startupwaiters;
 		private bool _wasportoccupied;
@@ -44,8 +44,9 @@ namespace Communication.Server.HTTP.Implementation.Server
 		{
 			base.OnStateChanged(sold, snew);
 
-			// Leaving Running closes the listener whatever the new state is.
-			if (sold is Running) DoStop();
+			// Leaving Running closes the listener whatever the new state is, and so does a dispose
+			// while Starting, whose listener DoStart has started.
+			if (sold is Running || sold is Starting && snew is Final) DoStop();
 
 			if (snew is Starting)
 				DoStart();
@@ -75,6 +76,8 @@ namespace Communication.Server.HTTP.Implementation.Server
 			}
 			else if (snew is Failed failed)
 				_startupwaiters.Complete(failed.Error);
+			else if (snew is Final)
+				_startupwaiters.Complete(new ObjectDisposedException(ToString()));
 		}
 
 		private void ProcessStop(StopEvent e)
