@@ -96,6 +96,21 @@ public class ShellRepositoryTests : IDisposable
     }
 
     [Fact]
+    public void ListsTheSettingsOfARepositoryWhoseStatusGaveNoStorageKey()
+    {
+        Grant();
+        NewWorkspace();
+        // the key a repository reports while its storage is not installed yet
+        var key = _host.Scalar("select ValueKey from CUBE_CONFIGURATION where ConfigurationKey = 'StorageKey'");
+        _host.Execute("update CUBE_CONFIGURATION set ValueKey = null where ConfigurationKey = 'StorageKey'");
+        string output;
+        try { output = Run(_name, "mount", "lr -u"); }
+        finally { _host.Execute("update CUBE_CONFIGURATION set ValueKey = @p0 where ConfigurationKey = 'StorageKey'", key); }
+
+        Assert.Matches("D4981-08: cube:localhost:" + _host.Port + " +\\|R\\| +999\\|0+\\|\n", output); // no storage row: CanWrite stays unset
+    }
+
+    [Fact]
     public void ListsTheRepositoryManifestItsOwnerPublished()
     {
         Grant();

@@ -271,25 +271,29 @@ namespace DORLERIA.Repositories
 
 			// Storage rows are keyed by storage key and hold the write access and owner, so
 			// locations that share a storage key also share those values.
-			DataRow stor = DS.Storages.Rows.Find(sstat.StorageKey);
-
-			if (stor is not null)
+			// A status without a storage key (its storage not installed yet) has no storage row.
+			if (key is not null)
 			{
-				// nothing to change / add:
-			}
-			else
-			{
-				stor = DS.Storages.NewRow();
-				stor[nameof(RepositorySettings.StorageKey)] = sstat.StorageKey;
-				DS.Storages.Rows.Add(stor);
+				DataRow stor = DS.Storages.Rows.Find(sstat.StorageKey);
 
-				Trace(ShowModifications, LogSeverity.Verbose, $"M4984-10: storage {sstat.StorageKey.To20String()} inserted.");
-			}
+				if (stor is not null)
+				{
+					// nothing to change / add:
+				}
+				else
+				{
+					stor = DS.Storages.NewRow();
+					stor[nameof(RepositorySettings.StorageKey)] = sstat.StorageKey;
+					DS.Storages.Rows.Add(stor);
 
-			// These two fields are written on every update, so the latest report always replaces
-			// the stored write access and owner.
-			WriteField(stor, nameof(RepositorySettings.CanWrite), sstat.CanWrite());
-			WriteField(stor, "Owner", sstat.Owner);
+					Trace(ShowModifications, LogSeverity.Verbose, $"M4984-10: storage {sstat.StorageKey.To20String()} inserted.");
+				}
+
+				// These two fields are written on every update, so the latest report always replaces
+				// the stored write access and owner.
+				WriteField(stor, nameof(RepositorySettings.CanWrite), sstat.CanWrite());
+				WriteField(stor, "Owner", sstat.Owner);
+			}
 
 			// The modified event is queued only when something actually changed, so a repeated
 			// identical report does not trigger a save.
