@@ -310,7 +310,7 @@ namespace DORLERIA.Repositories
 		{
 			// Only locations already recorded by an update can be written; an unknown location
 			// raises FileNotFoundException rather than adding a row.
-			DataRow row = DS.Locations.Rows.Find(e.Location);
+			DataRow row = DS.Locations.Rows.Find(UriDiscriminator.GetCanonicalLocation(e.Location));
 
 			if (row is not null)
 			{
@@ -337,9 +337,9 @@ namespace DORLERIA.Repositories
 			var location = query?.Location;
 			if (location is not null)
 			{
-				// The location is quoted for the filter expression, and the match is exact, with
-				// no canonical form applied.
-				table.RowFilter = nameof(RepositorySettings.Location) + " = " + location.Quote(QuoteFormat.Apostrophe);
+				// The location is quoted for the filter expression, and matched in the canonical
+				// form that keys the rows.
+				table.RowFilter = nameof(RepositorySettings.Location) + " = " + UriDiscriminator.GetCanonicalLocation(location).Quote(QuoteFormat.Apostrophe);
 			}
 			else
 			{
