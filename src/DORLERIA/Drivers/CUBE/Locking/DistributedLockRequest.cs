@@ -167,6 +167,8 @@ namespace DORLERIA.Drivers.CUBE.Locking
 			else if (snew is Failed)
 			{
 				Failed failed = (Failed)snew;
+				// A timeout can fail the request while Waiting, whose poll then has nothing to do.
+				Common.TimerScheduler.Instance.CancelTimeout(this);
 				CompleteTrigger(failed.Error);
 			}
 			else if (snew is Granted)
@@ -231,6 +233,11 @@ namespace DORLERIA.Drivers.CUBE.Locking
 					// Holds the caller's task until Granted or Failed; flag then defers its
 					// completion to CompleteTrigger.
 					Trigger = e;
+					// A timed-out acquire fails as any other error does; a completed one cancels it.
+					if (e.Timeout is TimeSpan timeout)
+					{
+						Common.TimerScheduler.Instance.SetTimeout(e, timeout.TotalSeconds, () => QueueEvent(new ErrorEvent(new TimeoutException("E4609-41: lock acquisition timeout."))));
+					}
 					SetState(new Subscribing());
 					flag = true;
 				}
@@ -459,6 +466,7 @@ namespace DORLERIA.Drivers.CUBE.Locking
 			if (trigger != null)
 			{
 				Trigger = null;
+				Common.TimerScheduler.Instance.CancelTimeout(trigger);
 				DeferredCompletionWorker.Instance.QueueWork(delegate
 				{
 					trigger.Complete(error);
