@@ -72,9 +72,9 @@ namespace DORLERIA.Drivers.CUBE
                 // Abort any reconnects:
                 TimerScheduler.Instance.CancelTimeout(this);
 
-                if (_listener.IsValueCreated && _listener.Value.IsCompleted)
+                if (_listener.IsValueCreated && _listener.Value.Status == TaskStatus.RanToCompletion)
                 {
-                    _listener.Value.Dispose();
+                    _listener.Value.Result.Dispose();
                     Trace(Verbose, $"M4553-11: notification driver disposed.");
                 }
             }
@@ -82,8 +82,8 @@ namespace DORLERIA.Drivers.CUBE
 
         private void InvalidateListener()
         {
-            if (_listener?.IsValueCreated == true && _listener.Value.IsCompleted)
-                _listener.Value.Dispose();
+            if (_listener?.IsValueCreated == true && _listener.Value.Status == TaskStatus.RanToCompletion)
+                _listener.Value.Result.Dispose();
 
             _listener = new Lazy<Task<INotificationListener>>(ValidateListener);
         }
