@@ -38,21 +38,8 @@ public class P5191Tests
 
         var response = await client.Transact(await host.Transact(await client.Transact(null)));
 
-        await Assert.ThrowsAsync<P5191Exception>(() => host.Transact(response));
-        Assert.False(host.IsCompleted);
-    }
-
-    [Fact]
-    public async Task FailedHandshakeReportsItsError()
-    {
-        var client = P5191Factory.CreateContext(Credential("client"), false);
-        var host = P5191Factory.CreateContext(Credential("host"), true);
-        client.ValidateCredential = c => true;
-        host.ValidateCredential = c => false;
-
-        var response = await client.Transact(await host.Transact(await client.Transact(null)));
-
         var error = await Assert.ThrowsAsync<P5191Exception>(() => host.Transact(response));
+        Assert.False(host.IsCompleted);
         Assert.Same(error, host.Error);
     }
 }
