@@ -73,7 +73,6 @@ namespace BRIVOTEC.Network.Sockets
             _writebuffer = new MemoryStream();
 
             InvalidateConnection();
-            WriteBufferReset();
 
             AddHandler<AuthenticateStartEvent>(ProcessAuthenticateStart);
             AddHandler<AuthenticateCompleteEvent>(ProcessAuthenticateComplete);
