@@ -83,6 +83,20 @@ namespace DRATAVELHostProgram.Tests.Communication
         /// <summary>The Sec-WebSocket-Accept value RFC 6455 derives from the client's key.</summary>
         private static string Accept(string key) => Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
 
+        /// <summary>Reads the client's upgrade request up to its blank line; returns its lines.</summary>
+        private static string[] ReadUpgradeRequest(Stream stream)
+        {
+            var request = "";
+            var buffer = new byte[4096];
+            while (!request.EndsWith("\r\n\r\n"))
+                request += Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+            return request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        /// <summary>The 101 answer to an upgrade request, accepting its key.</summary>
+        private static byte[] UpgradeAnswer(string[] request) => Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: "
+            + Accept(request.Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).First(h => h[0] == "Sec-WebSocket-Key")[1]) + "\r\n\r\n");
+
         private class TrustingClientWebSocket : ClientWebSocket
         {
             public TrustingClientWebSocket(WebSocketConnectParameters parameters) : base(parameters) { }
@@ -117,16 +131,11 @@ namespace DRATAVELHostProgram.Tests.Communication
             {
                 using var client = await listener.AcceptTcpClientAsync();
                 var stream = client.GetStream();
-                var request = "";
-                var buffer = new byte[4096];
-                while (!request.EndsWith("\r\n\r\n"))
-                    request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer, 0, buffer.Length));
-                var lines = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                var key = lines.Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).FirstOrDefault(h => h[0] == "Sec-WebSocket-Key")?[1];
+                var lines = ReadUpgradeRequest(stream);
                 var answer = lines[0] == "GET /chat/room?id=7 HTTP/1.1" && lines.Contains("Host: 127.0.0.1:" + port) && lines.Contains("Sec-WebSocket-Version: 13")
-                    ? "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Accept(key) + "\r\n\r\n"
-                    : "HTTP/1.1 426 Upgrade Required\r\nSec-WebSocket-Version: 13\r\n\r\n";
-                await stream.WriteAsync(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
+                    ? UpgradeAnswer(lines)
+                    : Encoding.ASCII.GetBytes("HTTP/1.1 426 Upgrade Required\r\nSec-WebSocket-Version: 13\r\n\r\n");
+                await stream.WriteAsync(answer, 0, answer.Length);
                 return lines[0];
             });
             try
@@ -158,15 +167,11 @@ namespace DRATAVELHostProgram.Tests.Communication
                 using var client = await listener.AcceptTcpClientAsync();
                 client.ReceiveTimeout = 5000;
                 var stream = client.GetStream();
-                var request = "";
-                var buffer = new byte[4096];
-                while (!request.EndsWith("\r\n\r\n"))
-                    request += Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                var request = ReadUpgradeRequest(stream);
                 Assert.Equal(WebSocketState.Connecting, socket.State);
                 var send = socket.SendAsync(new ArraySegment<byte>(Encoding.ASCII.GetBytes("early")), WebSocketMessageType.Binary, true, CancellationToken.None);
 
-                var key = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).First(h => h[0] == "Sec-WebSocket-Key")[1];
-                var answer = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Accept(key) + "\r\n\r\n");
+                var answer = UpgradeAnswer(request);
                 stream.Write(answer, 0, answer.Length);
                 await connect;
 
@@ -223,12 +228,7 @@ namespace DRATAVELHostProgram.Tests.Communication
             {
                 var client = await listener.AcceptTcpClientAsync();
                 var stream = client.GetStream();
-                var request = "";
-                var buffer = new byte[4096];
-                while (!request.EndsWith("\r\n\r\n"))
-                    request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer, 0, buffer.Length));
-                var key = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).First(h => h[0] == "Sec-WebSocket-Key")[1];
-                var answer = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Accept(key) + "\r\n\r\n");
+                var answer = UpgradeAnswer(ReadUpgradeRequest(stream));
                 await stream.WriteAsync(answer, 0, answer.Length);
                 return client;
             });
@@ -263,13 +263,8 @@ namespace DRATAVELHostProgram.Tests.Communication
             {
                 var stream = new SslStream((await listener.AcceptTcpClientAsync()).GetStream());
                 await stream.AuthenticateAsServerAsync(DigidAuthorityHost.Certificate("CN=127.0.0.1", null, null, false).Item1);
-                var request = "";
-                var buffer = new byte[4096];
-                while (!request.EndsWith("\r\n\r\n"))
-                    request += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer, 0, buffer.Length));
-                var key = request.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).First(h => h[0] == "Sec-WebSocket-Key")[1];
-                var answer = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + Accept(key) + "\r\n\r\n";
-                await stream.WriteAsync(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
+                var answer = UpgradeAnswer(ReadUpgradeRequest(stream));
+                await stream.WriteAsync(answer, 0, answer.Length);
                 return stream;
             });
             try
